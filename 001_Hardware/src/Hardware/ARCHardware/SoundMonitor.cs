@@ -1,0 +1,23 @@
+using Hardware.CommonHardware;
+using Common.Utils;
+
+
+namespace Hardware.ARCHardware
+{
+    /// <summary>
+    /// Holds the device it monitors; the behavior comes from the base class.
+    /// </summary>
+    internal class SoundMonitor : BaseSoundMonitor
+    {
+        #region Member Variables
+
+        private ARC m_device;
+
+        #endregion
+
+        public SoundMonitor(ARC device)
+        {
+            m_device = device;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Modules.AudModule.ViewModels.Sisi
+{
+    /// <summary>
+    /// States of the SISI test control.
+    /// </summary>
+    public enum SisiControlState
+    {
+        Waiting,
+        Present,
+        Ending
+    }
+}

@@ -1,0 +1,14 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Common.Icons
+{
+    public partial class SignalMicIcon: UserControl
+    {
+        public SignalMicIcon()
+        {
+            // Builds the XAML-defined content; without this call the icon renders empty.
+            InitializeComponent();
+        }
+    }
+}

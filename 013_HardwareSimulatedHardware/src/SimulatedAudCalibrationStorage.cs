@@ -1,0 +1,69 @@
+using Common.Interfaces.Core.Aud;
+using Common.SuiteTools;
+using Seldavex.MvvmTools.Collections;
+using Seldavex.MvvmTools.Helpers.Implementations;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace Hardware.SimulatedHardware
+{
+  /// <summary>
+  /// Calibration storage that serves fixed simulated transducers. Add, Remove and Clear do nothing,
+  /// so the list stays empty unless Load fills it.
+  /// </summary>
+  internal class SimulatedAudCalibrationStorage : IAudiometerCalibrationStorage
+  {
+    private const string CalibrationCache = @"Calibration\Cache";
+    private readonly IList<ITransducerCalibration> m_calibrations = new List<ITransducerCalibration>();
+    private ITransducerOutputMap m_outputMap;
+
+    public bool IsReadOnly => false;
+
+    public ITransducerOutputMap OutputMap
+    {
+      get => m_outputMap;
+      set => m_outputMap = value;
+    }
+
+    public IEnumerable<ITransducerCalibration> Calibrations => m_calibrations;
+
+    public void Add(ITransducerCalibration data)
+    {
+    }
+
+    public void Remove(string id)
+    {
+    }
+
+    public bool Save()
+    {
+      // Saved under the configured data path with no backup copy. The same path is used by Load.
+      return m_calibrations != null && JsonTools.Save(m_calibrations, Path.Combine(SuiteProps.Configuration.DataPath, CalibrationCache, "Simulated.cal"), JsonTools.Flags.NoBackup);
+    }
+
+    public bool Load()
+    {
+      // Deserializes into this instance, so Load can populate the list that Save writes out.
+      return JsonTools.Load(this, Path.Combine(SuiteProps.Configuration.DataPath, CalibrationCache, "Simulated.cal"), JsonTools.Flags.NoBackup);
+    }
+
+    public List<ITransducerCalibration> GetLegacyCalibrationDatasFromEprom(ITransducerManager transducerManager)
+    {
+      // Creates new instances on every call, so the caller receives fresh objects each time.
+      return new List<ITransducerCalibration>
+     {
+        new SimTransducerCalibrationData(125,12500, "DD45"),
+        new SimTransducerCalibrationData(125,8000, "IP30"),
+        new SimTransducerCalibrationData(250,8000, "BC71"),
+        new SimTransducerCalibrationData(125,8000, "FF"),
+        new SimTransducerCalibrationData(125,8000, "FFAmp")
+     };
+    }
+
+    public void Clear()
+    {
+    }
+  }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Seldavex.MvvmTools.Helpers.Implementations
+{
+    /// <summary>
+    /// Switches a class to opt-in tracking.
+    /// </summary>
+    public class ExplicitUnsavedDataAttribute : Attribute
+    {
+    }
+}

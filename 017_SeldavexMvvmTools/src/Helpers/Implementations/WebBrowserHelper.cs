@@ -1,0 +1,56 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Navigation;
+
+namespace Seldavex.MvvmTools.Helpers.Implementations
+{
+    public class WebBrowserHelper
+    {
+        private const string m_none = "";
+
+        public static readonly DependencyProperty SourceProperty =
+            DependencyProperty.RegisterAttached("Source", typeof (string), typeof (WebBrowserHelper), new PropertyMetadata(m_none, PropertyChangedCallback)
+            );
+
+        private static void PropertyChangedCallback(DependencyObject dependencyObject,
+                                                    DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
+        {
+            WebBrowser webBrowser = (WebBrowser) dependencyObject;
+            if (webBrowser == null)
+                return;
+
+            // The handler is removed and then re-added, so each browser keeps one handler however
+            // often Source changes.
+            webBrowser.LoadCompleted -= WebBrowserOnLoadCompleted;
+
+            string newValue = dependencyPropertyChangedEventArgs.NewValue as string;
+            // A null or empty string clears the page. A string that is not an absolute address
+            // makes the Uri constructor throw.
+            webBrowser.Source = string.IsNullOrEmpty(newValue) ? null : new Uri(newValue);
+            webBrowser.LoadCompleted += WebBrowserOnLoadCompleted;
+        }
+
+        private static void WebBrowserOnLoadCompleted(object sender,
+                                                      NavigationEventArgs navigationEventArgs)
+        {
+            if (navigationEventArgs.Uri == null)
+                return;
+
+            // Writing the loaded address back lets the bound value follow links and redirects. An
+            // unchanged string raises no callback, so it does not navigate again.
+            SetSource((WebBrowser) sender, navigationEventArgs.Uri.ToString());
+        }
+        
+        public static void SetSource(WebBrowser element,
+                                          string value)
+        {
+            element.SetValue(SourceProperty, value);
+        }
+
+        public static string GetSource(WebBrowser element)
+        {
+            return (string) element.GetValue(SourceProperty);
+        }
+    }
+}

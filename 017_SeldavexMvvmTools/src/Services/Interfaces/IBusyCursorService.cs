@@ -1,0 +1,10 @@
+namespace Seldavex.MvvmTools.Services.Interfaces
+{
+    /// <summary>
+    /// Switches the application to a busy cursor.
+    /// </summary>
+    public interface IBusyCursorService
+    {
+        void StartBusy();
+    }
+}

@@ -1,0 +1,55 @@
+using Common.Data.Helpers;
+
+namespace Common.Data.Aud.Stenger
+{
+    /// <summary>
+    /// Left and right ear levels for one Stenger frequency. Writes are ignored while read-only.
+    /// </summary>
+    public class StengerDataPoint : ObservableData
+    {
+        private int m_levelLeft;
+        private int m_levelRight;
+        private int m_frequency;
+
+
+        public int Frequency
+        {
+            get => m_frequency;
+            set
+            {
+                if (m_isReadOnly)
+                {
+                    return;
+                }
+                // Change handling is left to SetProperty.
+                SetProperty(value, ref m_frequency);
+            }
+        }
+
+        public int LevelLeft
+        {
+            get => m_levelLeft;
+            set
+            {
+                if (m_isReadOnly)
+                {
+                    return;
+                }
+                SetProperty(value, ref m_levelLeft);
+            }
+        }
+
+        public int LevelRight
+        {
+            get => m_levelRight;
+            set
+            {
+                if (m_isReadOnly)
+                {
+                    return;
+                }
+                SetProperty(value, ref m_levelRight);
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Data;
+using Common.Data.Vng.Caloric;
+using Common.Data.Vng.Filters.Depricated;
+using Common.Interfaces.Data;
+
+namespace Common.Data.Sql
+{
+    /// <summary>
+    /// Extensions for reading typed values from DataRow columns.
+    /// </summary>
+    internal static class DataRowExstensions
+    {
+        /// <summary>
+        /// Returns default(T) for a database NULL. Otherwise it casts directly, so T must match the
+        /// stored type exactly: a long column read as int throws InvalidCastException.
+        /// </summary>
+        public static T ConvertTo<T>(this DataRow dataRow, string text)
+        {
+            var t = dataRow[text].GetType();
+            if( t == typeof(DBNull) ) return default;
+            return (T)dataRow[text];
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using Common.Data.Vng.Helpers;
+using Common.Interfaces.Data;
+using Common.Other.Extensions;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Common.Data.Vng.Caloric
+{
+    /// <summary>
+    /// Тип проводимого теста
+    /// </summary>
+    public enum CaloricType
+    {
+        /// <summary>
+        /// Охлаждение канала
+        /// </summary>
+        Cool,
+
+        /// <summary>
+        /// Нагрев канала
+        /// </summary>
+        Warm
+    }
+}

@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Common.Data.Vng.Filters.Depricated;
+using Common.Interfaces;
+
+namespace Common.Data.Vng.Gaze
+{
+    /// <summary>
+    /// Gaze curve tied to one target; TargetData is null after the parameterless constructor.
+    /// </summary>
+    public class GazeCurveData : VngCurveData
+    {
+        private TargetData m_targetData;
+
+        public GazeCurveData()
+        {
+        }
+
+        public GazeCurveData( TargetData targetData ) 
+        {
+            m_targetData = targetData;
+        }
+        
+        public GazeCurveData( EyePoint targetAngle )
+        {
+            m_targetData = new TargetData( targetAngle );
+        }
+
+        public TargetData TargetData
+        {
+            get { return m_targetData; }
+            set { SetProperty( value, ref m_targetData, "TargetData" ); }
+        }
+        
+        /// <summary>
+        /// Returns eye positions relative to the target, or null when there are no samples. Each
+        /// sample yields two entries: the first has only the first eye offset, the second only the
+        /// second eye. An input of 3 samples gives 6 entries.
+        /// </summary>
+        private IList<EyesData> CalculateDiff( )
+        {
+            if (m_eyesList == null) 
+                return null;
+
+            int cnt = m_eyesList.Count;
+            if (cnt == 0) 
+                return null;
+
+            var eyesList = new List<EyesData>(cnt);
+
+            foreach( EyesData items in m_eyesList )
+            {
+                for (int i = 0; i < 2; i++) 
+                {
+                    var v = new EyesData( items );
+                    // A missing eye is copied unchanged. TargetData must be set here, or
+                    // dereferencing it throws.
+                    if ( items[i] != null )
+                        v[i] = new EyeData( items[i].X - TargetData.X, items[i].Y - TargetData.Y, items[i].IsBlinking, items[i].EyeState );
+                    eyesList.Add( v );
+                }
+            }
+            return eyesList;
+        }
+    }
+}

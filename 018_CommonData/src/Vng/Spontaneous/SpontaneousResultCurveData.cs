@@ -1,0 +1,13 @@
+namespace Common.Data.Vng.Spontaneous {
+  public class SpontaneousResultCurveData : SpontaneousCurveData {
+
+    /// <summary>
+    /// Clearing a result also drops its detected saccades.
+    /// </summary>
+    public override void Clear() {
+      base.Clear();
+      ClearSaccade();
+    }
+
+  }
+}

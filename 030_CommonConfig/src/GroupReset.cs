@@ -1,0 +1,8 @@
+using Seldavex.MvvmTools;
+
+namespace Common.Config
+{
+    public class GroupReset
+    {
+    }
+}

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using Common.Config.Attributes;
+using Common.Interfaces.Core.Aud;
+using Common.Interfaces.Enums;
+using Seldavex.MvvmTools.Collections;
+using Newtonsoft.Json;
+
+namespace Common.Config.TestSettings.Aud
+{
+  /// <summary>
+  ///   AUD Settings that are shared
+  /// </summary>
+  [SettingFlags(ModuleId.Aud)]
+  public class AudSettingsShared : SharedRootSettings
+  {
+    /// <summary>
+    /// The standard goes through a custom converter rather than default enum or object
+    /// serialisation.
+    /// </summary>
+    [JsonConverter(typeof(JsonAudStandardConverter))]
+    public AudStandard Standard { get; set; }
+
+    public AsyncObservableCollection<int> PTAFrequencies { get; set; }
+
+    public AsyncObservableCollection<int> HFAFrequencies { get; set; }
+    public bool EnableMidFrequencies { get; set; }
+
+    public int HighLevelWarningLimit { get; set; }
+
+    /// <summary>
+    /// Left out of the JSON when null, so readers must handle a missing map.
+    /// </summary>
+    [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+    public IDictionary<OutputType, string> TransducerMap { get; set; }
+  }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Common.Interfaces.Data;
+
+namespace Common.Config.TestSettings
+{
+    public interface JournalSnippets
+    {
+        List<IJournalData> Journals { get; set; }
+    }
+}

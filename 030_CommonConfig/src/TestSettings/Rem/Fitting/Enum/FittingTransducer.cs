@@ -1,0 +1,16 @@
+namespace Common.Config.TestSettings.Rem.Fitting.Enum
+{
+  /// <summary>
+  /// Undefined leads as the default zero value.
+  /// </summary>
+  public enum FittingTransducer
+  {
+    Undefined,
+    InsertTip,
+    InsertEarMold,
+    Tdh,
+    Loudspeaker0,
+    Loudspeaker45,
+    Loudspeaker90
+  }
+}

@@ -1,0 +1,13 @@
+namespace Common.Config.TestSettings.Rem.Fitting.Enum
+{
+  /// <summary>
+  /// Undefined leads as the default zero value.
+  /// </summary>
+  public enum FittingVerificationSignal
+  {
+    Undefined,
+    Speech,
+    Puretone,
+    SpeechNoise,
+  }
+}

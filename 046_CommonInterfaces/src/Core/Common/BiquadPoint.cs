@@ -1,0 +1,81 @@
+using System;
+using Seldavex.MvvmTools.Helpers.Implementations;
+using Newtonsoft.Json;
+using Common.Interfaces.JsonConverters;
+
+
+namespace Common.Interfaces.Core.Common
+{
+    /// <summary>
+    /// Six coefficients stored flat, A in slots 0 to 2 and B in slots 3 to 5.
+    /// </summary>
+    public class BiquadPoint : ICloneable
+    {
+        public BiquadPoint()
+        {
+        }
+        public BiquadPoint(double[] ab)
+        {
+            // Keeps the caller's array, not a copy, so later changes to it show here.
+            AB = ab;
+        }
+        public BiquadPoint(double[] a, double[] b)
+        {
+            A = a;
+            B = b;
+        }
+
+        public double[] AB
+        {
+            get
+            {
+                return m_coeffs;
+            }
+            set
+            {
+                if (m_coeffs != value)
+                {
+                    m_coeffs = value;
+                }
+
+            }
+        }
+        public double[] A
+        {
+            get
+            {
+                // Returns a copy, so changing the result does not change the point.
+                double[] m_a = new double[3];
+                Array.Copy(m_coeffs, 0, m_a, 0, 3);
+                return m_a;
+            }
+            set
+            {		
+                // Copies into the existing storage; the value needs at least three entries.
+                Array.Copy(value, 0, m_coeffs, 0, 3);
+            }
+        }
+
+        public double[] B
+        {
+            get
+            {
+                double[] m_b = new double[3];
+                Array.Copy(m_coeffs, 3, m_b, 0, 3);
+                return m_b;
+            }
+            set
+            {
+                Array.Copy(value, 0, m_coeffs, 3, 3);
+            }
+        }
+        public object Clone()
+        {
+            // The clone shares the same coefficient array as the source.
+            return new BiquadPoint(this.AB);
+        }
+        
+ 
+        private double[] m_coeffs = new double[2 * 3];
+    }
+}

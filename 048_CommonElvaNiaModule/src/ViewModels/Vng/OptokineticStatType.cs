@@ -1,0 +1,11 @@
+namespace Common.ElvaNia.Module.ViewModels.Vng
+{
+    /// <summary>
+    /// Selects which optokinetic statistic to show.
+    /// </summary>
+    public enum OptokineticStatType
+    {
+        Gain,
+        Asymmetry,
+    }
+}

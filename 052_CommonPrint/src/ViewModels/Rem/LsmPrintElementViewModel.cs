@@ -1,0 +1,76 @@
+using Common.Interfaces.Enums;
+using Common.ElvaNia.Module.ViewModels.Rem;
+using Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves;
+using Common.Print.ViewModels.Standard;
+using Common.Print.Views.Rem;
+using Seldavex.MvvmTools;
+using Newtonsoft.Json;
+using System.Windows.Controls;
+
+namespace Common.Print.ViewModels.Rem
+{
+  /// <summary>
+  /// Print element for the live speech graph with its legend; the graph is always drawn in SPL
+  /// units, never as gain.
+  /// </summary>
+  [JsonObject(MemberSerialization = MemberSerialization.OptIn)]
+  public class LsmPrintElementViewModel : BaseRemPrintElementViewModel, IRemDataViewModel
+  {
+    /// <summary>
+    /// Passes true as supportLsm to the base, which the plain REM graph passes as false.
+    /// </summary>
+    public LsmPrintElementViewModel()
+      : base(true)
+    {
+      this.Name = Localization.Properties.PrintModuleResources.REMLsmGraphAndLegendHeader;
+      this.m_testId = TestId.Lsm;
+      // Only enables the MPO option; whether MPO curves show is left to ShowMpo.
+      this.UseShowMpo = true;
+    }
+
+    public override double? DefaultWidth => new double?(this.DefaultHalfPageWidth);
+
+    public override double? DefaultHeight => new double?(540.0);
+
+    protected override int DefaultLevelStart => 20;
+
+    protected override bool IsGainCurveType => false;
+
+    /// <summary>
+    /// Rebuilds the graph model on each call, then swaps in a new view so the printed content
+    /// matches the current settings.
+    /// </summary>
+    protected override void UpdateGraphView()
+    {
+      this.RemGraphViewModel = new RemGraphViewModel(this.Earside, (IRemDataViewModel) this, (Common.Interfaces.ModuleInterface.IEarsideController) null, (IRemDataEdit) null, this.RemSettings, this.AudSettings, true)
+      {
+        IsPrinting = true,
+        CurveTypeUnits = RemCurveType.SPL,
+        StartY = this.DefaultLevelStart,
+        RangeY = this.DefaultLevelRange,
+        SpeechBananaTransform = (ISpeechBananaTransform) this.m_speechBananaTransform
+      };
+      this.Content = (object) new PrintRemGraphnLegendView((object) this);
+    }
+
+    protected override Control CreateSettingsView()
+    {
+      return (Control) new LsmGraphPrintSettingsView(this);
+    }
+
+    public override bool Load(bool printing)
+    {
+      return base.Load(printing);
+    }
+
+    /// <summary>
+    /// Creates a fresh instance so the constructor defaults apply, then copies state over them.
+    /// </summary>
+    public override object Clone()
+    {
+      LsmPrintElementViewModel clone = new LsmPrintElementViewModel();
+      this.CloneTo((PrintElementViewModel) clone);
+      return (object) clone;
+    }
+  }
+}

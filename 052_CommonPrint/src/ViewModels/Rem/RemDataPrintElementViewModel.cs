@@ -1,0 +1,1022 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using Common.Config.TestSettings;
+using Common.Config.TestSettings.Aud;
+using Common.Config.TestSettings.Aud.ToneAudiometry;
+using Common.Config.TestSettings.Rem;
+using Common.Config.TestSettings.Rem.Common;
+using Common.Config.TestSettings.Rem.Fitting;
+using Common.Config.TestSettings.Rem.Lsm;
+using Common.Data.Aud.Audiometry;
+using Common.Data.Aud.Common;
+using Common.Data.Conditions;
+using Common.Data.Rem.Common;
+using Common.Data.Rem.Lsm;
+using Common.Data.Rem.Mpo;
+using Common.Data.Rem.ReXr;
+using Common.Data.Rem.Recd;
+using Common.Data.Stats;
+using Common.Data.Themes.Generic;
+using Common.Interfaces.Core.Aud;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Core.Rem;
+using Common.Interfaces.Data;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Localization;
+using Common.Interfaces.Targets;
+using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
+using Common.ElvaNia.Module.ViewModels.Common;
+using Common.ElvaNia.Module.ViewModels.Rem;
+using Common.ElvaNia.Module.ViewModels.Rem.Fittings;
+using Common.ElvaNia.Module.ViewModels.Settings;
+using Common.ElvaNia.Module.ViewModels.Settings.Rem;
+using Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves;
+using Common.Print.Data.Converters.Image;
+using Common.Print.Data.Enums;
+using Common.Print.Data.Localization;
+using Common.Print.ViewModels.Export;
+using Common.Print.ViewModels.Standard;
+using Common.Print.Views.Rem.EarCanalVolume;
+using Seldavex.MvvmTools.Collections;
+using Seldavex.MvvmTools.Collections.Interfaces;
+using Seldavex.MvvmTools.Helpers.Implementations;
+using Seldavex.MvvmTools.Extensions;
+using Common.TargetCalculator;
+using Common.Data.Helpers.Calc;
+using Newtonsoft.Json;
+using Color = System.Windows.Media.Color;
+
+namespace Common.Print.ViewModels.Rem
+{
+    [JsonObject(MemberSerialization.OptIn)]
+    [Serializable]
+    public abstract class RemDataPrintElementViewModel : PrintElementEarsideViewModel, IRemDataViewModel
+    {
+        private readonly bool? m_supportLsm;
+        protected TestId m_testId;
+        private readonly List<TestId> m_remTestIds = new List<TestId>(10)
+        {
+            TestId.Reur_Unaided,
+            TestId.Reur_Aided,
+            TestId.Reig,
+            TestId.Re_Both,
+            TestId.Rear,
+            TestId.Re_Unaided,
+            TestId.Re_Aided,
+            TestId.Rear_Both,
+            TestId.Recd,
+            TestId.Mpo,
+        };
+
+        private readonly List<TestId> m_testIds;
+
+        protected RemCurveType m_remCurveType = RemCurveType.UnprocessedInsertionResponse;
+        protected LsmCurveType m_lsmCurveType = LsmCurveType.SpeechCurve;
+
+        protected ISession m_audSession;
+        protected ISession[] m_remSession = new ISession[2];
+        protected readonly ITargetCalculator[] m_targetCalculator = new ITargetCalculator[2];
+        protected readonly ObservableCollection<AudiogramCurveViewModel> m_audiogramCurveViewModels = new ObservableCollection<AudiogramCurveViewModel>();
+        protected SpeechBananaTransform m_speechBananaTransform;
+        protected readonly ObservableCollection<IRemCurveViewModel> m_visibleRemCurves = new ObservableCollection<IRemCurveViewModel>();
+        protected readonly ConverterObservableCollection<int, ITargetCurveViewModel>[] m_targets = new ConverterObservableCollection<int, ITargetCurveViewModel>[2];
+        protected MergingObservableCollection<ITargetCurveViewModel> m_mergedTargets;
+        protected readonly ColorPool m_colorPool = new ColorPool(1);
+        protected bool? m_showMpo;
+        protected bool m_useShowMpo;
+
+
+        protected abstract Control CreateSettingsView();
+
+        [CloneIgnore]
+        protected abstract bool IsGainCurveType { get; }
+
+        // Rem
+        public RemDataPrintElementViewModel(bool? supportLsm = null)
+        {
+            RemCurveTypes = new ObservableCollection<RemCurveType>
+            {
+                RemCurveType.Gain
+            };
+
+            LsmCurveTypes = new ObservableCollection<LsmCurveType>
+            {
+                LsmCurveType.DirectionalFittingCurve,
+                LsmCurveType.SpeechCurve
+            };
+
+            DefaultLevelStart = 20;
+            DefaultLevelRange = 120;
+            GroupId = PrintElementGroupId.Rem;
+            m_supportLsm = supportLsm;
+
+            if (m_supportLsm == false)
+            {
+                m_testId = TestId.Re_Both;
+                m_testIds = m_remTestIds;
+            }
+            if (m_supportLsm == true)
+            {
+                m_testId = TestId.Lsm;
+                m_testIds = new List<TestId>(1)
+                {
+                    TestId.Lsm
+                };
+            }
+            if (!m_supportLsm.HasValue)
+            {
+                // m_remTestIds is the shared instance list, so adding Lsm here appends to it in
+                // place; with no LSM preference the list offers every REM test plus Lsm.
+                m_testIds = m_remTestIds;
+                m_testIds.Add(TestId.Lsm);
+                m_testId = TestId.Re_Both;
+            }
+
+            m_earside = Earside.Left;
+
+            // Targets are built lazily per input level; the lambda reads TestId and the calculator
+            // at conversion time, so each Update() rebuilds targets with the current test and
+            // calculator.
+            m_targets[0] = new ConverterObservableCollection<int, ITargetCurveViewModel>(null, inputLevel => CreateTargetCurveViewModel(ToFittingCurveType(TestId), Earside.Left, inputLevel));
+            m_targets[1] = new ConverterObservableCollection<int, ITargetCurveViewModel>(null, inputLevel => CreateTargetCurveViewModel(ToFittingCurveType(TestId), Earside.Right, inputLevel));
+            // One merged collection exposes both ears' targets; the index in m_targets is always 0
+            // for left and 1 for right.
+            m_mergedTargets = new MergingObservableCollection<ITargetCurveViewModel>(new List<IObservableCollection<ITargetCurveViewModel>> { m_targets[0], m_targets[1] });
+
+            // IsRem and IsLsm are decided by m_testId, which must be set before this call so the
+            // matching curve-type list is filled.
+            UpdateCurveTypes();
+            m_speechBananaTransform = new SpeechBananaTransform();
+            // Keeps each ear's target curves in step with its calculator; see the handler below.
+            PropertyChanged += OnRemPrintElementViewModelPropertyChanged;
+        }
+
+        /// <summary>
+        /// Null means both REM and LSM are offered, so both Support flags are true in that case.
+        /// </summary>
+        public bool SupportLsm => !m_supportLsm.HasValue || (m_supportLsm.HasValue && m_supportLsm.Value);
+
+        public bool SupportRem => !m_supportLsm.HasValue || (m_supportLsm.HasValue && !m_supportLsm.Value);
+
+        public bool SupportRemLsm => !m_supportLsm.HasValue;
+
+        public bool IsLsm => m_testId.IsFittingLSM();
+
+        public bool IsRem => !IsLsm;
+
+        [CloneIgnore]
+        public RemGraphViewModel RemGraphViewModel { get; protected set; }
+
+        [CloneIgnore] public ObservableCollection<RemCurveType> RemCurveTypes { get; }
+
+        [CloneIgnore] public ObservableCollection<LsmCurveType> LsmCurveTypes { get; }
+
+        [JsonProperty]
+        public RemCurveType RemCurveType
+        {
+            get => m_remCurveType;
+            set
+            {
+                if (value == m_remCurveType)
+                {
+                    return;
+                }
+
+                m_remCurveType = value;
+
+                // Curves are rebuilt first, then the new type is pushed into every visible ReXr
+                // curve. MPO curves keep their own SPL type and are skipped.
+                UpdateCurves();
+
+                foreach (var remCurveViewModel in m_visibleRemCurves)
+                {
+                    if (remCurveViewModel is ReXrCurveViewModel reXrCurveViewModel)
+                    {
+                        if (reXrCurveViewModel.TestId != TestId.Mpo)
+                            reXrCurveViewModel.CurveType = m_remCurveType;
+                    }
+                }
+
+                OnPropertyChanged();
+            }
+        }
+
+        [JsonProperty]
+        public LsmCurveType LsmCurveType
+        {
+            get => m_lsmCurveType;
+            set
+            {
+                if (value == m_lsmCurveType)
+                {
+                    return;
+                }
+                m_lsmCurveType = value;
+
+                // Rebuild first, then push the new type to LSM curves that are still visible.
+                UpdateCurves();
+
+                foreach (var remCurveViewModel in VisibleRemCurves)
+                {
+                    if (remCurveViewModel is LsmCurveViewModel lsmCurveViewModel)
+                    {
+                        lsmCurveViewModel.LsmCurveType = m_lsmCurveType;
+                    }
+                }
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// Only the curve type that matches the current test kind is written to JSON, so a saved
+        /// REM element carries no LSM type and the reverse.
+        /// </summary>
+        public bool ShouldSerializeLsmCurveType() => IsLsm;
+        public bool ShouldSerializeRemCurveType() => IsRem;
+
+        /// <summary>
+        /// The test id argument is only used on the REM path; the LSM mapping depends on the LSM
+        /// curve type alone.
+        /// </summary>
+        protected FittingCurveType ToFittingCurveType(TestId testId) => IsLsm ? LsmCurveType.ToFittingCurveType() : RemCurveType.ToFittingCurveType(testId);
+
+        protected virtual int DefaultLevelStart { get; }
+
+        protected virtual int DefaultLevelRange { get; }
+
+        public override bool Load(bool printing)
+        {
+            base.Load(printing);
+
+            RemSettings = SettingsManager.GetSetting<RemSettings>();
+            AudSettings = SettingsManager.GetSetting<AudSettings>();
+            FittingSettings = SettingsManager.GetSetting<FittingSettings>();
+
+            // Settings can only turn MPO on here; a false setting leaves a saved ShowMpo value as
+            // it is.
+            if (MpoOverlaySettings?.ShowMpo == true)
+            {
+                ShowMpo = true;
+            }
+
+            UpdateGraphView();
+            UpdateLegend();
+            UpdateCurves();
+
+            // The settings view is only needed for on-screen editing and is created once; printing
+            // never builds it.
+            if (!printing)
+            {
+                if (SettingsView == null)
+                    SettingsView = CreateSettingsView();
+            }
+
+            // Runs last so the offered curve types match the test id restored before Load.
+            UpdateCurveTypes();
+
+            return true;
+        }
+
+        public IObservableCollection<IRemCurveViewModel> VisibleRemCurves => m_visibleRemCurves;
+
+        public IObservableCollection<IRemCurveViewModel> LiveRemCurves => null;
+
+        public IObservableCollection<ITargetCurveViewModel> Targets => m_mergedTargets;
+
+        public IObservableCollection<AudiogramCurveViewModel> Audiograms => m_audiogramCurveViewModels;
+
+        public IObservableCollection<IRemCurveViewModel> MpoCurves => null;
+
+        protected override void OnEarsideChanged()
+        {
+            // Before Load has fetched settings or content is set, an ear change only records the
+            // side; curves are rebuilt later in Load.
+            if (Content == null || RemSettings == null)
+            {
+                return;
+            }
+            UpdateGraphView();
+            UpdateCurves();
+        }
+
+        private void OnRemPrintElementViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
+        {
+            switch (args.PropertyName)
+            {
+                // Setting a calculator through its property raises this change, which refreshes
+                // only that ear's targets.
+                case nameof(LeftTargetCalculator):
+                    m_targets[0].Update();
+                    break;
+
+                case nameof(RightTargetCalculator):
+                    m_targets[1].Update();
+                    break;
+            }
+        }
+
+        public AudiometryDataSet AudDataSet => m_audSession?.FirstOrDefault(n => n.TestId == TestId.Audiometry) as AudiometryDataSet;
+
+        public ITargetCalculator LeftTargetCalculator
+        {
+            get
+            {
+                return m_targetCalculator[0];
+            }
+            protected set
+            {
+                SetProperty(value, ref m_targetCalculator[0]);
+            }
+        }
+
+        public ITargetCalculator RightTargetCalculator
+        {
+            get
+            {
+                return m_targetCalculator[1];
+            }
+            protected set
+            {
+                SetProperty(value, ref m_targetCalculator[1]);
+            }
+        }
+
+        protected void SetTargetCalculator(int side, ITargetCalculator calc)
+        {
+            if (side == 0)
+            {
+                LeftTargetCalculator = calc;
+            }
+            else
+            {
+                RightTargetCalculator = calc;
+            }
+        }
+
+        protected ITargetCalculator GetTargetCalculator(int side)
+        {
+            return m_targetCalculator[side];
+        }
+
+        protected void UpdateTargetCalculators()
+        {
+            if (Content == null || RemSettings == null)
+            {
+                return;
+            }
+
+            // The checks are repeated inside the loop because creating a calculator can run other
+            // code before the next ear.
+            for (int i = 0; i < 2; i++)
+            {
+                if (Content == null || RemSettings == null)
+                {
+                    return;
+                }
+
+                // Prescription type depends on the test id, so calculators must be recreated
+                // whenever TestId changes.
+                var targetCalculator = TargetCalculatorManager.CreateTargetCalculator(FittingSettings.GetPrescriptionType(TestId));
+                if (targetCalculator != null)
+                {
+                    targetCalculator.Earside = i.ToEarside();
+                    targetCalculator.Settings = FittingSettings;
+                    targetCalculator.DataSet = AudDataSet;
+
+                    // REUG for the target calculator comes from the first curve of this ear's
+                    // Reur_Unaided data set; with no REM session, no such data set or no curve,
+                    // Reug is null.
+                    targetCalculator.Reug = ((ReXrDataSet)m_remSession[i]?.FirstOrDefault(n => n.TestId == TestId.Reur_Unaided))?.FirstOrDefault()?.Points.Select(p => new GainPoint(p.Frequency, p.Gain)).ToList();
+                }
+                // Stored even when null, clearing an old calculator when the prescription type
+                // yields none.
+                SetTargetCalculator(i, targetCalculator);
+            }
+        }
+
+        protected virtual void UpdateCurveTypes()
+        {
+            RemCurveTypes.Clear();
+            LsmCurveTypes.Clear();
+
+            if (IsRem)
+            {
+                UpdateRemCurveTypes();
+                OnPropertyChanged(nameof(RemCurveType));
+            }
+            else
+            {
+                LsmCurveTypes.Add(LsmCurveType.DirectionalFittingCurve);
+                LsmCurveTypes.Add(LsmCurveType.SpeechCurve);
+
+                if (!LsmCurveTypes.Contains(LsmCurveType))
+                    LsmCurveType = LsmCurveType.SpeechCurve;
+
+                OnPropertyChanged(nameof(LsmCurveType));
+            }
+        }
+
+        private void UpdateRemCurveTypes()
+        {
+            RemCurveTypes.Clear();
+
+            if (!IsRem || TestId == TestId.Unknown)
+            {
+                return;
+            }
+
+            // Resetting to Unknown first forces the setter to run again below even if the old type
+            // is picked back, so curves are rebuilt with the new test.
+            RemCurveType = RemCurveType.Unknown;
+
+            switch (TestId)
+            {
+                case TestId.Reur_Unaided:
+                case TestId.Re_Both:
+                case TestId.Re_Unaided:
+                case TestId.Rear_Both:
+                    RemCurveTypes.Add(RemCurveType.UnprocessedInsertionResponse);
+                    RemCurveTypes.Add(RemCurveType.SplIg);
+                    RemCurveType = RemCurveType.UnprocessedInsertionResponse;
+                    break;
+
+                case TestId.Re_Aided:
+                    RemCurveTypes.Add(RemCurveType.Gain);
+                    RemCurveType = RemCurveType.Gain;
+                    break;
+
+                case TestId.Reur_Aided:
+                    RemCurveTypes.Add(RemCurveType.Gain);
+                    RemCurveType = RemCurveType.Gain;
+                    break;
+
+                case TestId.Rear:
+                    RemCurveTypes.Add(RemCurveType.Gain);
+                    RemCurveType = RemCurveType.Gain;
+                    break;
+
+                case TestId.Reig:
+                case TestId.Recd:
+                    RemCurveTypes.Add(RemCurveType.RawInsertionGain);
+                    RemCurveType = RemCurveType.RawInsertionGain;
+                    break;
+
+                case TestId.Mpo:
+                    RemCurveTypes.Add(RemCurveType.SplIg);
+                    RemCurveType = RemCurveType.SplIg;
+                    break;
+
+                default:
+                    // Lsm never reaches this switch because IsRem excluded it above; any other
+                    // unlisted REM test id throws.
+                    throw new ArgumentOutOfRangeException();
+            }
+
+            // Guard for a type list that does not contain the chosen type; FirstOrDefault yields
+            // the enum default on an empty list.
+            if (!RemCurveTypes.Contains(RemCurveType))
+                RemCurveType = RemCurveTypes.FirstOrDefault();
+
+            // The MPO toggle is offered only for Re_Both with an SPL-like curve, where MPO curves
+            // share the SPL axis.
+            UseShowMpo = TestId == TestId.Re_Both && RemCurveType.IsLikeSpl();
+        }
+
+        protected bool ShowReur
+        {
+            get
+            {
+                switch (TestId)
+                {
+                    case TestId.Re_Unaided:
+                    case TestId.Re_Aided:
+                        return RemSettings.ReorSettings.ShowReur;
+
+                    case TestId.Reig:
+                        return RemSettings.ReigSettings.ShowReur;
+                }
+
+                // Only the REOR and REIG tests have a setting to show REUR; every other test hides
+                // it.
+                return false;
+            }
+        }
+
+        [JsonProperty]
+        public bool? ShowMpo
+        {
+            get => m_showMpo;
+            set
+            {
+                if (SetProperty(value, ref m_showMpo))
+                {
+                    UpdateCurves();
+                }
+            }
+        }
+
+        public bool UseShowMpo
+        {
+            get => m_useShowMpo;
+            set => SetProperty(value, ref m_useShowMpo);
+        }
+
+        protected IRemThresholdOverlaySettings ThresholdOverlaySettings => IsRem ? (IRemThresholdOverlaySettings) RemSettings.RearSettings : LsmSettings.LiveSpeechMapSettings;
+
+        protected IRemTargetOverlaySettings TargetOverlaySettings => IsRem ? TestId == TestId.Reig ? (IRemTargetOverlaySettings) RemSettings.ReigSettings : (IRemTargetOverlaySettings) RemSettings.RearSettings: LsmSettings.LiveSpeechMapSettings;
+
+        /// <summary>
+        /// Both branches return the REAR settings, so LSM uses the REAR MPO overlay setting too.
+        /// </summary>
+        protected IRemMpoOverlaySettings MpoOverlaySettings => IsRem ? (IRemMpoOverlaySettings) RemSettings.RearSettings : RemSettings.RearSettings;
+
+        protected TargetCurveViewModel CreateTargetCurveViewModel(FittingCurveType curveType, Earside earside, int inputLevel)
+        {
+            // The calculator is taken by ear index at creation time, so targets must be rebuilt
+            // after a calculator is replaced.
+            return new TargetCurveViewModel(
+                curveType,
+                m_targetCalculator[earside.Index()],
+                inputLevel,
+                earside,
+                isSpeechOGram: IsLsm && LsmSettings?.LiveSpeechMapSettings?.ShowSpeechOGram == true);
+        }
+
+        protected virtual void UpdateCurves()
+        {
+            if (Content == null || RemSettings == null)
+            {
+                return;
+            }
+
+            if (RemGraphViewModel != null)
+            {
+                RemGraphViewModel.RemSettings = RemSettings;
+                RemGraphViewModel.StartY = DefaultLevelStart;
+            }
+
+            if (m_audSession?.FirstOrDefault(n => n.TestId == TestId.Audiometry) is AudiometryDataSet audiometryDataSet)
+            {
+                // Calculators are built lazily once audiometry with at least one curve exists;
+                // after that only a test id change rebuilds them.
+                if (m_targetCalculator[0] == null || m_targetCalculator[1] == null)
+                {
+                    if (audiometryDataSet.FirstOrDefault() != null)
+                    {
+                        UpdateTargetCalculators();
+                    }
+                }
+            }
+
+            if (m_audSession?.FirstOrDefault(n => n.TestId == TestId.Audiometry) is AudiometryDataSet aDataSet)
+            {
+                UpdateAudiometryCurves(aDataSet, AudSettings, ThresholdType.Threshold, ThresholdOverlaySettings.ShowThreshold, m_earside);
+                UpdateAudiometryCurves(aDataSet, AudSettings, ThresholdType.Ucl, ThresholdOverlaySettings.ShowUcl, m_earside);
+            }
+
+            m_visibleRemCurves.Clear();
+
+            // The color pool is reset per rebuild so the same curves get the same colors each
+            // time.
+            m_colorPool.Reset();
+            // draw all REM
+            for (int earsideIndex = 0; earsideIndex < 2; earsideIndex++)
+            {
+                if (!m_earside.Includes(earsideIndex))
+                {
+                    continue;
+                }
+
+                // Refreshes this ear's targets before their input levels are set below.
+                m_targets[earsideIndex].Update();
+
+                var i = earsideIndex;
+
+                // idx: 0 - L, 1 - R
+                Earside curEarside = i.ToEarside();
+
+                // load REUR
+                var reurCurveData = (ShowReur || m_testId.RequireReur()) ? (m_remSession[i]?.FirstOrDefault(n => n.TestId == TestId.Reur_Unaided) as ReXrDataSet)?.FirstOrDefault() : null;
+                // Assigning the target levels as base collection turns each level into a target
+                // curve for this ear.
+                m_targets[i].BaseCollection = TargetOverlaySettings.TargetLevels;
+
+                // add REUR
+                if (ShowReur && reurCurveData != null)
+                {
+                    m_visibleRemCurves.Add(CreateRemCurveViewModel(TestId.Reur_Unaided, reurCurveData, curEarside));
+                }
+
+                // Tests that require REUR show nothing for an ear without REUR data, since their
+                // curves are computed relative to it.
+                if (!m_testId.RequireReur() || reurCurveData != null)
+                {
+                    // add Other REM
+                    IDataSet dataSet = m_remSession[i]?.FirstOrDefault(n => n.TestId == m_testId.BaseRemTestId());
+
+                    if (dataSet is IEnumerable<BaseRemCurveData> dataSetAsList)
+                    {
+                        foreach (BaseRemCurveData remCurveData in dataSetAsList)
+                        {
+                            RemCurveViewModel curveViewModel = CreateRemCurveViewModel(TestId, remCurveData, curEarside, reurCurveData);
+
+                            if (curveViewModel != null)
+                                m_visibleRemCurves.Add(curveViewModel);
+                        }
+                    }
+
+                    // MPO curves are only added for Re_Both and Lsm, once per shown ear.
+                    switch (m_testId)
+                    {
+                        case TestId.Re_Both:
+                        case TestId.Lsm:
+                            UpdateMpoCurves(curEarside);
+                            break;
+                    }
+                }
+            }
+
+            UpdateLegend();
+            UpdateSpeechBanana(true);
+            UpdateGraphView();
+        }
+
+        protected IList<IRemCurveViewModel> CreateMpoCurves(Earside earside)
+        {
+            IList<IRemCurveViewModel> result = null;
+
+            // Binaural requests recurse per ear and merge the results; null is returned, not an
+            // empty list, when no ear has MPO curves.
+            if (earside.IsBinaural())
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    IList<IRemCurveViewModel> curves = CreateMpoCurves(i.ToEarside());
+
+                    if (curves != null)
+                    {
+                        if (result == null)
+                        {
+                            result = new List<IRemCurveViewModel>();
+                        }
+
+                        result.AddRange(curves);
+                    }
+                }
+            }
+            else
+            {
+                var idx = earside.Index();
+                if (m_remSession[idx]?.FirstOrDefault(n => n.TestId == TestId.Mpo) is IEnumerable<BaseRemCurveData> list)
+                {
+                    foreach (BaseRemCurveData item in list)
+                    {
+                        RemCurveViewModel curveViewModel = CreateRemCurveViewModel(TestId.Mpo, item, earside);
+
+                        if (curveViewModel != null)
+                        {
+                            if (result == null)
+                            {
+                                result = new List<IRemCurveViewModel>();
+                            }
+
+                            result.Add(curveViewModel);
+                         }
+                    }
+                }
+            }
+
+            return result;
+        }
+
+        protected virtual void UpdateMpoCurves(Earside earside)
+        {
+            if (ShowMpo == true)
+            {
+                IList<IRemCurveViewModel> curves = CreateMpoCurves(earside);
+                if (curves != null)
+                {
+                    m_visibleRemCurves.AddRange(curves);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Returns null only for Recd when the data is not RecdCurveData; every other path creates
+        /// a view model.
+        /// </summary>
+        protected RemCurveViewModel CreateRemCurveViewModel(TestId testId, BaseRemCurveData curveData, Earside earside, RemCurveData baseGain = null)
+        {
+            RemCurveViewModel result;
+
+            // create RecdCurveViewModel
+            if (testId == TestId.Recd)
+            {
+                if (curveData is RecdCurveData recdCurveData)
+                {
+                    result = new RecdCurveViewModel(
+                       recdCurveData,
+                       RecdCurveType.Combined,
+                       earside,
+                       GeneralRemSettings.InterpolationMethod,
+                       GeneralRemSettings.SmoothIndex);
+                    return result;
+                }
+            }
+
+            if (testId == TestId.Mpo)
+            {
+                result = new ReXrCurveViewModel(
+                    (curveData as RemCurveData),
+                    RemCurveType.SplIg,
+                    earside,
+                    TestId.Mpo.ToShortString(),
+                    InterpolationMethod.Log,
+                    0,
+                    (RemCurveData)null)
+                {
+                    ShowDots = true,
+                    Color = MpoCurveData.GetMpoColor(curveData.Conditions?.SignalLevel ?? 90d)
+                };
+                return result;
+            }
+
+            if (IsRem)
+            {
+                var remCurveData = curveData as RemCurveData;
+                if (testId == TestId.Reur_Unaided || testId == TestId.Reur_Aided)
+                {
+                    // REUR curves use the REUG form of the current curve type; a gain type is
+                    // labeled Reur_Aided, otherwise Reur_Unaided.
+                    result = new ReXrCurveViewModel(remCurveData, RemCurveType.ToREUG(), earside, RemCurveType.ToREUG().IsGain() ? TestId.Reur_Aided : TestId.Reur_Unaided, GeneralRemSettings.InterpolationMethod, RemSettings.GeneralRemSettings.SmoothIndex, null);
+                    if (!result.Color.HasValue)
+                        result.Color = m_colorPool.GetColor(curveData.CreateTime);
+                }
+                else
+                {
+                    result = new ReXrCurveViewModel(remCurveData, RemCurveType, earside, testId, GeneralRemSettings.InterpolationMethod, GeneralRemSettings.SmoothIndex, baseGain);
+                    if (!result.Color.HasValue)
+                        result.Color = m_colorPool.GetColor(curveData.CreateTime);
+                }
+            }
+            else
+            {
+                result = new LsmCurveViewModel((curveData as LsmCurveData), LsmCurveType, earside, GeneralRemSettings.InterpolationMethod, GeneralRemSettings.SmoothIndex);
+
+                if (!result.Color.HasValue)
+                    result.Color = m_colorPool.GetColor(curveData.CreateTime);
+            }
+
+
+            return result;
+        }
+
+        protected void UpdateAudiometryCurves(AudiometryDataSet audiometryDataSet, AudSettings audSettings, ThresholdType thresholdType, bool show, Earside showEarside = Earside.LeftAndRight)
+        {
+            // Old curves of this threshold type are removed for the shown ears before new ones are
+            // added, so hiding a type clears it.
+            m_audiogramCurveViewModels.RemoveAll(c => c.AudiometryCurveData.ThresholdType == thresholdType && showEarside.Includes(c.AudiometryCurveData.Earside));
+
+            if (show)
+            {
+                AudiometryCurveData audiometryCurveData = null;
+                for (var earsideIdx = 0; earsideIdx < 2; earsideIdx++)
+                {
+                    if (showEarside.Includes(earsideIdx))
+                    {
+                        Earside earside = earsideIdx.ToEarside();
+                        // For SPL prescriptions the HL audiogram is converted to SPL; for other
+                        // types thresholds and UCL come from the target calculator in dB HL.
+                        if (FittingSettings.GetPrescriptionType(m_testId) == FittingPrescriptionType.Spl)
+                        {
+                            audiometryCurveData = audiometryDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.Au);
+                            if (audiometryCurveData != null)
+                            {
+                                audiometryCurveData = audiometryCurveData.HL2SPL();
+                            }
+                            else if (thresholdType == ThresholdType.Ucl)
+                            {
+                                // With no measured UCL, a predicted UCL is derived from the
+                                // threshold audiogram.
+                                audiometryCurveData = audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Au)
+                                    .CalcPredictedUCL();
+                            }
+                        }
+                        else
+                        {
+                            var targetCalculator = GetTargetCalculator(earsideIdx);
+                            FittingCurveType curveType = thresholdType ==
+                                                         ThresholdType.Threshold
+                                ? FittingCurveType.DBHL_Threshold
+                                : FittingCurveType.DBHL_UCL;
+                            IList<FittingPoint> targetCurve = targetCalculator?.CalculateTarget(curveType);
+
+                            if (targetCurve?.Count > 0)
+                            {
+                                audiometryCurveData = new AudiometryCurveData
+                                {
+                                    Earside = earside,
+                                    ThresholdType = thresholdType
+                                };
+                                foreach (FittingPoint item in targetCurve)
+                                {
+                                    audiometryCurveData.Add(new AudiometryDataPoint
+                                    {
+                                        Frequency = item.Frequency,
+                                        Level = (int)Math.Round(item.Gain, MidpointRounding.AwayFromZero),
+                                        Status = AudStatus.OK
+                                    });
+                                }
+                            }
+                            else if (thresholdType == ThresholdType.Ucl)
+                            {
+                                audiometryCurveData = audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Au)
+                                    .CalcPredictedUCL();
+                            }
+                        }
+
+                        // The audiogram overlay is shown only for Re_Both and Lsm, though the old
+                        // curves above are removed for every test.
+                        if (m_testId == TestId.Re_Both || m_testId == TestId.Lsm)
+                        {
+                            if (audiometryCurveData != null)
+                            {
+                                m_audiogramCurveViewModels.Add(new AudiogramCurveViewModel(audiometryCurveData, audSettings, null));
+                            }
+                        }
+                    }
+                }
+            }
+
+            
+            UpdateSpeechBanana(true);
+        }
+
+        [CloneIgnore]
+        public override IList<ISession> Sessions
+        {
+            get => base.Sessions;
+            set
+            {
+                // The audiometry session and one REM session per ear are picked from the first
+                // matches; a null list keeps the previous sessions.
+                base.Sessions = value;
+
+                if (Sessions != null)
+                {
+                    m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Aud);
+                    m_remSession[0] = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Rem && n.Earside == Earside.Left);
+                    m_remSession[1] = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Rem && n.Earside == Earside.Right);
+                }
+                UpdateCurves();
+            }
+        }
+
+        [JsonIgnore]
+        [CloneIgnore]
+        public RemSettings RemSettings { get; protected set; }
+
+        [JsonIgnore]
+        [CloneIgnore]
+        public GeneralRemSettings GeneralRemSettings => RemSettings?.GeneralRemSettings;
+
+        [JsonIgnore]
+        [CloneIgnore]
+        public LsmSettings LsmSettings => RemSettings?.LsmSettings;
+
+        [JsonIgnore]
+        [CloneIgnore]
+        public AudSettings AudSettings { get; protected set; }
+
+        [JsonIgnore]
+        [CloneIgnore]
+        public FittingSettings FittingSettings { get; protected set; }
+
+        private void UpdateTestId()
+        {
+            UpdateCurveTypes();
+            UpdateTargetCalculators();
+            UpdateCurves();
+
+            OnPropertyChanged(nameof(IsRem));
+            OnPropertyChanged(nameof(IsLsm));
+        }
+
+        [JsonProperty]
+        public TestId TestId
+        {
+            get => m_testId;
+            set
+            {
+                if (value == m_testId)
+                {
+                    return;
+                }
+                m_testId = value;
+
+                // Clearing the audiometry data makes the speech banana recompute for the new test
+                // instead of reusing the old data.
+                m_speechBananaTransform.AudiometryDataSet = null;
+                UpdateTestId();
+                OnPropertyChanged();
+            }
+        }
+
+        [CloneIgnore] public List<TestId> TestIds => m_testIds;
+
+        /// <summary>
+        /// The speech-curve LSM view shifts the banana down by 10 dB; every other view uses no
+        /// offset.
+        /// </summary>
+        [CloneIgnore]
+        protected int SpeechBananaOffset => IsLsm && LsmCurveType == LsmCurveType.SpeechCurve ? -10 : 0;
+
+        protected virtual void UpdateGraphView()
+        {
+        }
+
+        protected virtual void UpdateLegend()
+        {
+        }
+
+        protected virtual bool UpdateSpeechBanana(bool recalculate = false)
+        {
+            bool isSpeechBananaCurveType = false;
+
+            // The banana is shown only for Re_Both or Lsm with an SPL prescription and a non-gain
+            // curve type; otherwise it is removed from the graph.
+            if (TestId == TestId.Re_Both || TestId == TestId.Lsm)
+            {
+                if (FittingSettings.GetPrescriptionType(m_testId) == FittingPrescriptionType.Spl)
+                {
+                    if (!IsGainCurveType)
+                    {
+                        isSpeechBananaCurveType = true;
+                    }
+                }
+            }
+
+            if (isSpeechBananaCurveType)
+            {
+                m_speechBananaTransform.Offset = SpeechBananaOffset;
+                m_speechBananaTransform.AudiometryDataSet = AudDataSet;
+
+                if (RemGraphViewModel != null)
+                {
+                    RemGraphViewModel.SpeechBananaTransform = m_speechBananaTransform;
+                }
+
+                if (recalculate)
+                    m_speechBananaTransform.Update();
+
+                return true;
+            }
+
+            if (RemGraphViewModel != null)
+            {
+                RemGraphViewModel.SpeechBananaTransform = null;
+            }
+
+            return false;
+        }
+
+        protected override void CloneTo(PrintElementViewModel clone)
+        {
+            base.CloneTo(clone);
+
+            if (clone is RemDataPrintElementViewModel remClone)
+            {
+                // TestId is set first, since its setter rebuilds the curve-type lists that the
+                // type copy below relies on.
+                remClone.TestId = TestId;
+                // Lists are appended to the clone's own collections, so the clone shares the same
+                // curve view model instances.
+                remClone.TestIds.AddRange(TestIds);
+                remClone.Audiograms.AddRange(m_audiogramCurveViewModels);
+                remClone.VisibleRemCurves.AddRange(m_visibleRemCurves);
+                if (LiveRemCurves != null)
+                {
+                    remClone.LiveRemCurves.AddRange(LiveRemCurves);
+                }
+
+                if (IsRem)
+                {
+                    remClone.RemCurveType = m_remCurveType;
+                    remClone.RemCurveTypes.AddRange(RemCurveTypes);
+                }
+                else
+                {
+                    remClone.LsmCurveType = m_lsmCurveType;
+                    remClone.LsmCurveTypes.AddRange(LsmCurveTypes);
+                }
+            }
+        }
+
+        public ICommand ToggleCurveTypeCommand { get; }
+    }
+}

@@ -1,0 +1,63 @@
+using Common.Interfaces.Enums;
+using Common.ElvaNia.Module.ViewModels.Rem;
+using Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves;
+using Common.Print.ViewModels.Standard;
+using Common.Print.Views.Rem;
+using Seldavex.MvvmTools;
+using Newtonsoft.Json;
+using System;
+using System.Windows.Controls;
+
+namespace Common.Print.ViewModels.Rem
+{
+  /// <summary>
+  /// Standard REM graph with legend; its units follow the chosen curve type, so gain or SPL.
+  /// </summary>
+  [JsonObject(MemberSerialization.OptIn)]
+  [Serializable]
+  public class RemPrintElementViewModel : BaseRemPrintElementViewModel, IRemDataViewModel
+  {
+    public RemPrintElementViewModel()
+      : base(false)
+    {
+      this.Name = Localization.Properties.PrintModuleResources.REMGraphAndLegendHeader;
+      this.m_testId = TestId.DataPointsXml;
+    }
+
+    public override double? DefaultWidth => new double?(this.DefaultHalfPageWidth);
+
+    public override double? DefaultHeight => new double?(540.0);
+
+    /// <summary>
+    /// Gain curves start the level axis at -20, other curve types at 20.
+    /// </summary>
+    protected override int DefaultLevelStart => !this.RemCurveType.IsGain() ? 20 : -20;
+
+    protected override bool IsGainCurveType => this.RemCurveType.IsGain();
+
+    /// <summary>
+    /// Unlike the live speech graph, the units follow RemCurveType.
+    /// </summary>
+    protected override void UpdateGraphView()
+    {
+      this.RemGraphViewModel = new RemGraphViewModel(this.Earside, (IRemDataViewModel) this, (Common.Interfaces.ModuleInterface.IEarsideController) null, (IRemDataEdit) null, this.RemSettings, this.AudSettings, true)
+      {
+        IsPrinting = true,
+        CurveTypeUnits = this.RemCurveType,
+        StartY = this.DefaultLevelStart,
+        RangeY = this.DefaultLevelRange,
+        SpeechBananaTransform = (ISpeechBananaTransform) this.m_speechBananaTransform
+      };
+      this.Content = (object) new PrintRemGraphnLegendView((object) this);
+    }
+
+    protected override Control CreateSettingsView() => (Control) new RemGraphPrintSettngsView(this);
+
+    public override object Clone()
+    {
+      RemPrintElementViewModel clone = new RemPrintElementViewModel();
+      this.CloneTo((PrintElementViewModel) clone);
+      return (object) clone;
+    }
+  }
+}

@@ -1,0 +1,19 @@
+namespace Common.Print.Views.Aud.Speech
+{
+   using System.Windows.Controls;
+   using Common.Print.ViewModels.Aud.Speech;
+   using SelviTix.UI.Controls;
+
+   public partial class PrintElmentEarsideToggleSettingsView : UserControl
+   {
+      /// <summary>
+      /// The ear-side toggle edits the same speech result view model that the printed element
+      /// renders from.
+      /// </summary>
+      public PrintElmentEarsideToggleSettingsView( SpeechResultPrintElementViewModel viewModel )
+      {
+         this.DataContext = viewModel;
+         InitializeComponent();
+      }
+   }
+}

@@ -1,0 +1,11 @@
+namespace Modules.VROAModule.ViewModels
+{
+    public enum TestModeEntry
+    {
+        Manual,
+        Screen,
+        Automatic,
+        Conditioning,
+        VideoOnly,
+    }
+}

@@ -1,0 +1,493 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Windows;
+using System.Windows.Threading;
+using WDM;
+
+namespace WDM
+{
+	public partial class WdmDevice : IDisposable
+	{
+		/// <summary>
+		/// The newest instance becomes the one GetActiveDevice returns; creating a second device
+		/// replaces the first in that slot.
+		/// </summary>
+		public unsafe WdmDevice()
+		{
+			this.m_pDevice = null;
+			this.m_hWndHost = null;
+			WdmDevice.m_self = this;
+		}
+
+		public virtual event Action<WdmDevice, WdmDevice.Status, string> EStatusEvent;
+
+		protected virtual void raise_EStatusEvent(WdmDevice value0, WdmDevice.Status value1, string value2)
+		{
+			Action<WdmDevice, WdmDevice.Status, string> eStatusEvent = this.EStatusEvent;
+			if (eStatusEvent != null)
+			{
+				eStatusEvent(value0, value1, value2);
+			}
+		}
+
+		public static WdmDevice GetActiveDevice()
+		{
+			return WdmDevice.m_self;
+		}
+
+		private void ReleaseOnDispose()
+		{
+			// The active slot is cleared even when another instance has since taken it.
+			WdmDevice.m_self = null;
+			this.Close();
+		}
+
+		private void ReleaseOnFinalize()
+		{
+			WdmDevice.m_self = null;
+			this.Close();
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool Open(WdmDevice.WdmDeviceEnum device, WdmHwndHost hWndHost, string companyName, string profileName)
+		{
+			return this.Open(device.Name, device.Id, hWndHost, companyName, profileName);
+		}
+
+		public unsafe void Close()
+		{
+			bool flag = this.m_pDevice != null;
+			if (flag)
+			{
+				// Preview is stopped and the callback cleared before the native close, so no
+				// status event can arrive on a device being torn down.
+				this.Stop();
+				Module1.CWdmDevice_SetCallback((CWdmDevice*)(void*)this.m_pDevice, 0);
+				Module1.CWdmDevice_Close((CWdmDevice*)(void*)this.m_pDevice);
+				void* pDevice = this.m_pDevice;
+				CWdmDevice* ptr = (CWdmDevice*)pDevice;
+				bool flag2 = ptr != null;
+				if (flag2)
+				{
+					Module1.CWdmDevice_Destroy((CWdmDevice*)(void*)this.m_pDevice);
+					void* ptr2 = (void*)ptr;
+					// The native object is destroyed and then its 520-byte block is freed; the two
+					// steps must stay paired and in this order.
+					Module1.delete(ptr2, 520U);
+				}
+				this.m_pDevice = null;
+				bool flag3 = this.m_hWndHost != null;
+				if (flag3)
+				{
+					// The host is asked to re-measure because its video content has gone.
+					this.m_hWndHost.InvalidateMeasure();
+					this.m_hWndHost = null;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Both arguments are ignored.
+		/// </summary>
+		public void SetEnvironment(string companyBame, string profileName)
+		{
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool IsValid()
+		{
+			void* pDevice = this.m_pDevice;
+			int val;
+			if (pDevice != null)
+			{
+				// A device counts as valid only while the byte at offset 368 of the native object
+				// is non-zero, not merely while the pointer is set.
+				bool flag = *(sbyte*)((IntPtr)pDevice + 368) != 0;
+				if (flag)
+				{
+					val = 1;
+					GC.KeepAlive(this);
+					return (byte)val != 0;
+				}
+			}
+			val = 0;
+			GC.KeepAlive(this);
+			return (byte)val != 0;
+		}
+
+		public unsafe void SetWindow(IntPtr hVideoWnd)
+		{
+			void* pDevice = this.m_pDevice;
+			bool flag = pDevice != null;
+			if (flag)
+			{
+				void* ptr = pDevice;
+				void* ptr2 = hVideoWnd.ToPointer();
+				Module1.CWdmDevice_SetWindow((CWdmDevice*)ptr, (HWND__*)ptr2);
+			}
+			GC.KeepAlive(this);
+		}
+
+		public unsafe void SetVideoWindowPos(System.Windows.Rect rect)
+		{
+			bool flag = this.IsValid();
+			if (flag)
+			{
+				void* pDevice = this.m_pDevice;
+				// The rectangle is truncated to whole pixels, so 10.7 becomes 10, and it is
+				// applied only to a valid device.
+				Module1.CWdmDevice_SetVideoWindowPos((CWdmDevice*)pDevice, (int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height);
+			}
+			GC.KeepAlive(this);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Start()
+		{
+			bool flag = this.IsValid();
+			bool flag2;
+			if (flag)
+			{
+				flag2 = Module1.CWdmDevice_Start((CWdmDevice*)(void*)this.m_pDevice);
+			}
+			else
+			{
+				flag2 = false;
+			}
+			GC.KeepAlive(this);
+			return flag2;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Stop()
+		{
+			bool flag = this.IsValid();
+			bool flag2;
+			if (flag)
+			{
+				// Passes false as the second argument to the native stop.
+				flag2 = Module1.CWdmDevice_Stop((CWdmDevice*)(void*)this.m_pDevice, false);
+			}
+			else
+			{
+				flag2 = false;
+			}
+			GC.KeepAlive(this);
+			return flag2;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool IsStarted()
+		{
+			bool flag = this.IsValid();
+			bool flag2;
+			if (flag)
+			{
+				flag2 = Module1.CWdmDevice_IsStarted((CWdmDevice*)(void*)this.m_pDevice);
+			}
+			else
+			{
+				flag2 = false;
+			}
+			GC.KeepAlive(this);
+			return flag2;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool IsCapturing()
+		{
+			bool flag = this.IsValid();
+			bool flag2;
+			if (flag)
+			{
+				flag2 = Module1.CWdmDevice_IsCapturing((CWdmDevice*)(void*)this.m_pDevice);
+			}
+			else
+			{
+				flag2 = false;
+			}
+			GC.KeepAlive(this);
+			return flag2;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool HaveProperties(WdmDevice.PropPages page)
+		{
+			void* pDevice = this.m_pDevice;
+			// Each page maps to one bit of the flag word at offset 364: source is bit 0, adjust
+			// bit 1, format bit 2, setup bit 3; e.g. 0x5 means source and format. The pointer is
+			// read without a null check, so Open must have succeeded first.
+			int num = *(int*)((IntPtr)pDevice + 364);
+			WdmDevice.PropPages propPages = page;
+			bool flag = propPages <= WdmDevice.PropPages.propVideoFormat;
+			if (flag)
+			{
+				bool flag2 = propPages == WdmDevice.PropPages.propSetup;
+				if (flag2)
+				{
+					GC.KeepAlive(this);
+					return (byte)((num >> 3 & 1) != 0 ? 1 : 0) != 0;
+				}
+				bool flag3 = propPages == WdmDevice.PropPages.propVideoSource;
+				if (flag3)
+				{
+					GC.KeepAlive(this);
+					return (byte)((num & 1) != 0 ? 1 : 0) != 0;
+				}
+				bool flag4 = propPages == WdmDevice.PropPages.propVideoFormat;
+				if (flag4)
+				{
+					GC.KeepAlive(this);
+					return (byte)((num >> 2 & 1) != 0 ? 1 : 0) != 0;
+				}
+			}
+			else
+			{
+				bool flag5 = propPages == WdmDevice.PropPages.propVideoAdjust;
+				if (flag5)
+				{
+					GC.KeepAlive(this);
+					return (byte)((num >> 1 & 1) != 0 ? 1 : 0) != 0;
+				}
+			}
+			// An unknown page value returns false.
+			return false;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool ShowProperties(WdmDevice.PropPages page)
+		{
+			bool flag = !this.IsValid();
+			bool result;
+			if (flag)
+			{
+				result = false;
+			}
+			else
+			{
+				// The dialog is queued on the calling thread's dispatcher and shown later, so true
+				// only means it was scheduled, not that it opened or succeeded.
+				Dispatcher currentDispatcher = Dispatcher.CurrentDispatcher;
+				object[] args = new object[]
+				{
+					page
+				};
+				Func<WdmDevice.PropPages, bool> method = new Func<WdmDevice.PropPages, bool>(this.ShowPropertiesInvoker);
+				currentDispatcher.BeginInvoke(method, args);
+				GC.KeepAlive(this);
+				result = true;
+			}
+			return result;
+		}
+
+		public unsafe void StopCaptureVideo()
+		{
+			bool flag = this.IsValid();
+			if (flag)
+			{
+				void* pDevice = this.m_pDevice;
+				Module1.CWdmDevice_StopCaptureVideo((CWdmDevice*)pDevice);
+			}
+			GC.KeepAlive(this);
+		}
+
+		protected void StatusEventInvoker(WdmDevice.Status status, string text)
+		{
+			string value;
+			// A null text is passed on as null.
+			bool flag = text != null;
+			if (flag)
+			{
+				value = text;
+			}
+			else
+			{
+				value = null;
+			}
+			this.raise_EStatusEvent(this, status, value);
+		}
+
+		public unsafe void WdmCallback(int State, char* Text)
+		{
+			WdmDevice.Status status;
+			// Native states 1 to 9 are mapped by name, not by enum value, since the enum order
+			// differs; any other state is dropped with no event.
+			switch (State)
+			{
+			case 1:
+				status = WdmDevice.Status.Start;
+				break;
+			case 2:
+				status = WdmDevice.Status.Stop;
+				break;
+			case 3:
+				status = WdmDevice.Status.Info;
+				break;
+			case 4:
+				status = WdmDevice.Status.Button;
+				break;
+			case 5:
+				status = WdmDevice.Status.ButtonLeft;
+				break;
+			case 6:
+				status = WdmDevice.Status.ButtonRight;
+				break;
+			case 7:
+				status = WdmDevice.Status.Capture;
+				break;
+			case 8:
+				status = WdmDevice.Status.CaptureLeft;
+				break;
+			case 9:
+				status = WdmDevice.Status.CaptureRight;
+				break;
+			default:
+				return;
+			}
+			// Native callbacks can come from another thread, so when a host exists the event is
+			// marshalled to its UI dispatcher. The text is copied now, because the native buffer
+			// may not outlive the callback.
+			WdmHwndHost hWndHost = this.m_hWndHost;
+			bool flag = hWndHost != null;
+			if (flag)
+			{
+				Dispatcher dispatcher = hWndHost.Dispatcher;
+				object[] args = new object[]
+				{
+					status,
+					(Text == null) ? null : new string(Text)
+				};
+				Action<WdmDevice.Status, string> method = new Action<WdmDevice.Status, string>(this.StatusEventInvoker);
+				dispatcher.BeginInvoke(method, args);
+			}
+			else
+			{
+				// With no host the event is raised at once on the calling thread.
+				this.raise_EStatusEvent(this, status, (Text == null) ? null : new string(Text));
+			}
+		}
+
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		{
+			// Both paths do the same work, so the finalizer path also calls Close and reaches
+			// native code.
+			bool flag = A_0;
+			if (flag)
+			{
+				WdmDevice.m_self = null;
+				this.Close();
+			}
+			else
+			{
+				WdmDevice.m_self = null;
+				this.Close();
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+			GC.KeepAlive(this);
+		}
+
+		protected unsafe void* m_pDevice;
+		protected WdmHwndHost m_hWndHost;
+		protected static WdmDevice m_self;
+
+		public class WdmDeviceEnum
+		{
+			public WdmDeviceEnum(string name, string id)
+			{
+				this.Name = name;
+				this.Id = id;
+			}
+
+			public WdmDeviceEnum()
+			{
+				this.Name = null;
+				this.Id = null;
+			}
+
+			[return: MarshalAs(UnmanagedType.U1)]
+			public bool Equals(WdmDevice.WdmDeviceEnum c)
+			{
+				return this.Equals(c.Name, c.Id);
+			}
+
+			[return: MarshalAs(UnmanagedType.U1)]
+			public bool Equals(string name, string id)
+			{
+				int val;
+				// Matching ids are equal; otherwise, if the given id is null or empty, the names
+				// decide. Two different non-empty ids are never equal.
+				if (!(this.Id == id))
+				{
+					bool flag = !string.IsNullOrEmpty(id);
+					if (!flag)
+					{
+						flag = !(this.Name == name);
+					}
+					if (flag)
+					{
+						val = 0;
+						GC.KeepAlive(this);
+						return (byte)val != 0;
+					}
+				}
+				val = 1;
+				GC.KeepAlive(this);
+				return (byte)val != 0;
+			}
+
+			public override string ToString()
+			{
+				return this.Name;
+			}
+
+			public string Name;
+
+			public string Id;
+		}
+
+		public enum PropPages
+		{
+			propSetup,
+			propVideoSource,
+			propVideoFormat,
+			propVideoAdjust
+		}
+
+		public enum Status
+		{
+			Start,
+			Stop,
+			Info,
+			Capture,
+			CaptureLeft,
+			CaptureRight,
+			Button,
+			ButtonLeft,
+			ButtonRight
+		}
+
+		public enum VideoQuality
+		{
+			/// <summary>
+			/// Values from -1 to 3 select fixed modes, and the Vbr values from 75 to 90 act as
+			/// quality levels.
+			/// </summary>
+			Default = -1,
+			AVI,
+			CbrFair,
+			CbrGood,
+			CbrBest,
+			VbrFair = 75,
+			VbrGood = 80,
+			VbrBest = 85,
+			VbrInsane = 90
+		}
+	}
+}

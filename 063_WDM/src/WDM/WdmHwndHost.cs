@@ -1,0 +1,132 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Interop;
+using WDM;
+
+namespace WDM
+{
+	/// <summary>
+	/// Hosts the native preview window inside a WPF Decorator; the device draws its live video into
+	/// the handle this host owns.
+	/// </summary>
+	public class WdmHwndHost : HwndHost
+	{
+		public virtual event Action<bool, nint, nint> EWindowCreated;
+
+		protected virtual void raise_EWindowCreated(bool value0, nint value1, nint value2)
+		{
+			Action<bool, nint, nint> eWindowCreated = this.EWindowCreated;
+			if (eWindowCreated != null)
+			{
+				eWindowCreated(value0, value1, value2);
+			}
+		}
+
+		/// <summary>
+		/// If attaching to the parent throws, the finally block disposes the half-built host so no
+		/// partly set-up HwndHost is left behind.
+		/// </summary>
+		public unsafe WdmHwndHost(Decorator parent)
+		{
+			this.m_hWnd = null;
+			this.m_hParentWnd = null;
+			this.m_parent = null;
+			bool flag = false;
+			try
+			{
+				bool flag2 = parent != null;
+				if (flag2)
+				{
+					this.Attach(parent);
+				}
+				this.SetPadding(1);
+				flag = true;
+			}
+			finally
+			{
+				bool flag3 = !flag;
+				if (flag3)
+				{
+					base.Dispose(true);
+				}
+			}
+		}
+
+		public WdmHwndHost() : this(null)
+		{
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool IsValid()
+		{
+			// True only while a native window handle is held; DestroyWindowCore clears it.
+			return (byte)((this.m_hWnd != null) ? 1 : 0) != 0;
+		}
+
+		public unsafe void Attach(Decorator parent)
+		{
+			this.m_parent = parent;
+			// Setting Child makes WPF parent this host, which is what later triggers
+			// BuildWindowCore.
+			parent.Child = this;
+		}
+
+		public unsafe nint getHwnd()
+		{
+			void* ptr = this.m_hWnd;
+			nint intPtr = new IntPtr(ptr);
+			// KeepAlive stops the host from being collected before the raw handle has been copied
+			// out.
+			GC.KeepAlive(this);
+			return intPtr;
+		}
+
+		public unsafe nint getParentHwnd()
+		{
+			void* ptr = this.m_hParentWnd;
+			nint intPtr = new IntPtr(ptr);
+			GC.KeepAlive(this);
+			return intPtr;
+		}
+
+		public Decorator getParent()
+		{
+			return this.m_parent;
+		}
+
+		public void SetPadding(int size)
+		{
+			this.m_padding = size;
+		}
+
+		protected override unsafe void DestroyWindowCore(HandleRef hwnd)
+		{
+			bool flag = hwnd.Handle.ToPointer() != null;
+			if (flag)
+			{
+				// Subscribers are told with false before the window is destroyed, so they can
+				// detach the video while the handle still exists.
+				this.raise_EWindowCreated(false, hwnd.Handle, IntPtr.Zero);
+				Module1.DestroyWindow((HWND__*)hwnd.Handle.ToPointer());
+				this.m_hWnd = null;
+				this.m_hParentWnd = null;
+			}
+		}
+
+		protected override unsafe nint WndProc(nint hWnd, int msg, nint wParam, nint lParam, ref bool handled)
+		{
+			// Every message is left unhandled so that default window processing still applies.
+			handled = false;
+			nint intPtr = new IntPtr(0);
+			GC.KeepAlive(this);
+			return intPtr;
+		}
+
+		protected unsafe HWND__* m_hWnd;
+		protected unsafe HWND__* m_hParentWnd;
+		protected Decorator m_parent;
+		protected int m_padding;
+	}
+}

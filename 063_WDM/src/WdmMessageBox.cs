@@ -1,0 +1,29 @@
+using System;
+using System.Windows;
+using System.Windows.Threading;
+
+/// <summary>
+/// Shows a warning box asynchronously so callers, including code running in native callbacks, don't
+/// block on a modal dialog.
+/// </summary>
+internal class WdmMessageBox
+{
+	public static void Show(string msg, string title)
+	{
+		// The box appears on the calling thread's dispatcher, so that thread must run a dispatcher
+		// loop or the box never shows.
+		Dispatcher currentDispatcher = Dispatcher.CurrentDispatcher;
+		object[] args = new object[]
+		{
+			msg,
+			title
+		};
+		Action<string, string> method = new Action<string, string>(WdmMessageBox.DoShow);
+		currentDispatcher.BeginInvoke(method, args);
+	}
+
+	private static void DoShow(string msg, string title)
+	{
+		MessageBox.Show(msg, title, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+	}
+}
