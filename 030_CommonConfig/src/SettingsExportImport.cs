@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using Common.Interfaces.Access;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Framework.MvvmTools.Helpers;
 using Common.Interfaces.Setup;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Helpers.Implementations;

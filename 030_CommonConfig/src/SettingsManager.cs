@@ -4,7 +4,6 @@ using Common.Config.TestSettings;
 using Common.Interfaces.Access;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Enums;
-using Common.Interfaces.EventArgs;
 using Common.Interfaces.Setup;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Helpers;

@@ -11,13 +11,13 @@ namespace Common.Config.Suite
         /// <summary>
         /// Values 0 to 60 seconds in steps of 1; 0 turns the recovery backup off, per the label.
         /// </summary>
-        [Group(nameof(Localization.SettingsResources.General))]
+        [Group(nameof(Localization.Properties.Resources.General))]
         [Label("Recovery Time (seconds, 0 to disable)")]
         [AccessLevel(AccessLevel.Debug, true)]
         [View(ViewType.Slider, 0, 60, 1)]
         public int RecoveryBackupTimeSeconds { get => m_recoveryTimeSeconds; set => SetProperty(value, ref m_recoveryTimeSeconds); }
 
-        [Group(nameof(Localization.SettingsResources.General))]
+        [Group(nameof(Localization.Properties.Resources.General))]
         [Label("Check for Updates")]
         [AccessLevel(AccessLevel.Debug, true)]
         public bool CheckForUpdates { get => m_checkForUpdates; set => SetProperty(value, ref m_checkForUpdates); }
@@ -28,7 +28,7 @@ namespace Common.Config.Suite
         [DoNotShow]
         public double JournalZoom { get; set; } = 1.0;
 
-        [Group(nameof(Localization.SettingsResources.General))]
+        [Group(nameof(Localization.Properties.Resources.General))]
         [Label("Command Line")]
         [AccessLevel(AccessLevel.Supervisor, true)]
         [MinWidth(300)]

@@ -3,7 +3,6 @@ using System.Linq;
 using Common.Config.Attributes;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
-using Common.Localization.TestLists;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;

@@ -9,7 +9,7 @@ namespace Common.Config.Suite
     /// </summary>
     [SettingFlags(SettingFlags.CannotModifyProperties)]
     [AccessLevel(AccessLevel.Debug)]
-    [Group(nameof(Localization.SettingsResources.Telemetry))]
+    [Group("Telemetry")]
     public class TelemetrySettings : RootSettings
     {
         #region Public properties

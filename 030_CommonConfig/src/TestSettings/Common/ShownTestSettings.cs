@@ -4,7 +4,6 @@ using Common.Config.Attributes;
 using Common.Interfaces.Enums;
 using Seldavex.MvvmTools.Collections;
 using Newtonsoft.Json;
-using Settings = Common.Config.Attributes.Settings;
 
 namespace Common.Config.TestSettings.Common
 {

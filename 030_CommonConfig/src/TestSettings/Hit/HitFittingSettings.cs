@@ -1,7 +1,6 @@
 using System.Runtime.Serialization;
 
 using Common.Config.Attributes;
-using Common.Config.Common;
 using Common.Config.TestSettings.Rem;
 using Common.Interfaces.Enums;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 
 using Common.Config.Attributes;
-using Common.Config.Common;
 using Common.Config.TestSettings.Common;
 using Common.Config.TestSettings.Hit.Common;
 using Common.Interfaces.Enums;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Common.Config.Attributes;
-using Common.Config.Common;
 using Common.Interfaces.Enums;
 
 using Seldavex.MvvmTools.Collections;

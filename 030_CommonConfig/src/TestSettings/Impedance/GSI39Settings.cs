@@ -3,7 +3,6 @@ using Common.Config.Helpers;
 using Common.Config.TestSettings.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
-using Settings.Properties;
 
 namespace Common.Config.TestSettings.Impedance
 {

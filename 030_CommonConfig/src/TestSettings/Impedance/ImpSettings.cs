@@ -9,7 +9,6 @@ using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Newtonsoft.Json;
-using Settings.Properties;
 
 namespace Common.Config.TestSettings.Impedance
 {

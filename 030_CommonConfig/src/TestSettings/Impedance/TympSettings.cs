@@ -1,6 +1,5 @@
 using Common.Config.Attributes;
 using Common.Config.TestSettings.Common;
-using Settings.Properties;
 
 namespace Common.Config.TestSettings.Impedance
 {

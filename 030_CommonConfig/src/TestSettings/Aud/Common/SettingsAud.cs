@@ -4,7 +4,7 @@ using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.Setup;
-using Common.Resources;
+using Common.Localization.Properties;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.Serialization;
-using Localization = Common.Resources.Localization;
 
 namespace Common.Config.TestSettings.Aud.Common
 {
@@ -41,8 +40,8 @@ namespace Common.Config.TestSettings.Aud.Common
             set => m_transducerSettings = value;
         }
         
-        [Group(nameof(Localization.Standard_Group))]
-        [Label(nameof(Localization.Standard_Group))]
+        [Group(nameof(SettingsResources.Standard_Group))]
+        [Label(nameof(SettingsResources.Standard_Group))]
         [View(ViewType.ComboBox)]
         [AvailableValuesProperty(nameof(GetAudStandards))]
         [AccessLevel(Interfaces.Enums.AccessLevel.Administrator)]
@@ -68,7 +67,7 @@ namespace Common.Config.TestSettings.Aud.Common
         /// <summary>
         /// The editor offers 90 to 130 in steps of 5: 90, 95, ..., 130.
         /// </summary>
-        [Group(nameof(Localization.General))]
+        [Group(nameof(Resources.General))]
         [View(ViewType.ComboBox)] 
         [AvailableValuesRange(90, 130, 5)]
         [Label("High Level Warning Limit (dB)")]
@@ -83,7 +82,7 @@ namespace Common.Config.TestSettings.Aud.Common
         /// <summary>
         /// GeneralSpeechSettings.SpeechEqType is shown and used only while this is true.
         /// </summary>
-        [Group(nameof(Localization.General))]
+        [Group(nameof(Resources.General))]
         [Label("Enable Broadband Signal Equalizer")]
         [AccessLevel(Interfaces.Enums.AccessLevel.Debug,true)]
         public bool BroadbandEqEnabled

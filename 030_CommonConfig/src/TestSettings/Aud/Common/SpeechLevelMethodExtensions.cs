@@ -1,4 +1,3 @@
-using Common.Interfaces.Contracts;
 using System;
 using System.Linq;
 using System.Windows;

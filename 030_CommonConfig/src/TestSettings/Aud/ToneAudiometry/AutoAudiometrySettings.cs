@@ -1,5 +1,4 @@
 using Common.Config.Attributes;
-using Common.Config.SettingsGroups.CustomGroups;
 using Common.Interfaces.Enums;
 using Seldavex.MvvmTools.Collections;
 

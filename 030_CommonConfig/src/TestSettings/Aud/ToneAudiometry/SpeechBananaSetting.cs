@@ -4,7 +4,6 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
     using Seldavex.MvvmTools.Collections;
     using Seldavex.MvvmTools.Helpers.Implementations;
     using global::System.IO;
-    using Interfaces.Interfaces;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Converters;
     using System;

@@ -26,10 +26,10 @@ namespace Common.Config.TestSettings.Hit.Common
         /// though the enum carries it.
         /// </summary>
         [Group("Advanced_Group")]
-        [ExcludedValues(HitStandardType.Undefined)]
+        [ExcludedValues(HitStandard.Undefined)]
         [Label("Standard_Group")]
         [AccessLevel(AccessLevel.Factory, false)]
-        public HitStandardType Standard
+        public HitStandard Standard
         {
             get => m_standard;
             set => SetProperty(value, ref m_standard, nameof(Standard));
@@ -157,7 +157,7 @@ namespace Common.Config.TestSettings.Hit.Common
             set => SetProperty(value, ref m_maxCalibrationFrequency, nameof(MaxCalibrationFrequency));
         }
 
-        private HitStandardType m_standard;
+        private HitStandard m_standard;
         private int m_toneSweepStartFrequency = 250;
         private int m_rmsStartFrequency = 200;
         private int m_maxCalibrationFrequency = 12500;

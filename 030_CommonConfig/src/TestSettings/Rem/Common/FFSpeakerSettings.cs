@@ -10,7 +10,6 @@ using Common.Interfaces.Core.RemHit;
 using Common.SuiteTools;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Settings.Properties;
 
 namespace Common.Config.TestSettings.Rem.Common
 {

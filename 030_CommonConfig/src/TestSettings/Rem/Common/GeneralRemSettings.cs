@@ -87,7 +87,7 @@ namespace Common.Config.TestSettings.Rem.Common
 
 		[Group("View_Group")]
 		[Label("Interpolation Methood")]
-		[AccessLevel(AccessLevel.Developer, isConfigurable: true)]
+		[AccessLevel(AccessLevel.Developer, forced: false)]
 		[AvailableValuesList(InterpolationMethod.CubicSpline, InterpolationMethod.Monotone)]
 		public InterpolationMethod InterpolationMethod
 		{

@@ -1,8 +1,6 @@
 using Common.Config.Attributes;
-using Common.Interfaces.Cr200;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
-using Settings.Properties;
 
 namespace Common.Config.TestSettings.Rem.Common
 {

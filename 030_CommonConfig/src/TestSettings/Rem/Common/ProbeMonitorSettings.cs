@@ -1,7 +1,6 @@
 using Common.Config.Attributes;
 using Common.Config.TestSettings.Common;
 using Common.Interfaces.Setup;
-using Settings.Properties;
 
 namespace Common.Config.TestSettings.Rem.Common
 {

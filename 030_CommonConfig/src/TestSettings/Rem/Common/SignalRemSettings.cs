@@ -3,7 +3,6 @@ using Common.Config.Attributes;
 using Common.Config.TestSettings.Common;
 using Common.Interfaces.Enums;
 using Newtonsoft.Json;
-using Settings.Properties;
 
 namespace Common.Config.TestSettings.Rem.Common
 {

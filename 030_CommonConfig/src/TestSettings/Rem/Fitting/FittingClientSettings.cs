@@ -3,7 +3,7 @@ using Common.Config.Attributes;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Targets;
 using Newtonsoft.Json;
-using Veldario;
+using Common.Config.TestSettings.Rem.Fitting.Enum;
 
 namespace Common.Config.TestSettings.Rem.Fitting
 {

@@ -1,4 +1,4 @@
-using Common.Config.ViewModels;
+using Common.Config.TestSettings.Rem.Fitting.Enum;
 using Common.Config.Attributes;
 using Common.Interfaces.Setup;
 using Common.Interfaces.Targets;

@@ -2,7 +2,7 @@ using Common.Config.Attributes;
 using Common.Config.TestSettings.Common;
 using Common.Interfaces.Targets;
 using Newtonsoft.Json.Linq;
-using Veldario;
+using Common.Config.TestSettings.Rem.Fitting.Enum;
 
 namespace Common.Config.TestSettings.Rem.Fitting
 {

@@ -10,7 +10,7 @@ using Common.Interfaces.Setup;
 using Common.Interfaces.Targets;
 using Common.SuiteTools;
 using Newtonsoft.Json;
-using Veldario;
+using Common.Config.TestSettings.Rem.Fitting.Enum;
 
 namespace Common.Config.TestSettings.Rem.Fitting
 {

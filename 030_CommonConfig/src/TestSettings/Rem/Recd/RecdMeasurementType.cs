@@ -1,5 +1,4 @@
 using Common.Config.Attributes;
-using Common.Interfaces.Data.RemPrintTemplates;
 
 namespace Common.Config.TestSettings.Rem.Recd
 {

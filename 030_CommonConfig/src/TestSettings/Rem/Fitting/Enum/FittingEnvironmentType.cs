@@ -7,6 +7,8 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
   {
     Undefined,
     Quiet,
-    Noise
+    Noise,
+    Unknown = Undefined,
+    Noisy = Noise,
   }
 }

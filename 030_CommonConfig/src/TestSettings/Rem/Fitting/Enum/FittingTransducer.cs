@@ -11,6 +11,22 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     Tdh,
     Loudspeaker0,
     Loudspeaker45,
-    Loudspeaker90
+    Loudspeaker90,
+    Automatic,
+    Insert,
+    Insert0,
+    Insert45,
+    InsertFoam,
+    Earphone,
+    FIO,
+    Ric10Headphone,
+    Ric13Headphone,
+    ReceiverInCanal,
+    RealEar,
+    InterAural,
+    TDH39zeroHL,
+    TDH39zeroHLlinear,
+    TDH39p0dBHL,
+    TDH39p0dBHLlinear,
   }
 }

@@ -9,5 +9,11 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     Speech,
     Puretone,
     SpeechNoise,
+    Tone,
+    Warble,
+    Patient,
+    MaleSpeech,
+    SpeechTheeCorrection,
+    Unknown = Undefined,
   }
 }

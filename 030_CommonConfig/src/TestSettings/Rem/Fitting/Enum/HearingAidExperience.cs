@@ -8,5 +8,8 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     Undefined,
     Experienced,
     NewUser,
+    None,
+    New,
+    Invalid = -1,
   }
 }

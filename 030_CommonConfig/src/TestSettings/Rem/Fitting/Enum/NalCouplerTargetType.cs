@@ -8,5 +8,9 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     Undefined,
     REIR,
     REAR,
+    Adult,
+    HighPlusFat,
+    Real_Ear_target,
+    Invalid = -1,
   }
 }

@@ -9,5 +9,15 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     None,
     WideBand,
     MultiChannel,
+    Off,
+    SSPL90,
+    Live,
+    OneCC,
+    ThreeCC,
+    MPOAudiometric,
+    MPOAcoustic,
+    MPOAcousticAndAudiometric,
+    Invalid = -1,
+    Wideband = WideBand,
   }
 }

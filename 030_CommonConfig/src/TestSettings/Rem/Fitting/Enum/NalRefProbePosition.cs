@@ -11,6 +11,10 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     Degree0,
     [Label("45°")]
     Degree45,
+    Normal,
+    inHouseSpecial,
+    Angle0 = Degree0,
+    Angle45 = Degree45,
   }
 
   public enum NalReferencePosition
@@ -18,5 +22,13 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     Undefined,
     HeadSurface,
     UnditurbedField,
+    OneThird,
+    Uxb,
+    Face,
+    Throat,
+    Invalid = -1,
+    FreeField = UnditurbedField,
+    Freefield = UnditurbedField,
+    Head = HeadSurface,
   }
 }

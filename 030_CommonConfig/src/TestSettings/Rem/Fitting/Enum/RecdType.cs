@@ -12,5 +12,19 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
 
     HA2_Tip,
     HA2_Mold,
+    RECD,
+    RECD_TGA2,
+    REDD,
+    REAR,
+    AlwaysGainRef60,
+    Foam,
+    MoldAndTube,
+    RIEwithDome,
+    TransducerAndEarPiece,
+    NalNl1Coupler,
+    NalNl1Coupler_fitting_2cc,
+    NalNl2Coupler,
+    NalNl2Coupler_fitting_2cc,
+    Unknown = Undefined,
   }
 }
