@@ -23,6 +23,10 @@ namespace Common.Config.Suite
         /// Noah 3 format
         /// </summary>
         [Label("Legacy (200)")]
-        Legacy = 2
+        Legacy = 2,
+
+        Mixed = 3,
+
+        V6 = 4
     }
 }

@@ -28,6 +28,12 @@ namespace Common.Config.Suite
         /// <summary>
         /// Open print preview.
         /// </summary>
-        OpenPrintPreview = 4
+        OpenPrintPreview = 4,
+
+        PrintDirect = 5,
+
+        PrintDialog = 6,
+
+        PrintPreview = 7
     }
 }

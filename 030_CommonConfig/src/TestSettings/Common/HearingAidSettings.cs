@@ -47,6 +47,14 @@ namespace Common.Config.TestSettings.Common
     /// </summary>
     public HearingAidSettings(string fileName) : this() => Load(fileName);
 
+    public HearingAidSettings()
+    {
+      m_hfaFrequencies = new ObservableCollection<int>();
+      m_agcTestFrequencies = new ObservableCollection<int>();
+      m_hfaFrequencies.CollectionChanged += OnCollectionChanged;
+      m_agcTestFrequencies.CollectionChanged += OnCollectionChanged;
+    }
+
     /// <summary>
     /// Gets or sets the guid of an unique file setting.
     /// If a file has been loaded then the GUID it's initialized

@@ -22,6 +22,10 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         /// <summary>
         /// Butterfly Jump Strategy.
         /// </summary>
-        Butterfly
+        Butterfly,
+
+        Uhl16,
+
+        Jenstad19
     }
 }

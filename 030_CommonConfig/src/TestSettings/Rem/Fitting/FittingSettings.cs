@@ -30,14 +30,14 @@ namespace Common.Config.TestSettings.Rem.Fitting
             m_reigFittingPrescriptionType = CultureProps.GetFittingPrescriptionType(TestId.ReigConfiguration);
 
             if (m_reigFittingPrescriptionType.IsReigFittingSupported() == false)
-                m_reigFittingPrescriptionType = Enum.GetValues(typeof (FittingPrescriptionType))
+                m_reigFittingPrescriptionType = System.Enum.GetValues(typeof (FittingPrescriptionType))
                                                     .Cast<FittingPrescriptionType>()
                                                     .FirstOrDefault(x => x.IsReigFittingSupported());
 
             m_rearFittingPrescriptionType = CultureProps.GetFittingPrescriptionType(TestId.RearConfiguration);
 
             if (m_rearFittingPrescriptionType.IsRearFittingSupported() == false)
-                m_rearFittingPrescriptionType = Enum.GetValues(typeof (FittingPrescriptionType))
+                m_rearFittingPrescriptionType = System.Enum.GetValues(typeof (FittingPrescriptionType))
                                                     .Cast<FittingPrescriptionType>()
                                                     .FirstOrDefault(x => x.IsRearFittingSupported());
 
@@ -46,7 +46,7 @@ namespace Common.Config.TestSettings.Rem.Fitting
             // The LSM rule is checked against REAR support, matching the REAR list offered for it
             // in the editor.
             if (m_lsmFittingPrescriptionType.IsRearFittingSupported() == false)
-                m_lsmFittingPrescriptionType = Enum.GetValues(typeof(FittingPrescriptionType))
+                m_lsmFittingPrescriptionType = System.Enum.GetValues(typeof(FittingPrescriptionType))
                                                    .Cast<FittingPrescriptionType>()
                                                    .FirstOrDefault(x => x.IsRearFittingSupported());
 
@@ -55,7 +55,7 @@ namespace Common.Config.TestSettings.Rem.Fitting
             // Coupler rules are checked against HIT support, the same list
             // AvailableCouplerPrescriptions offers.
             if (m_couplerFittingPrescriptionType.IsHitFittingSupported() == false)
-                m_couplerFittingPrescriptionType = Enum.GetValues(typeof(FittingPrescriptionType))
+                m_couplerFittingPrescriptionType = System.Enum.GetValues(typeof(FittingPrescriptionType))
                                                        .Cast<FittingPrescriptionType>()
                                                        .FirstOrDefault(x => x.IsHitFittingSupported());
 
