@@ -1,3 +1,4 @@
+using Seldavex.MvvmTools.Controls;
 using Seldavex.MvvmTools.Interfaces;
 
 namespace Seldavex.MvvmTools

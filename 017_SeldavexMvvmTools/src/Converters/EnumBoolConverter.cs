@@ -104,8 +104,6 @@ namespace Seldavex.MvvmTools.Converters
             int ivalue = value is int ? (int)value : 0;
             if ((targetType == typeof(bool)) || (targetType == typeof(bool?))) // Conversion en booléen
             {
-                // The shown code does not define GetParam; the true argument is passed in along
-                // with the parameter.
                 int param = GetParam(parameter, true);
                 return (ivalue ==param);
             }

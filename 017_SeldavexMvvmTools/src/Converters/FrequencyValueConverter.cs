@@ -28,17 +28,17 @@ namespace Seldavex.MvvmTools.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Number of octaves in the range; this needs MaxFrequency > MinFrequency > 0.
-            var maxExp = Math.Log(MaxFrequency / MinFrequency, 2);
+            var maxExp = System.Math.Log(MaxFrequency / MinFrequency, 2);
 
-            return MinFrequency + Math.Log(((double)value) / MinFrequency, 2) / maxExp * (MaxFrequency - MinFrequency);
+            return MinFrequency + System.Math.Log(((double)value) / MinFrequency, 2) / maxExp * (MaxFrequency - MinFrequency);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var maxExp = Math.Log(MaxFrequency / MinFrequency, 2);
+            var maxExp = System.Math.Log(MaxFrequency / MinFrequency, 2);
 
             // Inverse of Convert: Min maps to Min and Max maps to Max.
-            return MinFrequency * Math.Pow(2, (((double)value) - MinFrequency) / (MaxFrequency - MinFrequency) * maxExp);
+            return MinFrequency * System.Math.Pow(2, (((double)value) - MinFrequency) / (MaxFrequency - MinFrequency) * maxExp);
         }
 
         public override object ProvideValue(IServiceProvider serviceProvider) => this;

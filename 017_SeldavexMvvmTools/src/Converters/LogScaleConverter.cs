@@ -37,8 +37,8 @@ namespace Seldavex.MvvmTools.Converters
             // A normalized center of exactly 0.5 divides by zero, and center must be strictly
             // between 0 and 1.
             var a = (center * center) / (-2 * center + 1);
-            var b = 2 * Math.Log((1 - center) / center);
-            return Denormalize(Math.Log((value - x0) / a) / b, min, max);
+            var b = 2 * System.Math.Log((1 - center) / center);
+            return Denormalize(System.Math.Log((value - x0) / a) / b, min, max);
         }
 
         private double ToExp(double value, double center, double min, double max)
@@ -48,9 +48,9 @@ namespace Seldavex.MvvmTools.Converters
 
             var x0 = -(center * center) / (-2 * center + 1);
             var a = (center * center) / (-2 * center + 1);
-            var b = 2 * Math.Log((1 - center) / center);
+            var b = 2 * System.Math.Log((1 - center) / center);
             // Only this direction is clamped to [Min,Max]; ToLog returns NaN for values below x0.
-            return Adjust(Denormalize(x0 + a * Math.Exp(b * value), min, max), min, max);
+            return Adjust(Denormalize(x0 + a * System.Math.Exp(b * value), min, max), min, max);
         }
 
         private double Cvt(object value)
@@ -74,7 +74,7 @@ namespace Seldavex.MvvmTools.Converters
 
         private double Adjust(double v, double min, double max)
         {
-            return Math.Min(max, Math.Max(v, min));
+            return System.Math.Min(max, System.Math.Max(v, min));
         }
 
         public override object ProvideValue(IServiceProvider serviceProvider) => this;

@@ -37,7 +37,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
                 age.Years = currentDay.Year - birthDay.Year;
                 // Each full birth-month length in daysRemain carries into Months; the example
                 // gives 10 years, 3 - 2 + 16 / 31 = 1 month, 16 days.
-                age.Months = currentDay.Month - (birthDay.Month + 1) + Math.Abs(daysRemain / daysInBdayMonth);
+                age.Months = currentDay.Month - (birthDay.Month + 1) + System.Math.Abs(daysRemain / daysInBdayMonth);
                 age.Days = (daysRemain % daysInBdayMonth + daysInBdayMonth) % daysInBdayMonth;
             }
             // If we are in the bday month
@@ -63,7 +63,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
                 age.Years = currentDay.Year - 1 - birthDay.Year;
                 // Born 2000-05-10, on 2010-03-15: daysRemain is 15 + 21 = 36, giving 9 years, 3 +
                 // 6 + 1 = 10 months, 36 % 31 = 5 days.
-                age.Months = currentDay.Month + (11 - birthDay.Month) + Math.Abs(daysRemain / daysInBdayMonth);
+                age.Months = currentDay.Month + (11 - birthDay.Month) + System.Math.Abs(daysRemain / daysInBdayMonth);
                 age.Days = (daysRemain % daysInBdayMonth + daysInBdayMonth) % daysInBdayMonth;
             }
             return age;

@@ -6,6 +6,8 @@ using System.Runtime.CompilerServices;
 
 namespace Seldavex.MvvmTools.Helpers.Implementations
 {
+    using BaseStyledWindow = Seldavex.MvvmTools.Helpers.Interfaces.BaseStyledWindow;
+
     public class BaseDialogOwner : IDialogOwner
     {
         /// <summary>

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Runtime.InteropServices;
+using static Seldavex.MvvmTools.Helpers.Implementations.NativeWindowsHelper;
 
 namespace Seldavex.MvvmTools.Helpers.Implementations
 {

@@ -2,6 +2,8 @@ using System;
 
 namespace Seldavex.MvvmTools.Helpers.Implementations
 {
+    public static partial class NativeWindowsHelper
+    {
     /// <summary>
     /// Flag values passed to the Windows SetThreadExecutionState call; combine ES_CONTINUOUS with
     /// the others to keep the state until cleared.
@@ -13,5 +15,6 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
         ES_CONTINUOUS = 0x80000000,
         ES_DISPLAY_REQUIRED = 0x00000002,
         ES_SYSTEM_REQUIRED = 0x00000001
+    }
     }
 }

@@ -10,7 +10,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
     ///     Operates with handler for observing elements of complex properties
     /// </summary>
     /// <typeparam name="T">element type</typeparam>
-    public class ElementObserver<T> where T : INotifyPropertyChanged
+    public class ElementObserver<T> : IDisposable where T : INotifyPropertyChanged
     {
         /// <summary>
         /// Keeps the handler on each element of the collection, so the owner hears property changes
@@ -100,6 +100,20 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
                 default:
                     throw new ArgumentOutOfRangeException();
             }
+        }
+
+        /// <summary>
+        /// Stops observing: the handler leaves the collection and every element it was put on.
+        /// </summary>
+        public void Dispose()
+        {
+            m_collection.CollectionChanged -= CollectionOnCollectionChanged;
+            foreach (T element in m_observed)
+            {
+                element.PropertyChanged -= m_eventHandler;
+            }
+
+            m_observed.Clear();
         }
     }
 }

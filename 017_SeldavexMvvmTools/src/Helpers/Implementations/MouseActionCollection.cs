@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Windows.Input;
 
 // ReSharper disable once CheckNamespace
 namespace Seldavex.MvvmTools.Helpers.Implementations;

@@ -508,7 +508,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
       private static double Db2Amp(double value)
       {
          // Amplitude ratio. For example, 0 dB gives 1, -20 dB gives 0.1, -40 dB gives 0.01.
-         return Math.Pow(10, value / 20);
+         return System.Math.Pow(10, value / 20);
       }
 
       /// <summary>
