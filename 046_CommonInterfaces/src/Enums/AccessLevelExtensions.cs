@@ -16,7 +16,7 @@ namespace Common.Interfaces.Enums
         {
             // These checks compare enum values, so they depend on the declared order of
             // AccessLevel.
-            return l >= AccessLevel.Records;
+            return l >= AccessLevel.Supervisor;
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace Common.Interfaces.Enums
         /// <returns>True if the user can do calibrations</returns>
         public static bool CanCalibrate(this AccessLevel l)
         {
-            return l >= AccessLevel.Calibration;
+            return l >= AccessLevel.Calibrator;
         }
 
         /// <summary>
@@ -47,9 +47,9 @@ namespace Common.Interfaces.Enums
         /// <returns>True if the user can do load calibrations</returns>
         public static bool CanLoadCalibration(this AccessLevel l)
         {
-            // Loading calibrations needs Test level, which may be lower than the Calibration level
+            // Loading calibrations needs Technician level, which is lower than the Calibrator level
             // needed to make or delete them.
-            return l >= AccessLevel.Test;
+            return l >= AccessLevel.Technician;
         }
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace Common.Interfaces.Enums
         /// <returns>True if the user can do delete calibrations</returns>
         public static bool CanDeleteCalibration(this AccessLevel l)
         {
-            return l >= AccessLevel.Calibration;
+            return l >= AccessLevel.Calibrator;
         }
 
         /// <summary>

@@ -31,8 +31,8 @@ namespace Common.Interfaces.Enums
         /// <param name="audioMode">The audio Mode to check</param>
         public static bool IsAbsolute(this AudioMode audioMode)
         {
-            // None counts as absolute as well as Absolute.
-            return audioMode == AudioMode.None || audioMode == AudioMode.Absolute;
+            // Undefined counts as absolute as well as Absolute.
+            return audioMode == AudioMode.Undefined || audioMode == AudioMode.Absolute;
         }
 
         /// <summary>

@@ -252,7 +252,7 @@ namespace Common.Interfaces.Enums
         CustomNoiseLast = CustomNoise10,
 
         CustomSpeech1 = 42,
-        CustomSpeech = 43,
+        CustomSpeech2 = 43,
         CustomSpeech3 = 44,
         CustomSpeech4 = 45,
         CustomSpeech5 = 46,
@@ -647,7 +647,7 @@ namespace Common.Interfaces.Enums
         [Description("0-33-50-66-100")] Weighted_33_50_66 = 3,
     }
 
-    public enum AudStandard { Undefined, ANSI, IEC }
+    public enum AudStandard { Undefined, ANSI, IEC, BIS }
 
     public enum WeightingType { Undefined, A, B, C, Z }
 

@@ -38,16 +38,16 @@ namespace Common.Interfaces.Enums
 
         /// <summary>
         /// Determines whether type is marked as "static".
-        /// Static values: DSLm80, DSLio, WDR45, Fig4, INSIG15, PEAQ, CustomStatic
+        /// Static values: NalRp, NalR, Berger, Pogo1, Pogo2, HalfGain, ThirdGain, CustomStatic
         /// </summary>
         /// <param name="type">Type of prescription</param>
         /// <returns>If true, the given type is static</returns>
         public static bool IsStatic(this FittingPrescriptionType type)
         {
             // The range test depends on the declaration order of FittingPrescriptionType: every
-            // member declared between DSLm80 and PEAQ counts as static, so inserting a new member
+            // member declared between NalRp and ThirdGain counts as static, so inserting a new member
             // inside that range silently makes it static.
-            return (type >= FittingPrescriptionType.DSLm80 && type <= FittingPrescriptionType.PEAQ) ||
+            return (type >= FittingPrescriptionType.NalRp && type <= FittingPrescriptionType.ThirdGain) ||
                    type == FittingPrescriptionType.CustomStatic;
         }
 

@@ -169,24 +169,24 @@ namespace Common.Interfaces.Enums
     public static bool IsExternal(this SignalType signal)
     {
       return IsFile(signal) || IsCd(signal) || IsAux(signal)
-          || IsIn(signal, SignalType.IEC, SignalType.IHTM, SignalType.Noah);
+          || IsIn(signal, SignalType.External);
     }
 
     /// <summary>
-    /// Depends on CustomNoise0 through CustomNoise9 being contiguous in the enum; a value placed
+    /// Depends on CustomNoise1 through CustomNoiseLast being contiguous in the enum; a value placed
     /// inside that range would count too.
     /// </summary>
     public static bool IsCustomNoise(this SignalType signal)
     {
-      return signal >= SignalType.CustomNoise0 && signal <= SignalType.CustomNoise9;
+      return signal >= SignalType.CustomNoise1 && signal <= SignalType.CustomNoiseLast;
     }
 
     /// <summary>
-    /// Depends on CustomSpeech0 through CustomSpeech9 being contiguous in the enum.
+    /// Depends on CustomSpeech1 through CustomSpeechLast being contiguous in the enum.
     /// </summary>
     public static bool IsCustomSpeech(this SignalType signal)
     {
-      return signal >= SignalType.CustomSpeech0 && signal <= SignalType.CustomSpeech9;
+      return signal >= SignalType.CustomSpeech1 && signal <= SignalType.CustomSpeechLast;
     }
 
     public static bool IsCustom(this SignalType signal)
@@ -212,18 +212,14 @@ namespace Common.Interfaces.Enums
 
     /// <summary>
     /// Maps a signal to the signal whose calibration it shares. Custom noise uses speech noise,
-    /// custom speech uses Tone, and live and vocal inputs use Speech.
+    /// custom speech uses Tone, and the microphone uses Speech.
     /// </summary>
     public static SignalType ToCalibrationSignal(this SignalType signal)
     {
       switch (signal)
       {
-        case SignalType.SpeakerMic:
-        case SignalType.Microphone:
-        case SignalType.AudioGramVocal:
-        case SignalType.AudioGramValuesSpeakerMic: return SignalType.Speech;
+        case SignalType.Microphone: return SignalType.Speech;
         case SignalType.SpeechNoise:
-        case SignalType.CustomNoise0:
         case SignalType.CustomNoise1:
         case SignalType.CustomNoise2:
         case SignalType.CustomNoise3:
@@ -232,10 +228,10 @@ namespace Common.Interfaces.Enums
         case SignalType.CustomNoise6:
         case SignalType.CustomNoise7:
         case SignalType.CustomNoise8:
-        case SignalType.CustomNoise9: return SignalType.SpeechNoise;
+        case SignalType.CustomNoise9:
+        case SignalType.CustomNoise10: return SignalType.SpeechNoise;
         case SignalType.Warble:
         case SignalType.PedN:
-        case SignalType.CustomSpeech0:
         case SignalType.CustomSpeech1:
         case SignalType.CustomSpeech2:
         case SignalType.CustomSpeech3:
@@ -244,7 +240,8 @@ namespace Common.Interfaces.Enums
         case SignalType.CustomSpeech6:
         case SignalType.CustomSpeech7:
         case SignalType.CustomSpeech8:
-        case SignalType.CustomSpeech9: return SignalType.Tone;
+        case SignalType.CustomSpeech9:
+        case SignalType.CustomSpeech10: return SignalType.Tone;
         case SignalType.Narrowband:
         case SignalType.NarrowbandMasking: return SignalType.Narrowband;
         default: return signal;

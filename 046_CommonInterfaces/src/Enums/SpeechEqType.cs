@@ -3,19 +3,19 @@ namespace Common.Interfaces.Enums
     public static class AudioFrequencyExtensions
     {
         /// <summary>
-        /// This is a strict comparison that relies on declaration order, so Hz8000 itself is not
+        /// This is a strict comparison that relies on declaration order, so EightThousand itself is not
         /// high frequency.
         /// </summary>
-        public static bool IsHighFrequency(this AudioFrequencies f) => f > AudioFrequencies.Hz8000;
+        public static bool IsHighFrequency(this AudioFrequencies f) => f > AudioFrequencies.EightThousand;
     }
     
     public static class SpeechEqTypeExtensions
     {
         /// <summary>
-        /// This relies on declaration order: Native80 and every member declared after it count as
+        /// This relies on declaration order: Linear and every member declared after it count as
         /// enabled.
         /// </summary>
-        public static bool IsEnabled(this SpeechEqType type) => type >= SpeechEqType.Native80;
+        public static bool IsEnabled(this SpeechEqType type) => type >= SpeechEqType.Linear;
         public static bool IsCustom(this SpeechEqType type) => type == SpeechEqType.Custom;
     }
 }

@@ -49,8 +49,8 @@ namespace Common.Interfaces.Enums {
             switch (testId) {
             case TestId.VideoOtoscopy:
                 return ModuleId.Vo;
-            case TestId.HLS:
-            case TestId.MHA:
+            case TestId.Hls:
+            case TestId.Mha:
                 return ModuleId.HlsMha;
             case TestId.Tinnitus:
                 return ModuleId.Tinnitus;

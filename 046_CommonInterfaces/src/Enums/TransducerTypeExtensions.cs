@@ -91,13 +91,12 @@ namespace Common.Interfaces.Enums
     }
 
     /// <summary>
-    /// Mono and TubeElectrostat must be equal. HighFrequency must match only when matchFlags asks
+    /// Mono must be equal. HighFrequency must match only when matchFlags asks
     /// for it, so a high-frequency transducer satisfies a request without it.
     /// </summary>
     public static bool CompatibleFlags(this TransducerFlags flags, TransducerFlags matchFlags)
     {
       return (((flags & TransducerFlags.Mono) == (matchFlags & TransducerFlags.Mono))
-           && ((flags & TransducerFlags.TubeElectrostat) == (matchFlags & TransducerFlags.TubeElectrostat))
            && (((flags & TransducerFlags.HighFrequency) == (matchFlags & TransducerFlags.HighFrequency)) || (matchFlags & TransducerFlags.HighFrequency) == 0));
             // We do not look at powered flag
     }

@@ -1,3 +1,4 @@
+using System;
 namespace Common.Interfaces.Hardware;
 
 /// <summary>

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 

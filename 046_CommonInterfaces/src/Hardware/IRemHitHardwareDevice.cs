@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 

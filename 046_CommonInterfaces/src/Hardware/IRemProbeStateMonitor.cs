@@ -1,5 +1,6 @@
 namespace Common.Interfaces.Hardware;
 
+using System;
 using Common.Interfaces.Enums;
 
 /// <summary>

@@ -1,5 +1,7 @@
 namespace Common.Interfaces.Hardware;
 
+using System;
+using System.Collections.Generic;
 using Common.Interfaces.Enums;
 
 /// <summary>

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.ComponentModel;
 using Common.Interfaces.Setup;
 
 namespace Common.Interfaces.Hardware;

@@ -1,3 +1,5 @@
+using System;
+using System.ComponentModel;
 using Common.Interfaces.Setup;
 
 namespace Common.Interfaces.Hardware;

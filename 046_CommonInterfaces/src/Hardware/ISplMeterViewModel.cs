@@ -1,3 +1,6 @@
+using System;
+using System.ComponentModel;
+using System.Windows;
 using Common.Interfaces.Setup;
 
 namespace Common.Interfaces.Hardware;

@@ -13,10 +13,10 @@ namespace Common.Interfaces.Hardware
         public static bool IsError(this ProgressState state)
         {
             // Only these four failures count as errors; any other state is treated as a non-error.
-            return state == ProgressState.ConnectFailure
-                || state == ProgressState.ModeFailure
-                || state == ProgressState.DisconnectFailure
-                || state == ProgressState.DownloadFailure;
+            return state == ProgressState.FileError
+                || state == ProgressState.CommunicationError
+                || state == ProgressState.WriteError
+                || state == ProgressState.VerificationError;
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Windows;
 using System.Windows.Input;
 
 namespace Common.Interfaces.ModuleInterface;

@@ -1,3 +1,4 @@
+using System;
 using Common.Interfaces.Enums;
 
 namespace Common.Interfaces.ModuleInterface;

@@ -1,3 +1,5 @@
+using System;
+using System.Windows;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 

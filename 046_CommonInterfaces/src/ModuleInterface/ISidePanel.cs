@@ -1,3 +1,4 @@
+using System.Windows;
 namespace Common.Interfaces.ModuleInterface;
 
 /// <summary>

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Seldavex.MvvmTools.Collections.Interfaces;
 
 namespace Common.Interfaces.Playlists;

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Common.Interfaces.Enums;
 using Newtonsoft.Json;
 

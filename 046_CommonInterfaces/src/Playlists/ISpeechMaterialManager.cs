@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 namespace Common.Interfaces.Playlists;
 
 /// <summary>

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows;
 using Common.Interfaces.Enums;
 
 namespace Common.Interfaces.Setup;

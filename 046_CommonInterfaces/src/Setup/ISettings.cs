@@ -1,3 +1,5 @@
+using System;
+using System.ComponentModel;
 using Common.Interfaces.Enums;
 
 namespace Common.Interfaces.Setup;

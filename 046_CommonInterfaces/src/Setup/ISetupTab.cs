@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows;
 using Common.Interfaces.Enums;
 
 namespace Common.Interfaces.Setup;

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 namespace Common.Interfaces.Symbol;
 
 /// <summary>

@@ -27,7 +27,7 @@ namespace Common.Interfaces.Targets
         public static bool IsGain(this FittingCurveType type)
         {
             // REAREqSpl is not counted here even though TestId.REAG produces it.
-            return type == FittingCurveType.Eq || type == FittingCurveType.REAG;
+            return type == FittingCurveType.REAG;
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace Common.Interfaces.Targets
         /// <returns>A boolean.  True if <paramref name="type"/> represents a coupler curve.  False otherwise</returns>
         public static bool IsCoupler(this FittingCurveType type)
         {
-            return type == FittingCurveType.CouplerGain || type == FittingCurveType.CouplerSpl || type == FittingCurveType.CouplerSplExt;
+            return type == FittingCurveType.CouplerGain || type == FittingCurveType.CouplerSpl;
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace Common.Interfaces.Targets
         /// <returns></returns>
         public static bool IsAud(this FittingCurveType type)
         {
-            return type == FittingCurveType.AudSpl || type == FittingCurveType.AudOutput;
+            return type == FittingCurveType.AcInSpl || type == FittingCurveType.UclInSpl;
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace Common.Interfaces.Targets
         /// <returns>True if the fitting curve type represents a predicted curve, otherwise false.</returns>
         public static bool IsPredicted(this FittingCurveType type)
         {
-            return type == FittingCurveType.PredictedSpl || type == FittingCurveType.PredictedOutput;
+            return type == FittingCurveType.PredictedRecd || type == FittingCurveType.PredictedReug;
         }
 
         /// <summary>
@@ -140,8 +140,8 @@ namespace Common.Interfaces.Targets
         /// <param name="testId">Test ID</param>
         public static bool IsFittingCoupler(this TestId testId)
         {
-            // Only the two Opsi tests count as coupler fittings.
-            return testId == TestId.OpsiGain || testId == TestId.OpsiSpl;
+            // Only the two HIT coupler tests count as coupler fittings.
+            return testId == TestId.HitFitting || testId == TestId.HitMPO;
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Common.Interfaces.Enums;
 
 namespace Common.Interfaces.Targets;

@@ -17,8 +17,7 @@ namespace Common.Interfaces.Core.Aud
 
         public static bool IsStreaming(this AudiometerMode mode)
         {
-            // PlaybackCalibration counts as streaming, not as playback or calibration.
-            return (mode == AudiometerMode.RealtimeStreaming || mode == AudiometerMode.PlaybackCalibration);
+            return (mode == AudiometerMode.ExternalStreaming || mode == AudiometerMode.SharedStreaming);
         }
 
         public static bool IsPlayback(this AudiometerMode mode)
@@ -28,7 +27,7 @@ namespace Common.Interfaces.Core.Aud
 
         public static bool IsCalibration(this AudiometerMode mode)
         {
-            return (mode == AudiometerMode.CD224Calibration || mode == AudiometerMode.DirectCalibration);
+            return (mode == AudiometerMode.Calibration || mode == AudiometerMode.DirectCalibration);
         }
 
         public static bool IsDirectCalibration(this AudiometerMode mode)

@@ -30,7 +30,7 @@ namespace Common.Interfaces.Core.Common
         public static int[] Frequencies { get; } =
             Enum.GetValues(typeof(AudioFrequencies))
                 .Cast<int>()
-                .Where(f => f <= (int)AudioFrequencies.Hz8000).ToArray();
+                .Where(f => f <= (int)AudioFrequencies.EightThousand).ToArray();
 
         /// <summary>
         /// Returns an all Frequencies array.
@@ -45,10 +45,10 @@ namespace Common.Interfaces.Core.Common
         public static int[] AllAudFrequencies { get; } =
             Enum.GetValues(typeof(AudioFrequencies))
                 .Cast<int>()
-                .Where(f => f <= (int)AudioFrequencies.Hz8000 ||
-                            f == (int)AudioFrequencies.Hz12500 ||
-                            f == (int)AudioFrequencies.Hz16000 ||
-                            f == (int)AudioFrequencies.Hz20000)
+                .Where(f => f <= (int)AudioFrequencies.EightThousand ||
+                            f == (int)AudioFrequencies.TwelveThousandFiveHundred ||
+                            f == (int)AudioFrequencies.SixteenThousand ||
+                            f == (int)AudioFrequencies.TwentyThousand)
                 .ToArray();
 
         /// <summary>
@@ -57,8 +57,8 @@ namespace Common.Interfaces.Core.Common
         public static int[] MidFrequencies { get; } =
             Enum.GetValues(typeof(AudioFrequencies))
                 .Cast<int>()
-                .Where(f => f > (int)AudioFrequencies.Hz8000 &&
-                            f <= (int)AudioFrequencies.Hz12500)
+                .Where(f => f > (int)AudioFrequencies.EightThousand &&
+                            f <= (int)AudioFrequencies.TwelveThousandFiveHundred)
                 .ToArray();
         /// <summary>
         /// Returns a list of the high frequencies.
@@ -66,7 +66,7 @@ namespace Common.Interfaces.Core.Common
         public static int[] HighFrequencies { get; } =
             Enum.GetValues(typeof(AudioFrequencies))
                 .Cast<int>()
-                .Where(f => f > (int)AudioFrequencies.Hz8000)
+                .Where(f => f > (int)AudioFrequencies.EightThousand)
                 .ToArray();
     }
 }

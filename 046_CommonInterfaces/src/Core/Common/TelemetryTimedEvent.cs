@@ -18,7 +18,7 @@ namespace Common.Interfaces.Core.Common
         }
         public void Dispose()
         {
-            m_tc?.EventEnd(m_key, m_action, null, null);
+            m_tc?.EventEnd(m_key, m_action, (IDictionary<string, object>)null, null);
         }
 
         private readonly ITelemetryControl m_tc;

@@ -1,0 +1,9 @@
+namespace Common.Interfaces.Hardware
+{
+    /// <summary>
+    /// REM calibration of a device, asked for with GetInterface beside IRemHitCalibration.
+    /// </summary>
+    public interface IRemCalibration : IRemHitCalibration
+    {
+    }
+}
