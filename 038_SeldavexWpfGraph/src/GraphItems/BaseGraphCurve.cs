@@ -3,7 +3,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 
-namespace Seldavex.WpfGraph.GraphItems
+namespace Seldavex.WpfGraph
 {
    /// <summary>
    /// Draws a curve as one Path whose geometry holds a single PathFigure. Figure is exposed for
@@ -119,7 +119,7 @@ namespace Seldavex.WpfGraph.GraphItems
 
       protected PathFigure Figure { get; }
 
-      protected Path Path => m_path;
+      public Path Path => m_path;
 
       #region constructor
       public BaseGraphCurve()

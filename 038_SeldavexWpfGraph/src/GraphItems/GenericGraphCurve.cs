@@ -1,11 +1,11 @@
 using Seldavex.MvvmTools.Collections;
-using Seldavex.WpfGraph.GraphItems.Helpers;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 
-namespace Seldavex.WpfGraph.GraphItems
+namespace Seldavex.WpfGraph
 {
     /// <summary>
     /// Is an implementation of <see cref="BaseGraphCurve"/> but with a collection of graph points.
@@ -208,6 +208,23 @@ namespace Seldavex.WpfGraph.GraphItems
         public bool Remove(TGraphPoint point)
         {
             return GraphPoints.Remove(point);
+        }
+
+        /// <summary>
+        /// Replaces all points at once; the figure is rebuilt from the new collection.
+        /// </summary>
+        public void SetGraphPoints(IEnumerable<TGraphPoint> points)
+        {
+            GraphPoints = new AsyncObservableCollection<TGraphPoint>(points);
+        }
+
+        /// <summary>
+        /// Holds back the point collection's change notices while true; setting it back to false
+        /// sends one Reset, which rebuilds the figure.
+        /// </summary>
+        public void SuppressNotifications(bool suppress)
+        {
+            GraphPoints.SuppressNotifications(suppress);
         }
 
         /// <summary>

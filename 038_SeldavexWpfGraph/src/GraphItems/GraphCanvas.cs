@@ -10,7 +10,7 @@ using System.Windows.Media;
 using Visibility = System.Windows.Visibility;
 using Panel = System.Windows.Controls.Panel;
 
-namespace Seldavex.WpfGraph.GraphItems
+namespace Seldavex.WpfGraph
 {
     /// <summary>
     /// A class which you can use to write directly items into the graph. The item dependency properties need to be even overridden if they are dependency properties in the child class.
@@ -343,6 +343,23 @@ namespace Seldavex.WpfGraph.GraphItems
             Children.Add(uiElement);
         }
 
+        /// <summary>
+        /// Add a UIElement at a position in this canvas; -1 (or any index out of range) appends it.
+        /// </summary>
+        public void Add(UIElement uiElement, int index)
+        {
+            if (m_clipToGraph)
+            {
+                if (uiElement is IGraphContent graphContent)
+                    graphContent.ClipToGraph = false;
+            }
+
+            if (index < 0 || index > Children.Count)
+                Children.Add(uiElement);
+            else
+                Children.Insert(index, uiElement);
+        }
+
         public void Add(GraphElement element)
         {
             if (m_clipToGraph)
@@ -359,6 +376,14 @@ namespace Seldavex.WpfGraph.GraphItems
         public bool Contains(UIElement element)
         {
             return Children.Contains(element);
+        }
+
+        /// <summary>
+        /// The position of a UIElement in this canvas, -1 when it is not there.
+        /// </summary>
+        public int IndexOf(UIElement element)
+        {
+            return Children.IndexOf(element);
         }
 
         /// <summary>

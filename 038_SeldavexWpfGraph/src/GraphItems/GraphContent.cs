@@ -5,7 +5,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using Seldavex.WpfGraph.Enums;
 
-namespace Seldavex.WpfGraph.GraphItems
+namespace Seldavex.WpfGraph
 {
     /// <summary>
     /// Is a UIElement that positions inside the graph based on a graph x and y coordinate.

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace Seldavex.WpfGraph.GraphItems
+namespace Seldavex.WpfGraph
 {
     public class GraphCurve : GenericGraphCurve<GraphPoint>, INotifyPropertyChanged
     {

@@ -2,9 +2,8 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using Seldavex.WpfGraph.Enums;
-using Seldavex.WpfGraph.Utils;
 
-namespace Seldavex.WpfGraph.GraphItems
+namespace Seldavex.WpfGraph
 {
    /// <summary>
    /// A visual placed on the graph at data coordinates (X, Y). The screen position is kept in

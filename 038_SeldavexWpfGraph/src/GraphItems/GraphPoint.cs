@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 
-namespace Seldavex.WpfGraph.GraphItems
+namespace Seldavex.WpfGraph
 {
     /// <summary>
     /// A graph point which you can add to a graph curve. It is just a coordinate but correct updates on correct scaling and panning.

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace Seldavex.WpfGraph.GraphItems
+namespace Seldavex.WpfGraph
 {
     /// <summary>
     /// A live graph canvas to draw things inside a graph with SnapsToDevicePixels disabled and UseLayoutRounding enabled.

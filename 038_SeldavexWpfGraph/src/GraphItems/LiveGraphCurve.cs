@@ -1,4 +1,4 @@
-namespace Seldavex.WpfGraph.GraphItems
+namespace Seldavex.WpfGraph
 {
     /// <summary>
     /// A live graph curve.

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using Seldavex.WpfGraph.Enums;
+using Seldavex.MvvmTools.Helpers.Implementations;
 
 namespace Seldavex.WpfGraph.Holders
 {
