@@ -83,7 +83,7 @@ namespace Seldavex.MvvmTools.Collections
         {
             if (m_dispatcher != null && !m_dispatcher.CheckAccess())
             {
-                m_dispatcher.Invoke(() => OnSourceCollectionChanged(sender, e));
+                m_dispatcher.Invoke(DispatcherPriority.Send, new Action(() => OnSourceCollectionChanged(sender, e)));
                 return;
             }
 

@@ -59,7 +59,7 @@ namespace Seldavex.MvvmTools.Collections
         {
             if (m_dispatcher != null && !m_dispatcher.CheckAccess())
             {
-                m_dispatcher.Invoke(() => OnBaseCollectionChanged(sender, e));
+                m_dispatcher.Invoke(DispatcherPriority.Send, new Action(() => OnBaseCollectionChanged(sender, e)));
                 return;
             }
 

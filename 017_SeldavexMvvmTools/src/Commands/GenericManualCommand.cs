@@ -39,7 +39,7 @@ namespace Seldavex.MvvmTools.Commands
         {
             if (m_dispatcher != null && !m_dispatcher.CheckAccess())
             {
-                m_dispatcher.Invoke(Update);
+                m_dispatcher.Invoke(DispatcherPriority.Send, new Action(Update));
                 return;
             }
 

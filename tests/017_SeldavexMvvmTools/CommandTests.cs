@@ -1,0 +1,49 @@
+using System.Windows;
+using Seldavex.MvvmTools.Commands;
+using Xunit;
+
+namespace Tests.SeldavexMvvmTools
+{
+    public class CommandTests
+    {
+        [Fact]
+        public void ManualCommandRunsAndAsksItsCheckAndRaisesOnUpdate()
+        {
+            var runs = 0;
+            var allowed = false;
+            var raised = 0;
+            var command = new ManualCommand(() => runs++, () => allowed);
+            command.CanExecuteChanged += (s, e) => raised++;
+
+            Assert.False(command.CanExecute(null));
+            allowed = true;
+            Assert.True(command.CanExecute(null));
+            command.Execute(null);
+            command.Update();
+            Assert.Equal(1, runs);
+            Assert.Equal(1, raised);
+            Assert.True(new ManualCommand(() => { }).CanExecute(null));
+        }
+
+        [Fact]
+        public void GenericManualCommandPassesTheParameterToActionAndCheck()
+        {
+            var received = 0;
+            var command = new GenericManualCommand<int>(step => received += step, step => step > 0);
+
+            Assert.False(command.CanExecute(-1));
+            Assert.True(command.CanExecute("2"));
+            command.Execute(3);
+            command.Execute("4");   // a CommandParameter written in XAML arrives as text
+            Assert.Equal(7, received);
+        }
+
+        [Fact]
+        public void GenericCommandConvertsItsParameter()
+        {
+            Point received = default;
+            new GenericCommand<Point>(p => received = p).Execute("1,2");
+            Assert.Equal(new Point(1, 2), received);
+        }
+    }
+}
