@@ -16,6 +16,7 @@ namespace Common.Icons
     public class CouplerIcon : UserControl { }
     public class EditIcon : UserControl { }
     public class EditIconLight : UserControl { }
+    public class Error : UserControl { }
     public class FolderIcon : UserControl { }
     public class GarbageCanIcon : UserControl { }
     public class GlobalSettingsIcon : UserControl { }

@@ -232,7 +232,7 @@ namespace Common.SuiteTools
 					using (var strm = File.OpenRead(filePath))
 					{
 						var data = sha256.ComputeHash(strm);
-						return BitConverter.ToString(data).Replace("-", "").ToLowerInvariant();
+						return System.BitConverter.ToString(data).Replace("-", "").ToLowerInvariant();
 					}
 				}
 			}

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Security.Cryptography;
+using System.Windows;
+using Common.Interfaces.Configuration;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Setup;
+using Xunit;
+
+namespace Tests.CommonSuiteTools
+{
+    /// <summary>
+    /// The tests of this part change process-wide state (SuiteProps.Configuration, the service
+    /// registry, ErrorLogger's statics), so they run one after another.
+    /// </summary>
+    [CollectionDefinition(Name)]
+    public class SuiteToolsCollection { public const string Name = "CommonSuiteTools"; }
+
+    /// <summary>
+    /// IConfiguration names UIElement, whose assembly Mono lacks. Ensure() lets that one type name
+    /// resolve to an empty type (no WPF code runs), so FakeConfiguration can be loaded there. It is
+    /// called from the test classes' constructors, before any test method that names the fake is compiled.
+    /// </summary>
+    public static class PresentationCoreTypeName
+    {
+        private static Assembly s_assembly;
+
+        public static void Ensure()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve -= Resolve;
+            AppDomain.CurrentDomain.AssemblyResolve += Resolve;
+        }
+
+        private static Assembly Resolve(object sender, ResolveEventArgs e)
+        {
+            if (!e.Name.StartsWith("PresentationCore,", StringComparison.Ordinal))
+                return null;
+            lock (typeof(PresentationCoreTypeName))
+            {
+                if (s_assembly == null)
+                {
+                    var ab = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(e.Name), AssemblyBuilderAccess.Run);
+                    ab.DefineDynamicModule("PresentationCore").DefineType("System.Windows.UIElement", TypeAttributes.Public).CreateType();
+                    s_assembly = ab;
+                }
+                return s_assembly;
+            }
+        }
+    }
+
+    /// <summary>
+    /// An IConfiguration holding only the values the tested code reads, under one root folder.
+    /// </summary>
+    public class FakeConfiguration : IConfiguration
+    {
+        public FakeConfiguration(string root) { Root = root; }
+
+        public string Root { get; set; }
+        public Version Version { get; set; } = new Version(2, 0);
+        public Guid BuildId { get; set; } = Guid.NewGuid();
+        public ReleaseChannel ReleaseChannel { get; set; } = ReleaseChannel.Stable;
+        public string ErrorLogPath => System.IO.Path.Combine(Root, "Logs");
+        public string DataPath => System.IO.Path.Combine(Root, "Data");
+        public string ProtectedDataPath => System.IO.Path.Combine(Root, "Protected");
+        public string CompanyDataPath => System.IO.Path.Combine(Root, "Company");
+        public string ProgramName => "TestProgram";
+        public string VersionTextFull => "2.0 test";
+
+        public Guid MachineGuid => Guid.Empty;
+        public string CompanyName => null;
+        public string ProgramTitle => null;
+        public string ProgramKey => null;
+        public string DataKey => null;
+        public string RegistryKey => null;
+        public string VersionText => null;
+        public string Copyright => null;
+        public string Culture { get; set; }
+        public string HomePath => null;
+        public string StoragePath => null;
+        public string ProtectedSettingsPath => null;
+        public string CommonSettingsPath => null;
+        public string UserSettingsPath => null;
+        public string DefaultSettingsPath => null;
+        public string OemDefaultSettingsPath => null;
+        public string InstallPath { get; set; }
+        public string LanguagesPath => null;
+        public string AudioTracksPath => null;
+        public string CachedAudioTracksPath => null;
+        public Icon ApplicationIcon => null;
+        public UIElement TitleBarIcon => null;
+        public UIElement LogoIcon => null;
+        public string ManufacturerUrl => null;
+        public string TechnicalSupportUrl => null;
+        public IList<ModuleId> ExcludedModules => null;
+        public IList<TestId> ExcludedTests => null;
+        public short NoahVendorId => 0;
+        public short NoahModuleId => 0;
+        public string NoahModuleName => null;
+        public string NoahIconModulePath => null;
+        public ISettingsManager SettingsManager => null;
+        public bool ShowWindow { get; set; }
+        public string GlobalUniqueId => null;
+        public ICryptoTransform EncryptorTransform => null;
+        public ICryptoTransform DecryptorTransform => null;
+        public bool IsUiHidden { get; set; }
+        public bool IsLaunchedByNoah => false;
+        public bool IsLaunchedByOtoAccess { get; set; }
+        public IntPtr MainWindowHandle { get; set; }
+    }
+}
