@@ -227,8 +227,8 @@ namespace Common.SuiteTools
     {
       get
       {
-        // ISO applies to every region outside US, Canada and Mexico.
-        return !CultureProps.IsANSII ? AudStandard.ISO : AudStandard.ANSI;
+        // IEC applies to every region outside US, Canada and Mexico.
+        return !CultureProps.IsANSII ? AudStandard.IEC : AudStandard.ANSI;
       }
     }
 

@@ -523,7 +523,8 @@ namespace Common.SuiteTools
 		}
 		public static T Register<T>(object implementation)
 		{
-			return SeldavexServiceProvider.Register<T>(implementation);
+			SeldavexServiceProvider.Register<T>((T)implementation);
+			return (T)implementation;
 		}
 		public static void UnRegister<T>()
 		{

@@ -53,8 +53,10 @@ namespace Tests.CommonSuiteTools
 
     /// <summary>
     /// An IConfiguration holding only the values the tested code reads, under one root folder.
+    /// Internal, so xunit's discovery (which reflects on public types only) does not resolve its
+    /// members before Ensure() has run; Mono would then remember the failed look-up.
     /// </summary>
-    public class FakeConfiguration : IConfiguration
+    internal class FakeConfiguration : IConfiguration
     {
         public FakeConfiguration(string root) { Root = root; }
 
