@@ -249,7 +249,7 @@ namespace Common.SuiteTools
       {
         // Only the US region defaults to NAL. All others, Canada and Mexico included, get the
         // other prescription type.
-        return CultureProps.IsUSA ? FittingPrescriptionType.NAL : FittingPrescriptionType.PHONAK_TARGET;
+        return CultureProps.IsUSA ? FittingPrescriptionType.NalNl1 : FittingPrescriptionType.PHONAK_TARGET;
       }
     }
 

@@ -63,7 +63,7 @@ namespace Tests.CommonSuiteTools
         public string Root { get; set; }
         public Version Version { get; set; } = new Version(2, 0);
         public Guid BuildId { get; set; } = Guid.NewGuid();
-        public ReleaseChannel ReleaseChannel { get; set; } = ReleaseChannel.Stable;
+        public ReleaseChannel ReleaseChannel { get; set; } = ReleaseChannel.Release;
         public string ErrorLogPath => System.IO.Path.Combine(Root, "Logs");
         public string DataPath => System.IO.Path.Combine(Root, "Data");
         public string ProtectedDataPath => System.IO.Path.Combine(Root, "Protected");

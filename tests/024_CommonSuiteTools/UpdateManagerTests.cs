@@ -34,9 +34,9 @@ namespace Tests.CommonSuiteTools
         {
             var configuration = new FakeConfiguration(m_dir) { Version = new Version(2, 0) };
             var manager = new UpdateManager(configuration, enabled: false);
-            var feed = Feed("[{'Version':'1.9','ReleaseChannel':'Stable','UpdatePageUrl':'https://updates.example/1.9'}," +
-                            "{'Version':'2.2','ReleaseChannel':'Stable','UpdatePageUrl':'https://updates.example/2.2'}," +
-                            "{'Version':'2.1','ReleaseChannel':'Stable','UpdatePageUrl':'https://updates.example/2.1'}]");
+            var feed = Feed("[{'Version':'1.9','ReleaseChannel':'Release','UpdatePageUrl':'https://updates.example/1.9'}," +
+                            "{'Version':'2.2','ReleaseChannel':'Release','UpdatePageUrl':'https://updates.example/2.2'}," +
+                            "{'Version':'2.1','ReleaseChannel':'Release','UpdatePageUrl':'https://updates.example/2.1'}]");
 
             manager.SetUpdateInformation(feed);
             Assert.Equal(new Version(2, 2), manager.UpdateInformation.Version);
@@ -54,10 +54,10 @@ namespace Tests.CommonSuiteTools
             var configuration = new FakeConfiguration(m_dir) { Version = new Version(2, 0) };
             var manager = new UpdateManager(configuration, enabled: false);
 
-            manager.SetUpdateInformation(Feed($"[{{'Version':'2.0','ReleaseChannel':'Stable','BuildId':'{configuration.BuildId}','UpdatePageUrl':'https://updates.example/'}}]"));
+            manager.SetUpdateInformation(Feed($"[{{'Version':'2.0','ReleaseChannel':'Release','BuildId':'{configuration.BuildId}','UpdatePageUrl':'https://updates.example/'}}]"));
             Assert.Null(manager.UpdateInformation);
 
-            manager.SetUpdateInformation(Feed($"[{{'Version':'2.0','ReleaseChannel':'Stable','BuildId':'{Guid.NewGuid()}','UpdatePageUrl':'https://updates.example/'}}]"));
+            manager.SetUpdateInformation(Feed($"[{{'Version':'2.0','ReleaseChannel':'Release','BuildId':'{Guid.NewGuid()}','UpdatePageUrl':'https://updates.example/'}}]"));
             Assert.NotNull(manager.UpdateInformation);
         }
 

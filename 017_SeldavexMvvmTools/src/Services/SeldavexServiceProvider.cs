@@ -31,6 +31,14 @@ namespace Seldavex.MvvmTools.Services
             }
         }
 
+        /// <summary>Removes every registration that holds this instance.</summary>
+        public static void UnRegister(object service)
+        {
+            lock (s_lock)
+                foreach (var type in s_services.Where(x => ReferenceEquals(x.Value, service)).Select(x => x.Key).ToList())
+                    s_services.Remove(type);
+        }
+
         /// <summary>Throws when no service of type T is registered.</summary>
         public static T Resolve<T>()
         {

@@ -130,7 +130,7 @@ namespace Common.SuiteTools.UpdateManager
                     if (!(ret.IndexOf("BETA", StringComparison.InvariantCultureIgnoreCase) != -1 ||
                         ret.IndexOf("ALPHA", StringComparison.InvariantCultureIgnoreCase) != -1 ||
                         ret.IndexOf("RELEASE", StringComparison.InvariantCultureIgnoreCase) != -1) &&
-                        UpdateInformation.ReleaseChannel != ReleaseChannel.Stable)
+                        UpdateInformation.ReleaseChannel != ReleaseChannel.Release)
                         ret += " " + UpdateInformation.ReleaseChannel.ToName();
                     return ret;
                 }

@@ -568,7 +568,8 @@ namespace Common.Interfaces.Enums
         [Description("1/2 Gain")]HalfGain,
         [Description("1/3 Gain")]ThirdGain,
         [EnumName("Custom")]CustomStatic,
-        [EnumName("Custom")]CustomDynamic
+        [EnumName("Custom")]CustomDynamic,
+        PHONAK_TARGET
     }
 
     public enum TympResultType { Undefined, A, Ad, As, B, [Description("B (High)")]Bhigh, [Description("B (Low)")]Blow, C, D, E }
