@@ -14,7 +14,6 @@ namespace Tests.CommonSuiteTools
 
         public ErrorLoggerTests()
         {
-            PresentationCoreTypeName.Ensure();
             Directory.CreateDirectory(Path.Combine(m_dir, "Logs"));
         }
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Reflection;
-using System.Reflection.Emit;
 using System.Security.Cryptography;
 using System.Windows;
 using Common.Interfaces.Configuration;
@@ -18,38 +16,6 @@ namespace Tests.CommonSuiteTools
     /// </summary>
     [CollectionDefinition(Name)]
     public class SuiteToolsCollection { public const string Name = "CommonSuiteTools"; }
-
-    /// <summary>
-    /// IConfiguration names UIElement, whose assembly Mono lacks. Ensure() lets that one type name
-    /// resolve to an empty type (no WPF code runs), so FakeConfiguration can be loaded there. It is
-    /// called from the test classes' constructors, before any test method that names the fake is compiled.
-    /// </summary>
-    public static class PresentationCoreTypeName
-    {
-        private static Assembly s_assembly;
-
-        public static void Ensure()
-        {
-            AppDomain.CurrentDomain.AssemblyResolve -= Resolve;
-            AppDomain.CurrentDomain.AssemblyResolve += Resolve;
-        }
-
-        private static Assembly Resolve(object sender, ResolveEventArgs e)
-        {
-            if (!e.Name.StartsWith("PresentationCore,", StringComparison.Ordinal))
-                return null;
-            lock (typeof(PresentationCoreTypeName))
-            {
-                if (s_assembly == null)
-                {
-                    var ab = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(e.Name), AssemblyBuilderAccess.Run);
-                    ab.DefineDynamicModule("PresentationCore").DefineType("System.Windows.UIElement", TypeAttributes.Public).CreateType();
-                    s_assembly = ab;
-                }
-                return s_assembly;
-            }
-        }
-    }
 
     /// <summary>
     /// An IConfiguration holding only the values the tested code reads, under one root folder.

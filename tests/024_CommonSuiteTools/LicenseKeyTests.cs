@@ -14,7 +14,6 @@ namespace Tests.CommonSuiteTools
 
         public LicenseKeyTests()
         {
-            PresentationCoreTypeName.Ensure();
             Directory.CreateDirectory(m_dir);
             LicenseKey.Reset();
         }

@@ -15,7 +15,6 @@ namespace Tests.CommonSuiteTools
 
         public UpdateManagerTests()
         {
-            PresentationCoreTypeName.Ensure();
             Directory.CreateDirectory(m_dir);
         }
 
