@@ -254,6 +254,14 @@ namespace Common.SuiteTools
     }
 
     /// <summary>
+    /// The culture's default prescription; the caller checks that the test supports it.
+    /// </summary>
+    public static FittingPrescriptionType GetFittingPrescriptionType(TestId testId)
+    {
+      return CultureProps.FittingPrescriptionType;
+    }
+
+    /// <summary>
     /// Only Hebrew is treated as right-to-left.
     /// </summary>
     public static bool IsRightToLeft => CultureProps.IsHebrew;

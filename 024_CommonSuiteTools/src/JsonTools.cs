@@ -30,7 +30,15 @@ namespace Common.SuiteTools
             AllowInvalid = 1024,
             ThrowException = 2048,
             Compact = NoFormatting | IgnoreNull,
-            Minimal = NoFormatting | NoTypenames | IgnoreNull | NoUTF8BOM
+            Minimal = NoFormatting | NoTypenames | IgnoreNull | NoUTF8BOM,
+            // A failed load is not logged.
+            IgnoreFailure = AllowInvalid,
+            // Saves are indented unless NoFormatting is given.
+            IndentedSave = None,
+            // Load populates the given object, so the file's values merge into those it holds.
+            Merge = None,
+            // Written through the crypto transform handed in.
+            AsCryptoData = Encrypted
         }
 
         #region BaseMethods

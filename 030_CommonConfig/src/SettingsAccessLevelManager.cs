@@ -17,7 +17,7 @@ namespace Common.Config
             m_path = path;
             // The constructor reads the stored levels from m_path into this instance before any
             // lookup.
-            JsonTools.Load(this, m_path, JsonTools.Flags.IgnoreFailure);
+            JsonTools.Load(this, m_path, JsonTools.Flags.IgnoreFailure | JsonTools.Flags.Encrypted);
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace Common.Config
 
         public void Save()
         {
-            JsonTools.Save(this, m_path, JsonTools.Flags.IndentedSave | JsonTools.Flags.IgnoreFailure);
+            JsonTools.Save(this, m_path, JsonTools.Flags.IndentedSave | JsonTools.Flags.IgnoreFailure | JsonTools.Flags.Encrypted);
         }
     }
 }

@@ -186,6 +186,12 @@ namespace Common.Localization.Properties {
             }
         }
         
+        public static string AutomaticByAudiometry {
+            get {
+                return ResourceManager.GetString("AutomaticByAudiometry", resourceCulture);
+            }
+        }
+        
         public static string AutoPlay_Group {
             get {
                 return ResourceManager.GetString("AutoPlay_Group", resourceCulture);

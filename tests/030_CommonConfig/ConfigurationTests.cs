@@ -9,8 +9,6 @@ namespace Tests.CommonConfig
     {
         private static readonly string Root = Path.Combine(Path.GetTempPath(), "ConfigurationTests");
 
-        public ConfigurationTests() => Tests.CommonSuiteTools.PresentationCoreTypeName.Ensure();
-
         [Fact]
         public void DataFoldersFollowTheCompanyDataPathAndTheDataKey()
         {

@@ -1,8 +1,12 @@
 using System;
+using System.ComponentModel;
 using System.IO;
+using System.Security.Cryptography;
 using Common.Config;
 using Common.Config.Suite;
-using ConfigurationNS;
+using Common.Config.TestSettings.Vo;
+using Common.Interfaces.Access;
+using Common.Interfaces.Enums;
 using Xunit;
 
 namespace Tests.CommonConfig
@@ -14,8 +18,6 @@ namespace Tests.CommonConfig
     {
         private readonly string m_root = Path.Combine(Path.GetTempPath(), "SettingsTests_" + Guid.NewGuid().ToString("N"));
 
-        public SettingsManagerTests() => Tests.CommonSuiteTools.PresentationCoreTypeName.Ensure();
-
         public void Dispose()
         {
             if (Directory.Exists(m_root))
@@ -24,7 +26,7 @@ namespace Tests.CommonConfig
             }
         }
 
-        private Configuration NewConfiguration() => new Configuration(null, "Studio") { CompanyDataPath = m_root };
+        private TestConfiguration NewConfiguration() => new TestConfiguration(m_root);
 
         [Fact]
         public void SavedSettingsAreLoadedAgainByANewManager()
@@ -73,7 +75,7 @@ namespace Tests.CommonConfig
             var configuration = NewConfiguration();
             Directory.CreateDirectory(configuration.DefaultSettingsPath);
             File.WriteAllBytes(Path.Combine(configuration.DefaultSettingsPath, "TelemetrySettings.cjson"),
-                Encrypt(configuration, "{ \"ApplicationId\": \"from-defaults\" }"));
+                SettingsExchangeTests.Encrypt(configuration, "{ \"ApplicationId\": \"from-defaults\" }"));
 
             var telemetry = configuration.SettingsManager.GetSetting<TelemetrySettings>();
 
@@ -81,17 +83,59 @@ namespace Tests.CommonConfig
             Assert.True(telemetry.IsEnabled);
         }
 
-        private static byte[] Encrypt(Configuration configuration, string text)
+        [Fact]
+        public void SavedValuesWinOverChangedDefaults()
         {
-            var bytes = System.Text.Encoding.UTF8.GetBytes(text);
-            using (var memory = new MemoryStream())
-            {
-                using (var crypto = new System.Security.Cryptography.CryptoStream(memory, configuration.EncryptorTransform, System.Security.Cryptography.CryptoStreamMode.Write))
-                {
-                    crypto.Write(bytes, 0, bytes.Length);
-                }
-                return memory.ToArray();
-            }
+            var configuration = NewConfiguration();
+            Directory.CreateDirectory(configuration.DefaultSettingsPath);
+            var defaults = Path.Combine(configuration.DefaultSettingsPath, "TelemetrySettings.cjson");
+            File.WriteAllBytes(defaults, SettingsExchangeTests.Encrypt(configuration, "{ \"ApplicationId\": \"default\" }"));
+            var manager = configuration.SettingsManager;
+            manager.GetSetting<TelemetrySettings>().ApplicationId = "saved";
+            manager.Save();
+            File.WriteAllBytes(defaults, SettingsExchangeTests.Encrypt(configuration, "{ \"ApplicationId\": \"new default\" }"));
+            File.SetLastWriteTime(defaults, DateTime.Now.AddMinutes(1));
+
+            var telemetry = NewConfiguration().SettingsManager.GetSetting<TelemetrySettings>();
+
+            Assert.Equal("saved", telemetry.ApplicationId);
+        }
+
+        [Fact]
+        public void EachUserGetsBackTheirOwnSettings()
+        {
+            var manager = NewConfiguration().SettingsManager;
+            IUser ann = new FakeUser(), bob = new FakeUser();
+            manager.Load(ann);
+            var vo = manager.GetSetting<VoSettings>();
+            vo.JpeqQuality = 50;
+            manager.Load(bob);
+            vo.JpeqQuality = 70;
+
+            manager.Load(ann);
+            Assert.Equal(50, vo.JpeqQuality);
+            manager.Load(bob);
+            Assert.Equal(70, vo.JpeqQuality);
+        }
+
+        /// <summary>
+        /// A user with a fixed id and no encryption of their own.
+        /// </summary>
+        internal class FakeUser : IUser
+        {
+            public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+            public Guid Guid { get; } = Guid.NewGuid();
+            public string Name { get; set; }
+            public AccessLevel HighestAccessLevel { get; set; }
+            public AccessLevel DefaultAccessLevel { get; set; }
+            public bool IsNoahUser { get; set; }
+            public bool IsOtoAccessUser { get; set; }
+            public bool Hidden { get; set; }
+            public string Password => null;
+            public void SetPassword(string password) { }
+            public bool VerifyPassword(string password, bool encryptedPassword) => false;
+            public ICryptoTransform EncryptorTransform => null;
+            public ICryptoTransform DecryptorTransform => null;
         }
     }
 }

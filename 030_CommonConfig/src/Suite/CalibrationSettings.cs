@@ -131,7 +131,6 @@ namespace Common.Config.Suite
         [View(ViewType.ComboBox)]
         [AvailableValuesProperty(nameof(GetAvailableStandards))]
         [AvailableValueNames("Default")]
-        [JsonConverter(typeof(JsonAudStandardConverter))]
         public AudStandard AudStandard
         {
             get => m_audStandard;
@@ -144,8 +143,8 @@ namespace Common.Config.Suite
         /// </summary>
         private IList<object> GetAvailableStandards()
         {
-            var standards = AudStandard.AvailableStandards.Cast<object>().ToList();
-            standards.Insert(0, AudStandard.EmptyStandard);
+            var standards = System.Enum.GetValues(typeof(AudStandard)).Cast<AudStandard>().Where(s => s != AudStandard.Undefined).Cast<object>().ToList();
+            standards.Insert(0, AudStandard.Undefined);
             return standards;
         }
 
@@ -229,7 +228,7 @@ namespace Common.Config.Suite
 
         /// <summary>
         /// Cloning goes through a JSON round trip with this class's converters, so members marked
-        /// JsonIgnore are not copied and AudStandard is copied through its own converter.
+        /// JsonIgnore are not copied.
         /// </summary>
         public override object Clone()
         {

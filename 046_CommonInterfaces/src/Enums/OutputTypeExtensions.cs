@@ -7,7 +7,7 @@ namespace Common.Interfaces.Enums
     /// <summary>
     /// Extensions for OutputType enum
     /// </summary>
-    public static class OutputTypeExtensions
+    public static partial class OutputTypeExtensions
     {
         /// <summary>
         /// Returns localized string for the given OutputType value.

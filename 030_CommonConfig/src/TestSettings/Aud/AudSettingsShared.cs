@@ -13,11 +13,6 @@ namespace Common.Config.TestSettings.Aud
   [SettingFlags(ModuleId.Aud)]
   public class AudSettingsShared : SharedRootSettings
   {
-    /// <summary>
-    /// The standard goes through a custom converter rather than default enum or object
-    /// serialisation.
-    /// </summary>
-    [JsonConverter(typeof(JsonAudStandardConverter))]
     public AudStandard Standard { get; set; }
 
     public AsyncObservableCollection<int> PTAFrequencies { get; set; }

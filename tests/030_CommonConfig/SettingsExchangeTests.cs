@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Text;
+using Common.Config;
+using Common.Config.Suite;
+using Xunit;
+
+namespace Tests.CommonConfig
+{
+    /// <summary>
+    /// Settings moved between machines: export files, import files and the OEM defaults package.
+    /// </summary>
+    public class SettingsExchangeTests : IDisposable
+    {
+        private readonly string m_root = Path.Combine(Path.GetTempPath(), "SettingsExchange_" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(m_root))
+            {
+                Directory.Delete(m_root, true);
+            }
+        }
+
+        private TestConfiguration NewMachine(string name) => new TestConfiguration(Path.Combine(m_root, name));
+
+        private string ExportFrom(string machine, string applicationId)
+        {
+            var manager = (SettingsManager)NewMachine(machine).SettingsManager;
+            manager.GetSetting<TelemetrySettings>().ApplicationId = applicationId;
+            var file = Path.Combine(m_root, machine + ".settings");
+            Assert.True(manager.Export(file));
+            return file;
+        }
+
+        [Fact]
+        public void ExportedSettingsAreImportedOnAnotherMachine()
+        {
+            var file = ExportFrom("a", "exported");
+            var target = (SettingsManager)NewMachine("b").SettingsManager;
+            var telemetry = target.GetSetting<TelemetrySettings>();
+
+            Assert.True(target.Import(file));
+
+            Assert.Equal("exported", telemetry.ApplicationId);
+            // The imported files must not be overwritten by what the program still holds.
+            Assert.True(target.IsReadOnly);
+            Assert.Equal("exported", ((SettingsManager)NewMachine("b").SettingsManager).GetSetting<TelemetrySettings>().ApplicationId);
+        }
+
+        [Fact]
+        public void ImportWritesNoFileOutsideTheSettingsFolder()
+        {
+            var configuration = NewMachine("b");
+            var manager = (SettingsManager)configuration.SettingsManager;
+            Directory.CreateDirectory(configuration.DataPath);
+            var file = Path.Combine(configuration.DataPath, "evil.settings");
+            var json = "{ \"Version\": 1, \"CommonSettings\": { \"..\\\\Evil\": { \"A\": 1 }, \"../Evil\": { \"A\": 1 }, \"Good\": { \"A\": 1 } } }";
+            File.WriteAllBytes(file, Encrypt(configuration, json));
+
+            Assert.True(manager.Import(file));
+
+            Assert.True(File.Exists(Path.Combine(configuration.CommonSettingsPath, "Good.cjson")));
+            Assert.False(File.Exists(Path.Combine(configuration.DataPath, "Evil.cjson")));
+        }
+
+        [Fact]
+        public void OemPackageIsExpandedOnceIntoTheDefaults()
+        {
+            var package = ExportFrom("factory", "oem");
+            var configuration = NewMachine("b");
+            Directory.CreateDirectory(configuration.OemDefaultSettingsPath);
+            var placed = Path.Combine(configuration.OemDefaultSettingsPath, "oem.settings");
+            File.Copy(package, placed);
+
+            var telemetry = configuration.SettingsManager.GetSetting<TelemetrySettings>();
+
+            Assert.Equal("oem", telemetry.ApplicationId);
+            Assert.False(File.Exists(placed));
+        }
+
+        internal static byte[] Encrypt(TestConfiguration configuration, string text)
+        {
+            var bytes = Encoding.UTF8.GetBytes(text);
+            using (var memory = new MemoryStream())
+            {
+                using (var crypto = new System.Security.Cryptography.CryptoStream(memory, configuration.EncryptorTransform, System.Security.Cryptography.CryptoStreamMode.Write))
+                {
+                    crypto.Write(bytes, 0, bytes.Length);
+                }
+                return memory.ToArray();
+            }
+        }
+    }
+}
