@@ -252,7 +252,7 @@ namespace Common.Playlists
                                         wordList.IsBinaural = true;
                                         break;
                                     case "locklevels":
-                                        wordList.MaskingFlags |= MaskingFlags.LockLevels;
+                                        wordList.MaskingFlags |= MaskingFlags.Locked;
                                         break;
                                     default:
                                         break;

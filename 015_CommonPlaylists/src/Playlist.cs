@@ -27,7 +27,7 @@ namespace Common.Playlists
         /// </summary>
         readonly double[] m_audGain = new double[2];
 
-        public Playlist(string filePath, PlaylistType playlistType = PlaylistType.Unknown)
+        public Playlist(string filePath, PlaylistType playlistType = PlaylistType.Undefined)
         {
             FilePath = filePath;
             PlaylistType = playlistType;
@@ -44,19 +44,19 @@ namespace Common.Playlists
             }
             else if (Path.GetExtension(filePath).ToLower() == ".pl")
             {
-                JsonTools.Load(this, filePath, JsonTools.Flags.Indent, new JsonGenericTypeConverter<IAudioTrack, AudioTrack>());
+                JsonTools.Load(this, filePath, JsonTools.Flags.None, new JsonGenericTypeConverter<IAudioTrack, AudioTrack>());
                 // Indices are not stored in the JSON file; they are rebuilt here from list order.
                 for (int i = 0; i < m_audioTracks.Count; ++i) ((AudioTrack)m_audioTracks[i]).Index = i;
             }
             else
             {
                 m_audioTracks.Add(new AudioTrack(Path.GetFileNameWithoutExtension(filePath), Path.GetFileName(filePath)));
-                PlaylistType = playlistType == PlaylistType.Unknown ? PlaylistType : playlistType;
+                PlaylistType = playlistType == PlaylistType.Undefined ? PlaylistType : playlistType;
             }
 
             // Runs after every load and always assigns a type, so the type from the constructor
-            // argument, Identity.ini or JSON is overwritten: names starting ICRA/ISTS give ISTS,
-            // AUDiTEC/QuickSIN give QuickSin, all others ForwardWords.
+            // argument, Identity.ini or JSON is overwritten: names starting ICRA/ISTS give RemSignal,
+            // all others (AUDiTEC/QuickSIN among them) SpeechMaterial.
             FixKnownTypes();
 
             if (string.IsNullOrEmpty(m_name))
@@ -75,18 +75,18 @@ namespace Common.Playlists
             if (name.IndexOf("ICRA", StringComparison.OrdinalIgnoreCase) == 0
                 || name.IndexOf("ISTS", StringComparison.OrdinalIgnoreCase) == 0)
             {
-                PlaylistType = PlaylistType.ISTS;
+                PlaylistType = PlaylistType.RemSignal;
                 return;
             }
 
             if (name.IndexOf("AUDiTEC", StringComparison.OrdinalIgnoreCase) == 0
                 || name.IndexOf("QuickSIN", StringComparison.OrdinalIgnoreCase) == 0)
             {
-                PlaylistType = PlaylistType.QuickSin;
+                PlaylistType = PlaylistType.SpeechMaterial;
                 return;
             }
 
-            PlaylistType = PlaylistType.ForwardWords;
+            PlaylistType = PlaylistType.SpeechMaterial;
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace Common.Playlists
             }
             s = iniSection.ReadString("Type");
             // The ini type is used only when none was passed in.
-            if (PlaylistType == PlaylistType.Unknown && !string.IsNullOrEmpty(s) && Enum.TryParse(s, true, out PlaylistType outValue))
+            if (PlaylistType == PlaylistType.Undefined && !string.IsNullOrEmpty(s) && Enum.TryParse(s, true, out PlaylistType outValue))
             {
                 PlaylistType = outValue;
             }
@@ -342,7 +342,7 @@ namespace Common.Playlists
             // Always writes a .pl next to the source with the same base name, so saving a .m3u
             // playlist creates a JSON copy beside it.
             string path = Path.Combine(Path.GetDirectoryName(FilePath), Path.GetFileNameWithoutExtension(FilePath) + ".pl");
-            JsonTools.Save(this, path, JsonTools.Flags.Indent, new StringEnumConverter());
+            JsonTools.Save(this, path, JsonTools.Flags.None, new StringEnumConverter());
         }
 
         public override string ToString() => $"{Name}, {PlaylistType}, {Id}";

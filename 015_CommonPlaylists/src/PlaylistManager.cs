@@ -73,23 +73,23 @@ namespace Common.Playlists
                 switch (m_key.ToLower())
                 {
                     case "audiometry":
-                        if (playlist.PlaylistType != PlaylistType.Audiometry)
+                        if (playlist.PlaylistType != PlaylistType.SpeechMaterial)
                             m_hiddenPlaylists.Add(playlist);
                         break;
                     case "vroa":
-                        if (playlist.PlaylistType == PlaylistType.Audiometry || playlist.PlaylistType == PlaylistType.SpeechMaterial)
+                        if (playlist.PlaylistType == PlaylistType.SpeechMaterial)
                             m_hiddenPlaylists.Add(playlist);
                         break;
                     case "rem":
                     case "lsm":
-                        if (playlist.PlaylistType == PlaylistType.Audiometry || playlist.PlaylistType == PlaylistType.SpeechMaterial)
+                        if (playlist.PlaylistType == PlaylistType.SpeechMaterial)
                             m_hiddenPlaylists.Add(playlist);
                         break;
 
                     case "mhahls":
                     case "mha":
                     case "hls":
-                        if (playlist.PlaylistType == PlaylistType.Audiometry || playlist.PlaylistType == PlaylistType.SpeechMaterial)
+                        if (playlist.PlaylistType == PlaylistType.SpeechMaterial)
                             m_hiddenPlaylists.Add(playlist);
                         break;
                 }
@@ -292,14 +292,14 @@ namespace Common.Playlists
             // The per-key file holds only the members not marked JsonIgnore, such as
             // HiddenPlaylists and LastUsedFolderPath; playlists are written as their file paths.
             JsonTools.Save(this, Path.Combine(m_configuration.DataPath, DataFileDir, m_key + PlaylistFileName),
-                JsonTools.Flags.Pretty | JsonTools.Flags.OmitSchema | JsonTools.Flags.Md5VersionLock,
+                JsonTools.Flags.NoTypenames,
                 new JsonPlaylistConverter(), new Newtonsoft.Json.Converters.StringEnumConverter());
         }
 
         private bool Load()
         {
             if (JsonTools.Load(this, Path.Combine(m_configuration.DataPath, DataFileDir, m_key + PlaylistFileName),
-                JsonTools.Flags.OmitSchema, new JsonPlaylistConverter()))
+                JsonTools.Flags.NoTypenames, new JsonPlaylistConverter()))
             {
                 // Paths of files that no longer exist come back as null, so they are dropped here
                 // and the cleaned list is written back.
@@ -313,13 +313,13 @@ namespace Common.Playlists
         private void SaveStatic()
         {
             JsonTools.Save(m_staticData, Path.Combine(m_configuration.DataPath, DataFileDir, DataFileName),
-                JsonTools.Flags.OmitSchema | JsonTools.Flags.Pretty, new JsonPlaylistConverter());
+                JsonTools.Flags.NoTypenames, new JsonPlaylistConverter());
         }
 
         private void LoadStatic()
         {
             if (JsonTools.Load(m_staticData, Path.Combine(m_configuration.DataPath, DataFileDir, DataFileName),
-                    JsonTools.Flags.OmitSchema, new JsonPlaylistConverter()))
+                    JsonTools.Flags.NoTypenames, new JsonPlaylistConverter()))
                 if (m_staticData.Playlists.RemoveAll(pl => pl == null) > 0)
                     SaveStatic();
         }

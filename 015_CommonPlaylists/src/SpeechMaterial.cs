@@ -23,7 +23,7 @@ namespace Common.Playlists
         private string m_playlistPath;
         private IPlaylist m_playlist;
         private readonly List<IWordList> m_wordLists = new List<IWordList>();
-        private SpeechMaterialType m_type = SpeechMaterialType.Cdf;
+        private SpeechMaterialType m_type = SpeechMaterialType.Normal;
 
         public SpeechMaterial(IPlaylistManager playlistManager)
         {
@@ -41,7 +41,7 @@ namespace Common.Playlists
             typeConverter.Add<IAudioTrack, AudioTrack>();
             // The type converter maps the interface types in the file to concrete classes, since
             // JSON cannot build interfaces.
-            JsonTools.Load(this, path, JsonTools.Flags.OmitSchema, typeConverter, new JsonSpeechMaterialConverter());
+            JsonTools.Load(this, path, JsonTools.Flags.NoTypenames, typeConverter, new JsonSpeechMaterialConverter());
         }
         
         public string Schema { get; set; }
@@ -112,7 +112,7 @@ namespace Common.Playlists
         {
             // Written to the same path it was loaded from; an instance made with the path-less
             // constructor has no path to save to.
-            JsonTools.Save(this, m_path, JsonTools.Flags.OmitSchema, new StringEnumConverter());
+            JsonTools.Save(this, m_path, JsonTools.Flags.NoTypenames, new StringEnumConverter());
         }
         
         private class JsonSpeechMaterialConverter : JsonConverter

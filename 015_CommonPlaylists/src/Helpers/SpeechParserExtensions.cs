@@ -63,7 +63,7 @@ namespace Common.Playlists.Helpers
 
 		internal static TrackType ToTrackType(this string text)
 		{
-			return text.ToLower().Contains("calibration") ? TrackType.Calibration : TrackType.Test;
+			return text.ToLower().Contains("calibration") ? TrackType.Calibration : TrackType.WordList;
 		}
 
 
@@ -76,12 +76,12 @@ namespace Common.Playlists.Helpers
 				switch (item)
 				{
 					case "narrownoise":
-					case "nbn": return SignalType.NarrowNoise;
+					case "nbn": return SignalType.NarrowbandMasking;
 					case "whitenoise":
 					case "wbn": return SignalType.WhiteNoise;
 					case "speechnoise":
 					case "swn": return SignalType.SpeechNoise;
-					case "oppositechannel": return SignalType.OppositeChannel;
+					case "oppositechannel": return SignalType.Wave;
 				}
 			}
 			return SignalType.Undefined;
@@ -97,7 +97,7 @@ namespace Common.Playlists.Helpers
 				{
 					case "forced": result |= MaskingFlags.Forced; break;
 					case "locked": result |= MaskingFlags.Locked; break;
-					case "isoffset": result |= MaskingFlags.IsOffset; break;
+					case "isoffset": result |= MaskingFlags.LevelIsOffset; break;
 				}
 			}
 			return result;
