@@ -24,14 +24,14 @@ using Seldavex.MvvmTools.Services.Interfaces;
 
 namespace Common.SuiteTools
 {
-	public class SuiteProps
+	public static class SuiteProps
 	{
 		private static readonly List<JsonConverter> m_converters = new List<JsonConverter>() { new StringEnumConverter() };
 		private static IConfiguration m_configuration;
 
 		#region Compression
 
-		public static byte[] CompressData(byte[] data)
+		public static byte[] CompressData(this byte[] data)
 		{
 			if (data != null && data.Length == 0) return null;
 			try
@@ -52,7 +52,7 @@ namespace Common.SuiteTools
 			}
 			return null;
 		}
-		public static byte[] DecompressData(byte[] data)
+		public static byte[] DecompressData(this byte[] data)
 		{
 			if (data != null && data.Length == 0) return null;
 			try
