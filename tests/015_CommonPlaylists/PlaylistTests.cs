@@ -1,21 +1,27 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Common.Interfaces.Configuration;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Playlists;
 using Common.Playlists;
 using Common.SuiteTools;
-using Newtonsoft.Json;
+using Tests.CommonSuiteTools;
 using Xunit;
 
 namespace Tests.CommonPlaylists
 {
     /// <summary>
-    /// These tests set SuiteProps.Configuration, which the suite-tools tests set too, so they share
-    /// one collection and run one after another.
+    /// The suite-tools fake configuration with the two audio track folders the playlists are read from.
     /// </summary>
-    [Collection("CommonSuiteTools")]
+    internal class PlaylistConfiguration : FakeConfiguration, IConfiguration
+    {
+        public PlaylistConfiguration(string root) : base(root) { }
+
+        public new string AudioTracksPath => Path.Combine(Root, "AudioTracks");
+        public new string CachedAudioTracksPath => Path.Combine(Root, "Cache");
+    }
+
     public class PlaylistTests : IDisposable
     {
         private readonly string m_root = Path.Combine(Path.GetTempPath(), "PlaylistTests_" + Guid.NewGuid().ToString("N"));
@@ -23,13 +29,7 @@ namespace Tests.CommonPlaylists
         public PlaylistTests()
         {
             Directory.CreateDirectory(m_root);
-            SuiteProps.Configuration = FakeConfiguration.Create(new Dictionary<string, object>
-            {
-                ["AudioTracksPath"] = Path.Combine(m_root, "AudioTracks"),
-                ["CachedAudioTracksPath"] = Path.Combine(m_root, "Cache"),
-                ["DataPath"] = Path.Combine(m_root, "Data"),
-                ["ErrorLogPath"] = Path.Combine(m_root, "Logs"),
-            });
+            SuiteProps.Configuration = new PlaylistConfiguration(m_root);
         }
 
         public void Dispose()
@@ -70,21 +70,26 @@ namespace Tests.CommonPlaylists
         }
 
         [Fact]
-        public void ManagerShowsThePlaylistsNotHiddenForItsModuleSortedByName()
+        public void ManagerHidesPlaylistsByModuleSortsByNameAndKeepsHiddenPerModule()
         {
-            var ists = Write("AudioTracks/ISTS/ISTS English.m3u", "ists.wav\n");
+            Write("AudioTracks/ISTS/ISTS English.m3u", "ists.wav\n");
             Write("AudioTracks/Words/Words B.m3u", "b1.wav\n");
             var wordsA = Write("AudioTracks/Words/Words A.m3u", "a1.wav\n");
-            // The hidden list as the module saved it. The manager is not changed afterwards: its sorted
-            // view applies changes through Dispatcher.Invoke(Action), which Mono's WindowsBase lacks.
-            Write("Data/AudioTracks/AudiometryPlaylists.json", JsonConvert.SerializeObject(new { HiddenPlaylists = new[] { ists } }));
 
             var manager = new PlaylistManager("Audiometry");
 
             Assert.Equal(new[] { "Words A", "Words B" }, manager.Playlists.Select(p => p.Name));
-            Assert.True(manager.IsPlaylistHidden(new Playlist(ists)));
-            Assert.Equal(3, manager.StaticPlaylists.Count());
+            manager.ShowHiddenPlaylists = true;
+            Assert.Equal(new[] { "ISTS English", "Words A", "Words B" }, manager.Playlists.Select(p => p.Name));
+            manager.ShowHiddenPlaylists = false;
+            Assert.True(manager.ShowPlaylist(manager.Playlists.First(p => p.Name == "Words B"), false));
+            Assert.Equal(new[] { "Words A" }, manager.Playlists.Select(p => p.Name));
             Assert.Equal(wordsA, manager.GetPlaylist("words a.m3u").FilePath);
+
+            // A new manager of the same module reads the hidden list the first one saved; another
+            // module gets its own defaults.
+            Assert.Equal(new[] { "Words A" }, new PlaylistManager("Audiometry").Playlists.Select(p => p.Name));
+            Assert.Equal(new[] { "ISTS English" }, new PlaylistManager("REM").Playlists.Select(p => p.Name));
         }
 
         [Fact]
