@@ -1,6 +1,5 @@
 namespace CrtImplementationDetails
 {
-  using CPixAudio;
   using System;
   using System.Diagnostics.CodeAnalysis;
   using System.Runtime.Serialization;

@@ -1,6 +1,6 @@
 namespace Cores.RemHit
 {
-  using CPixAudio;
+  using static CPixAudio;
   using System;
   using System.Collections.Generic;
   using System.ComponentModel;
@@ -14,7 +14,6 @@ namespace Cores.RemHit
   using Common.Interfaces.Enums;
   using Common.Interfaces.Hardware;
   using ToolsClr.Players;
-  using Utils;
   using CodeContract = System.Diagnostics.Contracts.Contract;
 
   public unsafe partial class OutputControl :
