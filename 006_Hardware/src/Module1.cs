@@ -7,6 +7,7 @@ using System.Security;
 using System.Security.Permissions;
 using System.Threading;
 using System.Windows.Threading;
+using Common.Interfaces.Enums;
 
 internal partial class Module1
 {
@@ -824,7 +825,7 @@ internal partial class Module1
 		uint num = *(uint*)h;
 		if (num != 0)
 		{
-			aho(num);
+			aho((std.cm*)num);
 		}
 	}
 

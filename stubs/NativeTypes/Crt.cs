@@ -46,3 +46,12 @@ namespace e
 public unsafe struct _EXCEPTION_POINTERS { }
 public unsafe struct HINSTANCE__ { }
 public unsafe struct HKEY__ { }
+
+public unsafe struct EHExceptionRecord { }
+
+public enum __scrt_native_startup_state
+{
+    __scrt_native_startup_uninitialized,
+    __scrt_native_startup_initializing,
+    __scrt_native_startup_initialized
+}

@@ -35,6 +35,38 @@ namespace Hardware.CommonHardware
         }
 
         #endregion Construction
+        #region IProductLicense
+
+        /// <summary>
+        /// The code the user quotes to have a licence issued: the serial of the device's product
+        /// signature; null without a signature.
+        /// </summary>
+        unsafe public string UserCode
+        {
+            get { return m_productSignature != null ? new string(m_productSignature->Serial) : null; }
+        }
+
+        /// <summary>
+        /// Hands the licence to the device's licence check, which tests it against the product
+        /// signature and the user code; only a licence the check accepts is taken.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        unsafe public bool SetLicense(string license)
+        {
+            CModeSwitch* modeSwitch = m_device.ModeSwitch;
+            if (m_productSignature == null || modeSwitch == null || string.IsNullOrEmpty(license))
+                return false;
+            CProductInfoLicense productLicense;
+            Module1.LicenseConstruct(&productLicense, m_productSignature, modeSwitch);
+            bool accepted;
+            fixed (char* userCode = UserCode)
+            fixed (char* licenseText = license)
+                accepted = Module1.LicenseCheck(&productLicense, userCode, licenseText);
+            GC.KeepAlive(this);
+            return accepted;
+        }
+
+        #endregion IProductLicense
         #region idisposable
 
         void DestroyProductLicense()

@@ -309,6 +309,19 @@ namespace Hardware.CommonHardware
 			}
 		}
 		//---------------------------------------------------------------------
+		/// <summary>
+		/// Reserved for devices that can be present but not connected; every other device counts as
+		/// connected.
+		/// </summary>
+		public virtual bool IsConnected
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				return true;
+			}
+		}
+		//---------------------------------------------------------------------
 		public virtual bool IsSimulated
 		{
 			[return: MarshalAs(UnmanagedType.U1)]

@@ -140,6 +140,22 @@ namespace Hardware.CommonHardware
             }
         }
 
+        /// <summary>
+        /// True when some input is routed to this line and not muted, that is when the line is set
+        /// to carry a signal; HaveActualSignal tells whether the written mixer levels carry one.
+        /// </summary>
+        public bool HaveSignal
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                foreach (InputPinType i in m_inputTypes)
+                    if (IsRoutedTo(i) && !m_mutedSignals[i])
+                        return true;
+                return false;
+            }
+        }
+
         [return: MarshalAs(UnmanagedType.U1)]
         public bool IsRoutedTo(InputPinType inputType)
         {

@@ -240,6 +240,15 @@ namespace Hardware.CommonHardware
         }
         #endregion
 
+        #region DebugCommand
+        /// <summary>
+        /// The base monitor knows no debug commands.
+        /// </summary>
+        public virtual void DebugCommand(string command, params object[] args)
+        {
+        }
+        #endregion
+
         #region Update
         /// <summary>
         /// Checks the states of the REM Probes.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Common.Interfaces.Hardware;
-using Common.Interfaces.Hardware.Exceptions;
 using Common.Interfaces.Enums;
 using System.Windows.Threading;
 using System.Diagnostics;

@@ -20,9 +20,28 @@ namespace Hardware.CommonHardware
 
         public OpenDeviceHelper(IHardwareDevice device) : this(device, true) { }
 
+        /// <summary>
+        /// Opens the device when it is closed (quickly, touching no outputs, when quickOpen is set).
+        /// Only a device opened here is closed again on Dispose.
+        /// </summary>
+        public OpenDeviceHelper(IHardwareDevice device, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool quickOpen)
+        {
+            m_device = device;
+            m_own = !device.IsOpen && device.Open(quickOpen);
+        }
+
         #endregion Construction
 
         #region IDisposable interface overrides
+
+        void DeleteOpenDeviceHelperlImpl()
+        {
+            if (m_own)
+            {
+                m_own = false;
+                m_device.Close();
+            }
+        }
 
         void DestroyOpenDeviceHelper()
         {

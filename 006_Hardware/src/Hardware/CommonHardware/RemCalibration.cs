@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using Common.Interfaces;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Core;
-using Common.Utilities;
 
 namespace Hardware.CommonHardware
 {
