@@ -58,14 +58,17 @@ internal partial class Module1
 	[SecurityCritical]
 	public unsafe extern static void* EncodePointer(void* _Ptr);
 
+	[DllImport("RemHit.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe extern static ATL.CAtlComModule* AtlComModuleConstruct(ATL.CAtlComModule* p0);
 
+	[DllImport("RemHit.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe extern static void AtlComModuleDestruct(ATL.CAtlComModule* p0);
 
+	[DllImport("RemHit.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe extern static void AtlComModuleTerm(ATL.CAtlComModule* p0);
@@ -220,10 +223,12 @@ internal partial class Module1
 	[SuppressUnmanagedCodeSecurity]
 	internal extern static uint GetLastError();
 
+	[DllImport("RemHit.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe extern static void delete(void* p0, uint p1);
 
+	[DllImport("RemHit.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe extern static void delete(void* p0);
@@ -273,6 +278,7 @@ internal partial class Module1
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe extern static void* memmove(void* p0, void* p1, uint p2);
 
+	[DllImport("RemHit.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe extern static void DeallocateBlock(void* p0, uint p1);
@@ -821,6 +827,7 @@ internal partial class Module1
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe extern static void** __current_exception();
 
+	[DllImport("RemHit.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe extern static void* _getFiberPtrId();
@@ -840,6 +847,7 @@ internal partial class Module1
 	[SuppressUnmanagedCodeSecurity]
 	internal extern static void abort();
 
+	[DllImport("RemHit.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void __security_init_cookie();
