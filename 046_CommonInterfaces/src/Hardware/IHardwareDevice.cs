@@ -13,7 +13,8 @@ namespace Common.Interfaces.Hardware
         Undefined = 0,
         Streaming = 1,
         NoAudioInput = 2,
-        SlowOutputMute = 4
+        SlowOutputMute = 4,
+        InstanceMethods = 8
     }
 
     public interface IHardwareDevice : IDisposable

@@ -122,6 +122,36 @@ public enum MonitorCaps {
 	/// Specifies that driver have both left and right editable levels. 
 	/// </summary>
 	LinkedLevels = 1 << 8,
+
+	/// <summary>
+	/// Specifies that driver can set the signal in advanced mode.
+	/// </summary>
+	CanSetSignalAdvanced = 1 << 9,
+
+	/// <summary>
+	/// Specifies that driver can switch the signal on and off remotely.
+	/// </summary>
+	CanSetSignalOnOffRemote = 1 << 10,
+
+	/// <summary>
+	/// Specifies that driver can set talk-back in advanced mode.
+	/// </summary>
+	CanSetTalkbackAdvanced = 1 << 11,
+
+	/// <summary>
+	/// Specifies that driver has a signal level range.
+	/// </summary>
+	HasSignalLevelRange = 1 << 12,
+
+	/// <summary>
+	/// Specifies that the monitor is one object shared by all users.
+	/// </summary>
+	IsGlobalObject = 1 << 13,
+
+	/// <summary>
+	/// Specifies that driver can pause the sound.
+	/// </summary>
+	CanPauseSound = 1 << 14,
 }
 
 /// <summary>
@@ -546,4 +576,19 @@ public enum TalkForwardCaps {
 	/// Specifies that an input audio stream is needed.
 	/// </summary>
 	NeedInputAudioStream = 1 << 3,
+
+	/// <summary>
+	/// Specifies that a mono microphone can be sent.
+	/// </summary>
+	CanSendMonoMic = 1 << 4,
+
+	/// <summary>
+	/// Specifies that a stereo microphone can be sent.
+	/// </summary>
+	CanSendStereoMic = 1 << 5,
+
+	/// <summary>
+	/// Specifies that voice (VOX) detection is available.
+	/// </summary>
+	CanVoXDetection = 1 << 6,
 }

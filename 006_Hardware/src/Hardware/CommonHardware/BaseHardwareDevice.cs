@@ -73,39 +73,39 @@ namespace Hardware.CommonHardware
 			string name;
 			switch (outputType)
 			{
-				case OutputType.OutputLeft:
-				case OutputType.OutputRight:
-				case OutputType.OutputHit:
-				case OutputType.OutputLeftAux:
-				case OutputType.OutputRightAux:
-				case OutputType.OutputNeuralResponse:
-				case OutputType.OutputLeftAdditional:
-				case OutputType.OutputRightAdditional:
-				case OutputType.OutputTalk:
-				case OutputType.OutputFreeField:
-				case OutputType.MonitoringMask:
-				case OutputType.OutputLeft | OutputType.MonitoringMask:
-				case OutputType.OutputRight | OutputType.MonitoringMask:
-				case OutputType.OutputHit | OutputType.MonitoringMask:
-				case OutputType.OutputLeftAux | OutputType.MonitoringMask:
-				case OutputType.OutputRightAux | OutputType.MonitoringMask:
-				case OutputType.OutputNeuralResponse | OutputType.MonitoringMask:
-				case OutputType.OutputLeftAdditional | OutputType.MonitoringMask:
-				case OutputType.OutputRightAdditional | OutputType.MonitoringMask:
-				case OutputType.OutputTalk | OutputType.MonitoringMask:
-				case OutputType.OutputFreeField | OutputType.MonitoringMask:
-				case OutputType.SecondaryMask:
-				case OutputType.OutputLeft | OutputType.SecondaryMask:
-				case OutputType.OutputRight | OutputType.SecondaryMask:
-				case OutputType.OutputHit | OutputType.SecondaryMask:
-				case OutputType.OutputLeftAux | OutputType.SecondaryMask:
-				case OutputType.OutputRightAux | OutputType.SecondaryMask:
-				case OutputType.OutputNeuralResponse | OutputType.SecondaryMask:
-				case OutputType.OutputLeftAdditional | OutputType.SecondaryMask:
-				case OutputType.OutputRightAdditional | OutputType.SecondaryMask:
-				case OutputType.OutputTalk | OutputType.SecondaryMask:
-				case OutputType.OutputFreeField | OutputType.SecondaryMask:
-				case OutputType.MonitoringMask | OutputType.SecondaryMask:
+				case OutputType.AC1:
+				case OutputType.AC2:
+				case OutputType.BC:
+				case OutputType.FF:
+				case OutputType.FFAmp:
+				case OutputType.MonitorHeadset:
+				case OutputType.ClientHeadset:
+				case OutputType.TeleLoop:
+				case OutputType.USB1:
+				case OutputType.USB2:
+				case OutputType.Left:
+				case OutputType.AC1 | OutputType.Left:
+				case OutputType.AC2 | OutputType.Left:
+				case OutputType.BC | OutputType.Left:
+				case OutputType.FF | OutputType.Left:
+				case OutputType.FFAmp | OutputType.Left:
+				case OutputType.MonitorHeadset | OutputType.Left:
+				case OutputType.ClientHeadset | OutputType.Left:
+				case OutputType.TeleLoop | OutputType.Left:
+				case OutputType.USB1 | OutputType.Left:
+				case OutputType.USB2 | OutputType.Left:
+				case OutputType.Right:
+				case OutputType.AC1 | OutputType.Right:
+				case OutputType.AC2 | OutputType.Right:
+				case OutputType.BC | OutputType.Right:
+				case OutputType.FF | OutputType.Right:
+				case OutputType.FFAmp | OutputType.Right:
+				case OutputType.MonitorHeadset | OutputType.Right:
+				case OutputType.ClientHeadset | OutputType.Right:
+				case OutputType.TeleLoop | OutputType.Right:
+				case OutputType.USB1 | OutputType.Right:
+				case OutputType.USB2 | OutputType.Right:
+				case OutputType.Left | OutputType.Right:
 				{
 					// The pin is the same numeric value as the output, so each listed combination
 					// must have a matching OutputPinType value.
@@ -126,57 +126,55 @@ namespace Hardware.CommonHardware
 			{
 				case 0:
 				{
-					return InputPinType.INPUT_TALK;
+					return InputPinType.Usb1;
 				}
 				case 1:
 				{
-					return InputPinType.INPUT_HIT;
+					return InputPinType.Usb2;
 				}
 				case 2:
 				{
-					return InputPinType.INPUT_LEFT;
+					return InputPinType.Mic1;
 				}
 				case 3:
 				{
-					return InputPinType.INPUT_RIGHT;
+					return InputPinType.Mic2;
 				}
 				case 4:
 				{
-					return InputPinType.INPUT_LEFT_AUX;
+					return InputPinType.TalkBack;
 				}
 				case 5:
 				{
-					return InputPinType.INPUT_RIGHT_AUX;
+					return InputPinType.RefLeft;
 				}
 				case 6:
 				{
-					return InputPinType.INPUT_ADD_MICROPHONE;
+					return InputPinType.TubeLeft;
 				}
 				case 7:
 				{
-					return InputPinType.INPUT_NEURAL_RESPONSE;
+					return InputPinType.RefRight;
 				}
 				case 8:
 				{
-					return InputPinType.INPUT_REM_MICROPHONE;
+					return InputPinType.TubeRight;
 				}
 				case 9:
 				{
-					return InputPinType.INPUT_RIGHT_ADDITIONAL;
+					return InputPinType.Reference;
 				}
 				case 10:
 				{
-					return InputPinType.INPUT_LEFT_ADDITIONAL;
+					return InputPinType.Coupler;
 				}
 				case 11:
 				{
-					// Case 11 maps to the left monitoring pin and case 12 to the additional
-					// monitoring pin; no right monitoring pin is returned here.
-					return InputPinType.INPUT_LEFT_MONITORING;
+					return InputPinType.ToneGenerator1;
 				}
 				case 12:
 				{
-					return InputPinType.INPUT_ADDITIONAL_MONITORING;
+					return InputPinType.ToneGenerator2;
 				}
 			}
 			string name = inputType.ToString();
@@ -237,7 +235,7 @@ namespace Hardware.CommonHardware
 			// Example: for id "A1" and tag "cal.json" the path is
 			// CompanyDataPath\Common\DeviceData\A1\cal.json.
 			path = Path.Combine(m_configuration.CompanyDataPath, folder, id, tag);
-			result = SuiteProps.SaveJson(data, path, JsonTools.Flags.JSON_FORMAT);
+			result = SuiteProps.SaveJson(data, path, JsonTools.Flags.None);
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -297,7 +295,7 @@ namespace Hardware.CommonHardware
 		{
 			get
 			{
-				return HardwareCaps.None;
+				return HardwareCaps.Undefined;
 			}
 		}
 		//---------------------------------------------------------------------

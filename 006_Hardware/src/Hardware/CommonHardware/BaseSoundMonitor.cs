@@ -354,8 +354,8 @@ namespace Hardware.CommonHardware
             {
                 // The base class advertises a fixed capability set. Derived classes with other
                 // hardware override this property.
-                return MonitorCaps.CanSetMasking | MonitorCaps.CanSetSignal | MonitorCaps.CanSetSignalAdvanced | MonitorCaps.CanSetSignalOnOffRemote
-                    | MonitorCaps.CanSetTalkback | MonitorCaps.CanSetTalkbackAdvanced | MonitorCaps.HasSignalLevelRange | MonitorCaps.IsGlobalObject | MonitorCaps.CanPauseSound;
+                return MonitorCaps.HaveMaskingLevel | MonitorCaps.HaveSignalLevel | MonitorCaps.CanSetSignalAdvanced | MonitorCaps.CanSetSignalOnOffRemote
+                    | MonitorCaps.HaveTalkBackLevel | MonitorCaps.CanSetTalkbackAdvanced | MonitorCaps.HasSignalLevelRange | MonitorCaps.IsGlobalObject | MonitorCaps.CanPauseSound;
             }
         }
         #endregion
