@@ -30,7 +30,7 @@ public unsafe struct CPixFFTProducer { }
 public unsafe struct CPixFilteredProducer { }
 public unsafe struct CPixGainFilter { }
 public unsafe struct CPixInputProducer { }
-public unsafe struct CPixMediaFileProducer { }
+public unsafe partial struct CPixMediaFileProducer { }
 public unsafe struct CPixMixerLine { }
 public unsafe struct CPixMultiFilter { }
 public unsafe struct CPixProducerProxy { }
