@@ -2005,7 +2005,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsNativeInitRequired()
 	{
-		int num = ((oz() && !jb) || (pa() && !ji && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized) ? 1 : 0);
+		int num = ((oz() && !jb) || (pa() && !ji && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_uninitialized) ? 1 : 0);
 		return (byte)((num != 0) ? 1 : 0) != 0;
 	}
 
@@ -2091,7 +2091,7 @@ internal partial class Module1
 		if (jf)
 		{
 			_cexit();
-			__scrt_current_native_startup_state = __scrt_native_startup_state.uninitialized;
+			__scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_native_startup_uninitialized;
 			jf = false;
 		}
 		ji = false;

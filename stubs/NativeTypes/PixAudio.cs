@@ -25,7 +25,10 @@ public unsafe struct CPixEqualizer
     public unsafe struct CEqPoint { }
     public unsafe struct CEqData { }
 }
-public unsafe struct CPixFFTFilter { }
+public unsafe struct CPixFFTFilter
+{
+    public enum TFillEmptyBins { LeaveEmpty, FillEmpty }
+}
 public unsafe struct CPixFFTProducer { }
 public unsafe struct CPixFilteredProducer { }
 public unsafe struct CPixGainFilter { }

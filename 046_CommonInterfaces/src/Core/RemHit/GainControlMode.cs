@@ -41,5 +41,10 @@ namespace Common.Interfaces.Core.RemHit
         /// Separate high bit, added to a mode to allow raising into high gain.
         /// </summary>
         AllowAutoIncreaseHighGain = 0x1000,
+
+        /// <summary>
+        /// Separate high bit: the device controls the probe gain itself, so no automatic decrease.
+        /// </summary>
+        InternalProbeGainControl = 0x2000,
     }
 }

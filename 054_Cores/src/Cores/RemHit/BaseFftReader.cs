@@ -58,7 +58,7 @@ namespace Cores.RemHit
 			base.Stop();
 
 			// Runs only after base.Stop has ended or aborted the worker thread.
-			var iir = m_iirFilter; if(iir != null) Module1.rn(iir);
+			var iir = m_iirFilter; if(iir != null) Module1.IirFilterReset(iir);
 
 			GC.KeepAlive(this);
 		}
@@ -118,10 +118,10 @@ namespace Cores.RemHit
 
 				if ((DateTime.Now - m_gainSwitchingTime).TotalMilliseconds >= InputBufferLength / 2)
 				{
-					double gain = Module1.rp(m_gainControlFilter, 1);
+					double gain = Module1.GainControlGetGain(m_gainControlFilter, 1);
 					if (gain < 0.3)
 					{
-						if (0 != (m_fft.ProbeGainControlMode & ProbeGainControlMode.AutoRangeUp))
+						if (0 != (m_fft.ProbeGainControlMode & GainControlMode.AutoIncrease))
 						{
 							// A gain not in the list, such as the initial -1, gives index -1, so
 							// the first entry is chosen.
@@ -136,12 +136,12 @@ namespace Cores.RemHit
 					{
 						m_gainRangeUpTime = DateTime.Now;
 					}
-					else if (0 != (m_fft.ProbeGainControlMode & ProbeGainControlMode.AutoRangeDown) && (DateTime.Now - m_gainRangeUpTime).TotalMilliseconds > 1000.0)
+					else if (0 != (m_fft.ProbeGainControlMode & GainControlMode.AutoDecrease) && (DateTime.Now - m_gainRangeUpTime).TotalMilliseconds > 1000.0)
 					{
 						int index = remHit.ProbeGains.IndexOf(m_gain[1]);
 						// Never moves to a gain of 0 or less, and never while
 						// InternalProbeGainControl is set.
-						if (index > 0 && remHit.ProbeGains[index - 1] > 0 && 0 == (m_fft.ProbeGainControlMode & ProbeGainControlMode.InternalProbeGainControl))
+						if (index > 0 && remHit.ProbeGains[index - 1] > 0 && 0 == (m_fft.ProbeGainControlMode & GainControlMode.InternalProbeGainControl))
 						{
 							ProbeGain = remHit.ProbeGains[index - 1];
 						}

@@ -45,7 +45,7 @@ namespace Cores.RemHit
 
 		#region Eigenschaft
 
-		public IEqualization Equalization { get { return m_equalization; } }
+		public IEqualization Equalization { get { return m_equalization; } set { SetEqualization(value); } }
 
 		#endregion
 

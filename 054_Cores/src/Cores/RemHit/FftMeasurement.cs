@@ -114,7 +114,7 @@ namespace Cores.RemHit
 				CreateControls();
 				CreateFilters();
 				if (m_multiFilter == null || m_fftFilter == null) return;
-				Module1.rh(m_multiFilter, m_isEnabled);
+				Module1.MultiFilterEnable(m_multiFilter, m_isEnabled);
 				AddFilters(m_multiFilter);
 				// Clears a stop signal left by the previous Stop before the new thread exists.
 				Module1.ResetEvent(m_stopEvent->m_handle);
@@ -188,7 +188,7 @@ namespace Cores.RemHit
 					m_isEnabled = value;
 					if (m_multiFilter != null)
 					{
-						Module1.rh(m_multiFilter, value);
+						Module1.MultiFilterEnable(m_multiFilter, value);
 					}
 					GC.KeepAlive(this);
 				}
@@ -207,7 +207,7 @@ namespace Cores.RemHit
 			{
 				if (m_fftFilter != null)
 				{
-					Module1.rc(m_fftFilter, MinFrequency, MaxFrequency, OctaveDivider,
+					Module1.FFTFilterSetBands(m_fftFilter, MinFrequency, MaxFrequency, OctaveDivider,
 						(int)(FillEmptyBins ? CPixFFTFilter.TFillEmptyBins.FillEmpty : CPixFFTFilter.TFillEmptyBins.LeaveEmpty));
 				}
 			}
@@ -247,7 +247,7 @@ namespace Cores.RemHit
 			}
 		}
 
-		public virtual unsafe double SampleLength { get { return m_sampleStreamLength; } set { m_sampleStreamLength = value; if (m_sampleStreamFilter != null) { Module1.qu(m_sampleStreamFilter, value); } GC.KeepAlive(this); } }
+		public virtual unsafe double SampleLength { get { return m_sampleStreamLength; } set { m_sampleStreamLength = value; if (m_sampleStreamFilter != null) { Module1.SampleFilterSetInterval(m_sampleStreamFilter, value); } GC.KeepAlive(this); } }
 
 		/// <summary>
 		/// Rounded to the nearest whole number for positive values, for example 12.5 becomes 13 and

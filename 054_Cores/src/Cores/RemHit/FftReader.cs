@@ -37,7 +37,7 @@ namespace Cores.RemHit
 		protected override unsafe void AddFilters(CPixMultiFilter* filters)
 		{
 			// Does nothing while no audio reader exists.
-			var reader = m_pixAudioReader; if (reader != null) Module1.sn(reader, (CPixAudioFilter*)filters, false);
+			var reader = m_pixAudioReader; if (reader != null) Module1.AudioAddFilter(reader, (CPixAudioFilter*)filters, false);
 			GC.KeepAlive(this);
 		}
 

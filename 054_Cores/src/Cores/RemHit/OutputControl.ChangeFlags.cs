@@ -14,7 +14,11 @@ namespace Cores.RemHit
       EnabledOutput = 1,
       Level = 2,
       OutputType = 4,
-      Frequency = 8
+      Frequency = 8,
+      SignalType = 16,
+      Playing = 32,
+      Equalization = 64,
+      Compressor = 128
     }
   }
 }

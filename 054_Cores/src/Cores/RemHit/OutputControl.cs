@@ -85,12 +85,12 @@ namespace Cores.RemHit
       // gains.
       if (channel == 0 || channel == 1)
       {
-        m_inputGainFilter->SetGain(m_inputGains[channel], channel);
+        Module1.GainFilterSetGain(m_inputGainFilter, m_inputGains[channel], channel);
       }
       else
       {
         for (var i = 0; i < 2; ++i)
-          m_inputGainFilter->SetGain(m_inputGains[i], i);
+          Module1.GainFilterSetGain(m_inputGainFilter, m_inputGains[i], i);
       }
 
       // Keeps this object alive until the native filter call returns, so the finalizer cannot
@@ -119,7 +119,7 @@ namespace Cores.RemHit
 
     public OutputControl(IHardware hardware, IntPtr hwnd, [MarshalAs(UnmanagedType.U1)] bool exclusive)
     {
-      m_enabledOutput = Earside.kPixBoth;
+      m_enabledOutput = Earside.Both;
       m_outputGain = new double[2];
       m_inputGains = new double[2];
 
@@ -151,9 +151,9 @@ namespace Cores.RemHit
       m_frequency = 1000;
       m_level = 0;
 
-      m_outputType = OutputType.kRoutedOutput1;
-      m_oldOutputType = OutputType.kRoutedOutput1;
-      m_signalType = SignalType.kSignalNone;
+      m_outputType = OutputType.AC1;
+      m_oldOutputType = OutputType.AC1;
+      m_signalType = SignalType.Undefined;
     }
 
     ~OutputControl()
@@ -178,6 +178,15 @@ namespace Cores.RemHit
       get
       {
         return m_signalType;
+      }
+
+      set
+      {
+        if (m_signalType != value)
+        {
+          m_signalType = value;
+          Update(ChangeFlags.SignalType);
+        }
       }
     }
 
@@ -261,6 +270,16 @@ namespace Cores.RemHit
       get
       {
         return m_isPlaying;
+      }
+
+      [param: MarshalAs(UnmanagedType.U1)]
+      set
+      {
+        if (m_isPlaying != value)
+        {
+          m_isPlaying = value;
+          Update(ChangeFlags.Playing);
+        }
       }
     }
 
@@ -409,7 +428,7 @@ namespace Cores.RemHit
 
       // A side that includes both ears updates both entries. An update runs only if at least one
       // stored value really changes.
-      if (earside.Includes(Earside.kPixLeft))
+      if (earside.Includes(Earside.Left))
       {
         if (m_outputGain[0] != gain)
         {
@@ -418,7 +437,7 @@ namespace Cores.RemHit
         }
       }
 
-      if (earside.Includes(Earside.kPixRight))
+      if (earside.Includes(Earside.Right))
       {
         if (m_outputGain[1] != gain)
         {
