@@ -232,7 +232,7 @@ namespace Common.SuiteTools
 					using (var strm = File.OpenRead(filePath))
 					{
 						var data = sha256.ComputeHash(strm);
-						return BitConverter.ToString(data).Replace("-", "").ToLowerInvariant();
+						return System.BitConverter.ToString(data).Replace("-", "").ToLowerInvariant();
 					}
 				}
 			}
@@ -523,7 +523,8 @@ namespace Common.SuiteTools
 		}
 		public static T Register<T>(object implementation)
 		{
-			return SeldavexServiceProvider.Register<T>(implementation);
+			SeldavexServiceProvider.Register<T>((T)implementation);
+			return (T)implementation;
 		}
 		public static void UnRegister<T>()
 		{
