@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
@@ -106,6 +107,38 @@ namespace Tests.CommonHardware
             Assert.Equal(-3.5, copy.GetCalValue(Earside.Right, RemHitCalibrationType.Probe));
             Assert.Equal("P-1", copy.GetDeviceSerial(Earside.Right));
             Assert.False(copy.FromBinary(new byte[] { 1, 2 }));
+        }
+    }
+    public class DevicePinTests
+    {
+        private class Device : BaseHardwareDevice
+        {
+            public override bool Open(bool quickOpen) => false;
+            public override void Close() { }
+            public override bool IsOpen { get => false; set { } }
+            public override IList<OutputType> Outputs => new List<OutputType>();
+            public override Dictionary<InputType, double> VuMeterValues => new Dictionary<InputType, double>();
+            public OutputPinType Output(OutputType outputType) => GetOutputPin(outputType);
+            public InputPinType Input(InputType inputType) => GetInputPin(inputType);
+        }
+
+        [Fact]
+        public void OutputsMapToTheirPinsAndMixedOutputsAreRejected()
+        {
+            var device = new Device();
+            Assert.Equal(OutputPinType.AC2Right, device.Output(OutputType.AC2Right));
+            Assert.Equal(OutputPinType.UsbOut1Left, device.Output(OutputType.USB1Left));
+            Assert.Throws<ArgumentException>(() => device.Output(OutputType.AC1 | OutputType.BC));
+        }
+
+        [Fact]
+        public void InputsMapToThePinOfTheSameName()
+        {
+            var device = new Device();
+            Assert.Equal(InputPinType.Reference, device.Input(InputType.Reference));
+            Assert.Equal(InputPinType.Coupler, device.Input(InputType.Coupler));
+            Assert.Equal(InputPinType.ToneGenerator2, device.Input(InputType.ToneGenerator2));
+            Assert.Throws<ArgumentException>(() => device.Input(InputType.Undefined));
         }
     }
 }
