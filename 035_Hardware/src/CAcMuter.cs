@@ -3,6 +3,7 @@ using System;
 internal partial class CAcMuter : IDisposable
 {
     private int m_prevOutSwitches;
+    private Hardware.SoldaVo.ALNOZO m_device;
     public CAcMuter(Hardware.SoldaVo.ALNOZO device)
         : this(device, true)
     {

@@ -36,6 +36,11 @@ namespace Hardware.CommonHardware
         #region Attributes
 
         /// <summary>
+        /// The device whose monitor this is.
+        /// </summary>
+        protected IHardwareDevice m_device;
+
+        /// <summary>
         /// True if soundon is active.
         /// </summary> 
         protected bool m_isActive;

@@ -10,7 +10,7 @@ namespace Hardware.CommonHardware
     // failure, and the switch state is only recorded.
     public unsafe abstract partial class BtAvantHardwareDevice
     {
-        private GainHintType m_probeGainHint;
+        protected GainHintType m_probeGainHint;
 
         /// <summary>
         /// The product data block read from the device, or null while none is loaded.

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.Contracts;
 using Hardware.CommonHardware;
 using Common.Interfaces.Hardware;
-using Common.Utility;
-using Common.ErrorHandling.Must;
 
 namespace Hardware.SoldaVo
 {
@@ -18,32 +16,57 @@ namespace Hardware.SoldaVo
         {
             switch (inputType)
             {
-                case InputPinType.AnalogueLine_1L:
+                case InputPinType.Usb1:
                     return 6;
 
-                case InputPinType.AnalogueLine_1R:
+                case InputPinType.Usb2:
                     return 7;
 
-                case InputPinType.DopInput:
+                case InputPinType.Mic1:
                     return 1;
 
-                case InputPinType.AudioLan:
+                case InputPinType.Mic2:
                     return 0;
 
-                case InputPinType.AesInput:
+                case InputPinType.RefLeft:
                     return 2;
 
-                case InputPinType.Hdmi_1:
+                case InputPinType.TubeLeft:
                     return 3;
 
-                case InputPinType.Hdmi_2:
+                case InputPinType.RefRight:
                     return 4;
 
-                case InputPinType.Hdmi_3:
+                case InputPinType.TubeRight:
                     return 5;
             }
 
             throw new System.ArgumentException("InputPinType unknown");
+        }
+
+        /// <summary>
+        /// The line's number on the device, which the mixer write sends.
+        /// </summary>
+        protected override int OutputIndex()
+        {
+            return LineIndex(m_outputType);
+        }
+
+        /// <summary>
+        /// The number of the line of pin: two per output, left then right, in the order of the
+        /// output bits (AC1 left 0, AC1 right 1, AC2 left 2, ... ClientHeadset right 13); the
+        /// envelope bit of a line is 1 shifted by this number.
+        /// </summary>
+        internal static int LineIndex(OutputPinType pin)
+        {
+            int output = (int)(pin & ~OutputPinType.Both);
+            int index = 0;
+            while (output > 1)
+            {
+                output >>= 1;
+                ++index;
+            }
+            return 2 * index + ((pin & OutputPinType.Right) != 0 ? 1 : 0);
         }
 
         private unsafe CModeSwitch* m_modeSwitch = null;

@@ -8,14 +8,14 @@ using Hardware.CommonHardware;
 
 namespace Hardware.SoldaVo
 {
-    internal class ALNOZORemProbeStateMonitor : BaseBtStateMonitor, IRemProbeStateMonitor
+    internal partial class ALNOZORemProbeStateMonitor : BaseBtStateMonitor, IRemProbeStateMonitor
     {
         public IBtRemHardwareDevice Device => (IBtRemHardwareDevice)m_device;
 
         public override int BtIoNumber => 2;
 
         public ALNOZORemProbeStateMonitor(IBtRemHardwareDevice device)
-            : base(2, (IBtHardwareDevice)device)
+            : base(2, device)
         {
             // Status is read from a fixed address, while each probe's data address is the base
             // plus its index, so index 0 uses 112 and index 1 uses 113.
@@ -338,7 +338,7 @@ namespace Hardware.SoldaVo
                 GC.KeepAlive(this);
                 return;
             }
-            ((IBtHardwareDevice)Device).SetLastConnectedSerial((int)earside, serial);
+            Device.WriteLastConnectedSerial(earside, serial);
             GC.KeepAlive(this);
         }
 

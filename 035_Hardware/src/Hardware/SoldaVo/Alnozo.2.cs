@@ -4,10 +4,9 @@ using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 
-using Cores.Core.Aud;
-using Cores.Core.Aud.SoundMonitors;
-using Cores.Core.Common;
 using Cores.Core.RemHit;
+using Cores.Core.Aud;
+using Cores.Core.Common;
 using Cores.RemHit;
 
 using Common.Interfaces.Hardware;
@@ -17,21 +16,16 @@ using Seldavex.MvvmTools.Services;
 
 using Common.Interfaces.Core.Aud;
 
-using Common.Interfaces.Compensation.Compensated;
 using Common.Interfaces.Configuration;
-using Common.Interfaces.SubDevices.Bt;
-using Common.Interfaces.Helpers;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 
 using Hardware.CommonHardware;
 
-using HardwareUI.Layout;
-using HardwareUI.Parameters;
 
 namespace Hardware.SoldaVo
 {
-    public partial class ALNOZO : BtAvantHardwareDevice, IAudHardwareDevice, IRemHardwareDevice, IBtRemHardwareDevice, IBtHardwareDevice
+    public partial class ALNOZO : BtAvantHardwareDevice, IAudHardwareDevice, IRemHardwareDevice, IBtRemHardwareDevice
     {
 		/// <summary>
 		/// Копирует значимые сигналы в маску гибов в Envelopes
@@ -171,7 +165,7 @@ namespace Hardware.SoldaVo
                     // base close.
                     if (!m_isQuickOpen)
                     {
-                        SetLed(LedColors.Transition);
+                        SetLed(LedColors.Blue);
 						// All envelopes and routing flags are dropped before base.CloseEx, while
 						// the device can still receive the updates.
 						m_envelopes = 0;
@@ -391,7 +385,7 @@ namespace Hardware.SoldaVo
                     // switches.
                     if (btSwitches != 0)
                     {
-                        StopBTShutdownTimer();
+                        StopBTCloseTimer();
                         m_btSwitches |= btSwitches;
                     }
                 }
@@ -618,8 +612,8 @@ namespace Hardware.SoldaVo
             // false and leave min and max untouched.
             switch (inputType)
             {
-                case InputType.MicLeft:
-                case InputType.MicRight:
+                case InputType.Mic1:
+                case InputType.Mic2:
                     min = 0.0;
                     max = 30;
                     return true;
@@ -762,7 +756,7 @@ namespace Hardware.SoldaVo
 		/// </summary>
 		/// <typeparam name="T">Type of interface.</typeparam>
 		/// <returns>Specified interface or <see langword="null" /> if such interface not exists</returns>
-		public override T GetInterface<T>()
+		public override unsafe T GetInterface<T>()
         {
             if (typeof(T) == typeof(IAudHardwareDevice))
             {

@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 namespace Hardware.SoldaVo
 {
     //sub class which implements IFirmwareUpdate
-    public class FirmwareUpdate : Common.Interfaces.Hardware.IFirmwareUpdate
+    public partial class FirmwareUpdate : Common.Interfaces.Hardware.IFirmwareUpdate
     {
         /// <summary>
         /// This is static, so FirmwareVersion reports the same value for every instance, and

@@ -5,10 +5,13 @@ namespace Hardware.SoldaVo
 {
     internal class HardwarePower : BaseHardwarePower
     {
+        public HardwarePower(BaseHardwareDevice device) : base(device)
+        {
+        }
 
         /// <summary>
-        /// Returns false when UpdatePower fails or the type has no case. PortableBt counts as
-        /// connected on any successful update. Network needs Power[0] above 10.0, so 12.0 passes
+        /// Returns false when UpdatePower fails or the type has no case. External counts as
+        /// connected on any successful update. Main needs Power[0] above 10.0, so 12.0 passes
         /// and 9.5 fails.
         /// </summary>
         public override bool IsConnected(PowerType power)
@@ -17,14 +20,14 @@ namespace Hardware.SoldaVo
             {
                 switch (power)
                 {
-                case PowerType.PortableBt:
+                case PowerType.External:
                     return true;
 
-                case PowerType.PortableInt:
-                    return m_device.Power[2] > 2.0;
+                case PowerType.USB3:
+                    return ((BtAvantHardwareDevice)m_device).Power[2] > 2.0;
 
-                case PowerType.Network:
-                    return m_device.Power[0] > 10.0;
+                case PowerType.Main:
+                    return ((BtAvantHardwareDevice)m_device).Power[0] > 10.0;
                 }
             }
 
@@ -32,7 +35,7 @@ namespace Hardware.SoldaVo
         }
 
         /// <summary>
-        /// Null means no reading. Both portable types report Power[1].
+        /// Null means no reading. External and USB3 both report Power[1].
         /// </summary>
         public override double? GetVoltage(PowerType power)
         {
@@ -40,12 +43,12 @@ namespace Hardware.SoldaVo
             {
                 switch (power)
                 {
-                case PowerType.PortableBt:
-                case PowerType.PortableInt:
-                    return m_device.Power[1];
+                case PowerType.External:
+                case PowerType.USB3:
+                    return ((BtAvantHardwareDevice)m_device).Power[1];
 
-                case PowerType.Network:
-                    return m_device.Power[0];
+                case PowerType.Main:
+                    return ((BtAvantHardwareDevice)m_device).Power[0];
                 }
             }
 
