@@ -11,19 +11,19 @@ using System.Threading;
 internal unsafe partial class Module1
 {
     [FixedAddressValueType]
-    internal static b.Progress moduleProgress;
+    internal static CrtImplementationDetails.Progress moduleProgress;
     [FixedAddressValueType]
     internal static int uninitialized;
     [FixedAddressValueType]
-    internal static b.Progress nativeProgress;
+    internal static CrtImplementationDetails.Progress nativeProgress;
     [FixedAddressValueType]
     internal static int initialized;
     [FixedAddressValueType]
-    internal static b.Progress processProgress;
+    internal static CrtImplementationDetails.Progress processProgress;
     [FixedAddressValueType]
     internal static bool domainInitialized;
     [FixedAddressValueType]
-    internal static b.Progress domainProgress;
+    internal static CrtImplementationDetails.Progress domainProgress;
     [FixedAddressValueType]
     internal static delegate*<void>* __onexitend_app_domain;
     [FixedAddressValueType]
@@ -46,786 +46,794 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurityAttribute()]
     public static extern void* EncodePointer(void* _Ptr);
 
-    [DllImport("", EntryPoint="ASC__IIRFilter_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__IIRFilter_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CIIRFilter* CreateIirFilter(CIIRFilter* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
 
-    [DllImport("", EntryPoint="ASC__DataCriticalSection", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__DataCriticalSection", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CSyncObject* GetIirFilterLock(CIIRFilter* p0);
 
-    [DllImport("", EntryPoint="ASC__IIRFilter_Delete", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__IIRFilter_Delete", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void DeleteIirFilter(CIIRFilter* p0);
 
-    [DllImport("", EntryPoint="ASC__Lock", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__Lock", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int LockSingleLock(CSingleLock* p0);
 
-    [DllImport("", EntryPoint="ASC__SingleLock_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__SingleLock_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CSingleLock* CreateSingleLock(CSingleLock* p0, CSyncObject* p1, int p2);
 
-    [DllImport("", EntryPoint="ASC__PixAudio_Implant", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudio_Implant", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void ImplantAudioFilter(CPixAudio* p0, CPixAudioFilter* p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
-    [DllImport("", EntryPoint="ASC__PixRMSFilter_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixRMSFilter_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixRMSFilter* CreateRmsFilter(CPixRMSFilter* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
 
-    [DllImport("", EntryPoint="ASC__PixAudioReader_Delete", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioReader_Delete", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixAudioReader* DeleteAudioReader(CPixAudioReader* p0);
 
-    [DllImport("", EntryPoint="??2@YAPAXI@Z", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="??2@YAPAXI@Z", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void* @new(uint p0);
 
-    [DllImport("", EntryPoint="ASC__PixInputProducer_New", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixInputProducer_New", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixInputProducer* CreateInputProducer(CPixAudio.CPixAudioAPI p0, CPixAudio.__CPixDeviceData* p1, CPixAudioFormat* p2, int p3, int p4);
 
-    [DllImport("", EntryPoint="ASC__IIRFilter_SetFilter", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__IIRFilter_SetFilter", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetIirFilter(CIIRFilter* p0, int p1, int p2, double p3, double p4, int p5);
 
-    [DllImport("", EntryPoint="ASC__PixAudio_Format", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudio_Format", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixAudioFormat* GetAudioFormat(CPixAudio* p0, CPixAudioFormat* p1);
 
+    [DllImport("AudCore.dll", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void delete(void* p0, uint p1);
 
-    [DllImport("", EntryPoint="ASC__PixAudioFormat_Set", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioFormat_Set", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetAudioFormat(CPixAudioFormat* p0, int p1, int p2, int p3, [MarshalAs(UnmanagedType.U1)] bool p4);
 
-    [DllImport("", EntryPoint="ASC__PixAudioFormat_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioFormat_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixAudioFormat* ConstructAudioFormat(CPixAudioFormat* p0);
 
-    [DllImport("", EntryPoint="__CxxUnregisterExceptionObject", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="__CxxUnregisterExceptionObject", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void __CxxUnregisterExceptionObject(void* p0, int p1);
 
-    [DllImport("", EntryPoint="__CxxQueryExceptionSize", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="__CxxQueryExceptionSize", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int __CxxQueryExceptionSize();
 
-    [DllImport("", EntryPoint="__CxxDetectRethrow", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="__CxxDetectRethrow", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int __CxxDetectRethrow(void* p0);
 
-    [DllImport("", EntryPoint="__CxxRegisterExceptionObject", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="__CxxRegisterExceptionObject", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int __CxxRegisterExceptionObject(void* p0, void* p1);
 
-    [DllImport("", EntryPoint="__CxxExceptionFilter", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="__CxxExceptionFilter", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
 
-    [DllImport("", EntryPoint="ASC__PixAudioDevices_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioDevices_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixAudioDevices* CreateAudioDevices(CPixAudioDevices* p0);
 
-    [DllImport("", EntryPoint="ASC__PixAudioDevices_Delete", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioDevices_Delete", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void DeleteAudioDevices(CPixAudioDevices* p0);
 
-    [DllImport("", EntryPoint="__std_exception_destroy", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="__std_exception_destroy", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void __std_exception_destroy(__std_exception_data* p0);
 
-    [DllImport("", EntryPoint="__std_exception_copy", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="__std_exception_copy", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void __std_exception_copy(__std_exception_data* p0, __std_exception_data* p1);
 
-    [DllImport("", EntryPoint="_CxxThrowException", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("AudCore.dll", EntryPoint="_CxxThrowException", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
 
-    [DllImport("", EntryPoint="ASC__Error", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__Error", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void RaiseError(sbyte* p0);
 
-    [DllImport("", EntryPoint="_invoke_watson", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="_invoke_watson", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void _invoke_watson(char* p0, char* p1, char* p2, uint p3, uint p4);
 
-    [DllImport("", EntryPoint="ASC__CString_Assign", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__CString_Assign", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern ATL.ab* AssignStringBuffer(ATL.ab* p0, char* p1);
 
-    [DllImport("", EntryPoint="ASC__Equalizer_Evaluate", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__Equalizer_Evaluate", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool EvaluateEqualizer(CPixEqualizer* p0, int p1, std.ak* p2, std.aj* p3);
 
-    [DllImport("", EntryPoint="ASC__CString_data", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__CString_data", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern char* GetStringData(ATL.ac* p0);
 
-    [DllImport("", EntryPoint="ASC__MediaFileProducer_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__MediaFileProducer_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixMediaFileProducer* CreateMediaFileProducer(CPixMediaFileProducer* p0, char* p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
-    [DllImport("", EntryPoint="ASC__FFTProducer_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__FFTProducer_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixFFTProducer* CreateFftProducer(CPixFFTProducer* p0, CPixAudioFormat* p1, int p2);
 
-    [DllImport("", EntryPoint="ASC__SoundProducer_Color", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__SoundProducer_Color", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetSoundColor(CPixSoundProducer* p0, double p1, double p2);
 
-    [DllImport("", EntryPoint="ASC__SoundProducer_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__SoundProducer_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixSoundProducer* CreateSoundProducer(CPixSoundProducer* p0, int p1, CPixAudioFormat* p2, int p3);
 
-    [DllImport("", EntryPoint="ASC__SoundProducer_Configure", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__SoundProducer_Configure", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void ConfigureSoundProducer(CPixSoundProducer* p0, CPixSoundProducer* p1);
 
-    [DllImport("", EntryPoint="ASC__SoundProducer_Intensity", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__SoundProducer_Intensity", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetSoundIntensity(CPixSoundProducer* p0, double p1);
 
-    [DllImport("", EntryPoint="ASC__AudioProducer_GetTypeIndex", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioProducer_GetTypeIndex", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int GetProducerTypeIndex(CPixAudioProducer* p0);
 
-    [DllImport("", EntryPoint="ASC__CompressorFilter_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__CompressorFilter_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void InitCompressorFilter(CPixCompressorFilter* p0);
 
-    [DllImport("", EntryPoint="ASC__Equalizer_Set", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__Equalizer_Set", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetEqualizer(CPixEqualizer* p0, int p1);
 
-    [DllImport("", EntryPoint="ASC__CompressorFilter_Threshold", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__CompressorFilter_Threshold", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetCompressorThreshold(CPixCompressorFilter* p0, double p1, int p2);
 
-    [DllImport("", EntryPoint="ASC__CompressorFilter_Make", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__CompressorFilter_Make", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void MakeCompressor(CPixCompressorFilter* p0, double p1);
 
-    [DllImport("", EntryPoint="ASC__CompressorFilter_AutoMake", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__CompressorFilter_AutoMake", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void AutoMakeCompressor(CPixCompressorFilter* p0, double p1);
 
-    [DllImport("", EntryPoint="ASC__CompressorFilter_RT", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__CompressorFilter_RT", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetCompressorTimes(CPixCompressorFilter* p0, double p1, double p2);
 
-    [DllImport("", EntryPoint="ASC__Equalizer_GetFilter", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__Equalizer_GetFilter", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixCompressorFilter* GetEqualizerFilter(CPixEqualizer* p0, int p1);
 
-    [DllImport("", EntryPoint="ASC__Equalizer_Init", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__Equalizer_Init", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void InitEqualizer(CPixEqualizer* p0, CPixEqualizer.CEqData* p1, int p2, [MarshalAs(UnmanagedType.U1)] bool p3);
 
-    [DllImport("", EntryPoint="ASC__PulseFilter_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PulseFilter_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void OpenPulseFilter(CPixPulseFilter* p0);
 
-    [DllImport("", EntryPoint="ASC__GainFilter_Make", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__GainFilter_Make", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool MakeGain(CPixGainFilter* p0, double p1, double p2);
 
-    [DllImport("", EntryPoint="ASC__AudioMux_OpenSession", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioMux_OpenSession", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void OpenMuxSession(CPixAudioMux* p0, int p1, int p2, int p3, int p4);
 
-    [DllImport("", EntryPoint="ASC__AudioMux_Latch", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioMux_Latch", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int LatchMux(CPixAudioMux* p0, CPixAudioProducer* p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
-    [DllImport("", EntryPoint="ASC__AudioMux_CloseSession", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioMux_CloseSession", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int CloseMuxSession(CPixAudioMux* p0);
 
-    [DllImport("", EntryPoint="ASC__AudioMux_Lock", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioMux_Lock", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CSyncObject* GetMuxLock(CPixAudioMux* p0);
 
-    [DllImport("", EntryPoint="ASC__ConvertProducer_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__ConvertProducer_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void InitConvertProducer(CPixConvertProducer* p0, CPixAudioProducer* p1, CPixAudioFormat* p2);
 
-    [DllImport("", EntryPoint="ASC__Equalizer_Reset", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__Equalizer_Reset", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int SetEvent(void* p0);
 
-    [DllImport("", EntryPoint="ASC__JACK_Driver", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__JACK_Driver", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixAudio* CreateAudioDriver(CPixAudio.CPixAudioAPI p0);
 
-    [DllImport("", EntryPoint="ASC__PixAudioMixer_GetLine", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioMixer_GetLine", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixMixerLine* GetMixerLine(CPixAudioMixer* p0, int p1, int p2);
 
-    [DllImport("", EntryPoint="ASC__PixAudioMixer_Update", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioMixer_Update", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void UpdateMixer(CPixAudioMixer* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
 
-    [DllImport("", EntryPoint="ASC__PixAudioBaseDevice_IsRunning", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioBaseDevice_IsRunning", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool IsDeviceRunning(CPixAudioDevice* p0);
 
-    [DllImport("", EntryPoint="ASC__PixAudioMixer_Destroy", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioMixer_Destroy", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void DestroyMixer(CPixAudioMixer* p0);
 
-    [DllImport("", EntryPoint="CloseHandle", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("AudCore.dll", EntryPoint="CloseHandle", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int CloseHandle(void* p0);
 
-    [DllImport("", EntryPoint="ASC__FilteredProducer_Implant", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__FilteredProducer_Implant", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void ImplantProducerFilter(CPixFilteredProducer* p0, CPixAudioFilter* p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
-    [DllImport("", EntryPoint="ASC__FilteredProducer_SetSource", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__FilteredProducer_SetSource", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetProducerSource(CPixFilteredProducer* p0, CPixAudioProducer* p1, CPixAudioFilter* p2);
 
-    [DllImport("", EntryPoint="ASC__PixAudio_Pimple", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudio_Pimple", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool CheckAudio(CPixAudio* p0);
 
-    [DllImport("", EntryPoint="ASC__PulseFilter_GetChannels", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PulseFilter_GetChannels", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int GetPulseChannels(CPixPulseFilter* p0);
 
-    [DllImport("", EntryPoint="ASC__PulseFilter_Close", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PulseFilter_Close", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool ClosePulseFilter(CPixPulseFilter* p0);
 
-    [DllImport("", EntryPoint="ASC__Equalizer_Abort", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__Equalizer_Abort", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int ResetEvent(void* p0);
 
-    [DllImport("", EntryPoint="ASC__PulseFilter_GetInfo", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PulseFilter_GetInfo", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void* GetPulseInfo(CPixPulseFilter* p0);
 
-    [DllImport("", EntryPoint="ASC__AudioMixer_Disconnect", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioMixer_Disconnect", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void DisconnectMixer(CPixAudioMixer* p0);
 
-    [DllImport("", EntryPoint="ASC__JACKMixer_Connect", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__JACKMixer_Connect", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixAudioMixer* ConnectMixer(CPixAudioMixer* p0, CPixAudio.__CPixDeviceData* p1, HWND__* p2, int p3, [MarshalAs(UnmanagedType.U1)] bool p4);
 
-    [DllImport("", EntryPoint="ASC__PixAudioDevices_Select", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioDevices_Select", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool SelectDevices(CPixAudioDevices* p0, CPixAudio.CPixAudioAPI p1, CPixAudio.__CPixDeviceData* p2, CPixAudio.__CPixDeviceData* p3, [MarshalAs(UnmanagedType.U1)] bool p4);
 
-    [DllImport("", EntryPoint="memmove", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="memmove", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void* memmove(void* p0, void* p1, uint p2);
 
-    [DllImport("", EntryPoint="ASC__CString_Assign@@QAEAAV0@ABV0@@Z", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__CString_Assign@@QAEAAV0@ABV0@@Z", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern ATL.ab* AssignStringBuffer(ATL.ab* p0, ATL.ab* p1);
 
-    [DllImport("", EntryPoint="ASC__FilteredProducer_SetSource", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__FilteredProducer_SetSource", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int LatchMux(CPixAudioMux* p0, CPixAudioProducer* p1, int p2, int p3, [MarshalAs(UnmanagedType.U1)] bool p4);
 
-    [DllImport("", EntryPoint="ASC__Equalizer_Discard", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__Equalizer_Discard", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void DiscardEqualizer(CPixEqualizer* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
 
-    [DllImport("", EntryPoint="ASC__Equalizer_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__Equalizer_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixEqualizer* OpenEqualizer(CPixEqualizer* p0, char* p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
-    [DllImport("", EntryPoint="ASC__GainFilter_IsBypassed", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__GainFilter_IsBypassed", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool IsGainBypassed(CPixGainFilter* p0, [MarshalAs(UnmanagedType.U1)] bool p1, int p2);
 
-    [DllImport("", EntryPoint="ASC__GainFilter_Level", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__GainFilter_Level", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetGainLevel(CPixGainFilter* p0, [MarshalAs(UnmanagedType.U1)] bool p1, double p2);
 
-    [DllImport("", EntryPoint="ASC__GainFilter_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__GainFilter_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixGainFilter* CreateGainFilter(CPixGainFilter* p0, char* p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
-    [DllImport("", EntryPoint="CreateEventW", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("AudCore.dll", EntryPoint="CreateEventW", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void* CreateEventW(_SECURITY_ATTRIBUTES* p0, int p1, int p2, char* p3);
 
-    [DllImport("", EntryPoint="ASC__PulseFilter_SetInfo", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PulseFilter_SetInfo", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetPulseInfo(CPixPulseFilter* p0, void* p1);
 
-    [DllImport("", EntryPoint="ASC__PulseFilter_Write", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PulseFilter_Write", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void WritePulse(CPixPulseFilter* p0, int p1);
 
-    [DllImport("", EntryPoint="ASC__PulseFilter_SetTiming", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PulseFilter_SetTiming", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetPulseTiming(CPixPulseFilter* p0, int p1, int p2);
 
-    [DllImport("", EntryPoint="ASC__PulseFilter_SetChannels", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PulseFilter_SetChannels", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetPulseChannels(CPixPulseFilter* p0, int p1);
 
-    [DllImport("", EntryPoint="ASC__PulseFilter_SetBufferSize", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PulseFilter_SetBufferSize", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetPulseBufferSize(CPixPulseFilter* p0, int p1);
 
-    [DllImport("", EntryPoint="ASC__PulseFilter_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PulseFilter_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixPulseFilter* CreatePulseFilter(CPixPulseFilter* p0, int p1, [MarshalAs(UnmanagedType.U1)] bool p2, int p3);
 
-    [DllImport("", EntryPoint="ASC__FilteredProducer_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__FilteredProducer_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixFilteredProducer* CreateFilteredProducer(CPixFilteredProducer* p0, char* p1, CPixAudioProducer* p2, CPixAudioFilter* p3, [MarshalAs(UnmanagedType.U1)] bool p4);
 
-    [DllImport("", EntryPoint="ASC__FilteredProducer_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__FilteredProducer_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixFilteredProducer* CreateFilteredProducer(CPixFilteredProducer* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
 
-    [DllImport("", EntryPoint="ASC__AudioMux_Latch", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioMux_Latch", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int LatchMuxAt(CPixAudioMux* p0, CPixAudioProducer* p1, int p2, int p3, int p4, [MarshalAs(UnmanagedType.U1)] bool p5);
 
-    [DllImport("", EntryPoint="ASC__AudioMux_OpenFile", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioMux_OpenFile", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixAudioMux* OpenMuxFile(CPixAudioMux* p0, char* p1);
 
-    [DllImport("", EntryPoint="WaitForSingleObject", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("AudCore.dll", EntryPoint="WaitForSingleObject", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern uint WaitForSingleObject(void* p0, uint p1);
 
+    [DllImport("AudCore.dll", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void DeleteSized(void* p0, uint p1);
 
-    [DllImport("", EntryPoint="ASC__CString_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__CString_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern ATL.ac* ConstructString(ATL.ac* p0, ATL.IAtlStringMgr* p1);
 
-    [DllImport("", EntryPoint="AfxGetStringManager", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("AudCore.dll", EntryPoint="AfxGetStringManager", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern ATL.IAtlStringMgr* AfxGetStringManager();
 
-    [DllImport("", EntryPoint="ASC__PixAudioDevice_Destroy", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioDevice_Destroy", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern ATL.ab* ConstructStringBuffer(ATL.ab* p0);
 
-    [DllImport("", EntryPoint="ASC__CString_Release", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__CString_Release", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void DestroyString(ATL.ac* p0);
 
-    [DllImport("", EntryPoint="ASC__PixAudioFilter_Destroy", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioFilter_Destroy", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void DestroyStringBuffer(ATL.ab* p0);
 
-    [DllImport("", EntryPoint="ASC__FilteredProducer_Lock", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__FilteredProducer_Lock", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void LockFilteredProducer(CPixFilteredProducer* p0);
 
-    [DllImport("", EntryPoint="ASC__GainFilter_Bypass", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__GainFilter_Bypass", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void BypassGain(CPixGainFilter* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
 
-    [DllImport("", EntryPoint="ASC__GainFilter_Level", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__GainFilter_Level", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool MakeGain(CPixGainFilter* p0, double p1, int p2);
 
-    [DllImport("", EntryPoint="ASC__ConvertProducer_Close", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__ConvertProducer_Close", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixConvertProducer* OpenConvertProducer(CPixConvertProducer* p0);
 
-    [DllImport("", EntryPoint="ASC__FilteredProducer_Detach", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__FilteredProducer_Detach", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void DetachProducer(CPixFilteredProducer* p0, CPixAudioProducer* p1);
 
-    [DllImport("", EntryPoint="ASC__LoopbackProducerWASAPI_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__LoopbackProducerWASAPI_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixLoopbackProducerWASAPI* CreateLoopbackProducer(CPixLoopbackProducerWASAPI* p0, CPixAudio.__CPixDeviceData* p1, CPixAudioFormat* p2, double p3, double p4);
 
-    [DllImport("", EntryPoint="AllowSetForegroundWindow", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="AllowSetForegroundWindow", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool AllowForeground();
 
-    [DllImport("", EntryPoint="?PX@@YAX_N0@Z", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="?PX@@YAX_N0@Z", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SignalError([MarshalAs(UnmanagedType.U1)] bool p0, [MarshalAs(UnmanagedType.U1)] bool p1);
 
-    [DllImport("", EntryPoint="ASC__AudioProducer_Purge", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioProducer_Purge", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void PurgeProducer(CPixAudioProducer* p0, int p1);
 
-    [DllImport("", EntryPoint="ASC__AudioProducer_Implant", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioProducer_Implant", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void FinalizeProducer(CPixAudioProducer* p0);
 
-    [DllImport("", EntryPoint="ASC__AudioProducer_Delete", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioProducer_Delete", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixAudioProducer* DeleteProducer(CPixAudioProducer* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
 
-    [DllImport("", EntryPoint="ASC__PixAudioFormat_Assign", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioFormat_Assign", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixAudioFormat* ConstructAudioFormat(CPixAudioFormat* p0, CPixAudioFormat* p1);
 
-    [DllImport("", EntryPoint="ASC__Equalizer_CEqData_Delete", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__Equalizer_CEqData_Delete", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void DeleteEqData(CPixEqualizer.CEqData* p0);
 
-    [DllImport("", EntryPoint="ASC__Equalizer_CEqPoint_Assign", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__Equalizer_CEqPoint_Assign", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixEqualizer.CEqPoint* ConstructEqPoint(CPixEqualizer.CEqPoint* p0, CPixEqualizer.CEqPoint* p1);
 
-    [DllImport("", EntryPoint="ASC__Equalizer_CEqPoint_Delete", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__Equalizer_CEqPoint_Delete", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixEqualizer.CEqPoint* ConstructEqPoint(CPixEqualizer.CEqPoint* p0);
 
-    [DllImport("", EntryPoint="ASC__Equalizer_CEqData_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__Equalizer_CEqData_New", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixEqualizer.CEqData* CreateEqData(CPixEqualizer.CEqData* p0);
 
-    [DllImport("", EntryPoint="ASC__Equalizer_CEqData_Assign", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__Equalizer_CEqData_Assign", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void ResetEqData(CPixEqualizer.CEqData* p0);
 
+    [DllImport("AudCore.dll", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern ATL.CAtlComModule* ConstructComModule(ATL.CAtlComModule* p0);
 
+    [DllImport("AudCore.dll", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void TermComModule(ATL.CAtlComModule* p0);
 
+    [DllImport("AudCore.dll", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void ReleaseComModule(ATL.CAtlComModule* p0);
 
-    [DllImport("", EntryPoint="free", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="free", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void free(void* p0);
 
-    [DllImport("", EntryPoint="ASC__AudioMux_OpenFile", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioMux_OpenFile", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixAudioMux* OpenMuxFile(CPixAudioMux* p0, char* p1, CPixAudioFormat* p2);
 
-    [DllImport("", EntryPoint="ASC__AudioMux_CloseFile", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioMux_CloseFile", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void CloseMuxFile(CPixAudioMux* p0);
 
-    [DllImport("", EntryPoint="ASC__SoundProducer_Filter", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__SoundProducer_Filter", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CBiQuadIIR* GetSoundFilter(CPixSoundProducer* p0);
 
-    [DllImport("", EntryPoint="ASC__AudioMux_Write", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioMux_Write", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern uint WriteMux(CPixAudioMux* p0, void* p1, uint p2);
 
-    [DllImport("", EntryPoint="ASC__AudioMux_Unlock", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioMux_Unlock", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void UnlockMux(CPixAudioMux* p0);
 
-    [DllImport("", EntryPoint="ASC__AudioMux_Interrupt", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioMux_Interrupt", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void InterruptMux(CPixAudioMux* p0);
 
+    [DllImport("AudCore.dll", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void* __std_max_element_d(void* p0, void* p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
-    [DllImport("", EntryPoint="GetAsyncKeyState", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("AudCore.dll", EntryPoint="GetAsyncKeyState", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern short GetAsyncKeyState(int p0);
 
-    [DllImport("", EntryPoint="ASC__BiQuadIIR_AddNotch", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__BiQuadIIR_AddNotch", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool AddNotch(CBiQuadIIR* p0, std.ak* p1, std.aj* p2);
 
-    [DllImport("", EntryPoint="ASC__BiQuadIIR_Q", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__BiQuadIIR_Q", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetBiQuadQ(CBiQuadIIR* p0, double p1);
 
-    [DllImport("", EntryPoint="ASC__BiQuadIIR_Discontinuity", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__BiQuadIIR_Discontinuity", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool HasDiscontinuity(CBiQuadIIR* p0);
 
-    [DllImport("", EntryPoint="ASC__BiQuadIIR_Configure", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__BiQuadIIR_Configure", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void ConfigureBiQuad(CBiQuadIIR* p0, int p1, double p2, double p3, double p4, int p5);
 
-    [DllImport("", EntryPoint="ASC__BiQuadIIR_Bypass", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__BiQuadIIR_Bypass", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void BypassBiQuad(CBiQuadIIR* p0);
 
-    [DllImport("", EntryPoint="ASC__BiQuadIIR_Reset", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__BiQuadIIR_Reset", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void ResetBiQuad(CBiQuadIIR* p0);
 
-    [DllImport("", EntryPoint="ASC__PixAudioFormat_GetWaveFormatEx", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioFormat_GetWaveFormatEx", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern tWAVEFORMATEX* GetWaveFormat(CPixAudioFormat* p0);
 
-    [DllImport("", EntryPoint="ASC__BiQuadIIR_SetSamplingRate", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__BiQuadIIR_SetSamplingRate", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetBiQuadSamplingRate(CBiQuadIIR* p0, tWAVEFORMATEX* p1, int p2);
 
-    [DllImport("", EntryPoint="ASC__FilteredProducer_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__FilteredProducer_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixFilteredProducer* CreateFilteredProducer(CPixFilteredProducer* p0, char* p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
-    [DllImport("", EntryPoint="ASC__GainFilter_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__GainFilter_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixGainFilter* CreateGainFilter(CPixGainFilter* p0, double p1, int p2, [MarshalAs(UnmanagedType.U1)] bool p3);
 
-    [DllImport("", EntryPoint="ASC__GainFilter_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__GainFilter_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixGainFilter* CreateGainFilter(CPixGainFilter* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
 
-    [DllImport("", EntryPoint="ASC__ConvertProducer_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__ConvertProducer_Open", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixConvertProducer* OpenConvertProducer(CPixConvertProducer* p0, CPixAudioProducer* p1, CPixAudioFormat* p2);
 
-    [DllImport("", EntryPoint="ASC__SoundProducer_Filter", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__SoundProducer_Filter", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetSoundFilter(CPixSoundProducer* p0, CPixAudioFilter* p1);
 
-    [DllImport("", EntryPoint="ASC__CompressorFilter_Make", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__CompressorFilter_Make", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixCompressorFilter* CreateCompressorFilter(CPixCompressorFilter* p0, double p1, double p2, [MarshalAs(UnmanagedType.U1)] bool p3);
 
-    [DllImport("", EntryPoint="ASC__PixAudioFormat_ByteRate", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioFormat_ByteRate", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int GetByteRate(CPixAudioFormat* p0);
 
-    [DllImport("", EntryPoint="ASC__PixAudioFormat_BlockAlignment", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioFormat_BlockAlignment", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int GetBlockAlignment(CPixAudioFormat* p0);
 
-    [DllImport("", EntryPoint="ASC__PixAudioFormat_Set", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__PixAudioFormat_Set", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern CPixAudioFormat* ConstructAudioFormat(CPixAudioFormat* p0, int p1, int p2, int p3, [MarshalAs(UnmanagedType.U1)] bool p4);
 
-    [DllImport("", EntryPoint="ASC__SoundProducer_Bias", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__SoundProducer_Bias", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetSoundBias(CPixSoundProducer* p0, double p1);
 
-    [DllImport("", EntryPoint="ASC__CompressorFilter_AutoMake", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__CompressorFilter_AutoMake", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetCompressorAuto(CPixCompressorFilter* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
 
-    [DllImport("", EntryPoint="ASC__SoundProducer_Duty", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__SoundProducer_Duty", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetSoundDuty(CPixSoundProducer* p0, int p1);
 
-    [DllImport("", EntryPoint="ASC__AudioMux_OpenSession", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__AudioMux_OpenSession", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void OpenMuxSession(CPixAudioMux* p0, int p1, int p2, int p3);
 
-    [DllImport("", EntryPoint="ASC__GainFilter_Level", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__GainFilter_Level", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool ApplyGainLevel(CPixGainFilter* p0, double p1, int p2);
 
-    [DllImport("", EntryPoint="ASC__BiQuadIIR_Structure", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("AudCore.dll", EntryPoint="ASC__BiQuadIIR_Structure", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void SetBiQuadStructure(CBiQuadIIR* p0, int p1);
 
-    [DllImport("", EntryPoint="__FrameUnwindFilter", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="__FrameUnwindFilter", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
+    [DllImport("AudCore.dll", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void* _getFiberPtrId();
 
-    [DllImport("", EntryPoint="_cexit", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="_cexit", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void _cexit();
 
-    [DllImport("", EntryPoint="Sleep", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("AudCore.dll", EntryPoint="Sleep", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void Sleep(uint p0);
 
-    [DllImport("", EntryPoint="abort", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="abort", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void abort();
 
+    [DllImport("AudCore.dll", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void __security_init_cookie();
 
-    [DllImport("", EntryPoint="__current_exception_context", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="__current_exception_context", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void** __current_exception_context();
 
-    [DllImport("", EntryPoint="terminate", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="terminate", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void terminate();
 
-    [DllImport("", EntryPoint="__current_exception", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("AudCore.dll", EntryPoint="__current_exception", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void** __current_exception();
@@ -1227,19 +1235,19 @@ internal unsafe partial class Module1
     }
 
     internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException) {
-        throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+        throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage) {
-        throw new b.ModuleLoadException(errorMessage);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage, Exception innerException) {
-        throw new b.ModuleLoadException(errorMessage, innerException);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
     }
 
     internal static void RegisterModuleUninitializer(EventHandler handler) {
-        b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+        CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
     }
 
     /// <summary>
@@ -1308,30 +1316,30 @@ internal unsafe partial class Module1
     }
 
     internal static void ResetDomainProgress() {
-        domainProgress = (b.Progress)0;
+        domainProgress = (CrtImplementationDetails.Progress)0;
     }
 
     internal static void ResetProcessProgress() {
-        processProgress = (b.Progress)0;
+        processProgress = (CrtImplementationDetails.Progress)0;
     }
 
     internal static void ResetModuleProgress() {
-        moduleProgress = (b.Progress)0;
+        moduleProgress = (CrtImplementationDetails.Progress)0;
     }
 
     internal static void ResetNativeProgress() {
-        nativeProgress = (b.Progress)0;
+        nativeProgress = (CrtImplementationDetails.Progress)0;
     }
 
     [SecuritySafeCriticalAttribute()]
-    internal static unsafe void InitializeDefaultDomain(b.LanguageSupport* e) {
+    internal static unsafe void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* e) {
         SetErrorMessage((bl*)e, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         my();
     }
 
     [SecurityCriticalAttribute(SecurityCriticalScope.Everything)]
     [DebuggerStepThroughAttribute()]
-    internal static unsafe void InitializeUninitializer(b.LanguageSupport* e) {
+    internal static unsafe void InitializeUninitializer(CrtImplementationDetails.LanguageSupport* e) {
         SetErrorMessage((bl*)e, "The C++ module failed to load during registration for the unload events.\n");
         RegisterModuleUninitializer(new EventHandler(DomainUnload));
     }
@@ -1377,7 +1385,7 @@ internal unsafe partial class Module1
     [SecurityCriticalAttribute(SecurityCriticalScope.Everything)]
     [DebuggerStepThroughAttribute()]
     [ReliabilityContractAttribute(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static unsafe void Cleanup(b.LanguageSupport* e, Exception innerException) {
+    internal static unsafe void Cleanup(CrtImplementationDetails.LanguageSupport* e, Exception innerException) {
         try {
             var available = Interlocked.Decrement(ref iw) == 0;
             RunAppExitCallbacks();
@@ -1390,13 +1398,13 @@ internal unsafe partial class Module1
     }
 
     [SecurityCriticalAttribute(SecurityCriticalScope.Everything)]
-    internal static unsafe b.LanguageSupport* ConstructLanguageSupport(b.LanguageSupport* e) {
+    internal static unsafe CrtImplementationDetails.LanguageSupport* ConstructLanguageSupport(CrtImplementationDetails.LanguageSupport* e) {
         AllocHandle((bl*)e);
         return e;
     }
 
     [SecurityCriticalAttribute(SecurityCriticalScope.Everything)]
-    internal static unsafe void DestroyLanguageSupport(b.LanguageSupport* e) {
+    internal static unsafe void DestroyLanguageSupport(CrtImplementationDetails.LanguageSupport* e) {
         FreeHandle((bl*)e);
     }
 
@@ -1408,7 +1416,7 @@ internal unsafe partial class Module1
     [ReliabilityContractAttribute(Consistency.WillNotCorruptState, Cer.Success)]
     [SecurityCriticalAttribute(SecurityCriticalScope.Everything)]
     [DebuggerStepThroughAttribute()]
-    internal static unsafe void InitializeLanguageSupport(b.LanguageSupport* e) {
+    internal static unsafe void InitializeLanguageSupport(CrtImplementationDetails.LanguageSupport* e) {
         var callSucceeded = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try {
@@ -1678,7 +1686,7 @@ internal unsafe partial class Module1
 
     [DebuggerStepThroughAttribute()]
     internal static ModuleHandle GetThisModuleHandle() {
-        var thisModule = typeof(b.ThisModule).Module;
+        var thisModule = typeof(CrtImplementationDetails.ThisModule).Module;
         var result = thisModule.ModuleHandle;
         return result;
     }

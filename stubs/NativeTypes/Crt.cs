@@ -9,7 +9,7 @@ public unsafe struct _s__ThrowInfo { }
 public unsafe struct _RTL_CRITICAL_SECTION { }
 public unsafe struct _SYSTEMTIME { }
 public unsafe struct _SECURITY_ATTRIBUTES { }
-public unsafe struct _GUID { }
+public unsafe partial struct _GUID { }
 public unsafe struct tagVARIANT { }
 public unsafe struct tm { }
 public unsafe struct HWND__ { }

@@ -4,39 +4,39 @@
 
 // Audio engine (CPix*) and its filters
 
-public unsafe struct CPixAudio
+public unsafe partial struct CPixAudio
 {
     public enum CPixAudioAPI { kAudioAPI_WinMM = 1, kAudioAPI_WinMMExclusive = 2, kAudioAPI_CPixAudioOnly = 0x100 }
     public unsafe struct __CPixDeviceData { }
 }
 public unsafe struct CPixAudioAPI { }
-public unsafe struct CPixAudioDevice { }
-public unsafe struct CPixAudioDevices { }
+public unsafe partial struct CPixAudioDevice { }
+public unsafe partial struct CPixAudioDevices { }
 public unsafe struct CPixAudioFilter { }
-public unsafe struct CPixAudioFormat { }
-public unsafe struct CPixAudioMixer { }
-public unsafe struct CPixAudioMux { }
-public unsafe struct CPixAudioProducer { }
+public unsafe partial struct CPixAudioFormat { }
+public unsafe partial struct CPixAudioMixer { }
+public unsafe partial struct CPixAudioMux { }
+public unsafe partial struct CPixAudioProducer { }
 public unsafe struct CPixAudioReader { }
-public unsafe struct CPixCompressorFilter { }
-public unsafe struct CPixConvertProducer { }
-public unsafe struct CPixEqualizer
+public unsafe partial struct CPixCompressorFilter { }
+public unsafe partial struct CPixConvertProducer { }
+public unsafe partial struct CPixEqualizer
 {
     public unsafe struct CEqPoint { }
     public unsafe struct CEqData { }
 }
 public unsafe struct CPixFFTFilter { }
 public unsafe struct CPixFFTProducer { }
-public unsafe struct CPixFilteredProducer { }
-public unsafe struct CPixGainFilter { }
+public unsafe partial struct CPixFilteredProducer { }
+public unsafe partial struct CPixGainFilter { }
 public unsafe struct CPixInputProducer { }
 public unsafe partial struct CPixMediaFileProducer { }
 public unsafe struct CPixMixerLine { }
 public unsafe struct CPixMultiFilter { }
 public unsafe struct CPixProducerProxy { }
-public unsafe struct CPixPulseFilter { }
+public unsafe partial struct CPixPulseFilter { }
 public unsafe struct CPixSampleFilter { }
-public unsafe struct CPixSoundProducer { }
+public unsafe partial struct CPixSoundProducer { }
 public unsafe struct CRMSStreamFilter
 {
     public unsafe struct CStreamData { }

@@ -150,7 +150,11 @@ public partial class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
 		}
 	}
 
-	public virtual AudiometerMode Mode => m_mode;
+	public virtual AudiometerMode Mode
+	{
+		get => m_mode;
+		set => SetMode(value);
+	}
 
 	/// <summary>
 	/// The list is rebuilt from the device whenever no cached list is set.
@@ -452,7 +456,7 @@ public partial class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
 		{
 			// Loopback exists only on devices that use a signal producer. It is created on first
 			// access and reused after that.
-			if (((IHardwareDevice)m_device).Capabilities.HasFlag(HardwareDeviceCapabilities.UseSignalProducer))
+			if (((IHardwareDevice)m_device).Capabilities.HasFlag(HardwareCaps.Streaming))
 			{
 				if (m_loopbackControl == null)
 				{
@@ -806,7 +810,7 @@ public partial class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
 			if (unmuteTimer != null)
 			{
 				unmuteTimer.Change(-1, -1);
-				m_device.MuteOutputs(null, mute: false, timedMute: true);
+				m_device.MuteOutputs(null, mute: false, wait: true);
 				m_mutedOutputs.Clear();
 				m_internalMute = false;
 			}

@@ -1,9 +1,7 @@
-using Common.DataModels.DigitalAudio;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
-using CSPixSoundPackage;
-using DownstreamProcessing;
+using Common.Interfaces.Hardware;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -14,7 +12,6 @@ using vc.cppcli.modopts;
 
 #pragma warning disable CS0612
 #pragma warning disable CS0618
-using Settings = AudCore.Settings;
 
 namespace Cores.AudCore
 {
@@ -132,7 +129,7 @@ namespace Cores.AudCore
 
       m_frequency = 1000;
 
-      m_pulseType = PulseType.Pulsed;
+      m_pulseType = PulseType.Pulse;
 
       m_isSignalPresented = false;
       m_isSoundAudible = false;
@@ -276,13 +273,13 @@ namespace Cores.AudCore
       // Compute the what the maximum output level can be with out outloud distortion
     protected double GetMaxLevel(IOutputChannel outputChannel)
     {
-      return this.GetMaxLevel(outputChannel, -1, SignalType.None, null);
+      return this.GetMaxLevel(outputChannel, -1, SignalType.Undefined, null);
     }
 
       // Compute the what the maximum output level can be with out outloud distortion
     public virtual double GetMaxLevel(int frequency, SignalType signalType, AudioMode? audioMode)
     {
-      if (signalType == SignalType.None)
+      if (signalType == SignalType.Undefined)
         signalType = SignalType;
 
       // With no non-null output channels the result stays double.MaxValue, meaning no limit
@@ -326,6 +323,19 @@ namespace Cores.AudCore
     public virtual bool IsSignalPresented 
     {
       get { return m_isSignalPresented; }
+      set
+      {
+        if (m_isSignalPresented != value)
+        {
+          m_isSignalPresented = value;
+          // A presented signal starts audible; the pulse filter then switches audibility while
+          // it plays.
+          IsSoundAudible = value;
+          m_updateFlags |= SignalUpdateFlags.IsSignalPresented;
+          Update();
+          PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsSignalPresented"));
+        }
+      }
     }
 
     // Pulse or CW pulse
@@ -345,7 +355,20 @@ namespace Cores.AudCore
     }
 
       // Returns the current SignalType
-    public virtual SignalType SignalType => m_signalType;
+    public virtual SignalType SignalType
+    {
+      get { return m_signalType; }
+      set
+      {
+        if (m_signalType != value)
+        {
+          m_signalType = value;
+          m_updateFlags |= SignalUpdateFlags.Level | SignalUpdateFlags.SignalType | SignalUpdateFlags.MinMaxLevels;
+          Update();
+          PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("SignalType"));
+        }
+      }
+    }
 
       // IF the signal type is Mixed then its ProxySignalType is the lower order upcast Microphone type as needed (for the Waveform object settings) 
     public virtual SignalType? ProxySignalType
@@ -512,6 +535,14 @@ namespace Cores.AudCore
     public int MicrophoneIndex
     {
       get { return m_microphoneIndex; }
+      internal set
+      {
+        if (m_microphoneIndex != value)
+        {
+          m_microphoneIndex = value;
+          Update(SignalUpdateFlags.InputType);
+        }
+      }
     }
     #endregion
     #endregion
@@ -632,7 +663,7 @@ namespace Cores.AudCore
           var flags = m_updateFlags;
           // Changing to pulsed while a signal is presented forces a presentation refresh and marks
           // the sound audible.
-          if ((flags & SignalUpdateFlags.PulseType) != 0 && m_isSignalPresented == true && m_pulseType == PulseType.Pulsed)
+          if ((flags & SignalUpdateFlags.PulseType) != 0 && m_isSignalPresented == true && m_pulseType == PulseType.Pulse)
           {
             m_updateFlags = flags | SignalUpdateFlags.IsSignalPresented;
 

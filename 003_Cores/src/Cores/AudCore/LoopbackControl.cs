@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.ExceptionServices;
 using Common.Interfaces.Core.Aud;
+using Interfaces.AudLibrary;
 using ToolsClr;
 
 namespace Cores.AudCore;
@@ -16,7 +17,7 @@ public partial class LoopbackControl : ILoopbackControl, IDisposable {
         m_audiometer = audiometer;
     }
 
-    public virtual IList<IStreamingDeviceInfo> EnumerateDevices(bool addNone) {
+    public virtual unsafe IList<IStreamingDeviceInfo> EnumerateDevices(bool addNone) {
         IList<IStreamingDeviceInfo> withNone;
         // Devices that match this hardware are removed so that it cannot record its own output.
         withNone = StreamingDeviceInformation.Enumerate(false);

@@ -4,15 +4,11 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 
-using DownstreamProcessing;
 
 #pragma warning disable CS0618
-using Settings = AudCore.Settings;
 #pragma warning restore CS0618
 
-using CSPixSoundPackage;
 using vc.cppcli.modopts;
-using Common.DataModels.DigitalAudio;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;

@@ -192,7 +192,7 @@ public unsafe partial class TinnitusControl : ITinnitusControl {
                 for(int j = 0; j < Transducer.Frequencies.Count; j++) {
                     frequency = Transducer.Frequencies[j];
                     if(frequency >= 125 && frequency <= maxFrequency) {
-                        double new_level = m_audiometer.CalculateTargetOffset(SignalChannel, (Earside) i, Transducer, frequency, SignalType.Sinusoidal, AudioMode.Playback);
+                        double new_level = m_audiometer.CalculateTargetOffset(SignalChannel, (Earside) i, Transducer, frequency, SignalType.Tone, AudioMode.Absolute);
                         maxOffset = (maxOffset > new_level) ? maxOffset : new_level;
                     }
                 }

@@ -158,7 +158,7 @@ namespace Cores.AudCore
                 // White noise has no tone frequency and reports 0; otherwise the value is rounded
                 // half away from zero, so 1000.5 becomes 1001.
                 int frequency;
-                if (m_signalShape == ITinnitusSignal.SignalShapeType.WhiteNoise)
+                if (m_signalShape == ITinnitusSignal.SignalShapeType.Broadband)
                 {
                     frequency = 0;
                 }
@@ -345,7 +345,7 @@ namespace Cores.AudCore
                         CPixCompressorFilter* compressorFilter = m_compressorFilter;
                         // The compressor runs for tone shapes only; white noise passes through
                         // uncompressed.
-                        bool compress = m_signalShape != ITinnitusSignal.SignalShapeType.WhiteNoise;
+                        bool compress = m_signalShape != ITinnitusSignal.SignalShapeType.Broadband;
                         NativeMethods.SetCompressorEnabled(compressorFilter, compress);
                         UpdateFilterResponseRMS();
                         SetFilters();
@@ -370,7 +370,7 @@ namespace Cores.AudCore
                     CPixSoundProducer* noiseProducer = m_noiseProducer;
                     // This type drives the noise producer only when the shape is not white noise;
                     // for white noise, MaskingSignalType is used instead.
-                    if (noiseProducer != null && m_signalShape != ITinnitusSignal.SignalShapeType.WhiteNoise)
+                    if (noiseProducer != null && m_signalShape != ITinnitusSignal.SignalShapeType.Broadband)
                     {
                         CPixSoundProducer.CSoundType soundType = this.PlaybackNoiseSignalType;
                         NativeMethods.SetSoundType(noiseProducer, (int)soundType);
@@ -400,7 +400,7 @@ namespace Cores.AudCore
                     if (noiseProducer != null)
                     {
                         ITinnitusSignal.SignalShapeType signalShape = m_signalShape;
-                        if (signalShape == ITinnitusSignal.SignalShapeType.WhiteNoise)
+                        if (signalShape == ITinnitusSignal.SignalShapeType.Broadband)
                         {
                             CPixSoundProducer.CSoundType soundType = this.PlaybackNoiseSignalType;
                             NativeMethods.SetSoundType(noiseProducer, (int)soundType);
@@ -514,7 +514,7 @@ namespace Cores.AudCore
                 double[] maxLevels = m_maxLevels;
                 double maxLevel = maxLevels[i];
                 int toneHeadroom;
-                if (m_signalShape != ITinnitusSignal.SignalShapeType.WhiteNoise)
+                if (m_signalShape != ITinnitusSignal.SignalShapeType.Broadband)
                 {
                     toneHeadroom = 14;
                 }
@@ -543,7 +543,7 @@ namespace Cores.AudCore
             double offset = this.GetOffset(earside, m_frequency);
             double compensatedLevel = GetCompensatedLevel(earside);
             ITinnitusSignal.SignalShapeType signalShape = m_signalShape;
-            if (signalShape != ITinnitusSignal.SignalShapeType.WhiteNoise)
+            if (signalShape != ITinnitusSignal.SignalShapeType.Broadband)
             {
                 toneHeadroom = 14;
             }

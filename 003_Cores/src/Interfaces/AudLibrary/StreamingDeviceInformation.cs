@@ -9,7 +9,7 @@ namespace Interfaces.AudLibrary
     /// Read-only view over a native audio device record; each property copies the value into
     /// managed memory, so returned strings and Guids stay valid after the native record goes away.
     /// </summary>
-    internal class StreamingDeviceInformation : IStreamingDeviceInfo
+    internal partial class StreamingDeviceInformation : IStreamingDeviceInfo
     {
         private unsafe CPixAudioDevice* m_pixAudioDevice;
 

@@ -17,7 +17,9 @@ namespace Common.Interfaces.Core.Aud
         DirectCalibration,
         Playback,
         ExternalStreaming,
-        SharedStreaming
+        SharedStreaming,
+        Router,
+        Tinnitus
     };
 
     public interface IAudiometer : ISuspendUpdate, IDisposable
