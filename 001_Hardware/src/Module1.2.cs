@@ -81,22 +81,22 @@ internal partial class Module1
 
     internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
     {
-        throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+        throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage)
     {
-        throw new b.ModuleLoadException(errorMessage);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage, Exception innerException)
     {
-        throw new b.ModuleLoadException(errorMessage, innerException);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
     }
 
     internal static void AddUninitializeHandler(EventHandler handler)
     {
-        b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+        CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
     }
 
     [SecuritySafeCritical]
@@ -139,7 +139,7 @@ internal partial class Module1
         // Native startup is needed when one of the first checks holds and its flag is still clear,
         // or when the second check holds, its flag is clear, and native state is still
         // uninitialized.
-        if (bk() && !z || bl() && !ag && __scrt_current_native_startup_state == __scrt_native_startup_state.__uninitialized)
+        if (bk() && !z || bl() && !ag && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_uninitialized)
         {
             result = 1;
         }
@@ -173,26 +173,26 @@ internal partial class Module1
 
     internal static void ResetFourthProgress()
     {
-        fourthProgress = b.Progress.NotStarted;
+        fourthProgress = CrtImplementationDetails.Progress.NotStarted;
     }
 
     internal static void ResetThirdProgress()
     {
-        thirdProgress = b.Progress.NotStarted;
+        thirdProgress = CrtImplementationDetails.Progress.NotStarted;
     }
 
     internal static void ResetFirstProgress()
     {
-        firstProgress = b.Progress.NotStarted;
+        firstProgress = CrtImplementationDetails.Progress.NotStarted;
     }
 
     internal static void ResetSecondProgress()
     {
-        secondProgress = b.Progress.NotStarted;
+        secondProgress = CrtImplementationDetails.Progress.NotStarted;
     }
 
     [SecuritySafeCritical]
-    internal static unsafe void InitializeDefaultDomain(b.LanguageSupport* support)
+    internal static unsafe void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* support)
     {
         SetRootTarget((g*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         bo();
@@ -200,7 +200,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe void RegisterUnloadEvents(b.LanguageSupport* support)
+    internal static unsafe void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* support)
     {
         SetRootTarget((g*)support, "The C++ module failed to load during registration for the unload events.\n");
         AddUninitializeHandler(OnModuleUninitialize);
@@ -222,7 +222,7 @@ internal partial class Module1
             _cexit();
             // Marked uninitialized only after _cexit has run, so a later load starts native init
             // again.
-            __scrt_current_native_startup_state = __scrt_native_startup_state.__uninitialized;
+            __scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_native_startup_uninitialized;
             ad = false;
         }
         ag = false;
@@ -251,7 +251,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     [SecurityCritical]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static unsafe void CleanupAfterLoadFailure(b.LanguageSupport* support, Exception innerException)
+    internal static unsafe void CleanupAfterLoadFailure(CrtImplementationDetails.LanguageSupport* support, Exception innerException)
     {
         try
         {
@@ -274,14 +274,14 @@ internal partial class Module1
     }
 
     [SecurityCritical]
-    internal static unsafe b.LanguageSupport* LanguageSupportConstruct(b.LanguageSupport* support)
+    internal static unsafe CrtImplementationDetails.LanguageSupport* LanguageSupportConstruct(CrtImplementationDetails.LanguageSupport* support)
     {
         AllocRoot((g*)support);
         return support;
     }
 
     [SecurityCritical]
-    internal static unsafe void LanguageSupportDestruct(b.LanguageSupport* support)
+    internal static unsafe void LanguageSupportDestruct(CrtImplementationDetails.LanguageSupport* support)
     {
         FreeRoot((g*)support);
     }
@@ -289,7 +289,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     [SecurityCritical]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static unsafe void LanguageSupportInitialize(b.LanguageSupport* support)
+    internal static unsafe void LanguageSupportInitialize(CrtImplementationDetails.LanguageSupport* support)
     {
         bool counted = false;
         // The increment sits in a finally block of a constrained region, so an async abort cannot
@@ -616,7 +616,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static ModuleHandle GetModuleHandle()
     {
-        return typeof(b.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
     [DebuggerStepThrough]

@@ -14,7 +14,7 @@ internal partial class Module1
     /// NotStarted.
     /// </summary>
     [FixedAddressValueType]
-    internal static b.Progress firstProgress;
+    internal static CrtImplementationDetails.Progress firstProgress;
 
     /// <summary>
     /// Set to 1 by the first OnModuleUninitialize call through Interlocked.Exchange, so teardown
@@ -27,7 +27,7 @@ internal partial class Module1
     /// Progress marker for another startup stage; ResetSecondProgress returns it to NotStarted.
     /// </summary>
     [FixedAddressValueType]
-    internal static b.Progress secondProgress;
+    internal static CrtImplementationDetails.Progress secondProgress;
 
     /// <summary>
     /// Teardown in OnModuleUninitialize only proceeds while this is nonzero.
@@ -36,7 +36,7 @@ internal partial class Module1
     internal static int initialized;
 
     [FixedAddressValueType]
-    internal static b.Progress thirdProgress;
+    internal static CrtImplementationDetails.Progress thirdProgress;
 
     /// <summary>
     /// Cleared by ResetStartupFlag; the getter beside it reads a different field.
@@ -45,7 +45,7 @@ internal partial class Module1
     internal static bool startupFlag;
 
     [FixedAddressValueType]
-    internal static b.Progress fourthProgress;
+    internal static CrtImplementationDetails.Progress fourthProgress;
 
     /// <summary>
     /// Encoded pointer one past the last registered app-domain exit callback; decode it before any
@@ -97,86 +97,86 @@ internal partial class Module1
     /// data buffer; returns true on success.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe bool HidSwitchWrite(CHidSwitch* p0, byte p1, ushort p2, int p3, byte* p4, int p5, [MarshalAs(UnmanagedType.U1)] bool p6);
 
-    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe ATL.CAtlComModule* AtlComModuleCreate(ATL.CAtlComModule* p0);
 
-    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void AtlComModuleTerm(ATL.CAtlComModule* p0);
 
-    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void AtlComModuleDestroy(ATL.CAtlComModule* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void free(void* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe CCriticalSection* HidSwitchGetLock(CHidSwitch* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern int __CxxQueryExceptionSize();
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int __CxxDetectRethrow(void* p0);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern void Sleep(uint p0);
 
     /// <summary>
     /// Reads from the switch interface; the last argument receives a count from the read.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe bool HidSwitchRead(CHidSwitch* p0, byte p1, byte* p2, int p3, int* p4);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe double modf(double p0, double* p1);
 
     [return: MarshalAs(UnmanagedType.U1)]
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe bool HidSwitchIsConnected(CHidSwitch* p0);
 
     /// <summary>
     /// Overload without an index and count, for commands that take only a payload.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe bool HidSwitchWrite(CHidSwitch* p0, byte p1, byte* p2, int p3, [MarshalAs(UnmanagedType.U1)] bool p4);
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int SingleLockUnlock(CSingleLock* p0);
 
     /// <summary>
     /// Builds a single-lock object over a sync object in caller-provided memory; pair it with
     /// SingleLockUnlock.
     /// </summary>
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe CSingleLock* SingleLockConstruct(CSingleLock* p0, CSyncObject* p1, int p2);
 
-    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* _getFiberPtrId();
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern void _cexit();
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern void abort();
 
-    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern void __security_init_cookie();
 
-    [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl, EntryPoint = ""), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    [DllImport("ARCHardware.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
     #endregion
 }

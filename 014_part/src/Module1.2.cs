@@ -58,12 +58,12 @@ internal partial class Module1
 
 	internal static unsafe CPixSerialPort.CEnum* azs(CPixSerialPort.CEnum** _It)
 	{
-		return *(int*)_It;
+		return (CPixSerialPort.CEnum*)(*(int*)_It);
 	}
 
 	internal static unsafe CPixSerialPort.CEnum* azu(CPixSerialPort.CEnum** _It)
 	{
-		return *(int*)_It;
+		return (CPixSerialPort.CEnum*)(*(int*)_It);
 	}
 
 	/// <summary>
@@ -71,7 +71,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe CPixSerialPort.CEnum* azv(std.ez* h)
 	{
-		CPixSerialPort.CEnum* result = (*(int*)h = *(int*)((nint)h + 4));
+		CPixSerialPort.CEnum* result = (CPixSerialPort.CEnum*)((*(int*)h = *(int*)((nint)h + 4)));
 		return result;
 	}
 
@@ -81,8 +81,8 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void azw(std.ez* h)
 	{
-		CPixSerialPort.CEnum* first = *(int*)((nint)h + 4);
-		CPixSerialPort.CEnum* ptr = *(int*)h;
+		CPixSerialPort.CEnum* first = (CPixSerialPort.CEnum*)(*(int*)((nint)h + 4));
+		CPixSerialPort.CEnum* ptr = (CPixSerialPort.CEnum*)(*(int*)h);
 		while (ptr != first)
 		{
 			ayr(ptr);
@@ -96,9 +96,9 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe std.ez* azx(std.ez* h, CPixSerialPort.CEnum* _Dest, std.ev* _Al_)
 	{
-		*(int*)h = _Dest;
-		*(int*)((nint)h + 4) = _Dest;
-		*(int*)((nint)h + 8) = _Al_;
+		*(int*)h = (int)_Dest;
+		*(int*)((nint)h + 4) = (int)_Dest;
+		*(int*)((nint)h + 8) = (int)_Al_;
 		return h;
 	}
 
@@ -175,7 +175,7 @@ internal partial class Module1
 	internal static unsafe HWND__* bai(CWnd* h)
 	{
 		// A null window yields a null handle instead of reading the field at offset 32.
-		HWND__* result = ((h != null) ? (*(int*)((nint)h + 32)) : null);
+		HWND__* result = ((h != null) ? (HWND__*)(*(int*)((nint)h + 32)) : null);
 		return result;
 	}
 
@@ -205,7 +205,7 @@ internal partial class Module1
 	internal static unsafe CPixDllResourceManager* bar(CPixDllResourceManager* h, HINSTANCE__* HInstance)
 	{
 		*(int*)((nint)h + 8) = 0;
-		*(int*)h = HInstance;
+		*(int*)h = (int)HInstance;
 		// When aba holds a handle, that handle becomes this object's saved one, aba is cleared,
 		// and the current resource handle is left unchanged. Otherwise the current handle is saved
 		// and HInstance made current.
@@ -230,10 +230,10 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe CPixDllResourceManager* bar(CPixDllResourceManager* h, HINSTANCE__* HInstance, uint IDD)
 	{
-		*(int*)h = HInstance;
+		*(int*)h = (int)HInstance;
 		int num = *(int*)((nint)AfxGetModuleState() + 12);
 		*(int*)((nint)h + 4) = num;
-		*(int*)((nint)h + 8) = IDD;
+		*(int*)((nint)h + 8) = (int)IDD;
 		int num2 = *(int*)h;
 		if (num2 != num)
 		{
@@ -428,7 +428,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe ATL.fl* bbd(std.fm* h)
 	{
-		return *(int*)((nint)h + 4) - 4;
+		return (ATL.fl*)(*(int*)((nint)h + 4) - 4);
 	}
 
 	internal static unsafe void bbe(std.fm* h, ATL.fl* _Val)
@@ -447,16 +447,16 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe std.fm* bbf(std.fm* h, std.fm* _Right)
 	{
-		ATL.fl* num = *(int*)((nint)_Right + 8);
+		ATL.fl* num = (ATL.fl*)(*(int*)((nint)_Right + 8));
 		int num2 = 0;
 		*(int*)((nint)_Right + 8) = 0;
-		ATL.fl* num3 = *(int*)((nint)_Right + 4);
+		ATL.fl* num3 = (ATL.fl*)(*(int*)((nint)_Right + 4));
 		*(int*)((nint)_Right + 4) = num2;
-		ATL.fl* num4 = *(int*)_Right;
+		ATL.fl* num4 = (ATL.fl*)(*(int*)_Right);
 		*(int*)_Right = num2;
-		*(int*)h = num4;
-		*(int*)((nint)h + 4) = num3;
-		*(int*)((nint)h + 8) = num;
+		*(int*)h = (int)num4;
+		*(int*)((nint)h + 4) = (int)num3;
+		*(int*)((nint)h + 8) = (int)num;
 		return h;
 	}
 
@@ -473,7 +473,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe ATL.bc* bbg(std.cx* h)
 	{
-		return *(int*)((nint)h + 4) - 4;
+		return (ATL.bc*)(*(int*)((nint)h + 4) - 4);
 	}
 
 	internal static unsafe void bwh(std.cx* h, ATL.bc* _Val)
@@ -529,7 +529,7 @@ internal partial class Module1
 
 	internal static unsafe ATL.fl* bbn(ATL.fl** _Val, void** _New_val)
 	{
-		ATL.fl* result = *(int*)_Val;
+		ATL.fl* result = (ATL.fl*)(*(int*)_Val);
 		*(int*)_Val = *(int*)_New_val;
 		return result;
 	}
@@ -583,9 +583,9 @@ internal partial class Module1
 
 	internal static unsafe std.fs* bbt(std.fs* h, ATL.fl* _First, ATL.fl* _Last, ATL.fl* _End)
 	{
-		*(int*)h = _First;
-		*(int*)((nint)h + 4) = _Last;
-		*(int*)((nint)h + 8) = _End;
+		*(int*)h = (int)_First;
+		*(int*)((nint)h + 4) = (int)_Last;
+		*(int*)((nint)h + 8) = (int)_End;
 		return h;
 	}
 
@@ -613,7 +613,7 @@ internal partial class Module1
 		int num = *(int*)((nint)h + 4);
 		int result = num;
 		*(int*)((nint)h + 4) = num + 4;
-		return result;
+		return (ATL.fl*)(result);
 	}
 
 	internal static unsafe ATL.fl* bbx(ATL.fl* _Arg)
@@ -627,7 +627,7 @@ internal partial class Module1
 		int num = *(int*)((nint)h + 4);
 		int result = num;
 		*(int*)((nint)h + 4) = num + 4;
-		return result;
+		return (ATL.fl*)(result);
 	}
 
 	internal static unsafe std.fo* bca(std.fo* _Arg)
@@ -651,7 +651,7 @@ internal partial class Module1
 		int num = *(int*)((nint)h + 4);
 		int result = num;
 		*(int*)((nint)h + 4) = num + 4;
-		return result;
+		return (ATL.bc*)(result);
 	}
 
 	internal static unsafe void bcf(std.fm* h, ATL.fl* A_0, ATL.fl* A_1)
@@ -712,12 +712,12 @@ internal partial class Module1
 
 	internal static unsafe ATL.fl* bcp(ATL.fl** _It)
 	{
-		return *(int*)_It;
+		return (ATL.fl*)(*(int*)_It);
 	}
 
 	internal static unsafe ATL.fl* bcr(ATL.fl** _It)
 	{
-		return *(int*)_It;
+		return (ATL.fl*)(*(int*)_It);
 	}
 
 	internal static unsafe void bcs(std.fo* __unnamed000, ATL.fl* _Ptr, ATL.fl* h)
@@ -732,7 +732,7 @@ internal partial class Module1
 
 	internal static unsafe ATL.fl* bcu(std.ft* h)
 	{
-		ATL.fl* result = (*(int*)h = *(int*)((nint)h + 4));
+		ATL.fl* result = (ATL.fl*)((*(int*)h = *(int*)((nint)h + 4)));
 		return result;
 	}
 
@@ -741,8 +741,8 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void bcv(std.ft* h)
 	{
-		ATL.fl* first = *(int*)((nint)h + 4);
-		ATL.fl* ptr = *(int*)h;
+		ATL.fl* first = (ATL.fl*)(*(int*)((nint)h + 4));
+		ATL.fl* ptr = (ATL.fl*)(*(int*)h);
 		while (ptr != first)
 		{
 			buv(ptr);
@@ -752,9 +752,9 @@ internal partial class Module1
 
 	internal static unsafe std.ft* bcw(std.ft* h, ATL.fl* _Dest, std.fo* _Al_)
 	{
-		*(int*)h = _Dest;
-		*(int*)((nint)h + 4) = _Dest;
-		*(int*)((nint)h + 8) = _Al_;
+		*(int*)h = (int)_Dest;
+		*(int*)((nint)h + 4) = (int)_Dest;
+		*(int*)((nint)h + 8) = (int)_Al_;
 		return h;
 	}
 
@@ -800,7 +800,7 @@ internal partial class Module1
 
 	internal static unsafe void* bdd(CPixEvent* h)
 	{
-		return *(int*)((nint)h + 4);
+		return (void*)(*(int*)((nint)h + 4));
 	}
 
 	internal static unsafe void bde(CPixEvent* h)
@@ -843,17 +843,17 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void AfxSetResourceHandle(HINSTANCE__* hInstResource)
 	{
-		*(int*)((nint)AfxGetModuleState() + 12) = hInstResource;
+		*(int*)((nint)AfxGetModuleState() + 12) = (int)hInstResource;
 	}
 
 	internal static unsafe HINSTANCE__* AfxGetResourceHandle()
 	{
-		return *(int*)((nint)AfxGetModuleState() + 12);
+		return (HINSTANCE__*)(*(int*)((nint)AfxGetModuleState() + 12));
 	}
 
 	internal static unsafe HINSTANCE__* AfxGetInstanceHandle()
 	{
-		return *(int*)((nint)AfxGetModuleState() + 8);
+		return (HINSTANCE__*)(*(int*)((nint)AfxGetModuleState() + 8));
 	}
 
 	internal static unsafe char* wcschr(char* _String, [MarshalAs(UnmanagedType.U2)] char _C)
@@ -868,12 +868,12 @@ internal partial class Module1
 
 	internal static unsafe double* bdr(std.ga* h)
 	{
-		return *(int*)((nint)h + 4);
+		return (double*)(*(int*)((nint)h + 4));
 	}
 
 	internal static unsafe double* bds(std.ga* h)
 	{
-		return *(int*)h;
+		return (double*)(*(int*)h);
 	}
 
 	internal static unsafe void bdt(std.ga* h)
@@ -894,7 +894,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe CSPLMeter.CStreamingPoint* bdv(std.gb* h, uint _Pos)
 	{
-		return (int)(_Pos * 16) + *(int*)h;
+		return (CSPLMeter.CStreamingPoint*)((int)(_Pos * 16) + *(int*)h);
 	}
 
 	internal static unsafe uint bdw(std.gb* h)
@@ -1049,7 +1049,7 @@ internal partial class Module1
 
 	internal static unsafe void bff(CSerialPort* h, CSPLMeterDevice* Device)
 	{
-		*(int*)((nint)h + 240) = Device;
+		*(int*)((nint)h + 240) = (int)Device;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1132,7 +1132,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe double* bhk(std.ga* h, uint _Pos)
 	{
-		return (int)(_Pos * 8) + *(int*)h;
+		return (double*)((int)(_Pos * 8) + *(int*)h);
 	}
 
 	internal static unsafe uint bhl(std.ga* h)
@@ -1147,7 +1147,7 @@ internal partial class Module1
 			return h;
 		}
 		int num = *(int*)_Right;
-		bhs(h, num, (uint)(*(int*)((nint)_Right + 4) - num >> 3));
+		bhs(h, (double*)num, (uint)(*(int*)((nint)_Right + 4) - num >> 3));
 		return h;
 	}
 
@@ -1166,7 +1166,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe ATL.fl* bho(std.fm* h, uint _Pos)
 	{
-		return (int)(_Pos * 4) + *(int*)h;
+		return (ATL.fl*)((int)(_Pos * 4) + *(int*)h);
 	}
 
 	internal static unsafe uint bhp(std.fm* h)

@@ -10,7 +10,7 @@ namespace ATL
     public unsafe struct CAtlReleaseManagedClassFactories { }
     public unsafe struct CAtlStringMgr { }
     public unsafe struct CAtlTransactionManager { }
-    public unsafe struct CComBSTR { }
+    public unsafe partial struct CComBSTR { }
     public unsafe struct CComCriticalSection { }
     public unsafe struct CComVariant { }
     public unsafe struct CFileTimeSpan { }
@@ -51,6 +51,6 @@ namespace ATL
     public unsafe struct iy { }
     public unsafe struct l { }
     public unsafe struct mm { }
-    public unsafe struct COleDateTime { public enum DateTimeStatus { error = -1, valid = 0, invalid = 1, @null = 2 } }
+    public unsafe partial struct COleDateTime { public enum DateTimeStatus { error = -1, valid = 0, invalid = 1, @null = 2 } }
     namespace ATLImplementationDetails { public unsafe struct CAtlStringMgrStaticInitializer { } }
 }

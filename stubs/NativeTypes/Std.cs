@@ -26,7 +26,7 @@ namespace std
     public unsafe struct cq { }
     public unsafe struct cr { }
     public unsafe struct ct { }
-    public unsafe struct dd { }
+    public unsafe partial struct dd { }
     public unsafe struct dl { }
     public unsafe struct dn { }
     public unsafe struct dp { }

@@ -1,5 +1,4 @@
 using Hardware.CommonHardware;
-using Common.Utils;
 
 
 namespace Hardware.ARCHardware
