@@ -11,7 +11,7 @@ namespace WDM
 	/// Hosts the native preview window inside a WPF Decorator; the device draws its live video into
 	/// the handle this host owns.
 	/// </summary>
-	public class WdmHwndHost : HwndHost
+	public partial class WdmHwndHost : HwndHost
 	{
 		public virtual event Action<bool, nint, nint> EWindowCreated;
 
