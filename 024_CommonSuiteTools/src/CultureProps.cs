@@ -227,8 +227,8 @@ namespace Common.SuiteTools
     {
       get
       {
-        // ISO applies to every region outside US, Canada and Mexico.
-        return !CultureProps.IsANSII ? AudStandard.ISO : AudStandard.ANSI;
+        // IEC applies to every region outside US, Canada and Mexico.
+        return !CultureProps.IsANSII ? AudStandard.IEC : AudStandard.ANSI;
       }
     }
 
@@ -249,7 +249,7 @@ namespace Common.SuiteTools
       {
         // Only the US region defaults to NAL. All others, Canada and Mexico included, get the
         // other prescription type.
-        return CultureProps.IsUSA ? FittingPrescriptionType.NAL : FittingPrescriptionType.PHONAK_TARGET;
+        return CultureProps.IsUSA ? FittingPrescriptionType.NalNl1 : FittingPrescriptionType.PHONAK_TARGET;
       }
     }
 
