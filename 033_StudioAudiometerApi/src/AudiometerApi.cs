@@ -10,7 +10,6 @@ using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Seldavex.MvvmTools.Helpers.Abstracts;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Services;
@@ -171,8 +170,8 @@ namespace StudioAudiometerApi
 
 				m_audiometer.Mode = m_streamingMode switch
 				{
-					StreamingMode.Exclusive => AudiometerMode.Exclusive,
-					StreamingMode.Shared => AudiometerMode.Shared,
+					StreamingMode.Exclusive => AudiometerMode.ExternalStreaming,
+					StreamingMode.Shared => AudiometerMode.SharedStreaming,
 					_ => AudiometerMode.Normal,
 				};
 

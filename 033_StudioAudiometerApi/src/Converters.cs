@@ -12,13 +12,12 @@ namespace StudioAudiometerApi
     /// </summary>
     static class Converters
     {
-        static readonly Dictionary<AudStandardType, StandardType> _StandardTypes = new Dictionary<AudStandardType, StandardType>() { { AudStandardType.ANSI, StandardType.ANSI }, { AudStandardType.IEC, StandardType.IEC } };
-        public static StandardType ToApi(AudStandard t) => ToApi(t.StandardType, _StandardTypes);
+        static readonly Dictionary<AudStandard, StandardType> _StandardTypes = new Dictionary<AudStandard, StandardType>() { { AudStandard.ANSI, StandardType.ANSI }, { AudStandard.IEC, StandardType.IEC } };
+        public static StandardType ToApi(AudStandard t) => ToApi(t, _StandardTypes);
         /// <summary>
-        /// An unmapped standard converts to the key type's default name. If that name is not in
-        /// KnownStandards, the indexer throws.
+        /// An unmapped standard converts to the enum's default, Undefined.
         /// </summary>
-        public static AudStandard ToStudio(StandardType t) => AudStandard.KnownStandards[ToStudio(t, _StandardTypes).ToString()];
+        public static AudStandard ToStudio(StandardType t) => ToStudio(t, _StandardTypes);
 
         /// <summary>
         /// This is a linear search over the pairs. An unmapped value gives default(To), which is

@@ -5,7 +5,6 @@ using System.Windows;
 using System.ComponentModel;
 using System.Windows.Controls;
 
-using AudiometerApi;
 using StudioAudiometerApi;
 
 

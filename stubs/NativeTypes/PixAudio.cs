@@ -13,14 +13,14 @@ public unsafe struct CPixAudioAPI { }
 public unsafe partial struct CPixAudioDevice { }
 public unsafe partial struct CPixAudioDevices { }
 public unsafe struct CPixAudioFilter { }
-public unsafe partial struct CPixAudioFormat { }
-public unsafe partial struct CPixAudioMixer { }
-public unsafe partial struct CPixAudioMux { }
+public unsafe struct CPixAudioFormat { }
+public unsafe struct CPixAudioMixer { }
+public unsafe struct CPixAudioMux { }
 public unsafe partial struct CPixAudioProducer { }
 public unsafe struct CPixAudioReader { }
-public unsafe partial struct CPixCompressorFilter { }
-public unsafe partial struct CPixConvertProducer { }
-public unsafe partial struct CPixEqualizer
+public unsafe struct CPixCompressorFilter { }
+public unsafe struct CPixConvertProducer { }
+public unsafe struct CPixEqualizer
 {
     public unsafe struct CEqPoint { }
     public unsafe struct CEqData { }
