@@ -8,7 +8,7 @@ namespace Hardware.ARCHardware
     /// <summary>
     /// A mixer output on the device with 9 input channels.
     /// </summary>
-    internal class MixerLine : BaseMixerLine
+    internal partial class MixerLine : BaseMixerLine
     {
         #region Member Variables
 

@@ -6,7 +6,7 @@ namespace Hardware.ARCHardware
     /// <summary>
     /// Holds the device it monitors; the behavior comes from the base class.
     /// </summary>
-    internal class SoundMonitor : BaseSoundMonitor
+    internal partial class SoundMonitor : BaseSoundMonitor
     {
         #region Member Variables
 
