@@ -30,7 +30,21 @@ namespace Common.SuiteTools
             AllowInvalid = 1024,
             ThrowException = 2048,
             Compact = NoFormatting | IgnoreNull,
-            Minimal = NoFormatting | NoTypenames | IgnoreNull | NoUTF8BOM
+            Minimal = NoFormatting | NoTypenames | IgnoreNull | NoUTF8BOM,
+            Configuration = 4096,
+            ReadOnly = 8192,
+            Indent = 16384,
+            Strict = 32768,
+            Merge = 65536,
+            NoBackup = 131072,
+            Silent = 262144,
+            FirstClass = 524288,
+            AsCryptoData = 1048576,
+            LoadJoke = 2097152,
+            ExcludeBindingWarning = 4194304,
+            Independent = 8388608,
+            WritePrivate = 16777216,
+            WriteStatic = 33554432
         }
 
         #region BaseMethods

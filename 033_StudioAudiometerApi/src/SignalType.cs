@@ -18,5 +18,6 @@ namespace StudioAudiometerApi
         MediaFile = 10,
         Custom1 = 11,
         Custom2 = 12,
+        Unknown = 13
     }
 }

@@ -25,7 +25,8 @@ namespace Hardware
         {
             AUD,
             REM,
-            HIT
+            HIT,
+            WREM
         }
 
         public unsafe interface IBtRemHardwareDevice : Common.Interfaces.Hardware.IRemHardwareDevice, Common.Interfaces.Hardware.IHardwareDevice

@@ -54,5 +54,19 @@ public enum ButtonType
     Custom2,
     Custom3,
     Custom4,
-    Custom5
+    Custom5,
+    Help,
+    None,
+    Back,
+    OKCancel,
+    SelectNone,
+    YesToAll,
+    OKReject,
+    All,
+    SelectAll,
+    Other,
+    ApplyOKCancel,
+    Download,
+    YesNo,
+    Execute
 }

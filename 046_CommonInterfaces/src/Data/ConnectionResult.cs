@@ -9,6 +9,16 @@ namespace Common.Interfaces.Data
 		Ok,
 		Canceled,
 		NotRegistered,
-		Failed
+		Failed,
+		NoahException = 5,
+		UnknownSuccessResult = 6,
+		NotFound = 7,
+		InvalidCredentials = 8,
+		NoUser = 9,
+		NoDatabaseFile = 10,
+		VersionNotSupported = 11,
+		NotConnected = 12,
+		NoAccess = 13,
+		Error = 14
 	}
 }

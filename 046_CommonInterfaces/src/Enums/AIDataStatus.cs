@@ -8,6 +8,9 @@ namespace Common.Interfaces.Enums
 		Ready = 0,
 		Sending = 1,
 		Sent = 2,
-		Pending = 3
+		Pending = 3,
+		NotAvailable = 4,
+		Available = 5,
+		Completed = 6
 	}
 }

@@ -9,6 +9,9 @@ namespace Common.Interfaces.Enums
     /// <summary>
     /// Values are ordered from least to most privileged, so numeric comparisons between levels rank
     /// them; Lowest and Highest alias the two ends and must move if a level is added outside them.
+    /// None (-1) is no level at all (no user logged in) and lies below Lowest. The names after it
+    /// are other names the callers use for a level: each shares the value of the level of equal
+    /// rank, and none lies above Highest.
     /// </summary>
     public enum AccessLevel
     {
@@ -21,12 +24,49 @@ namespace Common.Interfaces.Enums
         Manager = 6,
         Developer = 7,
         Lowest = Restricted,
-        Highest = Developer
+        Highest = Developer,
+        None = -1,
+        Level0 = Restricted,
+        Patient = Restricted,
+        Basic = User,
+        Operator = User,
+        Default = User,
+        Assistant = User,
+        Clinic = User,
+        Clinician = User,
+        Audiologist = User,
+        HearingInstrumentSpecialist = User,
+        ExperimenterHearingScreener = User,
+        Realtor = User,
+        Projector = Administrator,
+        Advanced = Administrator,
+        SuiteLicensing = Administrator,
+        DeveloperSalesRep = Administrator,
+        Engineer = Technician,
+        Service = Technician,
+        ServiceMode = Technician,
+        Support = Technician,
+        Biomed = Technician,
+        Skilled = Technician,
+        Expert = Technician,
+        Verifier = Technician,
+        EngineerPlus = Supervisor,
+        HearingCenterSupervisor = Supervisor,
+        PhysicalAudiologistSupervisor = Supervisor,
+        Factory = Manager,
+        Manufacturer = Manager,
+        Production = Manager,
+        Debug = Developer,
+        Programmer = Developer,
+        Super = Developer,
+        SuperUser = Developer,
+        Master = Developer,
+        Nobody = Developer
     }
 
-    public enum DatabaseType { Undefined, None, SQLite, SQLExpress, OtoAccess, Noah }
+    public enum DatabaseType { Undefined, None, SQLite, SQLExpress, OtoAccess, Noah, Local, Atlas, Imc }
 
-    public enum PulseType { Undefined, Continuous, Pulse }
+    public enum PulseType { Undefined, Continuous, Pulse, Interrupted, Fast, Slow, Default, ContPulse, Pedestal, tone, toneplusmute }
 
     /// <summary>
     /// All = 255 sets every bit, so it also covers Primary and any flag added later below 256.
@@ -40,7 +80,12 @@ namespace Common.Interfaces.Enums
         [EnumMember] Right = 2,
         [EnumMember] Center = 4,
         [EnumMember] Primary = 16,
-        [EnumMember] All = 255
+        [EnumMember] All = 255,
+        [EnumMember] None = 0,
+        [EnumMember] Top = 8,
+        [EnumMember] Patient = 32,
+        [EnumMember] LeftToRight = 64,
+        [EnumMember] Any = 128
     }
 
     /// <summary>
@@ -71,7 +116,9 @@ namespace Common.Interfaces.Enums
         [EnumMember]Undefined = 0,
         [EnumMember]Inserts = 1,
         [EnumMember]CircumAural = 2,
-        [EnumMember]SupraAural = 3
+        [EnumMember]SupraAural = 3,
+        [EnumMember]Earphone = 4,
+        [EnumMember]Oticon = 8
     }
 
     [Flags]
@@ -80,10 +127,14 @@ namespace Common.Interfaces.Enums
         Off = 0,
         Red = 1,
         Green = 2,
-        Blue = 4
+        Blue = 4,
+        Left = 16,
+        Right = 32,
+        DualEars = Left | Right,
+        Yellow = Red | Green
     }
 
-    public enum ThresholdType { Undefined, Threshold, UCL, MCL, SDT}
+    public enum ThresholdType { Undefined, Threshold, UCL, MCL, SDT, Discomfort, Srt, Normal, BoneConduction, HL, Hearing, Air, Manual, Masked, Apct, Tolerance, ACAudiogram, Loudness, Acceleration, UnmaskedBone, Aided, SD50, NonInvasive, Recorded, Test, Retest, UnMasked, Behavioral, Pure, NotThreshold }
 
     [DataContract]
     public enum TransducerType
@@ -92,11 +143,27 @@ namespace Common.Interfaces.Enums
         [EnumMember] AC = 1,
         [EnumMember] BC = 2,
         [EnumMember] FF = 3,
+        [EnumMember] Unknown = 4,
+        [EnumMember] None = 5,
+        [EnumMember] Earphone = 6,
+        [EnumMember] Headphone = 7,
+        [EnumMember] Phones = 8,
+        [EnumMember] Insert = 9,
+        [EnumMember] ER3A = 10,
+        [EnumMember] Ear = 11,
+        [EnumMember] Sound = 12,
+        [EnumMember] Vibration = 13,
+        [EnumMember] Receiver = 14,
+        [EnumMember] MultiChild = 15,
+        [EnumMember] DriveUnit = 16
     }
 
     /// <summary>
     /// The low bits select the output and bits 29 and 30 select the side, so masking with Both and
     /// then removing it leaves the bare output. For example, AC2Right is 2 | (1 &lt;&lt; 30).
+    /// Bits 10 and 11 are the left and right selectors that callers combine with |. Outputs that
+    /// are never combined take a number from 1 to 31 in bits 24 to 28 (n &lt;&lt; 24), as single
+    /// bits would run out.
     /// </summary>
     [Flags]
     public enum OutputType
@@ -139,7 +206,41 @@ namespace Common.Interfaces.Enums
         /// Side has the same value as Both, so parsing or serializing by value cannot tell the two
         /// names apart.
         /// </summary>
-        Side = Left | Right // <= old name of Both
+        Side = Left | Right, // <= old name of Both
+        None = Undefined,
+        LeftSelector = 1 << 10,
+        RightSelector = 1 << 11,
+        Insert = 1 << 24,
+        External = 2 << 24,
+        TDH = 3 << 24,
+        Headphone = 4 << 24,
+        AidedSpeaker = 5 << 24,
+        SlmOut1 = 6 << 24,
+        CanalCL = 7 << 24,
+        SameAsSignal = 8 << 24,
+        Invalid = 9 << 24,
+        AirConduction = 10 << 24,
+        AudioOut = 12 << 24,
+        RemOut = 13 << 24,
+        Unknown = 14 << 24,
+        Audiometer = 15 << 24,
+        CanalOP = 16 << 24,
+        Guide = 17 << 24,
+        Phone = 18 << 24,
+        Manual = 19 << 24,
+        Earphone = 20 << 24,
+        Sub = 21 << 24,
+        Insert2 = 22 << 24,
+        NrDiffuseField = 23 << 24,
+        SlmOut3 = 24 << 24,
+        Ad = 25 << 24,
+        LdDiffuseField = 26 << 24,
+        DpoAe = 27 << 24,
+        SubPort = 28 << 24,
+        UnaidedSpeaker = 29 << 24,
+        Unlimited = 30 << 24,
+        GuideLeft = Left | Guide,
+        GuideRight = Right | Guide
     }
 
     /// <summary>
@@ -190,9 +291,19 @@ namespace Common.Interfaces.Enums
         /// </summary>
         IsOverlap = 1u << 30, // For graph plotting - plotted above value showing hatched area
         IsOverlay = 1u << 31, // Value shown as picket fence
+        None = Undefined,
+        SymbolDefault = Undefined,
+        AirthresholdKind = Threshold | TransducerAC,
+        BonethresholdKind = Threshold | TransducerBC,
+        Noise = 1 << 9,
+        SpeechBanana = 1 << 10,
+        UnmaskableKind = 1 << 21,
+        TypeA = 1 << 22,
+        TypeB = 1 << 23,
+        TypeC = 1 << 27
     }
 
-    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG}
+    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, None, General, Unknown, NoahLink, Fitrite, Hearing, Fitting, CompassGoldPlus, Noah, AudPDF, VoiceTest, AdaptiveAudiometryEcho, CurrentModule, Invalid, Audiogram, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, DpOae, TEOAE_BB, TEOAE_NB, Abr, PureTone, UcMeas, Loudness, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
 
     /// <summary>
     /// The numeric values are shared with the audio layer, so entries cannot be renumbered or
@@ -264,7 +375,118 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// CustomSpeech1 through CustomSpeechLast form a contiguous range.
         /// </summary>
-        CustomSpeechLast = CustomSpeech10
+        CustomSpeechLast = CustomSpeech10,
+        None = 52,
+        Continuous = 53,
+        Autoscale = 54,
+        NoiseDistortions = 55,
+        ThrershichIpsilateralSpeech = 56,
+        ReferenceNoiseTinnitus = 57,
+        CarrouselSpeechContralateralNoise = 58,
+        Unknown = 59,
+        Gain = 60,
+        PureTonePair = 61,
+        RandomNoise = 62,
+        NarrowBandNoiseUnMasked = 63,
+        SpeechILTASS = 64,
+        ReferenceHFNoiseTinnitus = 65,
+        IssSpeech = 66,
+        CarrouselPlusSpeechContralateralNoise = 67,
+        CarrouselSpeech = 68,
+        ThrershichIpsilateralNoise = 69,
+        FilteredVoice = 70,
+        ParkingLot = 71,
+        Camera = 72,
+        User = 73,
+        SpeechMaterial = 74,
+        Female = 75,
+        Mono = 76,
+        OpenOrCustom = 77,
+        Stable = 78,
+        Custom1 = 79,
+        Custom2 = 80,
+        BinauralTone = 81,
+        Audio = 82,
+        FreewayEq = 83,
+        Numbers = 84,
+        LowPassNoise = 85,
+        InputBasedInverse = 86,
+        UnWeightedLowPassNoiseWithPromote = 87,
+        FpSpectrum = 88,
+        NoSignalApplied = 89,
+        WhiteNoiseUnMasked = 90,
+        SpeechNoiseUnMasked = 91,
+        AuxiliarySignalLevelMatch = 92,
+        HiddenWhiteNoise = 93,
+        HiddenPinkNoise = 94,
+        HiddenSpeechNoise = 95,
+        HiddenSpeechILTASS = 96,
+        ToneSweep = 97,
+        RandomHit = 98,
+        RefMic = 99,
+        REDDChecklist = 100,
+        Default = 101,
+        Pulsed = 102,
+        Int16 = 103,
+        HfaSpeech = 104,
+        FluctuatingSpeech = 105,
+        Fse70Speech = 106,
+        Ltass = 107,
+        UssSpeech = 108,
+        FortyPctIass = 109,
+        OssSpeech = 110,
+        CarrouselSpeechDualEar = 111,
+        CarrouselPlusSpeechDualEar = 112,
+        CarrouselPlusSpeech = 113,
+        CarrouselNoise = 114,
+        InternalNoise = 115,
+        Vcmro = 116,
+        Ieee650 = 117,
+        Vcmr = 118,
+        Ieee650Rev = 119,
+        Ieee660Mow = 120,
+        FalseLanguageNoise = 121,
+        FalseLanguageFade = 122,
+        ParkingLotBur = 123,
+        IeeeMow = 124,
+        Rans = 125,
+        FineStructureNoiseThreeToneComplex = 126,
+        FineStructureThreeToneComplex = 127,
+        WideBandThreeToneComplex = 128,
+        WideBandMasked3ToneComplex = 129,
+        SpeechModelICRA5GlisSpeechLtass = 130,
+        MidFrequencyPulsedFemaleSpeech = 131,
+        LowFrequencyPulsedBroadBand = 132,
+        WideBandPulsedTone = 133,
+        LowFreqFemaleSpeech = 134,
+        MidFreqFemaleSpeech = 135,
+        BroadBandNoise = 136,
+        AnsiNoise = 137,
+        WhiteNoiseSsk = 138,
+        PinkNoiseSsk = 139,
+        BroadBandNoiseSsk = 140,
+        AnsiNoiseSsk = 141,
+        MultiSignal = 142,
+        MpoTestNoise = 143,
+        MediaFile = 144,
+        NotAvailable = 145,
+        VAD = 146,
+        SpeechShapedDynamic = 147,
+        SpeechShapedNoiseFs = 148,
+        NarrowBandNoiseCenter500 = 149,
+        FmNbn = 150,
+        StationaryNoise = 151,
+        Invalid = 152,
+        AuxiliarySignalTinnitusMatching = 153,
+        SSpeech = 154,
+        MidnoiseQs = 155,
+        PinkNoiseUnMasked = 156,
+        User1 = 157,
+        TrueToneSweep = 158,
+        LevelString = 159,
+        Noise = 160,
+        Tones = 161,
+        CustomSignal = 162
     }
 
     [Flags]
@@ -274,7 +496,13 @@ namespace Common.Interfaces.Enums
         Main = 1,
         ToneMasking = 2,
         SpeechMasking = 4,
-        Speech = 8
+        Speech = 8,
+        None = 0,
+        Noise = 16,
+        Modulated = 32,
+        VROA = 64,
+        Rmsn = 128,
+        Maybts = 256
     }
 
     /// <summary>
@@ -420,13 +648,108 @@ namespace Common.Interfaces.Enums
         Oem3,
         Oem4,
         Oem5,
+        Left = 122,
+        Right = 123,
+        AudiometryPresentPressed = 124,
+        AudiometryPresentReleased = 125,
+        AudiometryStop = 126,
+        AudiometryStopDelayed = 127,
+        StoreAudPoint = 128,
+        StoreAudNoResponsePoint = 129,
+        StoreAudMismatchedResponsePoint = 130,
+        StoreAudTooLoudResponsePoint = 131,
+        Mark = 132,
+        Test = 133,
+        F2 = 134,
+        FunctionK1 = 135,
+        TestOn = 136,
+        Toggle = 137,
+        DataAdd = 138,
+        DataSubtract = 139,
+        StartTestCommand = 140,
+        TestStartedCommand = 141,
+        TestFinishedCommand = 142,
+        ToggleStimulus = 143,
+        TestToggle = 144,
+        ReverseTestToggle = 145,
+        TestOff = 146,
+        ToneCancel = 147,
+        ClearMarker = 148,
+        StorePointNo = 149,
+        StorePointNR = 150,
+        StorePointOther = 151,
+        PresentRewardForAll = 152,
+        PresentRewardForLeft = 153,
+        PresentRewardForTop = 154,
+        PresentRewardForRight = 155,
+        PresentRewardForNone = 156,
+        StopReward = 157,
+        SpeechNoise = 158,
+        ToggleInOrOut = 159,
+        RewardResult_Head = 160,
+        RewardResult_Reward = 161,
+        RewardResult_Performance = 162,
+        RewardResult_No = 163,
+        RewardResult_Puppet = 164,
+        StopVRA = 165,
+        PlayVideo = 166,
+        JogUp = 167,
+        JogDown = 168,
+        ButtonUp = 169,
+        ButtonUpRelease = 170,
+        ButtonDownRelease = 171,
+        ToggleBc = 172,
+        MaskingRightIn = 173,
+        MaskingLeftIn = 174,
+        Play = 175,
+        Speaker1On = 176,
+        Speaker1Off = 177,
+        ResponseOn = 178,
+        ResponseOff = 179,
+        Speaker2On = 180,
+        Speaker2Off = 181,
+        Level2On = 182,
+        Level2Off = 183,
+        MaskOff = 184,
+        ToggleFixedNarrowBandNoise = 185,
+        ToggleNarrowBandNoise500 = 186,
+        ToggleNarrowBandNoiseSwept = 187,
+        ToggleAdditionalSpeechInformation = 188,
+        LanguageInstructionsPushed = 189,
+        LanguageInstructionsReleased = 190,
+        TestOnOff = 191,
+        PTS63 = 192,
+        SisiTest = 193,
+        IncorrectWord = 194,
+        CorrectWord = 195,
+        SignalLocalNoiseYn = 196,
+        SignalSpeech = 197,
+        WordList1 = 198,
+        WordList2 = 199,
+        AbsentYNL = 200,
+        UncomfortablyLoudYNU = 201,
+        NoReport = 202,
+        Close = 203,
+        ProbeMonitor = 204,
+        Sampling = 205,
+        REMInteractiveSampleCurveType = 206,
+        BackSlash = 207,
+        ShowSamplingTest = 208,
+        ToggleCurveTypes = 209,
+        SetDualSidePlot = 210,
+        SPACE = 211,
+        HF_Silent = 212,
+        UP_SAVE = 213,
+        US_GUIDE = 214,
+        C1_I = 215,
+        C1_O = 216
     }
 
-    public enum SrtCalculationMethod { Undefined, LastScored, BestScored, Aproximate, NormCurve  }
-    public enum WrCalculationMethod { Undefined, FirstAbove, Aproximate, BestScore }
-    public enum AutoAudiometryTestMethod { Undefined, Ascending, Bracketing }
+    public enum SrtCalculationMethod { Undefined, LastScored, BestScored, Aproximate, NormCurve, Perveirve, ZThreshold, None, Invalid, TopThreeProduct, FourPointOffset, Norms50 }
+    public enum WrCalculationMethod { Undefined, FirstAbove, Aproximate, BestScore, PresentationPoint, Product, FivePointSrt, Upper, Interpolation, Closest }
+    public enum AutoAudiometryTestMethod { Undefined, Ascending, Bracketing, ThreeMinuteTest, ContinuousTest }
 
-    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan }
+    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, None, Tested, Valid, Reviewed, Invalid, Normal, Good, Present, Responded, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, OverMax, Cleared, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable }
 
     /// <summary>
     /// Left and Right are 0 and 1, so they can be used directly as array indices; Undefined is -1
@@ -440,27 +763,37 @@ namespace Common.Interfaces.Enums
         [EnumAlias("Single")] Both = 2,
         BothReversed = 3,
         Opposite = 4,
-        Same = 5
+        Same = 5,
+        None = 6,
+        Current = 7,
+        Swapped = 8,
+        Active = 9,
+        Monaural = 10,
+        Multi = 11,
+        Invalid = 12,
+        OD = 13,
+        OS = 14,
+        Min = Left
     }
 
-    public enum Gender { Unknown, Male, Female }
+    public enum Gender { Unknown, Male, Female, Other }
 
     // public enum HiCircuitType/HiTubing/HiVentType/HiType - HIT Module defines of Hearing Aid
-    public enum HiCircuitType { Undefined, WDRC, Linear }
+    public enum HiCircuitType { Undefined, WDRC, Linear, NonLinear, NoFilter, Unknown, Analog }
 
-    public enum HiTubing { Undefined, None, Libby4, Libby3, Cfa2, Cfa3, No13, SixC5, SixC10, ThinTube, RITC }
+    public enum HiTubing { Undefined, None, Libby4, Libby3, Cfa2, Cfa3, No13, SixC5, SixC10, ThinTube, RITC, Unknown, LENGTH_20_MM, LENGTH_25_MM, LENGTH_30_MM, LENGTH_35_MM, LENGTH_40_MM, LENGTH_50_MM, LENGTH_60_MM, Second, Third, Fourth, Fifth, Sixth, Seventh, Eighth, Nineth, Tenth }
 
     /// <summary>
     /// Occluded is fixed at 2 so that Mm1 and the following members continue from 3; None shares
     /// Occluded's value, so the two names cannot be told apart by value.
     /// </summary>
-    public enum HiVentTypes { Undefined, Tight, Occluded = 2, Mm1, Mm2, Mm3, Mm35, Open, Custom, None = Occluded }
+    public enum HiVentTypes { Undefined, Tight, Occluded = 2, Mm1, Mm2, Mm3, Mm35, Open, Custom, None = Occluded, Acry = 9, Close = 10, Power = 11, Tele = 12, Cros = 13, RIES = 14, Small = 15, Medium = 16, Large = 17, OpenFit = 18, Double = 19, SIZE_1 = 20, SIZE_2 = 21, SIZE_3 = 22, SIZE_4 = 23, SIZE_5 = 24, SIZE_7 = 25, ClosedMold = 26, SmallOpenEnded = 27, Open3mm = 28, Open4mm = 29, Open5mm = 30, Open7mm = 31 }
 
-    public enum HiType { Undefined, BTE, ITC, ITE, BODY, CIC_Deep, CIC_Shallow, CIC, OPEN }
+    public enum HiType { Undefined, BTE, ITC, ITE, BODY, CIC_Deep, CIC_Shallow, CIC, OPEN, Unknown, RiteITERite, RiteCTE, User, RITE, RIC, OverRITE, CUSTOMIZED, RIE, RIE35, RIT }
     public enum HiLimiting { Undefined, None, WideBand, MultiChannel }
-    public enum HiCompressionSpeed { Undefined, Slow, Fast, Dual }
+    public enum HiCompressionSpeed { Undefined, Slow, Fast, Dual, Unknown, Medium }
 
-    public enum HiDepth { Undefined, Standard, Deep, Shallow }
+    public enum HiDepth { Undefined, Standard, Deep, Shallow, Unknown, Over, Uxb, OneThird, TwoThird }
 
     // Reference Test and Transducer Types
     public enum InputType
@@ -484,15 +817,31 @@ namespace Common.Interfaces.Enums
         Coupler,
         ToneGenerator1,
         ToneGenerator2,
+        AUX,
+        HAMMED_FOOT,
+        PhoneIn,
+        ExtInput,
+        ProbeMic,
+        MicrophoneFeedback,
+        InputA,
+        InputAMasking,
+        InputB,
+        InputBMasking,
+        InputMic3,
+        InputMic4,
+        WaveLeft,
+        WaveRight,
+        TransducerLeft,
+        TransducerRight
     }
 
     // Signal Output type for Physical Coupler
     public enum CouplerType { Undefined = 0, None = 1, RealEar, Coupler711, Coupler2cc,
         FreiburgerConicalCoupler, FreiburgerConicalChildrenCoupler }
 
-    public enum TestAudioMode { HL, SPL, SPLforFF }
+    public enum TestAudioMode { HL, SPL, SPLforFF, Audiometer, Nonweighted, HfWeighted, Specific1, Specific2, Speaker, Phone }
 
-    public enum ImpOutputType { Undefined, Ipsi, Contra }
+    public enum ImpOutputType { Undefined, Ipsi, Contra, None }
     public enum ImpSignalType
     {
         Undefined,
@@ -500,7 +849,10 @@ namespace Common.Interfaces.Enums
         MultiTone,
         [Description("NBN")]NarrowBandNoise,
         LowPassNoise,
-        HighPassNoise
+        HighPassNoise,
+        None,
+        Noise,
+        Probe226
     }
 
     /// <summary>
@@ -513,18 +865,22 @@ namespace Common.Interfaces.Enums
         Undefined = 0,
         Peaks = 1,
         Ltas = 2,
-        FallingPeaks = 3
+        FallingPeaks = 3,
+        SpeechCurve = 4,
+        Lsm = 5,
+        DirectionalFittingCurve = 6,
+        Result = 7
     }
 
     [EnumName("CurveType")]
-    public enum HitCurveType { Undefined, Output, Input, Gain, Spl, EqSpl, Io, Current }
+    public enum HitCurveType { Undefined, Output, Input, Gain, Spl, EqSpl, Io, Current, Ogs, Ig, Mpo, Actual, Avg, Coupler, Default, Distortion, FixedF3, FrequencyResponse, FrequencyResponseEinInterpolated, HarmonicDistortion, InputLevel, Levels, LmmRaw, OutputDistortion, Speaker, Unknown }
 
     [EnumName("CurveType")]
-    public enum RemCurveType { Undefined, Output, Input, Gain, Spl, EqSpl, GainDiff}
+    public enum RemCurveType { Undefined, Output, Input, Gain, Spl, EqSpl, GainDiff, Ogram, ReAr, SplIg, ReUr, FlatOutput, UnprocessedInsertionResponse, GainFittingTarget, None, SplCanal, Eq, BaseRemtarget, RawInsertionGain, RemMeasure, OcclusionEffect, ReIg, Peaks, RailedAid, EbGain, Target, RIC, Unknown, RemReXr, SplFittingTarget }
 
-    public enum RemOutputType { Undefined, Speakers, Box, InductionCoil, AirConduction }
+    public enum RemOutputType { Undefined, Speakers, Box, InductionCoil, AirConduction, InternalBoxCoil, Spl, Voltage, Microphone, Built_In }
 
-    public enum InterpolationMethod { Undefined, None, Cosine, Cubic }
+    public enum InterpolationMethod { Undefined, None, Cosine, Cubic, Linear, Loglinear, Spline, UpwardsAveraged, Polynomial, Monotone, Ansi, Quadratic, Log }
 
     /// <summary>
     /// Each member takes its value from TestId, so a HitTestId casts straight to the matching
@@ -547,11 +903,11 @@ namespace Common.Interfaces.Enums
         InductionCoil = TestId.InductionCoil,
     }
 
-    public enum AudioMode { Undefined, HL, SPL, Absolute }
+    public enum AudioMode { Undefined, HL, SPL, Absolute, Normal, Unaided, None, AC, NormalHearing, PURETONE, Au, OverPhones, Audiometry, SpeechOnly, STD_AudioMode, A40mVpa, NCL, Speaker, Free, Diotic, eAC_Earphone, RecordMode, SL, External, Aided, SoundInNoise, Listen, AudioModeHi }
 
-    public enum FrequencyRange { Undefined, Normal, Full, Mid, High }
+    public enum FrequencyRange { Undefined, Normal, Full, Mid, High, Below8k, Above8k, SpeechToneRange, Narrow, Default, Expanded, Low, Tin, Extended, Standard }
 
-    public enum TinnitusType { Undefined, Ringing, Whistling, Hissing, Roaring, Humming }
+    public enum TinnitusType { Undefined, Ringing, Whistling, Hissing, Roaring, Humming, CarrierNoise, None, Analysis }
 
     public enum FittingPrescriptionType
     {
@@ -569,10 +925,27 @@ namespace Common.Interfaces.Enums
         [Description("1/3 Gain")]ThirdGain,
         [EnumName("Custom")]CustomStatic,
         [EnumName("Custom")]CustomDynamic,
-        PHONAK_TARGET
+        PHONAK_TARGET,
+        [Description("Invalid")]Invalid,
+        [Description("Audiogram")]Audiogram,
+        [Description("ManualTarget")]ManualTarget,
+        [Description("Spl")]Spl,
+        [Description("LeftRight")]LeftRight,
+        [Description("RightLeft")]RightLeft,
+        [Description("BinauralMean")]BinauralMean,
+        [Description("BinauralWorst")]BinauralWorst,
+        [Description("BinauralBetter")]BinauralBetter,
+        [Description("ImcTarget")]ImcTarget,
+        [Description("NALProf")]NALProf,
+        [Description("PureTone")]PureTone,
+        [Description("None")]None,
+        [Description("CustomStart")]CustomStart,
+        [Description("CustomEnd")]CustomEnd,
+        [Description("UserFit")]UserFit,
+        [Description("Custom")]Custom
     }
 
-    public enum TympResultType { Undefined, A, Ad, As, B, [Description("B (High)")]Bhigh, [Description("B (Low)")]Blow, C, D, E }
+    public enum TympResultType { Undefined, A, Ad, As, B, [Description("B (High)")]Bhigh, [Description("B (Low)")]Blow, C, D, E, None, Normal, Bd, Bs, Invalid, Empty }
 
     public enum MaskingStatus
     {
@@ -631,13 +1004,15 @@ namespace Common.Interfaces.Enums
         BodyParts,
         User1,
         User2,
-        User3
+        User3,
+        None,
+        Unknown
     }
 
     /// <summary>
     /// None shares 0 with Undefined, and Linear then continues at 1.
     /// </summary>
-    public enum SpeechEqType { Undefined, None = 0, Linear, EqFF, Custom }
+    public enum SpeechEqType { Undefined, None = 0, Linear, EqFF, Custom, ACT = 4, Pure = 5, Narrow = 6, Broadband = 7, NotEligible = 8 }
 
     // ReSharper disable once InconsistentNaming
     public enum SpeechScoringType
@@ -646,13 +1021,14 @@ namespace Common.Interfaces.Enums
         [Description("0-33-66-100")] Weighted_33_66 = 1,
         [Description("0-50-100")] Weighted_50 = 2,
         [Description("0-33-50-66-100")] Weighted_33_50_66 = 3,
+        [Description("Weighted")]Weighted = 4
     }
 
     public enum AudStandard { Undefined, ANSI, IEC, BIS }
 
-    public enum WeightingType { Undefined, A, B, C, Z }
+    public enum WeightingType { Undefined, A, B, C, Z, None, SixDBPerOctave, D }
 
-    public enum ReflexStatus { Undefined, Found, NotFound }
+    public enum ReflexStatus { Undefined, Found, NotFound, None }
 
     public enum QuickSinSeverity { Undefined, Normal, Mild, Moderate, Severe }
 
@@ -757,7 +1133,135 @@ namespace Common.Interfaces.Enums
         VngOptokinetic,
         VngSaccade,
 
-        Sampling
+        Sampling,
+        None = 74,
+        Unknown = 75,
+        Unassigned = 76,
+        HL = 77,
+        AudThreshold = 78,
+        VoiceRange = 79,
+        Reur_Unaided = 80,
+        Reur_Aided = 81,
+        Re_Both = 82,
+        Re_Unaided = 83,
+        Re_Aided = 84,
+        Rear_Both = 85,
+        InsertedResponseCompensated = 86,
+        SaturationResponse80 = 87,
+        XSpl90 = 88,
+        IntermodulationDistortion = 89,
+        User1 = 90,
+        VocalReinforcementAudiometry = 91,
+        H_00 = 92,
+        H_46 = 93,
+        H_47 = 94,
+        H_48 = 95,
+        H_49 = 96,
+        H_50 = 97,
+        H_51 = 98,
+        H_52 = 99,
+        H_53 = 100,
+        H_54 = 101,
+        H_55 = 102,
+        H_56 = 103,
+        H_57 = 104,
+        H_58 = 105,
+        EvaidTestGUI = 106,
+        HitGraph = 107,
+        SpecialDistortion = 108,
+        NearHighLevelClippingIntensity = 109,
+        NearFrequencyResponse = 110,
+        NearEquivalentInputNoise = 111,
+        NearHarmonicDistortion = 112,
+        NearHighLevelClippingFrequency = 113,
+        DataPointsXml = 114,
+        NrrOldRecd = 115,
+        Live = 116,
+        TargetGain = 117,
+        TargetGainLevelProcedure = 118,
+        FittingWizard = 119,
+        HearingAidTesting = 120,
+        AutoHearingTesting = 121,
+        RefGain = 122,
+        InputOutput85 = 123,
+        PreOpMPORef = 124,
+        BekesyTracking = 125,
+        SpeechTesting = 126,
+        ReigConfiguration = 127,
+        RearConfiguration = 128,
+        HeadphoneLsmConfiguration = 129,
+        CouplerConfiguration = 130,
+        UserLinearGain = 131,
+        Adaptive = 132,
+        Automated = 133,
+        IMC = 134,
+        VRA_OUTCOME_MEASURES = 135,
+        VRASoundVowel = 136,
+        VRASoundLip = 137,
+        FoundationRecd = 138,
+        Occlusion = 139,
+        TwoChannel = 140,
+        LoudspeakerMirror = 141,
+        ReXr = 142,
+        ReArThreshold = 143,
+        ReUrThreshold = 144,
+        ReAr_SpeechOgram = 145,
+        OeReXr = 146,
+        TBSpan = 147,
+        AggregateReXr = 148,
+        OpenEarKemarMatch = 149,
+        ClosedEarKemarMatch = 150,
+        ReferenceMic = 151,
+        MarchOfDimes = 152,
+        TestBox = 153,
+        TestBoxStandard = 154,
+        InsertionGainHL = 155,
+        Logging = 156,
+        MetzFull = 157,
+        MetzQuick = 158,
+        MetzSisEx = 159,
+        MetzSisCong = 160,
+        MetzSisFull = 161,
+        MetzSisQuick = 162,
+        MetzSisMonoThres = 163,
+        MetzSisMonoSis = 164,
+        MetzSisDiplacusis = 165,
+        BbLsmFull = 166,
+        DipLsmFull = 167,
+        RexrLeftQuick = 168,
+        RexrRightQuick = 169,
+        RexrLeftFull = 170,
+        RexrRightFull = 171,
+        RexrLeftUnaided = 172,
+        RexrRightUnaided = 173,
+        RexrLeftAided = 174,
+        RexrRightAided = 175,
+        RexrFeedback = 176,
+        RexrBinaural = 177,
+        VroaLeft = 178,
+        VroaRight = 179,
+        Irm = 180,
+        Speech = 181,
+        HmfTymp = 182,
+        HmfRefl = 183,
+        ReigFitting = 184,
+        RearFitting = 185,
+        LsmFitting = 186,
+        CouplerFitting = 187,
+        Monitor = 188,
+        ReaSampling = 189,
+        Suprathreshold = 190,
+        ManufacturerDefault = 191,
+        Narrowband = 192,
+        Custom = 193,
+        Gain = 194,
+        OeReOrOer = 195,
+        ClosedEarRemModel = 196,
+        ClosedEarRemModelSpeech = 197,
+        OpenEarHearingAidMatch = 198,
+        ClosedEarHearingAidMatch = 199,
+        ClosedEarMpo = 200,
+        Rem = 201
     }
 
     public enum VRAResult
@@ -768,7 +1272,17 @@ namespace Common.Interfaces.Enums
         NoResponse,
         Uncertain,
         Puppet,
-        Placeholder
+        Placeholder,
+        Unknown = 7,
+        Untested = 8,
+        NotGraded = 9,
+        Pass = 10,
+        Fail = 11,
+        Attention = 12,
+        Inconclusive = 13,
+        HeadResponse = 14,
+        RewardResponse = 15,
+        PerformanceResponse = 16
 
     }
 
@@ -777,8 +1291,9 @@ namespace Common.Interfaces.Enums
         Undefined = 0,
         None,
         Consecutive,
-        Random
+        Random,
+        Alternate = 4
     }
 
-    public enum ReleaseChannel { Release, PreRelease, Beta, Alpha, Internal }
+    public enum ReleaseChannel { Release, PreRelease, Beta, Alpha, Internal, None }
 }

@@ -12,7 +12,8 @@ namespace Common.Interfaces.Hardware
         Default = 0,
         Temperature = 1,
         Humidity = 2,
-        Pressure = 4
+        Pressure = 4,
+        None = Default
     }
     public interface IEnvSensor : IDisposable
     {

@@ -14,7 +14,8 @@ namespace Common.Interfaces.Hardware
         Streaming = 1,
         NoAudioInput = 2,
         SlowOutputMute = 4,
-        InstanceMethods = 8
+        InstanceMethods = 8,
+        OVERLOAD_STATE = 16
     }
 
     public interface IHardwareDevice : IDisposable

@@ -40,6 +40,7 @@ public interface IRemProbeStateMonitor {
 		/// Specifies that the device has gone into low battery shutdown error.
 		/// </summary>
 		LowBatteryShutdown,
+		Discovered
 	}
 
 	/// <summary>

@@ -21,6 +21,9 @@ public enum PowerType {
 	/// External device.
 	/// </summary>
 	External,
+	Battery,
+	Power,
+	Control
 }
 
 /// <summary>
@@ -152,6 +155,7 @@ public enum MonitorCaps {
 	/// Specifies that driver can pause the sound.
 	/// </summary>
 	CanPauseSound = 1 << 14,
+	HearDeviceCtrl = 1 << 3
 }
 
 /// <summary>
@@ -262,6 +266,57 @@ public enum InputPinType {
 	/// Note: This input is not directly avaiable as input pin type.
 	/// </summary>
 	Equalizer2,
+	AccExt1,
+	AccExt2,
+	AccExt3,
+	AccExt4,
+	Mic3,
+	ExtInput,
+	ControlInput,
+	Fm,
+	AudInput,
+	PhoneIn,
+	IN_LEFT_HIGH_PASS,
+	IN_RIGHT_HIGH_PASS,
+	OUT_LEFT_HIGH_PASS,
+	OUT_RIGHT_HIGH_PASS,
+	CoreMic,
+	ProbeMic,
+	BTMic,
+	BTLEMic,
+	MicFeedback,
+	Mic4,
+	PC,
+	PC1,
+	PCAudio,
+	PC2,
+	UCS1,
+	UCS2,
+	UCS3,
+	InterfaceAudio,
+	TT,
+	AnalogPhone,
+	WirelessPhone,
+	Comm,
+	StreamingAudioBridge,
+	Dongle,
+	UsbAudioLine1,
+	CD,
+	Bluetooth,
+	AUX1,
+	FMTuner,
+	DABTuner,
+	PlaybackMode1,
+	PlaybackMode1Mixed,
+	PlaybackMode2,
+	XSPortLeft,
+	XSPortRight,
+	XS1,
+	XS2,
+	OpticalIn,
+	OpticalOut,
+	CDMerus,
+	TapeIn
 }
 
 /// <summary>
@@ -485,6 +540,11 @@ public enum OutputPinType {
 	/// Side flag. Same as Both.
 	/// </summary>
 	Side = Both,
+	SIDE_MASK = Both,
+	Phone = 1 << 14,
+	Fm = 1 << 15,
+	Aux = 1 << 16,
+	Guide = 1 << 17
 }
 
 /// <summary>
@@ -510,6 +570,10 @@ public enum RemHitCalibrationType {
 	/// Coupler microphone.
 	/// </summary>
 	Coupler,
+	NormalFq,
+	Coupler125Hz,
+	Microphone,
+	PostCalibration
 }
 
 /// <summary>

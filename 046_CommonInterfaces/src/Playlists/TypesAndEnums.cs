@@ -33,6 +33,11 @@ public enum PlaylistType {
 	/// Private.
 	/// </summary>
 	Private,
+	Media,
+	Cd,
+	Wilde,
+	Calibration,
+	NoSound
 }
 
 /// <summary>
@@ -58,6 +63,7 @@ public enum SpeechMaterialType {
 	/// REM signal.
 	/// </summary>
 	RemSignal,
+	SpeechMaterial
 }
 
 /// <summary>

@@ -30,6 +30,19 @@ public enum SettingFlags {
 	/// Hardware specific setting.
 	/// </summary>
 	Hardware = 1 << 3,
+	None = 0,
+	AlwaysSave = 1 << 4,
+	ModuleDepending = 1 << 5,
+	IncludeLegacy = 1 << 6,
+	Common = 1 << 7,
+	ScreenSetup = 1 << 8,
+	Program = 1 << 9,
+	CaseSensitive = 1 << 10,
+	RootEditable = 1 << 11,
+	Global = 1 << 12,
+	CannotModifyProperties = 1 << 13,
+	Disabled = 1 << 14,
+	NoHistory = 1 << 15
 }
 
 /// <summary>

@@ -29,6 +29,8 @@ public enum BcSymbolLineTypes {
 	/// The solid symbol line type.
 	/// </summary>
 	Solid = 3,
+	WindowSilenced = 4,
+	None = 5
 }
 
 /// <summary>

@@ -14,7 +14,10 @@ namespace Hardware.CommonHardware
             Error,
             Writing,
             Valid,
-            Changed
+            Changed,
+            Written,
+            ReadError,
+            Read
         }
 
         public BtDeviceState(int index, int btIndex)

@@ -54,6 +54,20 @@ namespace Seldavex.MvvmTools.Helpers.Interfaces
         Custom2,
         Custom3,
         Custom4,
-        Custom5
+        Custom5,
+        Help,
+        None,
+        Other,
+        OKCancel,
+        ApplyOKCancel,
+        OKReject,
+        YesNo,
+        Execute,
+        SelectAll,
+        SelectNone,
+        All,
+        Download,
+        YesToAll,
+        Back
     }
 }

@@ -19,7 +19,8 @@ namespace Common.Interfaces.Core.Aud
         ExternalStreaming,
         SharedStreaming,
         Router,
-        Tinnitus
+        Tinnitus,
+        AcOff
     };
 
     public interface IAudiometer : ISuspendUpdate, IDisposable

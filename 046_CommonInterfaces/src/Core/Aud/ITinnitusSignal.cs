@@ -44,7 +44,8 @@ namespace Common.Interfaces.Core.Aud
             Undefined,
             ToneWithNoise,
             Noise, 
-            Broadband
+            Broadband,
+            SSpeechNoise
         }
 
         /// <summary>

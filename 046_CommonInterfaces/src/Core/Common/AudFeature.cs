@@ -32,5 +32,10 @@ namespace Common.Interfaces.Core.Common
         /// </summary>
         [Description("BC")]
         BoneConduction,
+        Speaker,
+        QuickSin,
+        TwoChannels,
+        DPOae,
+        Hda1Speech
     }
 }

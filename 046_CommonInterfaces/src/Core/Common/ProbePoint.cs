@@ -60,7 +60,9 @@ namespace Common.Interfaces.Core.Common
             Output,
             Input,
             Gain,
-            RGain
+            RGain,
+            ProbeInput,
+            InGain
         }
 
         /// <summary>

@@ -23,5 +23,6 @@ namespace Common.Interfaces.Core.Hit
         /// Value comes from OutputType so the two enums convert directly.
         /// </summary>
         FF = OutputType.FF,
+        SpeechMap = 1
     }
 }

@@ -63,6 +63,21 @@ namespace Common.Interfaces.Core.Hit
         /// <summary>
         /// Value comes from SignalType.
         /// </summary>
-        Icra = SignalType.Icra
+        Icra = SignalType.Icra,
+        MscTone = 163,
+        WhiteNoise = SignalType.WhiteNoise,
+        PinkNoise = SignalType.PinkNoise,
+        SpeechILTASS = SignalType.SpeechILTASS,
+        WaveFile1 = 164,
+        WaveFile2 = 165,
+        RefMic = SignalType.RefMic,
+        StationaryNoise = SignalType.StationaryNoise,
+        PulsedPinkNoise = 166,
+        HiddenWhiteNoise = SignalType.HiddenWhiteNoise,
+        HiddenPinkNoise = SignalType.HiddenPinkNoise,
+        HiddenSpeechILTASS = SignalType.HiddenSpeechILTASS,
+        HiddenSpeechICRA = 167,
+        HiddenTone = 168,
+        ToneSweep = SignalType.ToneSweep
     }
 }

@@ -28,6 +28,10 @@ namespace Common.Interfaces.Core.Hit
         /// <summary>
         /// Failure: too much noise to measure.
         /// </summary>
-        TooMuchNoise = 5
+        TooMuchNoise = 5,
+        Complete = 6,
+        Ready = 7,
+        Finished = 8,
+        Error = 9
     }
 }

@@ -24,6 +24,13 @@ namespace Common.Interfaces.Core.RemHit
         /// <summary>
         /// LTAS averaging, linear variant.
         /// </summary>
-        LtasLinear
+        LtasLinear,
+        Rms,
+        TimeAverage,
+        Iacle,
+        Maximum,
+        Stabilized,
+        FixedTone,
+        Hold
     }
 }

@@ -33,5 +33,6 @@ namespace Common.Interfaces.Core.RemHit
         /// Band-pass filter.
         /// </summary>
         Bandpass,
+        OneThird
     }
 }

@@ -46,5 +46,8 @@ namespace Common.Interfaces.Core.RemHit
         /// Separate high bit: the device controls the probe gain itself, so no automatic decrease.
         /// </summary>
         InternalProbeGainControl = 0x2000,
+        ProbeLevel = 0x4,
+        Free = 0x8,
+        All = Fixed | Auto | ProbeLevel | AllowAutoIncreaseHighGain
     }
 }

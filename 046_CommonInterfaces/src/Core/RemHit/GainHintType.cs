@@ -17,5 +17,9 @@ namespace Common.Interfaces.Core.RemHit
         /// High gain.
         /// </summary>
         High,
+        None,
+        UNHIDE,
+        VeryHigh,
+        Undefined
     }
 }

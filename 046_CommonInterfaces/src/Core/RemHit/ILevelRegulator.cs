@@ -13,7 +13,19 @@ namespace Common.Interfaces.Core.RemHit
 		Regulate = 2,
 		Measure = 3,
 		Passive = 4,
-		Idle = 5
+		Idle = 5,
+		RegulateBasedOnRmsAndCalibratedSignal = 6,
+		RMSAverageLevel = 7,
+		RMSPeakLevel = 8,
+		MenuSwitch = 9,
+		FixedGain = 10,
+		FixedVoltage = 11,
+		TargetAndSignalConstant = 12,
+		TargetLevelConstant = 13,
+		TargetRms = 14,
+		Bypass = 15,
+		Calibrated = 16,
+		Auto = 17
 	}
 
 	/// <summary>
@@ -27,7 +39,11 @@ namespace Common.Interfaces.Core.RemHit
 		Regulating = 3,
 		LevelReached = 4,
 		Warning = 5,
-		Error = 6
+		Error = 6,
+		Ready = 7,
+		OverProbeLimit = 8,
+		Calibrating = 9,
+		Running = 10
 	}
 
 	/// <summary>
@@ -64,6 +80,17 @@ namespace Common.Interfaces.Core.RemHit
 		/// signal level is to high or limited by probe limits
 		/// </summary>
 		ProbeLimitOverload,
+		NoError = 5,
+		Overload = 6,
+		Unstable = 7,
+		SignalTooLow = 8,
+		OutputLimitExceeded = 9,
+		LevelAboveRange = 10,
+		LevelBelowRange = 11,
+		NoSignalDetected = 12,
+		InvalidMeasurement = 13,
+		UnstableRms = 14,
+		Timeout = 15
 	}
 
 	/// <summary>

@@ -12,7 +12,8 @@ namespace Common.Interfaces.Core.RemHit
 	public enum MicrophoneSystem
 	{
 		RemProbe,
-		Box
+		Box,
+		SlmInput1
 	}
 
 	/// <summary>
