@@ -81,8 +81,8 @@ namespace Seldavex.Imc.ServerWrapper
   internal class NoahImcServer : MarshalByRefObject, IIMCServerEx, IIMCServer
   {
     /// <summary>
-    /// Starts in the older TIG protocol. CommandEx leaves it for good once ic_SetProtocolNo arrives
-    /// with the SeibertWeber value, and nothing switches it back.
+    /// Starts in the older TIG protocol. CommandEx leaves it for good once oc_SetProtocolNo arrives
+    /// with the V2200 value, and nothing switches it back.
     /// </summary>
     private bool _isRunningProtocol1 = true;
     private IIMCClient _imcClient;
@@ -319,7 +319,7 @@ namespace Seldavex.Imc.ServerWrapper
     }
     
     /// <summary>
-    /// Entry point for host commands. Protocol selection happens first, so the ic_SetProtocolNo
+    /// Entry point for host commands. Protocol selection happens first, so the oc_SetProtocolNo
     /// command that switches protocols is itself handled in the new mode.
     /// </summary>
     public void CommandEx(Int32 commandId, Int32 info, ref Object data, ref Int32 result)
@@ -327,8 +327,8 @@ namespace Seldavex.Imc.ServerWrapper
       Log("Start", commandId, info, ref data, ref result);
       // Only this exact pair of command and info values leaves protocol 1. Any other protocol
       // number keeps the old dispatch.
-      if (commandId == (int) IMCCommandEnum.ic_SetProtocolNo 
-          && info == ((int) IMC2CmdParamProtocolNo.CPN_SeibertWeber))
+      if (commandId == (int) IMCCommandEnum.oc_SetProtocolNo 
+          && info == ((int) IMC2CmdParamProtocolNo.V2200))
       {
         // Reset if switching back to SW-protocol after command meas-mode2/3 
         _isRunningProtocol1 = false;
@@ -491,11 +491,11 @@ namespace Seldavex.Imc.ServerWrapper
             // Protocol 1 carries no module data, so a Show request is always built here.
             var showModule = new ShowModuleEX
             {
-              ShowMode = ShowMode.Show
+              ShowMode = ShowMode.FullUI
             };
-            if (_imcControl.SetShowModule(showModule, out var showModuleReturnValue) == IMC2RetParam.IMCOk)
+            if (_imcControl.SetShowModule(showModule, out var showModuleReturnValue) == IMC2RetParam.OK)
             {
-              // 1 stands for success in this protocol. Any return value other than IMCOk is mapped
+              // 1 stands for success in this protocol. Any return value other than OK is mapped
               // to ocer_NotSupported.
               result = 1;
             }
