@@ -31,14 +31,20 @@ namespace Common.SuiteTools
             ThrowException = 2048,
             Compact = NoFormatting | IgnoreNull,
             Minimal = NoFormatting | NoTypenames | IgnoreNull | NoUTF8BOM,
-            // A failed load is not logged.
-            IgnoreFailure = AllowInvalid,
-            // Saves are indented unless NoFormatting is given.
-            IndentedSave = None,
-            // Load populates the given object, so the file's values merge into those it holds.
-            Merge = None,
-            // Written through the crypto transform handed in.
-            AsCryptoData = Encrypted
+            Configuration = 4096,
+            ReadOnly = 8192,
+            Indent = 16384,
+            Strict = 32768,
+            Merge = 65536,
+            NoBackup = 131072,
+            Silent = 262144,
+            FirstClass = 524288,
+            AsCryptoData = 1048576,
+            LoadJoke = 2097152,
+            ExcludeBindingWarning = 4194304,
+            Independent = 8388608,
+            WritePrivate = 16777216,
+            WriteStatic = 33554432
         }
 
         #region BaseMethods

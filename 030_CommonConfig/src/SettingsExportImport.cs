@@ -85,7 +85,7 @@ namespace Common.Config
                 if (moduleIds != null)
                 {
                     // A module-dependent file without SettingModuleId counts as module 0.
-                    if ((flags & SettingFlags.ModuleDepending) != 0)
+                    if ((flags & SettingFlags.Module) != 0)
                     {
                         ModuleId moduleId = obj["SettingModuleId"]?.ToObject<ModuleId>() ?? 0;
                         if (!moduleIds.Contains(moduleId))
@@ -116,7 +116,7 @@ namespace Common.Config
             {
                 exports = exports.Concat(GetExports(Path.Combine(Configuration.UserSettingsPath, user.Guid.ToString().ToUpperInvariant()), user.DecryptorTransform));
             }
-            var modules = exports.Where(s => (s.Item1 & SettingFlags.ModuleDepending) != 0).Distinct();
+            var modules = exports.Where(s => (s.Item1 & SettingFlags.Module) != 0).Distinct();
             // Ids are sorted ascending, and Unknown is excluded.
             return modules.Select(m => m.Item3["SettingModuleId"]?.ToObject<ModuleId>() ?? 0).Where(m => m != ModuleId.Unknown).Select(m => m).OrderBy(m => m).ToList();
         }

@@ -3,6 +3,8 @@ using System.IO;
 using System.Text;
 using Common.Config;
 using Common.Config.Suite;
+using Common.Config.TestSettings.Impedance;
+using Common.Interfaces.Enums;
 using Xunit;
 
 namespace Tests.CommonConfig
@@ -46,6 +48,24 @@ namespace Tests.CommonConfig
             // The imported files must not be overwritten by what the program still holds.
             Assert.True(target.IsReadOnly);
             Assert.Equal("exported", ((SettingsManager)NewMachine("b").SettingsManager).GetSetting<TelemetrySettings>().ApplicationId);
+        }
+
+        [Fact]
+        public void ExportOfOneModuleTakesOnlyThatModulesSettings()
+        {
+            var source = (SettingsManager)NewMachine("a").SettingsManager;
+            source.GetSetting<MT10Settings>().PortName = "COM7";
+            source.GetSetting<TelemetrySettings>().ApplicationId = "not exported";
+            source.Save();
+            var file = Path.Combine(m_root, "imp.settings");
+
+            Assert.Equal(new[] { ModuleId.Imp }, source.GetExportModules());
+            Assert.True(source.Export(file, new[] { ModuleId.Imp }));
+
+            var target = (SettingsManager)NewMachine("b").SettingsManager;
+            Assert.True(target.Import(file));
+            Assert.Equal("COM7", target.GetSetting<MT10Settings>().PortName);
+            Assert.NotEqual("not exported", target.GetSetting<TelemetrySettings>().ApplicationId);
         }
 
         [Fact]

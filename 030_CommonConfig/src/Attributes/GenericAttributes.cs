@@ -83,10 +83,10 @@ namespace Common.Config.Attributes
             ModuleId = moduleId;
             Flags = flags;
 
-            // Any module other than Common forces the Disabled flag onto this setting, whatever
-            // flags were passed.
+            // Any module other than Common marks this setting module specific, whatever flags
+            // were passed, so its module id is saved and exports can be filtered by it.
             if (moduleId != ModuleId.Common)
-                Flags |= SettingFlags.Disabled;
+                Flags |= SettingFlags.Module;
         }
     }
 

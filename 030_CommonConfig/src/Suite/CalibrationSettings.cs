@@ -34,7 +34,7 @@ namespace Common.Config.Suite
         private string m_calibratorPhoneNumber;
         private string m_calibratorHomepage;
         private bool m_denyExpired;
-        private SignalType m_preferredToneSignal = SignalType.A1K;
+        private SignalType m_preferredToneSignal = SignalType.Tone;
         private AudioMode m_preferredAudMode = AudioMode.A40mVpa;
         private CalibrationMode m_preferredMode = CalibrationMode.Automatic;
         private CalibrationEquipmentSettings m_equipmentSettings = new CalibrationEquipmentSettings();
@@ -186,7 +186,7 @@ namespace Common.Config.Suite
             set => m_equipmentSettings = value;
         }
 
-        [AccessLevel(AccessLevel.Admin, false)]
+        [AccessLevel(AccessLevel.Administrator, false)]
         [Group("Validation")]
         [Label("Tolerance From Standard Calibration")]
         [View(ViewType.Slider, 5, 30, 1)]
@@ -196,7 +196,7 @@ namespace Common.Config.Suite
             set => SetProperty(value, ref m_validationToleranceFromStandard);
         }
 
-        [AccessLevel(AccessLevel.Admin, false)]
+        [AccessLevel(AccessLevel.Administrator, false)]
         [Group("Validation")]
         [Label("Difference from Tone to Narrowband Noise")]
         [View(ViewType.Slider, 5, 30, 1)]
@@ -206,7 +206,7 @@ namespace Common.Config.Suite
             set => SetProperty(value, ref m_validationToneToNbn);
         }
         
-        [AccessLevel(AccessLevel.Admin, false)]
+        [AccessLevel(AccessLevel.Administrator, false)]
         [Group("Validation")]
         [Label("Tolerance From Previous Calibration")]
         [View(ViewType.Slider, 5, 30, 1)]
@@ -216,7 +216,7 @@ namespace Common.Config.Suite
             set => SetProperty(value, ref m_validationToleranceFromPrevious);
         }
 
-        [AccessLevel(AccessLevel.Admin, false)]
+        [AccessLevel(AccessLevel.Administrator, false)]
         [Group("Validation")]
         [Label("Tolerance From Opposite Side Calibration")]
         [View(ViewType.Slider, 5, 30, 1)]

@@ -74,7 +74,7 @@ namespace Common.Config.Suite {
                                 // An empty command string binds the keys to Commands.None, so a
                                 // map can clear a binding it inherited.
                                 if (string.IsNullOrEmpty(cmdText))
-                                    cmd = Commands.None;
+                                    cmd = Commands.Undefined;
                                 else
                                     throw new Exception($"KeyMap Converter: Invalid command for key [{propValue.Name}]: '{cmdText}'");
                             }

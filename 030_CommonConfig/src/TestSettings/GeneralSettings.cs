@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 namespace Common.Config.TestSettings
 {
     [UserSpecific]
-    [SettingFlags(SettingFlags.ModuleSpecific)]
+    [SettingFlags(SettingFlags.Module)]
     public class GeneralSettings : RootSettings
     {
         private bool m_switchDualGraphs = true;

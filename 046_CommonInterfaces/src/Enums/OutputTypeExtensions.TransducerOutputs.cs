@@ -7,11 +7,12 @@ namespace Common.Interfaces.Enums
     public static partial class OutputTypeExtensions
     {
         /// <summary>
-        /// Every transducer output (AC, BC or FF) without its side bits, each value once.
+        /// Every output a transducer list is kept for: each OutputType value without side bits
+        /// (TDH, CanalCL, AC1, BC, ...), each once, Undefined left out.
         /// </summary>
         public static IList<OutputType> GetTransducerOutputs() =>
             Enum.GetValues(typeof(OutputType)).Cast<OutputType>()
-                .Where(o => o.Side() == OutputType.Undefined && o.IsTransducer())
+                .Where(o => o != OutputType.Undefined && o.Side() == OutputType.Undefined)
                 .Distinct()
                 .ToList();
     }

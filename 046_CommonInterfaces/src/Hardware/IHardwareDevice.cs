@@ -13,7 +13,9 @@ namespace Common.Interfaces.Hardware
         Undefined = 0,
         Streaming = 1,
         NoAudioInput = 2,
-        SlowOutputMute = 4
+        SlowOutputMute = 4,
+        InstanceMethods = 8,
+        OVERLOAD_STATE = 16
     }
 
     public interface IHardwareDevice : IDisposable

@@ -21,6 +21,9 @@ public enum PowerType {
 	/// External device.
 	/// </summary>
 	External,
+	Battery,
+	Power,
+	Control
 }
 
 /// <summary>
@@ -122,6 +125,37 @@ public enum MonitorCaps {
 	/// Specifies that driver have both left and right editable levels. 
 	/// </summary>
 	LinkedLevels = 1 << 8,
+
+	/// <summary>
+	/// Specifies that driver can set the signal in advanced mode.
+	/// </summary>
+	CanSetSignalAdvanced = 1 << 9,
+
+	/// <summary>
+	/// Specifies that driver can switch the signal on and off remotely.
+	/// </summary>
+	CanSetSignalOnOffRemote = 1 << 10,
+
+	/// <summary>
+	/// Specifies that driver can set talk-back in advanced mode.
+	/// </summary>
+	CanSetTalkbackAdvanced = 1 << 11,
+
+	/// <summary>
+	/// Specifies that driver has a signal level range.
+	/// </summary>
+	HasSignalLevelRange = 1 << 12,
+
+	/// <summary>
+	/// Specifies that the monitor is one object shared by all users.
+	/// </summary>
+	IsGlobalObject = 1 << 13,
+
+	/// <summary>
+	/// Specifies that driver can pause the sound.
+	/// </summary>
+	CanPauseSound = 1 << 14,
+	HearDeviceCtrl = 1 << 3
 }
 
 /// <summary>
@@ -232,6 +266,57 @@ public enum InputPinType {
 	/// Note: This input is not directly avaiable as input pin type.
 	/// </summary>
 	Equalizer2,
+	AccExt1,
+	AccExt2,
+	AccExt3,
+	AccExt4,
+	Mic3,
+	ExtInput,
+	ControlInput,
+	Fm,
+	AudInput,
+	PhoneIn,
+	IN_LEFT_HIGH_PASS,
+	IN_RIGHT_HIGH_PASS,
+	OUT_LEFT_HIGH_PASS,
+	OUT_RIGHT_HIGH_PASS,
+	CoreMic,
+	ProbeMic,
+	BTMic,
+	BTLEMic,
+	MicFeedback,
+	Mic4,
+	PC,
+	PC1,
+	PCAudio,
+	PC2,
+	UCS1,
+	UCS2,
+	UCS3,
+	InterfaceAudio,
+	TT,
+	AnalogPhone,
+	WirelessPhone,
+	Comm,
+	StreamingAudioBridge,
+	Dongle,
+	UsbAudioLine1,
+	CD,
+	Bluetooth,
+	AUX1,
+	FMTuner,
+	DABTuner,
+	PlaybackMode1,
+	PlaybackMode1Mixed,
+	PlaybackMode2,
+	XSPortLeft,
+	XSPortRight,
+	XS1,
+	XS2,
+	OpticalIn,
+	OpticalOut,
+	CDMerus,
+	TapeIn
 }
 
 /// <summary>
@@ -455,6 +540,11 @@ public enum OutputPinType {
 	/// Side flag. Same as Both.
 	/// </summary>
 	Side = Both,
+	SIDE_MASK = Both,
+	Phone = 1 << 14,
+	Fm = 1 << 15,
+	Aux = 1 << 16,
+	Guide = 1 << 17
 }
 
 /// <summary>
@@ -480,6 +570,10 @@ public enum RemHitCalibrationType {
 	/// Coupler microphone.
 	/// </summary>
 	Coupler,
+	NormalFq,
+	Coupler125Hz,
+	Microphone,
+	PostCalibration
 }
 
 /// <summary>
@@ -546,4 +640,19 @@ public enum TalkForwardCaps {
 	/// Specifies that an input audio stream is needed.
 	/// </summary>
 	NeedInputAudioStream = 1 << 3,
+
+	/// <summary>
+	/// Specifies that a mono microphone can be sent.
+	/// </summary>
+	CanSendMonoMic = 1 << 4,
+
+	/// <summary>
+	/// Specifies that a stereo microphone can be sent.
+	/// </summary>
+	CanSendStereoMic = 1 << 5,
+
+	/// <summary>
+	/// Specifies that voice (VOX) detection is available.
+	/// </summary>
+	CanVoXDetection = 1 << 6,
 }

@@ -46,11 +46,11 @@ namespace Common.Config.TestSettings.Common
         m_hearingAids = new Dictionary<Earside, HearingAidSettings>();
       }
 
-      // A missing or empty file yields same-earside mode: one UnknownSide entry built from the
+      // A missing or empty file yields same-earside mode: one Undefined entry built from the
       // preset file named Default, if that file exists.
       if (m_hearingAids.Count == 0)
       {
-        m_hearingAids.Add(Earside.UnknownSide, new HearingAidSettings(c_DefaultFileName));
+        m_hearingAids.Add(Earside.Undefined, new HearingAidSettings(c_DefaultFileName));
       }
 
       foreach (var hi in m_hearingAids)
@@ -168,7 +168,7 @@ namespace Common.Config.TestSettings.Common
     /// <summary>
     /// Gets whether the same earside mode is set
     /// </summary>
-    public bool IsSameEarside => m_hearingAids?.ContainsKey(Earside.UnknownSide) ?? false;
+    public bool IsSameEarside => m_hearingAids?.ContainsKey(Earside.Undefined) ?? false;
 
     /// <summary>
     /// Checks if the <paramref name="filePath"/> coresponds to a default preset 
@@ -217,7 +217,7 @@ namespace Common.Config.TestSettings.Common
     /// <param name="earside">The earside to retrieve the hiSettings</param>
     /// <param name="baseHearingAidSetings">The base hearing aid settings.
     /// This will be copied and used as the hiSettings for the <paramref name="earside"/>
-    /// if the explicit hiSettings are before <see cref="Earside.UnknownSide"/> </param>
+    /// if the explicit hiSettings are before <see cref="Earside.Undefined"/> </param>
     /// <returns></returns>
     public HearingAidSettings GetHearingAid(Earside earside, HearingAidSettings baseHearingAidSetings = null) => GetHearingAid(earside, baseHearingAidSetings, true);
 
@@ -227,7 +227,7 @@ namespace Common.Config.TestSettings.Common
     /// <param name="earside">The earside to retrieve the hiSettings</param>
     /// <param name="baseHearingAidSetings">The base hearing aid settings.
     /// This will be copied and used as the hiSettings for the <paramref name="earside"/>
-    /// if the explicit hiSettings are before <see cref="Earside.UnknownSide"/> </param>
+    /// if the explicit hiSettings are before <see cref="Earside.Undefined"/> </param>
     /// <param name="strictEarside">
     /// If true then the hiSettings will be return only if it matches the <paramref name="earside"/> otherwise
     /// a hiSettings for any earside may be returned
@@ -243,7 +243,7 @@ namespace Common.Config.TestSettings.Common
         return settings;
       }
 
-      if (!strictEarside && m_hearingAids.TryGetValue(Earside.UnknownSide, out settings))
+      if (!strictEarside && m_hearingAids.TryGetValue(Earside.Undefined, out settings))
       {
         return settings;
       }
@@ -264,10 +264,10 @@ namespace Common.Config.TestSettings.Common
 
     public void SetHearingAid(Earside earside, HearingAidSettings settings)
     {
-      // ShowChoice is stored as the same-earside entry.
-      if (earside == Earside.ShowChoice)
+      // Same is stored as the same-earside entry.
+      if (earside == Earside.Same)
       {
-        earside = Earside.UnknownSide;
+        earside = Earside.Undefined;
       }
 
       // This is a reference comparison, so setting the already stored instance again does nothing
@@ -289,7 +289,7 @@ namespace Common.Config.TestSettings.Common
       {
         _ = m_hearingAids.Remove(Earside.Left);
         _ = m_hearingAids.Remove(Earside.Right);
-        m_hearingAids[Earside.UnknownSide] = (HearingAidSettings)settings.Clone(); // If a logical same earside then use a copy
+        m_hearingAids[Earside.Undefined] = (HearingAidSettings)settings.Clone(); // If a logical same earside then use a copy
         OnPropertyChanged(nameof(LeftHearingAid));
         OnPropertyChanged(nameof(RightHearingAid));
       }
@@ -299,12 +299,12 @@ namespace Common.Config.TestSettings.Common
         // it.
         m_hearingAids[earside] = (HearingAidSettings)settings.Clone(); // Use a copy
         // Switching one ear while in same-earside mode splits the shared entry, and the shared
-        // settings move to the opposite ear so it keeps its values. Example: {UnknownSide: A} with
+        // settings move to the opposite ear so it keeps its values. Example: {Undefined: A} with
         // SetHearingAid(Left, X) gives {Left: copy of X, Right: A}. When X is A itself, A is
         // cloned so the two ears never hold one object.
-        if (m_hearingAids.TryGetValue(Earside.UnknownSide, out var sameEarsideSettings))
+        if (m_hearingAids.TryGetValue(Earside.Undefined, out var sameEarsideSettings))
         {
-          _ = m_hearingAids.Remove(Earside.UnknownSide);
+          _ = m_hearingAids.Remove(Earside.Undefined);
           if (sameEarsideSettings == settings)
             sameEarsideSettings = (HearingAidSettings)sameEarsideSettings.Clone(); ;
           m_hearingAids.Add(earside.Opposite(), sameEarsideSettings);

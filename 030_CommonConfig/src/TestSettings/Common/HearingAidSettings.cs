@@ -129,7 +129,7 @@ namespace Common.Config.TestSettings.Common
         }
         else if (value == HiType.RiteITERite || value == HiType.RiteCTE)
         {
-          value = HiType.Rite;
+          value = HiType.RITE;
         }
 
         if (SetProperty(value, ref m_hearingAidType))

@@ -17,7 +17,10 @@ namespace Common.Interfaces.Core.Aud
         DirectCalibration,
         Playback,
         ExternalStreaming,
-        SharedStreaming
+        SharedStreaming,
+        Router,
+        Tinnitus,
+        AcOff
     };
 
     public interface IAudiometer : ISuspendUpdate, IDisposable

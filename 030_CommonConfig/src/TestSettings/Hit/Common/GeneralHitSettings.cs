@@ -47,7 +47,7 @@ namespace Common.Config.TestSettings.Hit.Common
         [Group("View_Group")]
         [Label("InterpolateCurves_Desc")]
         [ExcludedValues(InterpolationMethod.Undefined)]
-        [AccessLevel(AccessLevel.Calibration, false)]
+        [AccessLevel(AccessLevel.Calibrator, false)]
         public InterpolationMethod Interpolate
         {
             get => m_interpolate;
