@@ -61,7 +61,7 @@ namespace Cores.AudCalibration.ViewModels
             HideSeparator = true;
 
             Buttons.Clear();
-            AddButton(ButtonType.Ok);
+            AddButton(ButtonType.OK);
             AddButton(ButtonType.Cancel);
         }
 

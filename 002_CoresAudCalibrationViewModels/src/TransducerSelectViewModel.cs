@@ -125,7 +125,7 @@ namespace Cores.AudCalibration.ViewModels
                       new Command(ExportCalibration))
                 .HorizontalAlignment = HorizontalAlignment.Left;
 
-            AddButton(ButtonType.Info,
+            AddButton(ButtonType.Information,
                       new Command(ShowCalibrationInformation))
                 .HorizontalAlignment = HorizontalAlignment.Center;
 
@@ -492,7 +492,7 @@ namespace Cores.AudCalibration.ViewModels
         private void UpdateTitle()
         {
             // The Default standard stands for the transducer manager's own standard.
-            AudStandard standard = m_calibrationSettings.AudStandard == AudStandard.Default ? m_transducerManager.Standard : m_calibrationSettings.AudStandard;
+            AudStandard standard = m_calibrationSettings.AudStandard == AudStandard.Undefined ? m_transducerManager.Standard : m_calibrationSettings.AudStandard;
             Title = $"{standard} {SuiteProps.ResourceString("Calibration")}";
         }
 

@@ -101,7 +101,7 @@ namespace Common.Data.SQLExpress
             DatabaseManager.Database = this;
             IsConnected = true;
 
-            return ConnectionResult.Success;
+            return ConnectionResult.Ok;
         }
         public IClient CreateClient() => new SQLExpressClient();
         public IJournal CreateJournal() => new SQLExpressJournal(SelectedClient);

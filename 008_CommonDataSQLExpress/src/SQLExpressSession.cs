@@ -39,7 +39,7 @@ namespace Common.Data.SQLExpress
         /// </summary>
         /// <param name="moduleId"> The target module id. </param>
         /// <param name="earside"> The earside. If not specified defaults to bilateral. (The most extensive earside option) </param>
-        public SQLExpressSession(ModuleId moduleId, Earside earside = Earside.Bilateral, IClient client = null)
+        public SQLExpressSession(ModuleId moduleId, Earside earside = Earside.Both, IClient client = null)
             : base(moduleId, earside, client)
         {
             // Only this constructor assigns a fresh Guid. The parameterless one leaves it empty
@@ -270,7 +270,7 @@ namespace Common.Data.SQLExpress
                         {
                             // The ear side comes from the first test only, or Bilateral when the
                             // session has no tests.
-                            var session_ = new SQLExpressSession(moduleId, (Earside)(session.Tests.FirstOrDefault()?.EarSideId ?? (int)Earside.Bilateral), client);
+                            var session_ = new SQLExpressSession(moduleId, (Earside)(session.Tests.FirstOrDefault()?.EarSideId ?? (int)Earside.Both), client);
                             session_.SessionID = session.id;
 
                             // CreationDate prefers updatedate and falls back to createdate. If

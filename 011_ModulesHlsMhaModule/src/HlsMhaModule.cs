@@ -23,7 +23,7 @@ namespace Modules.HlsMhaModule
         /// <summary>
         /// The module is registered under the Habil id.
         /// </summary>
-        public HlsMhaModule(IModuleController moduleController) : base(moduleController, ModuleId.Habil)
+        public HlsMhaModule(IModuleController moduleController) : base(moduleController, ModuleId.HlsMha)
         {
         }
 		#endregion

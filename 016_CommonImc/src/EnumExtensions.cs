@@ -37,10 +37,10 @@ namespace Common.Imc
                 case TSignalType.ThreeToneComplexWB: return SignalType.WideBandThreeToneComplex;
                 case TSignalType.ThreeToneComplexWBMasking: return SignalType.WideBandMasked3ToneComplex;
                 case TSignalType.GliscoSpeech: return SignalType.SpeechModelICRA5GlisSpeechLtass;
-                case TSignalType.PureTone: return SignalType.PureTone;
+                case TSignalType.PureTone: return SignalType.Tone;
                 // Pulsed and continuous pure tone both map to PureTone, so this conversion cannot
                 // be reversed for these two.
-                case TSignalType.PulsedTone: return SignalType.PureTone;
+                case TSignalType.PulsedTone: return SignalType.Tone;
                 case TSignalType.SpeechPulsed: return SignalType.MidFrequencyPulsedFemaleSpeech;
                 case TSignalType.BroadbandLFPulsed: return SignalType.LowFrequencyPulsedBroadBand;
                 case TSignalType.BroadbandBLPulsed: return SignalType.WideBandPulsedTone;
@@ -146,9 +146,9 @@ namespace Common.Imc
                 case TVocalEffort.VE_Normal:
                     return null;
                 case TVocalEffort.VE_Raised:
-                    return VocalEffortType.VeRaised;
+                    return VocalEffortType.Raised;
                 case TVocalEffort.VE_Loud:
-                    return VocalEffortType.VeLoud;
+                    return VocalEffortType.Loud;
                 case TVocalEffort.VE_Shout:
                     return null;
             }

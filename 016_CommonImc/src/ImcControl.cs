@@ -161,7 +161,7 @@ namespace Common.Imc
         /// This is true only while the core is running and the tube calibrator reports Running; a
         /// calibrator left in Running after the core stops does not count.
         /// </summary>
-        private bool IsCalibrating => m_remCore.IsRunning && TubeCalibrator.State == TubeCalibratorState.Running;
+        private bool IsCalibrating => m_remCore.IsRunning && TubeCalibrator.State == TubeCalibratorState.Calibrating;
 
         public event Action<string> InSituCalibrationEnded;
 
@@ -484,9 +484,9 @@ namespace Common.Imc
                     var state = TubeCalibrator.State;
                     switch (state)
                     {
-                        case TubeCalibratorState.Running:
+                        case TubeCalibratorState.Calibrating:
                             break;
-                        case TubeCalibratorState.Done:
+                        case TubeCalibratorState.Success:
                             lock (this)
                             {
                                 TubeCalibrationEnded?.Invoke(TubeCalibrator.Earside, string.Empty);
@@ -496,13 +496,13 @@ namespace Common.Imc
                             // handlers can still read its Earside and InvalidCalibration.
                             TubeCalibrator.Deactivate();
                             break;
-                        case TubeCalibratorState.Failed:
+                        case TubeCalibratorState.Failure:
                             lock (this)
                             {
                                 var str = "Failed";
                                 // The probe side is appended only when a specific side failed, for
                                 // example "Failed, Probe: Left".
-                                if (TubeCalibrator.InvalidCalibration != Earside.Uninitialized)
+                                if (TubeCalibrator.InvalidCalibration != Earside.Undefined)
                                 {
                                     str += $", Probe: {TubeCalibrator.InvalidCalibration}";
                                 }

@@ -357,7 +357,7 @@ namespace Common.Imc
 		internal AudiometryDataSet GetAudiometryDataSet()
 		{
 			var session = DatabaseManager.Sessions?.FirstOrDefault(n => n.ModuleId == ModuleId.Aud);
-			return (AudiometryDataSet)session?.FirstOrDefault(d => d.TestId == TestId.Thresholds);
+			return (AudiometryDataSet)session?.FirstOrDefault(d => d.TestId == TestId.ToneAudiometry);
 		}
 
 		internal AudiometryCurveData GetCurrentAudiometryCurve(Earside earside, ThresholdType thresholdType, TransducerType transducerType)
@@ -365,7 +365,7 @@ namespace Common.Imc
 			var session = DatabaseManager.Sessions?.FirstOrDefault(n => n.ModuleId == ModuleId.Aud);
 			// A missing thresholds set is created and added to the audiometry session; if there is
 			// no audiometry session, session.Add fails.
-			var dataSet = (AudiometryDataSet)session?.FirstOrDefault(d => d.TestId == TestId.Thresholds);
+			var dataSet = (AudiometryDataSet)session?.FirstOrDefault(d => d.TestId == TestId.ToneAudiometry);
 			if (dataSet == null)
 			{
 				dataSet = new AudiometryDataSet();

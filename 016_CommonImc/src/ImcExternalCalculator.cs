@@ -282,7 +282,7 @@ namespace Common.Imc
         {
             if (Enum.TryParse(side, out Earside result))
                 return result;
-            return Earside.Unknown;
+            return Earside.Undefined;
         }
 
         internal static TestId TestIdFromImc(string type)
@@ -291,7 +291,7 @@ namespace Common.Imc
             if (type.Equals("InsertionGain", StringComparison.InvariantCultureIgnoreCase))
                 return TestId.InsertionGainHL;
             if (type.Equals("REAR", StringComparison.InvariantCultureIgnoreCase))
-                return TestId.Rear;
+                return TestId.REAR;
             return TestId.None;
         }
 

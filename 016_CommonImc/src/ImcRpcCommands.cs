@@ -189,14 +189,14 @@ namespace Common.Imc
             switch(request.rationale)
             {
                 case "DSLv5": targetCalculator = TargetCalculatorManager.CreateTargetCalculator(Interfaces.Enums.FittingPrescriptionType.Dsl); break;
-                case "NAL_NL1": targetCalculator = TargetCalculatorManager.CreateTargetCalculator(Interfaces.Enums.FittingPrescriptionType.NAL1); break;
-                case "NAL_NL2": targetCalculator = TargetCalculatorManager.CreateTargetCalculator(Interfaces.Enums.FittingPrescriptionType.NAL2); break;
+                case "NAL_NL1": targetCalculator = TargetCalculatorManager.CreateTargetCalculator(Interfaces.Enums.FittingPrescriptionType.NalNl1); break;
+                case "NAL_NL2": targetCalculator = TargetCalculatorManager.CreateTargetCalculator(Interfaces.Enums.FittingPrescriptionType.NalNl2); break;
             }
             if (targetCalculator == null)
                 throw new ImcRpcException(ImcRpcErrorCode.InvalidRequest, "Target rationale not supported");
 
             // set targetcalculator data
-            targetCalculator.DataSet = DatabaseManager.Sessions?.FirstOrDefault(s => s.ModuleId == ModuleId.Rem)?.FirstOrDefault(d => d.TestId == TestId.AudTone);
+            targetCalculator.DataSet = DatabaseManager.Sessions?.FirstOrDefault(s => s.ModuleId == ModuleId.Rem)?.FirstOrDefault(d => d.TestId == TestId.ToneAudiometry);
 
             switch (request.side.ToLower())
             {
@@ -239,7 +239,7 @@ namespace Common.Imc
                 case "fast":
                 default: { setting.CompressionSpeed = HiCompressionSpeed.Fast; break; }
                 case "slow": { setting.CompressionSpeed = HiCompressionSpeed.Slow; break; }
-                case "intermediate": { setting.CompressionSpeed = HiCompressionSpeed.Intermediate; break; }
+                case "intermediate": { setting.CompressionSpeed = HiCompressionSpeed.Medium; break; }
             }
 
             fittingSettings.FittingNalSettings.WidebandSignalCompressionThreshold = request.widebandCompressionThreshold;

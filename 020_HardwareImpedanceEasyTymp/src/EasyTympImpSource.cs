@@ -153,7 +153,7 @@ namespace Hardware.Impedance.EasyTymp
                     var cd = new ReflexCurveData
                     {
                         Level = XmlConvert.ToInt32(xReflex.Element("Level").Value),
-                        Status = xReflex.Element("Status")?.Value == "Pass" ? ReflexStatus.Present : ReflexStatus.NotFound
+                        Status = xReflex.Element("Status")?.Value == "Pass" ? ReflexStatus.Found : ReflexStatus.NotFound
                     };
                     int time = 0;
                     foreach (var v in xReflex.Element("YAxisData").Elements("double"))

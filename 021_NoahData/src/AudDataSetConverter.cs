@@ -221,11 +221,11 @@ namespace NoahData
             {
                 case @"SRT":
                 default:
-                    curveData.ThresholdType = ThresholdType.SRT;
+                    curveData.ThresholdType = ThresholdType.Srt;
                     break;
                 case @"SDT":
                 case @"SAT":
-                    curveData.ThresholdType = ThresholdType.SAT;
+                    curveData.ThresholdType = ThresholdType.SDT;
                     break;
             }
 
@@ -345,7 +345,7 @@ namespace NoahData
             {
                 switch (dataSet.TestId)
                 {
-                    case TestId.Audiometry:
+                    case TestId.ToneAudiometry:
                         if (!(dataSet is AudiometryDataSet uathDataSet))
                             break;
 
@@ -367,7 +367,7 @@ namespace NoahData
                             AddXml(GenerateXml(curveData, format), ref toneTestMclCount, 6, ref xReturn);
                         }
                         break;
-                    case TestId.Srt:
+                    case TestId.SpeechRecognition:
                         if (!(dataSet is SpeechRecognitionDataSet srtDataSet))
                             break;
 
@@ -389,7 +389,7 @@ namespace NoahData
                             AddXml(GenerateWrXml(curveData, format), ref wordRecognitionCount, 12, ref xReturn);
                         }
                         break;
-                    case TestId.Act:
+                    case TestId.ACT:
                         // A null format fails this check too, because a lifted comparison with
                         // null is false.
                         if (!(format >= 502))
@@ -410,8 +410,8 @@ namespace NoahData
                             }
                         }
                         break;
-                    case TestId.Vra:
-                    case TestId.Vroa:
+                    case TestId.TraditionalVRA:
+                    case TestId.VROA:
                         if (!(dataSet is VROADataSet vroaDataSet))
                             break;
 

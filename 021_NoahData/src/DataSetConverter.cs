@@ -138,7 +138,7 @@ namespace NoahData
         case ModuleId.Aud:
           return AudDataSetConverter.GenerateXml(session, format);
 
-        case ModuleId.Imm:
+        case ModuleId.Imp:
           // An explicit format 500 selects the impedance writer; with no format given, the
           // configured Imm format decides the same way.
           if(format == 500)
@@ -147,7 +147,7 @@ namespace NoahData
           }
           if(!format.HasValue)
           {
-            if (GetFormat(ModuleId.Imm) == 500)
+            if (GetFormat(ModuleId.Imp) == 500)
             {
               return ImpDataSetConverter.GenerateXml(session);
             }

@@ -80,7 +80,7 @@ namespace NoahData
                         {
                             var data = ConvertToHitCurveData(xNode);
                             if ((data?.Points?.Length ?? 0) > 0)
-                                _AddData(TestId.FullOnGainResponse, data);
+                                _AddData(TestId.FullOnGain, data);
                             break;
                         }
 
@@ -88,7 +88,7 @@ namespace NoahData
                         {
                             var data = ConvertToHitCurveData(xNode);
                             if ((data?.Points?.Length ?? 0) > 0)
-                                _AddData(TestId.Frequencyreponse, data);
+                                _AddData(TestId.FrequencyResponse, data);
                             break;
                         }
 
@@ -119,7 +119,7 @@ namespace NoahData
                         {
                             var data = ConvertToEquivInputNoiseCurveData(xNode);
                             if ((data?.Points?.Length ?? 0) > 0)
-                                _AddData(TestId.EquivInputNoiseResponse, data);
+                                _AddData(TestId.EquivalentInputNoise, data);
                             break;
                         }
 
@@ -464,11 +464,11 @@ namespace NoahData
 
             // This call order sets the order of the elements inside HearingInstrumentTest.
             _GenerateXml<HitProbeCurveData>(TestId.SaturationResponse80, (d, t) => GenerateXml(d, t));
-            _GenerateXml<HitProbeCurveData>(TestId.FullOnGainResponse, (d, t) => GenerateXml(d, t));
-            _GenerateXml<HitProbeCurveData>(TestId.Frequencyreponse, (d, t) => GenerateXml(d, t));
+            _GenerateXml<HitProbeCurveData>(TestId.FullOnGain, (d, t) => GenerateXml(d, t));
+            _GenerateXml<HitProbeCurveData>(TestId.FrequencyResponse, (d, t) => GenerateXml(d, t));
             _GenerateXml<BatteryCurrentCurveData>(TestId.BatteryCurrent, (d, t) => GenerateXml(d, t));
             _GenerateListXml<HarmonicDistortionCurveData>(TestId.HarmonicDistortion, (l, t) => GenerateXml(l, t));
-            _GenerateXml<EquivInputNoiseCurveData>(TestId.EquivInputNoiseResponse, (d, t) => GenerateXml(d, t));
+            _GenerateXml<EquivInputNoiseCurveData>(TestId.EquivalentInputNoise, (d, t) => GenerateXml(d, t));
             _GenerateXml<InputOutputCurveData>(TestId.InputOutput, (d, t) => GenerateXml(d, t));
             _GenerateXml<AttackReleaseCurveData>(TestId.AttackRelease, (d, t) => GenerateXml(d, t));
             _GenerateXml<HitProbeCurveData>(TestId.InductionCoil, (d, t) => GenerateXml(d, t));

@@ -56,7 +56,7 @@ namespace NoahData
             {
                 switch (dataSet.TestId)
                 {
-                    case TestId.TYMPANOMETRY:
+                    case TestId.Tymp:
                         TympDataSet tympDataSet = dataSet as TympDataSet;
                         if (tympDataSet != null)
                         {
@@ -71,7 +71,7 @@ namespace NoahData
                         }
 
                         break;
-                    case TestId.REFLEX:
+                    case TestId.Reflex:
                         if (dataSet is ReflexDataSet reflexDataSet)
                         {
                             var reflexDataSets = GenerateReflexData(reflexDataSet);
@@ -272,13 +272,13 @@ namespace NoahData
                 // A status of None, or any unlisted status, writes no result element.
                 case ReflexStatus.None:
                     return null;
-                case ReflexStatus.Detected:
+                case ReflexStatus.Found:
                     return new Admittance.ResultOfReflexTest_Type
                     {
                         Item = true,
                         ItemElementName = Admittance.ItemChoiceType.ReflexDetected
                     };
-                case ReflexStatus.NotDetected:
+                case ReflexStatus.NotFound:
                     return new Admittance.ResultOfReflexTest_Type
                     {
                         Item = false,
@@ -947,8 +947,8 @@ namespace NoahData
                         case Admittance.ItemChoiceType.ReflexDetected:
                             // Only the ReflexDetected choice is recognised. Any other choice maps
                             // to None.
-                            if (Convert.ToBoolean(reflexStatus.Item)) return ReflexStatus.Detected;
-                            else return ReflexStatus.NotDetected;
+                            if (Convert.ToBoolean(reflexStatus.Item)) return ReflexStatus.Found;
+                            else return ReflexStatus.NotFound;
                     }
                 }
             }
@@ -1245,19 +1245,19 @@ namespace NoahData
                 switch ((Admittance.TympanogramResult_Type)t)
                 {
                     case Admittance.TympanogramResult_Type.A:
-                        return TympResultType.TypeA;
+                        return TympResultType.A;
                     case Admittance.TympanogramResult_Type.AD:
-                        return TympResultType.TypeAD;
+                        return TympResultType.Ad;
                     case Admittance.TympanogramResult_Type.AS:
-                        return TympResultType.TypeAS;
+                        return TympResultType.As;
                     case Admittance.TympanogramResult_Type.B:
-                        return TympResultType.TypeB;
+                        return TympResultType.B;
                     case Admittance.TympanogramResult_Type.C:
-                        return TympResultType.TypeC;
+                        return TympResultType.C;
                     case Admittance.TympanogramResult_Type.D:
-                        return TympResultType.TypeD;
+                        return TympResultType.D;
                     case Admittance.TympanogramResult_Type.E:
-                        return TympResultType.TypeE;
+                        return TympResultType.E;
                 }
             }
 
@@ -1273,23 +1273,23 @@ namespace NoahData
         {
             switch (t)
             {
-                case TympResultType.TypeA:
+                case TympResultType.A:
                     return Admittance.TympanogramResult_Type.A;
-                case TympResultType.TypeAD:
+                case TympResultType.Ad:
                     return Admittance.TympanogramResult_Type.AD;
-                case TympResultType.TypeAS:
+                case TympResultType.As:
                     return Admittance.TympanogramResult_Type.AS;
                 // Invalid and Empty have no counterpart in the XML, so they are written as type B.
                 // On reading they come back as TypeB.
                 case TympResultType.Invalid:
-                case TympResultType.TypeB:
+                case TympResultType.B:
                 case TympResultType.Empty:
                     return Admittance.TympanogramResult_Type.B;
-                case TympResultType.TypeC:
+                case TympResultType.C:
                     return Admittance.TympanogramResult_Type.C;
-                case TympResultType.TypeD:
+                case TympResultType.D:
                     return Admittance.TympanogramResult_Type.D;
-                case TympResultType.TypeE:
+                case TympResultType.E:
                     return Admittance.TympanogramResult_Type.E;
             }
 

@@ -410,8 +410,8 @@ namespace NoahData
 			curveData.MaxImpedanceLevel = curveData.Max(n => n.Impedance);
 			curveData.Level = TypeConverter.Convert(xImpCond?.NoahImpElement("SignalLevel"), 0);
 			curveData.Status = TypeConverter.Convert(xElement.NoahImpElement("ResultOfReflexTest"), 0) == 1
-				? ReflexStatus.Reflex
-				: ReflexStatus.NoReflex;
+				? ReflexStatus.Found
+				: ReflexStatus.NotFound;
 
 			return reflexDataLine;
 		}

@@ -96,14 +96,14 @@ namespace NoahData
       {
         case TransducerType.Undefined: return s_Unknown;
 
-        case TransducerType.AirConduction:
-          if (!ignoreSubType && transducer.SubType == TransducerSubType.Insert)
+        case TransducerType.AC:
+          if (!ignoreSubType && transducer.SubType == TransducerSubType.Inserts)
           {
             switch (earside)
             {
               case Earside.Left: return "InsertPhoneLeft";
               case Earside.Right: return "InsertPhoneRight";
-              case Earside.Binaural: return "InsertPhoneBinaural";
+              case Earside.Both: return "InsertPhoneBinaural";
             }
           }
           else
@@ -112,26 +112,26 @@ namespace NoahData
             {
               case Earside.Left: return "AirConductorLeft";
               case Earside.Right: return "AirConductorRight";
-              case Earside.Binaural: return "AirConductorBinaural";
+              case Earside.Both: return "AirConductorBinaural";
             }
           }
           break;
 
-        case TransducerType.BoneConduction:
+        case TransducerType.BC:
           switch (earside)
           {
             case Earside.Left: return "BoneConductorLeft";
             case Earside.Right: return "BoneConductorRight";
-            case Earside.Binaural: return "BoneConductorBinaural";
+            case Earside.Both: return "BoneConductorBinaural";
           }
           break;
 
-        case TransducerType.FreeField:
+        case TransducerType.FF:
           switch (earside)
           {
             case Earside.Left: return "FreeFieldLeft";
             case Earside.Right: return "FreeFieldRight";
-            case Earside.Binaural: return "FreeFieldBinaural";
+            case Earside.Both: return "FreeFieldBinaural";
           }
           break;
 
@@ -145,11 +145,11 @@ namespace NoahData
       switch (signal)
       {
         case HitSignalType.Undefined: return s_Undefined;
-        case HitSignalType.PureTone: return "Tone";
+        case HitSignalType.Tone: return "Tone";
         case HitSignalType.WhiteNoise: return "WhiteNoise";
         case HitSignalType.PinkNoise: return "PinkNoise";
         case HitSignalType.SpeechILTASS: return "SpeechNoise";
-        case HitSignalType.SpeechICRA: return "SpeechNoise";
+        case HitSignalType.Icra: return "SpeechNoise";
 
         case HitSignalType.HiddenWhiteNoise: return "WhiteNoise";
         case HitSignalType.HiddenPinkNoise: return "PinkNoise";
@@ -174,8 +174,7 @@ namespace NoahData
         case SignalType.NoSignalApplied: return "NoSignalApplied";
         case SignalType.Tone: return "PureTone";
         case SignalType.Warble: return "Warble";
-        case SignalType.PureTone: return "PureTone";
-        case SignalType.NarrowBandNoise:
+        case SignalType.Narrowband:
         case SignalType.NarrowBandNoiseUnMasked: return "NarrowBandNoise";
         case SignalType.WhiteNoiseUnMasked: return "WhiteNoise";
         case SignalType.SpeechNoiseUnMasked: return "SpeechNoise";
@@ -183,7 +182,7 @@ namespace NoahData
 
         case SignalType.AuxiliarySignalLevelMatch:
         case SignalType.AuxiliarySignalTinnitusMatching:
-        case SignalType.AuxiliarySignal: return "AuxiliarySignal";
+        case SignalType.Aux: return "AuxiliarySignal";
 
         case SignalType.WhiteNoise: return "WhiteNoise";
         case SignalType.PinkNoise: return "PinkNoise";
@@ -193,9 +192,9 @@ namespace NoahData
         case SignalType.HiddenPinkNoise: return "PinkNoise";
         case SignalType.HiddenSpeechNoise: return "SpeechNoise";
         case SignalType.HiddenSpeechILTASS: return "SpeechNoise";
-        case SignalType.SweepTone: return "User1";
-        case SignalType.ISTS: return "User2";
-        case SignalType.ICRA: return "User2";
+        case SignalType.ToneSweep: return "User1";
+        case SignalType.Ists: return "User2";
+        case SignalType.Icra: return "User2";
         case SignalType.SSpeech: return "PureTone";
         case SignalType.MidnoiseQs: return "PureTone";
       }
@@ -214,7 +213,7 @@ namespace NoahData
     /// </summary>
     public static string ToXml(this WordListType value)
     {
-      if (value == WordListType.NoWordList)
+      if (value == WordListType.None)
         return s_Unknown;
 
       return value.ToString();
@@ -223,17 +222,17 @@ namespace NoahData
     public static WordListType ToWordListType(this XElement element)
     {
       if (element == null)
-        return WordListType.NoWordList;
+        return WordListType.None;
 
       // "Unknown" and "NoAuxiliaryParameter" are both read as no word list. Text that does not
       // parse also gives NoWordList.
       if (element.Value == s_Unknown || element.Value == "NoAuxiliaryParameter")
-        return WordListType.NoWordList;
+        return WordListType.None;
 
       if (Enum.TryParse(element.Value, out WordListType type))
         return type;
 
-      return WordListType.NoWordList;
+      return WordListType.None;
     }
 
     /// <summary>
@@ -294,14 +293,14 @@ namespace NoahData
       switch (testId)
       {
         case TestId.Undefined: return s_Undefined;
-        case TestId.Audiometry: return "Audiometry";
-        case TestId.UnaidedResponse: return "UnaidedResponse";
+        case TestId.ToneAudiometry: return "Audiometry";
+        case TestId.REUR: return "UnaidedResponse";
 
-        case TestId.OccludedResponse: return "OccludedResponse";
+        case TestId.REOR: return "OccludedResponse";
         case TestId.InsertedResponseCompensated: return "InsertionResponseCompensated";
-        case TestId.AidedResponse: return "AidedResponse";
-        case TestId.OcclusionEffect: return "OcclusionEffect";
-        case TestId.RealEarToCouplerDifference: return "RealEarToCouplerDifference";
+        case TestId.REAR: return "AidedResponse";
+        case TestId.REOE: return "OcclusionEffect";
+        case TestId.RECD: return "RealEarToCouplerDifference";
 
         case TestId.User1: return "User1";
 
@@ -311,7 +310,7 @@ namespace NoahData
         case TestId.BatteryCurrent: return "BatteryCurrent";
         case TestId.IntermodulationDistortion: return "IntermodulationDistortion";
         case TestId.EquivalentInputNoise: return "EquivalentInputNoise";
-        case TestId.AttackRecovery: return "AttackRecovery";
+        case TestId.AttackRelease: return "AttackRecovery";
         case TestId.InductionCoil: return "InductionCoil";
         default: return s_Undefined;
 
@@ -325,13 +324,13 @@ namespace NoahData
     {
       switch (testId)
       {
-        case TestId.UnaidedResponse: return "RealEarUnaidedResponse";
-        case TestId.OccludedResponse: return "RealEarOccludedResponse";
-        case TestId.AidedResponse:
+        case TestId.REUR: return "RealEarUnaidedResponse";
+        case TestId.REOR: return "RealEarOccludedResponse";
+        case TestId.REAR:
         case TestId.User1: return "RealEarAidedResponse";
         case TestId.InsertedResponseCompensated: return "RealEarInsertionResponse";
-        case TestId.OcclusionEffect: return "OcclusionMeasurement";
-        case TestId.RealEarToCouplerDifference: return "RealEarCoupler";
+        case TestId.REOE: return "OcclusionMeasurement";
+        case TestId.RECD: return "RealEarCoupler";
 
         case TestId.XSpl90: return "SaturationResponse";
         case TestId.FullOnGain: return "FullOnGain";
@@ -339,7 +338,7 @@ namespace NoahData
         case TestId.BatteryCurrent: return "BatteryMeasurement";
         case TestId.IntermodulationDistortion: return "SecondThirdHarmonicDistortion";
         case TestId.EquivalentInputNoise: return "EquivalentInputNoiseMeasurement";
-        case TestId.AttackRecovery: return "AttackRecoverCurve";
+        case TestId.AttackRelease: return "AttackRecoverCurve";
         case TestId.InputOutput: return "InputOutput";
         case TestId.InductionCoil: return "InductionCoil";
         default: throw new ArgumentOutOfRangeException(nameof(testId), testId, null);
@@ -353,7 +352,7 @@ namespace NoahData
         case SignalType.Undefined: return s_Undefined;
         case SignalType.Tone:
         case SignalType.Warble:
-        case SignalType.SweepTone: return "Tone";
+        case SignalType.ToneSweep: return "Tone";
         case SignalType.WhiteNoise: 
         case SignalType.HiddenWhiteNoise: return "WhiteNoise";
         case SignalType.PinkNoise:
@@ -364,16 +363,16 @@ namespace NoahData
         case SignalType.HiddenSpeechILTASS: return "SpeechNoise";
 
 
-        case SignalType.ISTS: return "User1";
-        case SignalType.ISTSMPO: return "User1";
+        case SignalType.Ists: return "User1";
+        case SignalType.IstsMpo: return "User1";
 
-        case SignalType.ICRA: return "User2";
+        case SignalType.Icra: return "User2";
 
         case SignalType.NoSignalApplied:
         case SignalType.Microphone: return s_Undefined;
 
         case SignalType.AuxiliarySignalLevelMatch:
-        case SignalType.AuxiliarySignal: return "User3";
+        case SignalType.Aux: return "User3";
 
       }
       // This covers 32 to 51 as one span. Any other value not listed throws, which differs from
@@ -388,9 +387,9 @@ namespace NoahData
     {
       switch (output)
       {
-        case RemOutputType.FreeField: return "FreeField";
+        case RemOutputType.Speakers: return "FreeField";
 
-        case RemOutputType.InternalBox: return "InternalBox";
+        case RemOutputType.Box: return "InternalBox";
 
         case RemOutputType.InternalBoxCoil: return "InternalBoxCoil";
 
@@ -408,7 +407,7 @@ namespace NoahData
     {
       switch (output)
       {
-        case HitOutputType.SPKR: return "InternalBox";
+        case HitOutputType.FF: return "InternalBox";
 
         case HitOutputType.SpeechMap: return "InternalBoxCoil";
 
@@ -471,12 +470,12 @@ namespace NoahData
       {
         case "PureTone": return SignalType.Tone;
         case "Warble": return SignalType.Warble;
-        case "NarrowBandNoise": return isMasking ? SignalType.NarrowBandNoise : SignalType.NarrowBandNoiseUnMasked;
+        case "NarrowBandNoise": return isMasking ? SignalType.Narrowband : SignalType.NarrowBandNoiseUnMasked;
         case "SpeechNoise": return SignalType.SpeechNoiseUnMasked;
         case "WhiteNoise": return SignalType.WhiteNoiseUnMasked;
 
         case "Microphone": return SignalType.Microphone;
-        case "AuxiliarySignal": return SignalType.AuxiliarySignal;
+        case "AuxiliarySignal": return SignalType.Aux;
 
         case "PinkNoise": return SignalType.PinkNoiseUnMasked;
 
@@ -498,8 +497,8 @@ namespace NoahData
 
       switch (element.Value)
       {
-        case "HL": return AudioMode.Hearing_Level;
-        case "SPL": return AudioMode.Sound_Pressure_Level;
+        case "HL": return AudioMode.HL;
+        case "SPL": return AudioMode.SPL;
       }
       return AudioMode.Undefined;
     }
@@ -521,8 +520,8 @@ namespace NoahData
         case "PinkNoise": return SignalType.PinkNoise;
         case "SpeechNoise": return SignalType.SpeechNoise;
         case "SpeechNoiseILTASS": return SignalType.SpeechILTASS;
-        case "ISTS": return SignalType.ISTS;
-        case "ISTS-MPO": return SignalType.ISTSMPO;
+        case "ISTS": return SignalType.Ists;
+        case "ISTS-MPO": return SignalType.IstsMpo;
         case "OwnVoice": return SignalType.Microphone;
         case "Patient": return SignalType.Microphone;
 
@@ -536,7 +535,7 @@ namespace NoahData
         case "Icra6pbn":
         case "Icra6pbr":
         case "Icra2pb1f1mn":
-          return SignalType.ICRA;
+          return SignalType.Icra;
       }
       return SignalType.Undefined;
     }
@@ -552,8 +551,8 @@ namespace NoahData
         // WaveFile1, which is written as "User2".
         case s_Undefined: return HitSignalType.Undefined;
 
-        case "Tone": return HitSignalType.PureTone;
-        case "Warble": return HitSignalType.PureTone;
+        case "Tone": return HitSignalType.Tone;
+        case "Warble": return HitSignalType.Tone;
         case "WhiteNoise": return HitSignalType.WhiteNoise;
         case "PinkNoise": return HitSignalType.PinkNoise;
         case "SpeechNoise": return HitSignalType.SpeechILTASS;
@@ -561,7 +560,7 @@ namespace NoahData
 
         case "NarrNoise":
         case "TwoTone":
-          return HitSignalType.PureTone;
+          return HitSignalType.Tone;
       }
       return HitSignalType.Undefined;
     }
@@ -579,12 +578,12 @@ namespace NoahData
       {
         case "ExternalBox":
         case "InternalBox":
-          return RemOutputType.InternalBox;
+          return RemOutputType.Box;
 
         case "Speaker":
         case "FF":
         case "FreeField":
-          return RemOutputType.FreeField;
+          return RemOutputType.Speakers;
 
         case "ExternalBoxCoil":
         case "InductionCoil":
@@ -611,7 +610,7 @@ namespace NoahData
       switch (element.Value)
       {
         case "InternalBox":
-          return HitOutputType.SPKR;
+          return HitOutputType.FF;
 
         case "ExternalBoxCoil":
         case "InductionCoil":
@@ -643,7 +642,7 @@ namespace NoahData
         case "BCBinaural":
         case "BoneConductorRight":
         case "BoneConductorBinaural":
-          return OutputType.BoneConduction;
+          return OutputType.BC;
 
         case "FreeFieldBinaural":
         case "FFLeft":
@@ -651,7 +650,7 @@ namespace NoahData
         case "FFBinaural":
         case "FreeFieldLeft":
         case "FreeFieldRight":
-          return OutputType.FreeField;
+          return OutputType.FF;
 
         case "InsertPhoneRight":
         case "InsertPhoneLeft":
@@ -664,7 +663,7 @@ namespace NoahData
     public static Earside ToEarside(this XElement element)
     {
       if (element == null)
-        return Earside.Unknown;
+        return Earside.Undefined;
 
       switch (element.Value)
       {
@@ -684,9 +683,9 @@ namespace NoahData
         case "BoneConductorBinaural":
         case "FreeFieldBinaural":
         case "InsertPhoneBinaural":
-          return Earside.Binaural;
+          return Earside.Both;
       }
-      return Earside.Unknown;
+      return Earside.Undefined;
     }
 
     public static ThresholdType ToThresholdType(this XElement element)
@@ -766,8 +765,8 @@ namespace NoahData
       // The short name comes from the subtype for inserts and from the type otherwise. An
       // Undefined type is created as AirConduction so the new transducer always has a concrete
       // type.
-      var shortName = SuiteProps.ResourceEnumString(subType == TransducerSubType.Insert ? (object)subType : type, true);
-      return manager.CreateTransducer(shortName, type == TransducerType.Undefined ? TransducerType.AirConduction : type, subType, TransducerFlags.None);
+      var shortName = SuiteProps.ResourceEnumString(subType == TransducerSubType.Inserts ? (object)subType : type, true);
+      return manager.CreateTransducer(shortName, type == TransducerType.Undefined ? TransducerType.AC : type, subType, TransducerFlags.None);
     }
 
     public static ITransducer ToTransducer(this XElement element, bool isMasking)
@@ -792,17 +791,17 @@ namespace NoahData
         case "AirConductorLeft":
         case "InsertPhoneLeft":
         case "InsertPhoneBinaural":
-          return TransducerType.AirConduction;
+          return TransducerType.AC;
 
         case "BoneConductorLeft":
         case "BoneConductorRight":
         case "BoneConductorBinaural":
-          return TransducerType.BoneConduction;
+          return TransducerType.BC;
 
         case "FreeFieldLeft":
         case "FreeFieldRight":
         case "FreeFieldBinaural":
-          return TransducerType.FreeField;
+          return TransducerType.FF;
       }
       return TransducerType.Undefined;
     }
@@ -819,7 +818,7 @@ namespace NoahData
         case "InsertPhoneLeft":
         case "InsertPhoneRight":
         case "InsertPhoneBinaural":
-          return TransducerSubType.Insert;
+          return TransducerSubType.Inserts;
       }
       return TransducerSubType.Undefined;
     }
@@ -865,8 +864,8 @@ namespace NoahData
     {
       switch (type)
       {
-        case ImpOutputType.Ipsilateral: return "Ipsilateral";
-        case ImpOutputType.Contralateral: return "Contralateral";
+        case ImpOutputType.Ipsi: return "Ipsilateral";
+        case ImpOutputType.Contra: return "Contralateral";
         default: return "Ipsilateral";
       }
     }
@@ -879,8 +878,8 @@ namespace NoahData
       switch (type)
       {
         case TympResultType.A: return "A";
-        case TympResultType.AD: return "AD";
-        case TympResultType.AS: return "AS";
+        case TympResultType.Ad: return "AD";
+        case TympResultType.As: return "AS";
         case TympResultType.B:
         case TympResultType.Bd:
         case TympResultType.Bs:
@@ -911,8 +910,8 @@ namespace NoahData
 
       switch (value.Value)
       {
-        case "Ipsilateral": return ImpOutputType.Ipsilateral;
-        case "Contralateral": return ImpOutputType.Contralateral;
+        case "Ipsilateral": return ImpOutputType.Ipsi;
+        case "Contralateral": return ImpOutputType.Contra;
         default: return ImpOutputType.None;
       }
     }
@@ -925,8 +924,8 @@ namespace NoahData
       switch (value.Value)
       {
         case "A": return TympResultType.A;
-        case "AD": return TympResultType.AD;
-        case "AS": return TympResultType.AS;
+        case "AD": return TympResultType.Ad;
+        case "AS": return TympResultType.As;
         case "B": return TympResultType.B;
         case "C": return TympResultType.C;
         case "D": return TympResultType.D;
@@ -949,12 +948,12 @@ namespace NoahData
 
     private static readonly Dictionary<FittingPrescriptionType, string> FittingRules = new Dictionary<FittingPrescriptionType, string>
     {
-      {FittingPrescriptionType.POGO, "POGO"},
-      {FittingPrescriptionType.POGOII, "POGOII"},
-      {FittingPrescriptionType.NAL, "NAL"},
+      {FittingPrescriptionType.Pogo1, "POGO"},
+      {FittingPrescriptionType.Pogo2, "POGOII"},
+      {FittingPrescriptionType.NalNl1, "NAL"},
       {FittingPrescriptionType.NALProf, "NALProf"},
-      {FittingPrescriptionType.DSL, "DSL"},
-      {FittingPrescriptionType.LossBased, "Berger"},
+      {FittingPrescriptionType.Dsl, "DSL"},
+      {FittingPrescriptionType.Berger, "Berger"},
       {FittingPrescriptionType.HalfGain, "HalfGain"},
       {FittingPrescriptionType.ThirdGain, "ThirdGain"},
     };

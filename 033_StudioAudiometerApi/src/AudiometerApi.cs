@@ -468,7 +468,7 @@ namespace StudioAudiometerApi
 				Earside.Left => LedColors.Left,
 				Earside.Right => LedColors.Right,
 				Earside.Both => LedColors.DualEars,
-				_ when earside < Earside.Left => LedColors.NoColors,
+				_ when earside < Earside.Left => LedColors.Off,
 				_ => LedColors.DualEars,
 			};
 			m_hardware.Device.SetLed(led);
@@ -725,7 +725,7 @@ namespace StudioAudiometerApi
 		public static OutputType BaseType(this OutputType outputType, bool strict = false) => outputType switch
 		{
 			OutputType.AC1 or OutputType.AC2 => OutputType.AC1,
-			OutputType.BC or OutputType.Free => strict ? OutputType.FF : outputType,
+			OutputType.BC or OutputType.FF => strict ? OutputType.FF : outputType,
 			_ => outputType
 		};
 	}

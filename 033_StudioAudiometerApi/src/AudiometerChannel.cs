@@ -280,8 +280,8 @@ namespace StudioAudiometerApi
             // shows the -120 floor.
             switch (Channel.InputType)
             {
-               case InputType.InputMic1:
-               case InputType.InputMic2:
+               case InputType.Mic1:
+               case InputType.Mic2:
                case InputType.InputMic3:
                case InputType.InputMic4:
                   vuMeter.RegisterCallback(Channel.InputType, OnVuLevelChanged);

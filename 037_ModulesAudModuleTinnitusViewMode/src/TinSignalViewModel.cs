@@ -138,7 +138,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             {
                 // For a binaural signal this sets only the left ear; for a single-ear signal it
                 // sets the Binaural side, which writes the level to both channels.
-                if (SetProperty(value, Level, () => m_signal.SetLevel(Earside.IsBinaural() ? Earside.Left : Earside.Binaural, value)))
+                if (SetProperty(value, Level, () => m_signal.SetLevel(Earside.IsBinaural() ? Earside.Left : Earside.Both, value)))
                 {
                     OnPropertyChanged("CommonLevel");
                     OnPropertyChanged("Response");
@@ -151,7 +151,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             get { return m_signal.GetLevel(Earside.Right); }
             set
             {
-                if (SetProperty(value, Level2, () => m_signal.SetLevel(Earside.IsBinaural() ? Earside.Right : Earside.Binaural, value)))
+                if (SetProperty(value, Level2, () => m_signal.SetLevel(Earside.IsBinaural() ? Earside.Right : Earside.Both, value)))
                 {
                     OnPropertyChanged("CommonLevel");
                     OnPropertyChanged("Response");
@@ -533,7 +533,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
                     Earside = Earside,
                     Frequency = Frequency,
                     AudioMode = m_testVm.AudioMode,
-                    TransducerData = m_testVm.OutputsViewModel.CreateTransducerData(Earside.Binaural)
+                    TransducerData = m_testVm.OutputsViewModel.CreateTransducerData(Earside.Both)
                 };
                 DataSet.Add(m_result);
             }

@@ -18,7 +18,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
         private readonly TinnitusTestViewModel m_tinnitusTestViewModel;
 
         public TinnitusGraphViewModel(TinnitusTestViewModel tinTestVm, IObservableCollection<AudiogramCurveViewModel> audiograms)
-            : base(tinTestVm.SelectedSignal?.Earside ?? Earside.Binaural, audiograms, tinTestVm.EarsideController, false)
+            : base(tinTestVm.SelectedSignal?.Earside ?? Earside.Both, audiograms, tinTestVm.EarsideController, false)
         {
             m_tinnitusTestViewModel = tinTestVm;
             // The level axis runs from -10 to 120 and the frequency axis ends at 12500, for the

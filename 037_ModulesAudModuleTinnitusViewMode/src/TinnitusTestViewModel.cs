@@ -823,7 +823,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
                 ? Hardware.Device.GetInterface<IFeatureControl>()
                 : null;
             var showExt = tinFeature != null &&
-                          (tinFeature.IsAllowed(AudFeature.HighFreq) && !tinFeature.IsDenied(AudFeature.HighFreq));
+                          (tinFeature.IsAllowed(AudFeature.HighFrequency) && !tinFeature.IsDenied(AudFeature.HighFrequency));
 
             var headphoneFreqs = SignalChannel.OutputChannel?.Transducer?.Calibration?.GetCalibratedFrequencies(
                 Earside.Both, SignalType.Tone);
@@ -919,7 +919,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
 
         protected override ModuleId[] SessionModuleIds => new[]
         {
-            ModuleId.AudTinnitus,
+            ModuleId.Tinnitus,
         };
 
         #region Data Set
@@ -930,10 +930,10 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             // session returns right after it is added, so no data set or signals are set up on
             // that call.
             if (session == null)
-                session = m_moduleController.Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.AudTinnitus);
+                session = m_moduleController.Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Tinnitus);
             if (session == null)
             {
-                session = m_moduleController.Database?.CreateSession(ModuleId.AudTinnitus, Earside.Both);
+                session = m_moduleController.Database?.CreateSession(ModuleId.Tinnitus, Earside.Both);
                 if (session != null)
                 {
                     m_moduleController.Sessions.Add(session);
@@ -1171,7 +1171,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
                 // Unused commands
                 case Commands.ToggleBc:
                     return true;
-                case Commands.ToggleMasking:
+                case Commands.ToggleIsMasking:
                     return true;
                 case Commands.MaskingRightIn:
                     return true;
@@ -1188,7 +1188,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             {
                 // The graph is created once and uses the audiogram curves from the audiometry
                 // test, if that test is present.
-                m_tinGraphViewModel = new TinnitusGraphViewModel(this, (m_audViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.Audiometry) as IAudiometryDataViewModel)?.AudiogramCurveViewModels);
+                m_tinGraphViewModel = new TinnitusGraphViewModel(this, (m_audViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry) as IAudiometryDataViewModel)?.AudiogramCurveViewModels);
                 m_tinGraphViewModel.PropertyChanged += OnTinGraphPropertyChanged;
                 // This runs again now that the graph exists, because the call in Activate returns
                 // early without a graph.

@@ -76,7 +76,7 @@ namespace Cores.Hit
         /// </summary>
         protected override void SubscribeEvents()
         {
-            if (m_mode == LevelRegulatorMode.Disabled || m_vuMeter == null)
+            if (m_mode == LevelRegulatorMode.Inactive || m_vuMeter == null)
                 return;
 
             m_vuMeter.IsActive = true;
@@ -102,7 +102,7 @@ namespace Cores.Hit
             // below.
             if (ProbeLimit != null && signal == m_probeInputType)
                 if (rms > ProbeLimit)
-                    SetState(RegulationState.OverProbeLimit, RegulationErrorState.OverProbeLimit);
+                    SetState(RegulationState.OverProbeLimit, RegulationErrorState.ProbeLimitOverload);
 
             // Only one input drives regulation. The probe drives it when UseProbeReference is set,
             // otherwise the reference does.

@@ -942,7 +942,7 @@ namespace Modules.HitModule.ViewModels
 			=> TestState switch
 			{
 				HitTestState.Ready => (HitCore.Hardware?.Device?.IsSimulated ?? true) ? global::Common.Localization.Properties.Resources.DisconnectedString : global::Common.Localization.Properties.Resources.ReadyToTest,
-				HitTestState.AdjustingLevel => global::Common.Localization.Properties.Resources.AdjustingLevel,
+				HitTestState.CalibratingLevel => global::Common.Localization.Properties.Resources.AdjustingLevel,
 				HitTestState.Measuring => global::Common.Localization.Properties.Resources.Measuring,
 				HitTestState.Complete => string.Empty,
 				_ => string.Empty

@@ -593,17 +593,17 @@ namespace Modules.HitModule.ViewModels
 
             switch (command)
             {
-                case Commands.IncLevel:
+                case Commands.LevelUp:
                     // The keyboard path passes the step size in, but StepLevel keeps only the sign
                     // of its argument and picks the size from Ctrl again, so these values act
                     // purely as a direction.
                     StepLevel(KeyboardHelper.IsCtrlDown ? 1 : 5);
                     return true;
-                case Commands.DecLevel:
+                case Commands.LevelDown:
                     StepLevel(KeyboardHelper.IsCtrlDown ? -1 : -5);
                     return true;
 
-                case Commands.DecFrequency:
+                case Commands.FrequencyDown:
                     // Frequency moves by 1 Hz within [125, MaxFrequency] of the core; otherwise
                     // the command passes on to the base.
                     if (CanMoveFrequency && Frequency > 125)
@@ -613,7 +613,7 @@ namespace Modules.HitModule.ViewModels
                     }
                     break;
 
-                case Commands.IncFrequency:
+                case Commands.FrequencyUp:
                     if (CanMoveFrequency && Frequency < m_hitCore.MaxFrequency)
                     {
                         Frequency++;
@@ -626,7 +626,7 @@ namespace Modules.HitModule.ViewModels
                     StartCommand.Execute(null);
                     return true;
 
-                case Commands.MscStart:
+                case Commands.StartMsc:
                     // MSC start is taken while running but does nothing.
                     if (!SelectedTest.IsRunning)
                         StartMscCommand.Execute(null);

@@ -560,7 +560,7 @@ namespace Modules.HitModule.ViewModels
         switch (command)
         {
 
-          case Commands.ShowReferenceCurve:
+          case Commands.ToggleShowReferenceCurve:
             // Any command reaching this switch is still passed to the base handler afterwards,
             // because every case falls through to the call at the end.
             HitSettings.GeneralHitSettings.ShowReferenceCurve = !HitSettings.GeneralHitSettings.ShowReferenceCurve;

@@ -122,12 +122,12 @@ namespace Noah
         public ConnectionResult Connect()
         {
             // Connecting twice is a no-op, so the event handler is not subscribed a second time.
-            if (IsConnected) { return ConnectionResult.Success; }
+            if (IsConnected) { return ConnectionResult.Ok; }
             m_moduleApi = m_noahHelper.ModuleApi;
             try
             {
                 var result = m_noahHelper.Connect();
-                if (result != ConnectionResult.Success)
+                if (result != ConnectionResult.Ok)
                 {
                     return result;
                 }
@@ -144,7 +144,7 @@ namespace Noah
 
                 if (ModuleApi.CurrentPatient == null)
                 {
-                    return ConnectionResult.Success;
+                    return ConnectionResult.Ok;
                 }
             }
             catch (Exception ex)
@@ -155,7 +155,7 @@ namespace Noah
                 return ConnectionResult.NotFound;
             }
 
-            return ConnectionResult.Success;
+            return ConnectionResult.Ok;
         }
 
         public bool Disconnect()
@@ -243,7 +243,7 @@ namespace Noah
 
         public bool IsReadOnly => false;
 
-        public DatabaseType DatabaseType => DatabaseType.NoahDirect;
+        public DatabaseType DatabaseType => DatabaseType.Noah;
 
 
         public bool ExecutePrint(string[] args)

@@ -154,7 +154,7 @@ namespace Noah {
         }
 
         public ConnectionResult Connect() {
-            if (m_isConnected) return ConnectionResult.Success;
+            if (m_isConnected) return ConnectionResult.Ok;
 
             // The flag is set before the call, so a nested Connect made during ModuleApi.Connect
             // returns Success at once. Every failure path below clears it again.
@@ -175,10 +175,10 @@ namespace Noah {
                 // If the module is already connected, that counts as success, so repeated connects
                 // don't fail.
                 case ConnectRes.ModuleAlreadyConnected:
-                    return ConnectionResult.Success;
+                    return ConnectionResult.Ok;
                 case ConnectRes.RegModuleDataMissing:
                     m_isConnected = false;
-                    return ConnectionResult.ModuleNotRegistered;
+                    return ConnectionResult.NotRegistered;
                 default:
                     m_isConnected = false;
                     return ConnectionResult.UnknownSuccessResult;
@@ -350,7 +350,7 @@ namespace Noah {
                 if (m_isImc == null) {
                     var conn = Connect();
 
-                    m_isImc = conn == ConnectionResult.Success && ModuleApi.GetLaunchInfo().IMCClient != null;
+                    m_isImc = conn == ConnectionResult.Ok && ModuleApi.GetLaunchInfo().IMCClient != null;
                 }
 
                 return m_isImc.Value;

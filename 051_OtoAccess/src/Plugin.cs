@@ -87,27 +87,27 @@ namespace OtoAccess
         {
             // After a successful connect, later calls return at once without re-reading the Atlas
             // state.
-            if (IsConnected) return ConnectionResult.Success;
+            if (IsConnected) return ConnectionResult.Ok;
 
             try
             {
                 var result = Helper.Connect();
                 // A result other than Success passes straight through, leaving IsConnected false
                 // and AtlasDatabase unset.
-                if (result != ConnectionResult.Success) return result;
+                if (result != ConnectionResult.Ok) return result;
                 AtlasDatabase = Helper.OtoAccessDb;
                 IsConnected = AtlasDatabase.IsConnected;
                 // UpdateClient reads AtlasDatabase, so it must follow the assignment above.
                 UpdateClient();
                 // This instance is registered globally only after the client list is filled.
                 DatabaseManager.Database = this;
-                return ConnectionResult.Success;
+                return ConnectionResult.Ok;
             }
             catch (Exception e)
             {
                 // Any exception is logged and becomes Failure; the caller never sees it.
                 ErrorLogger.Log("OtoAccessDatabase", e.ToString());
-                return ConnectionResult.Failure;
+                return ConnectionResult.Failed;
             }
         }
 
@@ -309,7 +309,7 @@ namespace OtoAccess
         /// <returns>Whether the connection was successful or not</returns>
         public ConnectionResult Connect()
         {
-            if (m_isConnected) return ConnectionResult.Success;
+            if (m_isConnected) return ConnectionResult.Ok;
 
             try
             {
@@ -335,7 +335,7 @@ namespace OtoAccess
             OtoAccessDb = ZALNERO.Database.AtlasDatabase.AtlasDatabase.Instance;
             m_isConnected = OtoAccessDb.IsConnected;
 
-            return ConnectionResult.Success;
+            return ConnectionResult.Ok;
         }
 
         public IDatabase CreateDatabase()

@@ -13,7 +13,7 @@ namespace Modules.RemModule
         private RemViewModel m_viewModel;
         private FrameworkElement m_icon;
 
-        public RemModule(IModuleController moduleController) : base(moduleController, ModuleId.REM)
+        public RemModule(IModuleController moduleController) : base(moduleController, ModuleId.Rem)
         {
         }
 

@@ -78,7 +78,7 @@ namespace SelviTix.Studio
             m_configuration = OemConfiguration.CreateConfiguration(null, "Studio");
             SuiteProps.Configuration = m_configuration;
             SuiteProps.Register<IConfiguration>(m_configuration);
-            m_configuration.ReleaseChannel = ReleaseChannel.Stable;
+            m_configuration.ReleaseChannel = ReleaseChannel.Release;
             try
             {
                 StoreExecutablePath();

@@ -27,9 +27,9 @@ namespace Common.TargetCalculator
 			switch (fittingCurveType)
 			{
 				case FittingCurveType.REIG:
-				case FittingCurveType.OSPL90:
+				case FittingCurveType.CouplerOSPL90:
 				case FittingCurveType.APD60:
-				case FittingCurveType.RECD:
+				case FittingCurveType.Recd:
 				case FittingCurveType.Conversational:
 				case FittingCurveType.FullOn:
 				case FittingCurveType.Loud:

@@ -72,7 +72,7 @@ namespace Common.TargetCalculator
                 // The BC curve is identified by a bone-conductor transducer on this ear. Its
                 // ThresholdType is still ACAudiogram, so the transducer type is what separates it
                 // from the AC curve.
-                var fittingBCAudiogramCurve = m_dataSet?.FirstOrDefault(audiometryCurveData => audiometryCurveData.TransducerData?.Transducer?.Type == TransducerType.BoneConductor && audiometryCurveData.Earside == Earside && audiometryCurveData.ThresholdType == ThresholdType.ACAudiogram);
+                var fittingBCAudiogramCurve = m_dataSet?.FirstOrDefault(audiometryCurveData => audiometryCurveData.TransducerData?.Transducer?.Type == TransducerType.BC && audiometryCurveData.Earside == Earside && audiometryCurveData.ThresholdType == ThresholdType.ACAudiogram);
                 if (fittingBCAudiogramCurve != null)
                 {
                     foreach (var audiometryDataPoint in fittingBCAudiogramCurve)
@@ -84,7 +84,7 @@ namespace Common.TargetCalculator
             }
 
             // UCL curves are matched by ear and threshold type only, with no transducer check.
-            AudiometryCurveData measuredUclCurve = m_dataSet?.FirstOrDefault(n => n.Earside == Earside && n.ThresholdType == ThresholdType.UncomfortableLevels);
+            AudiometryCurveData measuredUclCurve = m_dataSet?.FirstOrDefault(n => n.Earside == Earside && n.ThresholdType == ThresholdType.UCL);
 
             var measuredUcl = new List<GainPoint>();
             if (measuredUclCurve != null)
@@ -146,10 +146,10 @@ namespace Common.TargetCalculator
                     // Curve types that are not computed by the wrapper fall through to the null
                     // return below rather than throwing.
                     case FittingCurveType.None:
-                    case FittingCurveType.PredictedRECD:
-                    case FittingCurveType.PredictedREUG:
-                    case FittingCurveType.ACAudiogramInSPL:
-                    case FittingCurveType.UCLInSPL:
+                    case FittingCurveType.PredictedRecd:
+                    case FittingCurveType.PredictedReug:
+                    case FittingCurveType.AcInSpl:
+                    case FittingCurveType.UclInSpl:
                         break;
                     default:
                         throw new ArgumentOutOfRangeException("fittingCurveType");
@@ -329,8 +329,8 @@ namespace Common.TargetCalculator
             {
                 changedCurves = new List<FittingCurveType>
                 {
-                    FittingCurveType.PredictedRECD,
-                    FittingCurveType.PredictedREUG,
+                    FittingCurveType.PredictedRecd,
+                    FittingCurveType.PredictedReug,
                     FittingCurveType.DslTarget_HTL_50_80,
                     FittingCurveType.DslTarget_LTASS_50_80,
                     FittingCurveType.DslTarget_HTL_Fitting_Polar,
@@ -363,13 +363,13 @@ namespace Common.TargetCalculator
                 case FittingCurveType.DslTarget_IIF_45_65_75_95_OutputLimited:
                 case FittingCurveType.DslTarget_HTL_45_65_75_95_OutputLimited:
                     return GetTarget(inputLevel, fittingCurveType);
-                case FittingCurveType.PredictedRECD:
+                case FittingCurveType.PredictedRecd:
                     return PredictedRecdValues();
-                case FittingCurveType.PredictedREUG:
+                case FittingCurveType.PredictedReug:
                     return PredictedReugValues();
-                case FittingCurveType.ACAudiogramInSPL:
+                case FittingCurveType.AcInSpl:
                     return ACAudiogramInSpl();
-                case FittingCurveType.UCLInSPL:
+                case FittingCurveType.UclInSpl:
                     return UclAudiogramInSpl();
                 case FittingCurveType.DslTarget_LTASS_Loudspeaker:
                 case FittingCurveType.DslTarget_HTL_Fitting_Polar:

@@ -36,24 +36,24 @@ namespace Common.TargetCalculator
 
       public NalNl1TargetCalculator() : base(new List<FittingCurveType> {
          FittingCurveType.PreLoudnessGain,
-         FittingCurveType.InsertionGain,
+         FittingCurveType.REIG,
          FittingCurveType.AidedGainForClientFitting,
          FittingCurveType.AidedGainReferenceFitting,
          FittingCurveType.SpeechBananaCurves,
          FittingCurveType.SpeechBananaCurvesAtInput,
          FittingCurveType.PredictedREIR,
-         FittingCurveType.PredictedREUG,
+         FittingCurveType.PredictedReug,
          FittingCurveType.PredictedREAR,
-         FittingCurveType.UclSpl,
+         FittingCurveType.UclInSpl,
          FittingCurveType.AllGainsCouplerTransducerComb,
          FittingCurveType.MPO,
-         FittingCurveType.RedD
+         FittingCurveType.Redd
       })
       { }
 
       #endregion
 
-      public override FittingPrescriptionType FittingType => FittingPrescriptionType.NAL;
+      public override FittingPrescriptionType FittingType => FittingPrescriptionType.NalNl1;
 
       public override ISettings Settings
       {
@@ -142,7 +142,7 @@ namespace Common.TargetCalculator
 
          var age = ConvertDateOfBirth(FittingSettings.FittingClientSettings.DateOfBirth);
          var hatype = ConvertAidTypeEnum(HearingAidSettings.HearingAidType);
-         var tube = ConvertTubingEnum(HearingAidSettings.HearingAidType.HaveTube() ? HearingAidSettings.Tubing : HiTubing.NONE);
+         var tube = ConvertTubingEnum(HearingAidSettings.HearingAidType.HaveTube() ? HearingAidSettings.Tubing : HiTubing.None);
          var vent = ConvertVentoutEnum(HearingAidSettings.VentSize);
 
          NalNl1Imports.GetRECDindiv(recd, PREDICTED_DATA, age, hatype, tube, vent);
@@ -234,9 +234,9 @@ namespace Common.TargetCalculator
             // the array gets one more slot than there are crossover frequencies, because slot 0
             // holds the 0 Hz lower edge. For example, crossovers at 1000 and 3000 give {0, 1000,
             // 3000} and nChannels = 3.
-            var crossover_frequency = new double[HearingAidSettings.CircuitType != HiCircuitType.LINEAR ? HearingAidSettings.CrossoverFrequencies.Count + 1 : 1];
+            var crossover_frequency = new double[HearingAidSettings.CircuitType != HiCircuitType.Linear ? HearingAidSettings.CrossoverFrequencies.Count + 1 : 1];
             crossover_frequency[0] = 0;
-            if (HearingAidSettings.CircuitType != HiCircuitType.LINEAR)
+            if (HearingAidSettings.CircuitType != HiCircuitType.Linear)
             {
                foreach (var freq in HearingAidSettings.CrossoverFrequencies)
                   crossover_frequency[nChannels++] = freq;
@@ -276,7 +276,7 @@ namespace Common.TargetCalculator
                   NalNl1Imports.RealEarInsertionGain(gain, frequency, level, inputLevel, limiting, nChannels, refOrd, ReferencePosition, levelOther, haNumber);
                   break;
 
-               case FittingCurveType.InsertionGain:
+               case FittingCurveType.REIG:
                   NalNl1Imports.RealEarAidedGain(gain, frequency, level, inputLevel, refOrd, ReferencePosition, limiting, nChannels, levelOther, haNumber, false, NAL1_TARGET_TYPE_REAR);
                   break;
 
@@ -334,10 +334,10 @@ namespace Common.TargetCalculator
                // returned on the 19-frequency grid; they reach here only if a caller bypasses
                // CalculateTarget.
                case FittingCurveType.JustNoticeableDifference:
-               case FittingCurveType.TwoCcGain:
+               case FittingCurveType.CouplerGain:
                case FittingCurveType.PredictedREIR:
-               case FittingCurveType.PredictedREUG:
-               case FittingCurveType.UclSpl:
+               case FittingCurveType.PredictedReug:
+               case FittingCurveType.UclInSpl:
                   break;
 
                default:
@@ -423,7 +423,7 @@ namespace Common.TargetCalculator
 
       private IList<FittingPoint> ACAudiogramInSpl()
       {
-         var curve = m_dataSet?.GetCommonAudiogram(Earside, Transducer, ThresholdType.NORMAL, AudioMode.AC);
+         var curve = m_dataSet?.GetCommonAudiogram(Earside, Transducer, ThresholdType.Normal, AudioMode.AC);
          return MakeSplAudiogram(curve);
       }
 
@@ -457,7 +457,7 @@ namespace Common.TargetCalculator
 
          // The main curve must have usable thresholds at 500, 1000, 2000 and 4000 Hz; otherwise no
          // target is produced.
-         var curveMain = EnsureRequiredThresholds(m_dataSet.GetCommonAudiogram(Earside, Transducer, ThresholdType.NORMAL, AudioMode.AC), c_RequiredFrequencies);
+         var curveMain = EnsureRequiredThresholds(m_dataSet.GetCommonAudiogram(Earside, Transducer, ThresholdType.Normal, AudioMode.AC), c_RequiredFrequencies);
          if (curveMain == null)
             return false;
 
@@ -481,7 +481,7 @@ namespace Common.TargetCalculator
             {
                // The opposite ear is read with the transducer of the main curve, so both ears come
                // from the same measurement.
-               curveOther = m_dataSet.GetCommonAudiogram(Earside.Opposite(), curveMain.TransducerData?.Transducer, ThresholdType.NORMAL, AudioMode.AC);
+               curveOther = m_dataSet.GetCommonAudiogram(Earside.Opposite(), curveMain.TransducerData?.Transducer, ThresholdType.Normal, AudioMode.AC);
                
                if (curveOther != null)
                {
@@ -503,7 +503,7 @@ namespace Common.TargetCalculator
 
          if (FittingSettings.FittingOutputSettings.UseBone)
          {
-            var curveBoneOrReu = m_dataSet.FirstOrDefault(n => (n.TransducerData?.Transducer?.Type == TransducerType.BONE) && n.Earside == Earside && n.ThresholdType == ThresholdType.NORMAL);
+            var curveBoneOrReu = m_dataSet.FirstOrDefault(n => (n.TransducerData?.Transducer?.Type == TransducerType.BC) && n.Earside == Earside && n.ThresholdType == ThresholdType.Normal);
 
             if (curveBoneOrReu != null)
             {
@@ -562,7 +562,7 @@ namespace Common.TargetCalculator
          {
             case FittingCurveType.PreLoudnessGain:
                return NalNl1Imports.TARGET_TYPE.REIG;
-            case FittingCurveType.InsertionGain:
+            case FittingCurveType.REIG:
             case FittingCurveType.AidedGainReferenceFitting:
             case FittingCurveType.AidedGainForClientFitting:
             case FittingCurveType.SpeechBananaCurves:
@@ -640,7 +640,7 @@ namespace Common.TargetCalculator
                return 5;
             case HiTubing.LENGTH_60_MM:
                return 6;
-            case HiTubing.NONE:
+            case HiTubing.None:
                return 7;
          }
 
@@ -751,7 +751,7 @@ namespace Common.TargetCalculator
          switch (fittingCurveType)
          {
             case FittingCurveType.PreLoudnessGain:
-            case FittingCurveType.InsertionGain:
+            case FittingCurveType.REIG:
             case FittingCurveType.AidedGainReferenceFitting:
             case FittingCurveType.AidedGainForClientFitting:
             case FittingCurveType.SpeechBananaCurves:
@@ -763,13 +763,13 @@ namespace Common.TargetCalculator
                // PredictedREIR returns the predicted RECD curve, and PredictedREAR returns the
                // air-conduction audiogram converted to SPL.
                return GetPredictedRecd();
-            case FittingCurveType.PredictedREUG:
+            case FittingCurveType.PredictedReug:
                return GetPredictedReug();
             case FittingCurveType.PredictedREAR:
                return ACAudiogramInSpl();
-            case FittingCurveType.UclSpl:
+            case FittingCurveType.UclInSpl:
                return UclAudiogramInSpl();
-            case FittingCurveType.RedD:
+            case FittingCurveType.Redd:
                var reddData = GetRedd19();
                if (reddData == null)
                {
@@ -783,7 +783,7 @@ namespace Common.TargetCalculator
                }
                return convertedToFittingPoint.ToList();
             case FittingCurveType.JustNoticeableDifference:
-            case FittingCurveType.TwoCcGain:
+            case FittingCurveType.CouplerGain:
                return null;
             default:
                throw new ArgumentOutOfRangeException("fittingCurveType");
@@ -801,9 +801,9 @@ namespace Common.TargetCalculator
             changedCurves = new List<FittingCurveType>
             {
                FittingCurveType.PredictedREIR,
-               FittingCurveType.PredictedREUG,
+               FittingCurveType.PredictedReug,
                FittingCurveType.PreLoudnessGain,
-               FittingCurveType.InsertionGain,
+               FittingCurveType.REIG,
                FittingCurveType.AllGainsCouplerTransducerComb,
                FittingCurveType.MPO,
                FittingCurveType.AidedGainReferenceFitting,

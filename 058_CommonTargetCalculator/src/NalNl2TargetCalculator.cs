@@ -58,13 +58,13 @@ namespace Common.TargetCalculator
           FittingCurveType.SPECTRUM_NOISE,
           FittingCurveType.SPECTRUM_SOUND,
           FittingCurveType.SPECTRUM_SPEECH_MAX, 
-          FittingCurveType.PREDICTED_RECD,
+          FittingCurveType.PredictedRecd,
           FittingCurveType.PREDICTED_REUR,
-          FittingCurveType.AC_AUDIOGRAM_IN_SPL,
-          FittingCurveType.UCL_AUDIOGRAM_IN_SPL,
+          FittingCurveType.AcInSpl,
+          FittingCurveType.UclInSpl,
           FittingCurveType.TCC_COUPLER_GAIN, 
           FittingCurveType.MPO_CHART,
-          FittingCurveType.COUPLER_GAIN
+          FittingCurveType.CouplerGain
         })
     {
     }
@@ -73,7 +73,7 @@ namespace Common.TargetCalculator
     #region Overrides of BaseTargetCalculator
     public override FittingPrescriptionType FittingType
     {
-      get { return FittingPrescriptionType.NalNlTwo; }
+      get { return FittingPrescriptionType.NalNl2; }
     }
 
     /// <summary>
@@ -366,7 +366,7 @@ namespace Common.TargetCalculator
             if (fittingCurveType == FittingCurveType.SPECTRUM_SPEECH_MAX)
               poutTarget = 10.0;
             break;
-          case FittingCurveType.AC_AUDIOGRAM_IN_SPL:
+          case FittingCurveType.AcInSpl:
             // For this curve only the fourth output, the thresholds as the library converts them,
             // is kept. The other outputs go to throwaway arrays.
             NalNl2Imports.Speech_o_Gram_NL2(new double[19], new double[19], new double[19], redd, reddIn, reug, 
@@ -381,10 +381,10 @@ namespace Common.TargetCalculator
           case FittingCurveType.MPO_CHART:
             NalNl2Imports.getMPO_NL2(redd, 1, reddIn, reug, noOfBandwidthCompressors, limit);
             break;
-          case FittingCurveType.NONE:
-          case FittingCurveType.PREDICTED_RECD:
+          case FittingCurveType.None:
+          case FittingCurveType.PredictedRecd:
           case FittingCurveType.PREDICTED_REUR:
-          case FittingCurveType.UCL_AUDIOGRAM_IN_SPL:
+          case FittingCurveType.UclInSpl:
           case FittingCurveType.FREQ_RESPONSE:
             break;
           default:
@@ -798,7 +798,7 @@ namespace Common.TargetCalculator
     {
       switch (gender)
       {
-        case Gender.Unspecified:
+        case Gender.Unknown:
           return 0;
         case Gender.Male:
           return 1;
@@ -919,7 +919,7 @@ namespace Common.TargetCalculator
       if (FittingSettings.FittingOutputSettings.UseBone)
       {
         AudiometryCurveData tmpBoneConduction = m_dataSet.FirstOrDefault(
-          n => n.TransducerData?.Transducer?.Type == TransducerType.Bone &&
+          n => n.TransducerData?.Transducer?.Type == TransducerType.BC &&
                n.Earside == this.Earside &&
                n.ThresholdType.IsThreshold());
         var points500And2000 = tmpBoneConduction?.Where(p => p.Status.CanUseForFitting());
@@ -1041,19 +1041,19 @@ namespace Common.TargetCalculator
         case FittingCurveType.SPECTRUM_NOISE : 
         case FittingCurveType.SPECTRUM_SPEECH_MAX :
           return GetTarget(inputLevel, fittingCurveType);
-        case FittingCurveType.PREDICTED_RECD:
+        case FittingCurveType.PredictedRecd:
           return GetPredictedRecd();
         case FittingCurveType.PREDICTED_REUR:
           return GetPredictedReur();
-        case FittingCurveType.AC_AUDIOGRAM_IN_SPL:
+        case FittingCurveType.AcInSpl:
           return ACAudiogramInSpl();
-        case FittingCurveType.UCL_AUDIOGRAM_IN_SPL:
+        case FittingCurveType.UclInSpl:
           return UclAudiogramInSpl();
         case FittingCurveType.TCC_COUPLER_GAIN:
           return GetTarget(inputLevel, fittingCurveType);
         case FittingCurveType.MPO_CHART:
           return GetTarget(inputLevel, fittingCurveType);
-        case FittingCurveType.COUPLER_GAIN:
+        case FittingCurveType.CouplerGain:
           // The predicted REDD is returned as the coupler gain curve.
           var tmpRedd = GetRedd19();
           if (tmpRedd == null)
@@ -1063,7 +1063,7 @@ namespace Common.TargetCalculator
           return result?.ToList();
         default:
           throw new ArgumentOutOfRangeException("fittingCurveType");
-        case FittingCurveType.NONE:
+        case FittingCurveType.None:
         case FittingCurveType.FREQ_RESPONSE:
           return null;
       }
@@ -1081,7 +1081,7 @@ namespace Common.TargetCalculator
       if (changedCurves == null)
         changedCurves = new List<FittingCurveType>(10)
         {
-          FittingCurveType.PREDICTED_RECD,
+          FittingCurveType.PredictedRecd,
           FittingCurveType.PREDICTED_REUR,
           FittingCurveType.REIG50,
           FittingCurveType.REAG50,

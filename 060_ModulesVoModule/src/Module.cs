@@ -25,7 +25,7 @@ namespace Modules.VoModule
         private VoModuleViewModel m_viewModel;
         private FrameworkElement m_icon;
 
-        public VoModule(IModuleController moduleController) : base(moduleController, ModuleId.Vos)
+        public VoModule(IModuleController moduleController) : base(moduleController, ModuleId.Vo)
         {
         }
 

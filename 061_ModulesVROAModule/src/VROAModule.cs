@@ -29,7 +29,7 @@ namespace Modules.VROAModule
         /// </summary>
         private readonly bool m_isAvailable = false;
 
-        public VROAModule(IModuleController moduleController) : base(moduleController, ModuleId.VRoa)
+        public VROAModule(IModuleController moduleController) : base(moduleController, ModuleId.VROA)
         {
             try
             {
@@ -44,7 +44,7 @@ namespace Modules.VROAModule
                     var hw = moduleController.GetHardware(Common.Interfaces.Enums.ModuleId.Coordinator);
                     // A missing coordinator, device or feature interface yields false rather than
                     // throwing.
-                    m_isAvailable = hw?.Device?.GetInterface<IFeatureControl>()?.IsAllowed(ModuleId.VRoa) ?? false;
+                    m_isAvailable = hw?.Device?.GetInterface<IFeatureControl>()?.IsAllowed(ModuleId.VROA) ?? false;
 
                     // The licence key is only consulted when the device does not grant the
                     // feature.

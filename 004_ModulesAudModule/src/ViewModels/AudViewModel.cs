@@ -158,7 +158,7 @@ namespace Modules.AudModule.ViewModels
                 base.SelectedTest = value;
 
                 if (m_maintenanceAction != null)
-                    m_maintenanceAction.IsVisible = SelectedTest.TestId == TestId.Audiometry; 
+                    m_maintenanceAction.IsVisible = SelectedTest.TestId == TestId.ToneAudiometry; 
                 
             }
         }

@@ -29,9 +29,9 @@ namespace Modules.BaseModule.Converters
                 // Values of both enum kinds go through this one switch on SignalType.
                 switch ((SignalType)value)
                 {
-                    case SignalType.Mic:
+                    case SignalType.Microphone:
                         return new SignalMicIcon();
-                    case SignalType.Wav:
+                    case SignalType.Wave:
                         return new SignalWaveIcon();
                     case SignalType.Cd:
                         return new CdIcon();
@@ -57,7 +57,7 @@ namespace Modules.BaseModule.Converters
                         return new SignalChirpeIcon();
                     case SignalType.Icra:
                         return new SignalIcraIcon();
-                    case SignalType.Ist:
+                    case SignalType.Ists:
                         return new SignalIstsIcon();
                     case SignalType.ToneSweep:
                         return new SignalToneSweepIcon();

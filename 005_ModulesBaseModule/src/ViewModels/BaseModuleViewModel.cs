@@ -1039,7 +1039,7 @@ namespace Modules.BaseModule.ViewModels
                     CurrentView = null;
                     // On deactivation the device light is set to the same color used for both
                     // ears.
-                    Hardware?.Device?.SetLed(LedColors.LednONblue);
+                    Hardware?.Device?.SetLed(LedColors.Blue);
                     SeldavexServiceProvider.Resolve<IKeyboardOverrider>().PreviewMode = false;
                     m_isActive = false;
                     NativeWindowsHelper.SetThreadExecutionState(NativeWindowsHelper.EXECUTION_STATE.ES_CONTINUOUS);
@@ -1072,16 +1072,16 @@ namespace Modules.BaseModule.ViewModels
                     switch (Earside)
                     {
                         case Earside.Left:
-                            device.SetLed(LedColors.LedONred);
+                            device.SetLed(LedColors.Red);
                             break;
                         case Earside.Right:
-                            device.SetLed(LedColors.LednONred);
+                            device.SetLed(LedColors.Red);
                             break;
                         case Earside.Both:
-                            device.SetLed(LedColors.LednONblue);
+                            device.SetLed(LedColors.Blue);
                             break;
                         default:
-                            device.SetLed(LedColors.LedONyellow);
+                            device.SetLed(LedColors.Yellow);
                             break;
                     }
                 }
@@ -1142,9 +1142,9 @@ namespace Modules.BaseModule.ViewModels
             // maps to index 0 and SelectTest10 to index 9. A number beyond the count of visible
             // tests does nothing. This returns false even when a test was selected, so the key is
             // still reported as not handled.
-            if (command >= Commands.SelectTest1 && command <= Commands.SelectTest10)
+            if (command >= Commands.Test0 && command <= Commands.Test9)
             {
-                var index = (int)command - (int)Commands.SelectTest1;
+                var index = (int)command - (int)Commands.Test0;
                 if (index < VisibleTests.Count)
                 {
                     SelectedTest = VisibleTests[index];
@@ -1168,10 +1168,10 @@ namespace Modules.BaseModule.ViewModels
                 case Commands.ShowHelp:
                     ShowHelp();
                     return true;
-                case Commands.ActiveSideLeft:
+                case Commands.EarsideLeft:
                     Earside = Earside.Left;
                     return true;
-                case Commands.ActiveSideRight:
+                case Commands.EarsideRight:
                     Earside = Earside.Right;
                     return true;
             }

@@ -159,13 +159,13 @@ namespace Modules.HlsMhaModule.ViewModels
 			{
 				switch (commands)
 				{
-					case Commands.ShowSingle:
+					case Commands.UseSinglePlot:
 						AudSettings.AudiometryViewSettings.UseDualPlot = false;
 						return true;
-					case Commands.ShowDual:
+					case Commands.UseDualPlot:
 						AudSettings.AudiometryViewSettings.UseDualPlot = true;
 						return true;
-					case Commands.ToggleDual:
+					case Commands.ToggleSingleDualPlot:
 						AudSettings.AudiometryViewSettings.UseDualPlot = !AudSettings.AudiometryViewSettings.UseDualPlot;
 						return true;
 				}

@@ -93,7 +93,7 @@ namespace Modules.ImpModule.ViewModels.Reflex
         {
             if (session == null)
             {
-                UpdateDataSet(Earside.DualSide);
+                UpdateDataSet(Earside.Both);
             }
             else
             {
@@ -161,7 +161,7 @@ namespace Modules.ImpModule.ViewModels.Reflex
 
             base.Activate(loadDefaults);
             m_impViewModel.PropertyChanged += OnImpViewModelPropertyChanged;
-            UpdateDataSet(Earside.DualSide);
+            UpdateDataSet(Earside.Both);
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace Modules.ImpModule.ViewModels.Reflex
             m_dataSet[1]?.Clear();
             m_dataSet[0] = m_dataSet[1] = null;
 
-            UpdateDataSet(Earside.DualSide);
+            UpdateDataSet(Earside.Both);
         }
 
         /// <summary>

@@ -207,7 +207,7 @@ namespace Modules.ImpModule.ViewModels.Tymp
         {
             if (session == null)
             {
-                UpdateDataSet(Earside.DualSide);
+                UpdateDataSet(Earside.Both);
             }
             else
             {
@@ -292,7 +292,7 @@ namespace Modules.ImpModule.ViewModels.Tymp
             base.Activate(loadDefaults);
 
             m_impViewModel.PropertyChanged += OnImpViewModelPropertyChanged;
-            UpdateDataSet(Earside.DualSide);
+            UpdateDataSet(Earside.Both);
 
             // The result type fields are set directly, bypassing the setters, so loading does not
             // overwrite stored curves; the first curve's type stands for the ear, and an ear with
@@ -311,7 +311,7 @@ namespace Modules.ImpModule.ViewModels.Tymp
             m_dataSet[1]?.Clear();
             m_dataSet[0] = m_dataSet[1] = null;
 
-            UpdateDataSet(Earside.DualSide);
+            UpdateDataSet(Earside.Both);
 
             m_colorPool.Reset();
         }

@@ -341,9 +341,9 @@ namespace Modules.AudBaseModule.ViewModels
 
 				OnPropertyChanged(nameof(WrAidedText));
 
-				var mCLTemp = m_wordRecognitionDataSet?.GetCommonData(m_earside, ThresholdType.Mcl, m_outputsViewModel.SelectedOutputViewModel?.Transducer, SpeechAudioMode, false) ??
-				              m_wordRecognitionDataSet?.GetCommonData(m_earside, ThresholdType.Mcl, null,                                                   SpeechAudioMode, false) ??
-				              m_wordRecognitionDataSet?.GetCommonData(m_earside, ThresholdType.Mcl, null,                                                   AudioMode.Unaided, false);
+				var mCLTemp = m_wordRecognitionDataSet?.GetCommonData(m_earside, ThresholdType.MCL, m_outputsViewModel.SelectedOutputViewModel?.Transducer, SpeechAudioMode, false) ??
+				              m_wordRecognitionDataSet?.GetCommonData(m_earside, ThresholdType.MCL, null,                                                   SpeechAudioMode, false) ??
+				              m_wordRecognitionDataSet?.GetCommonData(m_earside, ThresholdType.MCL, null,                                                   AudioMode.Unaided, false);
 
 				// The handlers are moved only when the curve instance changes. A curve whose
 				// content changes is followed through OnMclDataCollectionChanged.
@@ -364,9 +364,9 @@ namespace Modules.AudBaseModule.ViewModels
 
 				// This lookup passes no aided flag, so UCL relies on the default that
 				// GetCommonData uses for that parameter.
-				var uCLTemp = m_wordRecognitionDataSet?.GetCommonData(m_earside, ThresholdType.Ucl, m_outputsViewModel.SelectedOutputViewModel?.Transducer, SpeechAudioMode) ??
-				              m_wordRecognitionDataSet?.GetCommonData(m_earside, ThresholdType.Ucl, null,                                                   SpeechAudioMode) ??
-				              m_wordRecognitionDataSet?.GetCommonData(m_earside, ThresholdType.Ucl, null,                                                   AudioMode.Unaided);
+				var uCLTemp = m_wordRecognitionDataSet?.GetCommonData(m_earside, ThresholdType.UCL, m_outputsViewModel.SelectedOutputViewModel?.Transducer, SpeechAudioMode) ??
+				              m_wordRecognitionDataSet?.GetCommonData(m_earside, ThresholdType.UCL, null,                                                   SpeechAudioMode) ??
+				              m_wordRecognitionDataSet?.GetCommonData(m_earside, ThresholdType.UCL, null,                                                   AudioMode.Unaided);
 
 				if (m_uclData != uCLTemp)
 				{

@@ -196,7 +196,7 @@ namespace Modules.AudBaseModule.ViewModels
         public bool IsScreener { get { return m_isScreener; } }
         public bool IsMaskingSupported { get { return !m_isScreener; } }
 
-        public bool IsTone { get { return (SelectedTest != null) && (SelectedTest.TestId == TestId.Tone); } }
+        public bool IsTone { get { return (SelectedTest != null) && (SelectedTest.TestId == TestId.ToneAudiometry); } }
 
         protected override void OnTestSelected(ITest oldTest, ITest newTest)
         {
@@ -575,19 +575,19 @@ namespace Modules.AudBaseModule.ViewModels
             {
                 switch (command)
                 {
-                        case Commands.ShowMonitorSettings:
+                        case Commands.ShowMonitor:
                             ShowMonitors();
                             return true;
-                        case Commands.TalkForward:
+                        case Commands.ShowTalkForward:
                             ShowTalkForward();
                             return true;
-                        case Commands.OutputTranducerSelectPlot1:
+                        case Commands.UseSinglePlot:
                             AudSettings.AudiometryViewSettings.UseDualPlot = false;
                             return true;
-                        case Commands.OutputTranducerSelectPlot2:
+                        case Commands.UseDualPlot:
                             AudSettings.AudiometryViewSettings.UseDualPlot = true;
                             return true;
-                        case Commands.OutputTranducerSelectPlot:
+                        case Commands.ToggleSingleDualPlot:
                             AudSettings.AudiometryViewSettings.UseDualPlot = !AudSettings.AudiometryViewSettings.UseDualPlot;
                             return true;
                         case Commands.ToggleAdditionalSpeechInformation:
@@ -597,9 +597,9 @@ namespace Modules.AudBaseModule.ViewModels
                             // Options 1 to 6 select outputs by position, with Option1 mapping to
                             // index 0. An option beyond the number of available outputs is
                             // ignored.
-                            if (command >= Commands.OutputTransducerSelectOption1 && command <= Commands.OutputTransducerSelectOption6)
+                            if (command >= Commands.Output0 && command <= Commands.Output5)
                             {
-                                var index = command - Commands.OutputTransducerSelectOption1;
+                                var index = command - Commands.Output0;
                                 if (m_outputsViewModel != null && index < m_outputsViewModel.AvailableOutputs.Count)
                                     m_outputsViewModel.SelectedOutputViewModel = m_outputsViewModel.AvailableOutputs[index];
                             }
@@ -615,10 +615,10 @@ namespace Modules.AudBaseModule.ViewModels
                             if (PatientResponse is SoftPatientResponse chk)
                                 chk.IsPushed = false;
                             break;
-                        case Commands.ToggleSpeechBanana:
+                        case Commands.ToggleShowBananaCurve:
                             AudSettings.AudiometryViewSettings.ShowSpeechBanana = !AudSettings.AudiometryViewSettings.ShowSpeechBanana;
                             return true;
-                        case Commands.ToggleHearingLoss:
+                        case Commands.ToggleShowHearingLossLevel:
                             AudSettings.AudiometryViewSettings.ShowHearingLoss = !AudSettings.AudiometryViewSettings.ShowHearingLoss;
                             return true;
                 }

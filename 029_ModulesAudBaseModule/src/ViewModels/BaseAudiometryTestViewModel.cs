@@ -993,7 +993,7 @@ namespace Modules.AudBaseModule.ViewModels
                     {
                         // Monaural mode leaves the channel side on Left if it was Both or
                         // Binaural.
-                        if ((m_signalChannelSide == Earside.Both) || (m_signalChannelSide == Earside.Binaural))
+                        if ((m_signalChannelSide == Earside.Both) || (m_signalChannelSide == Earside.Both))
                         {
                             // Only left can be enabled in monaural mode
                             SignalChannelSide = Earside.Left;
@@ -1137,7 +1137,7 @@ namespace Modules.AudBaseModule.ViewModels
                            Earside.Left => Earside.Left,
                            Earside.Right => Earside.Right,
                            Earside.Opposite => Earside.Opposite(),
-                           Earside.SameAsSignal => Earside,
+                           Earside.Same => Earside,
                            _ => MaskingEarside
                        };
             }
@@ -1849,7 +1849,7 @@ namespace Modules.AudBaseModule.ViewModels
         /// <summary>
         /// Gets sessions ids
         /// </summary>
-        protected virtual ModuleId[] SessionModuleIds => new[] {ModuleId.Audiometer};
+        protected virtual ModuleId[] SessionModuleIds => new[] {ModuleId.Aud};
 
         void OnSessionsCollectionChanged(object sender, NotifyCollectionChangedEventArgs agrs)
         {
@@ -1959,7 +1959,7 @@ namespace Modules.AudBaseModule.ViewModels
                 {
                     switch (outputType)
                     {
-                        case OutputType.Headphones:
+                        case OutputType.Headphone:
                         case OutputType.LdDiffuseField:
                             MaskingOutputsViewModel.SelectedOutputViewModel =
                                 MaskingOutputsViewModel.AvailableOutputs.FirstOrDefault(n => n.OutputType == outputType);
@@ -2318,26 +2318,26 @@ namespace Modules.AudBaseModule.ViewModels
                     }
                     break;
 
-                case Commands.Mask:
+                case Commands.ToggleIsMasking:
                     ToggleIsMaskingCommand?.Execute(null);
                     return true;
 
-                case Commands.Session1:
-                case Commands.Session2:
-                case Commands.Session3:
-                case Commands.Session4:
-                case Commands.Session5:
+                case Commands.ToggleSession0:
+                case Commands.ToggleSession1:
+                case Commands.ToggleSession2:
+                case Commands.ToggleSession3:
+                case Commands.ToggleSession4:
                     // Session commands are assumed to be consecutive enum values, so Session1
                     // through Session5 map to indexes 0 through 4.
-                    ToggleSessionCommand.Execute(command - Commands.Session1);
+                    ToggleSessionCommand.Execute(command - Commands.ToggleSession0);
                     return true;
 
-                case Commands.LevelLock:
+                case Commands.ToggleLockLevels:
                     IsLevelLocked = !IsLevelLocked;
                     return true;
 
                 case Commands.ToggleFixedNarrowBandNoise:
-                    SignalType = SignalType.NarrowBandNoise;
+                    SignalType = SignalType.Narrowband;
                     return true;
 
                 case Commands.ToggleNarrowBandNoise500:
@@ -2348,15 +2348,15 @@ namespace Modules.AudBaseModule.ViewModels
                     SignalType = SignalType.FmNbn;
                     return true;
 
-                case Commands.ChangeEar:
+                case Commands.ToggleEarside:
                     SwitchEarsideCommand.Execute(null);
                     return true;
 
-                case Commands.TogglePulseType:
+                case Commands.TogglePulse:
                     PulseType = PulseType.Toggle();
                     break;
 
-                case Commands.DataEditor:
+                case Commands.ShowDataEditor:
                     ShowDataEditor(null);
                     return true;
             }
@@ -2479,7 +2479,7 @@ namespace Modules.AudBaseModule.ViewModels
         {
             // Uses the first Audiometer session and its ToneAudiometry data set. If there is none,
             // the result is null.
-            return (m_moduleController.Sessions.FirstOrDefault(s => s.ModuleId == ModuleId.Audiometer)?
+            return (m_moduleController.Sessions.FirstOrDefault(s => s.ModuleId == ModuleId.Aud)?
                     .FirstOrDefault(d => d.TestId == TestId.ToneAudiometry) is AudiometryDataSet curves)
                 ? curves.GetCommonAudiogram(earside, transducer, ThresholdType.Pure, audioMode ?? AudioMode)
                 : null;

@@ -40,8 +40,8 @@ namespace Modules.AudBaseModule.ViewModels
             {
                 ObservableCollection<OutputType> outputTypeList = new ObservableCollection<OutputType>
                 {
-                    OutputType.Headphones,
-                    OutputType.BoneConductor
+                    OutputType.Headphone,
+                    OutputType.BC
                 };
 
                 // Because Select Defaukt Output will fire Output type changed and we need to update speech list.

@@ -85,7 +85,7 @@ namespace Modules.AudBaseModule.ViewModels
 
             ExtraActions.Add(new BaseAction(Resources.DataEditor, new ManualCommand(() => { ShowDataEditor(); }), new EditIconLight()));
 
-            CreateMaskingSignalsViewModel(CustomSignalType.SpeechShapedNoise);
+            CreateMaskingSignalsViewModel(CustomSignalType.SpeechMasking);
             m_localizationSettings = moduleController.SettingsManager.GetSetting<SuiteSettings>().LocalizationSettings;
 
             // Score values are converted with invariant culture so command parameters parse in any
@@ -668,7 +668,7 @@ namespace Modules.AudBaseModule.ViewModels
             // Two meters are shown whenever two input streams are in use: binaural, swapped, or
             // media masking from a file or CD.
             m_vuMeterViewModel.ShowDualVuMeters =
-                EffectiveSignalChannelSide == Earside.Binaural ||
+                EffectiveSignalChannelSide == Earside.Both ||
                 EffectiveSignalChannelSide == Earside.Swapped ||
                  (m_isMaskingPresented && m_maskingSignalType.IsMedia()); // For files and cd
         }
@@ -761,7 +761,7 @@ namespace Modules.AudBaseModule.ViewModels
         {
             get
             {
-                return m_audSettings.GeneralAudSettings.BroadbandEqEnabled ? GeneralSpeechSettings.SpeechEqType : SpeechEqType.Off;
+                return m_audSettings.GeneralAudSettings.BroadbandEqEnabled ? GeneralSpeechSettings.SpeechEqType : SpeechEqType.None;
             }
         }
 
@@ -781,14 +781,14 @@ namespace Modules.AudBaseModule.ViewModels
         {
             // Get current audiogram.  If current not available, use external.
             var audiometryDataSet =
-                m_moduleController.Sessions.First(m => m.ModuleId == ModuleId.Audiometry)
-                    .DataSets.FirstOrDefault(n => n.TestId == TestId.PureToneThreshold) as AudiometryDataSet;
+                m_moduleController.Sessions.First(m => m.ModuleId == ModuleId.Aud)
+                    .DataSets.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry) as AudiometryDataSet;
 
             // An audiogram for the current transducer is preferred; failing that, any transducer's
             // audiogram for this ear and audio mode is used.
-            var commonAudiogram = audiometryDataSet?.GetCommonAudiogram(earside, Transducer, ThresholdType.ActualThreshold, AudioMode);
+            var commonAudiogram = audiometryDataSet?.GetCommonAudiogram(earside, Transducer, ThresholdType.Threshold, AudioMode);
             if(commonAudiogram == null)
-                commonAudiogram = audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.ActualThreshold, AudioMode);
+                commonAudiogram = audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode);
 
             if (commonAudiogram == null) return null;
 
@@ -806,7 +806,7 @@ namespace Modules.AudBaseModule.ViewModels
             if (srtMethod == SrtCalculationMethod.Invalid)
                 srtMethod = SpeechRecognitionSettings.SrtCalcualtionMethod;
 
-            var srtDataSet = m_moduleController.Sessions.First(m => m.ModuleId == ModuleId.Audiometry).DataSets.FirstOrDefault(n => n.TestId == TestId.SpeechRecognition) as SpeechRecognitionDataSet;
+            var srtDataSet = m_moduleController.Sessions.First(m => m.ModuleId == ModuleId.Aud).DataSets.FirstOrDefault(n => n.TestId == TestId.SpeechRecognition) as SpeechRecognitionDataSet;
             double? result = null;
 
             if (srtDataSet != null)
@@ -845,7 +845,7 @@ namespace Modules.AudBaseModule.ViewModels
         {
             // In binaural mode Level is for the left ear and Level2 for the right; otherwise
             // Level2 is reset to 0 and serves as masking level.
-            if (Earside == Earside.Binaural)
+            if (Earside == Earside.Both)
             {
                 Level = GetDefaultLevel(Earside.Left);
                 Level2 = GetDefaultLevel(Earside.Right);
@@ -1039,7 +1039,7 @@ namespace Modules.AudBaseModule.ViewModels
                 m_audiometer = m_audViewModel.Hardware.Device.GetInterface<IAudiometer>();
 
             
-            IsLevelBinaural = Earside == Earside.Binaural;
+            IsLevelBinaural = Earside == Earside.Both;
             FilePlayerViewModel.ShowBothChannels = CdPlayerViewModel.ShowBothChannels = IsLevelBinaural;
 
             if (m_maskingOutputsViewModel == null)
@@ -1178,7 +1178,7 @@ namespace Modules.AudBaseModule.ViewModels
         {
             get
             {
-                return base.IsFeatureAllowed && Hardware?.Device?.GetInterface<IFeatureControl>()?.IsDenied(AudFeature.SpeechTests) != true;
+                return base.IsFeatureAllowed && Hardware?.Device?.GetInterface<IFeatureControl>()?.IsDenied(AudFeature.Speech) != true;
             }
         }
 
@@ -1226,11 +1226,11 @@ namespace Modules.AudBaseModule.ViewModels
 
         public GenericCommand<AudStatus> StorePointStatusCommand { get; }
 
-        protected virtual WordListType GetDefaultWordListType(ThresholdType thresholdType = ThresholdType.ActualThreshold)
+        protected virtual WordListType GetDefaultWordListType(ThresholdType thresholdType = ThresholdType.Threshold)
         {
             switch (thresholdType)
             {
-                case ThresholdType.ActualThreshold:
+                case ThresholdType.Threshold:
                     switch (TestId)
                     {
                         case TestId.WordRecognition: return m_localizationSettings.DefaultWrWordListType;
@@ -1306,7 +1306,7 @@ namespace Modules.AudBaseModule.ViewModels
                 // in use, so the signal side is reported as binaural regardless of the selected
                 // side.
                 if (SameSignalAndMaskingChannel && IsMaskingPresented)
-                    return Earside.Binaural;
+                    return Earside.Both;
 
                 if (m_isWordList)
                 {
@@ -1317,7 +1317,7 @@ namespace Modules.AudBaseModule.ViewModels
                         // binaural and the ear side is already binaural; otherwise it follows the
                         // current ear side. A single-sided list dictates its own side.
                         if (wordlist.IsBinaural)
-                            return IsBinauralTestSupported && Earside.IsBinaural() ? Earside.Binaural : Earside;
+                            return IsBinauralTestSupported && Earside.IsBinaural() ? Earside.Both : Earside;
                         else
                             return SpeechMaterialViewModel.SelectedWordList.Earside;
                     }
@@ -1408,7 +1408,7 @@ namespace Modules.AudBaseModule.ViewModels
 
                     // Both input streams feed the signal channel here: input 2 is used for the
                     // signal and the masking channel is parked on input 0, with no input swap.
-                    case Earside.Binaural:
+                    case Earside.Both:
                         SignalChannel.InputChannel = 2;
                         MaskingChannel.InputChannel = 0;
                         SignalChannel.SwapInputChannels = false;
@@ -1441,7 +1441,7 @@ namespace Modules.AudBaseModule.ViewModels
                 {
                     // In binaural-level mode masking output carries the right ear, or both when
                     // binaural masking is on.
-                    MaskingChannel.OutputChannel = MaskingOutputsViewModel.CreateOutputChannel(IsBinauralMasking ? Earside.Binaural : Earside.Right);
+                    MaskingChannel.OutputChannel = MaskingOutputsViewModel.CreateOutputChannel(IsBinauralMasking ? Earside.Both : Earside.Right);
                     return;
                 }
 
@@ -1449,7 +1449,7 @@ namespace Modules.AudBaseModule.ViewModels
                 {
                     case Earside.Left:
                     case Earside.Right:
-                    case Earside.Binaural:
+                    case Earside.Both:
                         MaskingChannel.OutputChannel = MaskingOutputsViewModel.CreateOutputChannel(MaskingEarside);
                         return;
 
@@ -1497,7 +1497,7 @@ namespace Modules.AudBaseModule.ViewModels
                     if (!Earside.IsBinaural())
                     {
                         m_wordlistSaveState.Earside ??= Earside;
-                        Earside = Earside.Binaural;
+                        Earside = Earside.Both;
                     }
                 }
                 else
@@ -1651,19 +1651,19 @@ namespace Modules.AudBaseModule.ViewModels
                     StoreScore(1);
                     return true;
 
-                case Commands.___33Likert:
+                case Commands.Score033:
                     // Likert scores count only when the score weighting allows them; the command
                     // is consumed either way.
                     if(SpeechSettings.ScoreWeighting.Has3366()) 
                         StoreScore(0.33);
                     return true;
 
-                case Commands.___66Likert:
+                case Commands.Score066:
                     if (SpeechSettings.ScoreWeighting.Has3366())
                         StoreScore(0.66);
                     return true;
 
-                case Commands.___50Likert:
+                case Commands.Score050:
                     if (SpeechSettings.ScoreWeighting.Has50())
                         StoreScore(0.5);
                     return true;
@@ -1682,7 +1682,7 @@ namespace Modules.AudBaseModule.ViewModels
                     }
                     return true;
 
-                case Commands.SignalCd:
+                case Commands.CdSignal:
                     if (AvailableSignalTypes.Contains(SignalType.Cd))
                     {
                         SignalType = SignalType.Cd;
@@ -1701,7 +1701,7 @@ namespace Modules.AudBaseModule.ViewModels
                     return true;
 
                 case Commands.AbsentYNL:
-                    StorePointStatusCommand?.Execute(AudStatus.NoAnswer);
+                    StorePointStatusCommand?.Execute(AudStatus.NoResponse);
                     return true;
 
                 case Commands.UncomfortablyLoudYNU:

@@ -39,12 +39,12 @@ namespace Modules.AudBaseModule.ViewModels
             m_setupTab = new GenericSetupTabViewModel(SettingsResources.Outputs_Group, "Transducers", null, m_maintenanceSettings, null);
 
             // We should not be able to add air transducer as bone and biceversa
-            if (m_maintenanceSettings.SelectedTransducers.TryGetValue(OutputType.Headphones, out var airTransducers))
+            if (m_maintenanceSettings.SelectedTransducers.TryGetValue(OutputType.Headphone, out var airTransducers))
             {
                 airTransducers.CollectionChanged += OnAcCollectionChanged;
             }
 
-            if (m_maintenanceSettings.SelectedTransducers.TryGetValue(OutputType.BoneConductor, out var boneTransducers))
+            if (m_maintenanceSettings.SelectedTransducers.TryGetValue(OutputType.BC, out var boneTransducers))
             {
                 boneTransducers.CollectionChanged += OnAcCollectionChanged;
             }
@@ -73,8 +73,8 @@ namespace Modules.AudBaseModule.ViewModels
                 }
                 m_changingCollection = true;
 
-                m_maintenanceSettings.SelectedTransducers.TryGetValue(OutputType.Headphones, out var airTransducers);
-                m_maintenanceSettings.SelectedTransducers.TryGetValue(OutputType.BoneConductor, out var boneTransducers);
+                m_maintenanceSettings.SelectedTransducers.TryGetValue(OutputType.Headphone, out var airTransducers);
+                m_maintenanceSettings.SelectedTransducers.TryGetValue(OutputType.BC, out var boneTransducers);
 
                 if (airTransducers == null || boneTransducers == null)
                 {

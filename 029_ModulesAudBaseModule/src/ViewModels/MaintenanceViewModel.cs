@@ -696,7 +696,7 @@ namespace Modules.AudBaseModule.ViewModels
                 m_audiometer.Channels[0].SignalType = SignalType.Tone;
                 m_audiometer.Channels[0].PulseType = PulseType.Continuous;
 
-                if (m_audiometer.Channels[0].OutputChannel.Transducer.Type == TransducerType.Bone)
+                if (m_audiometer.Channels[0].OutputChannel.Transducer.Type == TransducerType.BC)
                 {
                     level = 40;
                 }
@@ -744,7 +744,7 @@ namespace Modules.AudBaseModule.ViewModels
 
                 // Bone conductors are capped at 40 so the signal stays lower than on air
                 // conductors.
-                if (m_audiometer.Channels[0].OutputChannel.Transducer.Type == TransducerType.Bone)
+                if (m_audiometer.Channels[0].OutputChannel.Transducer.Type == TransducerType.BC)
                 {
                     level = 40;
                 }
@@ -1219,7 +1219,7 @@ namespace Modules.AudBaseModule.ViewModels
             List<int> remainingFreq;
             // The line's transducer type picks the frequency list, so a bone line never asks for
             // an AC-only frequency even though Frequencies is the merged set.
-            if (Transducers[m_transducerIndex].Type == TransducerType.Bone)
+            if (Transducers[m_transducerIndex].Type == TransducerType.BC)
             {
                 remainingFreq = m_enabledBCFrequencies.Except(passedFrequencies).ToList();
             }

@@ -333,8 +333,8 @@ namespace Modules.AudBaseModule.ViewModels
 
             switch (MappedTransducer.Type)
             {
-                case TransducerType.Air:
-                    if (MappedTransducer.SubType == TransducerSubType.Insert)
+                case TransducerType.AC:
+                    if (MappedTransducer.SubType == TransducerSubType.Inserts)
                     {
                         IconName = "InsertIcon";
                     }
@@ -343,7 +343,7 @@ namespace Modules.AudBaseModule.ViewModels
                         IconName = "TransducerIcon";
                     }
                     return;
-                case TransducerType.Bone:
+                case TransducerType.BC:
                     IconName = "BoneIcon";
                     return;
                 default:
@@ -367,7 +367,7 @@ namespace Modules.AudBaseModule.ViewModels
             // used, and nothing is logged.
             if(m_outputType.IsFF())
             {
-                return m_transducerManager.Transducers.FirstOrDefault(t => t.Type == TransducerType.FreeField);
+                return m_transducerManager.Transducers.FirstOrDefault(t => t.Type == TransducerType.FF);
             }
 
             // A missing map entry for a non-free-field output is logged on every call. Because

@@ -129,7 +129,7 @@ namespace Modules.AudBaseModule.ViewModels
         public bool ShowDualVuMeters
         {
             // Both and Binaural always show two meters regardless of the stored flag.
-            get => m_showDualMeters || m_signalChannelSide == Earside.Both || m_signalChannelSide == Earside.Binaural;
+            get => m_showDualMeters || m_signalChannelSide == Earside.Both || m_signalChannelSide == Earside.Both;
             set => SetProperty(value, ref m_showDualMeters);
         }
 

@@ -16,13 +16,13 @@ namespace Cores.Hit.Tests
         {
             // Everything is configured before base.OnStart so the base start runs with the sweep,
             // fixed voltage and uncalibrated level already set.
-            OutputType = HitOutputType.Free;
-            SignalType = HitSignalType.Sweep;
+            OutputType = HitOutputType.FF;
+            SignalType = HitSignalType.ToneSweep;
             HitCore.LevelRegulator.Mode = Common.Interfaces.Core.RemHit.LevelRegulatorMode.FixedVoltage;
             HitCore.BypassSignalCalibration = true;
             // With calibration bypassed this level is the raw value for the fixed-voltage
             // regulator. ANSI3 uses 10 and every other standard uses 31.6.
-            HitCore.Level = HitControl.Standard == HitStandard.ANSI3 ? 10 : 31.6;
+            HitCore.Level = HitControl.Standard == HitStandard.ANSI ? 10 : 31.6;
             base.OnStart();
             HitCore.TestSignal.IsPlaying = true;
         }

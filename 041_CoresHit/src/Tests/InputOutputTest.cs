@@ -238,7 +238,7 @@ namespace Cores.Hit.Tests
             }
 
             m_errorCount = 0;
-            TestState = HitTestState.Running;
+            TestState = HitTestState.Measuring;
 
             if (UseTrueRms) {
                 m_points.Add(new ProbePoint(Frequency, rmsRef, rmsProbe));

@@ -316,7 +316,7 @@ namespace Modules.HitModule.ViewModels.Common
 					if (HitTest is IFrequencyResponseTest toneSweep)
 					{
 						toneSweep.Level = c_sweepReferenceLevel;
-						toneSweep.SignalType = HitSignalType.SweptTone;
+						toneSweep.SignalType = HitSignalType.ToneSweep;
 						HitCore.OctaveBands = 24;
 						HitCore.Tolerance = null;
 					}

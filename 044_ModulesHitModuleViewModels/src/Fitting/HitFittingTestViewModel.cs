@@ -109,7 +109,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
 
             // The MPO test has one fixed 90 dB target level. Its level list is not observed, so
             // changes to it cause no rebuild.
-            if (testId == TestId.HitFittingMpo)
+            if (testId == TestId.HitMPO)
             {
                 m_targetLevels.Add(new TargetLevel(90));
             }
@@ -173,7 +173,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
             get
             {
                 // The MPO test always starts at 90 dB, matching its single target level.
-                if (TestId == TestId.HitFittingMpo)
+                if (TestId == TestId.HitMPO)
                     return 90;
 
                 var targets = m_targets.GetCollection(Earside.Index());
@@ -190,7 +190,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
         protected override void PresetTestDefaults()
         {
             base.PresetTestDefaults();
-            if (TestId == TestId.HitFittingMpo)
+            if (TestId == TestId.HitMPO)
             {
                 // The MPO level is forced to 90 on both this view model and the test object, so
                 // the two stay in step.
@@ -207,7 +207,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
                 if (m_testId == TestId.HitFitting)
                     return HitFittingSettings.DefaultCurveType;
 
-                if (m_testId == TestId.HitFittingMpo)
+                if (m_testId == TestId.HitMPO)
                     return HitFittingSettings.DefaultMpoCurveType;
 
                 return base.DefaultCurveType;
@@ -227,7 +227,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
                         HitCurveType.Avg,
                         HitCurveType.LmmRaw
                     };
-                case TestId.HitFittingMpo:
+                case TestId.HitMPO:
                     m_level = 90;
                     return new List<HitCurveType>(2)
                     {
@@ -272,7 +272,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
         /// <summary>
         /// The MPO level cannot be changed, in addition to the base rules.
         /// </summary>
-        public override bool IsLevelFixed => base.IsLevelFixed || TestId == TestId.HitFittingMpo;
+        public override bool IsLevelFixed => base.IsLevelFixed || TestId == TestId.HitMPO;
 
         protected override void OnLevelChanged(int level)
         {
@@ -409,7 +409,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
                 // One curve is created per configured target level, and each keeps that level's
                 // visibility. The LmmRaw flag is passed only for the normal fitting test, never
                 // for MPO.
-                var targetVM = new TargetCurveViewModel(FittingCurveType, m_targetCalculator[index], level.Level, earside, false, CurveType == HitCurveType.LmmRaw && m_testId != TestId.HitFittingMpo)
+                var targetVM = new TargetCurveViewModel(FittingCurveType, m_targetCalculator[index], level.Level, earside, false, CurveType == HitCurveType.LmmRaw && m_testId != TestId.HitMPO)
                 {
                     IsShown = level.IsShown
                 };
@@ -429,7 +429,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
                 {
                     case TestId.HitFitting:
                         return m_curveType.FittingCurveType();
-                    case TestId.HitFittingMpo:
+                    case TestId.HitMPO:
                         return FittingCurveType.TargetMpo;
                     default:
                         // Only the two fitting test ids map to a curve type. Any other id throws.
@@ -450,7 +450,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
                 m_currentLevelTarget[index] = null;
 
                 // The MPO test never shows a separate current-level target.
-                if (m_testId == TestId.HitFittingMpo)
+                if (m_testId == TestId.HitMPO)
                     continue;
                 if (!HitFittingSettings.ShowTargetForCurrentLevel)
                     continue;
@@ -694,12 +694,12 @@ namespace Modules.HitModule.ViewModels.Fitting {
 
             switch (command)
             {
-                case Commands.SetDualPlot:
+                case Commands.UseDualPlot:
                     // SetDualPlot toggles the mode, while the other two commands force single or
                     // dual.
                     UseDualPlot = !UseDualPlot;
                     return true;
-                case Commands.SetSinglePlot:
+                case Commands.UseSinglePlot:
                     UseDualPlot = false;
                     return true;
                 case Commands.SetDualSidePlot:

@@ -34,7 +34,7 @@ namespace Modules.HitModule.ViewModels.Tests
         #region Constructors
 
         public AttackReleaseTestViewModel(HitModuleViewModel hitModuleViewModel, HitTestWrapperViewModel hitTestViewModel)
-            : base(hitModuleViewModel, hitTestViewModel, TestId.AttackReleaseTime)
+            : base(hitModuleViewModel, hitTestViewModel, TestId.AttackRelease)
         {
             // Typed view over VisibleHitCurves, so the attack/release view can bind to the
             // concrete curve view models without a second list to keep in sync.

@@ -705,10 +705,10 @@ namespace Modules.HitModule.ViewModels.Tests
 
             switch (TestState)
             {
-                case HitTestState.Exception_StimulusNotReached:
+                case HitTestState.CannotReachLevel:
                     SuiteProps.WarningMessageBox(Resources.CannotReachLevel);
                     break;
-                case HitTestState.Exception_NoiseOver100:
+                case HitTestState.TooMuchNoise:
                     SuiteProps.WarningMessageBox(Resources.TooMuchNoise);
                     break;
             }

@@ -55,13 +55,13 @@ namespace Modules.HitModule.ViewModels.Tests
         /// </summary>
         public HitCurveType CurveType
         {
-            get => HitCurveType.InputOutput;
+            get => HitCurveType.Io;
             set
             {
             }
         }
 
-        public IList<HitCurveType> CurveTypes => new List<HitCurveType> { HitCurveType.InputOutput };
+        public IList<HitCurveType> CurveTypes => new List<HitCurveType> { HitCurveType.Io };
 
         #endregion // Properties
 
@@ -89,9 +89,9 @@ namespace Modules.HitModule.ViewModels.Tests
         /// <summary>
         /// An unknown ear side falls back to the ear side of this view model.
         /// </summary>
-        private IHitCurveViewModel CreateCurveViewModel(IHitCurveData curveData, HitCurveType curveType = HitCurveType.Unknown, Earside earside = Earside.Unknown)
+        private IHitCurveViewModel CreateCurveViewModel(IHitCurveData curveData, HitCurveType curveType = HitCurveType.Unknown, Earside earside = Earside.Undefined)
         {
-            if (earside == Earside.Unknown) earside = Earside;
+            if (earside == Earside.Undefined) earside = Earside;
 
             var ioCurve = curveData as InputOutputCurveData;
             if (ioCurve != null)

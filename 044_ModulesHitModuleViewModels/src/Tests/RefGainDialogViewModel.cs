@@ -25,7 +25,7 @@ namespace Modules.HitModule.ViewModels.Tests
             if (autoRun)
             {
                 m_buttons.Clear();
-                m_buttons.Add(new DialogButton(ButtonType.Ok, () => RefLevel != null, null));
+                m_buttons.Add(new DialogButton(ButtonType.OK, () => RefLevel != null, null));
                 m_buttons.Add(new DialogButton(ButtonType.Cancel));
             }
         }

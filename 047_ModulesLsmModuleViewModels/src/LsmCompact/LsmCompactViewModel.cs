@@ -88,20 +88,20 @@ namespace Modules.LsmModule.ViewModels.LsmCompact
                 switch (m_state)
                 {
                     case LsmCompactState.Aud:
-                        m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.Aud);
+                        m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
                         // All valid states end in the Undefined case, which raises the change
                         // notification; Undefined itself selects no test.
                         goto case LsmCompactState.Undefined;
 
                     case LsmCompactState.Peaks:
-                        m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.Lsm);
+                        m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.LiveSpeechMap);
                         // The test is selected before the curve type is set on the live speech map
                         // test model.
                         m_lsmTestViewModel.LsmCurveType = LsmCurveType.Peaks;
                         goto case LsmCompactState.Undefined;
 
                     case LsmCompactState.Ltas:
-                        m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.Lsm);
+                        m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.LiveSpeechMap);
                         m_lsmTestViewModel.LsmCurveType = LsmCurveType.Ltas;
                         goto case LsmCompactState.Undefined;
 

@@ -54,7 +54,7 @@ namespace Modules.LsmModule.ViewModels.Percentile
         private PercentileCurveType m_pctCurveType = PercentileCurveType.Pts;
 
         public PercentileTestViewModel(LsmViewModel lsmViewModel)
-            : base(lsmViewModel, TestId.Percentile)
+            : base(lsmViewModel, TestId.Percentiles)
         {
             m_percentileSettings = m_lsmSettings.PercentileSettings;
 
@@ -436,7 +436,7 @@ namespace Modules.LsmModule.ViewModels.Percentile
 
         protected override ISetup GenerateSetup()
         {
-            return new BaseSetupViewModel(SettingsResources.General_Group, m_percentileSettings, TestId.Percentile);
+            return new BaseSetupViewModel(SettingsResources.General_Group, m_percentileSettings, TestId.Percentiles);
         }
     }
 }

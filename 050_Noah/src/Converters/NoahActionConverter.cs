@@ -71,13 +71,13 @@ namespace Noah.Converters
 					return DataSetConverter.LoadFromXML(_LoadActionXml(noahAction));
 				case (short)NoahDataTypeCode.ImpLeft:
 				case (short)NoahDataTypeCode.ImpRight:
-					return DataSetConverter.LoadFromXML(_LoadModuleXml(ModuleId.Impedance));
+					return DataSetConverter.LoadFromXML(_LoadModuleXml(ModuleId.Imp));
 				case (short)NoahDataTypeCode.RealEarLeft:
 				case (short)NoahDataTypeCode.RealEarRight:
 					return DataSetConverter.LoadFromXML(_LoadModuleXml(ModuleId.Hearing));
 				case (short)NoahDataTypeCode.HitLeft:
 				case (short)NoahDataTypeCode.HitRight:
-					return DataSetConverter.LoadFromXML(_LoadModuleXml(ModuleId.HIT));
+					return DataSetConverter.LoadFromXML(_LoadModuleXml(ModuleId.Hit));
 				case (short)NoahDataTypeCode.VoLeft:
 				case (short)NoahDataTypeCode.VoRight:
 					// Voice-test payloads are JSON in this vendor's own layout, so records from
@@ -97,7 +97,7 @@ namespace Noah.Converters
 						}
 						// TestId is set after loading so that whatever the JSON holds is
 						// overwritten.
-						dataSet.TestId = TestId.Vo;
+						dataSet.TestId = TestId.VideoOtoscopy;
 						return new List<IDataSet> { dataSet };
 					}
 					break;

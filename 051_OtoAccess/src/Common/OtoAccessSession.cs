@@ -131,7 +131,7 @@ namespace OtoAccess.Common
                     case ModuleId.TEOAE_NB:
                         CheckAtlasSession(new Guid("C7293566-CE90-4D57-BB83-F1860704C13E"), asNew);
                         break;
-                    case ModuleId.Impedance:
+                    case ModuleId.Imp:
                         CheckAtlasSession(new Guid("2B0A6A49-5B06-4E15-9F2D-AFC4E3F144C4"), asNew);
                         break;
                     case ModuleId.Abr:
@@ -260,16 +260,16 @@ namespace OtoAccess.Common
                     switch (atlasSession.Tests.FirstOrDefault()?.EarSideId)
                     {
                         case var x when (x == EarSide.Left):
-                            earside = Earside.LeftEar;
+                            earside = Earside.Left;
                             break;
                         case var x when (x == EarSide.Right):
-                            earside = Earside.RightEar;
+                            earside = Earside.Right;
                             break;
                         case var x when (x == EarSide.Both):
                             earside = Earside.Both;
                             break;
                         default:
-                            earside = Earside.Unkown;
+                            earside = Earside.Undefined;
                             break;
                     }
                     var session = new OtoAccessSession(DataSetConverter.GetModuleIdFromGUID(atlasSession.ModuleId), earside, session: atlasSession);

@@ -55,7 +55,7 @@ namespace OtoAccess.Dataset
             // this function should populate out Atlas Server with whatever you are trying to save...
             // write directly to data...this is a COPY of the data and will not update if you change an 
             // element in datasets. it copies the data once and writes it to oto access database
-            if (session.ModuleId != ModuleId.Vroa)
+            if (session.ModuleId != ModuleId.VROA)
             {
                 stream = new System.IO.MemoryStream();
                 // leaveOpen is true, so the MemoryStream stays readable after the writer is

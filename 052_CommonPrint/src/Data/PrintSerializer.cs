@@ -27,7 +27,7 @@ namespace Common.Print.Data
 
             try
             {
-                if(JsonTools.Load(ret, Path.Combine(ret.DirectoryPath, fileName), JsonTools.Flags.ExceptionOnError, new StringEnumConverter()))
+                if(JsonTools.Load(ret, Path.Combine(ret.DirectoryPath, fileName), JsonTools.Flags.ThrowException, new StringEnumConverter()))
                 {
                     ret.HasUnsavedData = false;
                     // Assumes fileName ends in ".ptpl". "Audio.ptpl" gives "Audio", and a name

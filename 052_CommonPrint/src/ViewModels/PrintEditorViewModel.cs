@@ -647,7 +647,7 @@ namespace Common.Print.ViewModels
           m_printElements.Add(new SpeechResultPrintElementViewModel());
 
           // ACT
-          if (IsElementAvailable(interfacesEnums.ModuleId.Aud, interfacesEnums.TestId.Act))
+          if (IsElementAvailable(interfacesEnums.ModuleId.Aud, interfacesEnums.TestId.ACT))
           {
             m_printElements.Add(new PrintActTableViewModel());
           }
@@ -709,7 +709,7 @@ namespace Common.Print.ViewModels
         m_printElements.Add(new VoPrintMultipleElementViewModel());
       }
 
-      if (IsElementAvailable(interfacesEnums.ModuleId.VRoa))
+      if (IsElementAvailable(interfacesEnums.ModuleId.VROA))
       {
         m_printElements.Add(new PrintVROAAudiogramViewModel());
         m_printElements.Add(new PrintVROALogDataViewModel());

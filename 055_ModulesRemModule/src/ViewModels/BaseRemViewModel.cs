@@ -279,7 +279,7 @@ namespace Modules.RemModule.ViewModels
             if (SelectedTest != null)
             {
                if (SelectedTest.TestId == TestId.Monitor || SelectedTest.TestId.IsRemLsm())
-                  return RemCore?.IsReady(UseDualPlot ? Earside.Binaural : Earside) ?? false;
+                  return RemCore?.IsReady(UseDualPlot ? Earside.Both : Earside) ?? false;
             }
 
             return false;
@@ -340,7 +340,7 @@ namespace Modules.RemModule.ViewModels
          calc.DataSet = AudDataSet;
          // The REUG curve comes from the first REUG data set of this ear's session. If there is no
          // such data set, or it has no points, Reug becomes null.
-         calc.Reug = ((ReXrDataSet)Session[calc.Earside.Index()]?.FirstOrDefault(n => n.TestId == TestId.Reug))?.FirstOrDefault()?.Points?.Select(p => new GainPoint(p.Frequency, p.Gain)).ToList();
+         calc.Reug = ((ReXrDataSet)Session[calc.Earside.Index()]?.FirstOrDefault(n => n.TestId == TestId.REUG))?.FirstOrDefault()?.Points?.Select(p => new GainPoint(p.Frequency, p.Gain)).ToList();
       }
 
       /// <summary>
@@ -681,7 +681,7 @@ namespace Modules.RemModule.ViewModels
 
       private RecdCurveData GetRecdCurveData(Earside earside)
       {
-         var recdDataSet = m_moduleController.Sessions?.FirstOrDefault(n => n.ModuleId == ModuleId.Rem && n.Earside == earside)?.FirstOrDefault(n => n.TestId == TestId.Recd) as RecdDataSet;
+         var recdDataSet = m_moduleController.Sessions?.FirstOrDefault(n => n.ModuleId == ModuleId.Rem && n.Earside == earside)?.FirstOrDefault(n => n.TestId == TestId.RECD) as RecdDataSet;
          return recdDataSet?.FirstOrDefault();
       }
 
@@ -757,7 +757,7 @@ namespace Modules.RemModule.ViewModels
       {
          // Custom saving applies only to the RECD test when at least one ear has data. All other
          // cases use the base save.
-         if (SelectedTest != null && SelectedTest.TestId == TestId.Recd && HaveRecd(Earside.Binaural))
+         if (SelectedTest != null && SelectedTest.TestId == TestId.RECD && HaveRecd(Earside.Both))
          {
             var export = SuiteProps.Resolve<IFileExportImport>();
             var saveFileDialog = new SaveFileDialog { DefaultExt = export.DefaultExtension, Filter = export.DefaultFilter + "|RECD (*.txt)|*.txt" };
@@ -800,7 +800,7 @@ namespace Modules.RemModule.ViewModels
       {
          get
          {
-            if (SelectedTest.TestId == TestId.Audiometry)
+            if (SelectedTest.TestId == TestId.ToneAudiometry)
                return AudSettings.AudiometryViewSettings.UseDualPlot;
 
             if (SelectedTest is BaseRemCoreTestViewModel coreTest)
@@ -810,7 +810,7 @@ namespace Modules.RemModule.ViewModels
          }
          set
          {
-            if (SelectedTest.TestId == TestId.Audiometry)
+            if (SelectedTest.TestId == TestId.ToneAudiometry)
                AudSettings.AudiometryViewSettings.UseDualPlot = value;
             else if (SelectedTest is BaseRemCoreTestViewModel coreTest)
                coreTest.UseDualPlot = value;
@@ -825,19 +825,19 @@ namespace Modules.RemModule.ViewModels
          {
             switch (command)
             {
-               case Commands.DisplayMode:
+               case Commands.ToggleSingleDualPlot:
                   UseDualPlot = !UseDualPlot;
                   return true;
 
-               case Commands.SingleTarget:
+               case Commands.UseSinglePlot:
                   UseDualPlot = false;
                   return true;
 
-               case Commands.DualTarget:
+               case Commands.UseDualPlot:
                   UseDualPlot = true;
                   return true;
 
-               case Commands.ReferenceCurve:
+               case Commands.ToggleShowReferenceCurve:
                   GeneralRemSettings.ShowReferenceCurve = !GeneralRemSettings.ShowReferenceCurve;
                   return true;
 
@@ -845,7 +845,7 @@ namespace Modules.RemModule.ViewModels
                   ShowProbeMonitor();
                   return true;
 
-               case Commands.ProbeResponseCalibration:
+               case Commands.CalibrateTube:
                   ShowTubeCalibration();
                   return true;
 
@@ -853,13 +853,13 @@ namespace Modules.RemModule.ViewModels
                   ShowProbeGuide();
                   return true;
 
-               case Commands.OnTop:
+               case Commands.OnTopMode:
                   OpenOnTopWindow();
                   // This case breaks instead of returning, so the command also reaches the base
                   // handler. Sampling does the same.
                   break;
 
-               case Commands.RightLeftEar:
+               case Commands.ToggleEarside:
                   Earside = Earside == Earside.Left ? Earside.Right : Earside.Left;
                   return true;
 

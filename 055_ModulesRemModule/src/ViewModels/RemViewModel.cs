@@ -63,7 +63,7 @@ namespace Modules.RemModule.ViewModels
       if (SignalSettings.Signals.Count==0)
       {
         SignalSettings.Signals.Add(SignalType.PinkNoise);
-        SignalSettings.Signals.Add(SignalType.Sweep);
+        SignalSettings.Signals.Add(SignalType.ToneSweep);
         SignalSettings.Signals.Add(SignalType.Tone);
         SignalSettings.Signals.Add(SignalType.TrueToneSweep);
       }

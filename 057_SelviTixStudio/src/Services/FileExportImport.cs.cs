@@ -168,7 +168,7 @@ namespace SelviTix.Studio.Services
                 }
                 {
                     var audSettings = SuiteProps.GetSetting<AudSettings>().AudiometryGeneralSettings;
-                    var dataSets = session.Where(s => s.TestId == Common.Interfaces.Enums.TestId.Audiometry);
+                    var dataSets = session.Where(s => s.TestId == Common.Interfaces.Enums.TestId.ToneAudiometry);
                     foreach (var dataSet in dataSets)
                     {
                         if (dataSet is AudiometryDataSet audiogram)
@@ -245,8 +245,8 @@ namespace SelviTix.Studio.Services
                                     {
                                         case AudStatus.NoResponse: text += "NR"; break;
                                         case AudStatus.NotTested: text += "NR"; break;
-                                        case AudStatus.DNT: text += "DNT"; break;
-                                        case AudStatus.CNT: text += "CNT"; break;
+                                        case AudStatus.DidNotTest: text += "DNT"; break;
+                                        case AudStatus.CouldNotTest: text += "CNT"; break;
                                         case AudStatus.Valid:
                                         default: text += "R"; break;
                                     }

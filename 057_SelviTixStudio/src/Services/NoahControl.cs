@@ -82,12 +82,12 @@ public static class NoahControl
         if (connectionResult is ConnectionResult.NoAccess or ConnectionResult.Error) return null;
         // An unregistered module is registered once and the connection retried; anything but
         // Success on the retry gives null.
-        if (connectionResult == ConnectionResult.ModuleNotRegistered)
+        if (connectionResult == ConnectionResult.NotRegistered)
         {
             if (!helper.RegisterModule(VendorId, ModuleId, ModuleName, IconModulePath, Configuration.VersionText))
                 return null;
             connectionResult = db.Connect();
-            if (connectionResult != ConnectionResult.Success) return null;
+            if (connectionResult != ConnectionResult.Ok) return null;
         }
 
         // A successful connect proves availability, overriding any earlier cached false.
@@ -176,7 +176,7 @@ public static class NoahControl
                 m_noahHelper.PreferredDataFormats = m_databaseSettings.NoahDataFormats;
             else
             {
-                var modules = Enum.GetValues(typeof(ModuleId)).Cast<ModuleId>().Where(m => m != Common.Interfaces.Enums.ModuleId.Null);
+                var modules = Enum.GetValues(typeof(ModuleId)).Cast<ModuleId>().Where(m => m != Common.Interfaces.Enums.ModuleId.None);
                 System.Collections.Generic.Dictionary<ModuleId, short> mixed = null;
                 switch (m_databaseSettings.NoahDataFormat)
                 {

@@ -24,7 +24,7 @@ namespace SelviTix.Studio.Services
             try
             {
                 // If a database is already initialized, use that.
-                if (DatabaseManager.Database.DatabaseType == DatabaseType.MsSql && DatabaseManager.Database.IsConnected)
+                if (DatabaseManager.Database.DatabaseType == DatabaseType.SQLExpress && DatabaseManager.Database.IsConnected)
                     return true;
 
                 // If SQLExpress module is installed AND the user specified Database = dotNetSQL
@@ -58,7 +58,7 @@ namespace SelviTix.Studio.Services
 
                 // A failed Connect returns null without logging, unlike the thrown failures above.
                 if (Activator.CreateInstance(type) is IDatabase db)
-                    return db.Connect() == ConnectionResult.Connected ? db : null;
+                    return db.Connect() == ConnectionResult.Ok ? db : null;
 
                 throw new Exception($"Activator failed for type {type.FullName}");
             }

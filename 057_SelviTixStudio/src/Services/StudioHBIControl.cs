@@ -273,7 +273,7 @@ namespace SelviTix.Studio.Services
                 case ModuleId.Trial:
                     CacheHardware(moduleId, hardware, hardware.Device?.GetInterface<IRemHitCalibration>());
                     break;
-                case ModuleId.OAE:
+                case ModuleId.Oae:
                 default:
                     break;
             }

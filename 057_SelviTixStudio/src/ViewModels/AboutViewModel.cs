@@ -66,7 +66,7 @@ namespace SelviTix.Studio.ViewModels
             // Replaces the base dialog buttons: a borderless, left-aligned support icon (tooltip
             // shows the URL) and a right-aligned OK.
             Buttons.Clear();
-            Buttons.Add(new DialogButton(ButtonType.CustomButton1, "")
+            Buttons.Add(new DialogButton(ButtonType.Custom1, "")
             {
                 Icon = new TechSupport(),
                 IconHeight = 20,
@@ -75,7 +75,7 @@ namespace SelviTix.Studio.ViewModels
                 MinWidth = 20,
                 ToolTip = TechSupportURL,
             });
-            Buttons.Add(new DialogButton(ButtonType.Ok) { HorizontalAlignment = System.Windows.HorizontalAlignment.Right });
+            Buttons.Add(new DialogButton(ButtonType.OK) { HorizontalAlignment = System.Windows.HorizontalAlignment.Right });
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace SelviTix.Studio.ViewModels
         public override void Close(ButtonType buttonType)
         {
             // The support icon button closes the dialog after opening the support page.
-            if (buttonType == ButtonType.CustomButton1)
+            if (buttonType == ButtonType.Custom1)
                 OpenSupportPageCommand.Execute(null);
 
             base.Close(buttonType);

@@ -36,7 +36,7 @@ namespace SelviTix.Studio.ViewModels
 
             m_buttons = new List<DialogButton>()
                         {
-                            new DialogButton(ButtonType.Ok, IsActionButtonEnabled),
+                            new DialogButton(ButtonType.OK, IsActionButtonEnabled),
                             new DialogButton(ButtonType.Cancel)
                         };
 
@@ -145,7 +145,7 @@ namespace SelviTix.Studio.ViewModels
         {
             switch (buttonType)
             {
-                case ButtonType.Ok:
+                case ButtonType.OK:
                 case ButtonType.Execute:
                     // Invalid data keeps the dialog open; Cancel and other buttons close without
                     // saving.

@@ -41,7 +41,7 @@ namespace SelviTix.Studio.ViewModels
             {
                 // Writes every module's snippets to one indented file in the storage path,
                 // reported silently.
-                JsonTools.Save(m_snippets, Path.Combine(Configuration.StoragePath, c_FileName), JsonTools.Flags.Silent | JsonTools.Flags.Indented);
+                JsonTools.Save(m_snippets, Path.Combine(Configuration.StoragePath, c_FileName), JsonTools.Flags.Silent | JsonTools.Flags.Indent);
             }
         }
 

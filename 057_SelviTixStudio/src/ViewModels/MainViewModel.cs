@@ -1639,7 +1639,7 @@ namespace SelviTix.Studio.ViewModels
             
             switch (command)
             {
-                case Commands.Help:
+                case Commands.ShowHelp:
                     ShowHelp();
                     return true;
                 case Commands.Back:
@@ -1650,7 +1650,7 @@ namespace SelviTix.Studio.ViewModels
                         return true;
                     }
                     break;
-                case Commands.Clear:
+                case Commands.ClearData:
 
                     if (SelectedModule?.SelectedTest != null)
                         SelectedModule.SelectedTest.ClearData();
@@ -1663,13 +1663,13 @@ namespace SelviTix.Studio.ViewModels
                 case Commands.PrintDirect:
                     Print(true);
                     return true;
-                case Commands.Save:
+                case Commands.SaveFile:
                     SaveToFile();
                     return true;
-                case Commands.Load:
+                case Commands.OpenFile:
                     OpenFromFile();
                     return true;
-                case Commands.Journal:
+                case Commands.ShowJournal:
                     ShowJournalEditorCommand?.Execute(null);
                     break;
             }

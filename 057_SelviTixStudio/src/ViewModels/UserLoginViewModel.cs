@@ -89,7 +89,7 @@ namespace SelviTix.Studio.ViewModels
                     UserName = User.Name;
                     break;
                 case LoginViewMode.NewUser:
-                    button   = ButtonType.Ok;
+                    button   = ButtonType.OK;
                     UserName = "";
                     break;
                 case LoginViewMode.EditUser:
@@ -221,7 +221,7 @@ namespace SelviTix.Studio.ViewModels
             switch (buttonType)
             {
                 case ButtonType.Save:
-                case ButtonType.Ok:
+                case ButtonType.OK:
                 case ButtonType.Login:
                 case ButtonType.Execute:
                     OnOK();

@@ -155,22 +155,22 @@ namespace Modules.VoModule.ViewModels
         {
             switch(command)
             {
-                case Commands.VoTriggerCodeCamera1:
+                case Commands.CaptureImage:
                     m_voTestViewModel.CaptureImage();
                     return true;
-                case Commands.VoTriggerCameraCodeLeft:
+                case Commands.CaptureImageLeft:
                     m_voTestViewModel.CaptureImageEx(Earside.Left);
                     return true;
-                case Commands.VoTriggerCameraCodeRight:
+                case Commands.CaptureImageRight:
                     m_voTestViewModel.CaptureImageEx(Earside.Right);
                     return true;
-                case Commands.VoTriggerPauseCameraCode:
+                case Commands.PauseCamera:
                     m_voTestViewModel.PauseCamera = !m_voTestViewModel.PauseCamera;
                     return true;
-                case Commands.VoTriggerDeleteImageCode:
+                case Commands.DeleteImage:
                     m_voTestViewModel.DeleteImage();
                     return true;
-                case Commands.Earside:
+                case Commands.ToggleEarside:
                     // Toggles between Left and Right; Undefined becomes Left.
                     Earside = Earside == Earside.Left ? Earside.Right : Earside.Left;
                     return true;

@@ -815,14 +815,14 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
                 var currentUri = currentVideoDTO.RewardVideoPathUri;
                 if (VRAPlaylistManager.SelectedPath == currentUri)
                 {
-                    NextReward(VRARewardOrder.Sequential);
+                    NextReward(VRARewardOrder.Consecutive);
                     return;
                 }
                 VRAPlaylistManager.LastVideo = VRAPlaylistManager.NextVideo.ToString();                
                 VRAPlaylistManager.NextVideo = currentVideoDTO.RewardVideoName;
                 VRAPlaylistManager.SelectedPath = currentUri;
                 break;
-            case VRARewardOrder.Sequential:
+            case VRARewardOrder.Consecutive:
                 // When the selected path is not in the playlist, IndexOf gives -1 and
                 // ElementAt(-1) throws.
                 var videoIndex = rewardVideos.IndexOf(rewardVideos.FirstOrDefault(x =>
@@ -835,7 +835,7 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
                 VRAPlaylistManager.NextVideo = nextVideoDTO.RewardVideoName;
                 VRAPlaylistManager.SelectedPath = nextVideoDTO.RewardVideoPathUri;
                 break;
-            case VRARewardOrder.Off:
+            case VRARewardOrder.None:
                 VRAPlaylistManager.NextVideo = "-";
                 VRAPlaylistManager.LastVideo = "-";
                 break;
@@ -1144,7 +1144,7 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
             result.CanReplace(m_lastLogResult));
 
         StopRewardResponseTimer();
-        if (result == VRAResult.PuppetResponse && !VROASettings.EnablePuppet)
+        if (result == VRAResult.Puppet && !VROASettings.EnablePuppet)
         {
             return;
         }
@@ -1153,7 +1153,7 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
         {
             earside = Earside.Both;
         }
-        var transducerType = Transducer?.Type ?? TransducerType.Headphones;
+        var transducerType = Transducer?.Type ?? TransducerType.Headphone;
         var frequency = SignalChannel.Frequency;
         int? isNoSoundTrial = default;
 
@@ -1337,11 +1337,11 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
             case Commands.ClearMarker:
                 DeletePoint(new Point(Frequency, Level), Earside, false);
                 return true;
-            case Commands.Clear:
+            case Commands.ClearData:
                 var curveData = GetCurrentAudiogram(m_audViewModel.Earside, false);
                 DeleteCurve(curveData);
                 return true;
-            case Commands.StorePointHeard:
+            case Commands.StoreHeard:
                 StorePointCommand.Execute(AudStatus.Good);
                 return true;
             case Commands.StorePointNo:
@@ -1392,7 +1392,7 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
                 LogPoint(VRAResult.NoResponse);
                 break;
             case Commands.RewardResult_Puppet:
-                LogPoint(VRAResult.PuppetResponse);
+                LogPoint(VRAResult.Puppet);
                 break;
             default:
                 break;

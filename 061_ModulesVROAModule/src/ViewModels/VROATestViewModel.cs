@@ -280,7 +280,7 @@ namespace Modules.VROAModule.ViewModels
                 if (SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.FFBinaural &&
                     TestMode != TestModeEntry.Conditioning)
                 {
-                    Earside = Earside.BINAURAL;
+                    Earside = Earside.Both;
                 }
             }
             // This is sent even when there is no transducer, so the remote program always gets the
@@ -355,7 +355,7 @@ namespace Modules.VROAModule.ViewModels
                 else if (SignalChannel.OutputChannel?.Transducer.Type == TransducerType.FF 
                          && VRACommonSettings.FFBinaural)
                 {
-                    Earside = Earside.BINAURAL;
+                    Earside = Earside.Both;
                 }
                 else
                 {
@@ -408,23 +408,23 @@ namespace Modules.VROAModule.ViewModels
                 if (SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.ScoreAlwaysAsBinaural)
                 {
                     TestLog.Add($"{Resources.SettingsResources.FreeFieldBinauralScoring}: {VRACommonSettings.ScoreAlwaysAsBinaural.ToString()}");
-                    Earside = Earside.BINAURAL;
+                    Earside = Earside.Both;
                     for (var i = 0; i < m_frequencies.Length; i++)
                     {
                         // Free-field results are scored as one binaural curve by taking the better
                         // (lower) of the two ear thresholds at each frequency, e.g. left 40 and
                         // right 30 at 1 kHz gives 30. The threshold arrays are indexed in step
                         // with m_frequencies, so they must hold at least eight entries.
-                        StorePoint(Earside.BINAURAL, m_frequencies[i], Math.Min(leftThresholds[i], rightThresholds[i]));
+                        StorePoint(Earside.Both, m_frequencies[i], Math.Min(leftThresholds[i], rightThresholds[i]));
                     }
                 }
                 else
                 {
-                    if (Earside == Earside.BINAURAL)
+                    if (Earside == Earside.Both)
                     {
                         for (var i = 0; i < m_frequencies.Length; i++)
                         {
-                            StorePoint(Earside.BINAURAL, m_frequencies[i], leftThresholds[i]);
+                            StorePoint(Earside.Both, m_frequencies[i], leftThresholds[i]);
                         }
                     }
                     else
@@ -436,7 +436,7 @@ namespace Modules.VROAModule.ViewModels
                         {
                             for (var i = 0; i < m_frequencies.Length; i++)
                             {
-                                StorePoint(Earside.LEFT, m_frequencies[i], leftThresholds[i]);
+                                StorePoint(Earside.Left, m_frequencies[i], leftThresholds[i]);
                             }
                         }
 
@@ -444,7 +444,7 @@ namespace Modules.VROAModule.ViewModels
                         {
                             for (var i = 0; i < m_frequencies.Length; i++)
                             {
-                                StorePoint(Earside.RIGHT, m_frequencies[i], rightThresholds[i]);
+                                StorePoint(Earside.Right, m_frequencies[i], rightThresholds[i]);
                             }
                         }
                     }
@@ -484,7 +484,7 @@ namespace Modules.VROAModule.ViewModels
             // BINAURAL argument. The curve is created when it does not exist yet, so the lookup
             // below never sees a null audiogram.
             var audiogram = GetCurrentAudiogram(
-                earside == Earside.BINAURAL? Earside: earside, 
+                earside == Earside.Both? Earside: earside, 
                 true);
 
             if (audiogram.IsReadOnly)
@@ -738,7 +738,7 @@ namespace Modules.VROAModule.ViewModels
                 case TransducerType.FF:
                     return VROATransducerType.VROA_TRANSDUCER_FF;
 
-                case TransducerType.Bone:
+                case TransducerType.BC:
                     if (transducer.SubType == TransducerSubType.Oticon)
                     {
                         return VROATransducerType.VROA_TRANSDUCER_BONE_OTICON;
@@ -841,7 +841,7 @@ namespace Modules.VROAModule.ViewModels
                 case "FFBinaural":
                     if (SignalChannel.OutputChannel?.Transducer != null && SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.FFBinaural)
                     {
-                        Earside = Earside.BINAURAL;
+                        Earside = Earside.Both;
                     }
                     m_vroaWrapper.BinauralFFConvention = VRACommonSettings.FFBinaural;
                     break;

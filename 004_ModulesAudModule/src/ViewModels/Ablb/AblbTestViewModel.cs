@@ -114,7 +114,7 @@ namespace Modules.AudModule.ViewModels.Ablb
             }
             // The transducer is refreshed on every store, so the curve records the output that was
             // selected most recently.
-            AblbCurveData.TransducerData = new TransducerData(m_outputsViewModel.SelectedOutputViewModel.Transducer, Earside.Bilateral);
+            AblbCurveData.TransducerData = new TransducerData(m_outputsViewModel.SelectedOutputViewModel.Transducer, Earside.Both);
             var point = new AblbDataPoint
             {
                 Frequency = m_frequency
@@ -195,7 +195,7 @@ namespace Modules.AudModule.ViewModels.Ablb
         {
             if (session == null)
                 session = m_moduleController.Sessions.FirstOrDefault(m => m.ModuleId == ModuleId.Hearing);
-            DataSet = session.FirstOrDefault(n => n.TestId == TestId.PureTone) as AudiometryDataSet;
+            DataSet = session.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry) as AudiometryDataSet;
             m_ablbDataSet = session.FirstOrDefault(n => n.TestId == TestId.Ablb) as AblbDataSet;
             if (m_ablbDataSet == null)
             {
@@ -489,7 +489,7 @@ namespace Modules.AudModule.ViewModels.Ablb
         {
             get
             {
-                return m_ablbGraphViewModel ?? (m_ablbGraphViewModel = new AblbGraphViewModel(Earside.Bilateral, this, this));
+                return m_ablbGraphViewModel ?? (m_ablbGraphViewModel = new AblbGraphViewModel(Earside.Both, this, this));
             }
         }
 

@@ -205,7 +205,7 @@ namespace Modules.AudModule.ViewModels.QuickSin
                     m_audViewModel,
                     new List<OutputType>
                     {
-                        OutputType.Speaker
+                        OutputType.FF
                     });
 
                 // Select the first available output
@@ -1141,7 +1141,7 @@ namespace Modules.AudModule.ViewModels.QuickSin
         /// <summary>
         /// Gets a value indicating whether to show the second level.
         /// </summary>
-        public override bool ShowLevel2 => Earside == Earside.Binaural;
+        public override bool ShowLevel2 => Earside == Earside.Both;
         #endregion
 
         #endregion
@@ -1194,20 +1194,20 @@ namespace Modules.AudModule.ViewModels.QuickSin
             switch (command)
             {
                 // Commands 68 to 72
-                case Commands.ToggleWordBoxEOne:
-                case Commands.ToggleWordBoxEFive:
-                case Commands.ToggleWordBoxESix:
-                case Commands.ToggleWordBoxESeven:
-                case Commands.ToggleWordBoxEEight:
+                case Commands.ToggleQuickSinWord0:
+                case Commands.ToggleQuickSinWord1:
+                case Commands.ToggleQuickSinWord2:
+                case Commands.ToggleQuickSinWord3:
+                case Commands.ToggleQuickSinWord4:
                     
                     // Subtracting ToggleWordBoxEOne turns each toggle command into a zero-based
                     // offset. That offset indexes only the scoreable words of the current
                     // sentence, not all of its words.
-                    ToggleWordScore(command - Commands.ToggleWordBoxEOne);
+                    ToggleWordScore(command - Commands.ToggleQuickSinWord0);
                     break;
 
                 // Command 1
-                case Commands.TriggerStimuli:
+                case Commands.PresentSignal:
                     
                     // if first sentence and score = 0 advance to next 
                     if (CurrentSentence != null && CurrentSentence.Index == 0 && CurrentSentence.IsScored)
@@ -1218,20 +1218,20 @@ namespace Modules.AudModule.ViewModels.QuickSin
                     break;
                 
                 // Command 58,59
-                case Commands.StopTrigger:
-                case Commands.StopTimeout:
+                case Commands.StopSignal:
+                case Commands.HardStopSignal:
 
                     StopPlaying();
                     break;
 
                 // Command 38
-                case Commands.SwitchEars:
+                case Commands.ToggleEarside:
                     
                     SwitchEarsideCommand.Execute(null);
                     break;
 
                     // Command 73
-                case Commands.NextTarget: 
+                case Commands.Next: 
                     
                     // A hardware Next only acts while testing and while the player is idle, the
                     // same rule the on-screen button uses.

@@ -491,15 +491,15 @@ namespace Modules.AudModule.ViewModels.Sisi
           Test(true);
           return true;
 
-        case Commands.FrequencyIncrease:
+        case Commands.FrequencyUp:
           FrequencyUpCommand.Execute(null);
           return true;
 
-        case Commands.FrequencyDecrease:
+        case Commands.FrequencyDown:
           FrequencyDownCommand.Execute(null);
           return true;
 
-        case Commands.LevelIncrease:
+        case Commands.LevelUp:
           // With ReverseArrows set, the increase key lowers the level and the decrease key raises
           // it.
           if (AudiometryGeneralSettings.ReverseArrows)
@@ -513,7 +513,7 @@ namespace Modules.AudModule.ViewModels.Sisi
 
           return true;
 
-        case Commands.LevelDecrease:
+        case Commands.LevelDown:
           if (AudiometryGeneralSettings.ReverseArrows)
           {
             LevelUpCommand.Execute(null);
@@ -524,13 +524,13 @@ namespace Modules.AudModule.ViewModels.Sisi
           }
 
           return true;
-        case Commands.ToggleSpeechBanana:
+        case Commands.ToggleShowBananaCurve:
           AudSettings.AudiometryViewSettings.ShowSpeechBanana = !AudSettings.AudiometryViewSettings.ShowSpeechBanana;
           return true;
-        case Commands.ToggleSpeechPhonemes:
+        case Commands.ToggleShowPhonemes:
           AudSettings.AudiometryViewSettings.ShowSpeechPhonemes = !AudSettings.AudiometryViewSettings.ShowSpeechPhonemes;
           return true;
-        case Commands.ToggleShowHearingLoss:
+        case Commands.ToggleShowHearingLossLevel:
           AudSettings.AudiometryViewSettings.ShowHearingLoss = !AudSettings.AudiometryViewSettings.ShowHearingLoss;
           return true;
         case Commands.ToggleIsMasking:
@@ -548,7 +548,7 @@ namespace Modules.AudModule.ViewModels.Sisi
     {
       if (m_outputsViewModel == null)
       {
-        var outputs = new ObservableCollection<OutputType> { OutputType.Headphones, OutputType.Speaker };
+        var outputs = new ObservableCollection<OutputType> { OutputType.Headphone, OutputType.FF };
         OutputsViewModel = new OutputsViewModel(outputs, m_audViewModel, m_audSettings.GeneralAudSettings.TransducerSettings);
         OutputsViewModel.SelectedOutputViewModel = OutputsViewModel.AvailableOutputs.FirstOrDefault(
           n => n.OutputType == AudiometryGeneralSettings.DefaultOutputType)
@@ -605,7 +605,7 @@ namespace Modules.AudModule.ViewModels.Sisi
           // The tone is continuous; increments are made by changing InputGain, not by pulsing.
           SignalChannel.PulseType = PulseType.Continuous;
           SignalChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(m_audViewModel.Earside);
-          SignalChannel.SignalType = SignalType.PureTone;
+          SignalChannel.SignalType = SignalType.Tone;
           SignalChannel.Frequency = m_frequency;
           SignalChannel.Level = m_level;
           SignalChannel.IsSignalPresented = false;
@@ -837,7 +837,7 @@ namespace Modules.AudModule.ViewModels.Sisi
 
     private AudiogramGraphViewModel CreateAudiogramGraphViewModel(Earside earside)
     {
-      if (m_audViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.Aud) is IAudiometryDataViewModel dataViewModel)
+      if (m_audViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry) is IAudiometryDataViewModel dataViewModel)
       {
         return new AudiogramGraphViewModel(earside, dataViewModel, this)
         {

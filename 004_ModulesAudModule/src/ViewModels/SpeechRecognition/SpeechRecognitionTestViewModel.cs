@@ -58,7 +58,7 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
 
         public override BaseSpeechSettings SpeechSettings => SpeechRecognitionSettings;
 
-        public TestId DataTestId => TestId.Srt;
+        public TestId DataTestId => TestId.SpeechRecognition;
 
         #endregion ISpeechTestViewModel
 
@@ -141,7 +141,7 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
             // Word-recognition curves from the same session are wrapped so they can be shown
             // beside this test's curves. If the session has none, the collection is not replaced.
             if (m_moduleController.Sessions.First(m => m.ModuleId == ModuleId.Aud)
-                    .FirstOrDefault(n => n.TestId == TestId.Wrs) is WordRecognitionDataSet dataSet)
+                    .FirstOrDefault(n => n.TestId == TestId.WordRecognition) is WordRecognitionDataSet dataSet)
             {
                 WordRecognitionCurveViewModels =
                     new ConverterObservableCollection<WordRecognitionCurveData, WordRecognitionCurveViewModel>(dataSet,
@@ -479,7 +479,7 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
                 return;
             }
 
-            if (session.FirstOrDefault(n => n.TestId == TestId.Srt) is not SpeechRecognitionDataSet dataSet)
+            if (session.FirstOrDefault(n => n.TestId == TestId.SpeechRecognition) is not SpeechRecognitionDataSet dataSet)
             {
                 DataSet = new SpeechRecognitionDataSet();
                 session.Add(m_dataSet);

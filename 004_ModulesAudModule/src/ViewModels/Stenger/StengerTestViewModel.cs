@@ -37,7 +37,7 @@ namespace Modules.AudModule.ViewModels.Stenger
         private StengerCurveData m_stengerCurveData;
 
         public StengerTestViewModel(IModuleController moduleController, AudViewModel audViewModel)
-            : base(TestId.StengerTest, moduleController, audViewModel)
+            : base(TestId.Stenger, moduleController, audViewModel)
         {
             // The audiogram curves are wrapped for the graph. The base collection is replaced in
             // the AudDataSet setter once a session is loaded.
@@ -91,7 +91,7 @@ namespace Modules.AudModule.ViewModels.Stenger
 
             // The transducer is recorded as binaural, because one stored point always holds both
             // ear levels.
-            m_stengerCurveData.TransducerData = new TransducerData(m_outputsViewModel.SelectedOutputViewModel.Transducer, Earside.Bi);
+            m_stengerCurveData.TransducerData = new TransducerData(m_outputsViewModel.SelectedOutputViewModel.Transducer, Earside.Both);
         }
 
         /// <summary>
@@ -241,7 +241,7 @@ namespace Modules.AudModule.ViewModels.Stenger
 
             // Earside is set after base activation, so the ear-side change handler now sees an
             // active test and stops any tone.
-            Earside = Earside.Bi;
+            Earside = Earside.Both;
         }
 
         public override void Deactivate(bool resetTest)
@@ -272,7 +272,7 @@ namespace Modules.AudModule.ViewModels.Stenger
         /// <summary>
         /// The graph view model is created on first access and then reused. It is always binaural.
         /// </summary>
-        public StengerGraphViewModel ViewModel => m_stengerGraphViewModel ?? (m_stengerGraphViewModel = new StengerGraphViewModel(Earside.Bi, this, this));
+        public StengerGraphViewModel ViewModel => m_stengerGraphViewModel ?? (m_stengerGraphViewModel = new StengerGraphViewModel(Earside.Both, this, this));
 
         public bool IsSoundAudibleLeft
         {
@@ -316,7 +316,7 @@ namespace Modules.AudModule.ViewModels.Stenger
             // The tone audiometry results feed the audiogram curves shown beside the Stenger
             // graph. This is null when the session has no audiogram.
             AudDataSet = (AudiometryDataSet)session.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
-            DataSet = (StengerDataSet)session.FirstOrDefault(n => n.TestId == TestId.StengerTest);
+            DataSet = (StengerDataSet)session.FirstOrDefault(n => n.TestId == TestId.Stenger);
             // A session without Stenger data gets a new empty data set, so a later Store always
             // has a place to write to.
             if (DataSet == null)

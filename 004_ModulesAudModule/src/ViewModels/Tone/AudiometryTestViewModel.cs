@@ -93,7 +93,7 @@ namespace Modules.AudModule.ViewModels.Tone
         private bool m_isConfTest;
 
         public AudiometryTestViewModel(IModuleController moduleController, AudViewModel audViewModel) : base(
-            TestId.Audiometry, moduleController, audViewModel)
+            TestId.ToneAudiometry, moduleController, audViewModel)
         {
             m_autoAudiometryViewModel = new AutoAudiometryViewModel(this);
 
@@ -136,7 +136,7 @@ namespace Modules.AudModule.ViewModels.Tone
             m_signalsViewModel.SignalsSetupCommand = new Command(() => m_audViewModel.ShowSetup(AudiometryGeneralSettings));
 
             // Masking signal type
-            CreateMaskingSignalsViewModel(CustomSignalType.Masking);
+            CreateMaskingSignalsViewModel(CustomSignalType.ToneMasking);
         }
 
         /// <summary>
@@ -336,8 +336,8 @@ namespace Modules.AudModule.ViewModels.Tone
             // masking outputs. Any other value throws.
             switch (m_maskingEarside)
             {
-                case Earside.LEFT:
-                case Earside.RIGHT:
+                case Earside.Left:
+                case Earside.Right:
                 case Earside.Both:
                     MaskingChannel.OutputChannel = MaskingOutputsViewModel.CreateOutputChannel(m_maskingEarside);
                     break;
@@ -881,7 +881,7 @@ namespace Modules.AudModule.ViewModels.Tone
             using (new SuspendUpdate(m_audiometer))
             {
                 if (outputType.IsFreeField() == false && Earside.IsDualSide())
-                    m_audViewModel.Earside = Earside.LEFT;
+                    m_audViewModel.Earside = Earside.Left;
 
                 switch (outputType)
                 {
@@ -890,9 +890,9 @@ namespace Modules.AudModule.ViewModels.Tone
                         break;
 
                     case OutputType.Insert:
-                    case OutputType.Bone:
+                    case OutputType.BC:
                         if (SignalChannel.SignalType == SignalType.Speech)
-                            SignalChannel.SignalType = SignalType.WarbleTone;
+                            SignalChannel.SignalType = SignalType.Warble;
                         break;
                 }
 
@@ -928,7 +928,7 @@ namespace Modules.AudModule.ViewModels.Tone
                 return;
 
             // The cast throws if a data set with this test id is of another type.
-            var dataSet = (AudiometryDataSet)session.FirstOrDefault(d => d.TestId == TestId.Audiometry);
+            var dataSet = (AudiometryDataSet)session.FirstOrDefault(d => d.TestId == TestId.ToneAudiometry);
             if (dataSet == null)
             {
                 DataSet = new AudiometryDataSet();
@@ -998,7 +998,7 @@ namespace Modules.AudModule.ViewModels.Tone
             {
                 // Clears any override, then presents the tone in normal mode or stops it in
                 // reversed mode.
-                case Commands.AudiometryTestSignal:
+                case Commands.PresentSignal:
                     m_reversedInterrupt = null;
                     Test(!IsReversedInterrupt);
                     return true;
@@ -1057,7 +1057,7 @@ namespace Modules.AudModule.ViewModels.Tone
                     return true;
 
                 // Falls through to the base handler after toggling, unlike the other cases.
-                case Commands.UseSilentKeys:
+                case Commands.ToggleSilentKeys:
                     AudiometryGeneralSettings.UseSilentKeys = !AudiometryGeneralSettings.UseSilentKeys;
                     break;
 
@@ -1065,7 +1065,7 @@ namespace Modules.AudModule.ViewModels.Tone
                     PatientViewCommand.Execute(null);
                     return  true;
 
-                case Commands.ConformanceTest:
+                case Commands.Conformance:
                     ConformanceTest(true);
                     return true;
             }

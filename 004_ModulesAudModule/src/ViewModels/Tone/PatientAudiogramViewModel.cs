@@ -113,8 +113,8 @@ namespace Modules.AudModule.ViewModels.Tone
       foreach (ISession session in m_moduleController.Database.SelectedClient.Sessions
         .Where(s =>
           s.ModuleId == ModuleId.Aud &&
-          s.Any(d => d.TestId == TestId.Aud) &&
-          ((IEnumerable<AudiometryCurveData>) s.First(d => d.TestId == TestId.Aud)).Any(curve => s != currentAudSession))
+          s.Any(d => d.TestId == TestId.ToneAudiometry) &&
+          ((IEnumerable<AudiometryCurveData>) s.First(d => d.TestId == TestId.ToneAudiometry)).Any(curve => s != currentAudSession))
         .OrderByDescending(n => n.CreationDate))
       {
         AudiometrySessionOverlayViewModel viewModel = new(session, AudSettings)

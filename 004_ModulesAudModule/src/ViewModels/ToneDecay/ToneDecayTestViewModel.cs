@@ -183,7 +183,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
             case Commands.F2:
                 Test(true);
                 return true;
-            case Commands.FreqUp:
+            case Commands.FrequencyUp:
                 // Frequency, level and masking keys are ignored while a run is in progress, so the
                 // recorded curve stays at one setting.
                 if (!m_isRunning)
@@ -192,7 +192,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
                 }
 
                 return true;
-            case Commands.FreqDown:
+            case Commands.FrequencyDown:
                 if (!m_isRunning)
                 {
                     FrequencyDownCommand.Execute(null);
@@ -229,7 +229,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
                 }
 
                 return true;
-            case Commands.SwitchEarside:
+            case Commands.ToggleEarside:
                 SwitchEarsideCommand.Execute(null);
                 return true;
             case Commands.FunctionK1:
@@ -250,7 +250,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
         {
             ObservableCollection<OutputType> availableOutputs = new()
             {
-                OutputType.Loudspeaker,
+                OutputType.FF,
                 OutputType.Earphone
             };
 
@@ -468,7 +468,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
 
         if (session == null)
         {
-            session = m_moduleController.Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.AUD);
+            session = m_moduleController.Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Aud);
         }
 
         if (session == null)

@@ -189,7 +189,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
         {
             Earside.Right,
             Earside.Left,
-            Earside.Binaural
+            Earside.Both
         };
 
         public List<Earside> Earsides => m_earsides;

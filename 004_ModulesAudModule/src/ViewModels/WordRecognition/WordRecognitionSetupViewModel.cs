@@ -12,7 +12,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition;
 internal class WordRecognitionSetupViewModel : BaseSetupViewModel
 {
   public WordRecognitionSetupViewModel(ISettingsManager settingsManager)
-    : base(TestId.Words)
+    : base(TestId.WordRecognition)
   {
     // Hands the stored word-recognition settings to the General tab.
     var wordRecognitionSettings = settingsManager

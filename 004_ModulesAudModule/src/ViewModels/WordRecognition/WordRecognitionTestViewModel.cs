@@ -77,7 +77,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
 
         public TestId DataTestId
         {
-            get { return TestId.Wr; }
+            get { return TestId.WordRecognition; }
         }
 
         protected override IDataSet IDataSet
@@ -211,7 +211,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
                 m_thresholdType = value;
                 CurrentDataPoint = GetCurrentSpeechPoint(false);
                 // Aided testing is offered only in free field and only for UCL.
-                IsAidedAllowed = m_outputsViewModel.SelectedOutputViewModel.OutputType.IsFreeField() && m_thresholdType == ThresholdType.Ucl;
+                IsAidedAllowed = m_outputsViewModel.SelectedOutputViewModel.OutputType.IsFreeField() && m_thresholdType == ThresholdType.UCL;
                 if (m_thresholdType.IsMclUcl() && CurrentDataPoint != null)
                     Level = (int)Math.Round(CurrentDataPoint.Level, MidpointRounding.AwayFromZero);
                 OnPropertyChanged("IsScoringEnabled");
@@ -446,7 +446,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
         {
             base.OnOutputTypeChanged(type);
 
-            IsAidedAllowed = m_outputsViewModel.SelectedOutputViewModel.OutputType.IsFreeField() && m_thresholdType == ThresholdType.Ucl;
+            IsAidedAllowed = m_outputsViewModel.SelectedOutputViewModel.OutputType.IsFreeField() && m_thresholdType == ThresholdType.UCL;
         }
 
         /// <summary>
@@ -463,13 +463,13 @@ namespace Modules.AudModule.ViewModels.WordRecognition
 
             var speechRecognitionDataSet =
               m_moduleController.Sessions.First(m => m.ModuleId == ModuleId.Aud).FirstOrDefault(
-                n => n.TestId == TestId.Sr) as SpeechRecognitionDataSet;
+                n => n.TestId == TestId.SpeechRecognition) as SpeechRecognitionDataSet;
 
             if (speechRecognitionDataSet != null)
                 SpeechRecognitionCurveViewModels = new ConverterObservableCollection<SpeechRecognitionCurveData, SpeechRecognitionCurveViewModel>(speechRecognitionDataSet, curve => new SpeechRecognitionCurveViewModel(curve, this, this));
 
             var dataSet = m_moduleController.Sessions.First(m => m.ModuleId == ModuleId.Aud).FirstOrDefault(
-                n => n.TestId == TestId.Wr) as WordRecognitionDataSet;
+                n => n.TestId == TestId.WordRecognition) as WordRecognitionDataSet;
 
             if (dataSet != null)
             {
@@ -526,7 +526,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
                 if (CurrentSpeechPointViewModel != null)
                 {
                     CurrentSpeechPointViewModel.DataPoint.FixedScore = 0;
-                    CurrentSpeechPointViewModel.DataPoint.Status = AudStatus.OK;
+                    CurrentSpeechPointViewModel.DataPoint.Status = AudStatus.Ok;
                     CurrentSpeechPointViewModel?.DataPoint?.Clear();
                 }
             }
@@ -582,7 +582,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
             CurrentDataPoint.Level = level;
             // Only UCL keeps the clicked Y as its score, clamped to 0..100. Any other type stores
             // 0.
-            if (m_thresholdType == ThresholdType.Ucl)
+            if (m_thresholdType == ThresholdType.UCL)
                 CurrentDataPoint.FixedScore = (int)Math.Max(Math.Min(point.Y, 100), 0);
             else
                 CurrentDataPoint.FixedScore = 0;
@@ -764,7 +764,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
             if (session == null) return;
 
             var dataSet =
-                session.FirstOrDefault(n => n.TestId == TestId.Wr) as WordRecognitionDataSet;
+                session.FirstOrDefault(n => n.TestId == TestId.WordRecognition) as WordRecognitionDataSet;
 
             if (dataSet == null)
             {
@@ -825,7 +825,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
             {
                 // UCL compares the masking level with the current second level rather than with
                 // the level2 argument, so UCL points for several levels can exist side by side.
-                if (CurrentCurveData.ThresholdType == ThresholdType.Ucl)
+                if (CurrentCurveData.ThresholdType == ThresholdType.UCL)
                 {
                     dataPoint =
                     CurrentCurveData.FirstOrDefault(n => n.Level == level &&
@@ -863,8 +863,8 @@ namespace Modules.AudModule.ViewModels.WordRecognition
         {
             if (Earside.IsBinaural())
             {
-                var dataLeft = m_dataSet.GetCommonData(Earside.Left, ThresholdType.Ucl, null, AudioMode, false);
-                var dataRight = m_dataSet.GetCommonData(Earside.Right, ThresholdType.Ucl, null, AudioMode, false);
+                var dataLeft = m_dataSet.GetCommonData(Earside.Left, ThresholdType.UCL, null, AudioMode, false);
+                var dataRight = m_dataSet.GetCommonData(Earside.Right, ThresholdType.UCL, null, AudioMode, false);
 
                 if (dataLeft?.WrScore != null && dataRight?.WrScore != null)
                 {
@@ -892,7 +892,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
             var dataSet = m_dataSet.FirstOrDefault(n =>
                                       n.Earside == Earside
                                       && Transducer.Type.Match(n.TransducerData?.Transducer?.Type)
-                                      && n.ThresholdType == ThresholdType.Mcl
+                                      && n.ThresholdType == ThresholdType.MCL
                                       && n.AudioMode == m_audioMode
                                       && n.IsAided == m_isAided);
 

@@ -44,7 +44,7 @@ namespace Modules.BaseModule.ViewModels.Aud
         private readonly IObservableCollection<ThresholdType> m_thresholdTypes = new ObservableCollection<ThresholdType>
         {
             ThresholdType.Air,
-            ThresholdType.Bone,
+            ThresholdType.BoneConduction,
             ThresholdType.UnmaskedBone
         };
 

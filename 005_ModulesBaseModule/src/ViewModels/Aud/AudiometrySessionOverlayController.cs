@@ -106,8 +106,8 @@ namespace Modules.BaseModule.ViewModels.Aud
             // Takes only other Aud sessions whose tone test holds at least one curve, newest
             // first.
             foreach (var session in m_moduleController.Database.SelectedClient.Sessions.Where(s =>
-                s.ModuleId == ModuleId.Aud && s != currentAudSession && s.Any(d => d.TestId == TestId.AudiometryTone) &&
-                ((IEnumerable<AudiometryCurveData>) s.First(d => d.TestId == TestId.AudiometryTone)).Any()).OrderByDescending(n => n.CreationDate))
+                s.ModuleId == ModuleId.Aud && s != currentAudSession && s.Any(d => d.TestId == TestId.ToneAudiometry) &&
+                ((IEnumerable<AudiometryCurveData>) s.First(d => d.TestId == TestId.ToneAudiometry)).Any()).OrderByDescending(n => n.CreationDate))
             {
                 var sessionViewModel = new AudiometrySessionOverlayViewModel(session, m_audSettings, CopyToCurrent) {
                     OverrideColor = m_overlayColors[i] };
@@ -153,7 +153,7 @@ namespace Modules.BaseModule.ViewModels.Aud
         /// </summary>
         private void CopyToCurrent(ISession session)
         {
-            var dataSet = (AudiometryDataSet)session.First(n => n.TestId == TestId.AudiometryTone);
+            var dataSet = (AudiometryDataSet)session.First(n => n.TestId == TestId.ToneAudiometry);
 
             // m_dataSet must already be set. A missing transducer on both sides counts as a match.
             if (dataSet.Any(d1 => m_dataSet.Any(d2 => d1.Earside == d2.Earside && d1.ThresholdType == d2.ThresholdType &&

@@ -37,7 +37,7 @@ namespace Modules.BaseModule.ViewModels.Aud
             m_session = session;
             m_audSettings = audSettings;
 
-            var curveData = (IEnumerable<AudiometryCurveData>)session.FirstOrDefault(n => n.TestId == TestId.AudiometryTone);
+            var curveData = (IEnumerable<AudiometryCurveData>)session.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
             if (curveData != null)
             {
                 foreach (var curve in curveData)
@@ -62,7 +62,7 @@ namespace Modules.BaseModule.ViewModels.Aud
             if (agrs.Action == NotifyCollectionChangedAction.Reset)
             {
                 m_curves.Clear();
-                foreach (var curve in (IEnumerable<AudiometryCurveData>)m_session.First(n => n.TestId == TestId.AudiometryTone))
+                foreach (var curve in (IEnumerable<AudiometryCurveData>)m_session.First(n => n.TestId == TestId.ToneAudiometry))
                 {
                     m_curves.Add(new AudiogramLegendViewModel(new AudiogramCurveViewModel(curve, m_audSettings, null)
                     {

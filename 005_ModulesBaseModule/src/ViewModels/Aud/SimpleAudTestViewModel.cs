@@ -75,7 +75,7 @@ namespace Modules.BaseModule.ViewModels.Aud
         #region Constructor
 
         public SimpleAudTestViewModel(IModuleController moduleController)
-            : base(moduleController, TestId.Aud, Resources.Aud)
+            : base(moduleController, TestId.ToneAudiometry, Resources.Aud)
         {
             m_generalSettings = moduleController.SettingsManager.GetSetting<GeneralSettings>();
             m_audSettings     = moduleController.SettingsManager.GetSetting<AudSettings>();
@@ -86,7 +86,7 @@ namespace Modules.BaseModule.ViewModels.Aud
             // setter, which sets BaseObservableCollection. The filter keeps air and bone curves
             // plus any MCL or UCL curve whatever its transducer.
             m_filteredAudiogramCurveData = new FilteredObservableCollection<AudiometryCurveData>(m_dataSet,
-                                                                                                 curve => curve != null && (curve.TransducerData?.Transducer?.Type == TransducerType.Air || curve.TransducerData?.Transducer?.Type == TransducerType.Bone || curve.ThresholdType.IsMclUcl()));
+                                                                                                 curve => curve != null && (curve.TransducerData?.Transducer?.Type == TransducerType.AC || curve.TransducerData?.Transducer?.Type == TransducerType.BC || curve.ThresholdType.IsMclUcl()));
             m_audiogramCurveViewModels = new ConverterObservableCollection<AudiometryCurveData, AudiogramCurveViewModel>(m_filteredAudiogramCurveData,
                                                                                                                         curve => new AudiogramCurveViewModel(curve, m_audSettings));
 
@@ -104,7 +104,7 @@ namespace Modules.BaseModule.ViewModels.Aud
             EditLegendItemDataCommand = new GenericCommand<ICurveData>(c => { ShowDataEditor(c); });
             CopyLegendItemToOppositeEarCommand = new GenericManualCommand<AudiometryCurveData>(CopyToOppositeEar);
 
-            SwitchEarsideCommand = new ManualCommand(() => Earside = Earside == Earside.LeftEar ? Earside.RightEar : Earside.LeftEar);
+            SwitchEarsideCommand = new ManualCommand(() => Earside = Earside == Earside.Left ? Earside.Right : Earside.Left);
 
             for (var earsideNumber = 0; earsideNumber < m_audiogramLegends.Length; earsideNumber++)
             {
@@ -134,7 +134,7 @@ namespace Modules.BaseModule.ViewModels.Aud
 
         private void UpdateDataSet()
         {
-            DataSet = (AudiometryDataSet) m_moduleController.Sessions.First(m => m.ModuleId == ModuleId.Aud).FirstOrDefault(n => n.TestId == TestId.Aud);
+            DataSet = (AudiometryDataSet) m_moduleController.Sessions.First(m => m.ModuleId == ModuleId.Aud).FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
         }
 
         public AudiogramGraphViewModel LeftAudiogram  => m_audiogramGraphViewModels[0];
@@ -178,9 +178,9 @@ namespace Modules.BaseModule.ViewModels.Aud
                 case NotifyCollectionChangedAction.Add:
                     // Only a newly added data set with TestId Aud that is actually an
                     // AudiometryDataSet replaces the current one; other additions are ignored.
-                    if (args.NewItems?.Cast<IDataSet>().FirstOrDefault(x => x.TestId == TestId.Aud) is AudiometryDataSet)
+                    if (args.NewItems?.Cast<IDataSet>().FirstOrDefault(x => x.TestId == TestId.ToneAudiometry) is AudiometryDataSet)
                     {
-                        DataSet = args.NewItems?.Cast<IDataSet>().FirstOrDefault(x => x.TestId == TestId.Aud) as AudiometryDataSet;
+                        DataSet = args.NewItems?.Cast<IDataSet>().FirstOrDefault(x => x.TestId == TestId.ToneAudiometry) as AudiometryDataSet;
                     }
                     break;
                 case NotifyCollectionChangedAction.Remove:
@@ -188,7 +188,7 @@ namespace Modules.BaseModule.ViewModels.Aud
                     // On remove or replace, the data set is looked up again from the session
                     // rather than taken from NewItems. This covers the case where the current set
                     // was the one removed.
-                    if ((args.OldItems?.Cast<IDataSet>().FirstOrDefault(x => x.TestId == TestId.Aud)) is AudiometryDataSet)
+                    if ((args.OldItems?.Cast<IDataSet>().FirstOrDefault(x => x.TestId == TestId.ToneAudiometry)) is AudiometryDataSet)
                     {
                         UpdateDataSet();
                     }
@@ -225,7 +225,7 @@ namespace Modules.BaseModule.ViewModels.Aud
             // A null session falls back to the Aud session. If there is no Aud session at all,
             // session stays null and the Add below would fail.
             session ??= m_moduleController.Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Aud);
-            var audiogramDataSet = (AudiometryDataSet) session?.FirstOrDefault(n => n.TestId == TestId.Aud);
+            var audiogramDataSet = (AudiometryDataSet) session?.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
             if (audiogramDataSet is not null)
             {
                 DataSet = audiogramDataSet;
@@ -267,26 +267,26 @@ namespace Modules.BaseModule.ViewModels.Aud
         {
             AudiometryCurveData audiometryCurveData = null;
             var thresholdType = ThresholdType.Threshold;
-            var transducerType = TransducerType.Air;
+            var transducerType = TransducerType.AC;
             // The search criteria must match the properties set on a new curve further down.
             // Otherwise each call would create another curve instead of finding the one made last
             // time. MCL and UCL curves are matched without regard to transducer.
             switch (m_curveType)
             {
                 case CurveType.Ac:
-                    audiometryCurveData = m_dataSet?.FirstOrDefault(d => d != null && d.Earside == earside && d.TransducerData?.Transducer?.Type == TransducerType.Air && d.ThresholdType == ThresholdType.Threshold);
+                    audiometryCurveData = m_dataSet?.FirstOrDefault(d => d != null && d.Earside == earside && d.TransducerData?.Transducer?.Type == TransducerType.AC && d.ThresholdType == ThresholdType.Threshold);
                     break;
                 case CurveType.Bc:
-                    audiometryCurveData = m_dataSet?.FirstOrDefault(d => d != null && d.Earside == earside && d.TransducerData?.Transducer?.Type == TransducerType.Bone && d.ThresholdType == ThresholdType.Threshold);
-                    transducerType      = TransducerType.Bone;
+                    audiometryCurveData = m_dataSet?.FirstOrDefault(d => d != null && d.Earside == earside && d.TransducerData?.Transducer?.Type == TransducerType.BC && d.ThresholdType == ThresholdType.Threshold);
+                    transducerType      = TransducerType.BC;
                     break;
                 case CurveType.Mcl:
-                    audiometryCurveData = m_dataSet?.FirstOrDefault(d => d != null && d.Earside == earside && d.ThresholdType == ThresholdType.Mcl);
-                    thresholdType       = ThresholdType.Mcl;
+                    audiometryCurveData = m_dataSet?.FirstOrDefault(d => d != null && d.Earside == earside && d.ThresholdType == ThresholdType.MCL);
+                    thresholdType       = ThresholdType.MCL;
                     break;
                 case CurveType.Ucl:
-                    audiometryCurveData = m_dataSet?.FirstOrDefault(d => d != null && d.Earside == earside && d.ThresholdType == ThresholdType.Ucl);
-                    thresholdType       = ThresholdType.Ucl;
+                    audiometryCurveData = m_dataSet?.FirstOrDefault(d => d != null && d.Earside == earside && d.ThresholdType == ThresholdType.UCL);
+                    thresholdType       = ThresholdType.UCL;
                     break;
             }
 
@@ -460,9 +460,9 @@ namespace Modules.BaseModule.ViewModels.Aud
 
             // The transducer is read before UpdateDataSet, so it comes from the data set current
             // before this activation.
-            var audiometryCurveData = m_dataSet?.Where(n => n.TransducerData?.Transducer?.Type == TransducerType.Air).OrderBy(n => n.TransducerData?.Transducer?.Type).FirstOrDefault();
+            var audiometryCurveData = m_dataSet?.Where(n => n.TransducerData?.Transducer?.Type == TransducerType.AC).OrderBy(n => n.TransducerData?.Transducer?.Type).FirstOrDefault();
 
-            m_acTransducer = audiometryCurveData != null ? audiometryCurveData.TransducerData?.Transducer : m_transducerManager.GetTransducer(TransducerType.Air);
+            m_acTransducer = audiometryCurveData != null ? audiometryCurveData.TransducerData?.Transducer : m_transducerManager.GetTransducer(TransducerType.AC);
 
                 UpdateDataSet(null);
             m_filteredAudiogramCurveData.Update();

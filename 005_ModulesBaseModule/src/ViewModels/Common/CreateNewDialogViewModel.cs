@@ -39,7 +39,7 @@ public class CreateNewDialogViewModel<T> : BaseDialogViewModel
         m_buttons = new List<DialogButton>() { m_okButton, new DialogButton(ButtonType.Cancel) };
     }
 
-    public override void Close(ButtonType buttonType = ButtonType.Ok)
+    public override void Close(ButtonType buttonType = ButtonType.OK)
     {
         if (buttonType == ButtonType.Apply)
         {

@@ -66,7 +66,7 @@ public class LoadItemDialogViewModel<T> : BaseDialogViewModel
             base.ExecuteCommand(command, parameter);
     }
 
-    public override void Close(ButtonType buttonType = ButtonType.Ok)
+    public override void Close(ButtonType buttonType = ButtonType.OK)
     {
         base.Close(buttonType);
     }

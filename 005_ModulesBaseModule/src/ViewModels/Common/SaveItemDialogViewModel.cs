@@ -38,7 +38,7 @@ namespace Modules.BaseModule.ViewModels.Common
             m_buttons = new List<DialogButton> { m_okButton, new DialogButton(ButtonType.Cancel) };
         }
 
-        public override void Close(ButtonType buttonType = ButtonType.Ok)
+        public override void Close(ButtonType buttonType = ButtonType.OK)
         {
             base.Close(buttonType);
         }

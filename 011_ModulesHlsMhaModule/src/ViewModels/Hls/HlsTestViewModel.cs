@@ -277,7 +277,7 @@ internal class HlsTestViewModel : BaseTestViewModel, IAudiometryDataViewModel, I
         // The stored tone audiometry of the HLS session is the reset source. First throws if there
         // is no HLS session, while a missing data set only leaves the curves empty.
         AudiometryDataSet dataSet = (AudiometryDataSet)this.m_moduleController.Sessions
-            .First(m => m.ModuleId == ModuleId.HLS).DataSets.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
+            .First(m => m.ModuleId == ModuleId.HlsMha).DataSets.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
 
         for (int index = 0; index < 2; index++)
         {
@@ -686,7 +686,7 @@ internal class HlsTestViewModel : BaseTestViewModel, IAudiometryDataViewModel, I
         }
 
         var storedThresholdsSet = (AudiometryDataSet)this.m_moduleController.Sessions
-            .First(m => m.ModuleId == ModuleId.HLS)
+            .First(m => m.ModuleId == ModuleId.HlsMha)
             .DataSets.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
         for (int index = 0; index < 2; index++)
         {

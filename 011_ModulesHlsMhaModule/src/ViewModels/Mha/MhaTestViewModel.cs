@@ -111,7 +111,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
       if (m_playbackControl == null)
         return;
       // In binaural mode both outputs stay on whichever ear is selected.
-      m_playbackControl.EnableOutput = IsBinaural ? Earside.Binaural : Earside;
+      m_playbackControl.EnableOutput = IsBinaural ? Earside.Both : Earside;
     }
 
     private void SwitchEarside()
@@ -129,13 +129,13 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
       {
         case NotifyCollectionChangedAction.Add:
           session1 = args.NewItems[0] as ISession;
-          if (session1 == null || session1.ModuleId != ModuleId.Audiometry)
+          if (session1 == null || session1.ModuleId != ModuleId.Aud)
             break;
           UpdateDataSet(session1);
           break;
         case NotifyCollectionChangedAction.Replace:
           ISession session2 = args.NewItems[0] as ISession;
-          if (session2 == null || session2.ModuleId != ModuleId.Audiometry)
+          if (session2 == null || session2.ModuleId != ModuleId.Aud)
             break;
           UpdateDataSet(session2);
           break;
@@ -149,10 +149,10 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
     public override void UpdateDataSet(ISession session = null)
     {
       if (session == null)
-        session = m_moduleController.Sessions.FirstOrDefault(m => m.ModuleId == ModuleId.Audiometry);
+        session = m_moduleController.Sessions.FirstOrDefault(m => m.ModuleId == ModuleId.Aud);
       if (session == null)
         return;
-      AudiometryDataSet audiometryDataSet = (AudiometryDataSet) session.FirstOrDefault(n => n.TestId == TestId.Audiometry);
+      AudiometryDataSet audiometryDataSet = (AudiometryDataSet) session.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
       AudiometryDataSet = audiometryDataSet;
     }
 
@@ -201,7 +201,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
     public void StorePoint(Point point, Earside earside)
     {
       // Points are edited only while one ear is selected.
-      if (Earside == Earside.Binaural)
+      if (Earside == Earside.Both)
         return;
       // A click on the other ear's graph first switches ears; with the suite setting on, that
       // click only selects and stores nothing.
@@ -225,7 +225,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
         SelecteFittingPrescriptionType = FittingPrescriptionType.ManualTarget;
       }
       // Binaural was rejected above, so this indexes by the clicked ear.
-      MhaGainCurveViewModel gainCurveViewModel = m_mhaCurveVms[(earside == Earside.Binaural ? Earside : earside).Index()];
+      MhaGainCurveViewModel gainCurveViewModel = m_mhaCurveVms[(earside == Earside.Both ? Earside : earside).Index()];
       if (gainCurveViewModel == null)
         return;
       MhaGainPoint mhaGainPoint1 = gainCurveViewModel.Points.FirstOrDefault(n => n.Frequency == frequency);
@@ -288,7 +288,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
           return;
         m_isBinaural = value;
         if (m_playbackControl != null)
-          m_playbackControl.EnableOutput = IsBinaural ? Earside.Binaural : Earside;
+          m_playbackControl.EnableOutput = IsBinaural ? Earside.Both : Earside;
         OnPropertyChanged();
       }
     }
@@ -431,7 +431,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
           m_playbackControl.OutputType = m_mhaSettings.OutputType;
           m_playbackControl.Level = m_level;
           m_playbackControl.SignalType = m_signalType;
-          m_playbackControl.EnableOutput = IsBinaural ? Earside.Binaural : Earside;
+          m_playbackControl.EnableOutput = IsBinaural ? Earside.Both : Earside;
           for (int index = 0; index < 2; ++index)
           {
             if (m_eqCalculator[index] == null)

@@ -34,8 +34,8 @@ namespace NoahData.XSD.Admittance
             // Undefined until a case is added for it.
             return value switch
             {
-                SignalOutput_Type.Ipsilateral => ImpOutputType.Ipsilateral,
-                SignalOutput_Type.Contralateral => ImpOutputType.Contralateral,
+                SignalOutput_Type.Ipsilateral => ImpOutputType.Ipsi,
+                SignalOutput_Type.Contralateral => ImpOutputType.Contra,
                 SignalOutput_Type.Undefined => ImpOutputType.Undefined,
                 _ => ImpOutputType.Undefined,
             };
@@ -44,8 +44,8 @@ namespace NoahData.XSD.Admittance
         {
             return value switch
             {
-                ImpOutputType.Ipsilateral => SignalOutput_Type.Ipsilateral,
-                ImpOutputType.Contralateral => SignalOutput_Type.Contralateral,
+                ImpOutputType.Ipsi => SignalOutput_Type.Ipsilateral,
+                ImpOutputType.Contra => SignalOutput_Type.Contralateral,
                 ImpOutputType.Undefined => SignalOutput_Type.Undefined,
                 _ => SignalOutput_Type.Undefined,
             };
@@ -62,9 +62,9 @@ namespace NoahData.XSD.Admittance
                     case "A":
                         return TympResultType.A;
                     case "AD":
-                        return TympResultType.AD;
+                        return TympResultType.Ad;
                     case "AS":
-                        return TympResultType.AS;
+                        return TympResultType.As;
                     case "B":
                         return TympResultType.B;
                     case "C":

@@ -30,12 +30,12 @@ namespace Common.ElvaNia
                 case TransducerType.Insert:
                     // Among insert transducers only the EarInserts subtype gets the inserts icon;
                     // every other subtype is shown as a headset.
-                    if(transducer.SubType == TransducerSubType.EarInserts)
+                    if(transducer.SubType == TransducerSubType.Inserts)
                         return new Inserts();
                     return new Headset();
-                case TransducerType.Bone:
+                case TransducerType.BC:
                     return new Bone();
-                case TransducerType.FreeField:
+                case TransducerType.FF:
                     return new Speaker();
                 case TransducerType.None:
                     return DependencyProperty.UnsetValue;

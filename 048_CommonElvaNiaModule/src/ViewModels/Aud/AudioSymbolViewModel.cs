@@ -142,7 +142,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud
     private AudioSymbolLineViewModel CreateSymbolLine(SymbolKey baseKey)
     {
       AudioSymbolLineViewModel line = null;
-      foreach (var earsideKey in new[] {SymbolKey.RightEar, SymbolKey.LeftEar, SymbolKey.BinauralEar})
+      foreach (var earsideKey in new[] {SymbolKey.Right, SymbolKey.Left, SymbolKey.Both})
       {
         var symbolKey = baseKey | earsideKey;
         if (!Validate(symbolKey))
@@ -187,17 +187,17 @@ namespace Common.ElvaNia.Module.ViewModels.Aud
       foreach (var type in new[] { SymbolKey.TypeA, SymbolKey.TypeB, SymbolKey.TypeC })
       {
         _Add(type | SymbolKey.AirthresholdKind);
-        _Add(type | SymbolKey.AirthresholdKind | SymbolKey.MaskedKind);
-        _Add(type | SymbolKey.AirthresholdKind | SymbolKey.NoResponseKind);
-        _Add(type | SymbolKey.AirthresholdKind | SymbolKey.NoResponseKind | SymbolKey.MaskedKind);
+        _Add(type | SymbolKey.AirthresholdKind | SymbolKey.IsMasked);
+        _Add(type | SymbolKey.AirthresholdKind | SymbolKey.StatusNotHeard);
+        _Add(type | SymbolKey.AirthresholdKind | SymbolKey.StatusNotHeard | SymbolKey.IsMasked);
         _Add(type | SymbolKey.AirthresholdKind | SymbolKey.UnmaskableKind);
       }
-      foreach (var kind in new[] { SymbolKey.BonethresholdKind, SymbolKey.UclKind })
+      foreach (var kind in new[] { SymbolKey.BonethresholdKind, SymbolKey.UCL })
         _Add(kind);
 
-      _Add(SymbolKey.MclKind);
+      _Add(SymbolKey.MCL);
 
-      foreach (var kind in new[] { SymbolKey.Aided, SymbolKey.Noise, SymbolKey.SpeechBanana})
+      foreach (var kind in new[] { SymbolKey.IsAided, SymbolKey.Noise, SymbolKey.SpeechBanana})
         _Add(kind | SymbolKey.SymbolDefault);
 
       m_audioSymbols = audioSymbols;

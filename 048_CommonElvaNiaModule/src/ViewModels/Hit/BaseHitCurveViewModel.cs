@@ -60,7 +60,7 @@ namespace Common.ElvaNia.Module.ViewModels.Hit {
         public virtual int SmoothIndex { get => 0; set { } }
 
 
-        public virtual InterpolationMethod Interpolation { get => InterpolationMethod.LINEAR; set {} }
+        public virtual InterpolationMethod Interpolation { get => InterpolationMethod.Linear; set {} }
 
         public abstract double[] X { get; }
 

@@ -48,10 +48,10 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
             m_testId = testId;
             // The single-ear view uses the ear of the first item found, checking curves, targets,
             // extra curves and audiograms in that order, and uses the right ear if all are empty.
-            Earside = curves?.FirstOrDefault()?.Earside ?? targets?.FirstOrDefault()?.Earside ?? curvesEx?.FirstOrDefault()?.Earside ?? audiograms?.FirstOrDefault()?.Earside ?? Earside.RIGHT_EAR;
+            Earside = curves?.FirstOrDefault()?.Earside ?? targets?.FirstOrDefault()?.Earside ?? curvesEx?.FirstOrDefault()?.Earside ?? audiograms?.FirstOrDefault()?.Earside ?? Earside.Right;
             m_frequencies = frequencies ?? m_defaultFrequencies;
 
-            IEnumerable<Earside> sides = new[] { Earside.RIGHT_EAR, Earside.LEFT_EAR };
+            IEnumerable<Earside> sides = new[] { Earside.Right, Earside.Left };
             if (useDualPlot ?? GeneralRemSettings.UseDualPlot)
             {
                 // Keeps the on-screen order of the two ears the same as the swapped dual graphs.

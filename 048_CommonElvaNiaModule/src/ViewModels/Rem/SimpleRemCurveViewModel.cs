@@ -11,7 +11,7 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
         protected double[] m_frequencies;
         protected double[] m_levels;
 
-        public SimpleRemCurveViewModel(Earside earside = Earside.NONE_NONE, string name = null)
+        public SimpleRemCurveViewModel(Earside earside = Earside.None, string name = null)
             : base(earside, name)
         {
         }

@@ -47,7 +47,7 @@ namespace Common.Print.ViewModels.Hit
             StatusText = Name;
         }
         
-        private TestId m_testId = TestId.HitAttackRelease;
+        private TestId m_testId = TestId.AttackRelease;
 
         /// <summary>
         /// Index 0 holds the left-ear session and index 1 the right, matching the loop index
@@ -99,7 +99,7 @@ namespace Common.Print.ViewModels.Hit
         {
             // The graph always covers both ears; which ears are drawn is decided by the curves
             // added in UpdateCurves.
-            GraphViewModel = new AttackReleaseGraphViewModel(Earside.LeftAndRight, this, true)
+            GraphViewModel = new AttackReleaseGraphViewModel(Earside.Both, this, true)
             {
                 IsPrinting = true
             };

@@ -359,7 +359,7 @@ namespace Common.Print.ViewModels.Hit
                         // test-box curves.
                         curveData = curveData.HL2SPL();
                     }
-                    else if (thresholdType == ThresholdType.Ucl)
+                    else if (thresholdType == ThresholdType.UCL)
                     {
                         // When no measured discomfort level exists, a predicted one is derived
                         // from the threshold curve.
@@ -395,7 +395,7 @@ namespace Common.Print.ViewModels.Hit
 
                 // Audiogram curves are only added when the test is RealEarAidedResponse. Nothing
                 // else is stored, even though the audiometry values were computed.
-                if (this.m_testId != TestId.RealEarAidedResponse || curveData == null)
+                if (this.m_testId != TestId.REAR || curveData == null)
                 {
                     continue;
                 }
@@ -488,7 +488,7 @@ namespace Common.Print.ViewModels.Hit
                 {
                     var audSettings = SettingsManager.GetSetting<AudSettings>();
                     this.UpdateAudiometryCurves(aDataSet, audSettings, ThresholdType.Threshold, this.RemSettings.RearSettings.ShowThreshold, this.m_earside);
-                    this.UpdateAudiometryCurves(aDataSet, audSettings, ThresholdType.Ucl, this.RemSettings.RearSettings.ShowUcl, this.m_earside);
+                    this.UpdateAudiometryCurves(aDataSet, audSettings, ThresholdType.UCL, this.RemSettings.RearSettings.ShowUcl, this.m_earside);
                 }
             }
 

@@ -36,7 +36,7 @@ namespace Common.Print.ViewModels.Hit
 
         private ObservableCollection<LegendItemViewModel> m_hitPrintGraphLegendViewModels;
 
-        private readonly TestId m_testId = TestId.HIT_InputOutput;
+        private readonly TestId m_testId = TestId.InputOutput;
         /// <summary>
         /// Index 0 holds the left-ear HIT session and index 1 the right; either may be null when
         /// that ear has no session.
@@ -201,9 +201,9 @@ namespace Common.Print.ViewModels.Hit
                 if (Sessions != null)
                 {
                     m_hitSession[0] = Sessions.FirstOrDefault(n =>
-                        n.ModuleId == ModuleId.HIT && n.Earside == Interfaces.Enums.Earside.Left);
+                        n.ModuleId == ModuleId.Hit && n.Earside == Interfaces.Enums.Earside.Left);
                     m_hitSession[1] = Sessions.FirstOrDefault(n =>
-                        n.ModuleId == ModuleId.HIT && n.Earside == Interfaces.Enums.Earside.Right);
+                        n.ModuleId == ModuleId.Hit && n.Earside == Interfaces.Enums.Earside.Right);
                 }
 
                 UpdateCurves();

@@ -60,7 +60,7 @@ namespace Common.Print.ViewModels.Impedance
                 {
                     // A present reflex takes priority and shows its level and peak compliance,
                     // e.g. "95 dB (0.12 ml)"-style text.
-                    var reflexCurveData = reflexDataLine.Where(n => n.Status == ReflexStatus.Present).FirstOrDefault();
+                    var reflexCurveData = reflexDataLine.Where(n => n.Status == ReflexStatus.Found).FirstOrDefault();
 
                     if (reflexCurveData != null)
                     {
@@ -71,7 +71,7 @@ namespace Common.Print.ViewModels.Impedance
                         // With no present reflex, the highest level tested without a response is
                         // shown as the no-response result.
                         reflexCurveData = reflexDataLine
-                            .Where(n => n.Status == ReflexStatus.NotPresent)
+                            .Where(n => n.Status == ReflexStatus.NotFound)
                             .OrderByDescending(y => y.Level)
                             .FirstOrDefault();
 
@@ -111,7 +111,7 @@ namespace Common.Print.ViewModels.Impedance
             Name = PrintModuleResources.IMPReflexHeader;
             GroupId = PrintElementGroupId.Imp;
             TympSettings = SuiteProps.GetSetting<ImpSettings>()?.TympSettings;
-            StatusText = EnumLocalizationConverter.Convert(TestId.IMP_REFLEX, null);
+            StatusText = EnumLocalizationConverter.Convert(TestId.Reflex, null);
             HasFontSize = true;
             HasHorizontalAlignment = true;
         }
@@ -158,7 +158,7 @@ namespace Common.Print.ViewModels.Impedance
 
         private void UpdateTympCurves()
         {
-            var tympSessions = Sessions?.Where(n => n.ModuleId == ModuleId.IMP);
+            var tympSessions = Sessions?.Where(n => n.ModuleId == ModuleId.Imp);
 
             for (int i = 0; i < 2; ++i)
             {
@@ -167,7 +167,7 @@ namespace Common.Print.ViewModels.Impedance
                 // survives a session change.
                 m_dataSets[i].Clear();
                 // Only the first IMP session per ear and its first reflex data set are used.
-                if (tympSessions?.FirstOrDefault(n=>n.Earside==EarsideExtensions.ToEarside(i))?.FirstOrDefault(n => n.TestId == TestId.IMP_REFLEX) is ReflexDataSet dataSet)
+                if (tympSessions?.FirstOrDefault(n=>n.Earside==EarsideExtensions.ToEarside(i))?.FirstOrDefault(n => n.TestId == TestId.Reflex) is ReflexDataSet dataSet)
                 {
                     foreach (var reflexDataLine in dataSet)
                     {

@@ -43,7 +43,7 @@ namespace Common.Print.ViewModels.Impedance
             m_vertical = vertical;
             Name = vertical ? PrintModuleResources.IMPTympTableVerticalHeader : PrintModuleResources.IMPTympTableHorizontalHeader;
             GroupId = PrintElementGroupId.Imp;
-            StatusText = EnumLocalizationConverter.Convert(ModuleId.IMP, null);
+            StatusText = EnumLocalizationConverter.Convert(ModuleId.Imp, null);
         }
 
         public override double? DefaultWidth => DefaultHalfPageWidth;
@@ -78,7 +78,7 @@ namespace Common.Print.ViewModels.Impedance
                 // When Sessions is null the previous list is kept, so the legend still shows the
                 // old curves.
                 if (Sessions != null)
-                    m_tympSession =  Sessions.Where(n => n.ModuleId == ModuleId.IMP).ToList();
+                    m_tympSession =  Sessions.Where(n => n.ModuleId == ModuleId.Imp).ToList();
 
                 UpdateTympCurves();
             }
@@ -96,7 +96,7 @@ namespace Common.Print.ViewModels.Impedance
             {
                 // Each session contributes only its first tymp data set; curves keep the earside
                 // of the session they came from.
-                var tympSession = session.Where(n => n.TestId == TestId.IMP_Tymp).FirstOrDefault() as TympDataSet;
+                var tympSession = session.Where(n => n.TestId == TestId.Tymp).FirstOrDefault() as TympDataSet;
 
                 if (tympSession != null)
                 {

@@ -135,7 +135,7 @@ namespace Common.Print.ViewModels.Impedance
             TympCurveViewModels.Clear();
             // A null sessions list leaves the curve list empty; a list with no impedance session
             // gives an empty loop with the same result.
-            var session = Sessions?.Where(n => n.ModuleId == Interfaces.Enums.ModuleId.Impedance);
+            var session = Sessions?.Where(n => n.ModuleId == Interfaces.Enums.ModuleId.Imp);
             if (session == null) return;
             foreach (var s in session)
             {

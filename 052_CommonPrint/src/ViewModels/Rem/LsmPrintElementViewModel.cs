@@ -23,7 +23,7 @@ namespace Common.Print.ViewModels.Rem
       : base(true)
     {
       this.Name = Localization.Properties.PrintModuleResources.REMLsmGraphAndLegendHeader;
-      this.m_testId = TestId.Lsm;
+      this.m_testId = TestId.LiveSpeechMap;
       // Only enables the MPO option; whether MPO curves show is left to ShowMpo.
       this.UseShowMpo = true;
     }
@@ -45,7 +45,7 @@ namespace Common.Print.ViewModels.Rem
       this.RemGraphViewModel = new RemGraphViewModel(this.Earside, (IRemDataViewModel) this, (Common.Interfaces.ModuleInterface.IEarsideController) null, (IRemDataEdit) null, this.RemSettings, this.AudSettings, true)
       {
         IsPrinting = true,
-        CurveTypeUnits = RemCurveType.SPL,
+        CurveTypeUnits = RemCurveType.Spl,
         StartY = this.DefaultLevelStart,
         RangeY = this.DefaultLevelRange,
         SpeechBananaTransform = (ISpeechBananaTransform) this.m_speechBananaTransform

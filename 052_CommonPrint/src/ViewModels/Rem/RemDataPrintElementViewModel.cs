@@ -63,14 +63,14 @@ namespace Common.Print.ViewModels.Rem
         {
             TestId.Reur_Unaided,
             TestId.Reur_Aided,
-            TestId.Reig,
+            TestId.REIG,
             TestId.Re_Both,
-            TestId.Rear,
+            TestId.REAR,
             TestId.Re_Unaided,
             TestId.Re_Aided,
             TestId.Rear_Both,
-            TestId.Recd,
-            TestId.Mpo,
+            TestId.RECD,
+            TestId.MPO,
         };
 
         private readonly List<TestId> m_testIds;
@@ -122,10 +122,10 @@ namespace Common.Print.ViewModels.Rem
             }
             if (m_supportLsm == true)
             {
-                m_testId = TestId.Lsm;
+                m_testId = TestId.LiveSpeechMap;
                 m_testIds = new List<TestId>(1)
                 {
-                    TestId.Lsm
+                    TestId.LiveSpeechMap
                 };
             }
             if (!m_supportLsm.HasValue)
@@ -133,7 +133,7 @@ namespace Common.Print.ViewModels.Rem
                 // m_remTestIds is the shared instance list, so adding Lsm here appends to it in
                 // place; with no LSM preference the list offers every REM test plus Lsm.
                 m_testIds = m_remTestIds;
-                m_testIds.Add(TestId.Lsm);
+                m_testIds.Add(TestId.LiveSpeechMap);
                 m_testId = TestId.Re_Both;
             }
 
@@ -197,7 +197,7 @@ namespace Common.Print.ViewModels.Rem
                 {
                     if (remCurveViewModel is ReXrCurveViewModel reXrCurveViewModel)
                     {
-                        if (reXrCurveViewModel.TestId != TestId.Mpo)
+                        if (reXrCurveViewModel.TestId != TestId.MPO)
                             reXrCurveViewModel.CurveType = m_remCurveType;
                     }
                 }
@@ -320,7 +320,7 @@ namespace Common.Print.ViewModels.Rem
             }
         }
 
-        public AudiometryDataSet AudDataSet => m_audSession?.FirstOrDefault(n => n.TestId == TestId.Audiometry) as AudiometryDataSet;
+        public AudiometryDataSet AudDataSet => m_audSession?.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry) as AudiometryDataSet;
 
         public ITargetCalculator LeftTargetCalculator
         {
@@ -455,18 +455,18 @@ namespace Common.Print.ViewModels.Rem
                     RemCurveType = RemCurveType.Gain;
                     break;
 
-                case TestId.Rear:
+                case TestId.REAR:
                     RemCurveTypes.Add(RemCurveType.Gain);
                     RemCurveType = RemCurveType.Gain;
                     break;
 
-                case TestId.Reig:
-                case TestId.Recd:
+                case TestId.REIG:
+                case TestId.RECD:
                     RemCurveTypes.Add(RemCurveType.RawInsertionGain);
                     RemCurveType = RemCurveType.RawInsertionGain;
                     break;
 
-                case TestId.Mpo:
+                case TestId.MPO:
                     RemCurveTypes.Add(RemCurveType.SplIg);
                     RemCurveType = RemCurveType.SplIg;
                     break;
@@ -497,7 +497,7 @@ namespace Common.Print.ViewModels.Rem
                     case TestId.Re_Aided:
                         return RemSettings.ReorSettings.ShowReur;
 
-                    case TestId.Reig:
+                    case TestId.REIG:
                         return RemSettings.ReigSettings.ShowReur;
                 }
 
@@ -528,7 +528,7 @@ namespace Common.Print.ViewModels.Rem
 
         protected IRemThresholdOverlaySettings ThresholdOverlaySettings => IsRem ? (IRemThresholdOverlaySettings) RemSettings.RearSettings : LsmSettings.LiveSpeechMapSettings;
 
-        protected IRemTargetOverlaySettings TargetOverlaySettings => IsRem ? TestId == TestId.Reig ? (IRemTargetOverlaySettings) RemSettings.ReigSettings : (IRemTargetOverlaySettings) RemSettings.RearSettings: LsmSettings.LiveSpeechMapSettings;
+        protected IRemTargetOverlaySettings TargetOverlaySettings => IsRem ? TestId == TestId.REIG ? (IRemTargetOverlaySettings) RemSettings.ReigSettings : (IRemTargetOverlaySettings) RemSettings.RearSettings: LsmSettings.LiveSpeechMapSettings;
 
         /// <summary>
         /// Both branches return the REAR settings, so LSM uses the REAR MPO overlay setting too.
@@ -560,7 +560,7 @@ namespace Common.Print.ViewModels.Rem
                 RemGraphViewModel.StartY = DefaultLevelStart;
             }
 
-            if (m_audSession?.FirstOrDefault(n => n.TestId == TestId.Audiometry) is AudiometryDataSet audiometryDataSet)
+            if (m_audSession?.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry) is AudiometryDataSet audiometryDataSet)
             {
                 // Calculators are built lazily once audiometry with at least one curve exists;
                 // after that only a test id change rebuilds them.
@@ -573,10 +573,10 @@ namespace Common.Print.ViewModels.Rem
                 }
             }
 
-            if (m_audSession?.FirstOrDefault(n => n.TestId == TestId.Audiometry) is AudiometryDataSet aDataSet)
+            if (m_audSession?.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry) is AudiometryDataSet aDataSet)
             {
                 UpdateAudiometryCurves(aDataSet, AudSettings, ThresholdType.Threshold, ThresholdOverlaySettings.ShowThreshold, m_earside);
-                UpdateAudiometryCurves(aDataSet, AudSettings, ThresholdType.Ucl, ThresholdOverlaySettings.ShowUcl, m_earside);
+                UpdateAudiometryCurves(aDataSet, AudSettings, ThresholdType.UCL, ThresholdOverlaySettings.ShowUcl, m_earside);
             }
 
             m_visibleRemCurves.Clear();
@@ -634,7 +634,7 @@ namespace Common.Print.ViewModels.Rem
                     switch (m_testId)
                     {
                         case TestId.Re_Both:
-                        case TestId.Lsm:
+                        case TestId.LiveSpeechMap:
                             UpdateMpoCurves(curEarside);
                             break;
                     }
@@ -672,11 +672,11 @@ namespace Common.Print.ViewModels.Rem
             else
             {
                 var idx = earside.Index();
-                if (m_remSession[idx]?.FirstOrDefault(n => n.TestId == TestId.Mpo) is IEnumerable<BaseRemCurveData> list)
+                if (m_remSession[idx]?.FirstOrDefault(n => n.TestId == TestId.MPO) is IEnumerable<BaseRemCurveData> list)
                 {
                     foreach (BaseRemCurveData item in list)
                     {
-                        RemCurveViewModel curveViewModel = CreateRemCurveViewModel(TestId.Mpo, item, earside);
+                        RemCurveViewModel curveViewModel = CreateRemCurveViewModel(TestId.MPO, item, earside);
 
                         if (curveViewModel != null)
                         {
@@ -715,7 +715,7 @@ namespace Common.Print.ViewModels.Rem
             RemCurveViewModel result;
 
             // create RecdCurveViewModel
-            if (testId == TestId.Recd)
+            if (testId == TestId.RECD)
             {
                 if (curveData is RecdCurveData recdCurveData)
                 {
@@ -729,13 +729,13 @@ namespace Common.Print.ViewModels.Rem
                 }
             }
 
-            if (testId == TestId.Mpo)
+            if (testId == TestId.MPO)
             {
                 result = new ReXrCurveViewModel(
                     (curveData as RemCurveData),
                     RemCurveType.SplIg,
                     earside,
-                    TestId.Mpo.ToShortString(),
+                    TestId.MPO.ToShortString(),
                     InterpolationMethod.Log,
                     0,
                     (RemCurveData)null)
@@ -776,7 +776,7 @@ namespace Common.Print.ViewModels.Rem
             return result;
         }
 
-        protected void UpdateAudiometryCurves(AudiometryDataSet audiometryDataSet, AudSettings audSettings, ThresholdType thresholdType, bool show, Earside showEarside = Earside.LeftAndRight)
+        protected void UpdateAudiometryCurves(AudiometryDataSet audiometryDataSet, AudSettings audSettings, ThresholdType thresholdType, bool show, Earside showEarside = Earside.Both)
         {
             // Old curves of this threshold type are removed for the shown ears before new ones are
             // added, so hiding a type clears it.
@@ -799,7 +799,7 @@ namespace Common.Print.ViewModels.Rem
                             {
                                 audiometryCurveData = audiometryCurveData.HL2SPL();
                             }
-                            else if (thresholdType == ThresholdType.Ucl)
+                            else if (thresholdType == ThresholdType.UCL)
                             {
                                 // With no measured UCL, a predicted UCL is derived from the
                                 // threshold audiogram.
@@ -829,11 +829,11 @@ namespace Common.Print.ViewModels.Rem
                                     {
                                         Frequency = item.Frequency,
                                         Level = (int)Math.Round(item.Gain, MidpointRounding.AwayFromZero),
-                                        Status = AudStatus.OK
+                                        Status = AudStatus.Ok
                                     });
                                 }
                             }
-                            else if (thresholdType == ThresholdType.Ucl)
+                            else if (thresholdType == ThresholdType.UCL)
                             {
                                 audiometryCurveData = audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Au)
                                     .CalcPredictedUCL();
@@ -842,7 +842,7 @@ namespace Common.Print.ViewModels.Rem
 
                         // The audiogram overlay is shown only for Re_Both and Lsm, though the old
                         // curves above are removed for every test.
-                        if (m_testId == TestId.Re_Both || m_testId == TestId.Lsm)
+                        if (m_testId == TestId.Re_Both || m_testId == TestId.LiveSpeechMap)
                         {
                             if (audiometryCurveData != null)
                             {
@@ -950,7 +950,7 @@ namespace Common.Print.ViewModels.Rem
 
             // The banana is shown only for Re_Both or Lsm with an SPL prescription and a non-gain
             // curve type; otherwise it is removed from the graph.
-            if (TestId == TestId.Re_Both || TestId == TestId.Lsm)
+            if (TestId == TestId.Re_Both || TestId == TestId.LiveSpeechMap)
             {
                 if (FittingSettings.GetPrescriptionType(m_testId) == FittingPrescriptionType.Spl)
                 {

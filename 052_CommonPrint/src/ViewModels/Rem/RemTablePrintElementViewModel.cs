@@ -62,7 +62,7 @@ namespace Common.Print.ViewModels.Rem
     public override void OnDropped(PrintCellVM cellVm)
     {
       if (cellVm != null && cellVm.ParentPage.Cells.Any<PrintCellVM>((Func<PrintCellVM, bool>) (c => c.PrintElementVM is BaseRemPrintElementViewModel printElementVm && printElementVm.IsLsm)))
-        this.TestId = TestId.Lsm;
+        this.TestId = TestId.LiveSpeechMap;
       else
         this.TestId = TestId.DataPointsXml;
     }
@@ -113,7 +113,7 @@ namespace Common.Print.ViewModels.Rem
       IList<IRemCurveViewModel> remCurveViewModels = this.TestId != TestId.NrrOldRecd ? this.CreateRecdCurves() : (IList<IRemCurveViewModel>) null;
       // MPO rows for both ears are added only when the table is not already the MPO test and
       // ShowMpo is set. A null ShowMpo counts as off.
-      if (this.TestId != TestId.Mpo && this.ShowMpo.GetValueOrDefault())
+      if (this.TestId != TestId.MPO && this.ShowMpo.GetValueOrDefault())
       {
         IList<IRemCurveViewModel> mpoCurves = this.CreateMpoCurves(Earside.Both);
         if (mpoCurves != null)

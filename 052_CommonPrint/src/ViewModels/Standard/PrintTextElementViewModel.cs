@@ -273,7 +273,7 @@ namespace Common.Print.ViewModels.Standard
                if (Check("aud"))
                {
                   var sessionsAud =
-                     Sessions.Where(x => x.ModuleId == ModuleId.AUD);
+                     Sessions.Where(x => x.ModuleId == ModuleId.Aud);
                   incorrectMacro = Replace(incorrectMacro, "audSessionTime",
                      sessionsAud.Select(x =>
                         FormatTime(x.CreationDate.TimeOfDay)).FirstOrDefault()?.ToString() ??
@@ -299,7 +299,7 @@ namespace Common.Print.ViewModels.Standard
                if (Check("rem"))
                {
                   var sessionsRem =
-                     Sessions.Where(x => x.ModuleId == ModuleId.REM);
+                     Sessions.Where(x => x.ModuleId == ModuleId.Rem);
                   incorrectMacro = Replace(incorrectMacro, "remSessionTime",
                      sessionsRem.Select(x =>
                         FormatTime(x.CreationDate.TimeOfDay)).FirstOrDefault()?.ToString() ??
@@ -324,7 +324,7 @@ namespace Common.Print.ViewModels.Standard
 
                if (Check("hit"))
                {
-                  var sessionsHit = Sessions.Where(x => x.ModuleId == ModuleId.HIT);
+                  var sessionsHit = Sessions.Where(x => x.ModuleId == ModuleId.Hit);
                   incorrectMacro = Replace(incorrectMacro, "hitSessionTime",
                      sessionsHit.Select(x =>
                         FormatTime(x.CreationDate.TimeOfDay)).FirstOrDefault()?.ToString() ??
@@ -353,7 +353,7 @@ namespace Common.Print.ViewModels.Standard
 
                if (Check("hearingaid"))
                {
-                  var sessionsHit = Sessions.Where(x => x.ModuleId == ModuleId.HIT);
+                  var sessionsHit = Sessions.Where(x => x.ModuleId == ModuleId.Hit);
                   incorrectMacro = Replace(incorrectMacro, "hearingaidserialleft",
                      GetHearingAidSerial(sessionsHit.FirstOrDefault(x => x.Earside == Earside.Left)));
                   incorrectMacro = Replace(incorrectMacro, "hearingaidserialright",
@@ -363,7 +363,7 @@ namespace Common.Print.ViewModels.Standard
                if (Check("imp"))
                {
                   var sessionImp =
-                     Sessions.Where(x => x.ModuleId == ModuleId.IMP);
+                     Sessions.Where(x => x.ModuleId == ModuleId.Imp);
                   incorrectMacro = Replace(incorrectMacro, "impSessionTime",
                      sessionImp.Select(x =>
                         FormatTime(x.CreationDate.TimeOfDay)).FirstOrDefault()?.ToString() ??
@@ -375,13 +375,13 @@ namespace Common.Print.ViewModels.Standard
 
                if (Check("vo"))
                {
-                  var sessionVo = Sessions.Where(x => x.ModuleId == ModuleId.VO);
+                  var sessionVo = Sessions.Where(x => x.ModuleId == ModuleId.Vo);
                   incorrectMacro = Replace(incorrectMacro, "voSessionTime",
                      sessionVo.Select(x =>
                         FormatTime(x.CreationDate.TimeOfDay)).FirstOrDefault()?.ToString() ??
                      string.Empty);
                   incorrectMacro = Replace(incorrectMacro, "voSessionDate",
-                     sessionVo.Where(x => x.ModuleId == ModuleId.VO).Select(x =>
+                     sessionVo.Where(x => x.ModuleId == ModuleId.Vo).Select(x =>
                         FormatDate(x.CreationDate.Date)).FirstOrDefault()?.ToString() ?? string.Empty);
                }
 
@@ -430,7 +430,7 @@ namespace Common.Print.ViewModels.Standard
                // only filled when at least one TIN session exists.
                if (Check("tin") && !Check("tinnitus"))
                {
-                  var sessionsTin = Sessions.Where(x => x.ModuleId == ModuleId.TIN);
+                  var sessionsTin = Sessions.Where(x => x.ModuleId == ModuleId.Tinnitus);
                   if (sessionsTin != null && sessionsTin.Any())
                   {
                      incorrectMacro = Replace(incorrectMacro, "tinSessionTime",
@@ -458,7 +458,7 @@ namespace Common.Print.ViewModels.Standard
                if (Check("tinnitus"))
                {
                   var sessionsTin =
-                     Sessions.Where(x => x.ModuleId == ModuleId.TIN);
+                     Sessions.Where(x => x.ModuleId == ModuleId.Tinnitus);
                   incorrectMacro = Replace(incorrectMacro, "tinnitusSessionTime",
                      sessionsTin.Select(x =>
                         FormatTime(x.CreationDate.TimeOfDay)).FirstOrDefault()?.ToString() ??
@@ -508,10 +508,10 @@ namespace Common.Print.ViewModels.Standard
                if (Check("calibration"))
                {
                   sb = new StringBuilder();
-                  FormatAudCalibrationData(Sessions.Where(x => x.ModuleId.CalibrationNeeded() == ModuleId.AUD)
+                  FormatAudCalibrationData(Sessions.Where(x => x.ModuleId.CalibrationNeeded() == ModuleId.Aud)
                      .LastOrDefault(), sb);
-                  FormatRemCalibrationData(Sessions.Where(x => x.ModuleId.CalibrationNeeded() == ModuleId.REM), sb);
-                  FormatHitCalibrationData(Sessions.Where(x => x.ModuleId.CalibrationNeeded() == ModuleId.HIT), sb);
+                  FormatRemCalibrationData(Sessions.Where(x => x.ModuleId.CalibrationNeeded() == ModuleId.Rem), sb);
+                  FormatHitCalibrationData(Sessions.Where(x => x.ModuleId.CalibrationNeeded() == ModuleId.Hit), sb);
                   incorrectMacro = Replace(incorrectMacro, "calibration", sb.ToString());
                }
 
@@ -609,7 +609,7 @@ namespace Common.Print.ViewModels.Standard
       /// </summary>
       private void FormatAudCalibrationData(ISession session, StringBuilder sb)
       {
-         if (session?.FirstOrDefault(n => n.TestId == TestId.AUD) is not AudiometryDataSet audSet)
+         if (session?.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry) is not AudiometryDataSet audSet)
          {
             return;
          }
@@ -661,7 +661,7 @@ namespace Common.Print.ViewModels.Standard
       /// </summary>
       private bool FormatTinnitusCalibrationData(ISession session, StringBuilder sb)
       {
-         if (session?.FirstOrDefault(d => d.TestId == TestId.TIN) is not TinnitusDataSet tinSet)
+         if (session?.FirstOrDefault(d => d.TestId == TestId.Tinnitus) is not TinnitusDataSet tinSet)
          {
             return false;
          }

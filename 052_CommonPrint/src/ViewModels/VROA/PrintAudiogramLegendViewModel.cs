@@ -64,7 +64,7 @@ namespace Common.Print.ViewModels.VROA
 			var dataSet = m_vroaSession
 				?.FirstOrDefault(d => d.TestId is
 					TestId.VocalReinforcementAudiometry or
-					TestId.TraditionalVisualReinforcementAudiometry &&
+					TestId.TraditionalVRA &&
 					d.HasData);
 			// Any other data set type yields null, so callers bail out rather than cast-fail.
 			return dataSet as VROADataSet;

@@ -160,7 +160,7 @@ namespace Common.Print.ViewModels.VROA
 			var dataSet = m_vroaSession
 				?.FirstOrDefault(d => d.TestId is
 					TestId.VocalReinforcementAudiometry or
-					TestId.TraditionalVisualReinforcementAudiometry &&
+					TestId.TraditionalVRA &&
 					d.HasData);
 			return dataSet as VROADataSet;
 		}

@@ -113,9 +113,9 @@ namespace Modules.RemModule.ViewModels.ReXr
       // always has a base id.
       switch (testId)
       {
-        case TestId.ReOr_RemCurve:
-        case TestId.ReAr_RemCurve:
-        case TestId.ReUr_RemCurve:
+        case TestId.REOR:
+        case TestId.REAR:
+        case TestId.REUR:
           m_testSettings.CurveTypes = new List<RemCurveType>
           {
             RemCurveType.GainFittingTarget,
@@ -128,25 +128,25 @@ namespace Modules.RemModule.ViewModels.ReXr
         case TestId.ReArThreshold:
           m_testSettings.CurveTypes = new List<RemCurveType> { RemCurveType.ReAr };
           m_testSettings.CurveType = RemCurveType.ReAr;
-          m_baseTestId = TestId.ReAr_RemCurve;
+          m_baseTestId = TestId.REAR;
           break;
 
         case TestId.ReUrThreshold:
           m_testSettings.CurveTypes = new List<RemCurveType> { RemCurveType.ReAr };
           m_testSettings.CurveType = RemCurveType.ReAr;
-          m_baseTestId = TestId.ReUr_RemCurve;
+          m_baseTestId = TestId.REUR;
           break;
 
         case TestId.ReAr_SpeechOgram:
           m_testSettings.CurveTypes = new List<RemCurveType> { RemCurveType.ReAr };
           m_testSettings.CurveType = RemCurveType.ReAr;
-          m_baseTestId = TestId.ReOr_RemCurve;
+          m_baseTestId = TestId.REOR;
           break;
 
-        case TestId.ReIg_RemCurve:
+        case TestId.REIG:
           m_testSettings.CurveTypes = new List<RemCurveType> { RemCurveType.ReIg };
           m_testSettings.CurveType = RemCurveType.ReIg;
-          m_baseTestId = TestId.ReIg_RemCurve;
+          m_baseTestId = TestId.REIG;
           break;
 
         default:
@@ -168,14 +168,14 @@ namespace Modules.RemModule.ViewModels.ReXr
       // wrapper for Setup.
       switch (testId)
       {
-        case TestId.ReUr_RemCurve:
+        case TestId.REUR:
         case TestId.ReUrThreshold:
           {
             var reUrSettings = RemSettings.ReurSettings;
 
-            if (testId == TestId.ReUr_RemCurve)
+            if (testId == TestId.REUR)
             {
-              m_setup = new BaseSetupViewModel(SettingsResources.General_Group, reUrSettings, TestId.ReUr_RemCurve);
+              m_setup = new BaseSetupViewModel(SettingsResources.General_Group, reUrSettings, TestId.REUR);
               // A settings default of None falls back to ReUr, even though it may not be in
               // CurveTypes.
               m_testSettings.CurveType = reUrSettings.DefaultRemCurveType == RemCurveType.None
@@ -187,23 +187,23 @@ namespace Modules.RemModule.ViewModels.ReXr
             break;
           }
 
-        case TestId.ReIg_RemCurve:
+        case TestId.REIG:
           {
             var reIgSettings = RemSettings.ReigSettings;
-            var setup = new BaseSetupViewModel(SettingsResources.General_Group, reIgSettings, TestId.ReIg_RemCurve);
+            var setup = new BaseSetupViewModel(SettingsResources.General_Group, reIgSettings, TestId.REIG);
             setup.SetupTabs.Add(new FittingSetupViewModel(FittingSettings, RemViewModel.ModuleController));
             m_setup = setup;
             m_testSettings.ReurOverlaySettings = reIgSettings;
             m_testSettings.TargetOverlaySettings = reIgSettings;
             break;
           }
-        case TestId.ReAr_RemCurve:
+        case TestId.REAR:
         case TestId.ReArThreshold:
           {
             var reArSettings = RemSettings.RearSettings;
-            if (testId == TestId.ReAr_RemCurve)
+            if (testId == TestId.REAR)
             {
-              var setup = new BaseSetupViewModel(SettingsResources.General_Group, reArSettings, TestId.ReAr_RemCurve);
+              var setup = new BaseSetupViewModel(SettingsResources.General_Group, reArSettings, TestId.REAR);
               setup.SetupTabs.Add(new FittingSetupViewModel(FittingSettings, RemViewModel.ModuleController));
               m_setup = setup;
               m_testSettings.CurveType = reArSettings.DefaultRemCurveType == RemCurveType.None
@@ -216,19 +216,19 @@ namespace Modules.RemModule.ViewModels.ReXr
 
             m_testSettings.TargetOverlaySettings = reArSettings;
             m_testSettings.SpeechOGramOverlaySettings = reArSettings;
-            if (testId == TestId.ReAr_RemCurve)
+            if (testId == TestId.REAR)
               m_testSettings.MpoOverlaySettings = reArSettings;
             break;
           }
 
-        case TestId.ReOr_RemCurve:
+        case TestId.REOR:
         case TestId.ReAr_SpeechOgram:
           {
             var reOrSettings = RemSettings.ReorSettings;
 
-            if (testId == TestId.ReOr_RemCurve)
+            if (testId == TestId.REOR)
             {
-              m_setup = new BaseSetupViewModel(SettingsResources.General_Group, reOrSettings, TestId.ReOr_RemCurve);
+              m_setup = new BaseSetupViewModel(SettingsResources.General_Group, reOrSettings, TestId.REOR);
               m_testSettings.CurveType = reOrSettings.DefaultRemCurveType == RemCurveType.None
                 ? RemCurveType.ReUr
                 : reOrSettings.DefaultRemCurveType;
@@ -359,21 +359,21 @@ namespace Modules.RemModule.ViewModels.ReXr
       m_reXrTestViewModel.TestSettings = m_testSettings;
       // Only the ReIg test requires a ReUr measurement, matching the ReUr overlay set for it in
       // the constructor.
-      m_reXrTestViewModel.RequireReur = m_testId == TestId.ReIg_RemCurve;
+      m_reXrTestViewModel.RequireReur = m_testId == TestId.REIG;
       m_reXrTestViewModel.CurveName = m_testId.ToShortString();
       // The fitting side panel only distinguishes ReIg from everything else; every other wrapper
       // shows it as ReAr.
       m_reXrTestViewModel.RemViewModel.FittingSidePanelViewModel.TestId =
-        m_testId == TestId.ReIg_RemCurve
-          ? TestId.ReIg_RemCurve
-          : TestId.ReAr_RemCurve;
+        m_testId == TestId.REIG
+          ? TestId.REIG
+          : TestId.REAR;
 
       // The graph start levels are restored from what this wrapper saved on its last Deactivate,
       // so each wrapper keeps its own zoom even though the graphs are shared.
       m_reXrTestViewModel.RemGraphViewModelLeft.StartY = m_graphStartLevel[0];
       m_reXrTestViewModel.RemGraphViewModelRight.StartY = m_graphStartLevel[1];
 
-      if (m_testId == TestId.ReAr_RemCurve)
+      if (m_testId == TestId.REAR)
       {
         var targetCalculator = RemViewModel.GetTargetCalculator();
         if (targetCalculator != null)

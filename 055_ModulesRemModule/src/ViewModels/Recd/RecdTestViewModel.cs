@@ -376,7 +376,7 @@ namespace Modules.RemModule.ViewModels.Recd
         private void OnStableDataAvailable(Earside earside, ProbePoint[] points)
         {
             // Progress only advances once the level regulator has settled.
-            if (m_autoStop && LevelRegulator.State == RegulationState.Regulated)
+            if (m_autoStop && LevelRegulator.State == RegulationState.LevelReached)
             {
                 UpdateProgress();
             }

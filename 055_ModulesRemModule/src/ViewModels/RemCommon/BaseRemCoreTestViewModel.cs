@@ -251,7 +251,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                             TestState = TestState.CalibratingLevel;
                             break;
 
-                        case RegulationState.Regulated:
+                        case RegulationState.LevelReached:
                             TestState = TestState.Measuring;
                             // The && binds tighter than ||, so this reads as (not bypassed and a
                             // file signal that can calibrate) or (OpenFit active and calibrated).
@@ -269,7 +269,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 case "ErrorState":
                     switch (LevelRegulator.ErrorState)
                     {
-                        case RegulationErrorState.TooMuchBackgroundNoise:
+                        case RegulationErrorState.TooMuchNoise:
                             TestState = TestState.TooMuchNoise;
                             break;
 
@@ -291,19 +291,19 @@ namespace Modules.RemModule.ViewModels.RemCommon
         {
             switch (command)
             {
-                case Commands.VolumeUp:
+                case Commands.LevelUp:
                     LevelUpCommand.Execute(KeyboardHelper.IsCtrlDown ? 1 : 5);
                     return true;
 
-                case Commands.VolumeDown:
+                case Commands.LevelDown:
                     LevelDownCommand.Execute(KeyboardHelper.IsCtrlDown ? 1 : 5);
                     return true;
 
-                case Commands.StartTest:
+                case Commands.Start:
                     StartCommand.Execute(null);
                     return true;
 
-                case Commands.RecordTestResult:
+                case Commands.StartMsc:
                     // Record is ignored while running, so it never restarts a test.
                     if (!IsRunning)
                     {
@@ -311,7 +311,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                     }
                     return true;
 
-                case Commands.StopTest:
+                case Commands.Stop:
                     StopCommand.Execute(null);
                     return true;
             }
@@ -560,7 +560,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             OnStopped(saveData);
 
             // This must be last to release the level regulator to prevent it from restarting in the test
-            LevelRegulator.Mode = LevelRegulatorMode.Disabled;
+            LevelRegulator.Mode = LevelRegulatorMode.Inactive;
 
             // These are UI settings and no longer used, clear on stop
             LeftRefLevel = 0d;

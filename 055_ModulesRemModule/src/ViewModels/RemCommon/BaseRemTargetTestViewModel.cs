@@ -721,7 +721,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
                 }
             // MPO curves are added as extra rows except in the MPO test itself.
-            if (TestId!=TestId.Mpo && m_mpoCurves!=null)
+            if (TestId!=TestId.MPO && m_mpoCurves!=null)
                 foreach (var vm in m_mpoCurves)
                 {
                     if (curves == null)

@@ -278,7 +278,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             {
                 if (GeneralRemSettings.InterpolateCurves == false)
                 {
-                    return InterpolationMethod.CubicSpline;
+                    return InterpolationMethod.Cubic;
                 }
 
                 return GeneralRemSettings.InterpolationMethod;
@@ -648,14 +648,14 @@ namespace Modules.RemModule.ViewModels.RemCommon
             {
                 curveData = AudDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.NormalHearing);
             }
-            else if (FittingPrescriptionType == FittingPrescriptionType.NALNL2)
+            else if (FittingPrescriptionType == FittingPrescriptionType.NalNl2)
             {
                 curveData = AudDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.NormalHearing);
                 if (curveData != null)
                 {
                     curveData = curveData.HL2SPL();
                 }
-                else if (thresholdType == ThresholdType.UncomfortableLevel)
+                else if (thresholdType == ThresholdType.UCL)
                 {
                     curveData = PredictedUCL.CalcPredictedUCL(AudDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.NormalHearing));
                 }
@@ -685,7 +685,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                         });
                     }
                 }
-                else if (thresholdType == ThresholdType.UncomfortableLevel)
+                else if (thresholdType == ThresholdType.UCL)
                 {
                     curveData = PredictedUCL.CalcPredictedUCL(AudDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.NormalHearing));
                 }
@@ -766,7 +766,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             }
         }
 
-        protected void SetVisibleCurves(Earside earside = Earside.DualSide)
+        protected void SetVisibleCurves(Earside earside = Earside.Both)
         {
             if (earside.IsLikeDualSide())
             {
@@ -868,7 +868,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             }
         }
 
-        protected void UpdateLegend(Earside earside = Earside.DualSide)
+        protected void UpdateLegend(Earside earside = Earside.Both)
         {
             if (earside.IsDualSide())
             {
@@ -1160,10 +1160,10 @@ namespace Modules.RemModule.ViewModels.RemCommon
         #endregion General
         #region Audiograms
 
-        protected void UpdateAudiometryCurves(Earside earside = Earside.DualSide)
+        protected void UpdateAudiometryCurves(Earside earside = Earside.Both)
         {
             UpdateAudiometryCurves(ThresholdType.Threshold, m_testSettings?.ThresholdOverlaySettings?.ShowThreshold ?? false, earside);
-            UpdateAudiometryCurves(ThresholdType.UncomfortableLevel, m_testSettings?.ThresholdOverlaySettings?.ShowUcl ?? false, earside);
+            UpdateAudiometryCurves(ThresholdType.UCL, m_testSettings?.ThresholdOverlaySettings?.ShowUcl ?? false, earside);
         }
 
         /// <summary>
@@ -1171,7 +1171,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
         /// when shown. A hidden overlay ends up with no curves, and a shown one holds one fresh
         /// curve per ear at most.
         /// </summary>
-        protected void UpdateAudiometryCurves(ThresholdType thresholdType, bool show, Earside earside = Earside.DualSide)
+        protected void UpdateAudiometryCurves(ThresholdType thresholdType, bool show, Earside earside = Earside.Both)
         {
             m_audiogramCurves.RemoveAll(c => c.AudiometryCurveData.ThresholdType == thresholdType
             && earside.Includes(c.AudiometryCurveData.Earside));
@@ -1282,7 +1282,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                     break;
 
                 case nameof(IRemThresholdOverlaySettings.ShowUcl):
-                    UpdateAudiometryCurves(ThresholdType.UncomfortableLevel, (sender as IRemThresholdOverlaySettings).ShowUcl);
+                    UpdateAudiometryCurves(ThresholdType.UCL, (sender as IRemThresholdOverlaySettings).ShowUcl);
                     break;
 
                 case nameof(IKemarOverlaySettings.ShowKemar):

@@ -142,7 +142,7 @@ namespace SelviTix.Studio.ViewModels.Setup
         /// SQLite file settings need the SQLite choice, the database section visible and at least
         /// Technician level.
         /// </summary>
-        public bool IsDbSettingsShown => DatabaseToUse == DatabaseType.SqLite && IsDbShown && AccessManager.CurrentAccessLevel >= AccessLevel.Technician;
+        public bool IsDbSettingsShown => DatabaseToUse == DatabaseType.SQLite && IsDbShown && AccessManager.CurrentAccessLevel >= AccessLevel.Technician;
 
         public AccessLevel NOAHAccessLevel
         {
@@ -179,7 +179,7 @@ namespace SelviTix.Studio.ViewModels.Setup
         /// The connection test runs once in the constructor, so a server that comes up later is not
         /// seen until the page is rebuilt.
         /// </summary>
-        public bool IsSqlSettingsShown => m_isSQLExpressConnected && DatabaseToUse == DatabaseType.SqlExpress && AccessManager.CurrentAccessLevel >= AccessLevel.Technician;
+        public bool IsSqlSettingsShown => m_isSQLExpressConnected && DatabaseToUse == DatabaseType.SQLExpress && AccessManager.CurrentAccessLevel >= AccessLevel.Technician;
 
         public bool IsSQLExpressConnected => m_isSQLExpressConnected;
 

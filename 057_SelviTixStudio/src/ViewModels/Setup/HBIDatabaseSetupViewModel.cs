@@ -53,7 +53,7 @@ namespace SelviTix.Studio.ViewModels.Setup
 		public HBIControl HBIControl { get; private set; }
 		public IHBISettings HBISettings { get; }
 		public IAccessManager AccessManager { get; }
-		public bool IsHBISettingsShown => AccessManager.CurrentAccessLevel >= AccessLevel.Admin;
+		public bool IsHBISettingsShown => AccessManager.CurrentAccessLevel >= AccessLevel.Administrator;
 
 		private async void UpdateRegistration()
 		{

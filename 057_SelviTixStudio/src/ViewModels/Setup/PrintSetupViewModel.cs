@@ -186,7 +186,7 @@ namespace SelviTix.Studio.ViewModels.Setup
 
                     // if we cant find one that matches, just reset to the first, if there are any
                     if (defaultTemplate.TemplatePath == null
-                        && defaultTemplate.Modules == null && defaultTemplate.Side == Earside.NoEar)
+                        && defaultTemplate.Modules == null && defaultTemplate.Side == Earside.None)
                         defaultTemplate = defaults.FirstOrDefault();
 
                     // An empty or null path becomes null, so the stored entry stays empty and is

@@ -63,7 +63,7 @@ public class DrumBeatViewModel : PropertyChangeHelper
         {
             // The status is set to Queued under the same lock as the enqueue, so the sender cannot
             // dequeue the image before it shows as queued.
-            aiImage.ImageVM.AIDataStatus = Common.Interfaces.Enums.AIDataStatus.Queued;
+            aiImage.ImageVM.AIDataStatus = Common.Interfaces.Enums.AIDataStatus.Pending;
             m_aiImageQueue.Enqueue(aiImage);
         }
 

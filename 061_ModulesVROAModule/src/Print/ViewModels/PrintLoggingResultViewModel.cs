@@ -249,7 +249,7 @@ namespace Modules.VROAModule.Print.ViewModels
                 {
                     if (m_selectedEarside == Earside.None)
                     {
-                        m_loggingViewModel.EarsFilter = new List<Earside>(3){Earside.Left, Earside.Right, Earside.Binaural};
+                        m_loggingViewModel.EarsFilter = new List<Earside>(3){Earside.Left, Earside.Right, Earside.Both};
                     }
                     else
                     {
@@ -289,7 +289,7 @@ namespace Modules.VROAModule.Print.ViewModels
 
                 if (Sessions != null)
                 {
-                    m_vroaSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Vroa);
+                    m_vroaSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.VROA);
                     if (m_vroaSession != null)
                     {
                         LoadData();

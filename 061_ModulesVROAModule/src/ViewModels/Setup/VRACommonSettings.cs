@@ -19,7 +19,7 @@ namespace Modules.VROAModule.ViewModels.Setup
     {
         private OutputType m_defaultOutputType = OutputType.NrDiffuseField;
         private SignalType m_defaultSignalType = SignalType.SpeechNoise;
-        private PulseType m_defaultPulseType = PulseType.ContinuousTone;
+        private PulseType m_defaultPulseType = PulseType.Continuous;
         private TestAudioMode m_testAudioMode;
         private bool m_ffBinaural;
         private bool m_scoreAlwaysAsBinaural;
@@ -135,7 +135,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         /// The default type of the test signal
         /// </value>
         [Group("Default")]
-        [AvailableValuesList(SignalType.SpeechNoise, SignalType.NarrowBand,SignalType.MultiSignal,SignalType.Speech)]
+        [AvailableValuesList(SignalType.SpeechNoise, SignalType.Narrowband,SignalType.MultiSignal,SignalType.Speech)]
         [View(ViewType.Radio)]
         [Label("DefaultSignal_Desc")]
         public SignalType DefaultSignalType
@@ -159,7 +159,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         /// </value>
         [Group("Default")]
         [Label("DefaultPulseType_Desc")]
-        [AvailableValuesList(PulseType.ContinuousTone, PulseType.PulsedTone)]
+        [AvailableValuesList(PulseType.Continuous, PulseType.Pulse)]
         public PulseType DefaultPulseType
         {
             get

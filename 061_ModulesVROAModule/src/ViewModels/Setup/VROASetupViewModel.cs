@@ -44,7 +44,7 @@ namespace Modules.VROAModule.ViewModels.Setup
             {ScreenSide.Any, Resources.Any}
         };
 
-        public VROASetupViewModel(VROAViewModel vroaViewModel) : base(TestId.VROA_General)
+        public VROASetupViewModel(VROAViewModel vroaViewModel) : base(TestId.VROA)
         {
             m_vroaViewModel = vroaViewModel;
             m_vroaSettings = vroaViewModel.VROASettings;
@@ -99,7 +99,7 @@ namespace Modules.VROAModule.ViewModels.Setup
             }
         }
 
-        public bool IsTraditionalSetup => SelectedSetupTab?.TestId == TestId.VROA_Traditional;
+        public bool IsTraditionalSetup => SelectedSetupTab?.TestId == TestId.TraditionalVRA;
 
         public override ISetupTab SelectedSetupTab
         {
@@ -213,31 +213,31 @@ namespace Modules.VROAModule.ViewModels.Setup
         {
             // Each tab is inserted at index 0, so General, added second, ends up before
             // Traditional.
-            if (m_vroaSettings.ShownTestSettings.TestsToShow.Contains(TestId.VROA_Traditional))
+            if (m_vroaSettings.ShownTestSettings.TestsToShow.Contains(TestId.TraditionalVRA))
             {
                 // A tab that already exists is not added again, so FilterSetups can call this
                 // repeatedly without duplicating tabs.
-                if (!m_setupTabs.Any(t => t.TestId == TestId.VROA_Traditional))
+                if (!m_setupTabs.Any(t => t.TestId == TestId.TraditionalVRA))
                     m_setupTabs.Insert(0,
-                        new GenericSetupTabViewModel(EnumLocalizationConverter.Convert(TestId.VROA_Traditional, "short"), null,
+                        new GenericSetupTabViewModel(EnumLocalizationConverter.Convert(TestId.TraditionalVRA, "short"), null,
                             new SettingsIcon(),
                             new ObservableCollection<ISettings> { m_vraCommonSettings, m_vroaSettings },
                             null, true)
                         {
-                            TestId = TestId.VROA_Traditional,
+                            TestId = TestId.TraditionalVRA,
                             ExtraView = new VROASetupView(this)
                         });
             }
 
-            if (m_vroaSettings.ShownTestSettings.TestsToShow.Contains(TestId.VROA_General))
+            if (m_vroaSettings.ShownTestSettings.TestsToShow.Contains(TestId.VROA))
             {
-                if (!m_setupTabs.Any(t => t.TestId == TestId.VROA_General))
+                if (!m_setupTabs.Any(t => t.TestId == TestId.VROA))
                     m_setupTabs.Insert(0, new GenericSetupTabViewModel(SettingsResources.General_Group, "General",
                         new GlobalSettingsIcon(),
                         new ObservableCollection<ISettings> { m_vraCommonSettings },
                         null, true)
                     {
-                        TestId = TestId.VROA_General,
+                        TestId = TestId.VROA,
                         ExtraView = new VROASetupView(this)
                     });
             }

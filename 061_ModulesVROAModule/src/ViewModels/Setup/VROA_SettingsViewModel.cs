@@ -83,7 +83,7 @@ public class VROASettings : RootSettings
     /// </summary>
     [Group("VROATestSettings")]
     [View(ViewType.ComboBox)]
-    [AvailableValuesList(VRARewardOrder.Sequential, VRARewardOrder.Random, VRARewardOrder.Alternate)]
+    [AvailableValuesList(VRARewardOrder.Consecutive, VRARewardOrder.Random, VRARewardOrder.Alternate)]
     [Label("VRASettingsRewardOrder")]
     public VRARewardOrder RewardOrder
     {

@@ -19,7 +19,7 @@ namespace Modules.AudModule.ViewModels.Tone.Setup
 	{
 		//----------------------------------------------------------------------------------------------------------------------------------
 		public AudiometrySetupViewModel(ISettingsManager settingsManager, IDialogHelper dialogHelper, Common.Interfaces.Configuration.IConfiguration configuration)
-			: base(TestId.Audiometry) {
+			: base(TestId.ToneAudiometry) {
 			// All tabs below edit parts of this single AudSettings instance, so changes made on
 			// one tab are seen by the others.
 			AudSettings settings = settingsManager.GetSetting<AudSettings>();

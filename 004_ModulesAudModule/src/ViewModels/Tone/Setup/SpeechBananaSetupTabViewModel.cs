@@ -135,7 +135,7 @@ namespace Modules.AudModule.ViewModels.Tone.Setup
 			vm.BasedOn = SelectedSpeechBananaSetting ?? AvailableSpeechBananaSettings.FirstOrDefault();
 			vm.Name = "";
 
-			if ( SuiteProps.Dialog.ShowDialog(vm) == ButtonType.Ok ) {
+			if ( SuiteProps.Dialog.ShowDialog(vm) == ButtonType.OK ) {
 				var newSettings = new SpeechBananaSetting(vm.Name, vm.BasedOn);
 
 				// Saved before it is added so its file exists, and NameValidator then rejects the

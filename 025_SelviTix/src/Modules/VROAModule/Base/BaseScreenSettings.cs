@@ -65,14 +65,14 @@ namespace Modules.VROAModule.Base
 			}
 			else if (list.Count == 2)
 			{
-				list[0].ScreenSide = ScreenSide.LeftField;
-				list[1].ScreenSide = ScreenSide.RightField;
+				list[0].ScreenSide = ScreenSide.Left;
+				list[1].ScreenSide = ScreenSide.Right;
 			}
 			else if (list.Count >= 3)
 			{
-				list[0].ScreenSide = ScreenSide.LeftField;
+				list[0].ScreenSide = ScreenSide.Left;
 				list[1].ScreenSide = ScreenSide.Patient;
-				list[2].ScreenSide = ScreenSide.RightField;
+				list[2].ScreenSide = ScreenSide.Right;
 			}
 		}
 

@@ -39,7 +39,7 @@ namespace Modules.VROAModule.Base
 				Rect screenRect = new Rect(currScreen.Bounds.X, currScreen.Bounds.Y, currScreen.Bounds.Width, currScreen.Bounds.Height);
 				uint dpiXInOut = 0;
 				uint dpiYInOut = 0;
-				WindowsScreenHelper.GetDpiForMonitor(WindowsScreenHelper.MonitorFromPoint(currScreen.Bounds.Location, 2), WindowsScreenHelper.MONITOR_DPI_TYPE.Angular, out dpiXInOut, out dpiYInOut);
+				WindowsScreenHelper.GetDpiForMonitor(WindowsScreenHelper.MonitorFromPoint(currScreen.Bounds.Location, 2), WindowsScreenHelper.MONITOR_DPI_TYPE.MDT_ANGULAR_DPI, out dpiXInOut, out dpiYInOut);
 
 				var text = new TextBlock()
 				{

@@ -92,7 +92,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Ablb
                     // graph shows every curve, others only curves for their own ear.
                     AudiogramCurves = new Seldavex.MvvmTools.Collections.FilteredObservableCollection<AudiogramCurveViewModel>(
                         m_ablbDataViewModel.AudiogramCurveViewModels,
-                        curve => m_earside == Earside.Binaural
+                        curve => m_earside == Earside.Both
                                     || curve.AudiometryCurveData.Earside == m_earside);
                     break;
             }

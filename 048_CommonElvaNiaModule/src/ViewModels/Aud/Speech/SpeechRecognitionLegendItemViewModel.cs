@@ -138,8 +138,8 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 
 					break;
 
-				case ThresholdType.MostComfortable:
-				case ThresholdType.UncomfortableLoudness:
+				case ThresholdType.MCL:
+				case ThresholdType.UCL:
 				case ThresholdType.Tolerance:
 					// Comfort and tolerance curves show only the current point's level, with no
 					// score.

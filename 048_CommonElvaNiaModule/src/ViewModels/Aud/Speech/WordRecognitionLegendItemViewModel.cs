@@ -266,7 +266,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
                             // and Level2 65 with score 80 give ", 60 dB(Left)/65 dB(Right) <mode>,
                             // 80 %". A bilateral curve without Level2 falls through to the
                             // single-level format.
-                            if (m_wrCalculator.CurveData.Earside == Earside.Bilateral &&
+                            if (m_wrCalculator.CurveData.Earside == Earside.Both &&
                                 m_wrCalculator.Level2.HasValue)
                             {
                                 // The separators are thin spaces (U+2009) between number and unit;

@@ -44,7 +44,7 @@ namespace Common.ElvaNia.Module.ViewModels.Hit.EquivalentInputNoise
             get
             {
                 // F0 rounds to whole decibels, e.g. 23.6 becomes "24".
-                return $"{TestId.Ein.Convert()}: {m_einCurveData.EquivNoise:F0}\u2009{Resources.dB}, {Resources.HFA}-50:\u2009{m_einCurveData.Hfa50:F0}\u2009{Resources.dB}";
+                return $"{TestId.EquivalentInputNoise.Convert()}: {m_einCurveData.EquivNoise:F0}\u2009{Resources.dB}, {Resources.HFA}-50:\u2009{m_einCurveData.Hfa50:F0}\u2009{Resources.dB}";
             }
         }
 

@@ -52,7 +52,7 @@ namespace Common.ElvaNia.Module.ViewModels.Hit.HarmonicDistortion
             get
             {
                 // U+2009 is a thin space, which keeps each value next to its unit, e.g. "1000 Hz".
-                var description = $"{TestId.Thd.Convert()}, {m_thdCurveData.Frequency}\u2009{Resources.Hertz}, {m_thdCurveData.Level}\u2009{Resources.dB}";
+                var description = $"{TestId.HarmonicDistortion.Convert()}, {m_thdCurveData.Frequency}\u2009{Resources.Hertz}, {m_thdCurveData.Level}\u2009{Resources.dB}";
 
                 // N1 gives one decimal place with group separators for the current culture, e.g.
                 // 2.345 becomes "2.3%".

@@ -45,7 +45,7 @@ namespace Common.Print.ViewModels.Aud.ACT
         /// <summary>
         /// Thin spaces separate the parts of the label.
         /// </summary>
-        public string NCLLabel => $"{TestId.Thresholds}\u2009{Resources.dB}\u2009nCL"; 
+        public string NCLLabel => $"{TestId.ToneAudiometry}\u2009{Resources.dB}\u2009nCL"; 
 
         public override IList<ISession> Sessions
         {

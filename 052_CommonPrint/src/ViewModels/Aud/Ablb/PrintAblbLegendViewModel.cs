@@ -94,7 +94,7 @@ namespace Common.Print.ViewModels.Aud.Ablb
                 {
                     // The first AUD session is kept; a null Sessions leaves the earlier session in
                     // place before the refresh.
-                    m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.AUD);
+                    m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Aud);
                 }
 
                 UpdateAblbCurves();

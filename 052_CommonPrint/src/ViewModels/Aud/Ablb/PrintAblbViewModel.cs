@@ -42,7 +42,7 @@ namespace Common.Print.ViewModels.Aud.Ablb
         public PrintAblbViewModel()
         {
             m_canSwapEarsides = false;
-            m_earside = Earside.Binaural;
+            m_earside = Earside.Both;
 
             Name = PrintModuleResources.ABLBGraphHeader;
             GroupId = PrintElementGroupId.Aud;
@@ -117,7 +117,7 @@ namespace Common.Print.ViewModels.Aud.Ablb
                 {
                     // Only the first AUD session feeds the graph; if Sessions becomes null, the
                     // old session stays in place.
-                    m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.AUD);
+                    m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Aud);
                 }
 
                 UpdateAudogramCurves();

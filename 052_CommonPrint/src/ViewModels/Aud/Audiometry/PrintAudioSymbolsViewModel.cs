@@ -66,11 +66,11 @@ namespace Common.Print.ViewModels.Aud.Audiometry
 
             if (!m_showStates)
             {
-                excludeMask |= SymbolKey.ALL_STATE_SYMBOLS;
+                excludeMask |= SymbolKey.StatusMask;
             }
             if (!m_showFF)
             {
-                excludeMask |= SymbolKey.FREEFIELD;
+                excludeMask |= SymbolKey.TransducerFF;
             }
 
             // Settings are loaded lazily on first use and then cached for this element's lifetime.
@@ -86,7 +86,7 @@ namespace Common.Print.ViewModels.Aud.Audiometry
                 // session; either case hides the tinnitus symbols.
                 var tinnitusDataSet = (TinnitusDataSet)Sessions?
                     .FirstOrDefault(m => m.ModuleId == ModuleId.Tinnitus)?
-                    .FirstOrDefault(n => n.TestId == TestId.TinnitusMatch);
+                    .FirstOrDefault(n => n.TestId == TestId.Tinnitus);
                 //looks for tinnitus match data set to show tinnitus, for any tinnitus symbol
                 showTinnitus = tinnitusDataSet != null && tinnitusDataSet.Any();
             }
@@ -94,7 +94,7 @@ namespace Common.Print.ViewModels.Aud.Audiometry
             // data set exists.
             if (!showTinnitus)
             {
-                excludeMask |= SymbolKey.SPECTRAL_TINNITUS_MATCH_RESULTS;
+                excludeMask |= SymbolKey.Tinnitus;
             }
             return excludeMask;
         }

@@ -124,7 +124,7 @@ namespace Common.Print.ViewModels.Aud.Audiometry
             }
 
             Lines.Clear();
-            var audDataSet = (AudiometryDataSet)m_audSession.FirstOrDefault(n => n.TestId == TestId.Aud);
+            var audDataSet = (AudiometryDataSet)m_audSession.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
             if (audDataSet == null)
             {
                 return;

@@ -145,7 +145,7 @@ namespace Common.Print.ViewModels.Aud.Audiometry
             TinnitusPoints = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Tinnitus)
                 ?.FirstOrDefault(n => n.TestId == TestId.Tinnitus) as TinnitusDataSet;
 
-            var audDataSet = m_audSession.FirstOrDefault(n => n.TestId == TestId.Aud) as AudiometryDataSet;
+            var audDataSet = m_audSession.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry) as AudiometryDataSet;
             if (audDataSet == null)
             {
                 return;
@@ -201,11 +201,11 @@ namespace Common.Print.ViewModels.Aud.Audiometry
             if (audDataSet.Any(n => n.Any(m => m.Frequency > 12500)))
             {
                 // Points from 8000 up to 12500 with no point under 8000 still give Extended.
-                frequencyRange = audDataSet.Any(n => n.Any(m => m.Frequency < 8000)) ? FrequencyRange.All : FrequencyRange.Extended;
+                frequencyRange = audDataSet.Any(n => n.Any(m => m.Frequency < 8000)) ? FrequencyRange.Full : FrequencyRange.Extended;
             }
             else if (audDataSet.Any(n => n.Any(m => m.Frequency > 8000 && m.Frequency <= 12500)))
             {
-                frequencyRange = FrequencyRange.Std;
+                frequencyRange = FrequencyRange.Standard;
             }
             return frequencyRange;
         }

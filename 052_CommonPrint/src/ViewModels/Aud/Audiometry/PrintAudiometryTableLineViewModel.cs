@@ -183,7 +183,7 @@ namespace Common.Print.ViewModels.Aud.Audiometry
             // fully replaces the table.
             m_tableLines.Clear();
 
-            var audiometryDataSet = m_audSession?.FirstOrDefault(n => n.TestId == Interfaces.Enums.TestId.AudTone)
+            var audiometryDataSet = m_audSession?.FirstOrDefault(n => n.TestId == Interfaces.Enums.TestId.ToneAudiometry)
                 as AudiometryDataSet;
             if (audiometryDataSet == null)
                 return;
@@ -269,13 +269,13 @@ namespace Common.Print.ViewModels.Aud.Audiometry
 
             // Binaural shows both ears, ordered by ear, and each row label then names its ear; a
             // masked curve gets a second row right below its threshold row.
-            foreach (var curveData in audiometryDataSet.Where(n => n.Earside == m_earside || m_earside == Interfaces.Enums.Earside.Binaural).OrderBy(n => n.Earside))
+            foreach (var curveData in audiometryDataSet.Where(n => n.Earside == m_earside || m_earside == Interfaces.Enums.Earside.Both).OrderBy(n => n.Earside))
             {
                 m_tableLines.Add(new PrintAudiometryTableLineViewModel(curveData, m_frequencies,
-                    m_earside == Interfaces.Enums.Earside.Binaural, false));
+                    m_earside == Interfaces.Enums.Earside.Both, false));
                 if (curveData.HaveMasked)
                     m_tableLines.Add(new PrintAudiometryTableLineViewModel(curveData, m_frequencies,
-                        m_earside == Interfaces.Enums.Earside.Binaural, true));
+                        m_earside == Interfaces.Enums.Earside.Both, true));
             }
         }
 
@@ -302,7 +302,7 @@ namespace Common.Print.ViewModels.Aud.Audiometry
                 {
                     // Only the first AUD session is used; if Sessions becomes null, the previous
                     // session is kept.
-                    m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == Interfaces.Enums.ModuleId.AUD);
+                    m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == Interfaces.Enums.ModuleId.Aud);
                 }
 
                 UpdateAudiogramCurves();

@@ -99,7 +99,7 @@ namespace Common.Print.ViewModels.Aud.QuickSin
                 {
                     // A later Sessions value without audiometry leaves the previous session
                     // cached.
-                    m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Audiometry);
+                    m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Aud);
                 }
                 if (m_audSession != null)
                 {

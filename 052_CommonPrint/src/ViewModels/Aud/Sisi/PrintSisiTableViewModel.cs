@@ -139,7 +139,7 @@ namespace Common.Print.ViewModels.Aud.Sisi
                 {
                     // When the sessions hold no audiometry entry this becomes null, so the curves
                     // are rebuilt without audiometry data.
-                    m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Audiometry);
+                    m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Aud);
                 }
                 // Runs even when Sessions is null, so the curves reflect the cleared state.
                 UpdateSisiCurves();

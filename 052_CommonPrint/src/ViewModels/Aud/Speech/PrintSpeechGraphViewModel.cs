@@ -134,7 +134,7 @@ namespace Common.Print.ViewModels.Aud.Speech
                 base.Sessions = value;
                 // A null sessions list keeps the last audiometry session, so curves from it stay
                 // on the graph.
-                if (Sessions != null) m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Audiometry);
+                if (Sessions != null) m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Aud);
                 UpdateSpeechCurves();
             }
         }

@@ -68,7 +68,7 @@ namespace Common.Print.ViewModels.Aud.Speech
                 // showing its old data.
                 if (value != null)
                 {
-                    m_audSession = value.FirstOrDefault(n => n.ModuleId == ModuleId.Audiometry);
+                    m_audSession = value.FirstOrDefault(n => n.ModuleId == ModuleId.Aud);
                 }
                 OnPropertyChanged(nameof(Sessions));
             }

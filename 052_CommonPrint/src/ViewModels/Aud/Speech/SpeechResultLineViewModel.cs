@@ -160,7 +160,7 @@ namespace Common.Print.ViewModels.Aud.Speech
                     var nb = $"{Convert.ToInt32(m_wrCalculator.Score)}%";
                     // A bilateral curve with a second level lists separate left and right
                     // presentation levels instead of a single level.
-                    if (withoutAid.Earside == Earside.Bilateral && m_wrCalculator.Level2 != null)
+                    if (withoutAid.Earside == Earside.Both && m_wrCalculator.Level2 != null)
                     {
                         EnsureData().Wr = $"{nb} @ {NbSpace} {SuiteProps.ResourceEnumString(Earside.Left, true)}:{m_wrCalculator.Level}{Resources.dB}{ShortSpace}{withoutAid.AudioMode}{ShortSpace}"
                         + $"{SuiteProps.ResourceEnumString(Earside.Right, true)}:{m_wrCalculator.Level2}{Resources.dB}{ShortSpace}{withoutAid.AudioMode}";
@@ -188,7 +188,7 @@ namespace Common.Print.ViewModels.Aud.Speech
                 if (m_wrCalculator.Level != null)
                 {
                     var nb = $"{Convert.ToInt32(m_wrCalculator.Score)}%";
-                    if (withAid.Earside == Earside.Bilateral && m_wrCalculator.Level2 != null)
+                    if (withAid.Earside == Earside.Both && m_wrCalculator.Level2 != null)
                     {
                         EnsureData().WrAided = $"{nb}{ShortSpace}@{ShortSpace}{NbSpace}{ShortSpace}{SuiteProps.ResourceEnumString(Earside.Left, true)}:{m_wrCalculator.Level}{Resources.dB}{ShortSpace}{withAid.AudioMode}{ShortSpace}"
                         + $"{SuiteProps.ResourceEnumString(Earside.Right, true)}:{m_wrCalculator.Level2}{Resources.dB}{ShortSpace}{withAid.AudioMode}";
@@ -203,7 +203,7 @@ namespace Common.Print.ViewModels.Aud.Speech
                     EnsureData().WrAided = SuiteProps.ResourceEnumString(m_wrCalculator.Status, true) ?? "";
                 }
 
-                var mcl = wordDataSet.FirstOrDefault(n => n.Earside == Earside && n.ThresholdType == ThresholdType.Mcl && n.MatchAudioMode(AudioMode) && n.IsMasked == masked);
+                var mcl = wordDataSet.FirstOrDefault(n => n.Earside == Earside && n.ThresholdType == ThresholdType.MCL && n.MatchAudioMode(AudioMode) && n.IsMasked == masked);
                 if (mcl != null)
                 {
                     var sdt = mcl?.FirstOrDefault();
@@ -213,12 +213,12 @@ namespace Common.Print.ViewModels.Aud.Speech
                     }
                 }
 
-                var ucl = wordDataSet.FirstOrDefault( n => n.Earside == Earside && n.ThresholdType == ThresholdType.Ucl && n.MatchAudioMode(AudioMode) && n.IsMasked == masked);
+                var ucl = wordDataSet.FirstOrDefault( n => n.Earside == Earside && n.ThresholdType == ThresholdType.UCL && n.MatchAudioMode(AudioMode) && n.IsMasked == masked);
                 if (ucl != null)
                 {
                     // For an unmasked bilateral UCL the first point holds both ears. Level is
                     // printed as the left value and MaskingLevel as the right value.
-                    if (ucl.Earside == Earside.Bilateral && ucl.IsMasked == false)
+                    if (ucl.Earside == Earside.Both && ucl.IsMasked == false)
                     {
                         EnsureData().Ucl = string.Format("{1}:{0}{4}\u2009{5}\u2009{3}:{2}{4}\u2009{5}",
                             ucl?.First().Level,

@@ -66,8 +66,8 @@ namespace Common.Print.ViewModels.Aud.Speech
             m_lines.Add(new SpeechResultLineViewModel(m_srtCalculator, m_wrCalculator, earside, false, AudioMode));
             m_lines.Add(new SpeechResultLineViewModel(m_srtCalculator, m_wrCalculator, earside, true, AudioMode));
 
-            m_lines.Add(new SpeechResultLineViewModel(m_srtCalculator, m_wrCalculator, Earside.Bilateral, false, AudioMode));
-            m_lines.Add(new SpeechResultLineViewModel(m_srtCalculator, m_wrCalculator, Earside.Bilateral, true, AudioMode));
+            m_lines.Add(new SpeechResultLineViewModel(m_srtCalculator, m_wrCalculator, Earside.Both, false, AudioMode));
+            m_lines.Add(new SpeechResultLineViewModel(m_srtCalculator, m_wrCalculator, Earside.Both, true, AudioMode));
 
             Name = PrintModuleResources.AUDSpeechResultsHeader;
             GroupId = PrintElementGroupId.Aud;
@@ -175,7 +175,7 @@ namespace Common.Print.ViewModels.Aud.Speech
             {
                 if (SetProperty(value, ref m_isVisible[2]))
                 {
-                    m_lines.First(x => x.Earside == Earside.Bilateral).IsVisible = value;
+                    m_lines.First(x => x.Earside == Earside.Both).IsVisible = value;
                 }
             }
         }

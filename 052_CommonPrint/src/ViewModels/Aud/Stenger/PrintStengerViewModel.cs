@@ -157,7 +157,7 @@ namespace Common.Print.ViewModels.Aud.Stenger
             // The Content check stops curve building before Load, while the graph view still does
             // not exist.
             if (Content == null || m_audSession == null) return;
-            var audiometryDataSet = m_audSession.FirstOrDefault(n => n.TestId == TestId.Audiometry) as AudiometryDataSet;
+            var audiometryDataSet = m_audSession.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry) as AudiometryDataSet;
             if (audiometryDataSet == null) return;
             // With Earside.Both every audiometry curve is kept; otherwise only the curves of the
             // chosen ear are kept.
@@ -182,7 +182,7 @@ namespace Common.Print.ViewModels.Aud.Stenger
                 base.Sessions = value;
                 // When Sessions becomes null, the earlier audiometry session is kept and its
                 // curves are still drawn.
-                if (Sessions != null) m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Audiometry);
+                if (Sessions != null) m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Aud);
                 UpdateAudogramCurves();
                 // The view is rebuilt after the curves so the new graph model starts with the
                 // current Stenger data.

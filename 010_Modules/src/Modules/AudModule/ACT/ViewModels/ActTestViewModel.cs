@@ -117,7 +117,7 @@ namespace Modules.AudModule.ACT.ViewModels
 
         public override bool ShowLevel2 => false;
 
-        public override Earside Earside => Earside.Binaural;
+        public override Earside Earside => Earside.Both;
 
         public ActControl ActControl
         {
@@ -160,7 +160,7 @@ namespace Modules.AudModule.ACT.ViewModels
                 return;
             }
 
-            m_audViewModel.EarsideController.Earside = Earside.Binaural;
+            m_audViewModel.EarsideController.Earside = Earside.Both;
             AudioMode = AudioMode.NCL;
 
             if (m_audiometer == null || m_audiometer.Hardware != m_audViewModel.Hardware)
@@ -295,7 +295,7 @@ namespace Modules.AudModule.ACT.ViewModels
             {
                 var outputTypes = new ObservableCollection<OutputType>();
                 outputTypes.Add(OutputType.Phone);
-                outputTypes.Add(OutputType.Ff);
+                outputTypes.Add(OutputType.FF);
 
                 OutputsViewModel = new OutputsViewModel(outputTypes, m_audViewModel, m_audSettings.GeneralAudSettings.TransducerSettings);
 
@@ -595,7 +595,7 @@ namespace Modules.AudModule.ACT.ViewModels
         /// </summary>
         public override void UpdateDataSet(ISession session)
         {
-            session = session ?? m_moduleController.Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.AudModule);
+            session = session ?? m_moduleController.Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Aud);
             if (session == null)
             {
                 return;

@@ -96,7 +96,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
         // With both ears on one chart, the comparer treats curves of the controller's current ear
         // as greater, so they sort after the other ear. The comparer reads EarsideController live,
         // which is why OnEarsideChanged re-sorts.
-        if(m_earside == Earside.Unknown && earsideController is not null)
+        if(m_earside == Earside.Undefined && earsideController is not null)
           m_audiogramCurves = new SortedObservableCollection<AudiogramCurveViewModel>(m_filteredAudiogramCurves, (curve1, curve2) =>
             curve1.AudiometryCurveData.Earside == curve2.AudiometryCurveData.Earside ? 0 : (curve1.AudiometryCurveData.Earside == EarsideController.Earside ? 1 : -1), true);
         else
@@ -162,7 +162,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
         m_earsideController = value;
         if(m_earsideController is not null) {
           ((INotifyPropertyChanged)m_earsideController).PropertyChanged += OnEarsideControllerPropertyChanged;
-          IsSelected = m_earside == Earside.Unknown || m_earside == DataEarside || DataEarside == Earside.Unknown;
+          IsSelected = m_earside == Earside.Undefined || m_earside == DataEarside || DataEarside == Earside.Undefined;
         }
       }
     }
@@ -264,8 +264,8 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
     protected virtual void OnEarsideChanged() {
       UpdateFrameBrush();
 
-      IsSelected = m_earside == Earside.Unknown || m_earside == DataEarside || DataEarside == Earside.Unknown;
-      if(m_earside == Earside.Unknown && m_audiogramCurves is SortedObservableCollection<AudiogramCurveViewModel> curves)
+      IsSelected = m_earside == Earside.Undefined || m_earside == DataEarside || DataEarside == Earside.Undefined;
+      if(m_earside == Earside.Undefined && m_audiogramCurves is SortedObservableCollection<AudiogramCurveViewModel> curves)
         curves.Update();
     }
 
@@ -296,7 +296,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
     protected void UpdateFrameBrush() {
       // A chart for both ears takes its colour from the controller's current ear. Without a
       // controller it always uses the both-ears brushes.
-      switch(m_earside == Earside.Unknown ? Earside : m_earside) {
+      switch(m_earside == Earside.Undefined ? Earside : m_earside) {
       case Earside.Left:
         FrameBrush = SuiteProps.ResourceBrush(IsSelected ? "LeftEarBrush" : "LeftEarInactiveBrush");
         break;
@@ -309,8 +309,8 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
         else
           FrameBrush = SuiteProps.ResourceBrush(
             IsSelected
-              ? (EarsideController.Earside == Earside.Unknown ? "BothEarsBrush" : (EarsideController.Earside == Earside.Right ? "RightEarBrush" : "LeftEarBrush"))
-              : (EarsideController.Earside == Earside.Unknown ? "BothEarsInactiveBrush" : (EarsideController.Earside == Earside.Right ? "RightEarInactiveBrush" : "LeftEarInactiveBrush")));
+              ? (EarsideController.Earside == Earside.Undefined ? "BothEarsBrush" : (EarsideController.Earside == Earside.Right ? "RightEarBrush" : "LeftEarBrush"))
+              : (EarsideController.Earside == Earside.Undefined ? "BothEarsInactiveBrush" : (EarsideController.Earside == Earside.Right ? "RightEarInactiveBrush" : "LeftEarInactiveBrush")));
         break;
       }
     }

@@ -197,7 +197,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 
 		private SpeechCurveData SpeechRecognitionDataCurve => SpeechRecognitionCurveViewModel.SpeechRecognitionCurveData;
 
-		private Common.Interfaces.Enums.Earside ActiveEarside => m_speechTestViewModel?.EarsideController.Earside ?? Common.Interfaces.Enums.Earside.Unknown;
+		private Common.Interfaces.Enums.Earside ActiveEarside => m_speechTestViewModel?.EarsideController.Earside ?? Common.Interfaces.Enums.Earside.Undefined;
 
 		protected override void OnGraphScaleChanged()
 		{

@@ -221,7 +221,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
             if (!point.Pitch.Level[earside.Index()].HasValue)
                 return null;
 
-            var triangleKey = earside.Create(SymbolKey.TinLevel, testStatus: AudStatus.Threshold);
+            var triangleKey = earside.Create(SymbolKey.Tinnitus, testStatus: AudStatus.Threshold);
             var symbolUI = m_symbolManager.GetSymbolUI(triangleKey, overrideSymbolSize: ActualSymbolSize, customShape: true);
 
             var tinSelection = new GraphContent()
