@@ -12,6 +12,7 @@ using Gp = ZALNERO.Atlas.Interface.PermissionObject;
 using GeneralDatabaseException = SELDAVEX.Common.DatabaseInterface.GeneralDatabaseException;
 using DatabasePermissionException = SELDAVEX.Common.DatabaseInterface.DatabasePermissionException;
 using ZALNERO.Database.AtlasDatabase.Properties;
+using static ZALNERO.Database.AtlasDatabase.AtlasDatabase;
 
 namespace ZALNERO.Database.AtlasDatabase
 {
@@ -82,7 +83,7 @@ namespace ZALNERO.Database.AtlasDatabase
         /// Handles OnPropertyChanged
         /// </summary>
         /// <param name="propertyName">Property name</param>
-		[Annotations.NotifyPropertyChangedInvocator]
+		[JetBrains.Annotations.NotifyPropertyChangedInvocator]
 		protected virtual void OnPropertyChanged(string propertyName)
 		{
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
