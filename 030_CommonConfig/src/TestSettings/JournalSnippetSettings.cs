@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace Common.Config.TestSettings
 {
     [UserSpecific]
-    [SettingFlags(SettingFlags.ModuleSpecific)]
+    [SettingFlags(SettingFlags.Module)]
     public class JournalSnippetSettings : RootSettings
     {
         private IDictionary<ModuleId, JournalSnippets> m_journalSnippets;

@@ -486,7 +486,11 @@ namespace Common.Interfaces.Enums
         LevelString = 159,
         Noise = 160,
         Tones = 161,
-        CustomSignal = 162
+        CustomSignal = 162,
+        RightHeadphones = 163,
+        LeftHeadphones = 164,
+        Boneosciliator = 165,
+        Soundfield = 166
     }
 
     [Flags]

@@ -65,7 +65,7 @@ namespace Common.Config.TestSettings.Common
                     // If the speaker feature is denied then remove speaker as output
                     if (hw?.Device?.GetInterface<IFeatureControl>()?.IsDenied(AudFeature.Speaker) == true)
                     {
-                        outputs.Remove(OutputType.Speaker);
+                        outputs.Remove(OutputType.FF);
                     }
                     
                     return outputs;
@@ -73,7 +73,7 @@ namespace Common.Config.TestSettings.Common
 
                 // Fallback when there is no hardware or no output list; a denied speaker feature
                 // is not applied here.
-                return new List<object> {OutputType.Headphone, OutputType.Speaker, OutputType.External};
+                return new List<object> {OutputType.Headphone, OutputType.FF, OutputType.External};
             }
         }
 
@@ -81,7 +81,7 @@ namespace Common.Config.TestSettings.Common
         {
             get
             {
-                var hw = GetHardware(ModuleId.Audi);
+                var hw = GetHardware(ModuleId.Aud);
                 var outputs = hw?.Device?.Outputs?
                     .Where(o => o.IsTransducer())
                     .Cast<object>().ToList();
@@ -90,13 +90,13 @@ namespace Common.Config.TestSettings.Common
                     // If the speaker feature is denied then remove speaker as output
                     if (hw?.Device?.GetInterface<IFeatureControl>()?.IsDenied(AudFeature.Speaker) == true)
                     {
-                        outputs.Remove(OutputType.Speaker);
+                        outputs.Remove(OutputType.FF);
                     }
                     
                     return outputs;
                 }
 
-                return new List<object> {OutputType.Headphone, OutputType.Speaker, OutputType.External};
+                return new List<object> {OutputType.Headphone, OutputType.FF, OutputType.External};
             }
         }
 

@@ -47,6 +47,14 @@ namespace Common.Config.TestSettings.Common
     /// </summary>
     public HearingAidSettings(string fileName) : this() => Load(fileName);
 
+    public HearingAidSettings()
+    {
+      m_hfaFrequencies = new ObservableCollection<int>();
+      m_agcTestFrequencies = new ObservableCollection<int>();
+      m_hfaFrequencies.CollectionChanged += OnCollectionChanged;
+      m_agcTestFrequencies.CollectionChanged += OnCollectionChanged;
+    }
+
     /// <summary>
     /// Gets or sets the guid of an unique file setting.
     /// If a file has been loaded then the GUID it's initialized
@@ -121,7 +129,7 @@ namespace Common.Config.TestSettings.Common
         }
         else if (value == HiType.RiteITERite || value == HiType.RiteCTE)
         {
-          value = HiType.Rite;
+          value = HiType.RITE;
         }
 
         if (SetProperty(value, ref m_hearingAidType))
@@ -336,8 +344,8 @@ namespace Common.Config.TestSettings.Common
         }
 
         // Change notifications from the two lists are held back while the file fills them.
-        using (var lk1 = new SuppressCollectionNotifications(m_hfaFrequencies, true))
-        using (var lk2 = new SuppressCollectionNotifications(m_agcTestFrequencies, true))
+        using (var lk1 = new Seldavex.MvvmTools.Collections.SuppressCollectionNotifications(m_hfaFrequencies, true))
+        using (var lk2 = new Seldavex.MvvmTools.Collections.SuppressCollectionNotifications(m_agcTestFrequencies, true))
         {
           if (!JsonTools.Load(this, FilePath, new JsonConverter[] { new Newtonsoft.Json.Converters.StringEnumConverter() }))
           {

@@ -48,10 +48,10 @@ namespace Common.Config.TestSettings.Hit
             SignalType.Fse70Speech,
             SignalType.Ltass,
             SignalType.UssSpeech,
-            SignalType.PureTone,
+            SignalType.Tone,
             SignalType.FortyPctIass,
             SignalType.OssSpeech,
-            SignalType.White,
+            SignalType.WhiteNoise,
             SignalType.Gain
         };
         public static readonly IList<SignalType> c_defaultSignals = new List<SignalType>
@@ -59,7 +59,7 @@ namespace Common.Config.TestSettings.Hit
             SignalType.Autoscale,
             SignalType.IssSpeech,
             SignalType.Gain,
-            SignalType.White
+            SignalType.WhiteNoise
         };
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace Common.Config.TestSettings.Hit
         /// The MPO view excludes White noise through the signal filter.
         /// </summary>
         public HitMpoSignalSettings()
-            : base(SignalType.Autoscale, s => s != SignalType.White)
+            : base(SignalType.Autoscale, s => s != SignalType.WhiteNoise)
         {
         }
 

@@ -10,7 +10,6 @@ using Common.Interfaces.Core.RemHit;
 using Common.SuiteTools;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Settings.Properties;
 
 namespace Common.Config.TestSettings.Rem.Common
 {
@@ -21,7 +20,7 @@ namespace Common.Config.TestSettings.Rem.Common
 	public class FFSpeakerSettings : Settings
 	{
 		#region Fields
-		private OutputType m_outputType = OutputType.Speaker;
+		private OutputType m_outputType = OutputType.FF;
 		private Guid? m_speakerCalibrationId;
 		private Guid? m_ampSpeakerCalibrationId;
 		private bool m_useInlineSpeakerCalibration = true;
@@ -68,7 +67,7 @@ namespace Common.Config.TestSettings.Rem.Common
 				// while the stored field itself is left unchanged.
 				if (!AvailableFFOutputs.Any(o => (OutputType)o == m_outputType))
 				{
-					return OutputType.Speaker;
+					return OutputType.FF;
 				}
 				return m_outputType;
 
@@ -79,7 +78,7 @@ namespace Common.Config.TestSettings.Rem.Common
 				// expressed through PreferAudiometerOutput instead.
 				if (value == OutputType.Audiometer)
 				{
-					value = OutputType.Speaker;
+					value = OutputType.FF;
 				}
 				SetProperty(value, ref m_outputType);
 			}
@@ -108,7 +107,7 @@ namespace Common.Config.TestSettings.Rem.Common
 			{
 				return null;
 			}
-			IHardware audiometer = hwManager.GetHardware(ModuleId.Audiometer, false);
+			IHardware audiometer = hwManager.GetHardware(ModuleId.Aud, false);
 			// An audiometer that is the same hardware as the Rem module does not count as a
 			// separate output source.
 			if (audiometer == null || audiometer == hwManager.GetHardware(ModuleId.Rem, false))
@@ -167,7 +166,7 @@ namespace Common.Config.TestSettings.Rem.Common
 				{
 					vals = new List<object>
 					{
-						OutputType.Speaker
+						OutputType.FF
 					};
 				}
 				return vals;
@@ -182,7 +181,7 @@ namespace Common.Config.TestSettings.Rem.Common
 		{
 			get
 			{
-				return AvailableFFOutputs.Any(o => (OutputType)o == OutputType.AmplifiedFreeField);
+				return AvailableFFOutputs.Any(o => (OutputType)o == OutputType.FFAmp);
 			}
 		}
 
@@ -237,7 +236,7 @@ namespace Common.Config.TestSettings.Rem.Common
 		{
 			// Output() maps the given type before the comparison, unlike the setter below, which
 			// compares the raw value.
-			if (outputType.Output() == OutputType.AmplifiedFreeField)
+			if (outputType.Output() == OutputType.FFAmp)
 			{
 				return m_ampSpeakerCalibrationId;
 			}
@@ -248,11 +247,11 @@ namespace Common.Config.TestSettings.Rem.Common
 		{
 			// Types other than AmplifiedFreeField and Speaker are ignored, and no calibration is
 			// stored for them.
-			if (outputType == OutputType.AmplifiedFreeField)
+			if (outputType == OutputType.FFAmp)
 			{
 				AmplifiedSpeakerCalibrationId = guid;
 			}
-			else if (outputType == OutputType.Speaker)
+			else if (outputType == OutputType.FF)
 			{
 				SpeakerCalibrationId = guid;
 			}
