@@ -634,7 +634,7 @@ namespace NoahData
         case "ACLeft":
         case "ACRight":
         case "ACBinaural":
-          return OutputType.AirConduction;
+          return OutputType.AC1;
 
         case "BoneConductorLeft":
         case "BCLeft":
@@ -655,7 +655,7 @@ namespace NoahData
         case "InsertPhoneRight":
         case "InsertPhoneLeft":
         case "InsertPhoneBinaural":
-          return OutputType.AirConduction;
+          return OutputType.AC1;
       }
       return OutputType.Undefined;
     }

@@ -653,7 +653,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             var availableOutputs = new ObservableCollection<OutputType>
             {
                 OutputType.Ad,
-                OutputType.Insert
+                OutputType.AC2
             };
             OutputsViewModel = new OutputsViewModel(availableOutputs, m_audViewModel, m_audSettings.GeneralAudSettings.TransducerSettings, null);
             // Uses the configured default output when it is available, otherwise the first

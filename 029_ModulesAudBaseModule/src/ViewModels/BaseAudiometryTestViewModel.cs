@@ -1959,7 +1959,7 @@ namespace Modules.AudBaseModule.ViewModels
                 {
                     switch (outputType)
                     {
-                        case OutputType.Headphone:
+                        case OutputType.AC1:
                         case OutputType.LdDiffuseField:
                             MaskingOutputsViewModel.SelectedOutputViewModel =
                                 MaskingOutputsViewModel.AvailableOutputs.FirstOrDefault(n => n.OutputType == outputType);

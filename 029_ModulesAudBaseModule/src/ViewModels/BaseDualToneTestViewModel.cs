@@ -40,7 +40,7 @@ namespace Modules.AudBaseModule.ViewModels
             {
                 ObservableCollection<OutputType> outputTypeList = new ObservableCollection<OutputType>
                 {
-                    OutputType.Headphone,
+                    OutputType.AC1,
                     OutputType.BC
                 };
 

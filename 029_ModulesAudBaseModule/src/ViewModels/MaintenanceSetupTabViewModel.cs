@@ -39,7 +39,7 @@ namespace Modules.AudBaseModule.ViewModels
             m_setupTab = new GenericSetupTabViewModel(SettingsResources.Outputs_Group, "Transducers", null, m_maintenanceSettings, null);
 
             // We should not be able to add air transducer as bone and biceversa
-            if (m_maintenanceSettings.SelectedTransducers.TryGetValue(OutputType.Headphone, out var airTransducers))
+            if (m_maintenanceSettings.SelectedTransducers.TryGetValue(OutputType.AC1, out var airTransducers))
             {
                 airTransducers.CollectionChanged += OnAcCollectionChanged;
             }
@@ -73,7 +73,7 @@ namespace Modules.AudBaseModule.ViewModels
                 }
                 m_changingCollection = true;
 
-                m_maintenanceSettings.SelectedTransducers.TryGetValue(OutputType.Headphone, out var airTransducers);
+                m_maintenanceSettings.SelectedTransducers.TryGetValue(OutputType.AC1, out var airTransducers);
                 m_maintenanceSettings.SelectedTransducers.TryGetValue(OutputType.BC, out var boneTransducers);
 
                 if (airTransducers == null || boneTransducers == null)

@@ -560,13 +560,13 @@ namespace Modules.AudBaseModule.ViewModels
                 {
                     if (sTrans.Key == OutputType.SubPort)
                     {
-                        if (!selectedTransducers.ContainsKey(OutputType.Insert) ||
-                            selectedTransducers[OutputType.Insert] == null)
+                        if (!selectedTransducers.ContainsKey(OutputType.AC2) ||
+                            selectedTransducers[OutputType.AC2] == null)
                         {
-                            selectedTransducers[OutputType.Insert] = new List<ITransducer>();
+                            selectedTransducers[OutputType.AC2] = new List<ITransducer>();
                         }
 
-                        selectedTransducers[OutputType.Insert].MergeUnique(sTrans.Value);
+                        selectedTransducers[OutputType.AC2].MergeUnique(sTrans.Value);
                     }
                     else if (sTrans.Key == OutputType.UnaidedSpeaker)
                     {

@@ -55,7 +55,7 @@ namespace Common.Config.Suite
 
 		[Group("Maintenance_Group")]
 		[AvailableValuesProperty(nameof(AvailableUsedOutputs))]
-		[RequiredValues(OutputType.TDH)]
+		[RequiredValues(OutputType.AC1)]
 		[View(ViewType.ListCheckbox)]
 		[Label("Outputs_Group")]
 		public AsyncObservableCollection<OutputType> EnabledOutputs
@@ -289,7 +289,7 @@ namespace Common.Config.Suite
 			}
 
 			//a transducer cannot be in both the TDH and the closed ear canal groups
-			SelectedTransducers[OutputType.CanalCL].RemoveAll(ts => SelectedTransducers[OutputType.TDH].Contains(ts));
+			SelectedTransducers[OutputType.CanalCL].RemoveAll(ts => SelectedTransducers[OutputType.AC1].Contains(ts));
 		}
 
 		/// <summary>
@@ -328,7 +328,7 @@ namespace Common.Config.Suite
 			// The defaults include TDH, which is also the value EnabledOutputs requires.
 			m_enabledOutputs = new AsyncObservableCollection<OutputType>
 			{
-				OutputType.TDH,
+				OutputType.AC1,
 				OutputType.CanalCL,
 				OutputType.CanalOP,
 			};

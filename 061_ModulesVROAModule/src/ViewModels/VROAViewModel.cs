@@ -448,7 +448,7 @@ namespace Modules.VROAModule.ViewModels
                 // Insert2.
                 if (!base.CanCalibrate)
                 {
-                    outputTypes = new List<OutputType>(2) { OutputType.Sub, OutputType.Insert2 };
+                    outputTypes = new List<OutputType>(2) { OutputType.Sub, OutputType.AC2 };
                 }
                 bool result = SuiteProps.Dialog.ShowDialog(
                     new TransducerSelectViewModel(this.m_hardware, m_moduleController.SettingsManager, this.OutputsViewModel?.Transducer, outputTypes)).IsOK();

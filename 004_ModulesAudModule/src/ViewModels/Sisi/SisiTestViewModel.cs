@@ -548,7 +548,7 @@ namespace Modules.AudModule.ViewModels.Sisi
     {
       if (m_outputsViewModel == null)
       {
-        var outputs = new ObservableCollection<OutputType> { OutputType.Headphone, OutputType.FF };
+        var outputs = new ObservableCollection<OutputType> { OutputType.AC1, OutputType.FF };
         OutputsViewModel = new OutputsViewModel(outputs, m_audViewModel, m_audSettings.GeneralAudSettings.TransducerSettings);
         OutputsViewModel.SelectedOutputViewModel = OutputsViewModel.AvailableOutputs.FirstOrDefault(
           n => n.OutputType == AudiometryGeneralSettings.DefaultOutputType)

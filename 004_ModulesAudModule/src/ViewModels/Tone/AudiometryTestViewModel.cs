@@ -889,7 +889,7 @@ namespace Modules.AudModule.ViewModels.Tone
                         ThresholdType = ThresholdType.Manual;
                         break;
 
-                    case OutputType.Insert:
+                    case OutputType.AC2:
                     case OutputType.BC:
                         if (SignalChannel.SignalType == SignalType.Speech)
                             SignalChannel.SignalType = SignalType.Warble;

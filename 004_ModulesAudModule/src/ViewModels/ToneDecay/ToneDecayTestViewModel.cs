@@ -251,7 +251,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
             ObservableCollection<OutputType> availableOutputs = new()
             {
                 OutputType.FF,
-                OutputType.Earphone
+                OutputType.AC1
             };
 
             OutputsViewModel = new OutputsViewModel(availableOutputs, m_audViewModel, m_audSettings.GeneralAudSettings.TransducerSettings);

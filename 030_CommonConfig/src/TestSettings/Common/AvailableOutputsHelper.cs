@@ -73,7 +73,7 @@ namespace Common.Config.TestSettings.Common
 
                 // Fallback when there is no hardware or no output list; a denied speaker feature
                 // is not applied here.
-                return new List<object> {OutputType.Headphone, OutputType.FF, OutputType.External};
+                return new List<object> {OutputType.AC1, OutputType.FF, OutputType.External};
             }
         }
 
@@ -96,7 +96,7 @@ namespace Common.Config.TestSettings.Common
                     return outputs;
                 }
 
-                return new List<object> {OutputType.Headphone, OutputType.FF, OutputType.External};
+                return new List<object> {OutputType.AC1, OutputType.FF, OutputType.External};
             }
         }
 
@@ -111,7 +111,7 @@ namespace Common.Config.TestSettings.Common
 
                 // Falls back to defaults only when no list exists; an empty filtered list is
                 // returned as it is.
-                return outputs ?? new List<object>{ OutputType.Headphone, OutputType.External };
+                return outputs ?? new List<object>{ OutputType.AC1, OutputType.External };
             }
         }
 
@@ -139,7 +139,7 @@ namespace Common.Config.TestSettings.Common
                 if (outputs != null)
                     return outputs;
 
-                return new List<object> {OutputType.Headphone, OutputType.External};
+                return new List<object> {OutputType.AC1, OutputType.External};
             }
         }
 
@@ -177,7 +177,7 @@ namespace Common.Config.TestSettings.Common
                 if (outputs != null)
                     return outputs;
 
-                return new List<object> { OutputType.Headphone, OutputType.External };
+                return new List<object> { OutputType.AC1, OutputType.External };
             }
         }
 

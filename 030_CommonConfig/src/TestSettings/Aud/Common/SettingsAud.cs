@@ -372,7 +372,7 @@ namespace Common.Config.TestSettings.Aud.Common
             // A saved empty list is replaced by TDH alone, so there is always at least one output.
             if (m_usedOutputs.Count == 0)
             {
-                m_usedOutputs.Add(OutputType.TDH);
+                m_usedOutputs.Add(OutputType.AC1);
             }
         }
 
@@ -383,7 +383,7 @@ namespace Common.Config.TestSettings.Aud.Common
         /// <summary>
         /// Default outputs are TDH and Insert until loaded values replace them.
         /// </summary>
-        private IObservableCollection<OutputType> m_usedOutputs = new AsyncObservableCollection<OutputType> { OutputType.TDH, OutputType.Insert };
+        private IObservableCollection<OutputType> m_usedOutputs = new AsyncObservableCollection<OutputType> { OutputType.AC1, OutputType.AC2 };
 
         #endregion
     }

@@ -10,7 +10,7 @@ namespace Common.Config.TestSettings.Simulators.Hls
     public class HlsSettings : Settings
     {
         private SimulationMode m_simulationMode = SimulationMode.Normal;
-        private OutputType m_outputType = OutputType.Headphone;
+        private OutputType m_outputType = OutputType.AC1;
 
         [Label("SimulationMode")]
         public SimulationMode SimulationMode
