@@ -74,6 +74,11 @@ namespace Cores.Core.RemHit
             m_coreNumber = coreNumber;
             m_measurementSettings = measurementSettings;
             m_playlistManager = playlistManager;
+            // The signal and the regulator exist from the start, so callers can set them up before
+            // activation; activation hands them the device's measurements.
+            m_testSignal = CreateTestSignal();
+            m_testSignal.PropertyChanged += OnTestSignalPropertyChanged;
+            m_levelRegulator = CreateLevelRegulator();
         }
 
         public event NewDataPointsDelegate OnProcessData;
@@ -98,8 +103,7 @@ namespace Cores.Core.RemHit
                 if (wasActive)
                     Deactivate();
                 m_hardware = value;
-                if (m_testSignal != null)
-                    m_testSignal.Hardware = SignalHardware;
+                m_testSignal.Hardware = SignalHardware;
                 if (wasActive && value != null)
                     Activate();
                 OnPropertyChanged(nameof(Hardware));
@@ -162,18 +166,9 @@ namespace Cores.Core.RemHit
             }
             UpdateCalibration();
 
-            if (m_testSignal == null)
-            {
-                m_testSignal = CreateTestSignal();
-                m_testSignal.PropertyChanged += OnTestSignalPropertyChanged;
-            }
             m_testSignal.Hardware = SignalHardware;
             m_testSignal.Activate();
-
-            if (m_levelRegulator == null)
-                m_levelRegulator = CreateLevelRegulator();
-            else
-                SetLevelRegulator();
+            SetLevelRegulator();
 
             m_probeResponseCalibrator ??= CreateProbeResponseCalibrator();
             m_probeResponseCalibrator?.Activate();
