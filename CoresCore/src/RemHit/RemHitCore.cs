@@ -47,6 +47,7 @@ namespace Cores.Core.RemHit
         private readonly GainPoint[][] m_recd = new GainPoint[2][];
         private readonly ProbePoint[][] m_probeLevelLimits = new ProbePoint[2][];
         private readonly ProbePoint[][] m_sum = new ProbePoint[2][];
+        private readonly ProbePoint[][] m_peak = new ProbePoint[2][];
         private readonly int[] m_count = new int[2];
         private readonly int[] m_sampleCount = new int[2];
         private readonly Result[] m_results = new Result[2];
@@ -65,6 +66,7 @@ namespace Cores.Core.RemHit
         private int? m_octaveBands;
         private int? m_maxFrequency;
         private double? m_measurementTime;
+        private double? m_rmsAveragingTime;
         private int m_samplesPerSecond = 10;
         private bool m_isProbeLevelLimitExceeded;
         private bool m_useProbeLEDs = true;
@@ -280,10 +282,17 @@ namespace Cores.Core.RemHit
 
         public double? ImmediateAveragingTime { get; set; }
 
+        /// <summary>
+        /// RMS averaging time [s]; null takes the measurement settings' time.
+        /// </summary>
         public double? RmsAveragingTime
         {
-            get => m_rmsMeasurement[0].AverageTime;
-            set => ForRms(m => m.AverageTime = value ?? 0);
+            get => m_rmsAveragingTime;
+            set
+            {
+                m_rmsAveragingTime = value;
+                ForRms(m => m.AverageTime = value ?? m_measurementSettings?.RmsAveragingTime ?? 0);
+            }
         }
 
         public WeightingType? RmsWeightingType
@@ -298,12 +307,7 @@ namespace Cores.Core.RemHit
         public int SamplesPerSecond
         {
             get => m_samplesPerSecond;
-            set => SetProperty(value, ref m_samplesPerSecond, () =>
-            {
-                ForRms(m => m.SamplingInterval = 1.0 / value);
-                if (m_fftControl != null)
-                    m_fftControl.TransformsPerSecond = value;
-            });
+            set => SetProperty(value, ref m_samplesPerSecond, ApplySampling);
         }
 
         public double? MeasurementTime { get => m_measurementTime; set => SetProperty(value, ref m_measurementTime); }
@@ -316,14 +320,16 @@ namespace Cores.Core.RemHit
 
         private void ApplyMeasurementSettings()
         {
-            if (m_measurementSettings != null)
-            {
-                m_octaveBands ??= m_measurementSettings.OctaveBands;
-                m_maxFrequency ??= m_measurementSettings.MaxFrequency;
-                RmsAveragingTime ??= m_measurementSettings.RmsAveragingTime;
-            }
+            RmsAveragingTime = m_rmsAveragingTime;
             ApplyFftSettings();
-            SamplesPerSecond = m_samplesPerSecond;
+            ApplySampling();
+        }
+
+        private void ApplySampling()
+        {
+            ForRms(m => m.SamplingInterval = 1.0 / m_samplesPerSecond);
+            if (m_fftControl != null)
+                m_fftControl.TransformsPerSecond = m_samplesPerSecond;
         }
 
         private void ApplyFftSettings()
@@ -607,6 +613,7 @@ namespace Cores.Core.RemHit
             m_maxFrequency = null;
             m_tolerance = null;
             m_measurementTime = null;
+            RmsAveragingTime = null;
             ProbeGainControlMode = null;
             ReferenceGainControlMode = null;
             ProcessRms = null;
@@ -624,6 +631,7 @@ namespace Cores.Core.RemHit
         private void ResetSide(int index)
         {
             m_sum[index] = null;
+            m_peak[index] = null;
             m_count[index] = 0;
             m_sampleCount[index] = 0;
             m_refRms[index] = double.NaN;
@@ -678,7 +686,7 @@ namespace Cores.Core.RemHit
 
             OnProcessData?.Invoke(earside, points);
             var average = Accumulate(index, points);
-            OnPeakData?.Invoke(earside, average);
+            OnPeakData?.Invoke(earside, HoldPeak(index, points));
             CreateResult(earside, average, m_refRms[index]);
 
             var stable = m_measurementTime.HasValue
@@ -713,6 +721,22 @@ namespace Cores.Core.RemHit
                 result[i] = new ProbePoint(points[i].Frequency, 10 * Math.Log10(sum[i].Input / count), 10 * Math.Log10(sum[i].Output / count));
             }
             return result;
+        }
+
+        /// <summary>
+        /// Highest level of each band since the start.
+        /// </summary>
+        private ProbePoint[] HoldPeak(int index, ProbePoint[] points)
+        {
+            var peak = m_peak[index];
+            if (peak == null || peak.Length != points.Length)
+                return m_peak[index] = (ProbePoint[])points.Clone();
+            for (int i = 0; i < points.Length; i++)
+            {
+                peak[i].Input = Math.Max(peak[i].Input, points[i].Input);
+                peak[i].Output = Math.Max(peak[i].Output, points[i].Output);
+            }
+            return (ProbePoint[])peak.Clone();
         }
 
         private ProbePoint[] ApplyOffsets(int index, ProbePoint[] points)
