@@ -5,7 +5,7 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 
 using Cores.Core.RemHit;
-using Cores.Core.Aud;
+using Cores.AudCore;
 using Cores.Core.Common;
 using Cores.RemHit;
 
@@ -785,7 +785,7 @@ namespace Hardware.SoldaVo
 					// Audiometer, playback and output services are created once, on first request,
 					// bound to the main window handle, and then reused.
 					var handle = SeldavexServiceProvider.Resolve<IConfiguration>().MainWindowHandle;
-					m_audiomter = new Audiometer(m_hardware, handle);
+					m_audiomter = new BaseAudiometer(m_hardware, handle);
 				}
 
 				GC.KeepAlive(this);
