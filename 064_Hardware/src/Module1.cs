@@ -1,17 +1,24 @@
 using System.Runtime.InteropServices;
+using System.Security;
 using Common.Interfaces.Hardware;
 using Hardware.SoldaVo;
 using Hardware.CommonHardware;
 
 internal unsafe partial class Module1
 {
+    [DllImport("KERNEL32.dll", CallingConvention = CallingConvention.Winapi)]
+    [SuppressUnmanagedCodeSecurity]
     internal static extern void Sleep
     (
         uint p0
     );
 
+    [DllImport("WINMM.dll", CallingConvention = CallingConvention.Winapi)]
+    [SuppressUnmanagedCodeSecurity]
     internal static extern uint timeGetTime();
 
+    [DllImport("KERNEL32.dll", CallingConvention = CallingConvention.Winapi)]
+    [SuppressUnmanagedCodeSecurity]
     internal static extern int ChangeTimerQueueTimer(void* TimerQueue, void* Timer, uint DueTime, uint Period);
 
     /// <summary>

@@ -4,7 +4,7 @@
 
 // Device classes: HID mode switch, product data, calibration records
 
-public unsafe struct CModeSwitch
+public unsafe partial struct CModeSwitch
 {
     public bool WriteProductSignature(CProductSignature* signature) => throw new System.NotSupportedException();
     public void UpdateProductSignature(CProductSignature* signature) => throw new System.NotSupportedException();

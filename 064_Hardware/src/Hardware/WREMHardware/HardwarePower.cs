@@ -11,6 +11,12 @@ internal partial class HardwarePower : BaseHardwarePower
 {
 	private WREM m_device;
 
+	public HardwarePower(WREM device)
+		: base(device)
+	{
+		this.m_device = device;
+	}
+
 	[return: MarshalAs(UnmanagedType.U1)]
 	public override bool IsConnected(PowerType power)
 	{
@@ -18,16 +24,16 @@ internal partial class HardwarePower : BaseHardwarePower
 		{
 			switch (power)
 			{
-			case PowerType.Battery:
+			case PowerType.External:
 				return true;
-			case PowerType.Power:
+			case PowerType.USB3:
 			{
 				double num = this.m_device.Power[2];
 				bool flag2 = num > 2.0;
 				GC.KeepAlive(this);
 				return flag2;
 			}
-			case PowerType.Control:
+			case PowerType.Main:
 			{
 				double num = this.m_device.Power[0];
 				bool flag = num > 10.0;
@@ -41,7 +47,7 @@ internal partial class HardwarePower : BaseHardwarePower
 	}
 
 	/// <summary>
-	/// Battery and Power both read entry 1, and Control reads entry 0. The result is null when the
+	/// External and USB3 both read entry 1, and Main reads entry 0. The result is null when the
 	/// refresh fails or the type is not listed.
 	/// </summary>
 	public override double? GetVoltage(PowerType power)
@@ -50,14 +56,14 @@ internal partial class HardwarePower : BaseHardwarePower
 		{
 			switch (power)
 			{
-			case PowerType.Battery:
-			case PowerType.Power:
+			case PowerType.External:
+			case PowerType.USB3:
 			{
 				double? result = this.m_device.Power[1];
 				GC.KeepAlive(this);
 				return result;
 			}
-			case PowerType.Control:
+			case PowerType.Main:
 			{
 				double? result = this.m_device.Power[0];
 				GC.KeepAlive(this);

@@ -7,7 +7,7 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Cores.Core.Aud;
+using Cores.AudCore;
 using Cores.Core.Common;
 using Cores.RemHit;
 using Seldavex.MvvmTools.Services;
@@ -23,7 +23,7 @@ namespace Hardware.WREMHardware
 			return this.GetMaxLevel(this.GetOutputPin(outputType));
 		}
 
-		public WREM(IHardware hardware) : base(hardware, ProductType.WREM)
+		public WREM(IHardware hardware) : base(hardware, ProductType.REM)
 		{
 			this.m_probeStatus = new short[2];
 			this.m_useProbeLeds = true;
@@ -51,8 +51,8 @@ namespace Hardware.WREMHardware
 				this.m_probeGainHint = GainHintType.UNDEFINED;
 				List<OutputType> list = new List<OutputType>();
 				this.m_supportedOutputs = list;
-				list.Add(OutputType.SPEAKER_LEFT);
-				this.m_supportedOutputs.Add(OutputType.SPEAKER_RIGHT);
+				list.Add(OutputType.FFLeft);
+				this.m_supportedOutputs.Add(OutputType.FFRight);
 				
 				GC.KeepAlive(this);
 				constructed = true;
@@ -86,9 +86,9 @@ namespace Hardware.WREMHardware
 
 		internal double GetMaxLevel(OutputPinType outputType)
 		{
-			// SIDE_MASK is stripped so left and right pins of one group share a limit; unknown
+			// The side bits are stripped so left and right pins of one group share a limit; unknown
 			// groups fall back to 131.
-			switch ((int)(outputType & ~OutputPinType.SIDE_MASK))
+			switch ((int)(outputType & ~OutputPinType.Both))
 			{
 			case 8:
 				return 131.0;
@@ -230,8 +230,8 @@ namespace Hardware.WREMHardware
 			if (outputType.IsLikeBoth())
 			{
 				outputType = outputType.Output();
-				this.SetRoutingValue(outputType | OutputType.RIGHT, inputType, value);
-				this.SetRoutingValue(outputType | OutputType.LEFT, inputType, value);
+				this.SetRoutingValue(outputType | OutputType.Right, inputType, value);
+				this.SetRoutingValue(outputType | OutputType.Left, inputType, value);
 				return;
 			}
 			OutputPinType outputPin = this.GetOutputPin(outputType);
@@ -244,7 +244,7 @@ namespace Hardware.WREMHardware
 					// Each output group owns one routing bit: group 8 is bit 1, 16 is bit 16 and
 					// 32 is bit 2. The masks -2, -17 and -3 clear exactly that bit, e.g. -17 is
 					// ~16.
-					switch ((int)(outputPin & ~OutputPinType.SIDE_MASK))
+					switch ((int)(outputPin & ~OutputPinType.Both))
 					{
 					case 8:
 						this.m_routings |= 1;
@@ -259,7 +259,7 @@ namespace Hardware.WREMHardware
 				}
 				else
 				{
-					switch ((int)(outputPin & ~OutputPinType.SIDE_MASK))
+					switch ((int)(outputPin & ~OutputPinType.Both))
 					{
 					case 8:
 						this.m_routings &= -2;
@@ -272,14 +272,14 @@ namespace Hardware.WREMHardware
 						break;
 					}
 				}
-				// If any mixer line is routed from a high-pass input, the BT shutdown timer is
+				// If any mixer line is routed from a high-pass input, the BT close timer is
 				// stopped and switch bits 1 and 4 (value 5) are set. These bits are only ever set
 				// here, never cleared.
 				foreach (WREMMixerLine wremmixerLine in this.m_mixerLines.Values)
 				{
-					if (wremmixerLine.IsRoutedTo(InputPinType.IN_LEFT_HIGH_PASS) || wremmixerLine.IsRoutedTo(InputPinType.IN_RIGHT_HIGH_PASS) || wremmixerLine.IsRoutedTo(InputPinType.OUT_LEFT_HIGH_PASS) || wremmixerLine.IsRoutedTo(InputPinType.OUT_RIGHT_HIGH_PASS))
+					if (wremmixerLine.IsRoutedTo(InputPinType.RefLeft) || wremmixerLine.IsRoutedTo(InputPinType.RefRight) || wremmixerLine.IsRoutedTo(InputPinType.TubeLeft) || wremmixerLine.IsRoutedTo(InputPinType.TubeRight))
 					{
-						base.StopBTShutdownTimer();
+						base.StopBTCloseTimer();
 						this.m_btSwitches |= 5;
 						break;
 					}
@@ -292,8 +292,8 @@ namespace Hardware.WREMHardware
 			if (outputType.IsLikeBoth())
 			{
 				outputType = outputType.Output();
-				this.ClearRoutingValues(outputType | OutputType.RIGHT);
-				this.ClearRoutingValues(outputType | OutputType.LEFT);
+				this.ClearRoutingValues(outputType | OutputType.Right);
+				this.ClearRoutingValues(outputType | OutputType.Left);
 				return;
 			}
 			OutputPinType outputPin = this.GetOutputPin(outputType);
@@ -303,7 +303,7 @@ namespace Hardware.WREMHardware
 				mixerLine.MuteExternalDampings();
 				// Clearing mutes all external dampings, so the group's routing bit is always
 				// cleared, with no IsRoutedToAny check as in SetRoutingValue.
-				switch ((int)(outputPin & ~OutputPinType.SIDE_MASK))
+				switch ((int)(outputPin & ~OutputPinType.Both))
 				{
 				case 8:
 					this.m_routings &= -2;
@@ -377,13 +377,13 @@ namespace Hardware.WREMHardware
 							OutputType bothOutput = outputType.Output();
 							if (!mute)
 							{
-								this.m_envelopes |= WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.RIGHT));
-								this.m_envelopes |= WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.LEFT));
+								this.m_envelopes |= WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.Right));
+								this.m_envelopes |= WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.Left));
 							}
 							else
 							{
-								this.m_envelopes &= ~WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.RIGHT));
-								this.m_envelopes &= ~WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.LEFT));
+								this.m_envelopes &= ~WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.Right));
+								this.m_envelopes &= ~WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.Left));
 							}
 						}
 						else if (!mute)
@@ -414,17 +414,17 @@ namespace Hardware.WREMHardware
 			bool muted = false;
 			// Each side is handled on its own with the opposite side bit masked off. The result is
 			// true if either side reported a change.
-			if ((outputType & OutputType.RIGHT) != OutputType.NONE)
+			if ((outputType & OutputType.Right) != OutputType.Undefined)
 			{
-				WREMMixerLine mixerLine = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.LEFT));
+				WREMMixerLine mixerLine = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.Left));
 				if (mixerLine != null)
 				{
 					muted = (mixerLine.MuteInput(inputPin, mute) || muted);
 				}
 			}
-			if ((outputType & OutputType.LEFT) != OutputType.NONE)
+			if ((outputType & OutputType.Left) != OutputType.Undefined)
 			{
-				WREMMixerLine mixerLine2 = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.RIGHT));
+				WREMMixerLine mixerLine2 = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.Right));
 				if (mixerLine2 != null)
 				{
 					muted = (mixerLine2.MuteInput(inputPin, mute) || muted);
@@ -445,9 +445,9 @@ namespace Hardware.WREMHardware
 		[return: MarshalAs(UnmanagedType.U1)]
 		public override bool GetInputGainRange(InputType inputType, ref double min, ref double max)
 		{
-			// Only AUX and HAMMED_FOOT report a gain range, 0 to 30; every other input returns
+			// Only Mic1 and Mic2 report a gain range, 0 to 30; every other input returns
 			// false and leaves min and max unchanged.
-			if (inputType == InputType.AUX | inputType == InputType.HAMMED_FOOT)
+			if (inputType == InputType.Mic1 | inputType == InputType.Mic2)
 			{
 				min = 0.0;
 				max = 30.0;
@@ -518,7 +518,7 @@ namespace Hardware.WREMHardware
 			}
 		}
 
-		public override T GetInterface<T>()
+		public override unsafe T GetInterface<T>()
 		{
 			Type audType = typeof(IAudHardwareDevice);
 			if (typeof(T) == audType)
@@ -587,6 +587,10 @@ namespace Hardware.WREMHardware
 					Type probeStateMonitorType = typeof(IRemProbeStateMonitor);
 					if (typeof(T) == probeStateMonitorType)
 					{
+						if (this.m_remProbeStateMonitor == null)
+						{
+							this.m_remProbeStateMonitor = new ALNOZORemProbeStateMonitor(this);
+						}
 						GC.KeepAlive(this);
 						return (T)((object)this.m_remProbeStateMonitor);
 					}
@@ -638,15 +642,9 @@ namespace Hardware.WREMHardware
 
 		private int m_envelopes;
 
-		private int m_prevBtSwitches;
-
-		private int m_btSwitches;
-
 		private List<OutputType> m_supportedOutputs;
 
 		private double m_prevMicGain;
-
-		private GainHintType m_probeGainHint;
 
 		private short[] m_probeStatus;
 	}

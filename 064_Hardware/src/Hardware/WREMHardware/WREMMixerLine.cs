@@ -14,33 +14,48 @@ internal partial class WREMMixerLine : BaseMixerLine
 	protected override int Count => 8;
 
 	/// <summary>
-	/// Maps an input pin to its slot among the 8 inputs given by Count. AudInput, and any value not
-	/// listed, has no slot and throws ArgumentException.
+	/// Maps an input pin to its slot among the 8 inputs given by Count. Any value not listed has no
+	/// slot and throws ArgumentException.
 	/// </summary>
 	protected override int InputIndex(InputPinType inputType)
 	{
 		switch (inputType)
 		{
-		case InputPinType.ExtInput:
+		case InputPinType.Usb1:
 			return 6;
-		case InputPinType.ControlInput:
+		case InputPinType.Usb2:
 			return 7;
-		case InputPinType.Fm:
+		case InputPinType.Mic1:
 			return 1;
-		case InputPinType.AudInput:
-			break;
-		case InputPinType.PhoneIn:
+		case InputPinType.Mic2:
 			return 0;
-		case InputPinType.AccExt1:
+		case InputPinType.RefLeft:
 			return 2;
-		case InputPinType.AccExt2:
+		case InputPinType.TubeLeft:
 			return 3;
-		case InputPinType.AccExt3:
+		case InputPinType.RefRight:
 			return 4;
-		case InputPinType.AccExt4:
+		case InputPinType.TubeRight:
 			return 5;
 		}
 		throw new ArgumentException("InputPinType unknown");
+	}
+
+	/// <summary>
+	/// The line's number on the device, which the mixer write sends: the bit of its pin in the
+	/// device's pin mask (USB out 1 left 0 ... FF amp right 11), so the envelope bit of a line is
+	/// 1 shifted by this number.
+	/// </summary>
+	protected override int OutputIndex()
+	{
+		int mask = Module1.OutputTypeToPinMask(m_outputType);
+		int index = 0;
+		while (mask > 1)
+		{
+			mask >>= 1;
+			++index;
+		}
+		return index;
 	}
 
 	/// <summary>
