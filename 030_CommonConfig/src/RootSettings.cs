@@ -52,7 +52,7 @@ namespace Common.Config
         /// <returns></returns>
         public bool ShouldSerializeSettingModuleId()
         {
-            return SettingFlags.TestFlags(SettingFlags.ModuleSpecific);
+            return SettingFlags.TestFlags(SettingFlags.Module);
         }
     }
 }

@@ -34,7 +34,7 @@ namespace Common.Config.Suite
         private string m_calibratorPhoneNumber;
         private string m_calibratorHomepage;
         private bool m_denyExpired;
-        private SignalType m_preferredToneSignal = SignalType.A1K;
+        private SignalType m_preferredToneSignal = SignalType.Tone;
         private AudioMode m_preferredAudMode = AudioMode.A40mVpa;
         private CalibrationMode m_preferredMode = CalibrationMode.Automatic;
         private CalibrationEquipmentSettings m_equipmentSettings = new CalibrationEquipmentSettings();
@@ -131,7 +131,6 @@ namespace Common.Config.Suite
         [View(ViewType.ComboBox)]
         [AvailableValuesProperty(nameof(GetAvailableStandards))]
         [AvailableValueNames("Default")]
-        [JsonConverter(typeof(JsonAudStandardConverter))]
         public AudStandard AudStandard
         {
             get => m_audStandard;
@@ -144,8 +143,8 @@ namespace Common.Config.Suite
         /// </summary>
         private IList<object> GetAvailableStandards()
         {
-            var standards = AudStandard.AvailableStandards.Cast<object>().ToList();
-            standards.Insert(0, AudStandard.EmptyStandard);
+            var standards = System.Enum.GetValues(typeof(AudStandard)).Cast<AudStandard>().Where(s => s != AudStandard.Undefined).Cast<object>().ToList();
+            standards.Insert(0, AudStandard.Undefined);
             return standards;
         }
 
@@ -187,7 +186,7 @@ namespace Common.Config.Suite
             set => m_equipmentSettings = value;
         }
 
-        [AccessLevel(AccessLevel.Admin, false)]
+        [AccessLevel(AccessLevel.Administrator, false)]
         [Group("Validation")]
         [Label("Tolerance From Standard Calibration")]
         [View(ViewType.Slider, 5, 30, 1)]
@@ -197,7 +196,7 @@ namespace Common.Config.Suite
             set => SetProperty(value, ref m_validationToleranceFromStandard);
         }
 
-        [AccessLevel(AccessLevel.Admin, false)]
+        [AccessLevel(AccessLevel.Administrator, false)]
         [Group("Validation")]
         [Label("Difference from Tone to Narrowband Noise")]
         [View(ViewType.Slider, 5, 30, 1)]
@@ -207,7 +206,7 @@ namespace Common.Config.Suite
             set => SetProperty(value, ref m_validationToneToNbn);
         }
         
-        [AccessLevel(AccessLevel.Admin, false)]
+        [AccessLevel(AccessLevel.Administrator, false)]
         [Group("Validation")]
         [Label("Tolerance From Previous Calibration")]
         [View(ViewType.Slider, 5, 30, 1)]
@@ -217,7 +216,7 @@ namespace Common.Config.Suite
             set => SetProperty(value, ref m_validationToleranceFromPrevious);
         }
 
-        [AccessLevel(AccessLevel.Admin, false)]
+        [AccessLevel(AccessLevel.Administrator, false)]
         [Group("Validation")]
         [Label("Tolerance From Opposite Side Calibration")]
         [View(ViewType.Slider, 5, 30, 1)]
@@ -229,7 +228,7 @@ namespace Common.Config.Suite
 
         /// <summary>
         /// Cloning goes through a JSON round trip with this class's converters, so members marked
-        /// JsonIgnore are not copied and AudStandard is copied through its own converter.
+        /// JsonIgnore are not copied.
         /// </summary>
         public override object Clone()
         {

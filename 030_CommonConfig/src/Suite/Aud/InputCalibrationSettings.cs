@@ -92,7 +92,7 @@ namespace Common.Config.Suite.Aud
             return key;
         }
 
-        public double? TryGetInputGain(SignalType signalType, Earside inputEarside = Earside.Unspecified, string playlistId = null)
+        public double? TryGetInputGain(SignalType signalType, Earside inputEarside = Earside.Undefined, string playlistId = null)
         {
             // The current key is tried first, then the legacy key; new writes always use the
             // current key.
@@ -106,7 +106,7 @@ namespace Common.Config.Suite.Aud
             return default;
         }
 
-        public double GetInputGain(SignalType signalType, Earside inputEarside = Earside.Unspecified, string playlistId = null)
+        public double GetInputGain(SignalType signalType, Earside inputEarside = Earside.Undefined, string playlistId = null)
         {
             // A missing gain is treated as zero.
             if (TryGetInputGain(signalType, inputEarside, playlistId) is { } inputGain)

@@ -51,7 +51,7 @@ namespace Common.Config.TestSettings.Aud.Common
 
         [Group("Speech_Group")]
         [Label("SpeechEqualization_Desc")]
-        [AvailableValuesList(SpeechEqType.NoEqualization, SpeechEqType.Pure, SpeechEqType.Narrow)]
+        [AvailableValuesList(SpeechEqType.None, SpeechEqType.Pure, SpeechEqType.Narrow)]
         [AvailableValueNames("None")]
         [VisibilityBinding("GeneralAudSettings.BroadbandEqEnabled")]
         [AccessLevel(Interfaces.Enums.AccessLevel.Administrator)]
@@ -60,7 +60,7 @@ namespace Common.Config.TestSettings.Aud.Common
             // While the broadband equalizer is off or no GeneralAudSettings is attached this reads
             // NoEqualization, but the stored choice is kept and comes back when the equalizer is
             // turned on.
-            get => GeneralAudSettings?.BroadbandEqEnabled ?? false ? m_speechEqType : SpeechEqType.NoEqualization;
+            get => GeneralAudSettings?.BroadbandEqEnabled ?? false ? m_speechEqType : SpeechEqType.None;
             set => SetProperty(value, ref m_speechEqType);
         }
 
@@ -171,7 +171,7 @@ namespace Common.Config.TestSettings.Aud.Common
 
         private SpeechMaterialSettings m_speechMaterialSettings;
         private Speech.SpeechNormCurveSettings m_speechNormSettings;
-        private SpeechEqType m_speechEqType = SpeechEqType.NoEqualization;
+        private SpeechEqType m_speechEqType = SpeechEqType.None;
         private TestAudioMode m_testAudioMode = TestAudioMode.Audiometer;
         private GeneralAudSettings m_generalAudSettings;
         private IDictionary<string, int> m_microphones = new Dictionary<string,int>();

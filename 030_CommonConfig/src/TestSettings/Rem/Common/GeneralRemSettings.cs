@@ -16,7 +16,7 @@ namespace Common.Config.TestSettings.Rem.Common
 		#region Fields
 		private bool m_useDualPlot = true;
 		private bool m_show5dBLines = true;
-		private InterpolationMethod m_interpolationMethod = InterpolationMethod.CubicSpline;
+		private InterpolationMethod m_interpolationMethod = InterpolationMethod.Cubic;
 		private bool m_interpolateCurves = true;
 		private int m_smoothIndex = 3;
 		private bool m_useTargetColors;
@@ -87,8 +87,8 @@ namespace Common.Config.TestSettings.Rem.Common
 
 		[Group("View_Group")]
 		[Label("Interpolation Methood")]
-		[AccessLevel(AccessLevel.Developer, isConfigurable: true)]
-		[AvailableValuesList(InterpolationMethod.CubicSpline, InterpolationMethod.Monotone)]
+		[AccessLevel(AccessLevel.Developer, forced: false)]
+		[AvailableValuesList(InterpolationMethod.Cubic, InterpolationMethod.Monotone)]
 		public InterpolationMethod InterpolationMethod
 		{
 			get
