@@ -24,16 +24,16 @@ internal partial class HardwarePower : BaseHardwarePower
 		{
 			switch (power)
 			{
-			case PowerType.External:
+			case PowerType.Battery:
 				return true;
-			case PowerType.USB3:
+			case PowerType.Power:
 			{
 				double num = this.m_device.Power[2];
 				bool flag2 = num > 2.0;
 				GC.KeepAlive(this);
 				return flag2;
 			}
-			case PowerType.Main:
+			case PowerType.Control:
 			{
 				double num = this.m_device.Power[0];
 				bool flag = num > 10.0;
@@ -47,7 +47,7 @@ internal partial class HardwarePower : BaseHardwarePower
 	}
 
 	/// <summary>
-	/// External and USB3 both read entry 1, and Main reads entry 0. The result is null when the
+	/// Battery and Power both read entry 1, and Control reads entry 0. The result is null when the
 	/// refresh fails or the type is not listed.
 	/// </summary>
 	public override double? GetVoltage(PowerType power)
@@ -56,14 +56,14 @@ internal partial class HardwarePower : BaseHardwarePower
 		{
 			switch (power)
 			{
-			case PowerType.External:
-			case PowerType.USB3:
+			case PowerType.Battery:
+			case PowerType.Power:
 			{
 				double? result = this.m_device.Power[1];
 				GC.KeepAlive(this);
 				return result;
 			}
-			case PowerType.Main:
+			case PowerType.Control:
 			{
 				double? result = this.m_device.Power[0];
 				GC.KeepAlive(this);

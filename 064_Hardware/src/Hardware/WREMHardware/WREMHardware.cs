@@ -23,7 +23,7 @@ namespace Hardware.WREMHardware
 			return this.GetMaxLevel(this.GetOutputPin(outputType));
 		}
 
-		public WREM(IHardware hardware) : base(hardware, ProductType.REM)
+		public WREM(IHardware hardware) : base(hardware, ProductType.WREM)
 		{
 			this.m_probeStatus = new short[2];
 			this.m_useProbeLeds = true;
@@ -48,7 +48,7 @@ namespace Hardware.WREMHardware
 				this.m_prevMicGain = 0.0;
 				this.m_prevBtSwitches = 0;
 				this.m_btSwitches = 0;
-				this.m_probeGainHint = GainHintType.UNDEFINED;
+				this.m_probeGainHint = GainHintType.Undefined;
 				List<OutputType> list = new List<OutputType>();
 				this.m_supportedOutputs = list;
 				list.Add(OutputType.FFLeft);
@@ -86,9 +86,9 @@ namespace Hardware.WREMHardware
 
 		internal double GetMaxLevel(OutputPinType outputType)
 		{
-			// The side bits are stripped so left and right pins of one group share a limit; unknown
+			// SIDE_MASK is stripped so left and right pins of one group share a limit; unknown
 			// groups fall back to 131.
-			switch ((int)(outputType & ~OutputPinType.Both))
+			switch ((int)(outputType & ~OutputPinType.SIDE_MASK))
 			{
 			case 8:
 				return 131.0;
@@ -201,7 +201,7 @@ namespace Hardware.WREMHardware
 				// zeroing pushes above still see the current state.
 				this.m_mixerLines.Clear();
 				this.m_levels.Clear();
-				this.m_probeGainHint = GainHintType.NONE;
+				this.m_probeGainHint = GainHintType.None;
 			}
 		}
 
@@ -244,7 +244,7 @@ namespace Hardware.WREMHardware
 					// Each output group owns one routing bit: group 8 is bit 1, 16 is bit 16 and
 					// 32 is bit 2. The masks -2, -17 and -3 clear exactly that bit, e.g. -17 is
 					// ~16.
-					switch ((int)(outputPin & ~OutputPinType.Both))
+					switch ((int)(outputPin & ~OutputPinType.SIDE_MASK))
 					{
 					case 8:
 						this.m_routings |= 1;
@@ -259,7 +259,7 @@ namespace Hardware.WREMHardware
 				}
 				else
 				{
-					switch ((int)(outputPin & ~OutputPinType.Both))
+					switch ((int)(outputPin & ~OutputPinType.SIDE_MASK))
 					{
 					case 8:
 						this.m_routings &= -2;
@@ -277,7 +277,7 @@ namespace Hardware.WREMHardware
 				// here, never cleared.
 				foreach (WREMMixerLine wremmixerLine in this.m_mixerLines.Values)
 				{
-					if (wremmixerLine.IsRoutedTo(InputPinType.RefLeft) || wremmixerLine.IsRoutedTo(InputPinType.RefRight) || wremmixerLine.IsRoutedTo(InputPinType.TubeLeft) || wremmixerLine.IsRoutedTo(InputPinType.TubeRight))
+					if (wremmixerLine.IsRoutedTo(InputPinType.IN_LEFT_HIGH_PASS) || wremmixerLine.IsRoutedTo(InputPinType.IN_RIGHT_HIGH_PASS) || wremmixerLine.IsRoutedTo(InputPinType.OUT_LEFT_HIGH_PASS) || wremmixerLine.IsRoutedTo(InputPinType.OUT_RIGHT_HIGH_PASS))
 					{
 						base.StopBTCloseTimer();
 						this.m_btSwitches |= 5;
@@ -303,7 +303,7 @@ namespace Hardware.WREMHardware
 				mixerLine.MuteExternalDampings();
 				// Clearing mutes all external dampings, so the group's routing bit is always
 				// cleared, with no IsRoutedToAny check as in SetRoutingValue.
-				switch ((int)(outputPin & ~OutputPinType.Both))
+				switch ((int)(outputPin & ~OutputPinType.SIDE_MASK))
 				{
 				case 8:
 					this.m_routings &= -2;
@@ -414,7 +414,7 @@ namespace Hardware.WREMHardware
 			bool muted = false;
 			// Each side is handled on its own with the opposite side bit masked off. The result is
 			// true if either side reported a change.
-			if ((outputType & OutputType.Right) != OutputType.Undefined)
+			if ((outputType & OutputType.Right) != OutputType.None)
 			{
 				WREMMixerLine mixerLine = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.Left));
 				if (mixerLine != null)
@@ -422,7 +422,7 @@ namespace Hardware.WREMHardware
 					muted = (mixerLine.MuteInput(inputPin, mute) || muted);
 				}
 			}
-			if ((outputType & OutputType.Left) != OutputType.Undefined)
+			if ((outputType & OutputType.Left) != OutputType.None)
 			{
 				WREMMixerLine mixerLine2 = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.Right));
 				if (mixerLine2 != null)
@@ -445,9 +445,9 @@ namespace Hardware.WREMHardware
 		[return: MarshalAs(UnmanagedType.U1)]
 		public override bool GetInputGainRange(InputType inputType, ref double min, ref double max)
 		{
-			// Only Mic1 and Mic2 report a gain range, 0 to 30; every other input returns
+			// Only AUX and HAMMED_FOOT report a gain range, 0 to 30; every other input returns
 			// false and leaves min and max unchanged.
-			if (inputType == InputType.Mic1 | inputType == InputType.Mic2)
+			if (inputType == InputType.AUX | inputType == InputType.HAMMED_FOOT)
 			{
 				min = 0.0;
 				max = 30.0;
@@ -506,7 +506,7 @@ namespace Hardware.WREMHardware
 			{
 				// Once the hint is UNHIDE, later non-NONE values change nothing; NONE is ignored
 				// here and is only set by CloseEx.
-				if (value != GainHintType.NONE && this.m_probeGainHint != GainHintType.UNHIDE)
+				if (value != GainHintType.None && this.m_probeGainHint != GainHintType.UNHIDE)
 				{
 					this.m_probeGainHint = GainHintType.UNHIDE;
 					if (this.m_fftControl != null)

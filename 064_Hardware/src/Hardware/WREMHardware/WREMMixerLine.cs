@@ -14,28 +14,30 @@ internal partial class WREMMixerLine : BaseMixerLine
 	protected override int Count => 8;
 
 	/// <summary>
-	/// Maps an input pin to its slot among the 8 inputs given by Count. Any value not listed has no
-	/// slot and throws ArgumentException.
+	/// Maps an input pin to its slot among the 8 inputs given by Count. AudInput, and any value not
+	/// listed, has no slot and throws ArgumentException.
 	/// </summary>
 	protected override int InputIndex(InputPinType inputType)
 	{
 		switch (inputType)
 		{
-		case InputPinType.Usb1:
+		case InputPinType.ExtInput:
 			return 6;
-		case InputPinType.Usb2:
+		case InputPinType.ControlInput:
 			return 7;
-		case InputPinType.Mic1:
+		case InputPinType.Fm:
 			return 1;
-		case InputPinType.Mic2:
+		case InputPinType.AudInput:
+			break;
+		case InputPinType.PhoneIn:
 			return 0;
-		case InputPinType.RefLeft:
+		case InputPinType.AccExt1:
 			return 2;
-		case InputPinType.TubeLeft:
+		case InputPinType.AccExt2:
 			return 3;
-		case InputPinType.RefRight:
+		case InputPinType.AccExt3:
 			return 4;
-		case InputPinType.TubeRight:
+		case InputPinType.AccExt4:
 			return 5;
 		}
 		throw new ArgumentException("InputPinType unknown");
