@@ -11,6 +11,12 @@ internal partial class HardwarePower : BaseHardwarePower
 {
 	private WREM m_device;
 
+	public HardwarePower(WREM device)
+		: base(device)
+	{
+		this.m_device = device;
+	}
+
 	[return: MarshalAs(UnmanagedType.U1)]
 	public override bool IsConnected(PowerType power)
 	{

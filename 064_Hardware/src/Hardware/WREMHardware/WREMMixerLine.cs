@@ -44,6 +44,23 @@ internal partial class WREMMixerLine : BaseMixerLine
 	}
 
 	/// <summary>
+	/// The line's number on the device, which the mixer write sends: the bit of its pin in the
+	/// device's pin mask (USB out 1 left 0 ... FF amp right 11), so the envelope bit of a line is
+	/// 1 shifted by this number.
+	/// </summary>
+	protected override int OutputIndex()
+	{
+		int mask = Module1.OutputTypeToPinMask(m_outputType);
+		int index = 0;
+		while (mask > 1)
+		{
+			mask >>= 1;
+			++index;
+		}
+		return index;
+	}
+
+	/// <summary>
 	/// Sends the buffer as report 52, addressed by this line's output index. KeepAlive keeps this
 	/// object reachable until the native call returns, because only the raw pointer is passed.
 	/// </summary>
