@@ -36,7 +36,7 @@ namespace Hardware.SimulatedHardware
     
     /// <summary>
     /// Stays null when the parameterless constructor is used, so GetCalibratedFrequencies then
-    /// returns null for Audio and VAD.
+    /// returns null for Tone and Narrowband.
     /// </summary>
     private readonly List<int> m_frequencies;
 
@@ -186,7 +186,7 @@ namespace Hardware.SimulatedHardware
       return true;
     }
 
-    public bool IsCalibrated(Earside earside, SignalType signal = SignalType.Audio)
+    public bool IsCalibrated(Earside earside, SignalType signal = SignalType.Tone)
     {
       return true;
     }
@@ -251,12 +251,12 @@ namespace Hardware.SimulatedHardware
 
     public IList<int> GetCalibratedFrequencies(Earside earside, SignalType signal)
     {
-      // Normalise the signal first, so its calibration-signal form is compared against Audio and
-      // VAD.
+      // Normalise the signal first, so its calibration-signal form is compared against Tone and
+      // Narrowband.
       signal = signal.ToCalibrationSignal();
       // Other signals report a single frequency entry of 0. The returned list is the internal one,
       // so callers must not modify it.
-      return signal == SignalType.Audio || signal == SignalType.VAD ? m_frequencies : new List<int>(1) { 0 };
+      return signal == SignalType.Tone || signal == SignalType.Narrowband ? m_frequencies : new List<int>(1) { 0 };
     }
 
     #endregion

@@ -4,7 +4,7 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Cores.Core.Aud;
+using Cores.AudCore;
 using Cores.RemHit;
 using Hardware.CommonHardware;
 using Seldavex.MvvmTools.Services;
@@ -28,6 +28,8 @@ namespace Hardware.SimulatedHardware
     private IAudiometer m_audiometer;
     private IOutputControl m_outputControl;
     private readonly OutputType[] m_outputs;
+
+    public Simulated(IHardware hardware) : base(hardware) { }
 
     public override bool IsConnected { get; } = true;
 
@@ -117,7 +119,7 @@ namespace Hardware.SimulatedHardware
       {
         // Needs the resolved configuration's main window handle, so the IConfiguration service
         // must be registered before this is requested.
-        return (T)(m_audiometer = m_audiometer ?? new Audiometer(m_hardware, SeldavexServiceProvider.Resolve<IConfiguration>().MainWindowHandle));
+        return (T)(m_audiometer = m_audiometer ?? new BaseAudiometer(m_hardware, SeldavexServiceProvider.Resolve<IConfiguration>().MainWindowHandle));
       }
 
       if (typeof(T) == typeof(IOutputControl) || typeof(T) == typeof(IPlaybackControl))
