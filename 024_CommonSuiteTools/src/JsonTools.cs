@@ -29,8 +29,6 @@ namespace Common.SuiteTools
             HideFile = 512,
             AllowInvalid = 1024,
             ThrowException = 2048,
-            // Save writes through a temporary file and keeps no backup copy, so this adds nothing.
-            NoBackup = None,
             Compact = NoFormatting | IgnoreNull,
             Minimal = NoFormatting | NoTypenames | IgnoreNull | NoUTF8BOM,
             Configuration = 4096,
