@@ -494,7 +494,7 @@ namespace Hardware.SoldaVo
             // other input min and max stay as they were and false is returned.
             switch (inputType)
             {
-                case Common.Interfaces.Enums.InputType.Microphone2:
+                case Common.Interfaces.Enums.InputType.Mic2:
                 case Common.Interfaces.Enums.InputType.MicrophoneFeedback:
                     min = 0;
                     max = 30;
