@@ -130,7 +130,7 @@ namespace Common.Telemetry
         /// Duplicate keys in the list make the dictionary conversion throw, and that exception
         /// reaches the caller.
         /// </summary>
-        public void Exception(Exception exception, IList<(string Key, object Value)> args) => Exception(exception, ToDictionary(args));
+        public void Exception(Exception exception, IList<(string, object)> args) => Exception(exception, ToDictionary(args));
 
         /// <summary>
         /// This is called from TrackEvent and TrackEventEnd... the former might have parameters, the latter calculates time duration.
@@ -356,7 +356,7 @@ namespace Common.Telemetry
         /// <summary>
         /// Same as above, converting the list of tuples into a dictionary.
         /// </summary>
-        public void Event(string key, IList<(string Key, object Value)> args = null) => Track(TelemetryType.Event, key, null, ToDictionary(args));
+        public void Event(string key, IList<(string, object)> args = null) => Track(TelemetryType.Event, key, null, ToDictionary(args));
 
         /// <summary>
         /// Track an Event with an ACTION - see above.
@@ -366,7 +366,7 @@ namespace Common.Telemetry
         /// <summary>
         /// Track an event with an ACTION (see above) using a list of tuples converted into a dictionary.
         /// </summary>
-        public void Event(string key, string action, IList<(string Key, object Value)> args = null) => Track(TelemetryType.Event, key, action, ToDictionary(args));
+        public void Event(string key, string action, IList<(string, object)> args = null) => Track(TelemetryType.Event, key, action, ToDictionary(args));
 
         /// <summary>
         /// Track a trace using a set of simple arguments FOR the trace. If only one argument is being sent, it can be sent directly as
@@ -386,7 +386,7 @@ namespace Common.Telemetry
         /// <summary>
         /// Same as above, converting the list of tuples into a dictionary.
         /// </summary>
-        public void Trace(string key, IList<(string Key, object Value)> args = null) => Track(TelemetryType.Trace, key, null, ToDictionary(args));
+        public void Trace(string key, IList<(string, object)> args = null) => Track(TelemetryType.Trace, key, null, ToDictionary(args));
 
         /// <summary>
         /// Track a trace with an ACTION - see above.
@@ -396,7 +396,7 @@ namespace Common.Telemetry
         /// <summary>
         /// Track a trace with an ACTION (see above) using a list of tuples converted into a dictionary.
         /// </summary>
-        public void Trace(string key, string action, IList<(string Key, object Value)> args = null) => Track(TelemetryType.Trace, key, action, ToDictionary(args));
+        public void Trace(string key, string action, IList<(string, object)> args = null) => Track(TelemetryType.Trace, key, action, ToDictionary(args));
 
         /// <summary>
         /// Work method for all Start Event forms.
@@ -433,7 +433,7 @@ namespace Common.Telemetry
         /// <summary>
         /// Same as above, converting the list of tuples into a dictionary.
         /// </summary>
-        public void EventStart(string key, string action, IList<(string Key, object Value)> args) => TrackEventStart(key, action, ToDictionary(args));
+        public void EventStart(string key, string action, IList<(string, object)> args) => TrackEventStart(key, action, ToDictionary(args));
 
         /// <summary>
         /// Continue adding arguments to a parameter. Note that you may find the Key only, or both the key and action.
@@ -474,7 +474,7 @@ namespace Common.Telemetry
         /// <summary>
         /// Same as above, converting the list of tuples into a dictionary.
         /// </summary>
-        public void EventContinue(string key, string action, IList<(string Key, object Value)> args) => EventContinue(key, action, ToDictionary(args));
+        public void EventContinue(string key, string action, IList<(string, object)> args) => EventContinue(key, action, ToDictionary(args));
 
         /// <summary>
         /// Cancel a duration event. In this case the event is not sent as an Event.
@@ -526,7 +526,7 @@ namespace Common.Telemetry
         /// <summary>
         /// Same as above, converting the list of tuples into a dictionary.
         /// </summary>
-        public void EventEnd(string key, string action, IList<(string Key, object Value)> args, TimeSpan? minDuration = null) => EventEnd(key, action, ToDictionary(args), minDuration);
+        public void EventEnd(string key, string action, IList<(string, object)> args, TimeSpan? minDuration = null) => EventEnd(key, action, ToDictionary(args), minDuration);
 
         /// <summary>
         /// Convert the args into a primitive (or null if something goes totally wrong).

@@ -29,6 +29,12 @@ namespace Common.SuiteTools
             HideFile = 512,
             AllowInvalid = 1024,
             ThrowException = 2048,
+            // Private and static members are written too.
+            WritePrivate = 4096,
+            WriteStatic = 8192,
+            // Saves are indented unless NoFormatting is given.
+            WriteFormatted = None,
+            Indented = None,
             Compact = NoFormatting | IgnoreNull,
             Minimal = NoFormatting | NoTypenames | IgnoreNull | NoUTF8BOM
         }
@@ -190,7 +196,8 @@ namespace Common.SuiteTools
                 NullValueHandling = !flags.HasFlag(Flags.IgnoreNull) ? NullValueHandling.Include : NullValueHandling.Ignore,
                 ObjectCreationHandling = !flags.HasFlag(Flags.ReplaceObjects) ? ObjectCreationHandling.Auto : ObjectCreationHandling.Replace,
                 TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
-                ContractResolver = !flags.HasFlag(Flags.BaseClassFirst) ? null : BaseClassFirstContractResolver,
+                ContractResolver = (flags & (Flags.WritePrivate | Flags.WriteStatic)) != 0 ? new Newtonsoft.Json.Serialization.DefaultContractResolver { DefaultMembersSearchFlags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | (flags.HasFlag(Flags.WritePrivate) ? System.Reflection.BindingFlags.NonPublic : 0) | (flags.HasFlag(Flags.WriteStatic) ? System.Reflection.BindingFlags.Static : 0) }
+                                 : !flags.HasFlag(Flags.BaseClassFirst) ? null : BaseClassFirstContractResolver,
                 Converters = converters
             };
         }
