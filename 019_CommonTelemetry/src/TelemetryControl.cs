@@ -210,7 +210,7 @@ namespace Common.Telemetry
                                                              // OnStarted is raised on the dispatcher captured
                                                              // when Start was called, so handlers run on that
                                                              // thread.
-                                                             dispatcher.Invoke(OnStarted);
+                                                             dispatcher.Invoke(DispatcherPriority.Send, OnStarted);
                                                          }
                                                      }); // Find the dispatcher we are running on now - this is our UI thread
             }
