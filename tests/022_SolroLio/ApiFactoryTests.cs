@@ -23,6 +23,10 @@ namespace Tests.SolroLio
         {
             AppDomain.CurrentDomain.AssemblyResolve -= m_resolve;
             s_installDir.SetValue(null, null);
+            if (Directory.Exists(m_installDir))
+            {
+                Directory.Delete(m_installDir, true);
+            }
         }
 
         [Fact]
