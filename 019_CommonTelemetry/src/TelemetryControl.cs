@@ -569,7 +569,7 @@ namespace Common.Telemetry
 
               // Any other object is serialized to formatted JSON, private and static members
               // included; a serializer error gives null.
-              return JsonTools.SaveText(value, JsonTools.Flags.WriteFormatted | JsonTools.Flags.WritePrivate | JsonTools.Flags.WriteStatic);
+              return JsonTools.SaveText(value, JsonTools.Flags.Indent | JsonTools.Flags.WritePrivate | JsonTools.Flags.WriteStatic);
             }
             catch
             {
@@ -848,7 +848,7 @@ namespace Common.Telemetry
                 // unless more changes come in.
                 m_isModified = false;
                 var path = System.IO.Path.Combine(SuiteProps.Resolve<Interfaces.Configuration.IConfiguration>().DataPath, c_FileName);
-                JsonTools.Save(this, path, JsonTools.Flags.Indented);
+                JsonTools.Save(this, path, JsonTools.Flags.Indent);
             }
         }
     }

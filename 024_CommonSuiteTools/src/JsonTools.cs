@@ -29,9 +29,6 @@ namespace Common.SuiteTools
             HideFile = 512,
             AllowInvalid = 1024,
             ThrowException = 2048,
-            // Private and static members are written too.
-            WritePrivate = 4096,
-            WriteStatic = 8192,
             // Saves are indented unless NoFormatting is given.
             WriteFormatted = None,
             Indented = None,
@@ -49,6 +46,7 @@ namespace Common.SuiteTools
             LoadJoke = 2097152,
             ExcludeBindingWarning = 4194304,
             Independent = 8388608,
+            // Private and static members are written too.
             WritePrivate = 16777216,
             WriteStatic = 33554432
         }
