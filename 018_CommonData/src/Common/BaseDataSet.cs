@@ -9,17 +9,17 @@ namespace Common.Data.Common
     using System.Text;
     using System.Windows;
 
-    using Common.Data.Helpers;
-    using Common.Interfaces.Data;
-    using Common.Interfaces.Enums;
-    using Common.SuiteTools;
+    using global::Common.Data.Helpers;
+    using global::Common.Interfaces.Data;
+    using global::Common.Interfaces.Enums;
+    using global::Common.SuiteTools;
     using Seldavex.MvvmTools.Helpers.Implementations;
 
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Newtonsoft.Json.Serialization;
 
-    using static Common.SuiteTools.SuiteProps;
+    using static global::Common.SuiteTools.SuiteProps;
 
     using CloneHelper = Seldavex.MvvmTools.Helpers.Implementations.CloneHelper;
 

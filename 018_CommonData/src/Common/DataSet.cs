@@ -1,24 +1,24 @@
 namespace Common.Data.Common
 {
-    using Common.Data.Aud.Ablb;
-    using Common.Data.Aud.Audiometry;
-    using Common.Data.Aud.QuickSin;
-    using Common.Data.Aud.Sisi;
-    using Common.Data.Aud.SpeechRecognition;
-    using Common.Data.Aud.Stenger;
-    using Common.Data.Aud.ToneDecay;
-    using Common.Data.Aud.WordRecognition;
-    using Common.Data.Hit.Common;
-    using Common.Data.Impedance.Reflex;
-    using Common.Data.Impedance.Tympanometry;
-    using Common.Data.Rem.Lsm;
-    using Common.Data.Rem.Percentile;
-    using Common.Data.Rem.ReXr;
-    using Common.Data.Tinnitus;
-    using Common.Data.VROA;
-    using Common.Data.Vo;
-    using Common.Interfaces.Data;
-    using Common.Interfaces.Enums;
+    using global::Common.Data.Aud.Ablb;
+    using global::Common.Data.Aud.Audiometry;
+    using global::Common.Data.Aud.QuickSin;
+    using global::Common.Data.Aud.Sisi;
+    using global::Common.Data.Aud.SpeechRecognition;
+    using global::Common.Data.Aud.Stenger;
+    using global::Common.Data.Aud.ToneDecay;
+    using global::Common.Data.Aud.WordRecognition;
+    using global::Common.Data.Hit.Common;
+    using global::Common.Data.Impedance.Reflex;
+    using global::Common.Data.Impedance.Tympanometry;
+    using global::Common.Data.Rem.Lsm;
+    using global::Common.Data.Rem.Percentile;
+    using global::Common.Data.Rem.ReXr;
+    using global::Common.Data.Tinnitus;
+    using global::Common.Data.VROA;
+    using global::Common.Data.Vo;
+    using global::Common.Interfaces.Data;
+    using global::Common.Interfaces.Enums;
 
     using Newtonsoft.Json;
 

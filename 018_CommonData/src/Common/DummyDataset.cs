@@ -2,8 +2,8 @@ namespace Common.Data.Common
 {
     using System;
 
-    using Common.Interfaces.Data;
-    using Common.Interfaces.Enums;
+    using global::Common.Interfaces.Data;
+    using global::Common.Interfaces.Enums;
 
     using Seldavex.MvvmTools.Helpers.Implementations;
 

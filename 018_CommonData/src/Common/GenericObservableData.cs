@@ -1,6 +1,6 @@
 namespace Common.Data.Common
 {
-    using Common.Interfaces.Data;
+    using global::Common.Interfaces.Data;
 
     using Seldavex.MvvmTools.Helpers.Implementations;
 

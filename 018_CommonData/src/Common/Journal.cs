@@ -5,8 +5,8 @@ namespace Common.Data.Common
     using System.Data;
     using System.Globalization;
 
-    using Common.Interfaces.Data;
-    using Common.SuiteTools;
+    using global::Common.Interfaces.Data;
+    using global::Common.SuiteTools;
 
     using Newtonsoft.Json;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using Common.Data.Vng.Caloric;
-using Common.Data.Vng.Filters.Depricated;
 using Common.Interfaces.Data;
 
 namespace Common.Data.Sql

@@ -1,8 +1,6 @@
 using System;
 using Common.Data.Vng.Caloric;
-using Common.Data.Vng.Eye;
 using Common.Interfaces.Data;
-using Common.Other.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

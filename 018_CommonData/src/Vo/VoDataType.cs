@@ -1,7 +1,6 @@
 using Common.Interfaces.Conditions;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Other.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

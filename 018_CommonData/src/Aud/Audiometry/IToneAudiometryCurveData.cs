@@ -1,10 +1,8 @@
 using Common.Data.Aud.Common;
-using Common.Data.Aud.Tone;
 using Common.Interfaces.Conditions;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Generic;
-using Common.Other.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -1,9 +1,7 @@
-using Common.Data.Aud.Tone;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Utils.Other.Extensions;
 
 namespace Common.Data.Aud.Common
 {

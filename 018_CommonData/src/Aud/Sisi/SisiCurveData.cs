@@ -1,10 +1,7 @@
 using Common.Data.Aud.Common;
-using Common.Data.Settings;
 using Common.Interfaces.Data;
 using Common.Interfaces.Device;
 using Common.Interfaces.Enums;
-using Common.Resources;
-using Mvvm;
 using Newtonsoft.Json;
 using System.Linq;
 

@@ -4,8 +4,6 @@ using Common.Data.Helpers;
 using Common.Interfaces.Data;
 using Common.Interfaces.Data.V5.Aud;
 using Common.Interfaces.Enums;
-using Common.Resources;
-using Mvvm;
 using System.Data;
 
 namespace Common.Data.Aud.Sisi

@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Common.Data.Vng.Filters.Depricated;
 using Common.Interfaces;
 using Common.Interfaces.Enums;
 

@@ -1,6 +1,4 @@
-using Common.Data.Vng.Helpers;
 using Common.Interfaces.Data;
-using Common.Other.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

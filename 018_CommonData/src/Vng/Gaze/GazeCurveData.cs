@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Common.Data.Vng.Filters.Depricated;
 using Common.Interfaces;
 
 namespace Common.Data.Vng.Gaze

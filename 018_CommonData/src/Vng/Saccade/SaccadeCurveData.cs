@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Common.Data.Vng.Filters.Depricated;
 using Common.Interfaces;
 
 namespace Common.Data.Vng.Saccade
