@@ -1,7 +1,6 @@
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Data.Helpers;
-using Seldavex.MvvmTools.Collections.Implementations;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Newtonsoft.Json;
@@ -303,7 +302,7 @@ namespace Common.Data.Common
 		#endregion
 
 		#region Protected Methods
-		public abstract void Save(bool asNew = false);
+		public abstract bool Save(bool asNew = false);
 
 		protected abstract bool Load();
 

@@ -95,7 +95,19 @@ namespace Common.Data.Common
         [JsonIgnore]
         public Dispatcher Dispatcher => this.m_data?.Dispatcher;
 
+        [JsonIgnore]
+        public int Count => this.m_data?.Count ?? 0;
+
+        [JsonIgnore]
+        public T this[int index]
+        {
+            get => this.m_data[index];
+            set => this.m_data[index] = value;
+        }
+
         public void Add(T item) => this.m_data.Add(item);
+
+        public void RemoveAt(int index) => this.m_data.RemoveAt(index);
 
         public bool Remove(T item) => this.m_data.Remove(item);
 

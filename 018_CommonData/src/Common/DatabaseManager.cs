@@ -160,9 +160,9 @@ namespace Common.Data.Common
         public static bool HasNewData => Sessions.Any(s => s.HasNewData) || ClientJournals?.Any(j => j.HasNewData) == true;
 
         /*
-        * ButtonType.yesToAll - user wants to save ALL unsaved sessions as NEW
-        * ButtonType.yes      - save changes
-        * ButtonType.no       - ignore changes
+        * ButtonType.SaveAs - user wants to save ALL unsaved sessions as NEW
+        * ButtonType.Yes      - save changes
+        * ButtonType.No       - ignore changes
         * ButtonType.Cancel   - don't want to do anything
         */
 
@@ -172,10 +172,10 @@ namespace Common.Data.Common
             // the database, which is when "save as new" makes sense.
             var dialog = new SaveSessionDialogViewModel(text, Sessions.Any(s => s.IsInDatabase), Database?.SelectedClient?.GetFullName());
             var result = SuiteProps.Dialog.ShowDialog(dialog);
-            // An OK answer with NewSession ticked becomes yesToAll, so callers only need to look
+            // An OK answer with NewSession ticked becomes SaveAs, so callers only need to look
             // at one button value.
             if(result.IsOK() && dialog.NewSession)
-                result = ButtonType.yesToAll;
+                result = ButtonType.SaveAs;
             return result;
         }
         private static ButtonType SaveSessionsDialog(bool askUnsaved)
@@ -183,7 +183,7 @@ namespace Common.Data.Common
             var dialog = new SaveSessionDialogViewModel(askUnsaved, Sessions.Any(s => s.IsInDatabase), Database?.SelectedClient?.GetFullName());
             var result = SuiteProps.Dialog.ShowDialog(dialog);
             if(result.IsOK() && dialog.NewSession)
-                result = ButtonType.yesToAll;
+                result = ButtonType.SaveAs;
             return result;
         }
 
@@ -201,13 +201,13 @@ namespace Common.Data.Common
             // wording.
             switch(text == null ? SaveSessionsDialog(onExit) : SaveSessionsDialog(text))
             {
-                case ButtonType.yesToAll: // Save as new
+                case ButtonType.SaveAs: // Save as new
                     return SaveSessions(asNew: true);
 
-                case ButtonType.yes: // Save
+                case ButtonType.Yes: // Save
                     return SaveSessions(asNew: false);
 
-                case ButtonType.no:
+                case ButtonType.No:
                     return true;
 
                 case ButtonType.Cancel:
@@ -747,7 +747,7 @@ namespace Common.Data.Common
 
                             // Only right, left and binaural are tried. For each one, the client's
                             // newest stored session replaces the empty one.
-                            Earside[] earsides = { Earside.Right, Earside.Left, Earside.Binaural };
+                            Earside[] earsides = { Earside.Right, Earside.Left, Earside.Both };
 
                             foreach (var earside in earsides)
                             {

@@ -2,6 +2,7 @@ namespace Common.Data.Common
 {
     using System.Data;
 
+    using global::Common.Data.Aud.ACT;
     using global::Common.Data.Aud.Ablb;
     using global::Common.Data.Aud.Audiometry;
     using global::Common.Data.Aud.QuickSin;
@@ -14,10 +15,13 @@ namespace Common.Data.Common
     using global::Common.Data.Impedance.Reflex;
     using global::Common.Data.Impedance.Tympanometry;
     using global::Common.Data.Rem.Lsm;
+    using global::Common.Data.Rem.OcclusionEffect;
     using global::Common.Data.Rem.Percentile;
+    using global::Common.Data.Rem.Recd;
     using global::Common.Data.Rem.ReXr;
     using global::Common.Data.Tinnitus;
     using global::Common.Data.VROA;
+    using global::Common.Data.Vng;
     using global::Common.Data.Vo;
     using global::Common.Interfaces.Data;
     using global::Common.Interfaces.Enums;
@@ -36,13 +40,13 @@ namespace Common.Data.Common
                 default:
                     ret = new DummyDataset();
                     break;
-                case TestId.Tympanometry:
+                case TestId.Tymp:
                     ret = new TympDataSet(session, dataRow);
                     break;
-                case TestId.ReflexAc:
+                case TestId.Reflex:
                     ret = new ReflexDataSet(session, dataRow);
                     break;
-                case TestId.Audio:
+                case TestId.ToneAudiometry:
                     ret = new AudiometryDataSet(session, dataRow);
                     break;
                 case TestId.SpeechRecognition:
@@ -51,7 +55,7 @@ namespace Common.Data.Common
                 case TestId.WordRecognition:
                     ret = new WordRecognitionDataSet(session, dataRow);
                     break;
-                case TestId.AblbFull:
+                case TestId.Ablb:
                     ret = new AblbDataSet(session, dataRow);
                     break;
                 case TestId.ToneDecay:
@@ -68,45 +72,62 @@ namespace Common.Data.Common
                     break;
                 // All these variants share one result type, and the test id is passed on so it is
                 // kept.
-                case TestId.MetzFull:
-                case TestId.MetzQuick:
-                case TestId.MetzSisEx:
-                case TestId.MetzSisCong:
-                case TestId.MetzSisFull:
-                case TestId.MetzSisQuick:
-                case TestId.MetzSisMonoThres:
-                case TestId.MetzSisMonoSis:
-                case TestId.MetzSisDiplacusis:
+                case TestId.Hit:
+                case TestId.Ospl90:
+                case TestId.FullOnGain:
+                case TestId.ReferenceTestGain:
+                case TestId.FrequencyResponse:
+                case TestId.EquivalentInputNoise:
+                case TestId.HarmonicDistortion:
+                case TestId.BatteryCurrent:
+                case TestId.InputOutput:
+                case TestId.AttackRelease:
+                case TestId.InductionCoil:
+                case TestId.HearingAidInfo:
+                case TestId.HitFitting:
+                case TestId.HitMPO:
                     ret = new HitDataSet<IHitCurveData>(session, dataRow, testId);
                     break;
                 // These result types take the id because one class serves several test ids.
-                case TestId.BbLsmFull:
-                case TestId.DipLsmFull:
+                case TestId.LiveSpeechMap:
+                case TestId.HlLiveSpeechMap:
                     ret = new LsmDataSet(session, dataRow, testId);
                     break;
-                case TestId.Percentile:
+                case TestId.Percentiles:
                     ret = new PercentileDataSet(session, dataRow, testId);
                     break;
-                case TestId.RexrLeftQuick:
-                case TestId.RexrRightQuick:
-                case TestId.RexrLeftFull:
-                case TestId.RexrRightFull:
-                case TestId.RexrLeftUnaided:
-                case TestId.RexrRightUnaided:
-                case TestId.RexrLeftAided:
-                case TestId.RexrRightAided:
-                case TestId.RexrFeedback:
-                case TestId.RexrBinaural:
+                // The gain tests share the set of their response test (TestId.ToDataSetId).
+                case TestId.REUR:
+                case TestId.REAR:
+                case TestId.REOR:
+                case TestId.REIG:
                     ret = new ReXrDataSet(session, dataRow, testId);
                     break;
-                case TestId.VoiceRange:
+                case TestId.RECD:
+                    ret = new RecdDataSet(session, dataRow);
+                    break;
+                case TestId.REOE:
+                    ret = new OcclusionDataSet(session, dataRow);
+                    break;
+                case TestId.ACT:
+                    ret = new ActDataSet(session, dataRow);
+                    break;
+                case TestId.VngGaze:
+                case TestId.VngCaloric:
+                case TestId.VngSpontaneous:
+                case TestId.VngSmoothPursuit:
+                case TestId.VngOptokinetic:
+                case TestId.VngSaccade:
+                    ret = new VngDataSet(testId, session, dataRow);
+                    break;
+                case TestId.VideoOtoscopy:
                     ret = new VoDataSet(session, dataRow);
                     break;
-                case TestId.TinnitusMatching:
+                case TestId.Tinnitus:
                     ret = new TinnitusDataSet(session, dataRow);
                     break;
-                case TestId.VroaLeft:
-                case TestId.VroaRight:
+                case TestId.VROA:
+                case TestId.TraditionalVRA:
                     // The initializer runs after the constructor has loaded the row, so this id
                     // replaces any id read from the stored JSON.
                     ret = new VROADataSet(session, dataRow) { TestId = testId };

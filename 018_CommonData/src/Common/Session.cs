@@ -53,7 +53,7 @@ namespace Common.Data.Common
 		#endregion
 
 		#region Public Methods
-		public override void Save(bool asNew = false)
+		public override bool Save(bool asNew = false)
 		{
 			if (asNew)
 			{
@@ -62,7 +62,7 @@ namespace Common.Data.Common
 				CreationDate = DateTime.Now;
 			}
 			if (Database.IsReadOnly)
-				return;
+				return false;
 			m_isLoaded = true;
 			if (m_sqlId == null)
 				m_sqlId = Database.SqlDb.Insert("sessions", GetData());
@@ -75,6 +75,7 @@ namespace Common.Data.Common
 
 			IsModified = false;
 			OnPropertyChanged(nameof(Description));
+			return true;
 		}
 		#endregion
 

@@ -34,8 +34,9 @@ namespace Common.Data.Common
         [JsonIgnore]
         public override object DatabaseId => null;
 
-        public override void Save(bool asNew = false)
+        public override bool Save(bool asNew = false)
         {
+            return false;
         }
 
         protected override bool Load()

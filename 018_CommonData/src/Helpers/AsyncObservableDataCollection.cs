@@ -15,7 +15,7 @@ using Newtonsoft.Json;
 namespace Common.Data.Helpers
 {
     [JsonObject]
-    public class AsyncObservableDataCollection<T> : AsyncPropertyChangeHelper, IObservableCollection<T> where T : class, IData
+    public class AsyncObservableDataCollection<T> : AsyncPropertyChangeHelper, IObservableCollection<T>, IObservableData where T : class, IData
     {
         private bool m_hasData;
         private bool m_hasNewData;

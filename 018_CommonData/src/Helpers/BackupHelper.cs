@@ -206,10 +206,10 @@ namespace Common.Data.Helpers
 
         public void Backup()
         {
-            Backup(m_sessions);
+            WriteAsync(m_sessions);
             if (Journal != null)
             {
-                Backup(Journal);
+                WriteAsync(new[] { Journal });
             }
         }
 

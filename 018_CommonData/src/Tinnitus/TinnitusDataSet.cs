@@ -29,7 +29,7 @@ namespace Common.Data.Tinnitus
         {
         }
 
-        internal TinnitusDataSet(ISession session, DataRow dataRow) : base(TestId.TinnitusMatchOct, session, dataRow)
+        internal TinnitusDataSet(ISession session, DataRow dataRow) : base(TestId.Tinnitus, session, dataRow)
         {
         }
 

@@ -40,6 +40,13 @@ namespace Common.Data.Tinnitus
         [Seldavex.MvvmTools.Helpers.Implementations.CloneIgnore]
         public ITinnitusSignal.NoiseShape? NoiseShapeLo => NoiseShape?[0];
 
+        /// <summary>
+        /// A single shape entry is linked: low and high share it.
+        /// </summary>
+        [JsonIgnore]
+        [Seldavex.MvvmTools.Helpers.Implementations.CloneIgnore]
+        public ITinnitusSignal.NoiseShape? NoiseShapeHi => NoiseShape?.Length > 1 ? NoiseShape[1] : NoiseShapeLo;
+
         [JsonProperty]
         public ITinnitusSignal.SignalShapeType SignalType { get; set; }
 

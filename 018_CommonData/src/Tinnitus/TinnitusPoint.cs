@@ -426,7 +426,7 @@ namespace Common.Data.Tinnitus
                         description += string.Format(", {0}: {1}:{2:F0}{3}{4}", Localization.Properties.Resources.MinimumMaskingLevel_Short, earsideStr, GetMml(), '\u2009', Localization.Properties.Resources.dB);
                     }
                 }
-                if (MatchingSuccess != TinnitusMatchingSuccess.None)
+                if (MatchingSuccess != TinnitusMatchingSuccess.Undefined)
                 {
                     description += ", " + Seldavex.MvvmTools.Converters.EnumLocalizationConverter.Convert(MatchingSuccess, null);
                 }

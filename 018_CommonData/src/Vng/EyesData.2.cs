@@ -1,5 +1,4 @@
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Seldavex.MvvmTools.ValueConverters;
 using System.Collections.Generic;
 using System;
 

@@ -1,6 +1,5 @@
 using Common.Data.Common;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Seldavex.MvvmTools.ValueConverters;
 using Newtonsoft.Json;
 using System;
 

@@ -35,28 +35,6 @@ namespace Common.Data.Vng
     }
 
     /// <summary>
-    /// Определение состояния глаза
-    /// </summary>
-    [Flags]
-    public enum EyeStates
-    {
-        /// <summary>
-        /// Невалидно
-        /// </summary>
-        None = 0,
-
-        /// <summary>
-        /// Глаз моргает
-        /// </summary>
-        IsBlinking = 1, // 1 = 0b_0001 — первая битовая маска
-
-        /// <summary>
-        /// Глаз не может быть проанализирован из-за помех
-        /// </summary>
-        IsInvalid = 2, // 2 = 0b_0010 — вторая битовая маска
-    }
-
-    /// <summary>
     /// Определяет тип саккады для видеокамеры
     /// </summary>
     public enum SaccadeType

@@ -15,7 +15,7 @@ namespace Common.Data.Vo {
     internal VoDataSet(ISession session, DataRow dataRow)
       : base(session, dataRow) {
       // The test id is set after the base constructor, so it replaces whatever the base assigned.
-      TestId = TestId.Vo;
+      TestId = TestId.VideoOtoscopy;
     }
   }
 }

@@ -1,4 +1,3 @@
-using Common.Interfaces.Conditions;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Newtonsoft.Json;

@@ -121,7 +121,7 @@ namespace Common.Data.Aud.Ablb
     }
 
     internal AblbDataSet(ISession session, DataRow dataRow)
-      : base(TestId.ABLB, session, dataRow)
+      : base(TestId.Ablb, session, dataRow)
     {
     }
 

@@ -15,6 +15,8 @@ namespace Common.Data.Aud.Audiometry
 	/// </summary>
 	public class AudiogramObserver : PropertyChangeHelper
 	{
+		private AudiometryCurveData m_curveData;
+
 		public AudiogramObserver(AudiometryCurveData curveData)
 		{
 			CurveData = curveData;

@@ -67,7 +67,7 @@ namespace Common.Data.Aud.Audiometry
       {
         return TransducerData?.Transducer != null
           ? TransducerData.Transducer.LongLocalName
-          : TransducerType.NONE.Convert();
+          : TransducerType.Undefined.Convert();
       }
     }
 
@@ -78,7 +78,7 @@ namespace Common.Data.Aud.Audiometry
       {
         return TransducerData?.Transducer != null
           ? TransducerData.Transducer.LocalName
-          : TransducerType.NONE.Convert("short");
+          : TransducerType.Undefined.Convert("short");
       }
     }
 
@@ -313,7 +313,7 @@ namespace Common.Data.Aud.Audiometry
 
     public AudiometryDataPoint() { }
 
-    public AudiometryDataPoint(int frequency, double level, AudStatus status = AudStatus.VALID)
+    public AudiometryDataPoint(int frequency, double level, AudStatus status = AudStatus.Heard)
     {
       m_frequency = frequency;
       m_level = level;
@@ -513,7 +513,7 @@ namespace Common.Data.Aud.Audiometry
     }
 
     internal AudiometryDataSet(ISession session, DataRow dataRow)
-      : base(TestId.AUDIOMETRY, session, dataRow)
+      : base(TestId.ToneAudiometry, session, dataRow)
     {
 
     }
@@ -528,19 +528,19 @@ namespace Common.Data.Aud.Audiometry
     }
 
     public AudiometryCurveData GetAudiogram(Earside earside, ITransducer transducer = null,
-      AudioMode audioMode = AudioMode.PURETONE, ThresholdType thresholdType = ThresholdType.HL, bool? aided = null)
+      AudioMode audioMode = AudioMode.HL, ThresholdType thresholdType = ThresholdType.Threshold, bool? aided = null)
     {
-      return GetAudiogram(earside, transducer == null ? TransducerType.UNKNOWN : transducer.Type, audioMode, thresholdType, aided);
+      return GetAudiogram(earside, transducer == null ? TransducerType.Undefined : transducer.Type, audioMode, thresholdType, aided);
     }
 
     public AudiometryCurveData GetAudiogram(Earside earside,
-      TransducerType transducerType = TransducerType.UNKNOWN,
-      AudioMode audioMode = AudioMode.PURETONE, ThresholdType thresholdType = ThresholdType.HL, bool? aided = null)
+      TransducerType transducerType = TransducerType.Undefined,
+      AudioMode audioMode = AudioMode.HL, ThresholdType thresholdType = ThresholdType.Threshold, bool? aided = null)
     {
       // UNKNOWN matches any transducer, and a null aided value matches both aided and unaided
       // curves. Returns the first match, or null.
       return this.FirstOrDefault(c => c != null && c.Earside == earside &&
-        (transducerType == TransducerType.UNKNOWN || c.TransducerData.Type == transducerType) &&
+        (transducerType == TransducerType.Undefined || c.TransducerData.Type == transducerType) &&
         c.ThresholdType == thresholdType && c.AudioMode == audioMode && (aided == null || aided == c.IsAided));
     }
 
@@ -550,7 +550,7 @@ namespace Common.Data.Aud.Audiometry
     /// excluded. Among the matches a curve with masked points wins.
     /// </summary>
     public AudiometryCurveData GetCommonAudiogram(Earside earside, ITransducer transducer = null,
-      ThresholdType thresholdType = ThresholdType.HL, AudioMode audioMode = AudioMode.PURETONE)
+      ThresholdType thresholdType = ThresholdType.Threshold, AudioMode audioMode = AudioMode.HL)
     {
       if (Count == 0)
         return null;

@@ -1,8 +1,6 @@
 using Common.Data.Aud.Common;
-using Common.Interfaces.Conditions;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

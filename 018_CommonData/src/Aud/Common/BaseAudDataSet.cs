@@ -14,7 +14,7 @@ namespace Common.Data.Aud.Common
 	public class BaseAudDataSet<CurveDataT> : CollectionDataSet<CurveDataT>
 		where CurveDataT : class, IBaseAudiometryCurveData, IData
 	{
-		public BaseAudDataSet() : this(TestId.Null, null, null)
+		public BaseAudDataSet() : this(TestId.Undefined, null, null)
 		{
 		}
 		internal BaseAudDataSet(

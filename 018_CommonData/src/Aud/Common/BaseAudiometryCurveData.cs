@@ -151,10 +151,10 @@ namespace Common.Data.Aud.Common
 
 		#region Data
 
-		protected Earside m_earside = Earside.Null;
+		protected Earside m_earside = Earside.Undefined;
 		protected SignalType m_signal;
 		protected bool m_isPulsed;
-		protected AudioMode m_audioMode = AudioMode.Diotic;
+		protected AudioMode m_audioMode = AudioMode.HL;
 		protected string m_comment;
 		protected bool m_isAided;
 		TransducerData m_transducerData;
@@ -219,7 +219,7 @@ namespace Common.Data.Aud.Common
 		[JsonIgnore]
 		public virtual bool HaveMasked
 		{
-			get => m_maskingEarside != Earside.Null;
+			get => m_maskingEarside != Earside.Undefined;
 			protected set {}
 		}
 
@@ -236,6 +236,6 @@ namespace Common.Data.Aud.Common
 
 		protected SignalType m_maskingSignal;
 		protected TransducerData m_maskingTransducerData;
-		protected Earside m_maskingEarside = Earside.Null;
+		protected Earside m_maskingEarside = Earside.Undefined;
 	}
 }

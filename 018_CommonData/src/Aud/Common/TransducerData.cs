@@ -52,7 +52,7 @@ namespace Common.Data.Aud.Common
 				if(SetProperty(value, ref m_transducer, nameof(Transducer)))
 				{
 					// A Null or missing transducer type leaves the previous Type in place.
-					if(m_transducer != null && m_transducer.Type != TransducerType.Null)
+					if(m_transducer != null && m_transducer.Type != TransducerType.Undefined)
 					{
 						Type = m_transducer.Type;
 					}
@@ -106,14 +106,14 @@ namespace Common.Data.Aud.Common
 		}
 
 		/// <summary>
-		/// Without a transducer the localized name of TransducerType.None is used, in short form
+		/// Without a transducer the localized name of TransducerType.Undefined is used, in short form
 		/// when shortName is true.
 		/// </summary>
 		public string GetName(bool shortName = false)
 		{
 			if(Transducer == null)
 			{
-				return EnumLocalizationConverter.Convert(TransducerType.None, shortName ? "short" : null);
+				return EnumLocalizationConverter.Convert(TransducerType.Undefined, shortName ? "short" : null);
 			}
 			return shortName ? Transducer.LocalName : Transducer.LongLocalName;
 		}

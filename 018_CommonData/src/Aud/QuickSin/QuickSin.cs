@@ -323,13 +323,13 @@ namespace Common.Data.Aud.QuickSin
 				}
 				if(snrLoss < 7)
 				{
-					return QuickSinSeverity.MildDifficulty;
+					return QuickSinSeverity.Mild;
 				}
 				if(snrLoss < 15)
 				{
-					return QuickSinSeverity.DefiniteDifficulty;
+					return QuickSinSeverity.Moderate;
 				}
-				return QuickSinSeverity.SevereDifficulty;
+				return QuickSinSeverity.Severe;
 			}
 		}
 

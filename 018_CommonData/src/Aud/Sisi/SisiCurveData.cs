@@ -1,6 +1,6 @@
 using Common.Data.Aud.Common;
+using Common.Data.Helpers;
 using Common.Interfaces.Data;
-using Common.Interfaces.Device;
 using Common.Interfaces.Enums;
 using Newtonsoft.Json;
 using System.Linq;

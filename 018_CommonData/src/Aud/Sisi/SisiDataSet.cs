@@ -2,7 +2,6 @@ using Common.Data.Aud.Common;
 using Common.Data.Common;
 using Common.Data.Helpers;
 using Common.Interfaces.Data;
-using Common.Interfaces.Data.V5.Aud;
 using Common.Interfaces.Enums;
 using System.Data;
 

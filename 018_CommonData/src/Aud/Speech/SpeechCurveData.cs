@@ -69,7 +69,7 @@ namespace Common.Data.Aud.Speech
         }
 
         [JsonIgnore]
-        public bool IsBinaural => MaskingSignal == SignalType.None && Earside.IsBinaural();
+        public bool IsBinaural => MaskingSignal == SignalType.Undefined && Earside.IsBinaural();
 
         public SpeechCurveData() : base()
         {
@@ -152,7 +152,7 @@ namespace Common.Data.Aud.Speech
             {
                 // An unknown masking ear or a binaural unmasked curve never counts as masked,
                 // whatever the points hold.
-                if (m_maskingEarside == Earside.Unknown)
+                if (m_maskingEarside == Earside.Undefined)
                     return false;
                 if (IsBinaural)
                     return false;
@@ -165,7 +165,7 @@ namespace Common.Data.Aud.Speech
         {
             get
             {
-                if (m_maskingEarside == Earside.Unknown)
+                if (m_maskingEarside == Earside.Undefined)
                     return false;
                 if (IsBinaural)
                     return false;
@@ -294,7 +294,7 @@ namespace Common.Data.Aud.Speech
         /// level2 becomes Level2 for binaural scores and MaskingLevel otherwise, so at most one of
         /// them is set.
         /// </summary>
-        public WrScore(double level, double score, double? level2 = null, bool isBinaural = false, AudStatus status = AudStatus.Valid)
+        public WrScore(double level, double score, double? level2 = null, bool isBinaural = false, AudStatus status = AudStatus.Heard)
         {
             Status = status;
             Level = level;
@@ -342,7 +342,7 @@ namespace Common.Data.Aud.Speech
 
     public class SrtScore
     {
-        public SrtScore(double level, double score, double? maskingLevel = null, AudStatus status = AudStatus.Valid)
+        public SrtScore(double level, double score, double? maskingLevel = null, AudStatus status = AudStatus.Heard)
         {
             Status = status;
             Level = level;

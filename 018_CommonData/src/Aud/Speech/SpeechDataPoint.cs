@@ -154,7 +154,7 @@ namespace Common.Data.Aud.Speech
         public void OnDeserialized(StreamingContext context)
         {
             if (GetCount() == 0)
-                Status = AudStatus.Unknown;
+                Status = AudStatus.Undefined;
         }
 
         private object m_extraData;

@@ -23,7 +23,7 @@ namespace Common.Data.Aud.SpeechRecognition
         {
         }
 
-        internal SpeechRecognitionDataSet(ISession session, DataRow dataRow) : base((int)TestId.SRT, session, dataRow)
+        internal SpeechRecognitionDataSet(ISession session, DataRow dataRow) : base(TestId.SpeechRecognition, session, dataRow)
         {
         }
 
@@ -51,7 +51,7 @@ namespace Common.Data.Aud.SpeechRecognition
         /// Returns null when nothing matches. A null aided or masked means that state does not
         /// filter.
         /// </summary>
-        public SpeechRecognitionCurveData GetCommonData(Earside earside, ITransducer transducer = null, AudioMode audioMode = AudioMode.SpeechOnly, bool? aided = null, bool? masked = null)
+        public SpeechRecognitionCurveData GetCommonData(Earside earside, ITransducer transducer = null, AudioMode audioMode = AudioMode.HL, bool? aided = null, bool? masked = null)
         {
             bool AidedLogic(SpeechRecognitionCurveData d) =>
                 !aided.HasValue || d.IsAided == aided.Value;
@@ -66,14 +66,14 @@ namespace Common.Data.Aud.SpeechRecognition
             // A given transducer is matched by Id only, with no fallback by transducer type.
             if (transducer != null)
             {
-                // AudioMode.None means any audio mode is accepted.
-                prioritizedData = audioMode == AudioMode.None
+                // AudioMode.Undefined means any audio mode is accepted.
+                prioritizedData = audioMode == AudioMode.Undefined
                     ? this.Where(c => c != null && c.Earside == earside && c.TransducerData?.Transducer?.Id == transducer.Id && AidedLogic(c))
                     : this.Where(c => c != null && c.Earside == earside && c.TransducerData?.Transducer?.Id == transducer.Id && c.AudioMode == audioMode && AidedLogic(c));
             }
             else
             {
-                var filteredData = audioMode == AudioMode.None
+                var filteredData = audioMode == AudioMode.Undefined
                     ? this.Where(c => c != null && c.Earside == earside && AidedLogic(c))
                     : this.Where(c => c != null && c.Earside == earside && c.AudioMode == audioMode && AidedLogic(c));
 

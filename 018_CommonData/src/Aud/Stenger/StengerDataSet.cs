@@ -12,7 +12,7 @@ namespace Common.Data.Aud.Stenger
         {
         }
 
-        internal StengerDataSet(ISession session, DataRow dataRow) : base((int)TestId.Stenger, session, dataRow)
+        internal StengerDataSet(ISession session, DataRow dataRow) : base(TestId.Stenger, session, dataRow)
         {
         }
 

@@ -15,7 +15,7 @@ namespace Common.Data.Aud.ToneDecay
         {
         }
 
-        internal ToneDecayDataSet(ISession session, DataRow dataRow) : base((int)TestId.ToneDecay, session, dataRow)
+        internal ToneDecayDataSet(ISession session, DataRow dataRow) : base(TestId.ToneDecay, session, dataRow)
         {
         }
         

@@ -22,7 +22,7 @@ namespace Common.Data.Aud.WordRecognition
         {
         }
 
-        internal WordRecognitionDataSet(ISession session, DataRow dataRow) : base((int)TestId.WRT, session, dataRow)
+        internal WordRecognitionDataSet(ISession session, DataRow dataRow) : base(TestId.WordRecognition, session, dataRow)
         {
         }
 
@@ -50,7 +50,7 @@ namespace Common.Data.Aud.WordRecognition
         /// Returns null when nothing matches. ThresholdType must always match, and a null aided or
         /// masked means that state does not filter.
         /// </summary>
-        public WordRecognitionCurveData GetCommonData(Earside earside, ThresholdType thresholdType = ThresholdType.NonInvasive, ITransducer transducer = null, AudioMode audioMode = AudioMode.SpeechOnly, bool? aided = null, bool? masked = null)
+        public WordRecognitionCurveData GetCommonData(Earside earside, ThresholdType thresholdType = ThresholdType.Threshold, ITransducer transducer = null, AudioMode audioMode = AudioMode.HL, bool? aided = null, bool? masked = null)
         {
             bool AidedLogic(WordRecognitionCurveData d) =>
                 !aided.HasValue || d.IsAided == aided.Value;
@@ -65,14 +65,14 @@ namespace Common.Data.Aud.WordRecognition
             // A given transducer is matched by Id only, with no fallback by transducer type.
             if (transducer != null)
             {
-                // AudioMode.None means any audio mode is accepted.
-                prioritizedData = audioMode == AudioMode.None
+                // AudioMode.Undefined means any audio mode is accepted.
+                prioritizedData = audioMode == AudioMode.Undefined
                     ? this.Where(c => c != null && c.Earside == earside && c.ThresholdType == thresholdType && c.TransducerData?.Transducer?.Id == transducer.Id && AidedLogic(c))
                     : this.Where(c => c != null && c.Earside == earside && c.ThresholdType == thresholdType && c.TransducerData?.Transducer?.Id == transducer.Id && c.AudioMode == audioMode && AidedLogic(c));
             }
             else
             {
-                var filteredData = audioMode == AudioMode.None
+                var filteredData = audioMode == AudioMode.Undefined
                     ? this.Where(c => c != null && c.Earside == earside && c.ThresholdType == thresholdType && AidedLogic(c))
                     : this.Where(c => c != null && c.Earside == earside && c.ThresholdType == thresholdType && c.AudioMode == audioMode && AidedLogic(c));
 

@@ -15,7 +15,7 @@ namespace Common.Data.Helpers.Calc
     private WeightingType m_type;
     private IList<GainPoint>? m_gains;
 
-    public DBWeighting(WeightingType type = WeightingType.eNone) => m_type = type;
+    public DBWeighting(WeightingType type = WeightingType.Undefined) => m_type = type;
 
     public WeightingType Type
     {
@@ -39,7 +39,7 @@ namespace Common.Data.Helpers.Calc
       switch (type)
       {
         default:
-        case WeightingType.eA:
+        case WeightingType.A:
           double f2 = (double)frequency * frequency;
           double f4 = Math.Pow(frequency, 4.0);
           // The A branch multiplies the constant by f^4 over the four-pole denominator; the added
@@ -48,7 +48,7 @@ namespace Common.Data.Helpers.Calc
           double den = (f2 + 424.36) * (f2 + 1.48693636E8) * Math.Sqrt((f2 + 11599.29) * (f2 + 544496.41));
           c = 2.0 + Calc.Amp2Db(f / den);
           break;
-        case WeightingType.eB:
+        case WeightingType.B:
           double f2c = (double)frequency * frequency;
           // The B branch uses f^3 against a three-pole denominator, with a 0.17 dB offset.
           double f4c = Math.Pow(frequency, 3.0);
@@ -56,15 +56,15 @@ namespace Common.Data.Helpers.Calc
           double denc = (f2c + 424.36) * (f2c + 1.48693636E8) * Math.Sqrt(f2c + 25122.25);
           c = 0.17 + Calc.Amp2Db(fc / denc);
           break;
-        case WeightingType.eC:
+        case WeightingType.C:
           double f2b = (double)frequency * frequency;
           // The C branch uses f^2 over two poles, with a 0.06 dB offset.
           double fb = 1.48693636E8 * f2b;
           double denb = (f2b + 424.36) * (f2b + 1.48693636E8);
           c = 0.06 + Calc.Amp2Db(fb / denb);
           break;
-        case WeightingType.eD:
-          // D is returned as a flat 0 dB here.
+        case WeightingType.Z:
+          // Z is returned as a flat 0 dB here.
           c = 0;
           break;
       }
@@ -124,7 +124,7 @@ namespace Common.Data.Helpers.Calc
     private bool IsValid<TPoint>(TPoint[] points) where TPoint : IProbePoint
     {
       // eNone turns processing into a no-op.
-      if (m_type == WeightingType.eNone)
+      if (m_type == WeightingType.Undefined)
         return false;
 
       if (points is null || points.Length == 0)

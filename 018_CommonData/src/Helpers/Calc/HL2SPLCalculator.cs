@@ -1,4 +1,5 @@
 using Common.Data.Aud.Audiometry;
+using Common.Interfaces.Enums;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,4 +1,5 @@
 using Common.Data.Aud.Audiometry;
+using Common.Interfaces.Enums;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using System;
 using System.Collections.Generic;

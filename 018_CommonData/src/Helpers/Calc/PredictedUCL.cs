@@ -17,9 +17,9 @@ namespace Common.Data.Helpers.Calc
         return null;
       AudiometryCurveData uclData = new AudiometryCurveData()
       {
-        ThresholdType = ThresholdType.eUcl,
+        ThresholdType = ThresholdType.UCL,
         Earside = audData.Earside,
-        AudioMode = AudioMode.eAC_Earphone,
+        AudioMode = AudioMode.HL,
       };
       foreach (var hd in audData)
       {

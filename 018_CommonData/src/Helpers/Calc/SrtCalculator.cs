@@ -22,7 +22,7 @@ public class SrtCalculator : PropertyChangeHelper, IDisposable
     /// <summary>
     ///     The method used to calculate the SRT from the <see cref="SpeechRecognitionCurveData" />
     /// </summary>
-    private SrtCalculationMethod m_srtCalculationMethod = SrtCalculationMethod.LAST_SCORED;
+    private SrtCalculationMethod m_srtCalculationMethod = SrtCalculationMethod.LastScored;
     /// <summary>
     ///     The source 'S-Curves' with the score data.
     /// </summary>
@@ -98,7 +98,7 @@ public class SrtCalculator : PropertyChangeHelper, IDisposable
     /// <summary>
     ///     Gets the status of the calculated SRT.
     /// </summary>
-    public AudStatus Status => m_srtScore?.Status ?? AudStatus.NotSet;
+    public AudStatus Status => m_srtScore?.Status ?? AudStatus.Undefined;
 
     /// <summary>
     ///     The result of the SRT calculation.
@@ -155,7 +155,7 @@ public class SrtCalculator : PropertyChangeHelper, IDisposable
     /// </summary>
     private void SetSrt(double level, double score, double? maskingLevel, 
         int? wordCount = null, 
-        AudStatus status = AudStatus.Calculated)
+        AudStatus status = AudStatus.Heard)
         => Srt = new SrtScore(level, score, maskingLevel, status)
         {
             Method = m_srtCalculationMethod,
@@ -293,19 +293,19 @@ public class SrtCalculator : PropertyChangeHelper, IDisposable
 
         switch (m_srtCalculationMethod)
         {
-            case SrtCalculationMethod.LAST_SCORED:
+            case SrtCalculationMethod.LastScored:
                 CalcLastScored();
                 break;
                 
-            case SrtCalculationMethod.BEST_SCORED:
+            case SrtCalculationMethod.BestScored:
                 CalcBestScored();
                 break;
 
-            case SrtCalculationMethod.APPROXIMATE:
+            case SrtCalculationMethod.Aproximate:
                 CalcApproximate();
                 break;
 
-            case SrtCalculationMethod.NORM_CURVE:
+            case SrtCalculationMethod.NormCurve:
                 CalcByNormCurve();
                 break;
                 

@@ -38,7 +38,7 @@ public class WrCalculator : PropertyChangeHelper, IDisposable
             }
         }
     }
-    private WrCalculationMethod m_wrCalculationMethod = WrCalculationMethod.Upper;
+    private WrCalculationMethod m_wrCalculationMethod = WrCalculationMethod.FirstAbove;
 
     public double WrCalculationScore
     {
@@ -92,10 +92,10 @@ public class WrCalculator : PropertyChangeHelper, IDisposable
             // Valid only when a result was found; otherwise this reports the first not-valid point
             // status, or Invalid for an empty or missing curve.
             if (Score.HasValue && Level.HasValue)
-                return AudStatus.Valid;
+                return AudStatus.Heard;
             if (CurveData is null || !CurveData.Any())
-                return AudStatus.Invalid;
-            return CurveData.FirstOrDefault(p => !p.Status.IsLikeValid())?.Status ?? AudStatus.Invalid;
+                return AudStatus.DidNotTest;
+            return CurveData.FirstOrDefault(p => !p.Status.IsLikeValid())?.Status ?? AudStatus.DidNotTest;
         }
     }
 
@@ -273,14 +273,14 @@ public class WrCalculator : PropertyChangeHelper, IDisposable
                 var method = WrCalculationMethod;
                 // Binaural curves never interpolate; they fall back to the closest method, since
                 // the binaural second level has no interpolated counterpart.
-                if (m_curveData.IsBinaural && method == WrCalculationMethod.Interpolation)
-                    method = WrCalculationMethod.Closest;
+                if (m_curveData.IsBinaural && method == WrCalculationMethod.Aproximate)
+                    method = WrCalculationMethod.BestScore;
 
                 switch (method)
                 {
-                    case WrCalculationMethod.Closest:
+                    case WrCalculationMethod.BestScore:
                         SpeechDataPoint? point4 = null;
-                        // Despite the method name, this picks the valid point with the highest
+                        // This picks the valid point with the highest
                         // score, and the first such point on ties.
                         foreach (var point in CurveData)
                             if (point.Status.IsLikeValid() && (point4 is null || point.Score > point4.Score))
@@ -288,14 +288,14 @@ public class WrCalculator : PropertyChangeHelper, IDisposable
                         SetWr(point4);
                         break;
 
-                    case WrCalculationMethod.Upper:
+                    case WrCalculationMethod.FirstAbove:
                         // First valid point in collection order whose score reaches the target. No
                         // match leaves every result null.
                         var upper = CurveData.FirstOrDefault(p => p.Status.IsLikeValid() && p.Score >= WrCalculationScore);
                         SetWr(upper);
                         break;
 
-                    case WrCalculationMethod.Interpolation:
+                    case WrCalculationMethod.Aproximate:
 
                         if (CurveData is null || CurveData.Count == 0)
                         {

@@ -18,7 +18,7 @@ namespace Common.Data.Hit.Common
         /// ANSI_S3_22 is the default standard for new conditions and for conditions loaded without
         /// a standard.
         /// </summary>
-        private HitStandard m_standard = HitStandard.ANSI_S3_22;
+        private HitStandard m_standard = HitStandard.ANSI;
         private HitSignalType m_signalType;
         private HitOutputType m_outputType;
         private double? m_level;

@@ -25,7 +25,7 @@ namespace Common.Data.Impedance.Tympanometry
             : base( session, dataRow )
         {
             // internal constructor for creating from the database
-            TestId = TestId.Tympanogram;
+            TestId = TestId.Tymp;
         }
 
         /// <summary>

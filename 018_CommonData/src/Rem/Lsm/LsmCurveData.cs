@@ -1,7 +1,6 @@
 using Common.Data.Rem.Common;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
-using Common.Interfaces.Data.Rem;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Newtonsoft.Json;
 

@@ -2,7 +2,6 @@ using System.Data;
 using Common.Data.Helpers;
 using Common.Data.Rem.Common;
 using Common.Interfaces.Data;
-using Common.Interfaces.Data.Rem;
 using Common.Interfaces.Enums;
 using Newtonsoft.Json;
 
@@ -20,12 +19,12 @@ namespace Common.Data.Rem.Lsm
 		/// Ctor is public ONLY to work with automated serialization.
 		/// Use other constructors - it will remember the program version build time.
 		/// </remarks>
-		public LsmDataSet() : this (null, null, TestId.LoudspeakerMirror) { }
+		public LsmDataSet() : this (null, null, TestId.LiveSpeechMap) { }
 
 		/// <summary>
 		/// Creates an instance of the LSM data set using DataRow
 		/// </summary>
-        internal LsmDataSet(ISession session, DataRow dataRow, TestId testId = TestId.LoudspeakerMirror) : base(session, dataRow) 
+        internal LsmDataSet(ISession session, DataRow dataRow, TestId testId = TestId.LiveSpeechMap) : base(session, dataRow) 
 		{
 			// Defaults to the loudspeaker mirror test id when none is given.
 			TestId = testId;

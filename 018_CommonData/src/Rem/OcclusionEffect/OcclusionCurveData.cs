@@ -1,6 +1,5 @@
 using Common.Data.Rem.Common;
 using Common.Interfaces.Core.Common;
-using Common.Interfaces.Data.Rem;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Newtonsoft.Json;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Common.Data.Common;
 using Common.Data.Helpers;
 using Common.Interfaces.Data;
-using Common.Interfaces.Data.Rem;
 using Common.Interfaces.Enums;
 using Newtonsoft.Json;
 
@@ -21,12 +20,12 @@ namespace Common.Data.Rem.OcclusionEffect
 		/// Ctor is public ONLY to work with automated serialization.
 		/// Use other constructors - it will remember the program version build time.
 		/// </remarks>
-		public OcclusionDataSet() : this (null, null, TestId.Occlusion) { }
+		public OcclusionDataSet() : this (null, null, TestId.REOE) { }
 
         /// <summary>
         /// Creates an instance of the OE/HTL data set using DataRow
         /// </summary>
-        internal OcclusionDataSet(ISession session, DataRow dataRow, TestId testId = TestId.Occlusion) : base(session, dataRow) 
+        internal OcclusionDataSet(ISession session, DataRow dataRow, TestId testId = TestId.REOE) : base(session, dataRow) 
 		{
             // The test id defaults to occlusion, but the same set also serves variants passed in
             // by callers.

@@ -105,12 +105,12 @@ namespace Common.Data.Rem.Percentile
         /// This ctor is public ONLY to work with automated serialization.
         /// Use other constructors - it will remember the program version build time.
         /// </remarks>
-        public PercentileDataSet() : this(null, null, TestId.TwoChannel) { }
+        public PercentileDataSet() : this(null, null, TestId.Percentiles) { }
 
         /// <summary>
         /// Defaults to the two-channel test id when none is given.
         /// </summary>
-        internal PercentileDataSet(ISession session, DataRow dataRow, TestId testId = TestId.TwoChannel) : base(session, dataRow)
+        internal PercentileDataSet(ISession session, DataRow dataRow, TestId testId = TestId.Percentiles) : base(session, dataRow)
         {
             TestId = testId;
         }

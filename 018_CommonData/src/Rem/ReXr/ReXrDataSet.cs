@@ -32,7 +32,7 @@ namespace Common.Data.Rem.ReXr
 		/// <summary>
 		/// Creates an instance of the Reference Test Gain data set using DataRow
 		/// </summary>
-		internal ReXrDataSet (ISession session, DataRow dataRow, TestId testId = TestId.Unassigned) : base (session, dataRow) {
+		internal ReXrDataSet (ISession session, DataRow dataRow, TestId testId = TestId.Undefined) : base (session, dataRow) {
 			// The test id is not fixed for this class, so the same type serves several REM tests;
 			// the parameterless constructor leaves it at zero.
 			TestId = testId;

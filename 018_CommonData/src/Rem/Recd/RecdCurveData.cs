@@ -1,7 +1,6 @@
 using Common.Data.Helpers.Calc;
 using Common.Data.Rem.Common;
 using Common.Interfaces.Core.Common;
-using Common.Interfaces.Data.Rem;
 using Seldavex.MvvmTools.Math;
 using Newtonsoft.Json;
 using System.Linq;

@@ -16,12 +16,12 @@ namespace Common.Data.Rem.Recd
 		/// This ctor is public ONLY to work with automated serialization.
 		/// Use other constructors - it will remember the program version build time.
 		/// </remarks>
-		public RecdDataSet() : this (null, null, TestId.FoundationRecd) { }
+		public RecdDataSet() : this (null, null, TestId.RECD) { }
 
 		/// <summary>
 		/// Creates an instance of the RECD data set using DataRow
 		/// </summary>
-		internal RecdDataSet (ISession session, DataRow dataRow, TestId testId = TestId.FoundationRecd) : base (session, dataRow) {
+		internal RecdDataSet (ISession session, DataRow dataRow, TestId testId = TestId.RECD) : base (session, dataRow) {
 			// Defaults to the foundation RECD test; other RECD variants pass their own id.
 			TestId = testId;
 		}
