@@ -122,7 +122,7 @@ namespace Common.Data.Common
 
             // DataVersion is not part of the JSON; it goes only into the "dataversion" column.
             this.DataVersion = CurrentDataVersion;
-            data = data.CompressData();
+            data = CompressData(data);
             // A set without a row id gets a new row, and the returned id is kept so later saves
             // update that row.
             if (!this.m_sqlId.HasValue)
@@ -157,7 +157,7 @@ namespace Common.Data.Common
             var data = default(string);
             try
             {
-                var stream = new MemoryStream(((byte[])(dataRow["data"])).DecompressData());
+                var stream = new MemoryStream(DecompressData((byte[])dataRow["data"]));
                 using (var reader = StreamHelper.CreateStreamReader(stream, false, 1024))
                 {
                     data = reader.ReadToEnd();

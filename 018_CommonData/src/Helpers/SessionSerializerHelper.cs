@@ -26,7 +26,7 @@ namespace Common.Data.Helpers
                 {
                     // The settings are built lazily once and shared. The converter list is set on
                     // them by reference, so AddConverter also affects settings already handed out.
-                    m_serializerSettings = JsonTools.DefaultSerializerSettings(JsonTools.Flags.ExcludeBindingWarning, Array.Empty<JsonConverter>());
+                    m_serializerSettings = JsonTools.DefaultSerializerSettings(JsonTools.Flags.None, Array.Empty<JsonConverter>());
                     m_serializerSettings.Converters = Converters;
                     m_serializerSettings.SerializationBinder = new SessionSerializationBinder();
                 }
