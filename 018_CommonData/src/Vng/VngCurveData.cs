@@ -44,13 +44,12 @@ namespace Common.Data.Vng {
     }
 
     /// <summary>
-    /// Replaces the saccades with a fresh empty pair and raises the change under the name
-    /// "Saccade".
+    /// Replaces the saccades with a fresh empty pair and raises the change of Saccades.
     /// </summary>
     public virtual void ClearSaccade() {
       if (m_saccades?.Saccades.Any() == true) {
         m_saccades = new SaccadesData();
-        OnPropertyChanged("Saccade");
+        OnPropertyChanged(nameof(Saccades));
       }      
     }
 

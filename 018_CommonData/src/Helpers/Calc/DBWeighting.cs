@@ -123,7 +123,7 @@ namespace Common.Data.Helpers.Calc
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private bool IsValid<TPoint>(TPoint[] points) where TPoint : IProbePoint
     {
-      // eNone turns processing into a no-op.
+      // Undefined turns processing into a no-op.
       if (m_type == WeightingType.Undefined)
         return false;
 
