@@ -67,7 +67,7 @@ namespace Common.Data.Aud.Audiometry
       {
         return TransducerData?.Transducer != null
           ? TransducerData.Transducer.LongLocalName
-          : TransducerType.Undefined.Convert();
+          : EnumLocalizationConverter.Convert(TransducerType.Undefined);
       }
     }
 
@@ -78,7 +78,7 @@ namespace Common.Data.Aud.Audiometry
       {
         return TransducerData?.Transducer != null
           ? TransducerData.Transducer.LocalName
-          : TransducerType.Undefined.Convert("short");
+          : EnumLocalizationConverter.Convert(TransducerType.Undefined, "short");
       }
     }
 

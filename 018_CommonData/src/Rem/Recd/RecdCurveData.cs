@@ -318,7 +318,7 @@ namespace Common.Data.Rem.Recd
 			if (frequencies.Length == points.Length && Calc.BandsPerOctave (frequencies) == Calc.BandsPerOctave (points))
 				return points;
 			var retVal = new ProbePoint[frequencies.Length];
-			int[] inFreq = points.Select (p => p.Frequency).ToArray();
+			double[] inFreq = points.Select (p => (double) p.Frequency).ToArray();
 			// Missing bands are estimated by log-frequency interpolation of input and output
 			// separately.
 			var predictedInput = new LogInterpolator (inFreq, points.Select (p => p.Input).ToArray());
