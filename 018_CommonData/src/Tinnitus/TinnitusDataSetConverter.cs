@@ -8,8 +8,8 @@ using System;
 namespace Common.Data.Tinnitus
 {
     /// <summary>
-    /// Read-only converter for the Data property: a JSON array becomes points, a byte token is
-    /// moved into LegacyData on the current Target.
+    /// Read-only converter for the Data property: the written collection (or an array) becomes
+    /// points, a byte token is moved into LegacyData on the current Target.
     /// </summary>
     public class TinnitusDataSetConverter : JsonConverter
     {
@@ -21,7 +21,7 @@ namespace Common.Data.Tinnitus
             {
                 try
                 {
-                    if (reader.TokenType == JsonToken.StartArray)
+                    if (reader.TokenType == JsonToken.StartObject || reader.TokenType == JsonToken.StartArray)
                     {
                         JToken dataObject = JToken.Load(reader);
                         // Passing the serializer keeps converters on TinnitusPoint members, such
@@ -50,7 +50,7 @@ namespace Common.Data.Tinnitus
         }
 
         /// <summary>
-        /// Writing falls back to default serialization, so Data is always written as an array.
+        /// Writing falls back to default serialization, so Data is written as the collection object.
         /// </summary>
         public override bool CanWrite => false;
 
