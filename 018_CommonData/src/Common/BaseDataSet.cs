@@ -9,17 +9,17 @@ namespace Common.Data.Common
     using System.Text;
     using System.Windows;
 
-    using Common.Data.Helpers;
-    using Common.Interfaces.Data;
-    using Common.Interfaces.Enums;
-    using Common.SuiteTools;
+    using global::Common.Data.Helpers;
+    using global::Common.Interfaces.Data;
+    using global::Common.Interfaces.Enums;
+    using global::Common.SuiteTools;
     using Seldavex.MvvmTools.Helpers.Implementations;
 
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Newtonsoft.Json.Serialization;
 
-    using static Common.SuiteTools.SuiteProps;
+    using static global::Common.SuiteTools.SuiteProps;
 
     using CloneHelper = Seldavex.MvvmTools.Helpers.Implementations.CloneHelper;
 
@@ -37,14 +37,14 @@ namespace Common.Data.Common
         protected bool m_isModified;
         protected bool m_isReadOnly;
 
-        public BaseDataSet(TestId testId = TestId.Unknown)
+        public BaseDataSet(TestId testId = TestId.Undefined)
         {
             this.TestId = testId;
             this.m_guid = Guid.NewGuid();
         }
 
         public BaseDataSet(ISession session, DataRow dataRow)
-            : this(TestId.Unknown)
+            : this(TestId.Undefined)
         {
             this.Session = session;
             if (dataRow != null)
@@ -122,7 +122,7 @@ namespace Common.Data.Common
 
             // DataVersion is not part of the JSON; it goes only into the "dataversion" column.
             this.DataVersion = CurrentDataVersion;
-            data = data.CompressData();
+            data = CompressData(data);
             // A set without a row id gets a new row, and the returned id is kept so later saves
             // update that row.
             if (!this.m_sqlId.HasValue)
@@ -157,7 +157,7 @@ namespace Common.Data.Common
             var data = default(string);
             try
             {
-                var stream = new MemoryStream(((byte[])(dataRow["data"])).DecompressData());
+                var stream = new MemoryStream(DecompressData((byte[])dataRow["data"]));
                 using (var reader = StreamHelper.CreateStreamReader(stream, false, 1024))
                 {
                     data = reader.ReadToEnd();
