@@ -37,14 +37,14 @@ namespace Common.Data.Common
         protected bool m_isModified;
         protected bool m_isReadOnly;
 
-        public BaseDataSet(TestId testId = TestId.Undefined)
+        public BaseDataSet(TestId testId = TestId.Unknown)
         {
             this.TestId = testId;
             this.m_guid = Guid.NewGuid();
         }
 
         public BaseDataSet(ISession session, DataRow dataRow)
-            : this(TestId.Undefined)
+            : this(TestId.Unknown)
         {
             this.Session = session;
             if (dataRow != null)
@@ -122,7 +122,7 @@ namespace Common.Data.Common
 
             // DataVersion is not part of the JSON; it goes only into the "dataversion" column.
             this.DataVersion = CurrentDataVersion;
-            data = CompressData(data);
+            data = data.CompressData();
             // A set without a row id gets a new row, and the returned id is kept so later saves
             // update that row.
             if (!this.m_sqlId.HasValue)
@@ -157,7 +157,7 @@ namespace Common.Data.Common
             var data = default(string);
             try
             {
-                var stream = new MemoryStream(DecompressData((byte[])dataRow["data"]));
+                var stream = new MemoryStream(((byte[])(dataRow["data"])).DecompressData());
                 using (var reader = StreamHelper.CreateStreamReader(stream, false, 1024))
                 {
                     data = reader.ReadToEnd();

@@ -61,7 +61,7 @@ namespace Common.Data.Helpers
 
             // The tag shown here is the localized short module name, so JournalItemsFromRtf cannot
             // parse it back into a ModuleId. Text written this way is meant for display only.
-            if (!ignoreTag && item.ModuleId != ModuleId.Undefined)
+            if (!ignoreTag && item.ModuleId != ModuleId.None)
             {
                 InsertJournalTag(document, CreateDisplayedTag(item.ModuleId), document.Blocks.Count != 0);
             }
@@ -93,9 +93,9 @@ namespace Common.Data.Helpers
                 }
             }
 
-            ModuleId moduleId = ModuleId.Undefined;
+            ModuleId moduleId = ModuleId.None;
             // When the whole document holds no recognizable tag, the text is treated as one
-            // untagged entry stored under ModuleId.Undefined.
+            // untagged entry stored under ModuleId.None.
             int blockMatchCount = MatchTags(RtfHelper.GetRtf(flowDocument)).Count;
             if (blockMatchCount == 0)
             {
@@ -131,7 +131,7 @@ namespace Common.Data.Helpers
             }
 
             // This flushes the text after the last tag. Text before the first tag is stored under
-            // ModuleId.Undefined.
+            // ModuleId.None.
             ProcessBlock();
             return items;
 
@@ -178,7 +178,7 @@ namespace Common.Data.Helpers
 
         private static string CreateDisplayedTag(ModuleId moduleId)
         {
-            string moduleString = moduleId != ModuleId.Undefined ? EnumLocalizationConverter.Convert(moduleId, "short") : Resources.General;
+            string moduleString = moduleId != ModuleId.None ? EnumLocalizationConverter.Convert(moduleId, "short") : Resources.General;
             return moduleString ?? "";
         }
 
@@ -209,7 +209,7 @@ namespace Common.Data.Helpers
 
         private static bool InsertJournalTag(FlowDocument document, ModuleId moduleId, bool addNewLine = false)
         {
-            if (moduleId == ModuleId.Undefined)
+            if (moduleId == ModuleId.None)
             {
                 return false;
             }
@@ -235,7 +235,7 @@ namespace Common.Data.Helpers
             string moduleIdString = tag.Replace(LeftSeparator, string.Empty).Replace(RightSeparator, string.Empty).Trim();
             // Matching is case-insensitive, but Enum.TryParse here is case-sensitive, so a tag
             // that differs only in case falls back to None.
-            return System.Enum.TryParse(moduleIdString, out ModuleId moduleId) ? moduleId : ModuleId.Undefined;
+            return System.Enum.TryParse(moduleIdString, out ModuleId moduleId) ? moduleId : ModuleId.None;
         }
 
         private static MatchCollection MatchTags(string text)

@@ -106,14 +106,14 @@ namespace Common.Data.Aud.Common
 		}
 
 		/// <summary>
-		/// Without a transducer the localized name of TransducerType.Undefined is used, in short form
+		/// Without a transducer the localized name of TransducerType.None is used, in short form
 		/// when shortName is true.
 		/// </summary>
 		public string GetName(bool shortName = false)
 		{
 			if(Transducer == null)
 			{
-				return EnumLocalizationConverter.Convert(TransducerType.Undefined, shortName ? "short" : null);
+				return EnumLocalizationConverter.Convert(TransducerType.None, shortName ? "short" : null);
 			}
 			return shortName ? Transducer.LocalName : Transducer.LongLocalName;
 		}

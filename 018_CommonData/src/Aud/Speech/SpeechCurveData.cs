@@ -294,7 +294,7 @@ namespace Common.Data.Aud.Speech
         /// level2 becomes Level2 for binaural scores and MaskingLevel otherwise, so at most one of
         /// them is set.
         /// </summary>
-        public WrScore(double level, double score, double? level2 = null, bool isBinaural = false, AudStatus status = AudStatus.Heard)
+        public WrScore(double level, double score, double? level2 = null, bool isBinaural = false, AudStatus status = AudStatus.Valid)
         {
             Status = status;
             Level = level;
@@ -342,7 +342,7 @@ namespace Common.Data.Aud.Speech
 
     public class SrtScore
     {
-        public SrtScore(double level, double score, double? maskingLevel = null, AudStatus status = AudStatus.Heard)
+        public SrtScore(double level, double score, double? maskingLevel = null, AudStatus status = AudStatus.Valid)
         {
             Status = status;
             Level = level;

@@ -66,14 +66,14 @@ namespace Common.Data.Aud.SpeechRecognition
             // A given transducer is matched by Id only, with no fallback by transducer type.
             if (transducer != null)
             {
-                // AudioMode.Undefined means any audio mode is accepted.
-                prioritizedData = audioMode == AudioMode.Undefined
+                // AudioMode.None means any audio mode is accepted.
+                prioritizedData = audioMode == AudioMode.None
                     ? this.Where(c => c != null && c.Earside == earside && c.TransducerData?.Transducer?.Id == transducer.Id && AidedLogic(c))
                     : this.Where(c => c != null && c.Earside == earside && c.TransducerData?.Transducer?.Id == transducer.Id && c.AudioMode == audioMode && AidedLogic(c));
             }
             else
             {
-                var filteredData = audioMode == AudioMode.Undefined
+                var filteredData = audioMode == AudioMode.None
                     ? this.Where(c => c != null && c.Earside == earside && AidedLogic(c))
                     : this.Where(c => c != null && c.Earside == earside && c.AudioMode == audioMode && AidedLogic(c));
 

@@ -92,10 +92,10 @@ public class WrCalculator : PropertyChangeHelper, IDisposable
             // Valid only when a result was found; otherwise this reports the first not-valid point
             // status, or Invalid for an empty or missing curve.
             if (Score.HasValue && Level.HasValue)
-                return AudStatus.Heard;
+                return AudStatus.Valid;
             if (CurveData is null || !CurveData.Any())
-                return AudStatus.DidNotTest;
-            return CurveData.FirstOrDefault(p => !p.Status.IsLikeValid())?.Status ?? AudStatus.DidNotTest;
+                return AudStatus.Invalid;
+            return CurveData.FirstOrDefault(p => !p.Status.IsLikeValid())?.Status ?? AudStatus.Invalid;
         }
     }
 
