@@ -69,7 +69,7 @@ namespace StudioAudiometerApi
 
             // The access manager must exist before the user lookup below, because it supplies the
             // user list.
-            m_accessManager = AccessManager.Create(m_configuration, true);
+            m_accessManager = new AccessManager(m_configuration, true);
             if (!string.IsNullOrEmpty(userName))
             {
                 // Names are matched ignoring case. When no name is given or no user matches, the

@@ -232,7 +232,7 @@ namespace StudioAudiometerApi
 					{
 						// The monitor signal is enabled only when the device does not report the
 						// HearDeviceCtrl capability.
-						monitor.IsSignalEnabled = (monitor.Capabilities & (uint)MonitorCaps.HearDeviceCtrl) == 0;
+						monitor.IsSignalEnabled = (monitor.Capabilities & MonitorCaps.HearDeviceCtrl) == 0;
 						monitor.IsTalkBackEnabled = true;
 					}
 
