@@ -48,11 +48,11 @@ namespace Tests.CommonSuiteTools
         public string Culture { get; set; }
         public string HomePath => null;
         public string StoragePath => null;
-        public string ProtectedSettingsPath => null;
-        public string CommonSettingsPath => null;
-        public string UserSettingsPath => null;
-        public string DefaultSettingsPath => null;
-        public string OemDefaultSettingsPath => null;
+        public string ProtectedSettingsPath { get; set; }
+        public string CommonSettingsPath { get; set; }
+        public string UserSettingsPath { get; set; }
+        public string DefaultSettingsPath { get; set; }
+        public string OemDefaultSettingsPath { get; set; }
         public string InstallPath { get; set; }
         public string LanguagesPath => null;
         public string AudioTracksPath => null;
