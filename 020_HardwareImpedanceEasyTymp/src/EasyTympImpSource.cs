@@ -9,13 +9,10 @@ using Hardware.Impedance.ImpCommon;
 
 using Common.Interfaces.Core.Impedance;
 using Common.Interfaces.Setup;
-using Common.Library;
-using Common.XmlUtilities;
 using Common.Data.Impedance.Tympanometry;
 using Common.Data.Impedance.Reflex;
 using Common.Interfaces.Enums;
 using System.Globalization;
-using Common.Data.Impedance.Eustachian;
 
 namespace Hardware.Impedance.EasyTymp
 {

@@ -9,7 +9,6 @@ using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using ToolsClr;
-using Settings.Configuration;
 using System.Windows;
 
 namespace Hardware.Impedance.ImpCommon

@@ -2,11 +2,9 @@ using Common.Interfaces.Core.Impedance;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Settings.Configuration;
 using System.Runtime.ConstrainedExecution;
 using System.Security.Principal;
 using System.Windows.Threading;
-using Common.Impedance;
 using ToolsClr;
 
 namespace Hardware.Impedance.ImpCommon
