@@ -2,7 +2,7 @@ using Common.Interfaces.Core.Impedance;
 using Hardware.Impedance.NORRINIX;
 
 
-namespace Hardware.Impedance
+namespace Hardware.Impedance.NORRINIX
 {
     /// <summary>
     /// Factory the host calls to list this device and build its impedance source.

@@ -1,4 +1,4 @@
-using Hardware.Impedance;
+using Hardware.Impedance.NORRINIX;
 using Xunit;
 
 namespace Tests.HardwareImpedance

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Hardware.Impedance;
+using Hardware.Impedance.VelraVel;
 using Xunit;
 
 namespace Tests.Impedance

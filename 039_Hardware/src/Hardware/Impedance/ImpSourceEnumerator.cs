@@ -1,4 +1,4 @@
-namespace Hardware.Impedance
+namespace Hardware.Impedance.VelraVel
 {
     /// <summary>
     /// Definition of the class ImpSourceEnumerator
