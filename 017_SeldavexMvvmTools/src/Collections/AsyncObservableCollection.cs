@@ -107,7 +107,7 @@ namespace Seldavex.MvvmTools.Collections
             }
             else
             {
-                m_dispatcher.Invoke(() => action());
+                m_dispatcher.Invoke(DispatcherPriority.Send, action);
             }
         }
 
@@ -121,7 +121,7 @@ namespace Seldavex.MvvmTools.Collections
             if (m_dispatcher?.CheckAccess() != false)
                 callback();
             else
-                m_dispatcher.Invoke(callback);
+                m_dispatcher.Invoke(DispatcherPriority.Send, callback);
         }
 
         private void RaiseCollectionChanged(object param)
@@ -157,7 +157,7 @@ namespace Seldavex.MvvmTools.Collections
             if (m_dispatcher?.CheckAccess() != false)
                 RaisePropertyChanged(e);
             else
-                m_dispatcher.Invoke(() => RaisePropertyChanged(e));
+                m_dispatcher.Invoke(DispatcherPriority.Send, new Action(() => RaisePropertyChanged(e)));
         }
 
         private void RaisePropertyChanged(object param)

@@ -334,13 +334,13 @@ namespace Common.Data.Helpers
             }
             else
             { 
-                Dispatcher.Invoke(() =>
+                Dispatcher.Invoke(DispatcherPriority.Send, new Action(() =>
                 { 
                     lock (m_lock)
                     { 
                         action();
                     }
-                });
+                }));
             }
         }
 

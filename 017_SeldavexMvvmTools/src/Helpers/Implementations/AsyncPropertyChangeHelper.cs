@@ -49,7 +49,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
          {
             // Invoke is synchronous, so the caller blocks until UI listeners finish. If the
             // dispatcher's thread is waiting on this caller, this deadlocks.
-            Dispatcher.Invoke(()=>base.OnPropertyChanged(propertyName));
+            Dispatcher.Invoke(DispatcherPriority.Send, new System.Action(() => base.OnPropertyChanged(propertyName)));
          }
       }
 

@@ -1,0 +1,80 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Windows.Threading;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+// The tests share process-wide state (SuiteProps.Configuration, the service registry), so they run
+// one after another; the framework below answers PresentationCore before any test type is loaded.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestFramework("Tests.Shims.MonoTestFramework", "Tests")]
+
+namespace Tests.Shims
+{
+    public class MonoTestFramework : XunitTestFramework
+    {
+        public MonoTestFramework(IMessageSink messageSink) : base(messageSink)
+        {
+            PresentationCoreTypeName.Ensure();
+        }
+    }
+
+    /// <summary>
+    /// Mono has no PresentationCore or PresentationFramework. Ensure() answers both with a few empty
+    /// stand-ins, so that logic naming them can load (no WPF code runs): UIElement, which
+    /// IConfiguration names; BindingOperations.EnableCollectionSynchronization, which the
+    /// collections call and which does nothing here; Application, whose Current is null.
+    /// It is called by MonoTestFramework, before any test type is loaded.
+    /// </summary>
+    public static class PresentationCoreTypeName
+    {
+        private static readonly Dictionary<string, Assembly> s_assemblies = new Dictionary<string, Assembly>();
+
+        public static void Ensure()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve -= Resolve;
+            AppDomain.CurrentDomain.AssemblyResolve += Resolve;
+        }
+
+        private static Assembly Resolve(object sender, ResolveEventArgs e)
+        {
+            var name = new AssemblyName(e.Name).Name;
+            if (name != "PresentationCore" && name != "PresentationFramework")
+                return null;
+            lock (s_assemblies)
+            {
+                if (!s_assemblies.TryGetValue(name, out var assembly))
+                {
+                    var builder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(e.Name), AssemblyBuilderAccess.Run);
+                    var module = builder.DefineDynamicModule(name);
+                    if (name == "PresentationCore")
+                        module.DefineType("System.Windows.UIElement", TypeAttributes.Public).CreateType();
+                    else
+                        DefineFramework(module);
+                    s_assemblies[name] = assembly = builder;
+                }
+                return assembly;
+            }
+        }
+
+        private static void DefineFramework(ModuleBuilder module)
+        {
+            var bindingOperations = module.DefineType("System.Windows.Data.BindingOperations", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
+            bindingOperations.DefineMethod("EnableCollectionSynchronization", MethodAttributes.Public | MethodAttributes.Static,
+                typeof(void), new[] { typeof(IEnumerable), typeof(object) }).GetILGenerator().Emit(OpCodes.Ret);
+            bindingOperations.CreateType();
+
+            var application = module.DefineType("System.Windows.Application", TypeAttributes.Public, typeof(DispatcherObject));
+            var getCurrent = application.DefineMethod("get_Current", MethodAttributes.Public | MethodAttributes.Static | MethodAttributes.SpecialName, application, Type.EmptyTypes);
+            var il = getCurrent.GetILGenerator();
+            il.Emit(OpCodes.Ldnull);
+            il.Emit(OpCodes.Ret);
+            application.DefineProperty("Current", PropertyAttributes.None, application, null).SetGetMethod(getCurrent);
+            application.CreateType();
+        }
+    }
+}
