@@ -2,33 +2,15 @@ using System;
 using System.Windows;
 using System.Collections.Generic;
 using System.Collections;
-using Common.Config.Settings.Base;
 using Common.Config.TestSettings.Rem.Fitting;
 using Common.Config.TestSettings.Rem.Fitting.Enum;
-using Common.Exceptions;
-using Common.Extensions;
-using Common.Helpers;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
-using Common.Interfaces.HearingAid;
-using Common.Interfaces.HearingAid.Model;
-using Common.Interfaces.Settings;
 using Common.Interfaces.Targets;
-using Common.ResourceFiles;
-using Microsoft.VisualC;
 using Microsoft.Win32;
-using MvvmTools.MessageDialog.Enums;
-using Common.Base.LivingLab;
 using System.Resources;
-using Common.Uos.Logging.Enum;
-using Common.Uos.Logging.Core.Interface;
-using Common.ClassExtensions;
 using System.Runtime.ExceptionServices;
 using System.Security;
-using Security;
-using Security.Types;
-using Common.Uos.Logging.Core;
-using Common.Interfaces.HearingAid.Error;
 
 namespace Common.Fitting
 {

@@ -446,7 +446,7 @@ namespace Common.Interfaces.Enums
     public enum Gender { Unknown, Male, Female }
 
     // public enum HiCircuitType/HiTubing/HiVentType/HiType - HIT Module defines of Hearing Aid
-    public enum HiCircuitType { Undefined, WDRC, Linear }
+    public enum HiCircuitType { Undefined, WDRC, Linear, Analog }
 
     public enum HiTubing { Undefined, None, Libby4, Libby3, Cfa2, Cfa3, No13, SixC5, SixC10, ThinTube, RITC }
 
@@ -454,13 +454,13 @@ namespace Common.Interfaces.Enums
     /// Occluded is fixed at 2 so that Mm1 and the following members continue from 3; None shares
     /// Occluded's value, so the two names cannot be told apart by value.
     /// </summary>
-    public enum HiVentTypes { Undefined, Tight, Occluded = 2, Mm1, Mm2, Mm3, Mm35, Open, Custom, None = Occluded }
+    public enum HiVentTypes { Undefined, Tight, Occluded = 2, Mm1, Mm2, Mm3, Mm35, Open, Custom, None = Occluded, Small = Custom + 1, Medium, Large, OpenFit, Double }
 
-    public enum HiType { Undefined, BTE, ITC, ITE, BODY, CIC_Deep, CIC_Shallow, CIC, OPEN }
+    public enum HiType { Undefined, BTE, ITC, ITE, BODY, CIC_Deep, CIC_Shallow, CIC, OPEN, RIC, RITE, OverRITE }
     public enum HiLimiting { Undefined, None, WideBand, MultiChannel }
     public enum HiCompressionSpeed { Undefined, Slow, Fast, Dual }
 
-    public enum HiDepth { Undefined, Standard, Deep, Shallow }
+    public enum HiDepth { Undefined, Standard, Deep, Shallow, Over }
 
     // Reference Test and Transducer Types
     public enum InputType
@@ -547,7 +547,7 @@ namespace Common.Interfaces.Enums
         InductionCoil = TestId.InductionCoil,
     }
 
-    public enum AudioMode { Undefined, HL, SPL, Absolute }
+    public enum AudioMode { Undefined, HL, SPL, Absolute, SL }
 
     public enum FrequencyRange { Undefined, Normal, Full, Mid, High }
 

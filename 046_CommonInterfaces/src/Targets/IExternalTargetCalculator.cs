@@ -81,6 +81,28 @@ public enum FittingCurveType {
 	/// Real ear to dial difference
 	/// </summary>
 	Redd,
+
+	// Curve types the DSL fitting wrapper (CommonFitting) maps onto its prescription formats.
+	PrescriptivePressPredictedInSpl,
+	PrescriptivePressPredictedInDb,
+	PrecriptivePressInDb,
+	PrescriptivePressUCLInDb,
+	PrescriptivePressUCLInSpl,
+	PrescriptivePressUCLPlusInputLevelInSpl,
+	PrescriptivePressCorrectedAddedGain,
+	InsertionGainInSpl,
+	InsertionGainPredictedInSpl,
+	GainDecibel,
+	GainInDb,
+	InputLevel40dBSpl,
+	InputLevel50dBSpl,
+	InputLevel50dBSplTga9,
+	InputLevel65dBSpl,
+	InputLevel80dBSpl,
+	InputLevelLinear,
+	SpeechWeightLevelAdjust,
+	FltSuccess,
+	MinInputRequired,
 }
 
 /// <summary>

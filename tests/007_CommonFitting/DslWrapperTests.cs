@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using System.Linq;
+using Common.Config.TestSettings.Rem.Fitting;
+using Common.Fitting;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Targets;
+using Xunit;
+
+namespace Tests.CommonFitting
+{
+    public class DslWrapperTests
+    {
+        private static DslWrapper Wrapper(params GainPoint[] audiogram)
+        {
+            return new DslWrapper(new FittingSettings())
+            {
+                EarSide = Earside.Right,
+                ACAudiogram = audiogram.ToList(),
+                BCAudiogram = new List<GainPoint>(),
+                UCLAudiogram = new List<GainPoint>(),
+            };
+        }
+
+        [Fact]
+        public void TargetFromAudiogramIsAudibleAndFollowsTheInputLevel()
+        {
+            using (var wrapper = Wrapper(new GainPoint(500, 30), new GainPoint(1000, 40), new GainPoint(2000, 50), new GainPoint(4000, 60)))
+            {
+                var target65 = wrapper.GetTargetCurve(FittingCurveType.PrescriptivePressPredictedInSpl, 65);
+                var target80 = wrapper.GetTargetCurve(FittingCurveType.PrescriptivePressPredictedInSpl, 80);
+                var thresholds = wrapper.ACAudiogramInSPL;
+
+                Assert.Equal(new[] { 500, 1000, 2000, 4000 }, target65.Select(p => p.Frequency));
+                Assert.Equal(thresholds.Select(p => p.Frequency), target65.Select(p => p.Frequency));
+                for (int i = 0; i < target65.Count; i++)
+                {
+                    Assert.True(target65[i].Gain > thresholds[i].Gain, $"65 dB speech inaudible at {target65[i].Frequency} Hz");
+                    Assert.True(target80[i].Gain > target65[i].Gain);
+                }
+
+                // Input levels below 45 dB are raised to 45.
+                Assert.Equal(wrapper.GetTargetCurve(FittingCurveType.PrescriptivePressPredictedInSpl, 45).Select(p => p.Gain),
+                             wrapper.GetTargetCurve(FittingCurveType.PrescriptivePressPredictedInSpl, 30).Select(p => p.Gain));
+
+                // UCL curves carry a band of 15 dB each side.
+                var ucl = wrapper.GetTargetCurve(FittingCurveType.PrescriptivePressUCLInDb, 65);
+                Assert.All(ucl, p => Assert.Equal(p.Gain + 15, p.Max));
+            }
+        }
+
+        [Fact]
+        public void WithoutAnAudiogramThereIsNoTarget()
+        {
+            using (var wrapper = Wrapper())
+            {
+                Assert.Null(wrapper.GetTargetCurve(FittingCurveType.PrescriptivePressPredictedInSpl, 65));
+                Assert.Empty(wrapper.ACAudiogramInSPL);
+            }
+        }
+    }
+}
