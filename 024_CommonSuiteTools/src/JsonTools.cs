@@ -29,8 +29,28 @@ namespace Common.SuiteTools
             HideFile = 512,
             AllowInvalid = 1024,
             ThrowException = 2048,
+            // Private and static members are written too.
+            WritePrivate = 4096,
+            WriteStatic = 8192,
+            // Saves are indented unless NoFormatting is given.
+            WriteFormatted = None,
+            Indented = None,
             Compact = NoFormatting | IgnoreNull,
-            Minimal = NoFormatting | NoTypenames | IgnoreNull | NoUTF8BOM
+            Minimal = NoFormatting | NoTypenames | IgnoreNull | NoUTF8BOM,
+            Configuration = 4096,
+            ReadOnly = 8192,
+            Indent = 16384,
+            Strict = 32768,
+            Merge = 65536,
+            NoBackup = 131072,
+            Silent = 262144,
+            FirstClass = 524288,
+            AsCryptoData = 1048576,
+            LoadJoke = 2097152,
+            ExcludeBindingWarning = 4194304,
+            Independent = 8388608,
+            WritePrivate = 16777216,
+            WriteStatic = 33554432
         }
 
         #region BaseMethods
@@ -190,7 +210,8 @@ namespace Common.SuiteTools
                 NullValueHandling = !flags.HasFlag(Flags.IgnoreNull) ? NullValueHandling.Include : NullValueHandling.Ignore,
                 ObjectCreationHandling = !flags.HasFlag(Flags.ReplaceObjects) ? ObjectCreationHandling.Auto : ObjectCreationHandling.Replace,
                 TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
-                ContractResolver = !flags.HasFlag(Flags.BaseClassFirst) ? null : BaseClassFirstContractResolver,
+                ContractResolver = (flags & (Flags.WritePrivate | Flags.WriteStatic)) != 0 ? new Newtonsoft.Json.Serialization.DefaultContractResolver { DefaultMembersSearchFlags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | (flags.HasFlag(Flags.WritePrivate) ? System.Reflection.BindingFlags.NonPublic : 0) | (flags.HasFlag(Flags.WriteStatic) ? System.Reflection.BindingFlags.Static : 0) }
+                                 : !flags.HasFlag(Flags.BaseClassFirst) ? null : BaseClassFirstContractResolver,
                 Converters = converters
             };
         }

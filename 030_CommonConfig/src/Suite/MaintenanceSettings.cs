@@ -3,13 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Common.Config.Attributes;
-using Common.Config.Reflection;
 using Common.Config.TestSettings.Aud;
 using Common.Config.TestSettings.Common;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
-using Common.Localization.TestLists;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
@@ -57,7 +55,7 @@ namespace Common.Config.Suite
 
 		[Group("Maintenance_Group")]
 		[AvailableValuesProperty(nameof(AvailableUsedOutputs))]
-		[RequiredValues(OutputType.TDH)]
+		[RequiredValues(OutputType.AC1)]
 		[View(ViewType.ListCheckbox)]
 		[Label("Outputs_Group")]
 		public AsyncObservableCollection<OutputType> EnabledOutputs
@@ -291,7 +289,7 @@ namespace Common.Config.Suite
 			}
 
 			//a transducer cannot be in both the TDH and the closed ear canal groups
-			SelectedTransducers[OutputType.CanalCL].RemoveAll(ts => SelectedTransducers[OutputType.TDH].Contains(ts));
+			SelectedTransducers[OutputType.CanalCL].RemoveAll(ts => SelectedTransducers[OutputType.AC1].Contains(ts));
 		}
 
 		/// <summary>
@@ -330,7 +328,7 @@ namespace Common.Config.Suite
 			// The defaults include TDH, which is also the value EnabledOutputs requires.
 			m_enabledOutputs = new AsyncObservableCollection<OutputType>
 			{
-				OutputType.TDH,
+				OutputType.AC1,
 				OutputType.CanalCL,
 				OutputType.CanalOP,
 			};

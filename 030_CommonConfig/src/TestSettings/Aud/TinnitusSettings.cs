@@ -87,7 +87,7 @@ namespace Common.Config.TestSettings.Aud
         ?.GetActiveHardware()
         ?.Device
         ?.GetInterface<IFeatureControl>()
-        ?.IsAllowed(AudFeature.HiFi) ?? false;
+        ?.IsAllowed(AudFeature.HighFrequency) ?? false;
 
     /// <summary>
     /// None is excluded from the choice, so the default type is always a real tinnitus type when

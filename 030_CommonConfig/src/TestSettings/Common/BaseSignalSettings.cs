@@ -194,7 +194,7 @@ namespace Common.Config.TestSettings.Common
             m_signals.RemoveDuplicates(s => s);
         }
 
-        protected SignalType m_defaultSignal = SignalType.AFSine;
+        protected SignalType m_defaultSignal = SignalType.Tone;
         protected readonly Func<SignalType, bool>? m_signalFilter;
         protected AsyncObservableCollection<SignalType>? m_signals;
     }

@@ -7,7 +7,7 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Cores.Core.Aud;
+using Cores.AudCore;
 using Cores.Core.Common;
 using Cores.RemHit;
 using Seldavex.MvvmTools.Services;
@@ -48,11 +48,11 @@ namespace Hardware.WREMHardware
 				this.m_prevMicGain = 0.0;
 				this.m_prevBtSwitches = 0;
 				this.m_btSwitches = 0;
-				this.m_probeGainHint = GainHintType.UNDEFINED;
+				this.m_probeGainHint = GainHintType.Undefined;
 				List<OutputType> list = new List<OutputType>();
 				this.m_supportedOutputs = list;
-				list.Add(OutputType.SPEAKER_LEFT);
-				this.m_supportedOutputs.Add(OutputType.SPEAKER_RIGHT);
+				list.Add(OutputType.FFLeft);
+				this.m_supportedOutputs.Add(OutputType.FFRight);
 				
 				GC.KeepAlive(this);
 				constructed = true;
@@ -201,7 +201,7 @@ namespace Hardware.WREMHardware
 				// zeroing pushes above still see the current state.
 				this.m_mixerLines.Clear();
 				this.m_levels.Clear();
-				this.m_probeGainHint = GainHintType.NONE;
+				this.m_probeGainHint = GainHintType.None;
 			}
 		}
 
@@ -230,8 +230,8 @@ namespace Hardware.WREMHardware
 			if (outputType.IsLikeBoth())
 			{
 				outputType = outputType.Output();
-				this.SetRoutingValue(outputType | OutputType.RIGHT, inputType, value);
-				this.SetRoutingValue(outputType | OutputType.LEFT, inputType, value);
+				this.SetRoutingValue(outputType | OutputType.Right, inputType, value);
+				this.SetRoutingValue(outputType | OutputType.Left, inputType, value);
 				return;
 			}
 			OutputPinType outputPin = this.GetOutputPin(outputType);
@@ -272,14 +272,14 @@ namespace Hardware.WREMHardware
 						break;
 					}
 				}
-				// If any mixer line is routed from a high-pass input, the BT shutdown timer is
+				// If any mixer line is routed from a high-pass input, the BT close timer is
 				// stopped and switch bits 1 and 4 (value 5) are set. These bits are only ever set
 				// here, never cleared.
 				foreach (WREMMixerLine wremmixerLine in this.m_mixerLines.Values)
 				{
 					if (wremmixerLine.IsRoutedTo(InputPinType.IN_LEFT_HIGH_PASS) || wremmixerLine.IsRoutedTo(InputPinType.IN_RIGHT_HIGH_PASS) || wremmixerLine.IsRoutedTo(InputPinType.OUT_LEFT_HIGH_PASS) || wremmixerLine.IsRoutedTo(InputPinType.OUT_RIGHT_HIGH_PASS))
 					{
-						base.StopBTShutdownTimer();
+						base.StopBTCloseTimer();
 						this.m_btSwitches |= 5;
 						break;
 					}
@@ -292,8 +292,8 @@ namespace Hardware.WREMHardware
 			if (outputType.IsLikeBoth())
 			{
 				outputType = outputType.Output();
-				this.ClearRoutingValues(outputType | OutputType.RIGHT);
-				this.ClearRoutingValues(outputType | OutputType.LEFT);
+				this.ClearRoutingValues(outputType | OutputType.Right);
+				this.ClearRoutingValues(outputType | OutputType.Left);
 				return;
 			}
 			OutputPinType outputPin = this.GetOutputPin(outputType);
@@ -377,13 +377,13 @@ namespace Hardware.WREMHardware
 							OutputType bothOutput = outputType.Output();
 							if (!mute)
 							{
-								this.m_envelopes |= WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.RIGHT));
-								this.m_envelopes |= WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.LEFT));
+								this.m_envelopes |= WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.Right));
+								this.m_envelopes |= WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.Left));
 							}
 							else
 							{
-								this.m_envelopes &= ~WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.RIGHT));
-								this.m_envelopes &= ~WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.LEFT));
+								this.m_envelopes &= ~WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.Right));
+								this.m_envelopes &= ~WREM.OutputTypeToEnvelope(this.GetOutputPin(bothOutput | OutputType.Left));
 							}
 						}
 						else if (!mute)
@@ -414,17 +414,17 @@ namespace Hardware.WREMHardware
 			bool muted = false;
 			// Each side is handled on its own with the opposite side bit masked off. The result is
 			// true if either side reported a change.
-			if ((outputType & OutputType.RIGHT) != OutputType.NONE)
+			if ((outputType & OutputType.Right) != OutputType.None)
 			{
-				WREMMixerLine mixerLine = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.LEFT));
+				WREMMixerLine mixerLine = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.Left));
 				if (mixerLine != null)
 				{
 					muted = (mixerLine.MuteInput(inputPin, mute) || muted);
 				}
 			}
-			if ((outputType & OutputType.LEFT) != OutputType.NONE)
+			if ((outputType & OutputType.Left) != OutputType.None)
 			{
-				WREMMixerLine mixerLine2 = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.RIGHT));
+				WREMMixerLine mixerLine2 = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.Right));
 				if (mixerLine2 != null)
 				{
 					muted = (mixerLine2.MuteInput(inputPin, mute) || muted);
@@ -506,7 +506,7 @@ namespace Hardware.WREMHardware
 			{
 				// Once the hint is UNHIDE, later non-NONE values change nothing; NONE is ignored
 				// here and is only set by CloseEx.
-				if (value != GainHintType.NONE && this.m_probeGainHint != GainHintType.UNHIDE)
+				if (value != GainHintType.None && this.m_probeGainHint != GainHintType.UNHIDE)
 				{
 					this.m_probeGainHint = GainHintType.UNHIDE;
 					if (this.m_fftControl != null)
@@ -518,7 +518,7 @@ namespace Hardware.WREMHardware
 			}
 		}
 
-		public override T GetInterface<T>()
+		public override unsafe T GetInterface<T>()
 		{
 			Type audType = typeof(IAudHardwareDevice);
 			if (typeof(T) == audType)
@@ -587,6 +587,10 @@ namespace Hardware.WREMHardware
 					Type probeStateMonitorType = typeof(IRemProbeStateMonitor);
 					if (typeof(T) == probeStateMonitorType)
 					{
+						if (this.m_remProbeStateMonitor == null)
+						{
+							this.m_remProbeStateMonitor = new ALNOZORemProbeStateMonitor(this);
+						}
 						GC.KeepAlive(this);
 						return (T)((object)this.m_remProbeStateMonitor);
 					}
@@ -638,15 +642,9 @@ namespace Hardware.WREMHardware
 
 		private int m_envelopes;
 
-		private int m_prevBtSwitches;
-
-		private int m_btSwitches;
-
 		private List<OutputType> m_supportedOutputs;
 
 		private double m_prevMicGain;
-
-		private GainHintType m_probeGainHint;
 
 		private short[] m_probeStatus;
 	}

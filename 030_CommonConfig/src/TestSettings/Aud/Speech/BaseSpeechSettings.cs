@@ -101,7 +101,7 @@ namespace Common.Config.TestSettings.Aud.Speech
 
     [Group(CommonGroups.StartUpGroup)]
     [Label("DefaultInput_Desc")]
-    [AvailableValuesList(SignalType.Int16, SignalType.Speech, SignalType.Wavefile)]
+    [AvailableValuesList(SignalType.Int16, SignalType.Speech, SignalType.Wave)]
     [ExcludedValues(nameof(ExcludedSignals))]
     public SignalType DefaultSignal
     {
@@ -136,7 +136,7 @@ namespace Common.Config.TestSettings.Aud.Speech
         // The null-conditional compares to false, so a missing hardware manager excludes nothing.
         if (SuiteProps.Resolve<IHardwareManager>()?.IsCdRomAvailable == false)
         {
-          return new List<SignalType> { SignalType.Wavefile };
+          return new List<SignalType> { SignalType.Wave };
         }
 
         // Null means no signal is excluded.
@@ -152,7 +152,7 @@ namespace Common.Config.TestSettings.Aud.Speech
     [JsonProperty]
     private bool UseWeightedScoring
     {
-      set { ScoreWeighting = value ? SpeechScoringType.Weighted : SpeechScoringType.Normal; }
+      set { ScoreWeighting = value ? SpeechScoringType.Weighted : SpeechScoringType.Undefined; }
     }
 
     [Group(CommonGroups.ScoringGroup)]
