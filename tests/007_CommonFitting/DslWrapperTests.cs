@@ -1,16 +1,35 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Common.Config.TestSettings.Rem.Fitting;
 using Common.Fitting;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Targets;
+using Common.SuiteTools;
+using Tests.CommonSuiteTools;
 using Xunit;
 
 namespace Tests.CommonFitting
 {
-    public class DslWrapperTests
+    public class DslWrapperTests : IDisposable
     {
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "Fitting_" + Guid.NewGuid().ToString("N"));
+
+        // The fitting settings read their hearing aids from the configured data folder.
+        public DslWrapperTests()
+        {
+            SuiteProps.Configuration = new FakeConfiguration(m_dir);
+        }
+
+        public void Dispose()
+        {
+            SuiteProps.Configuration = null;
+            if (Directory.Exists(m_dir))
+                Directory.Delete(m_dir, true);
+        }
+
         private static DslWrapper Wrapper(params GainPoint[] audiogram)
         {
             return new DslWrapper(new FittingSettings())
