@@ -2,8 +2,8 @@ namespace Common.Data.Common
 {
     using System;
 
-    using Common.Interfaces.Data;
-    using Common.Interfaces.Enums;
+    using global::Common.Interfaces.Data;
+    using global::Common.Interfaces.Enums;
 
     using Seldavex.MvvmTools.Helpers.Implementations;
 
@@ -24,7 +24,7 @@ namespace Common.Data.Common
 
         public int? Version { get => null; set { } }
 
-        public TestId TestId => TestId.Unknown;
+        public TestId TestId => TestId.Undefined;
 
         public DateTime? CalibrationDate => null;
 

@@ -1,8 +1,6 @@
 using System;
 using Common.Data.Vng.Caloric;
-using Common.Data.Vng.Eye;
 using Common.Interfaces.Data;
-using Common.Other.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -34,28 +32,6 @@ namespace Common.Data.Vng
         /// Оба глаза
         /// </summary>
         Both = 2,
-    }
-
-    /// <summary>
-    /// Определение состояния глаза
-    /// </summary>
-    [Flags]
-    public enum EyeStates
-    {
-        /// <summary>
-        /// Невалидно
-        /// </summary>
-        None = 0,
-
-        /// <summary>
-        /// Глаз моргает
-        /// </summary>
-        IsBlinking = 1, // 1 = 0b_0001 — первая битовая маска
-
-        /// <summary>
-        /// Глаз не может быть проанализирован из-за помех
-        /// </summary>
-        IsInvalid = 2, // 2 = 0b_0010 — вторая битовая маска
     }
 
     /// <summary>
