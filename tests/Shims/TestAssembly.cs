@@ -26,7 +26,7 @@ namespace Tests.Shims
     /// <summary>
     /// Mono has no PresentationCore or PresentationFramework. Ensure() answers both with a few empty
     /// stand-ins, so that logic naming them can load (no WPF code runs): UIElement, which
-    /// IConfiguration names; BindingOperations.EnableCollectionSynchronization, which the
+    /// IConfiguration names; Cursor, a field type of WaitCursor; BindingOperations.EnableCollectionSynchronization, which the
     /// collections call and which does nothing here; Application, whose Current is null.
     /// It is called by MonoTestFramework, before any test type is loaded.
     /// </summary>
@@ -52,7 +52,11 @@ namespace Tests.Shims
                     var builder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(e.Name), AssemblyBuilderAccess.Run);
                     var module = builder.DefineDynamicModule(name);
                     if (name == "PresentationCore")
+                    {
                         module.DefineType("System.Windows.UIElement", TypeAttributes.Public).CreateType();
+                        // The type of a field of 017's WaitCursor, which the login code names.
+                        module.DefineType("System.Windows.Input.Cursor", TypeAttributes.Public).CreateType();
+                    }
                     else
                         DefineFramework(module);
                     s_assemblies[name] = assembly = builder;
