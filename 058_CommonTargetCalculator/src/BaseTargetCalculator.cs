@@ -176,7 +176,7 @@ namespace Common.TargetCalculator
 			if (validCurveData.Count < 3)
 				return null;
 
-	        var interpolation = new LogInterpolator(validCurveData.Select(p => p.Frequency).ToArray(),
+	        var interpolation = new LogInterpolator(validCurveData.Select(p => (double)p.Frequency).ToArray(),
 								validCurveData.Select(p => p.Level).ToArray());
 
 	        // Clone before adding points so the caller's audiogram stays unchanged.

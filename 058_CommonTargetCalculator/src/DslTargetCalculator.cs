@@ -10,7 +10,7 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
 using Common.Interfaces.Targets;
-using Seldavex.MvvmTools.Annotations;
+using JetBrains.Annotations;
 
 namespace Common.TargetCalculator
 {

@@ -26,6 +26,7 @@ namespace Common.TargetCalculator
          = {125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000, 6300, 8000};
 
       private const int PREDICTED_DATA = 0;
+      private const int misValue = NalNl1Imports.NO_VALUE;
       private const int CLIENT_DATA = 1;
       private const int NAL1_TARGET_TYPE_REIR = 0;
       private const int NAL1_TARGET_TYPE_REAR = 1;
@@ -406,7 +407,7 @@ namespace Common.TargetCalculator
          if (redd.Count == 0)
             return null;
 
-         var frequencies = redd.Select(p => p.Frequency).ToArray();
+         var frequencies = redd.Select(p => (double)p.Frequency).ToArray();
          var corrections = redd.Select(p => p.Gain).ToArray();
          var interpolator = new LogInterpolator(frequencies, corrections);
          foreach (var dataPoint in curveData)

@@ -957,7 +957,7 @@ namespace Common.TargetCalculator
       var redd19 = GetRedd19();
       if (redd19.Count == 0)
         return null;
-      var calibration = new LogInterpolator(redd19.Select(p => p.Frequency).ToArray(), redd19.Select(p => p.Gain).ToArray());
+      var calibration = new LogInterpolator(redd19.Select(p => (double)p.Frequency).ToArray(), redd19.Select(p => p.Gain).ToArray());
       foreach (var p in curveData)
       {
         if (p.Frequency < redd19.First().Frequency)

@@ -82,7 +82,7 @@ namespace Common.TargetCalculator
                 .Select(c => c.Key);
             // If the test has no built-in types this is null, and the Concat below throws
             // ArgumentNullException.
-            var buildInPrescriptions = testId.GetPrescriptionTypes(false)?.Select(t => EnumLocalizationConverter.Convert(t, null));
+            var buildInPrescriptions = FittingPrescriptionTypeExtensions.GetPrescriptionTypes(testId, false)?.Select(t => EnumLocalizationConverter.Convert(t, null));
             return customPrescriptions.Concat(buildInPrescriptions).ToList();
         }
 
@@ -152,7 +152,7 @@ namespace Common.TargetCalculator
                 // SetProperty reports whether the value changed, so setting the same name again
                 // neither saves nor logs.
                 if (SetProperty(value, ref m_reigPrescription))
-                    SaveSetting(TestId.ReigFitting, m_reigPrescription);
+                    SaveSetting(TestId.ReigConfiguration, m_reigPrescription);
             }
         }
 
@@ -162,7 +162,7 @@ namespace Common.TargetCalculator
             set
             {
                 if (SetProperty(value, ref m_rearPrescription))
-                    SaveSetting(TestId.RearFitting, m_rearPrescription);
+                    SaveSetting(TestId.RearConfiguration, m_rearPrescription);
             }
         }
 
@@ -172,7 +172,7 @@ namespace Common.TargetCalculator
             set
             {
                 if (SetProperty(value, ref m_lsmPrescription))
-                    SaveSetting(TestId.LsmFitting, m_lsmPrescription);
+                    SaveSetting(TestId.HeadphoneLsmConfiguration, m_lsmPrescription);
             }
         }
 
@@ -182,7 +182,7 @@ namespace Common.TargetCalculator
             set
             {
                 if (SetProperty(value, ref m_couplerPrescription))
-                    SaveSetting(TestId.CouplerFitting, m_couplerPrescription);
+                    SaveSetting(TestId.CouplerConfiguration, m_couplerPrescription);
             }
         }
 

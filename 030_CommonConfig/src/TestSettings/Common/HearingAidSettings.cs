@@ -37,6 +37,7 @@ namespace Common.Config.TestSettings.Common
     private int m_numberOfChannels;
     private readonly ObservableCollection<int> m_hfaFrequencies;
     private readonly ObservableCollection<int> m_agcTestFrequencies;
+    private readonly ObservableCollection<int> m_crossoverFrequencies;
     private HiTubing m_tubing;
     private HiCompressionSpeed m_compressionSpeed;
     private double m_voltage;
@@ -51,8 +52,10 @@ namespace Common.Config.TestSettings.Common
     {
       m_hfaFrequencies = new ObservableCollection<int>();
       m_agcTestFrequencies = new ObservableCollection<int>();
+      m_crossoverFrequencies = new ObservableCollection<int>();
       m_hfaFrequencies.CollectionChanged += OnCollectionChanged;
       m_agcTestFrequencies.CollectionChanged += OnCollectionChanged;
+      m_crossoverFrequencies.CollectionChanged += OnCollectionChanged;
     }
 
     /// <summary>
@@ -286,6 +289,13 @@ namespace Common.Config.TestSettings.Common
     [JsonProperty(TypeNameHandling = TypeNameHandling.None)]
     public IObservableCollection<int> AgcTestFrequencies => m_agcTestFrequencies;
 
+    /// <summary>
+    /// Gets the crossover frequencies between the channels of a non-linear aid (edited in the fitting side panel)
+    /// </summary>
+    [DoNotShow]
+    [JsonProperty(TypeNameHandling = TypeNameHandling.None)]
+    public IObservableCollection<int> CrossoverFrequencies => m_crossoverFrequencies;
+
     [Target("HIT")]
     [AvailableValuesRange(0.1, 1.5, 0.1)]
     [View(ViewType.ComboBox)]
@@ -424,6 +434,12 @@ namespace Common.Config.TestSettings.Common
         OnPropertyChanged(nameof(AgcTestFrequencies));
         return;
       }
+
+      if (sender == m_crossoverFrequencies)
+      {
+        OnPropertyChanged(nameof(CrossoverFrequencies));
+        return;
+      }
     }
 
     public override object Clone()
@@ -445,6 +461,11 @@ namespace Common.Config.TestSettings.Common
       foreach (var f in AgcTestFrequencies)
       {
         clone.AgcTestFrequencies.Add(f);
+      }
+
+      foreach (var f in CrossoverFrequencies)
+      {
+        clone.CrossoverFrequencies.Add(f);
       }
 
       return clone;

@@ -83,6 +83,11 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     CH_216 = 216,
     Invalid = -2,
     Unknown = Undefined,
+    _0_15 = 303,
+    _0_16 = 304,
+    _0_17 = 305,
+    _0_18 = 306,
+    _0_25 = 307,
   }
 
   public static class FittingAgeExstensions
