@@ -91,9 +91,9 @@ namespace Common.TargetCalculator
 
 				if (presetPoint != null && presetPoint.Status.CanUseForFitting())
 				{
-					// Division binds first, so this is threshold minus one fifth of the receiver
-					// threshold. Example: 50 - 40/5 = 42.
-					var correction = dataPoint.Level - presetPoint.Level / 5;
+					// One fifth of the gap between threshold and receiver threshold. Example:
+					// (50 - 40) / 5 = 2.
+					var correction = (dataPoint.Level - presetPoint.Level) / 5;
 
 					// Corrections of 3 dB or less are ignored.
 					if (correction > 3)

@@ -27,7 +27,7 @@ namespace Common.TargetCalculator
             if (audioPoints == null)
                 return null;
 
-            // Integer division truncates. For example, 45 dB gives 22.
+            // Levels are doubles, so nothing is truncated. For example, 45 dB gives 22.5.
             var points = audioPoints.Select(point => new FittingPoint(point.Frequency, point.Level / 2));
             if (points == null)
                 return null;

@@ -24,7 +24,7 @@ namespace Common.TargetCalculator
                 if (!point.Status.CanUseForFitting() || point.Frequency > 8000)
                     continue;
 
-                // Integer division truncates. For example, 30 dB at 500 Hz gives 15 - 5 = 10.
+                // For example, 30 dB at 500 Hz gives 15 - 5 = 10.
                 var value = point.Level / 2;
                 switch (point.Frequency)
                 {

@@ -26,8 +26,7 @@ namespace Common.TargetCalculator
                 if (!point.Status.CanUseForFitting() || point.Frequency > 8000)
                     continue;
 
-                // Each half is truncated separately. For example, 85 dB gives 42 + 10 = 52; at 250
-                // Hz that becomes 42.
+                // For example, 85 dB gives 42.5 + 10 = 52.5; at 250 Hz that becomes 42.5.
                 var value = point.Level / 2 + Math.Max(0, point.Level - 65) / 2;
                 switch (point.Frequency)
                 {
@@ -39,7 +38,7 @@ namespace Common.TargetCalculator
                         break;
                 }
 
-                // A result below 0 is floored at 0, for example 15 dB at 250 Hz: 7 - 10 = -3
+                // A result below 0 is floored at 0, for example 15 dB at 250 Hz: 7.5 - 10 = -2.5
                 // becomes 0.
                 if (value < 0)
                     value = 0;

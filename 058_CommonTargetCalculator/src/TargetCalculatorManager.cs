@@ -114,7 +114,7 @@ namespace Common.TargetCalculator
 
         /// <summary>
         /// Lookup order matters: plug-in names win over enum names, which win over display names.
-        /// An unmatched name yields default(FittingPrescriptionType), the enum's zero value.
+        /// An unmatched name yields Invalid.
         /// </summary>
         public FittingPrescriptionType GetFittingPrescriptionType(string name)
         {
@@ -124,7 +124,7 @@ namespace Common.TargetCalculator
                 return external.FittingType;
             if (!Enum.TryParse(name, out FittingPrescriptionType result))
                 result = m_typeMap.FirstOrDefault(m => m.Value.Equals(name)).Key;
-            return result;
+            return result == FittingPrescriptionType.Undefined ? FittingPrescriptionType.Invalid : result;
         }
 
         /// <summary>

@@ -27,8 +27,7 @@ namespace Common.TargetCalculator
                 if (!point.Status.CanUseForFitting() || point.Frequency > 8000)
                     continue;
 
-                // Integer division truncates. For example, 40 dB at 250 Hz gives 40/3 = 13, minus
-                // 5 = 8.
+                // For example, 39 dB at 250 Hz gives 39/3 = 13, minus 5 = 8.
                 var value = point.Level / 3;
                 switch (point.Frequency)
                 {

@@ -27,7 +27,7 @@ namespace Tests.Shims
     /// Mono has no PresentationCore or PresentationFramework. Ensure() answers both with a few empty
     /// stand-ins, so that logic naming them can load (no WPF code runs): UIElement, which
     /// IConfiguration names; BindingOperations.EnableCollectionSynchronization, which the
-    /// collections call and which does nothing here; Application, whose Current is null.
+    /// collections call and which does nothing here; Application, whose Current is null; IValueConverter.
     /// It is called by MonoTestFramework, before any test type is loaded.
     /// </summary>
     public static class PresentationCoreTypeName
@@ -75,6 +75,13 @@ namespace Tests.Shims
             il.Emit(OpCodes.Ret);
             application.DefineProperty("Current", PropertyAttributes.None, application, null).SetGetMethod(getCurrent);
             application.CreateType();
+
+            // EnumLocalizationConverter (behind every ToLocalString) implements it.
+            var converter = module.DefineType("System.Windows.Data.IValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
+            foreach (var method in new[] { "Convert", "ConvertBack" })
+                converter.DefineMethod(method, MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
+                    typeof(object), new[] { typeof(object), typeof(Type), typeof(object), typeof(System.Globalization.CultureInfo) });
+            converter.CreateType();
         }
     }
 }
