@@ -26,8 +26,8 @@ namespace Tests.Shims
     /// <summary>
     /// Mono has no PresentationCore or PresentationFramework. Ensure() answers both with a few empty
     /// stand-ins, so that logic naming them can load (no WPF code runs): UIElement, which
-    /// IConfiguration names; Cursor, a field type of WaitCursor; BindingOperations.EnableCollectionSynchronization, which the
-    /// collections call and which does nothing here; Application, whose Current is null.
+    /// IConfiguration names; Cursor, a field type of WaitCursor; BindingOperations.EnableCollectionSynchronization,
+    /// which the collections call and which does nothing here; Application, whose Current is null; IValueConverter.
     /// It is called by MonoTestFramework, before any test type is loaded.
     /// </summary>
     public static class PresentationCoreTypeName
@@ -79,6 +79,13 @@ namespace Tests.Shims
             il.Emit(OpCodes.Ret);
             application.DefineProperty("Current", PropertyAttributes.None, application, null).SetGetMethod(getCurrent);
             application.CreateType();
+
+            // EnumLocalizationConverter (behind every ToLocalString) implements it.
+            var converter = module.DefineType("System.Windows.Data.IValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
+            foreach (var method in new[] { "Convert", "ConvertBack" })
+                converter.DefineMethod(method, MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
+                    typeof(object), new[] { typeof(object), typeof(Type), typeof(object), typeof(System.Globalization.CultureInfo) });
+            converter.CreateType();
         }
     }
 }
