@@ -92,7 +92,7 @@ namespace Common.SettingsUi
       m_shownSetupTabs = new FilteredObservableCollection<ISetupTab>( m_setupTabs, tab => tab.AccessLevel <= m_accessManager.CurrentAccessLevel );
 
       // IsShown depends on the filtered count, so a change in that count must raise IsShown too.
-      m_shownSetupTabs.PropertyChanged += OnShowSetupsPropertyChanged;
+      ((INotifyPropertyChanged)m_shownSetupTabs).PropertyChanged += OnShowSetupsPropertyChanged;
     }
 
     #endregion

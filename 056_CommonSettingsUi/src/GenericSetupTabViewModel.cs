@@ -12,7 +12,6 @@ namespace Common.SettingsUi
 
   using Interfaces.Enums;
 
-  using Tools;
 
   /// <summary>
   /// Generic setup tab view model.

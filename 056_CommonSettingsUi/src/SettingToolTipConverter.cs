@@ -10,7 +10,6 @@ namespace Common.SettingsUi
   using Common.Config.Attributes;
   using Common.SettingsUi.ViewModels;
 
-  using Tools;
 
 
   /// <summary>

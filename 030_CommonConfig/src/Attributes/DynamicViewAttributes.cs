@@ -84,7 +84,17 @@ namespace Common.Config.Attributes
         /// <summary>
         /// Value will be binded as filepath object (value is sting).
         /// </summary>
-        FilePath
+        FilePath,
+
+        ComplexList,
+        DoubleWithBar,
+        ListBox,
+        NumericRange,
+        Password,
+        PlainList,
+        SimploldersList,
+        SplMeterName,
+        Standard
 
     }
 

@@ -13,7 +13,6 @@ using System.Windows.Data;
 using Common.Config.Attributes;
 using Common.Interfaces.Access;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Localization;
 using Common.Interfaces.Setup;
 using Common.SettingsUi.Views;
 using Seldavex.MvvmTools.Commands;

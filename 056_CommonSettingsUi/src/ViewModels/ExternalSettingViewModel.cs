@@ -21,7 +21,7 @@ namespace Common.SettingsUi.ViewModels
         public ExternalSettingViewModel(PropertyInfo propertyInfo, ISettings source, IList<ResourceManager> resourceManagers = null, Func<object, object> converter = null, IList<object> values = null, string displayPath = null, bool canShowLevels = true)
             : base(propertyInfo, source, resourceManagers, canShowLevels)
         {
-            AvailableValues = values;
+            m_availableValues = values;
             m_displayPath = displayPath;
             m_converter = converter;
         }

@@ -48,22 +48,22 @@ namespace Common.SettingsUi.ViewModels
                 case ViewType.PlainList:
                     return new ListCheckboxSettingViewModel(propertyInfo, source, canShowLevels, s_resourceManagers);
 
-                case ViewType.IntegerNumeric:
+                case ViewType.IntText:
                     return new IntSettingViewModel(propertyInfo, source, canShowLevels, s_resourceManagers);
 
-                case ViewType.DoubleNumeric:
+                case ViewType.DoubleText:
                     return new DoubleSettingViewModel(propertyInfo, source, canShowLevels, s_resourceManagers);
 
                 case ViewType.Slider:
                     return new SliderSettingViewModel(propertyInfo, source, canShowLevels, s_resourceManagers);
             
-                case ViewType.IntegerList:
+                case ViewType.IntList:
                     return new IntListSettingViewModel(propertyInfo, source, canShowLevels, s_resourceManagers);
 
-                case ViewType.ButtonReset:
+                case ViewType.ResetButton:
                     return new ResetButtonSettingViewModel(propertyInfo, source, canShowLevels, s_resourceManagers);
 
-                case ViewType.DateAndTime:
+                case ViewType.DateTime:
                     return new DateTimeSettingViewModel(propertyInfo, source, canShowLevels, s_resourceManagers);
 
                 case ViewType.FilePath:

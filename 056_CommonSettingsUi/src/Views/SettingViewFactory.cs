@@ -43,20 +43,20 @@ namespace Common.SettingsUi.Views
     {
       switch (viewType)
       {
-        case ViewType.TrueFalse:
+        case ViewType.Bool:
           return new BoolSettingView(dataContext);
 
-        case ViewType.Text:
+        case ViewType.String:
         case ViewType.Password:
           return new StringSettingView(dataContext);
 
         case ViewType.DoubleWithBar:
           return new DoubleSettingView( dataContext );
 
-        case ViewType.ListNonUniformRadio:
+        case ViewType.ListRadioButtonNonUniform:
           return new ListNonUniformRadioButtonSettingView(dataContext);
 
-        case ViewType.ListRadio:
+        case ViewType.ListRadioButton:
           return new ListRadioButtonSettingView(dataContext);
 
         case ViewType.ComboBox:
@@ -65,16 +65,16 @@ namespace Common.SettingsUi.Views
         case ViewType.ListCheckbox:
           return new ListCheckboxSettingView(dataContext);
 
-        case ViewType.ListNonUniformCheck:
+        case ViewType.ListCheckboxNonUniform:
           return new ListNonUniformCheckboxSettingView(dataContext);
 
         case ViewType.Slider:
           return new SliderSettingView(dataContext);
 
-        case ViewType.IntListSelector:
+        case ViewType.IntList:
           return new IntListSettingView(dataContext);
 
-        case ViewType.DatetimeDialog:
+        case ViewType.DateTime:
           return new DateTimeSettingView(dataContext);
 
         case ViewType.FilePath:
