@@ -78,7 +78,7 @@ namespace Cores.Hit
             };
         }
 
-        private HitSignalType HitSignalType => SignalType;
+        private HitSignalType HitSignalType => (HitSignalType)SignalType;
 
         /// <inheritdoc />
         public override IHardware Hardware
@@ -103,6 +103,11 @@ namespace Cores.Hit
 
         /// <inheritdoc />
         public IBatterySimulator BatterySimulator => m_batteryPillControl?.BatterySimulator;
+
+        /// <summary>
+        /// The battery pill powered by the device's battery simulator; null until the core is activated.
+        /// </summary>
+        internal IHitBatteryPill BatteryPill => m_batteryPillControl;
 
         public override void Activate()
         {

@@ -6,7 +6,6 @@ namespace Cores.Hit
     using Common.Interfaces.Core.Common;
     using Common.Interfaces.Core.RemHit;
     using Common.Interfaces.Enums;
-    using Common.Interfaces.Measurements;
     using Common.Interfaces.Hardware;
     using Core.RemHit;
     using Seldavex.MvvmTools.Helpers.Implementations;

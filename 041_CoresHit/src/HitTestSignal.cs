@@ -4,9 +4,7 @@ namespace Cores.Hit
     using Common.Interfaces.Core.RemHit;
     using Common.Interfaces.Enums;
     using Common.Interfaces.Hardware;
-    using Common.Interfaces.Measurements;
     using Common.Interfaces.Playlists;
-    using Cores.Core;
     using Cores.Core.Common;
     using Cores.Core.RemHit;
 
@@ -80,11 +78,11 @@ namespace Cores.Hit
                 {
                     // Compressor parameters are used while MPO noise on SlmOut1 is above 80 dB.
                     // Passing all nulls turns the compressor off.
-                    m_outputControl.SetCompressor(-10, null, 0.9, 5, 40);
+                    m_outputControl?.SetCompressor(-10, null, 0.9, 5, 40);
                 }
                 else
                 {
-                    m_outputControl.SetCompressor(null, null, null, null, null);
+                    m_outputControl?.SetCompressor(null, null, null, null, null);
                 }
             }
         }
@@ -102,11 +100,11 @@ namespace Cores.Hit
                     // The calibration input gain is passed in and its negation is passed as the
                     // second gain value.
                     var equalization = new Equalization(m_speakerCalibration.LeftCalibration?.CalibrationPoints, m_speakerCalibration.LeftCalibration.InputGain, -m_speakerCalibration.LeftCalibration.InputGain);
-                    m_outputControl.SetOutputEqualization(0, equalization, Earside.Both);
+                    m_outputControl?.SetOutputEqualization(0, equalization, Earside.Both);
                     return;
                 }
 
-                m_outputControl.SetOutputEqualization(0, null, Earside.Both);
+                m_outputControl?.SetOutputEqualization(0, null, Earside.Both);
             }
         }
 

@@ -6,6 +6,7 @@ namespace Cores.Hit
     using Common.Data.Helpers.Calc;
     using Common.Interfaces.Core.Common;
     using Common.Interfaces.Core.RemHit;
+    using Common.Interfaces.Enums;
 
     /// <summary>
     /// Drives one sweep through calibration and measurement states. Frequencies come from the first

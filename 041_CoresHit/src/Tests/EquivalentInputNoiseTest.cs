@@ -39,12 +39,12 @@ namespace Cores.Hit.Tests
             HitCore.OnResultData -= OnData;
             HitCore.OnRms -= OnRms;
             HitCore.OnRms += OnRms;
-            HitCore.TestSignal.SignalType = SignalType.Stable;
+            HitCore.TestSignal.SignalType = Common.Interfaces.Enums.SignalType.Stable;
             HitCore.TestSignal.Frequency = m_freqs[0];
             HitCore.Level = c_RefLevel;
             HitCore.MeasurementTime = 1;
             HitCore.FftControl.AddFilter(Common.Interfaces.Core.RemHit.FilterType.OneThird,
-                125);
+                125, 0);
             TestProgress = 0;
             base.Start(false);
         }
@@ -81,7 +81,7 @@ namespace Cores.Hit.Tests
                     HitCore.LevelRegulator.Mode = Common.Interfaces.Core.RemHit.LevelRegulatorMode.FixedGain;
                     HitCore.IsLevelRegulatorDisabled = true;
                     HitCore.TestSignal.IsPlaying = false;
-                    HitCore.TestSignal.OutputType = OutputType.None;
+                    HitCore.TestSignal.OutputType = Common.Interfaces.Enums.OutputType.None;
                     HitCore.ProbeGainControlMode = GainControlMode.Free;
                     HitCore.MeasurementTime = 3;
                     HitCore.Reset(true);
@@ -107,7 +107,7 @@ namespace Cores.Hit.Tests
             TestProgress = 1;
             // EIN is the 200–5000 Hz noise level minus the average gain, which refers the output
             // noise back to the input.
-            m_eqNoise = points.RmsRange(ProbePoint.Type.ProbeInput, 200, 5000) - m_hfa50;
+            m_eqNoise = Calc.RmsRange(points, ProbePoint.Type.ProbeInput, 200, 5000) - m_hfa50;
             // Calc HfA as normal
             ResultHfa = CalcHfa(points, ProbePoint.Type.ProbeInput);
             Stop(true);

@@ -75,7 +75,7 @@ namespace Cores.Hit.Tests
             HitCore.OctaveBands = 48;
             HitCore.TestSignal.SignalType = SignalType.Stable;
             HitCore.FftControl.AddFilter(FilterType.OneThird,
-                60);
+                60, 0);
             HitCore.OnStableData -= OnStableData;
             HitCore.OnStableData += OnStableData;
             TestProgress = 0;
@@ -152,13 +152,13 @@ namespace Cores.Hit.Tests
             var thd = 0.0;
             for (var i = 1; i < points.Count; ++i)
             {
-                var h = getValue(points[i]).Db2Amp();
+                var h = Calc.Db2Amp(getValue(points[i]));
                 thd += h * h;
             }
             // THD in percent is the square root of the summed harmonic powers divided by the
             // fundamental amplitude. For example, harmonics at 0.03 and 0.04 over a fundamental of
             // 1 give 5%.
-            thd = 100.0 * Math.Sqrt(thd) / getValue(points[0]).Db2Amp();
+            thd = 100.0 * Math.Sqrt(thd) / Calc.Db2Amp(getValue(points[0]));
             return thd;
         }
 
@@ -186,7 +186,7 @@ namespace Cores.Hit.Tests
                     break;
                 }
                 // This is a narrow band around each harmonic frequency.
-                points.RmsBandwidth(out var rms, out var rmsRef, fh, 0.041666666666666664);
+                Calc.RmsBandwidth(points, out var rms, out var rmsRef, fh, 0.041666666666666664);
                 point[i] = new ProbePoint(fh, rms, rmsRef);
             }
 
@@ -194,9 +194,9 @@ namespace Cores.Hit.Tests
             {
                 // The harmonic content already present in the reference input is scaled by the
                 // fundamental output and subtracted, so only distortion added by the aid remains.
-                var refOutput = point[i].Input.Db2Amp() / point[0].Input.Db2Amp();
-                var refInput = (point[i].Output.Db2Amp() / point[0].Output.Db2Amp() - refOutput) * point[0].Output.Db2Amp();
-                point[i].Output = refInput.Amp2Db();
+                var refOutput = Calc.Db2Amp(point[i].Input) / Calc.Db2Amp(point[0].Input);
+                var refInput = (Calc.Db2Amp(point[i].Output) / Calc.Db2Amp(point[0].Output) - refOutput) * Calc.Db2Amp(point[0].Output);
+                point[i].Output = Calc.Amp2Db(refInput);
             }
             thd = GetThd(point, p => p.Output);
 

@@ -19,6 +19,7 @@ namespace Cores.Hit.Tests
             OutputType = HitOutputType.FF;
             SignalType = HitSignalType.ToneSweep;
             HitCore.LevelRegulator.Mode = Common.Interfaces.Core.RemHit.LevelRegulatorMode.FixedVoltage;
+            HitCore.IsLevelRegulatorDisabled = true;
             HitCore.BypassSignalCalibration = true;
             // With calibration bypassed this level is the raw value for the fixed-voltage
             // regulator. ANSI3 uses 10 and every other standard uses 31.6.

@@ -70,6 +70,7 @@ namespace Cores.Core.RemHit
         private int m_samplesPerSecond = 10;
         private bool m_isProbeLevelLimitExceeded;
         private bool m_useProbeLEDs = true;
+        private bool? m_isLevelRegulatorDisabled;
 
         protected RemHitCore(int coreNumber, MeasurementSettings measurementSettings = null, IPlaylistManager playlistManager = null)
         {
@@ -422,7 +423,20 @@ namespace Cores.Core.RemHit
 
         protected virtual double DefaultLevelTolerance => BaseLevelTolerance;
 
-        public bool? IsLevelRegulatorDisabled { get; set; }
+        /// <summary>
+        /// Read when a measurement starts or is reset in full; disabling it while the level is being
+        /// regulated switches the regulator to measuring at once.
+        /// </summary>
+        public bool? IsLevelRegulatorDisabled
+        {
+            get => m_isLevelRegulatorDisabled;
+            set
+            {
+                m_isLevelRegulatorDisabled = value;
+                if (m_isRunning && value == true && m_levelRegulator?.Mode == LevelRegulatorMode.Regulate)
+                    m_levelRegulator.Mode = LevelRegulatorMode.Measure;
+            }
+        }
 
         public IOpenFitControl OpenFitControl { get; protected set; } = new OpenFitControl();
 
@@ -486,22 +500,7 @@ namespace Cores.Core.RemHit
                 ResetSide(i);
             ForRms(m => m.Reset());
 
-            if (m_levelRegulator != null)
-            {
-                var openFit = OpenFitControl as OpenFitControl;
-                var useStoredLevel = openFit != null && openFit.IsActive && openFit.IsCalibrated && !openFit.Recalibrate;
-                if (openFit != null)
-                {
-                    openFit.LevelRegulator = m_levelRegulator;
-                    openFit.TestSignal = m_testSignal;
-                }
-                m_levelRegulator.Mode = IsLevelRegulatorDisabled == true || useStoredLevel ? LevelRegulatorMode.Measure : LevelRegulatorMode.Regulate;
-                m_levelRegulator.TargetLevel = m_level;
-                m_levelRegulator.Tolerance = m_tolerance ?? DefaultLevelTolerance;
-                m_levelRegulator.Reset();
-                if (useStoredLevel)
-                    openFit.SetLevel();
-            }
+            StartRegulation();
 
             m_startTime = DateTime.Now;
             m_fftControl.Start(earside);
@@ -557,17 +556,45 @@ namespace Cores.Core.RemHit
             return m_sampleCount[earside.SingleOrDefault().Index()];
         }
 
+        /// <summary>
+        /// Clears the measured data. A running measurement goes on: its averaging starts anew, and
+        /// with fullReset its level regulation too (the HIT tests reset this way after a new
+        /// frequency or level).
+        /// </summary>
         public void Reset(bool fullReset = false)
         {
-            Stop();
             for (int i = 0; i < 2; i++)
             {
                 ResetSide(i);
                 m_results[i] = null;
             }
             IsResultReady = false;
+            if (!m_isRunning)
+                return;
+            m_startTime = DateTime.Now;
+            ForRms(m => m.Reset());
             if (fullReset)
-                ResetState();
+                StartRegulation();
+        }
+
+        private void StartRegulation()
+        {
+            if (m_levelRegulator != null)
+            {
+                var openFit = OpenFitControl as OpenFitControl;
+                var useStoredLevel = openFit != null && openFit.IsActive && openFit.IsCalibrated && !openFit.Recalibrate;
+                if (openFit != null)
+                {
+                    openFit.LevelRegulator = m_levelRegulator;
+                    openFit.TestSignal = m_testSignal;
+                }
+                m_levelRegulator.Mode = IsLevelRegulatorDisabled == true || useStoredLevel ? LevelRegulatorMode.Measure : LevelRegulatorMode.Regulate;
+                m_levelRegulator.TargetLevel = m_level;
+                m_levelRegulator.Tolerance = m_tolerance ?? DefaultLevelTolerance;
+                m_levelRegulator.Reset();
+                if (useStoredLevel)
+                    openFit.SetLevel();
+            }
         }
 
         /// <summary>
@@ -692,8 +719,15 @@ namespace Cores.Core.RemHit
             var stable = m_measurementTime.HasValue
                 ? (DateTime.Now - m_startTime).TotalSeconds >= m_measurementTime.Value
                 : m_count[index] >= StableBlockCount;
-            if (!stable || IsResultReady)
+            if (!stable)
                 return;
+            // With ProcessStableData set, every block after the result became stable is stable data too.
+            if (IsResultReady)
+            {
+                if (ProcessStableData == true)
+                    OnStableData?.Invoke(earside, average);
+                return;
+            }
             if (ProcessStableData != false)
                 OnStableData?.Invoke(earside, average);
             IsResultReady = true;
