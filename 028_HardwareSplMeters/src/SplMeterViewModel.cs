@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Common.Interfaces.Services;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.Setup;

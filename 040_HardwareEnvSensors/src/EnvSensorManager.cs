@@ -4,6 +4,7 @@ using Common.Config.Suite;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.Setup;
+using Common.Localization.Properties;
 using Common.SettingsUi;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Commands;
@@ -278,7 +279,7 @@ namespace Hardware.EnvSensors
         string m_selectedEnvSensorName;
 
         [View(ViewType.ComboBox)]
-        [Label(nameof(Resources.EnvSensor_Desc))]
+        [Label(nameof(SettingsResources.EnvSensor_Desc))]
         [AvailableValuesResolver(null, "Hardware.EnvSensors.EnvSensorManager", "EnvSensorManager.dll", false)]
         public string SelectedEnvSensorName
         {
