@@ -27,7 +27,9 @@ namespace Tests.Shims
     /// Mono has no PresentationCore or PresentationFramework. Ensure() answers both with a few empty
     /// stand-ins, so that logic naming them can load (no WPF code runs): UIElement, which
     /// IConfiguration names; Cursor, a field type of WaitCursor; BindingOperations.EnableCollectionSynchronization,
-    /// which the collections call and which does nothing here; Application, whose Current is null; IValueConverter.
+    /// which the collections call and which does nothing here; Application, whose Current is null and whose
+    /// ResourceAssembly is the tests' assembly; IValueConverter; FrameworkElement; Binding; MessageBox, which
+    /// shows nothing.
     /// It is called by MonoTestFramework, before any test type is loaded.
     /// </summary>
     public static class PresentationCoreTypeName
@@ -78,7 +80,28 @@ namespace Tests.Shims
             il.Emit(OpCodes.Ldnull);
             il.Emit(OpCodes.Ret);
             application.DefineProperty("Current", PropertyAttributes.None, application, null).SetGetMethod(getCurrent);
+            // The program's assembly; here the tests', which lies in bin/ where the managers look for plug-ins.
+            var getResourceAssembly = application.DefineMethod("get_ResourceAssembly", MethodAttributes.Public | MethodAttributes.Static | MethodAttributes.SpecialName, typeof(Assembly), Type.EmptyTypes);
+            il = getResourceAssembly.GetILGenerator();
+            il.Emit(OpCodes.Ldtoken, typeof(PresentationCoreTypeName));
+            il.Emit(OpCodes.Call, typeof(Type).GetMethod(nameof(Type.GetTypeFromHandle)));
+            il.Emit(OpCodes.Callvirt, typeof(Type).GetProperty(nameof(Type.Assembly)).GetGetMethod());
+            il.Emit(OpCodes.Ret);
+            application.DefineProperty("ResourceAssembly", PropertyAttributes.None, typeof(Assembly), null).SetGetMethod(getResourceAssembly);
             application.CreateType();
+
+            // Field types of the environment sensor manager and of 017's Command; MessageBox.Show
+            // (answering None, showing nothing) is named by the sensor and SPL meter managers' constructors.
+            module.DefineType("System.Windows.FrameworkElement", TypeAttributes.Public).CreateType();
+            module.DefineType("System.Windows.Data.Binding", TypeAttributes.Public).CreateType();
+            var result = module.DefineEnum("System.Windows.MessageBoxResult", TypeAttributes.Public, typeof(int));
+            result.DefineLiteral("None", 0);
+            var resultType = result.CreateType();
+            var messageBox = module.DefineType("System.Windows.MessageBox", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
+            il = messageBox.DefineMethod("Show", MethodAttributes.Public | MethodAttributes.Static, resultType, new[] { typeof(string) }).GetILGenerator();
+            il.Emit(OpCodes.Ldc_I4_0);
+            il.Emit(OpCodes.Ret);
+            messageBox.CreateType();
 
             // EnumLocalizationConverter (behind every ToLocalString) implements it.
             var converter = module.DefineType("System.Windows.Data.IValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
