@@ -172,7 +172,7 @@ namespace NoahData
 			if (maxCompliance != null)
 			{
 				tympXElement.Add(new NoahImpXElement("Pressure",
-					TypeConverter.ToFractionString(maxCompliance.Pressure, decimals: 0)));
+					TypeConverter.ToFractionString(maxCompliance.Pressure, fractionDigits: 0)));
 			}
 			if (tympCurveData.TympResultType != TympResultType.None)
 			{
@@ -213,7 +213,7 @@ namespace NoahData
 
 				var reflexPointXElement = new NoahImpXElement("ReflexPoint");
 				reflexPointXElement.Add(new NoahImpXElement("Time",
-					TypeConverter.ToFractionString(dataPoint.Time / 1000.0, decimals: 3)));
+					TypeConverter.ToFractionString(dataPoint.Time / 1000.0, fractionDigits: 3)));
 
 				var reflexCompliance =
 					new NoahImpXElement("Compliance");
@@ -240,7 +240,7 @@ namespace NoahData
 			var impMeasurementCondition =
 				new NoahImpXElement("ImpedanceMeasurementCondition");
 			impMeasurementCondition.Add(new NoahImpXElement("SignalLevel",
-				TypeConverter.ToFractionString(curveData.Level, decimals: 1)));
+				TypeConverter.ToFractionString(curveData.Level, fractionDigits: 1)));
 			impMeasurementCondition.Add(new NoahImpXElement("SignalType",
 				TypeConverter.ToXml(reflexDataLine.SignalType)));
 			impMeasurementCondition.Add(new NoahImpXElement("SignalOutput",

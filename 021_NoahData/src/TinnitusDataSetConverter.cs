@@ -140,7 +140,7 @@ namespace NoahData
 			{
 				// Requires PitchNoiseLo and PitchNoiseHi to have values whenever PitchNoiseShape
 				// has items; .Value throws InvalidOperationException otherwise.
-				var bwAbsoluteLimit = CommonCalc.BandwidthToFrequency(stimulusFreq, (point.PitchNoiseLo.Value.Bandwidth, point.PitchNoiseHi.Value.Bandwidth));
+				var bwAbsoluteLimit = CommonCalc.BandwidthToFrequency((double)stimulusFreq, (point.PitchNoiseLo.Value.Bandwidth, point.PitchNoiseHi.Value.Bandwidth));
 				// Slopes are rounded to three decimals and then raised to at least 0.001, so
 				// 0.0004 becomes 0.001 rather than 0.
 				var bandwidth = new XSD.Tinnitus.Bandwidth_Type()

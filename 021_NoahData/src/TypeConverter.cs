@@ -5,13 +5,9 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using Common.Data.Tinnitus;
-using Common.Hit;
-using Common.Interfaces.Aud;
-using Common.Interfaces.Aux;
 using Common.Interfaces.Core;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Hit;
-using Common.Interfaces.Core.Imp;
 using Common.Interfaces.Core.Rem;
 using Common.Interfaces.Enums;
 using Common.SuiteTools;
@@ -769,7 +765,7 @@ namespace NoahData
       return manager.CreateTransducer(shortName, type == TransducerType.Undefined ? TransducerType.AC : type, subType, TransducerFlags.None);
     }
 
-    public static ITransducer ToTransducer(this XElement element, bool isMasking)
+    public static ITransducer ToTransducer(this XElement element, bool isMasking = false)
     {
       // The masking and stimulus elements are read in the same way. Only the element names chosen
       // by isMasking differ.
@@ -939,7 +935,7 @@ namespace NoahData
     /// 1.25 gives "1.3" and -1.25 gives "-1.3". With fractionDigits 0 the format is "0", so 2.5
     /// gives "3".
     /// </summary>
-    public static string DoubleToString(double v, int fractionDigits = 1)
+    public static string DoubleToString(this double v, int fractionDigits = 1)
     {
       var format = fractionDigits != 0 ? "0." + new string('0', fractionDigits) : "0";
       v = Math.Round(v, fractionDigits, MidpointRounding.AwayFromZero);

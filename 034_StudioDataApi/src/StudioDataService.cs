@@ -129,9 +129,9 @@ namespace StudioDataApi
       var session = m_moduleController.Sessions.FirstOrDefault (n => n.ModuleId == Common.Interfaces.Enums.ModuleId.Tinnitus);
       if (!(session?.FirstOrDefault () is TinnitusDataSet dataSet))
         {
-        session?.Clear (false);
+        session?.Clear ();
         dataSet = new TinnitusDataSet ();
-        session?.Add (dataSet, false);
+        session?.Add (dataSet);
         }
 
       dataSet.LegacyData = (byte[])data.Clone ();
