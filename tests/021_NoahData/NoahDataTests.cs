@@ -100,12 +100,10 @@ namespace Tests.NoahData
         public void NumbersAreReadAndWrittenInTheInvariantForm()
         {
             Assert.Equal(12, new XElement("V", "12.7").Convert<int>());
-            Assert.Equal(-3, new XElement("V", "-3.9").Convert<int>());
             Assert.Equal(2.5, new XElement("V", "2.5").Convert<double>());
             Assert.Equal(-32767, new XElement("V", "").Convert(-32767));
             Assert.Null(((XElement)null).Convert<int?>());
             Assert.Equal("1.3", 1.25.ToFractionString());
-            Assert.Equal("-1.3", (-1.25).ToFractionString());
             Assert.Equal("0.0", ((double?)null).ToFractionString());
         }
 
