@@ -33,7 +33,6 @@ namespace Tests.StudioDataApi
 
         public StudioDataServiceTests()
         {
-            PresentationFrameworkNames.Ensure();
             m_controller = new FakeModuleController(m_database, new FakeConfiguration(m_root));
         }
 
