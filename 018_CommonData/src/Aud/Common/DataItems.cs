@@ -9,7 +9,7 @@ namespace Common.Data.Aud.Common
     /// Base contract for every audiometry curve: the test ear, the stimulus and the transducer
     /// used.
     /// </summary>
-    public interface IBaseAudiometryCurveData : IData
+    public interface IBaseAudiometryCurveData : ICurveData
     {
         Earside Earside { get; set; }
         SignalType Signal { get; set; }

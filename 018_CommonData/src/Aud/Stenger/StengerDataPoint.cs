@@ -10,6 +10,7 @@ namespace Common.Data.Aud.Stenger
         private int m_levelLeft;
         private int m_levelRight;
         private int m_frequency;
+        private bool m_isPositive = true;
 
 
         public int Frequency
@@ -49,6 +50,24 @@ namespace Common.Data.Aud.Stenger
                     return;
                 }
                 SetProperty(value, ref m_levelRight);
+            }
+        }
+
+        /// <summary>
+        /// Whether the Stenger result at this frequency is positive. A point is stored for a
+        /// positive result (the data set counts a curve with any point as positive), so it starts
+        /// true.
+        /// </summary>
+        public bool IsPositive
+        {
+            get => m_isPositive;
+            set
+            {
+                if (m_isReadOnly)
+                {
+                    return;
+                }
+                SetProperty(value, ref m_isPositive);
             }
         }
     }

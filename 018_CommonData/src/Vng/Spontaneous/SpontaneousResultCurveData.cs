@@ -1,5 +1,5 @@
 namespace Common.Data.Vng.Spontaneous {
-  public class SpontaneousResultCurveData : SpontaneousCurveData {
+  public class SpontaneousResultCurveData : SpontaneousCurveData, IVngStatCurveData {
 
     /// <summary>
     /// Clearing a result also drops its detected saccades.

@@ -18,7 +18,7 @@ namespace Common.ElvaNia
 	/// </summary>
 	public class GraphAxisIndicationConverter : MarkupExtension, IValueConverter, IMultiValueConverter
 	{
-		private readonly ExpressionConverter m_exprCvt = new ExpressionConverter();
+		private readonly Seldavex.MvvmTools.Converters.ExpressionConverter m_exprCvt = new Seldavex.MvvmTools.Converters.ExpressionConverter();
 
 		/// <summary>
 		/// The outcome that counts as on; the Not subclass sets it to false to invert.

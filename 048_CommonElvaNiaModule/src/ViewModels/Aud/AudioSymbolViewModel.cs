@@ -38,7 +38,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud
           result += SuiteProps.ResourceEnumString(SymbolKey.ToTransducerType(), UseShortNames);
         else if (SymbolKey.IsThreshold())
           result += SuiteProps.ResourceEnumString(SymbolKey.ToThresholdType(), UseShortNames);
-        else if (SymbolKey.SymbolType() != AudSymbolType.None)
+        else if (SymbolKey.SymbolType() != global::Common.Interfaces.Enums.SymbolKey.None)
           result += SuiteProps.ResourceEnumString(SymbolKey.SymbolType(), UseShortNames);
         else if (SymbolKey.ToStatus() != AudStatus.None)
           result += SuiteProps.ResourceEnumString(SymbolKey.ToStatus(), UseShortNames);
@@ -154,7 +154,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud
         if (newKey != symbolKey)
           continue;
 
-        var element = symbol?.CreateUiElement(borderSize: SymbolSize ?? c_DefaultSymbolSize);
+        var element = symbol?.CreateUiElement(size: SymbolSize ?? c_DefaultSymbolSize);
         if (element == null)
           continue;
 

@@ -2,7 +2,6 @@ using System;
 using Common.Interfaces.Enums;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Math;
-using Seldavex.MvvmTools.Math.Enums;
 
 namespace Common.ElvaNia.Module.ViewModels.Common
 {

@@ -1,9 +1,6 @@
 using Common.Data;
 using Common.Data.Hit.Common;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Settings;
-using Common.Interfaces.ViewModels;
-using Common.Wpf.View;
 
 namespace Common.ElvaNia.Module.ViewModels.Hit
 {

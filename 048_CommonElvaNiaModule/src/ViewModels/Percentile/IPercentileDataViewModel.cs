@@ -14,7 +14,10 @@ namespace Common.ElvaNia.Module.ViewModels.Percentile
         Undefined = 0x0,
         Input = 0x1,
         Output = 0x2,
-        Both = Input | Output
+        Both = Input | Output,
+        InputMax = 0x4,
+        OutputMax = 0x5,
+        Pts = 0x6
     }
 
     /// <summary>

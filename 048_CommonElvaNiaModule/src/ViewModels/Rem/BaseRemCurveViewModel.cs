@@ -1,6 +1,5 @@
 using System;
 using Common.Data.Rem.Common;
-using Common.Data.Rem.Curves;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;

@@ -1,7 +1,5 @@
 using System.ComponentModel;
 using Common.Data.Rem.Common;
-using Common.Data.Semantic;
-using Common.Data.Semantic.Rem.RemCurves;
 using Common.Interfaces.Enums;
 using Common.Localization.Properties;
 

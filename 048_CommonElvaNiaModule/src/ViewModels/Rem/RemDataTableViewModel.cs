@@ -11,9 +11,9 @@ using Common.Config.TestSettings.Rem.Common;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Seldavex.MvvmTools.Commands;
-using Seldavex.MvvmTools.Controls;
+using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Converters;
-using Seldavex.MvvmTools.Interfaces;
+using Seldavex.MvvmTools.Helpers.Interfaces;
 using Microsoft.Win32;
 using Common.ElvaNia.Module.Views.Rem;
 

@@ -31,7 +31,7 @@ namespace  Common.ElvaNia.Module.ViewModels.Vng
         {
             Type = type;
             // Without an explicit colour, cold curves are blue and warm curves red.
-            ColorCurve = color ?? (cType == CaloricType.Cold ? Colors.Blue : Colors.Red);
+            ColorCurve = color ?? (cType == CaloricType.Cool ? Colors.Blue : Colors.Red);
             Earside = earside;
             CaloricType = cType;
             ConvertToDirectionAndSide(cType, earside);
@@ -46,7 +46,7 @@ namespace  Common.ElvaNia.Module.ViewModels.Vng
             : base(curveData)
         {
             Type = type;
-            ColorCurve = color ?? (cType == CaloricType.Cold ? Colors.Blue : Colors.Red);
+            ColorCurve = color ?? (cType == CaloricType.Cool ? Colors.Blue : Colors.Red);
             Earside = earside;
             CaloricType = cType;
             LW = lw;
@@ -62,7 +62,7 @@ namespace  Common.ElvaNia.Module.ViewModels.Vng
         /// </summary>
         private void ConvertToDirectionAndSide(CaloricType type, Earside earside)
         {
-            if (earside==Earside.Left && type == CaloricType.Cold)
+            if (earside==Earside.Left && type == CaloricType.Cool)
             {
                 Direction = 1;
                 UpDnSide = -1;
@@ -72,7 +72,7 @@ namespace  Common.ElvaNia.Module.ViewModels.Vng
                 Direction = 1;
                 UpDnSide = 1;
             }
-            else if (earside==Earside.Right && type == CaloricType.Cold)
+            else if (earside==Earside.Right && type == CaloricType.Cool)
             {
                 Direction = -1;
                 UpDnSide = 1;

@@ -4,6 +4,7 @@ namespace  Common.ElvaNia.Module.ViewModels.Vng
     /// Bit flags, so one value can combine a horizontal and a vertical channel, for example 1 | 2 =
     /// 3.
     /// </summary>
+    [System.Flags]
     public enum VngCurveType
     {
         None = 0,

@@ -35,9 +35,9 @@ namespace  Common.ElvaNia.Module.ViewModels.Vng
 
 
         /// <summary>
-        /// This overload uses EyeSide.None, which falls into the dark red default.
+        /// This overload uses EyeSide.Undefined, which falls into the dark red default.
         /// </summary>
-        public VngCurveViewModel(VngCurveData curveData, VngCurveType curveType, Color? color = null):this(curveData,curveType,EyeSide.None,color)
+        public VngCurveViewModel(VngCurveData curveData, VngCurveType curveType, Color? color = null):this(curveData,curveType,EyeSide.Undefined,color)
         {
         }
 

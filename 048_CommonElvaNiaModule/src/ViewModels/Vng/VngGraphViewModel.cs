@@ -9,7 +9,6 @@ using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Seldavex.MvvmTools.ViewModels.Implementations;
 
 // ReSharper disable PossibleMultipleEnumeration
 
@@ -23,10 +22,10 @@ namespace Common.ElvaNia.Module.ViewModels.Vng
 	{
 		private readonly FilteredObservableCollection<VngCurveViewModel> m_vngCurveViewModels;
 
-		private static IList<VngCurveViewModel> ConstructCurveViewModels( 
+		private static IObservableCollection<VngCurveViewModel> ConstructCurveViewModels( 
 			VngCurveViewModel vngCurveViewModel, bool addTarget )
 		{
-			var vngCurveViewModels = new List<VngCurveViewModel>();
+			var vngCurveViewModels = new ObservableCollection<VngCurveViewModel>();
 			if( addTarget )
 			{
 				vngCurveViewModels.Add( new VngCurveViewModel( vngCurveViewModel.VngCurveData, vngCurveViewModel.VngCurveType.GetTargetType(), vngCurveViewModel.EyeSide ) );
@@ -40,7 +39,7 @@ namespace Common.ElvaNia.Module.ViewModels.Vng
 		/// Returns null for missing data. Otherwise the target curve comes first when asked for,
 		/// then right, then left, depending on the eye side given.
 		/// </summary>
-		private static IList<VngCurveViewModel> ConstructCurveViewModels(
+		private static IObservableCollection<VngCurveViewModel> ConstructCurveViewModels(
 			VngCurveData vngCurveData, EyeSide eyeSide, VngCurveType vngCurveType, bool addTarget )
 		{
 			if( vngCurveData == null )
@@ -48,7 +47,7 @@ namespace Common.ElvaNia.Module.ViewModels.Vng
 				return null;
 			}
 
-			var curveViewModels = new List<VngCurveViewModel>();
+			var curveViewModels = new ObservableCollection<VngCurveViewModel>();
 			if ( addTarget )
 			{
 				curveViewModels.Add( new VngCurveViewModel( vngCurveData, vngCurveType.GetTargetType(), eyeSide ) );
@@ -545,7 +544,7 @@ namespace Common.ElvaNia.Module.ViewModels.Vng
 		public GenericManualCommand<Point> LeftUpCommand { get; set; }
 
 		public VngGraphViewModel( EyeSide eyeSide, VngCurveType vngCurveType,
-		                          IEnumerable<VngCurveViewModel> vngCurveViewModels )
+		                          IObservableCollection<VngCurveViewModel> vngCurveViewModels )
 		{
 
 			m_eyeSide = eyeSide;

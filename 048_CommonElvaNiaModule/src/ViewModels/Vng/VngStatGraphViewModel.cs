@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using System.Windows;
-using Seldavex.MvvmTools.ViewModels.Implementations;
 using System.Linq;
 using Common.ElvaNia.Module.ViewModels.Common;
 using Common.ElvaNia.Module.Views.Vng;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
-using Common.Data.Events;
 using Common.ElvaNia.Module.ViewModels.Vng;
 using Common.Data.Vng.Spontaneous;
 using Seldavex.WpfGraph;

@@ -108,7 +108,7 @@ namespace Common.ElvaNia.Module.Views.Vng {
 			set { SetValue(ScrollJumpPercentProperty, value); }
 		}
 
-		private EyeSide EyeSide => VngCurveViewModel?.EyeSide ?? EyeSide.Overlaid;
+		private EyeSide EyeSide => VngCurveViewModel?.EyeSide ?? EyeSide.Both;
 
 		private EyeData GetEyeData(EyesData eyesData) {
 			return EyeSide == EyeSide.Right ? eyesData?.Right : eyesData?.Left;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Common.ElvaNia.Module.Properties;
 using Common.ElvaNia.Module.ViewModels.Vng;
 using Seldavex.WpfGraph;
 using Seldavex.MvvmTools;

@@ -7,6 +7,7 @@ using System.Windows.Shapes;
 
 using Common.ElvaNia.Module.ViewModels.Vng;
 
+using Seldavex.MvvmTools.Collections;
 using Seldavex.WpfGraph;
 
 namespace Common.ElvaNia.Module.Views.Vng;
@@ -278,7 +279,7 @@ public class VngStatCurve : GraphCanvas
             ClipToGraph = true,
             Stroke = brush,
             StrokeThickness = strokeThinkness,
-            GraphPoints = graphPoints
+            GraphPoints = new AsyncObservableCollection<GraphPoint>(graphPoints)
         };
 
         return curve;
@@ -301,7 +302,7 @@ public class VngStatCurve : GraphCanvas
             ClipToGraph = true,
             Stroke = brush,
             StrokeThickness = 2,
-            GraphPoints = graphPoints
+            GraphPoints = new AsyncObservableCollection<GraphPoint>(graphPoints)
         };
 
         return curve;

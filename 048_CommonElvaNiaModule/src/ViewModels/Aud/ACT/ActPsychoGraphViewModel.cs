@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Common.ElvaNia.Module.Models.Aud.Audiometry;
 using Common.ElvaNia.Module.ViewModels.Common;
 
 namespace Common.ElvaNia.Module.ViewModels.Aud.ACT

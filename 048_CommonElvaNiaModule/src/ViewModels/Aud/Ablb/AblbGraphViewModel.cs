@@ -8,11 +8,9 @@ using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
 using Common.Interfaces.Core;
 using Common.Interfaces.Core.Aud;
-using Common.Interfaces.Aud.AblbTest;
 using Common.Interfaces.Enums;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.ElvaNia.Module.ViewModels.Common;
-using Common.Models;
 using Common.SuiteTools;
 
 namespace Common.ElvaNia.Module.ViewModels.Aud.Ablb

@@ -74,9 +74,9 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 
         public SpeechDataPoint DataPoint => m_dataPoint;
         public AudStatus Status => m_dataPoint?.Status ?? default(AudStatus);
-        public int Level => m_dataPoint?.Level ?? 0;
+        public double Level => m_dataPoint?.Level ?? 0;
         public bool IsMasked => m_dataPoint?.IsMasked ?? false;
-        public int? MaskingLevel => m_dataPoint?.MaskingLevel;
+        public double? MaskingLevel => m_dataPoint?.MaskingLevel;
 
 
 

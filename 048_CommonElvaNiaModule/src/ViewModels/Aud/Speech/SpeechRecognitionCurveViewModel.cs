@@ -75,7 +75,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 			// ReSharper disable once SwitchStatementHandlesSomeKnownEnumValuesWithDefault
 			switch (args.PropertyName)
 			{
-				case nameof(ISpeechTestViewModel.Earside):
+				case "Earside":
 				// A transducer change only triggers a recheck; the comparison itself uses only
 				// aided state and ear side.
 				case nameof(ISpeechTestViewModel.Transducer):

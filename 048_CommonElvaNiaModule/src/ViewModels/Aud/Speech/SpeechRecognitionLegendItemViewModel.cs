@@ -58,7 +58,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 			m_srtCalculator.PropertyChanged += OnSrtCalculatorPropertyChanged;
 
 			// ReSharper disable once UseDeconstruction
-			SymbolKey key = SpeechCurveData.Earside.Create(false, 
+			SymbolKey key = SymbolKeyExtensions.Create(SpeechCurveData.Earside, false, 
 				SpeechCurveData.TransducerData?.Transducer?.Type,
 				SpeechCurveData.ThresholdType,
 				AudStatus.Tested,
@@ -68,7 +68,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 			m_lineColor = srtCurveViewModel.Color ?? m_symbolManager.GetSymbol(key)?.LineColor;
 
 			m_unMaskedSymbol = m_symbolManager.GetSymbolUI(key);
-			m_maskedSymbol = m_symbolManager.GetSymbolUI(key.AddIsMasked());
+			m_maskedSymbol = m_symbolManager.GetSymbolUI(key.AddIsMasked(true));
 
 			// This assignment overwrites the colour chosen just above, so the ear side's colour is
 			// what remains.
@@ -88,7 +88,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 			if (args.PropertyName == nameof(ISymbolManager.CurrentSymbolSet))
 			{
 				// ReSharper disable once UseDeconstruction
-				SymbolKey key = SpeechCurveData.Earside.Create(false,
+				SymbolKey key = SymbolKeyExtensions.Create(SpeechCurveData.Earside, false,
 					SpeechCurveData.TransducerData?.Transducer?.Type,
 					SpeechCurveData.ThresholdType,
 					AudStatus.Tested,
@@ -98,7 +98,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 				// Black is used when the new symbol set has no symbol for this key.
 				LineColor = m_symbolManager.GetSymbol(key)?.LineColor ?? Colors.Black;
 
-				MaskedSymbol = m_symbolManager.GetSymbolUI(key.AddIsMasked());
+				MaskedSymbol = m_symbolManager.GetSymbolUI(key.AddIsMasked(true));
 			}
 		}
 

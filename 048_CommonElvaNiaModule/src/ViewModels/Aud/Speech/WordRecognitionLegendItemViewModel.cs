@@ -14,9 +14,7 @@ using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
 using Common.Interfaces.Symbol;
 using Common.Localization.Properties;
-using Common.ElvaNia.Module.Symbols;
 using Common.ElvaNia.Module.ViewModels.Common;
-using Common.Module.Helpers.Aud.Symbols.Helpers;
 using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Services;
@@ -185,7 +183,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
                 var symbol = m_symbolManager.GetSymbol(symbolKey);
                 if (symbol?.LineColor != null)
                 {
-                    var symbolColor = symbol.LineColor ?? default;
+                    var symbolColor = symbol.LineColor;
                     m_lineColor = symbolColor;
                 }
             }

@@ -1,6 +1,5 @@
 using System;
 
-using Common.Interfaces.Settings.Hit;
 using Common.Data.Hit.Common;
 using Common.Interfaces.Enums;
 

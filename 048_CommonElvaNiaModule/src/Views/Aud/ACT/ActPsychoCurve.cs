@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using Common.Data.Aud.ACT;
 using Common.ElvaNia.Module.ViewModels.Aud.ACT;
 using Seldavex.WpfGraph;
 

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using Common.ElvaNia.Module.Helpers;
 using Common.ElvaNia.Module.ViewModels.Rem;
 using Seldavex.WpfGraph;
 
@@ -178,7 +179,7 @@ namespace Common.ElvaNia.Module.Views.Rem.Curves
                     else
                         UpdateValues();
                     break;
-                case nameof(IRemCurveViewModel.IsRangeShown):
+                case nameof(ILsmCurveViewModel.IsRangeShown):
                     UpdateRange();
                     break;
                 case nameof(IRemCurveViewModel.ShowDots):

@@ -157,11 +157,11 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram
             // Symbol size falls back to 12 until a size is set; setting SymbolSize rebuilds all
             // three symbols.
             m_unMaskedSymbol = m_symbolManager.GetSymbolUI(symbolKey, symbolSize: SymbolSize ?? c_SymbolSize);
-            m_maskedSymbol = m_symbolManager.GetSymbolUI(symbolKey.AddIsMasked(), symbolSize: SymbolSize ?? c_SymbolSize);
-            // The alternate-masking symbol is requested with isMasked false; it stands for a curve
+            m_maskedSymbol = m_symbolManager.GetSymbolUI(symbolKey.AddIsMasked(true), symbolSize: SymbolSize ?? c_SymbolSize);
+            // The alternate-masking symbol is requested without a stand-in; it stands for a curve
             // that mixes masked and unmasked points and may be null, in which case the plain
             // unmasked symbol is used instead.
-            m_haveMaskedSymbol = m_symbolManager.GetSymbolUI(symbolKey.AddAltMasking(), symbolSize: SymbolSize ?? c_SymbolSize, isMasked: false);
+            m_haveMaskedSymbol = m_symbolManager.GetSymbolUI(symbolKey.AddAltMasking(true), symbolSize: SymbolSize ?? c_SymbolSize, createIfNotFound: false);
             UpdateAudioSymbols();
         }
 
@@ -209,8 +209,8 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram
                     OnPropertyChanged(nameof(Comment));
                     break;
                 case nameof(BaseMaskedAudiometryCurveData<AudiometryDataPoint>.HaveMasked):
-                case nameof(BaseMaskedAudiometryCurveData<AudiometryDataPoint>.IsAllMasked):
-                case nameof(BaseMaskedAudiometryCurveData<AudiometryDataPoint>.HaveUnmasked):
+                case nameof(AudiometryCurveData.IsAllMasked):
+                case nameof(AudiometryCurveData.HaveUnmasked):
                     UpdateAudioSymbols();
                     break;
                 case nameof(BaseAudiometryCurveData<AudiometryDataPoint>.TransducerData):

@@ -232,7 +232,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
       case nameof(AudiometryViewSettings.Show5dBLevels):
         // This rebuild steps from StartLevel + 10 and stops below StopLevel, without the rounding
         // that UpdatePresets uses.
-        using(new SuppressCollectionNotifications(m_levels, true)) {
+        using(new Seldavex.MvvmTools.Collections.SuppressCollectionNotifications(m_levels, true)) {
           m_levels.Clear();
           for(Int32 i = StartLevel + 10; i < StopLevel; i += AudiometryViewSettings.Show5dBLevels ? 5 : 10)
             m_levels.Add(i);
@@ -697,9 +697,9 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
       // curves can only when no air-conducted curve is shown.
       if(m_filteredAudiogramCurves is null || !m_filteredAudiogramCurves.Contains(curveVm))
         return false;
-      if(curveVm.AudiometryCurveData.TransducerType.IsAC())
+      if(curveVm.AudiometryCurveData.TransducerData?.Type.IsAC() == true)
         return true;
-      if(curveVm.AudiometryCurveData.TransducerType.IsFF() && !m_filteredAudiogramCurves.Any(c => c.AudiometryCurveData.TransducerType.IsAC()))
+      if(curveVm.AudiometryCurveData.TransducerData?.Type.IsFF() == true && !m_filteredAudiogramCurves.Any(c => c.AudiometryCurveData.TransducerData?.Type.IsAC() == true))
         return true;
       return false;
     }

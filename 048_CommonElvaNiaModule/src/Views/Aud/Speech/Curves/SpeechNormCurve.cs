@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Common.Config.TestSettings.Aud.Speech;
 using Seldavex.WpfGraph;
-using Seldavex.SuiteTools.ActionHandling;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
 namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves;

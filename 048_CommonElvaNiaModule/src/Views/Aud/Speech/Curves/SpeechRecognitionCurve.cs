@@ -20,6 +20,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 	using Common.Localization.Properties;
 	using Common.Interfaces.Symbol;
 	using Common.Interfaces.Enums;
+	using Common.Interfaces.ModuleInterface;
 
 	public class SpeechRecognitionCurve: GraphCanvas, IDisposable
 	{
@@ -272,10 +273,10 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 				text = $"{EnumLocalizationConverter.Convert(transducerType, "short")} ";
 			}
 
-			text += Resources.Srt;
+			text += global::Common.Localization.Properties.Resources.Srt;
 			if (SrtCalculator.Srt != null)
 			{
-				text += $": {SrtCalculator.Srt.Level:0}{Resources.dB}";
+				text += $": {SrtCalculator.Srt.Level:0}" + global::Common.Localization.Properties.Resources.dB;
 			}
 
 			m_srtTextBlock.Text = text;
@@ -656,7 +657,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 			var symbolKey = Common.Interfaces.Enums.SymbolKeyExtensions.Create(
 				earside,
 				isMasked ?? false,
-				type: SpeechRecognitionDataCurve.TransducerData?.Transducer?.Type,
+				SpeechRecognitionDataCurve.TransducerData?.Transducer?.Type,
 				SpeechRecognitionDataCurve.ThresholdType,
 				audStatus,
 				SpeechRecognitionDataCurve.IsAided);

@@ -237,7 +237,7 @@ namespace Common.ElvaNia.Module.Views.Impedance.Tymp.Curves
                 return;
             }
             // Curves without a stroke are skipped, since they have no brush to clone.
-            IList<TympCurve> group = Graph.GetGroup<TympCurve>(includeBackup: false);
+            IList<TympCurve> group = Graph.GetGroup<TympCurve>(auto: false);
             if (group == null)
             {
                 return;

@@ -20,12 +20,11 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
 	using ViewModels.Aud.Audiometry.Audiogram;
 	using Data.Aud.Audiometry;
 	using Common.Interfaces.Enums;
-	using Common.Interfaces.Enums.Messages;
 	using Common.Data.Helpers;
 	using Common.Interfaces.Symbol;
-	using MvvmTools.Commands;
-	using MvvmTools.Helpers.Implementations;
-	using MvvmTools.Services;
+	using Common.Config.TestSettings.Aud.ToneAudiometry;
+	using Seldavex.MvvmTools.Helpers.Implementations;
+	using Seldavex.MvvmTools.Services;
 
 
 	/// <seealso cref="BaseAudiometryCurveData" />
@@ -165,7 +164,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
 				oldValue.PropertyChanged -= source.OnAudiogramCurveViewModelOnPropertyChanged;
 				if (oldValue.AudiometryViewSettings is {} audViewSettings)
 				{
-                    audViewSettings.RemoveWeakPropertyChangeHandler(source.OnAudiometryViewSettingsChanged);
+                    ((INotifyPropertyChanged)audViewSettings).RemoveWeakPropertyChangeHandler(source.OnAudiometryViewSettingsChanged);
 				}
 
 				if (oldValue.AudiometryCurveData != null)
@@ -184,7 +183,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
                 newValue.PropertyChanged += source.OnAudiogramCurveViewModelOnPropertyChanged;
                 if (newValue.AudiometryViewSettings is { } audViewSettings)
                 {
-                    audViewSettings.AddWeakPropertyChangeHandler(source.OnAudiometryViewSettingsChanged);
+                    ((INotifyPropertyChanged)audViewSettings).AddWeakPropertyChangeHandler(source.OnAudiometryViewSettingsChanged);
                 }
 
                 if (newValue.AudiometryCurveData != null)
@@ -459,7 +458,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
 			// Shading applies only to non-SPL air-conduction or free-field curves that the graph
 			// view model allows to be shaded.
 			if (audiometryCurveData.AudioMode.IsSPL() ||
-				(!audiometryCurveData.TransducerType.IsAC() && !audiometryCurveData.TransducerType.IsFF()))
+				(audiometryCurveData.TransducerData?.Type.IsAC() != true && audiometryCurveData.TransducerData?.Type.IsFF() != true))
 				return;
 
 			if (AudiogramGraphViewModel?.CanShade(AudiogramCurveViewModel) != true)

@@ -5,12 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Common.Enums.Colors;
 using System.Windows.Controls;
 using System.ComponentModel;
 using System.Collections.Specialized;
-using Common.ElvaNia.Module.Controls.Aud.Audiometry.Audiogram;
-using Seldavex.MvvmTools.Helpers.Interface;
 using Seldavex.WpfGraph;
 using Seldavex.MvvmTools.Helpers;
 

@@ -9,7 +9,6 @@ using Common.Data.Helpers;
 using Common.Data.Tinnitus;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Symbol;
-using Common.ElvaNia.Module.Utilities;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
@@ -221,8 +220,8 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
             if (!point.Pitch.Level[earside.Index()].HasValue)
                 return null;
 
-            var triangleKey = earside.Create(SymbolKey.Tinnitus, testStatus: AudStatus.Threshold);
-            var symbolUI = m_symbolManager.GetSymbolUI(triangleKey, overrideSymbolSize: ActualSymbolSize, customShape: true);
+            var triangleKey = SymbolKeyExtensions.Create(earside, SymbolKey.Tinnitus, status: AudStatus.Threshold);
+            var symbolUI = m_symbolManager.GetSymbolUI(triangleKey, symbolSize: ActualSymbolSize);
 
             var tinSelection = new GraphContent()
             {
