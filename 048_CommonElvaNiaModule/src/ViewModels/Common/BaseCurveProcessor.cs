@@ -40,6 +40,7 @@ namespace Common.ElvaNia.Module.ViewModels.Common
                     m_interpolator = new CosineInterpolator();
                     break;
 
+                case InterpolationMethod.Cubic:
                 case InterpolationMethod.Spline:
                     m_interpolator = new CubicSplineInterpolator();
                     break;
@@ -118,7 +119,7 @@ namespace Common.ElvaNia.Module.ViewModels.Common
         /// smoothing is possible, interpolation is never used.
         /// </summary>
         protected virtual bool CanSmooth => m_smoothIndex > 0 && GetLength() > SmoothWindow && BandsPerOctave >= 12;
-        protected virtual bool CanInterpolate => !CanSmooth && m_interpolation.CanInterpolate() && GetLength() > 2 && BandsPerOctave < m_interpolationBandsPerOctave;
+        protected virtual bool CanInterpolate => !CanSmooth && m_interpolation.CanInterpolate() && m_interpolator != null && GetLength() > 2 && BandsPerOctave < m_interpolationBandsPerOctave;
 
         protected virtual void CalculateX()
         {
