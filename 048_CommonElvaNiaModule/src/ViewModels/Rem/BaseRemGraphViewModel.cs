@@ -57,6 +57,7 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
         protected int m_levelStep = 5;
         protected int m_maxFrequency = 8000;
         protected RemCurveType m_curveTypeUnits = RemCurveType.Spl;
+        private string m_unitsY;
         protected IRemCurveViewModel m_highlightedCurve;
         protected Point m_mousePosition;
         protected Point m_cursorPosition;
@@ -199,7 +200,14 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
             }
         }
 
-        public string UnitsY => EnumLocalizationConverter.Convert(m_curveTypeUnits, "short") + "\u2009(" + Resources.dB + ")";
+        /// <summary>
+        /// The level axis unit: as set, else the curve type's short name with dB.
+        /// </summary>
+        public string UnitsY
+        {
+            get => m_unitsY ?? EnumLocalizationConverter.Convert(m_curveTypeUnits, "short") + "\u2009(" + Resources.dB + ")";
+            set => SetProperty(value, ref m_unitsY);
+        }
 
         /// <summary>
         /// HL mode draws the levels as an audiogram does, growing downwards.
