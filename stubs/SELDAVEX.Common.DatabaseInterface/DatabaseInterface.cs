@@ -147,6 +147,18 @@ namespace SELDAVEX.Common.DatabaseInterface
         byte[] Data { get; set; }
     }
 
+    /// <summary>The ear a test is for, as its EarSideId holds it.</summary>
+    public static class EarSide
+    {
+        public const int Unknown = 1;
+
+        public const int Left = 2;
+
+        public const int Right = 3;
+
+        public const int Both = 4;
+    }
+
     /// <summary>An image record.</summary>
     public interface IImage
     {

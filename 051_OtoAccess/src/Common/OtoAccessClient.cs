@@ -9,6 +9,8 @@ using Seldavex.MvvmTools.Helpers.Implementations;
 using Common.SuiteTools;
 using Common.Data.Common;
 using SELDAVEX.Common.DatabaseInterface;
+using ISession = Common.Interfaces.Data.ISession;
+using SuppressCollectionNotifications = Seldavex.MvvmTools.Collections.SuppressCollectionNotifications;
 
 namespace OtoAccess.Common
 {

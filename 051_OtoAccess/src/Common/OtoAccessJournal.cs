@@ -1,5 +1,4 @@
 using Common.Data.Common;
-using Common.Data.Otos;
 using Common.Interfaces.Data;
 using System;
 using System.Linq;

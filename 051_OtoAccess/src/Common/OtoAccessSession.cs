@@ -1,19 +1,18 @@
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.SuiteTools;
-using SELDAVEX.Common.ApplicationInterface;
 using SELDAVEX.Common.DatabaseInterface;
 using Seldavex.MvvmTools.Collections;
-using Seldavex.MvvmTools.Collections.Extensions;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Common.Data.Common;
-using Common.Data.Const;
 using Common.Data.Helpers;
 using Newtonsoft.Json;
 using OtoAccess.Dataset;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ISession = SELDAVEX.Common.DatabaseInterface.ISession;
+using IDatabase = SELDAVEX.Common.DatabaseInterface.IDatabase;
 
 namespace OtoAccess.Common
 {
@@ -230,7 +229,7 @@ namespace OtoAccess.Common
                 {
                     data.Session = this;
                     data.IsReadOnly = IsReadOnly;
-                    (data as INotifyPropertyChangedEx).PropertyChanged += OnDataSetPropertyChanged;
+                    (data as System.ComponentModel.INotifyPropertyChanged).PropertyChanged += OnDataSetPropertyChanged;
                 }
             }
             // Freshly loaded data counts as unmodified.
@@ -243,7 +242,7 @@ namespace OtoAccess.Common
             return true;
         }
 
-        public static void LoadSessions(AsyncObservableCollection<ISession> sessions,
+        public static void LoadSessions(AsyncObservableCollection<global::Common.Interfaces.Data.ISession> sessions,
             SELDAVEX.Common.DatabaseInterface.IPatient selectedPatient)
         {
             if (selectedPatient?.Sessions == null)
