@@ -12,11 +12,7 @@ namespace Tests.ElvaNia
 {
     public class AudiogramCurveTests
     {
-        // Under Mono: AudiometryCurveData() calls PresentationFramework's
-        // System.Windows.Data.BindingOperations.EnableCollectionSynchronization(IEnumerable, object) and
-        // System.Windows.Application.Current (in AsyncObservableDataCollection), and
-        // AudiogramCurveViewModel's base holds a System.Windows.Media.Color? field (PresentationCore).
-        [Fact(Skip = "needs test-time PresentationFramework BindingOperations.EnableCollectionSynchronization, Application.Current and PresentationCore System.Windows.Media.Color")]
+        [Fact]
         public void CurveIsBuiltFromItsDataPoints()
         {
             var data = new AudiometryCurveData { Earside = Earside.Left, AudioMode = AudioMode.HL, ThresholdType = ThresholdType.Threshold };

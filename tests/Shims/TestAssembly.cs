@@ -58,6 +58,8 @@ namespace Tests.Shims
                         module.DefineType("System.Windows.UIElement", TypeAttributes.Public).CreateType();
                         // The type of a field of 017's WaitCursor, which the login code names.
                         module.DefineType("System.Windows.Input.Cursor", TypeAttributes.Public).CreateType();
+                        // The curves and their data carry a Color? field.
+                        module.DefineType("System.Windows.Media.Color", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType)).CreateType();
                     }
                     else
                         DefineFramework(module);

@@ -123,26 +123,26 @@ namespace OtoAccess.Common
                 // module. Other module ids keep the current database session unchanged.
                 switch (ModuleId)
                 {
-                    case ModuleId.DpOae:
+                    case ModuleId.Aud:
                         CheckAtlasSession(new Guid("FAB204EE-4F52-4D9C-BEFF-C452E8A3F392"), asNew);
                         break;
-                    case ModuleId.TEOAE_BB:
-                    case ModuleId.TEOAE_NB:
+                    case ModuleId.Rem:
+                    case ModuleId.Lsm:
                         CheckAtlasSession(new Guid("C7293566-CE90-4D57-BB83-F1860704C13E"), asNew);
                         break;
                     case ModuleId.Imp:
                         CheckAtlasSession(new Guid("2B0A6A49-5B06-4E15-9F2D-AFC4E3F144C4"), asNew);
                         break;
-                    case ModuleId.Abr:
+                    case ModuleId.Hit:
                         CheckAtlasSession(new Guid("A0AB6810-9B3A-4887-B869-B8841AF77EA7"), asNew);
                         break;
-                    case ModuleId.PureTone:
+                    case ModuleId.Vo:
                         CheckAtlasSession(new Guid("3140A0C3-6F55-4976-86DC-AB2D9648DFC7"), asNew);
                         break;
-                    case ModuleId.UcMeas:
+                    case ModuleId.VROA:
                         CheckAtlasSession(new Guid("803bef73-52fd-4a16-ba81-27b52cd2ebee"), asNew);
                         break;
-                    case ModuleId.Loudness:
+                    case ModuleId.Tinnitus:
                         CheckAtlasSession(new Guid("ECFAA1A6-8E29-4F2B-807D-C76BDE949D16"), asNew);
                         break;
                 }
