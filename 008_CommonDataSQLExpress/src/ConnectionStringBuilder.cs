@@ -1,5 +1,7 @@
 using Common.Config.Suite;
 using Common.SuiteTools;
+using Common.Data.SQLExpress.EF;
+using System.Data.Common;
 using System.Data.Entity.Core.EntityClient;
 using System.Data.SqlClient;
 
@@ -10,6 +12,9 @@ namespace Common.Data.SQLExpress
         public static string Construct()
         {
             DatabaseSettings dbs = SuiteProps.GetSetting<DatabaseSettings>();
+            string provider = dbs.SqlProvider ?? "System.Data.SqlClient";
+            // The SQLite provider takes the file named by SqlConnectAddress and its own store model.
+            bool isSQLite = provider == SelviTixDBConfiguration.SQLiteProvider;
 
             SqlConnectionStringBuilder providerBuilder = new SqlConnectionStringBuilder()
             {
@@ -25,10 +30,12 @@ namespace Common.Data.SQLExpress
             }
             EntityConnectionStringBuilder sb = new EntityConnectionStringBuilder()
             {
-                Provider = dbs.SqlProvider ?? "System.Data.SqlClient",
-                ProviderConnectionString = providerBuilder.ToString(),
+                Provider = provider,
+                ProviderConnectionString = isSQLite
+                    ? new DbConnectionStringBuilder { { "Data Source", dbs.SqlConnectAddress }, { "Foreign Keys", true } }.ToString()
+                    : providerBuilder.ToString(),
                 Metadata = @"res://*/EF.SelviTixDB.csdl|
-                     res://*/EF.SelviTixDB.ssdl|
+                     res://*/EF.SelviTixDB" + (isSQLite ? ".SQLite" : "") + @".ssdl|
                      res://*/EF.SelviTixDB.msl"
             };
             return sb.ToString();

@@ -92,7 +92,7 @@ namespace Common.Data.SQLExpress
             {
                 IsConnected = false;
 
-                ErrorLogger.Log(nameof(SqlDatabase), ex);
+                ErrorLogger.Log("SqlDatabase", ex);
 
                 SuiteProps.WarningMessageBox(ex.Message);
 
@@ -176,7 +176,7 @@ namespace Common.Data.SQLExpress
             }
             catch (Exception ex)
             {
-                ErrorLogger.Log(nameof(SqlDatabase), ex);
+                ErrorLogger.Log("SqlDatabase", ex);
                 SuiteProps.WarningMessageBox(ex.Message);
                 return false;
             }

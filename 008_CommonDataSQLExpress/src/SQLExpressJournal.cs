@@ -4,6 +4,7 @@ using Common.Data.SQLExpress.EF;
 using Common.Interfaces.Data;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
+using SuppressCollectionNotifications = Seldavex.MvvmTools.Collections.Interfaces.SuppressCollectionNotifications;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Newtonsoft.Json;

@@ -6,6 +6,7 @@ using Common.Interfaces.Enums;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
+using SuppressCollectionNotifications = Seldavex.MvvmTools.Collections.Interfaces.SuppressCollectionNotifications;
 using Newtonsoft.Json;
 using System;
 using System.Data;

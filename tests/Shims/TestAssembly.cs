@@ -27,7 +27,8 @@ namespace Tests.Shims
     /// Mono has no PresentationCore or PresentationFramework. Ensure() answers both with a few empty
     /// stand-ins, so that logic naming them can load (no WPF code runs): UIElement, which
     /// IConfiguration names; Cursor, a field type of WaitCursor; BindingOperations.EnableCollectionSynchronization,
-    /// which the collections call and which does nothing here; Application, whose Current is null; IValueConverter.
+    /// which the collections call and which does nothing here; Application, whose Current is null; IValueConverter;
+    /// FlowDocument, a field type of JournalData, with what its TextData names.
     /// It is called by MonoTestFramework, before any test type is loaded.
     /// </summary>
     public static class PresentationCoreTypeName
@@ -86,6 +87,32 @@ namespace Tests.Shims
                 converter.DefineMethod(method, MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
                     typeof(object), new[] { typeof(object), typeof(Type), typeof(object), typeof(System.Globalization.CultureInfo) });
             converter.CreateType();
+
+            // The type of a field of 018's JournalData, and what its TextData setter names (Blocks.Clear()),
+            // which never runs here: journals under Mono keep their bytes and have no document.
+            var block = module.DefineType("System.Windows.Documents.Block", TypeAttributes.Public);
+            block.CreateType();
+            var elements = module.DefineType("System.Windows.Documents.TextElementCollection`1", TypeAttributes.Public);
+            elements.DefineGenericParameters("TextElementType");
+            elements.DefineDefaultConstructor(MethodAttributes.Public);
+            elements.DefineMethod("Clear", MethodAttributes.Public | MethodAttributes.Virtual, typeof(void), Type.EmptyTypes).GetILGenerator().Emit(OpCodes.Ret);
+            elements.CreateType();
+            var blocks = module.DefineType("System.Windows.Documents.BlockCollection", TypeAttributes.Public, elements.MakeGenericType(block));
+            blocks.CreateType();
+            // TextData's getter, where Mono inlines RtfHelper.GetBytes(document), names TextPointer and TextRange.
+            var pointer = module.DefineType("System.Windows.Documents.TextPointer", TypeAttributes.Public);
+            pointer.CreateType();
+            var range = module.DefineType("System.Windows.Documents.TextRange", TypeAttributes.Public);
+            range.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new Type[] { pointer, pointer }).GetILGenerator().Emit(OpCodes.Ret);
+            range.CreateType();
+            var document = module.DefineType("System.Windows.Documents.FlowDocument", TypeAttributes.Public);
+            foreach (var (getter, type) in new[] { ("get_Blocks", (Type)blocks), ("get_ContentStart", pointer), ("get_ContentEnd", pointer) })
+            {
+                var body = document.DefineMethod(getter, MethodAttributes.Public | MethodAttributes.SpecialName, type, Type.EmptyTypes).GetILGenerator();
+                body.Emit(OpCodes.Ldnull);
+                body.Emit(OpCodes.Ret);
+            }
+            document.CreateType();
         }
     }
 }
