@@ -21,6 +21,8 @@ namespace Cores.Core.Aud
 
         protected AudCore()
         {
+            TransducerManager = new TransducerManager();
+            CustomSignalManager = new CustomSignalManager();
         }
 
         /// <summary>
