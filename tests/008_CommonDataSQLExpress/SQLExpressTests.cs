@@ -1,3 +1,4 @@
+using Common.Data.Common;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity.Core.EntityClient;
@@ -88,6 +89,8 @@ CREATE TABLE Examiners (Id INTEGER PRIMARY KEY AUTOINCREMENT, UserId int NOT NUL
 
         public void Dispose()
         {
+            // Connect makes this the suite's database; the next tests start without one.
+            DatabaseManager.Close();
             SQLiteConnection.ClearAllPools();
             Directory.Delete(m_root, true);
         }
