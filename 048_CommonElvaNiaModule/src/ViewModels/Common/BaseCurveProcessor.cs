@@ -2,7 +2,6 @@ using System;
 using Common.Interfaces.Enums;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Math;
-using Seldavex.MvvmTools.Math.Enums;
 
 namespace Common.ElvaNia.Module.ViewModels.Common
 {
@@ -41,6 +40,7 @@ namespace Common.ElvaNia.Module.ViewModels.Common
                     m_interpolator = new CosineInterpolator();
                     break;
 
+                case InterpolationMethod.Cubic:
                 case InterpolationMethod.Spline:
                     m_interpolator = new CubicSplineInterpolator();
                     break;
@@ -119,7 +119,7 @@ namespace Common.ElvaNia.Module.ViewModels.Common
         /// smoothing is possible, interpolation is never used.
         /// </summary>
         protected virtual bool CanSmooth => m_smoothIndex > 0 && GetLength() > SmoothWindow && BandsPerOctave >= 12;
-        protected virtual bool CanInterpolate => !CanSmooth && m_interpolation.CanInterpolate() && GetLength() > 2 && BandsPerOctave < m_interpolationBandsPerOctave;
+        protected virtual bool CanInterpolate => !CanSmooth && m_interpolation.CanInterpolate() && m_interpolator != null && GetLength() > 2 && BandsPerOctave < m_interpolationBandsPerOctave;
 
         protected virtual void CalculateX()
         {
