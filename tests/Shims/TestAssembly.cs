@@ -26,7 +26,7 @@ namespace Tests.Shims
     /// <summary>
     /// Mono has no PresentationCore or PresentationFramework. Ensure() answers both with a few empty
     /// stand-ins, so that logic naming them can load (no WPF code runs): UIElement, which
-    /// IConfiguration names; Cursor, a field type of WaitCursor; BindingOperations.EnableCollectionSynchronization,
+    /// IConfiguration names; Cursor, a field type of WaitCursor; Keyboard.IsKeyDown, answering false; BindingOperations.EnableCollectionSynchronization,
     /// which the collections call and which does nothing here; Application, whose Current is null and whose
     /// ResourceAssembly is the tests' assembly; IValueConverter; FrameworkElement; Binding; MessageBox, which
     /// shows nothing.
@@ -58,6 +58,13 @@ namespace Tests.Shims
                         module.DefineType("System.Windows.UIElement", TypeAttributes.Public).CreateType();
                         // The type of a field of 017's WaitCursor, which the login code names.
                         module.DefineType("System.Windows.Input.Cursor", TypeAttributes.Public).CreateType();
+                        // Keyboard.IsKeyDown, which 017's KeyboardHelper asks (the data editors check Ctrl and
+                        // Shift); no key is down here.
+                        var keyboard = module.DefineType("System.Windows.Input.Keyboard", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
+                        var isKeyDown = keyboard.DefineMethod("IsKeyDown", MethodAttributes.Public | MethodAttributes.Static, typeof(bool), new[] { typeof(System.Windows.Input.Key) }).GetILGenerator();
+                        isKeyDown.Emit(OpCodes.Ldc_I4_0);
+                        isKeyDown.Emit(OpCodes.Ret);
+                        keyboard.CreateType();
                     }
                     else
                         DefineFramework(module);

@@ -201,7 +201,7 @@ namespace Modules.BaseModule.ViewModels
                     // in all-data mode, and only when they save into the same DataSaveIn id as
                     // this module.
                     m_selectedTest?.ClearData();
-                    if ((AlwaysClearAllData || result == ButtonType.All))
+                    if ((AlwaysClearAllData || result == ButtonType.ClearAll))
                     {
                         foreach (var t in m_tests)
                         {
@@ -309,7 +309,7 @@ namespace Modules.BaseModule.ViewModels
 
         private void OnSetupPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(ISettingsBase.IsShown))
+            if (e.PropertyName == nameof(ISetup.IsShown))
             {
                 // The index is taken before the update so that, when the selected setup gets
                 // hidden, a neighbour at about the same position can be selected. If the old
@@ -502,7 +502,7 @@ namespace Modules.BaseModule.ViewModels
 
         void OnTestsCollectionPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (args.PropertyName == nameof(ISettingsBase.IsShown))
+            if (args.PropertyName == nameof(ITest.IsShown))
             {
                 VisibleTests.Update();
                 m_visibleSetups.Update();
@@ -515,11 +515,11 @@ namespace Modules.BaseModule.ViewModels
         {
             switch (args.PropertyName)
             {
-                case nameof(IDataManager.SelectedClient):
+                case nameof(DatabaseManager.SelectedClient):
                     OnClientChanged();
                     break;
-                case nameof(IDataManager.HasData):
-                case nameof(IDataManager.HasNewData):
+                case nameof(DatabaseManager.HasData):
+                case nameof(DatabaseManager.HasNewData):
                     SaveToFileCommand?.Update();
                     SaveCommand?.Update();
                     break;
@@ -1186,7 +1186,7 @@ namespace Modules.BaseModule.ViewModels
 
         protected virtual ISetup GenerateGeneralSetup()
         {
-            return new GeneralModuleSetup(m_shownTestSettings, this);
+            return new GeneralModuleSetup(m_shownTestSettings, this, null);
         }
 
 

@@ -25,14 +25,22 @@ namespace Seldavex.MvvmTools.Commands
 
         public event EventHandler CanExecuteChanged;
 
+        /// <summary>
+        /// When set, turns the command parameter (null too) into the command's value in place of
+        /// the default conversion.
+        /// </summary>
+        public Func<object, T> Converter { get; set; }
+
+        private T ToValue(object parameter) => Converter != null ? Converter(parameter) : CommandParameter.To<T>(parameter);
+
         public bool CanExecute(object parameter)
         {
-            return m_canExecute == null || m_canExecute(CommandParameter.To<T>(parameter));
+            return m_canExecute == null || m_canExecute(ToValue(parameter));
         }
 
         public void Execute(object parameter)
         {
-            m_execute?.Invoke(CommandParameter.To<T>(parameter));
+            m_execute?.Invoke(ToValue(parameter));
         }
 
         public void Update()

@@ -12,6 +12,7 @@ namespace Common.Data.Common
     using global::Common.Interfaces.Data;
     using global::Common.Interfaces.Enums;
 
+    using Seldavex.MvvmTools.Collections.Interfaces;
     using Seldavex.MvvmTools.Helpers.Implementations;
 
     using Newtonsoft.Json;
@@ -21,7 +22,7 @@ namespace Common.Data.Common
     /// a change of the collection or of an item in it marks the set modified.
     /// </summary>
     [JsonObject]
-    public abstract class CollectionDataSet<T> : BaseDataSet, IDataSet<AsyncObservableDataCollection<T>>, IEnumerable<T>, INotifyCollectionChanged
+    public abstract class CollectionDataSet<T> : BaseDataSet, IDataSet<AsyncObservableDataCollection<T>>, IObservableCollection<T>, INotifyCollectionChanged
         where T : class, IData
     {
         private AsyncObservableDataCollection<T> m_data;
@@ -112,6 +113,14 @@ namespace Common.Data.Common
         public bool Remove(T item) => this.m_data.Remove(item);
 
         public bool Contains(T item) => this.m_data.Contains(item);
+
+        public int IndexOf(T item) => this.m_data.IndexOf(item);
+
+        public void Insert(int index, T item) => this.m_data.Insert(index, item);
+
+        public void CopyTo(T[] array, int arrayIndex) => this.m_data.CopyTo(array, arrayIndex);
+
+        bool ICollection<T>.IsReadOnly => false;
 
         public override void Clear() => this.m_data?.Clear();
 

@@ -5,32 +5,23 @@ using Common.Config.TestSettings.Aud;
 using Common.Config.TestSettings.Aud.ToneAudiometry;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
-using Common.Data.Aud.PatientAid;
-using Common.Data.Aud.Tinnitus;
 using Common.Data.Common;
 using Common.Data.Helpers;
-using Common.Data.Navigation;
-using Common.Data.Print;
 using Common.Data.Tinnitus;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
-using Common.Interfaces.ModuleInterface.Aud;
-using Common.Interfaces.OpmScreen;
 using Common.Icons;
 using Common.Localization.Properties;
 using Common.ElvaNia.Module.ViewModels.Aud;
-using Common.ElvaNia.Module.ViewModels.Aud.AmbientNoise;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
-using Common.ElvaNia.Module.ViewModels.Aud.Tinnitus;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Interfaces;
-using Modules.BaseModule.Utilities;
 using Modules.BaseModule.ViewModels.Common;
 using Modules.BaseModule.Views.Aud;
 using System;
@@ -46,8 +37,8 @@ namespace Modules.BaseModule.ViewModels.Aud
 {
     public class SimpleAudTestViewModel :
         BaseTestViewModel,
-        Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram.IAudiometryDataViewModel,
-        Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram.IAudiometryStoreViewModel,
+        global::Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram.IAudiometryDataViewModel,
+        global::Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram.IAudiometryStoreViewModel,
         ILegendCommands
     {
         #region Private Static

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using Common.Interfaces.Legend;
 using Common.Interfaces.ModuleInterface;
 using Common.ElvaNia.Module.ViewModels;
 using Common.ElvaNia.Module.ViewModels.Common;

@@ -8,8 +8,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using ButtonType = Seldavex.MvvmTools.Helpers.Interfaces.ButtonType;
-using Common.Icons;
-using Common.Localization.Properties;
+using global::Common.Icons;
+using global::Common.Localization.Properties;
 /// <summary>
 /// Dialog for naming a new item, optionally based on an existing one.
 /// </summary>

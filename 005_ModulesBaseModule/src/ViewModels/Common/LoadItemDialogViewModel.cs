@@ -9,8 +9,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using ButtonType = Seldavex.MvvmTools.Helpers.Interfaces.ButtonType;
-using Common.Icons;
-using Common.Localization.Properties;
+using global::Common.Icons;
+using global::Common.Localization.Properties;
 
 /// <summary>
 /// Dialog that lets the user pick one of the available items; Load stays enabled only while an item

@@ -1,7 +1,7 @@
 namespace Modules.BaseModule.ViewModels.Common;
 
-using Common.Interfaces.Playlists;
-using Common.SuiteTools;
+using global::Common.Interfaces.Playlists;
+using global::Common.SuiteTools;
 using System;
 using System.Collections.Generic;
 

@@ -1,12 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Common.Config.TestSettings.Common;
-using Common.Config.TestSettings.Loudness;
-using Common.Config.TestSettings.Pure;
-using Common.Config.TestSettings.ReflexThresholds;
-using Common.Config.TestSettings.Resolume;
-using Common.Config.TestSettings.SisiSisa;
-using Common.Config.TestSettings.Ucl;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
 using Common.Localization.Properties;

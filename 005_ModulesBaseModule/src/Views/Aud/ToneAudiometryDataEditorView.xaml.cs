@@ -11,10 +11,8 @@ namespace Modules.BaseModule.Views.Aud
     /// <summary>
     /// Interaction logic for ToneAudiometryDataEditorView.xaml
     /// </summary>
-    public class ToneAudiometryDataEditorView : UserControl, IComponentConnector
+    public partial class ToneAudiometryDataEditorView : UserControl, IComponentConnector
     {
-        internal ToneAudiometryDataEditorView root;
-
         public ToneAudiometryDataEditorView()
         {
             InitializeComponent();
@@ -25,32 +23,5 @@ namespace Modules.BaseModule.Views.Aud
             DataContext = context;
             InitializeComponent();
         }
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            Uri resourceLocater = new Uri("/BaseModule;component/views/aud/toneaudiometrydataeditorview.xaml", UriKind.Relative);
-            Application.LoadComponent(this, resourceLocater);
-        }
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            if (connectionId != 1)
-            {
-                _contentLoaded = true;
-            }
-            else
-            {
-                root = (ToneAudiometryDataEditorView)target;
-            }
-        }
-        private bool _contentLoaded;
     }
 }

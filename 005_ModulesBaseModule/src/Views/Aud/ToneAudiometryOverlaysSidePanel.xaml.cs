@@ -13,7 +13,7 @@ namespace Modules.BaseModule.Views.Aud
     /// <summary>
     /// Interaction logic for ToneAudiometryOverlaysSidePanel.xaml
     /// </summary>
-    public class ToneAudiometryOverlaysSidePanel : UserControl, IComponentConnector
+    public partial class ToneAudiometryOverlaysSidePanel : UserControl, IComponentConnector
     {
         public ToneAudiometryOverlaysSidePanel(object context)
         {
@@ -25,34 +25,5 @@ namespace Modules.BaseModule.Views.Aud
         {
             InitializeComponent();
         }
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            Uri resourceLocater = new Uri("/BaseModule;component/views/aud/toneaudiometryoverlayssidepanel.xaml", UriKind.Relative);
-            Application.LoadComponent(this, resourceLocater);
-        }
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            if (connectionId != 1)
-            {
-                _contentLoaded = true;
-            }
-            else
-            {
-                OverlaySettings = (StackPanel)target;
-            }
-        }
-        internal StackPanel OverlaySettings;
-        private bool _contentLoaded;
     }
 }

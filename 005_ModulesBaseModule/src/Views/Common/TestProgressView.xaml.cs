@@ -11,7 +11,7 @@ using System.Windows.Media;
 
 namespace Modules.BaseModule.Views.Common
 {
-    public class TestProgressView : UserControl, IComponentConnector
+    public partial class TestProgressView : UserControl, IComponentConnector
     {
         private static readonly DependencyProperty CenterInfoTextProperty =
             DependencyProperty.Register(nameof(CenterInfoText), typeof(bool), typeof(TestProgressView));
@@ -27,8 +27,6 @@ namespace Modules.BaseModule.Views.Common
 
         private static readonly DependencyProperty ProgressOpacityProperty =
             DependencyProperty.Register(nameof(ProgressOpacity), typeof(double), typeof(TestProgressView), new PropertyMetadata(0.4d));
-        internal TestProgressView _This;
-        private bool _contentLoaded;
 
         public TestProgressView()
         {
@@ -71,43 +69,6 @@ namespace Modules.BaseModule.Views.Common
         {
             get => (double)GetValue(ProgressOpacityProperty);
             set => SetValue(ProgressOpacityProperty, value);
-        }
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            Uri resourceLocater = new Uri("/BaseModule;component/views/common/testprogressview.xaml", UriKind.Relative);
-            Application.LoadComponent(this, resourceLocater);
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    _This = (TestProgressView)target;
-                    return;
-
-                case 2:
-                    ((TextBlock)target).MouseDown += OnInfoTextMouseDown;
-                    return;
-
-                case 3:
-                    ((TextBlock)target).MouseDown += OnInfoTextMouseDown;
-                    return;
-
-                default:
-                    _contentLoaded = true;
-                    return;
-            }
         }
     }
 }
