@@ -266,7 +266,7 @@ namespace Noah
             // dispatcher.
             if (!m_dispatcher.CheckAccess())
             {
-                m_dispatcher.BeginInvoke((Action)(() => OnNoahModuleApiEvent(sender, e)));
+                m_dispatcher.BeginInvoke((System.Action)(() => OnNoahModuleApiEvent(sender, e)));
                 return;
             }
 

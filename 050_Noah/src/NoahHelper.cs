@@ -221,24 +221,24 @@ namespace Noah {
         private List<Himsa.Noah.Modules.Registration.DataType> GetDataTypes(ModuleId[] supportedModules = null) {
             var dataTypes = new List<Himsa.Noah.Modules.Registration.DataType>();
             
-            Add(Common.Interfaces.Enums.ModuleId.Fitting,
-                ModuleIdExtensions.SupportedNoahFormats(Common.Interfaces.Enums.ModuleId.Fitting),
+            Add(global::Common.Interfaces.Enums.ModuleId.Fitting,
+                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.Fitting),
                 singleSide: true);
 
-            Add(Common.Interfaces.Enums.ModuleId.Fitrite,
-                ModuleIdExtensions.SupportedNoahFormats(Common.Interfaces.Enums.ModuleId.Fitrite));
+            Add(global::Common.Interfaces.Enums.ModuleId.Fitrite,
+                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.Fitrite));
 
-            Add(Common.Interfaces.Enums.ModuleId.CompassGoldPlus,
-                ModuleIdExtensions.SupportedNoahFormats(Common.Interfaces.Enums.ModuleId.CompassGoldPlus));
+            Add(global::Common.Interfaces.Enums.ModuleId.CompassGoldPlus,
+                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.CompassGoldPlus));
 
-            Add(Common.Interfaces.Enums.ModuleId.NoahLink,
-                ModuleIdExtensions.SupportedNoahFormats(Common.Interfaces.Enums.ModuleId.NoahLink));
+            Add(global::Common.Interfaces.Enums.ModuleId.NoahLink,
+                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.NoahLink));
 
-            Add(Common.Interfaces.Enums.ModuleId.Noah,
-                ModuleIdExtensions.SupportedNoahFormats(Common.Interfaces.Enums.ModuleId.Noah));
+            Add(global::Common.Interfaces.Enums.ModuleId.Noah,
+                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.Noah));
 
-            Add(Common.Interfaces.Enums.ModuleId.AudPDF,
-                ModuleIdExtensions.SupportedNoahFormats(Common.Interfaces.Enums.ModuleId.AudPDF),
+            Add(global::Common.Interfaces.Enums.ModuleId.AudPDF,
+                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.AudPDF),
                 singleSide: true);
 
             return dataTypes;
@@ -307,7 +307,7 @@ namespace Noah {
                     },
                     ActionMake = dataTypes,
                     ActionShow = dataTypes,
-                    IMCServer = supportedModules != null && !supportedModules.Any(m => m == Common.Interfaces.Enums.ModuleId.Fitrite) ? null : System.Reflection.Assembly.GetEntryAssembly().Location,
+                    IMCServer = supportedModules != null && !supportedModules.Any(m => m == global::Common.Interfaces.Enums.ModuleId.Fitrite) ? null : System.Reflection.Assembly.GetEntryAssembly().Location,
                     UninstallCmd = ""
                 };
 
@@ -371,34 +371,34 @@ namespace Noah {
 
         public short ModuleIdToNoahCode(ModuleId moduleId, Earside earside, short format) {
             switch (moduleId) {
-                case Common.Interfaces.Enums.ModuleId.Fitting:
+                case global::Common.Interfaces.Enums.ModuleId.Fitting:
                     return 1;
-                case Common.Interfaces.Enums.ModuleId.Fitrite:
+                case global::Common.Interfaces.Enums.ModuleId.Fitrite:
                     switch (earside) {
                         case Earside.Left: return 3;
                         default:           return 4;
                     }
-                case Common.Interfaces.Enums.ModuleId.CompassGoldPlus:
+                case global::Common.Interfaces.Enums.ModuleId.CompassGoldPlus:
                     switch (earside) {
                         case Earside.Left: return 5;
                         default:           return 6;
                     }
-                case Common.Interfaces.Enums.ModuleId.Noah:
+                case global::Common.Interfaces.Enums.ModuleId.Noah:
                     switch (earside) {
                         case Earside.Left: return 23;
                         default:           return 24;
                     }
-                case Common.Interfaces.Enums.ModuleId.NoahLink:
+                case global::Common.Interfaces.Enums.ModuleId.NoahLink:
                     switch (earside) {
                         case Earside.Left: return 15;
                         default:           return 16;
                     }
-                case Common.Interfaces.Enums.ModuleId.AudPDF:
+                case global::Common.Interfaces.Enums.ModuleId.AudPDF:
                     // The AudPDF code depends on the installed Noah version: versions below 4.15
                     // get 126, later ones get 270.
                     if (NoahVersion < new Version(4, 15)) return 126;
                     return 270;
-                case Common.Interfaces.Enums.ModuleId.TestSystem:
+                case global::Common.Interfaces.Enums.ModuleId.TestSystem:
                     return 1;
                 // Any module id not listed here throws. GetDataTypes must only pass ids handled
                 // above.
@@ -468,7 +468,7 @@ namespace Noah {
 
         public void SetUserData(byte[] data) => ModuleApi.CurrentUser.SetSetupData(data);
 
-        public bool CreateImcServerWrapper(Common.Interfaces.ModuleInterface.IModuleController moduleController) {
+        public bool CreateImcServerWrapper(global::Common.Interfaces.ModuleInterface.IModuleController moduleController) {
             // The wrapper is created at most once, and only when Noah launched this module with an
             // IMC client.
             if (m_imcServerWrapper == null && ModuleApi.GetLaunchInfo().IMCClient != null) {
@@ -480,7 +480,7 @@ namespace Noah {
                     }
                     // The creator type is found by name in the loaded assembly. If the instance is
                     // not an IImcCreator, the wrapper stays null and false is returned.
-                    var creator = Activator.CreateInstance(imcPlugin.GetType("Common.Imc.ImcCreator")) as Common.Interfaces.Data.IImcCreator;
+                    var creator = Activator.CreateInstance(imcPlugin.GetType("Common.Imc.ImcCreator")) as global::Common.Interfaces.Data.IImcCreator;
                     m_imcServerWrapper = creator?.CreateImcServerWrapper(ModuleApi.GetLaunchInfo().IMCClient, moduleController);
                 }
                 catch (Exception e) {

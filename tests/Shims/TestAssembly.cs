@@ -96,9 +96,18 @@ namespace Tests.Shims
             // (answering None, showing nothing) is named by the sensor and SPL meter managers' constructors.
             module.DefineType("System.Windows.FrameworkElement", TypeAttributes.Public).CreateType();
             module.DefineType("System.Windows.Data.Binding", TypeAttributes.Public).CreateType();
+            // The type of a field of 018's JournalData, which 050's journals build on.
+            module.DefineType("System.Windows.Documents.FlowDocument", TypeAttributes.Public).CreateType();
             var result = module.DefineEnum("System.Windows.MessageBoxResult", TypeAttributes.Public, typeof(int));
             result.DefineLiteral("None", 0);
             var resultType = result.CreateType();
+            // Parameter types of SuiteProps.WinMessageBox, which 050's module registration names.
+            foreach (var (enumName, first) in new[] { ("System.Windows.MessageBoxButton", "OK"), ("System.Windows.MessageBoxImage", "None") })
+            {
+                var type = module.DefineEnum(enumName, TypeAttributes.Public, typeof(int));
+                type.DefineLiteral(first, 0);
+                type.CreateType();
+            }
             var messageBox = module.DefineType("System.Windows.MessageBox", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
             il = messageBox.DefineMethod("Show", MethodAttributes.Public | MethodAttributes.Static, resultType, new[] { typeof(string) }).GetILGenerator();
             il.Emit(OpCodes.Ldc_I4_0);

@@ -10,6 +10,7 @@ using Seldavex.MvvmTools.Collections.Interfaces;
 using Action = Himsa.Noah.Modules.Action;
 using Noah.Converters;
 using Noah.Enums;
+using SuppressCollectionNotifications = Seldavex.MvvmTools.Collections.SuppressCollectionNotifications;
 
 namespace Noah.Common
 {
@@ -109,7 +110,7 @@ namespace Noah.Common
 						return false;
 					}
 
-					if (DatabaseManager.LoadDataPolicy == DatabaseManager.LoadDataPolicyType.TodayOnly)
+					if (DatabaseManager.LoadDataPolicy == DatabaseManager.LoadDataPolicyType.LoadToday)
 					{
 						// Database access is serialized on the helper's shared lock.
 						lock (m_noahDatabase.Helper.m_noahLockObject)

@@ -12,7 +12,7 @@ using Action = Himsa.Noah.Modules.Action;
 /// A clinic note stored as a database action; it is editable only on the day it was created, by the
 /// same user, and from this vendor's module.
 /// </summary>
-internal class NoahJournal : JournalData
+internal class NoahJournal : JournalData, IJournal
 {
 	private const short NoahJournalFormat = 100;
 	private Action m_noahAction;

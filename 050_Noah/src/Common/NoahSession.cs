@@ -4,7 +4,6 @@ using Common.Interfaces.Enums;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Himsa.Noah.DataObjects;
 using Himsa.Noah.Modules;
 using Newtonsoft.Json;
 using Noah.Converters;
@@ -156,7 +155,7 @@ namespace Noah.Common
 
         #region IDataManager
         
-        public override void Save(bool asNew = false)
+        public override bool Save(bool asNew = false)
         {
             // Adds the action, then reads it back by the returned id so the local copy carries the
             // fields the database assigned. It yields null if the id is not found.
@@ -169,7 +168,7 @@ namespace Noah.Common
 
             // Read-only actions may still be saved as a copy.
             if (IsReadOnly && !asNew)
-                return;
+                return false;
 
             try
             {
@@ -243,12 +242,14 @@ namespace Noah.Common
                     OnPropertyChanged(nameof(IsModified));
                     OnPropertyChanged(nameof(HasNewData));
                 }
+                return true;
             }
             catch (Exception ex)
             {
                 ErrorLogger.Log(ErrorLogger.TimedName(nameof(NoahSession) + "_" + nameof(Save)), ex);
                 SuiteProps.ErrorMessageBox(ex.Message);
             }
+            return false;
         }
 
         [JsonIgnore]

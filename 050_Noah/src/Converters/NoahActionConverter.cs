@@ -18,9 +18,9 @@ using Newtonsoft.Json.Converters;
 using Noah.Common;
 using Noah.Enums;
 using NoahData;
-using ToolsClr;
 using static Seldavex.MvvmTools.Helpers.Implementations.StreamHelper;
 using Common.Data.Common;
+using DataSetConverter = NoahData.DataSetConverter;
 
 
 
@@ -87,7 +87,7 @@ namespace Noah.Converters
 						var dataSet = new VoDataSet();
 						using (Stream ms = new MemoryStream(noahAction.GetPublicData()))
 						{
-							using (var converter = ms.CreateStreamReader(false, 1024))
+							using (var converter = CreateStreamReader(ms, false, 1024))
 							{
 								JsonTools.Load(dataSet, converter, JsonTools.DefaultSerializer(JsonTools.Flags.None, new JsonConverter[]
 								{
@@ -182,7 +182,7 @@ namespace Noah.Converters
 					{
 						if (action.DataType.Code == (short)NoahDataTypeCode.Tinnitus)
 						{
-							outputStream = DataSetConverter.ConvertToXML(session, ref xmlInput, action.DataType.Format);
+							outputStream = DataSetConverter.ConvertToXML(session, out xmlInput, action.DataType.Format);
 						}
 						else
 						{
@@ -195,7 +195,7 @@ namespace Noah.Converters
 					}
 					break;
 				default:
-					outputStream = DataSetConverter.ConvertToXML(session, ref xmlInput, action.DataType.Format);
+					outputStream = DataSetConverter.ConvertToXML(session, out xmlInput, action.DataType.Format);
 					break;
 			}
 

@@ -1,3 +1,5 @@
+using Common.Interfaces.Enums;
+
 namespace Noah.Converters;
 
 using Action = Himsa.Noah.Modules.Action;
@@ -25,10 +27,10 @@ internal static class NoahFactory
 
 			case NoahDataTypeCode.ImpLeft:
 				earside = Earside.Left;
-				return ModuleId.Impedance;
+				return ModuleId.Imp;
 			case NoahDataTypeCode.ImpRight:
 				earside = Earside.Right;
-				return ModuleId.Impedance;
+				return ModuleId.Imp;
 
 			case NoahDataTypeCode.RealEarLeft:
 				earside = Earside.Left;
@@ -39,10 +41,10 @@ internal static class NoahFactory
 
 			case NoahDataTypeCode.HitLeft:
 				earside = Earside.Left;
-				return ModuleId.HIT;
+				return ModuleId.Hit;
 			case NoahDataTypeCode.HitRight:
 				earside = Earside.Right;
-				return ModuleId.HIT;
+				return ModuleId.Hit;
 
 			case NoahDataTypeCode.VoLeft:
 				earside = Earside.Left;

@@ -29,6 +29,7 @@ namespace Noah.Enums
         /// Journal uses a separate, higher range from the measurement codes.
         /// </summary>
         Journal = 256,
+        ClinicNote = Journal,
         Tinnitus = 270,
     }
 

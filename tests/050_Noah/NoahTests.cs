@@ -1,0 +1,92 @@
+using System.IO;
+using System.Linq;
+using Common.Data.Common;
+using Common.Data.Impedance.Tympanometry;
+using Common.Interfaces.Data;
+using Common.Interfaces.Enums;
+using Himsa.Noah.Modules;
+using Noah;
+using Xunit;
+
+using Action = Himsa.Noah.Modules.Action;
+using DataSetConverter = NoahData.DataSetConverter;
+
+namespace Tests.Noah
+{
+    public class NoahTests
+    {
+        private const short VendorId = 31;
+
+        /// <summary>The module's installation registers it with the host (NoahHelper.RegisterModule
+        /// needs the program's entry assembly, which the test host has not).</summary>
+        private static void Install(short manufacturer, short module)
+        {
+            using (var registration = new Registration())
+                registration.RegisterModule(new RegistrationData { ManufacturerId = manufacturer, ManufacturerModuleId = module });
+        }
+
+        /// <summary>Another vendor's module, as the host holds it, stores a record for a patient.</summary>
+        private static Patient StoreForeignRecord(short foreignModule, Action action)
+        {
+            Install(12, foreignModule);
+            var other = new ModuleAPI();
+            Assert.Equal(ConnectRes.Success, other.Connect(12 << 16 | foreignModule, null, false, true));
+            other.SetPatientByInfo(new Patient { FirstName = "Ada", LastName = "Berg", Number = "P-17", City = "Lund", Gender = 2 }, out var patient);
+            other.CurrentSession.Actions.Add(action);
+            other.Disconnect();
+            return patient;
+        }
+
+        [Fact]
+        public void PatientAndItsActionAreReadIntoTheSuitesClient()
+        {
+            // A right-ear tympanogram in the host's public format.
+            var stored = new SimpleSession(ModuleId.Imp, Earside.Right);
+            var tymp = new TympDataSet();
+            var measured = new TympCurveData { ProbeFrequency = 226, Compliance = 0.7, Volume = 1.1, EarPressure = -20 };
+            foreach (var pressure in new[] { -200, -100, -20, 100, 200 })
+                measured.Add(new TympDataPoint(pressure, pressure == -20 ? 0.7 : 0.2));
+            tymp.Add(measured);
+            stored.Add(tymp);
+            var xml = (MemoryStream)DataSetConverter.ConvertToXML(stored, out _, null);
+            var action = new Action { DataType = new DataType { Code = 16, Format = DataSetConverter.GetCompatibleFormat(ModuleId.Imp) } };
+            action.SetPublicData(xml.ToArray());
+            var patient = StoreForeignRecord(1, action);
+
+            INoahHelper helper = new NoahHelper { VendorId = VendorId, ModuleId = 1, ModuleName = "Suite" };
+            Install(VendorId, 1);
+            var database = helper.CreateDatabase();
+            Assert.Equal(ConnectionResult.Ok, database.Connect());
+
+            var client = database.SelectedClient;
+            Assert.Equal(patient.Guid, client.Guid);
+            Assert.Equal(patient.Id, client.ClientId);
+            Assert.Equal(("Ada", "Berg", "P-17", "Lund", Gender.Female), (client.FirstName, client.LastName, client.Number, client.City, client.Gender));
+
+            var session = Assert.Single(client.Sessions);
+            Assert.Equal((ModuleId.Imp, Earside.Right), (session.ModuleId, session.Earside));
+            Assert.True(session.IsInDatabase);
+            // Another vendor's record is shown, not changed.
+            Assert.True(session.IsReadOnly);
+            var curve = Assert.Single(Assert.IsType<TympDataSet>(Assert.Single(session)));
+            Assert.Equal((226, 0.7, 1.1, -20.0, 5), (curve.ProbeFrequency, curve.Compliance, curve.Volume, curve.EarPressure, curve.Count));
+            Assert.False(session.IsModified);
+            DatabaseManager.Close();
+            helper.Dispose();
+        }
+
+        [Fact]
+        public void UnregisteredModuleIsNotConnected()
+        {
+            INoahHelper helper = new NoahHelper { VendorId = VendorId, ModuleId = 2, ModuleName = "Suite" };
+            Install(VendorId, 2);
+            helper.UnRegisterModule(VendorId, 2);
+            var database = helper.CreateDatabase();
+
+            Assert.Equal(ConnectionResult.NotRegistered, database.Connect());
+            Assert.False(database.IsConnected);
+            Assert.False(database.SelectClient());
+            Assert.Null(database.SelectedClient);
+        }
+    }
+}
