@@ -9,6 +9,7 @@ using Common.Config.Suite;
 using Common.Icons;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.Setup;
+using Common.Localization.Properties;
 using Common.SettingsUi;
 using Common.SuiteTools;
 
@@ -37,15 +38,15 @@ namespace Cores.AudCalibration.ViewModels
             m_settingsManager = settingsManager;
             // The field is assigned inside the argument so the page and the view model share one
             // settings instance; edits on the page land directly in m_calibrationSettings.
-            m_calibrationSetupPage = new GenericSetupTabViewModel(setting: m_calibrationSettings = settingsManager.GetSetting<CalibrationSettings>());
-            m_environmentSetupPage = new GenericSetupTabViewModel(setting: m_environmentSettings = settingsManager.GetSetting<EnvironmentSettings>());
+            m_calibrationSetupPage = new GenericSetupTabViewModel(source: m_calibrationSettings = settingsManager.GetSetting<CalibrationSettings>());
+            m_environmentSetupPage = new GenericSetupTabViewModel(source: m_environmentSettings = settingsManager.GetSetting<EnvironmentSettings>());
 
             m_splMeterManager = SeldavexServiceProvider.ResolveOrDefault<ISplMeterManager>();
             if (m_splMeterManager != null)
             {
                 // The equipment page exists only when a meter manager resolves; otherwise
                 // CalEquipmentSetupPage stays null and the view must check IsSplManagerAvailable.
-                m_calEquipmentSetupPage = new GenericSetupTabViewModel(setting: m_calibrationSettings.EquipmentSettings);
+                m_calEquipmentSetupPage = new GenericSetupTabViewModel(source: m_calibrationSettings.EquipmentSettings);
                 // When the stored equipment name differs from the connected meter, the stored
                 // serial and date belong to another device, so they are cleared rather than kept.
                 if (!Equals(m_calibrationSettings.EquipmentSettings?.Name, m_splMeterManager.SplMeter?.Name))

@@ -72,7 +72,7 @@ namespace Cores.AudCalibration.ViewModels
             m_transducers = new FilteredObservableCollection<ITransducer>(m_transducerManager.Transducers, TransducerFilter);
 
             // if it is a child of a multi, just use the parent 
-            while (selectedTransducer != null && (selectedTransducer.Flags & TransducerType.MultiChild) != 0)
+            while (selectedTransducer != null && selectedTransducer.Type == TransducerType.MultiChild)
             {
                 selectedTransducer = Transducers.FirstOrDefault(t=> t.Id == selectedTransducer.ParentId);
             }
@@ -101,7 +101,7 @@ namespace Cores.AudCalibration.ViewModels
                                        .FirstOrDefault();
             }
 
-            m_environmentSetupPage = new GenericSetupTabViewModel(settings: settingsManager.GetSetting<EnvironmentSettings>());
+            m_environmentSetupPage = new GenericSetupTabViewModel(source: settingsManager.GetSetting<EnvironmentSettings>());
 
             m_splMeterManager = SplMeterManagerResolver.Resolve();
             m_envSensorManager = EnvSensorManagerResolver.Resolve();
