@@ -17,8 +17,11 @@ namespace Cores.AudCalibration.ViewModels
 
         public override void ResumeUpdate()
         {
+            // The base lets go of the audiometer when it resumes, so whether this call resumes is
+            // read before, and whether an outer suspension remains is asked of the audiometer.
+            var resuming = IsUpdateSuspended;
             base.ResumeUpdate();
-            if (!IsUpdateSuspended)
+            if (resuming && !CalibrateEqualizerViewModel.Current.Audiometer.IsUpdateSuspended)
             {
                 CalibrateEqualizerViewModel.Current.UpdateResponse();
             }

@@ -27,7 +27,9 @@ namespace Tests.Shims
     /// Mono has no PresentationCore or PresentationFramework. Ensure() answers both with a few empty
     /// stand-ins, so that logic naming them can load (no WPF code runs): UIElement, which
     /// IConfiguration names; Cursor, a field type of WaitCursor; BindingOperations.EnableCollectionSynchronization,
-    /// which the collections call and which does nothing here; Application, whose Current is null; IValueConverter.
+    /// which the collections call and which does nothing here; Application, whose Current is null; IValueConverter;
+    /// FrameworkElement, HorizontalAlignment and Thickness, field types of the dialog view models; UserControl, base of the blank icons;
+    /// DoubleCollection, the slider settings' ticks.
     /// It is called by MonoTestFramework, before any test type is loaded.
     /// </summary>
     public static class PresentationCoreTypeName
@@ -56,6 +58,8 @@ namespace Tests.Shims
                         module.DefineType("System.Windows.UIElement", TypeAttributes.Public).CreateType();
                         // The type of a field of 017's WaitCursor, which the login code names.
                         module.DefineType("System.Windows.Input.Cursor", TypeAttributes.Public).CreateType();
+                        // The ticks of 056's slider settings, which a settings tab builds.
+                        module.DefineType("System.Windows.Media.DoubleCollection", TypeAttributes.Public, typeof(List<double>)).CreateType();
                     }
                     else
                         DefineFramework(module);
@@ -86,6 +90,29 @@ namespace Tests.Shims
                 converter.DefineMethod(method, MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
                     typeof(object), new[] { typeof(object), typeof(Type), typeof(object), typeof(System.Globalization.CultureInfo) });
             converter.CreateType();
+
+            // The dialog view models (017's BaseViewModel, BaseDialogViewModel, DialogButton) hold
+            // fields of these types, and the blank icons of 012 are UserControls they create.
+            var uiElement = Type.GetType("System.Windows.UIElement, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
+            var frameworkElement = module.DefineType("System.Windows.FrameworkElement", TypeAttributes.Public, uiElement).CreateType();
+            module.DefineType("System.Windows.Controls.UserControl", TypeAttributes.Public, frameworkElement).CreateType();
+            var alignment = module.DefineEnum("System.Windows.HorizontalAlignment", TypeAttributes.Public, typeof(int));
+            var names = new[] { "Left", "Center", "Right", "Stretch" };
+            for (var i = 0; i < names.Length; i++)
+                alignment.DefineLiteral(names[i], i);
+            alignment.CreateType();
+            var thickness = module.DefineType("System.Windows.Thickness", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType));
+            var uniform = thickness.DefineConstructor(MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.RTSpecialName,
+                CallingConventions.Standard, new[] { typeof(double) }).GetILGenerator();
+            foreach (var side in new[] { "Left", "Top", "Right", "Bottom" })
+            {
+                var field = thickness.DefineField(side, typeof(double), FieldAttributes.Private);
+                uniform.Emit(OpCodes.Ldarg_0);
+                uniform.Emit(OpCodes.Ldarg_1);
+                uniform.Emit(OpCodes.Stfld, field);
+            }
+            uniform.Emit(OpCodes.Ret);
+            thickness.CreateType();
         }
     }
 }
