@@ -33,7 +33,7 @@ namespace Cores.AudCalibration.ViewModels
         private ITransducer                            m_transducer;
         private readonly IList<OutputType>             m_allowedOutputs;
         private OutputType                             m_outputType;
-        private readonly IObservableCollection<Earside> m_earsides = new ObservableCollection<Earside>();
+        private readonly IObservableCollection<Earside> m_earsides = new ObservableCollection<Earside> { Earside.Left, Earside.Right };
         private readonly ObservableCollection<OutputType>  m_outputTypes    = new ObservableCollection<OutputType>();
         private readonly ObservableCollection<Int32>       m_impedances     = new ObservableCollection<Int32>();
         private          Boolean                           m_isModified;
