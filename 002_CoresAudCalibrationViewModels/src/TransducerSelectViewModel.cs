@@ -33,7 +33,7 @@ namespace Cores.AudCalibration.ViewModels
         private ITransducer                            m_transducer;
         private readonly IList<OutputType>             m_allowedOutputs;
         private OutputType                             m_outputType;
-        private readonly IObservableCollection<Earside> m_earsides = new ObservableCollection<Earside>();
+        private readonly IObservableCollection<Earside> m_earsides = new ObservableCollection<Earside> { Earside.Left, Earside.Right };
         private readonly ObservableCollection<OutputType>  m_outputTypes    = new ObservableCollection<OutputType>();
         private readonly ObservableCollection<Int32>       m_impedances     = new ObservableCollection<Int32>();
         private          Boolean                           m_isModified;
@@ -72,7 +72,7 @@ namespace Cores.AudCalibration.ViewModels
             m_transducers = new FilteredObservableCollection<ITransducer>(m_transducerManager.Transducers, TransducerFilter);
 
             // if it is a child of a multi, just use the parent 
-            while (selectedTransducer != null && (selectedTransducer.Flags & TransducerType.MultiChild) != 0)
+            while (selectedTransducer != null && selectedTransducer.Type == TransducerType.MultiChild)
             {
                 selectedTransducer = Transducers.FirstOrDefault(t=> t.Id == selectedTransducer.ParentId);
             }
@@ -101,7 +101,7 @@ namespace Cores.AudCalibration.ViewModels
                                        .FirstOrDefault();
             }
 
-            m_environmentSetupPage = new GenericSetupTabViewModel(settings: settingsManager.GetSetting<EnvironmentSettings>());
+            m_environmentSetupPage = new GenericSetupTabViewModel(source: settingsManager.GetSetting<EnvironmentSettings>());
 
             m_splMeterManager = SplMeterManagerResolver.Resolve();
             m_envSensorManager = EnvSensorManagerResolver.Resolve();

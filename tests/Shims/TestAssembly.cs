@@ -30,6 +30,10 @@ namespace Tests.Shims
     /// which the collections call and which does nothing here; Application, whose Current is null and whose
     /// ResourceAssembly is the tests' assembly; IValueConverter; FrameworkElement; Binding; MessageBox, which
     /// shows nothing; FlowDocument, a field type of JournalData, with what its TextData names; Color.
+    /// IConfiguration names; Cursor, a field type of WaitCursor; BindingOperations.EnableCollectionSynchronization,
+    /// which the collections call and which does nothing here; Application, whose Current is null; IValueConverter;
+    /// FrameworkElement, HorizontalAlignment and Thickness, field types of the dialog view models; UserControl, base of the blank icons;
+    /// DoubleCollection, the slider settings' ticks.
     /// It is called by MonoTestFramework, before any test type is loaded.
     /// </summary>
     public static class PresentationCoreTypeName
@@ -67,6 +71,8 @@ namespace Tests.Shims
                         isKeyDown.Emit(OpCodes.Ldc_I4_0);
                         isKeyDown.Emit(OpCodes.Ret);
                         keyboard.CreateType();
+                        // The ticks of 056's slider settings, which a settings tab builds.
+                        module.DefineType("System.Windows.Media.DoubleCollection", TypeAttributes.Public, typeof(List<double>)).CreateType();
                     }
                     else
                         DefineFramework(module);
@@ -153,6 +159,26 @@ namespace Tests.Shims
                 body.Emit(OpCodes.Ret);
             }
             document.CreateType();
+            // The dialog view models (017's BaseViewModel, BaseDialogViewModel, DialogButton) hold
+            // fields of these types, and the blank icons of 012 are UserControls they create.
+            var uiElement = Type.GetType("System.Windows.UIElement, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
+            var frameworkElement = module.DefineType("System.Windows.FrameworkElement", TypeAttributes.Public, uiElement).CreateType();
+            module.DefineType("System.Windows.Controls.UserControl", TypeAttributes.Public, frameworkElement).CreateType();
+            var alignment = module.DefineEnum("System.Windows.HorizontalAlignment", TypeAttributes.Public, typeof(int));
+            var names = new[] { "Left", "Center", "Right", "Stretch" };
+            for (var i = 0; i < names.Length; i++)
+                alignment.DefineLiteral(names[i], i);
+            alignment.CreateType();
+            var thickness = module.DefineType("System.Windows.Thickness", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType));
+            var uniform = thickness.DefineConstructor(MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.RTSpecialName,
+                CallingConventions.Standard, new[] { typeof(double) }).GetILGenerator();
+            foreach (var side in new[] { "Left", "Top", "Right", "Bottom" })
+                var field = thickness.DefineField(side, typeof(double), FieldAttributes.Private);
+                uniform.Emit(OpCodes.Ldarg_0);
+                uniform.Emit(OpCodes.Ldarg_1);
+                uniform.Emit(OpCodes.Stfld, field);
+            uniform.Emit(OpCodes.Ret);
+            thickness.CreateType();
         }
     }
 }
