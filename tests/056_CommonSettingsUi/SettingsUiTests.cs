@@ -109,23 +109,6 @@ namespace Tests.CommonSettingsUi
         public void Dispose() { }
     }
 
-    /// <summary>
-    /// The settings factory names the slider row, whose tick list is a PresentationCore type that
-    /// Mono lacks: the name is added to the empty PresentationCore of Tests.Common (no WPF code
-    /// runs, no slider row is built here).
-    /// </summary>
-    internal static class PresentationCoreTypeNames
-    {
-        public static void Add(string name)
-        {
-            var assembly = typeof(System.Windows.UIElement).Assembly;
-            if (assembly is AssemblyBuilder builder && assembly.GetType(name) == null)
-            {
-                builder.GetDynamicModule("PresentationCore").DefineType(name, System.Reflection.TypeAttributes.Public).CreateType();
-            }
-        }
-    }
-
     public class SettingsUiTests : IDisposable
     {
         private readonly string m_root = Path.Combine(Path.GetTempPath(), "SettingsUiTests_" + Guid.NewGuid().ToString("N"));
@@ -133,7 +116,6 @@ namespace Tests.CommonSettingsUi
 
         public SettingsUiTests()
         {
-            PresentationCoreTypeNames.Add("System.Windows.Media.DoubleCollection");
             // The settings manager registers the access level store that Settings objects use.
             _ = new TestConfiguration(m_root).SettingsManager;
             SeldavexServiceProvider.Register<IAccessManager>(m_accessManager);
