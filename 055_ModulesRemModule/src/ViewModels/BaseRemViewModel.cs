@@ -338,9 +338,9 @@ namespace Modules.RemModule.ViewModels
             calc.Earside = earside.Value;
          calc.Settings = FittingSidePanelViewModel.FittingSettings;
          calc.DataSet = AudDataSet;
-         // The REUG curve comes from the first REUG data set of this ear's session. If there is no
-         // such data set, or it has no points, Reug becomes null.
-         calc.Reug = ((ReXrDataSet)Session[calc.Earside.Index()]?.FirstOrDefault(n => n.TestId == TestId.REUG))?.FirstOrDefault()?.Points?.Select(p => new GainPoint(p.Frequency, p.Gain)).ToList();
+         // The REUG is the gain of the first REUR of this ear's session (REUG data is kept in the
+         // REUR data set). If there is no such data set, or it has no points, Reug becomes null.
+         calc.Reug = ((ReXrDataSet)Session[calc.Earside.Index()]?.FirstOrDefault(n => n.TestId == TestId.REUG.ToDataSetId()))?.FirstOrDefault()?.Points?.Select(p => new GainPoint(p.Frequency, p.Gain)).ToList();
       }
 
       /// <summary>

@@ -10,21 +10,10 @@ using Modules.RemModule.ViewModels.RemCommon;
 using Modules.RemModule.ViewModels.Recd;
 
 using System.Windows;
-using Common.Config.TestSettings.OE;
-using Common.Config.TestSettings.Recd;
 using Common.Config.TestSettings.Rem;
 using Modules.BaseModule;
-using Modules.RemModule.ViewModels.Efl;
-using Modules.RemModule.ViewModels.PhaseInversion;
 using Modules.RemModule.ViewModels.RemCompact;
 using Modules.RemModule.ViewModels.Sampling;
-using Modules.RemModule.Views.Rem.Controls;
-using Interfaces.Presets;
-using Modules.RemModule.ViewModels.ReScreener;
-using Modules.RemModule.ViewModels.ReD;
-using Modules.RemModule.ViewModels.Wrd;
-using Modules.RemModule.ViewModels.PhaseValidity;
-using Modules.RemModule.ViewModels.Audiometry;
 
 namespace Modules.RemModule.ViewModels
 {
@@ -42,6 +31,20 @@ namespace Modules.RemModule.ViewModels
     public RemViewModel(Module module)
       : base(module)
     {
+      // The REUR, REAR, REIG and REOR entries share one test view model, which the on-top window
+      // and the side panels use too.
+      m_reXrTestViewModel = new ReXrTestViewModel(this);
+      ReurTestViewModel = new ReXrTestWrapper(m_reXrTestViewModel, TestId.REUR);
+      ReorTestViewModel = new ReXrTestWrapper(m_reXrTestViewModel, TestId.REOR);
+      OETestViewModel = new OETestViewModel(this);
+      RecdTestViewModel = new RecdTestViewModel(this);
+
+      Tests.Add(ReurTestViewModel);
+      Tests.Add(new ReXrTestWrapper(m_reXrTestViewModel, TestId.REAR, ReurTestViewModel));
+      Tests.Add(new ReXrTestWrapper(m_reXrTestViewModel, TestId.REIG, ReurTestViewModel));
+      Tests.Add(ReorTestViewModel);
+      Tests.Add(OETestViewModel);
+      Tests.Add(RecdTestViewModel);
     }
 
     #endregion
@@ -132,8 +135,7 @@ namespace Modules.RemModule.ViewModels
     /// <returns>Created fitting side panel view model</returns>
     protected override FittingSidePanelViewModel CreateFittingSidePanelViewModel()
     {
-      // The side panels receive m_reXrTestViewModel as it stands when they are created; this class
-      // never assigns it.
+      // The side panels work on the shared ReXr test view model made in the constructor.
       return new FittingSidePanelViewModel(this, TargetCalculatorManager, m_reXrTestViewModel);
     }
 

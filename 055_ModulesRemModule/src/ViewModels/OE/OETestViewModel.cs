@@ -43,7 +43,7 @@ public class OETestViewModel : BaseRemTestViewModel
     #region CTOR / Create
 
     public OETestViewModel(BaseRemViewModel remViewModel)
-        : base(remViewModel, TestIds.RemOcclusionEffect)
+        : base(remViewModel, TestId.REOE)
     {
         m_testSettings.CurveType = RemCurveType.OcclusionEffect;
 
@@ -319,7 +319,7 @@ public class OETestViewModel : BaseRemTestViewModel
         }
 
         AddVisibleCurve(earside, new OeCurveViewModel(
-            curve, OeCurveType.OE, earside, InterpolationMethod, GeneralRemSettings.SmoothIndex), false);
+            curve, OeCurveType.OcclusionEffect, earside, InterpolationMethod, GeneralRemSettings.SmoothIndex), false);
     }
 
     // Update or create the formerly-live OE curve for the purposes of updating the graph
@@ -335,7 +335,7 @@ public class OETestViewModel : BaseRemTestViewModel
             //if OE is the only one that ran - we need to show it.
         {
             AddVisibleCurve(earside, new OeCurveViewModel(
-                m_oeCurveData[i], OeCurveType.Reur, earside, GeneralRemSettings.InterpolationMethod,
+                m_oeCurveData[i], OeCurveType.Open, earside, GeneralRemSettings.InterpolationMethod,
                 GeneralRemSettings.SmoothIndex) // as Tentative/Live
             {
                 CanDelete = false,
@@ -404,14 +404,14 @@ public class OETestViewModel : BaseRemTestViewModel
 
         // The closed-ear run takes the level stored with the open-ear run of the same ear. For
         // example, a stored level of 64.6 becomes Level 65.
-        if (type != OeCurveType.Reur && m_oeCurveData[Earside.Index()].Conditions.SignalLevel.HasValue)
+        if (type != OeCurveType.Open && m_oeCurveData[Earside.Index()].Conditions.SignalLevel.HasValue)
         {
             // This will update 'Level' & RmsAtSelectedLevel, and LevelRegulator.TargetLevel in turn
             Level = (int)Math.Round(m_oeCurveData[Earside.Index()].Conditions.SignalLevel.Value);
         }
         // end if we're Reor
 
-        if (type == OeCurveType.Reur)
+        if (type == OeCurveType.Open)
         {
             IsOpenRunning = true;
         }
@@ -425,7 +425,7 @@ public class OETestViewModel : BaseRemTestViewModel
         {
             // An exception from starting the RemCore is shown as a warning instead of ending the
             // app; the running flag set above stays set, so Stop can still reset it.
-            m_remViewModel.RemCore.Start(mute: false, Earside);
+            m_remViewModel.RemCore.Start(autoStop: false, Earside);
         }
         catch (Exception e)
         {
@@ -458,7 +458,7 @@ public class OETestViewModel : BaseRemTestViewModel
             return;
         }
 
-        Start(OeCurveType.Reur);
+        Start(OeCurveType.Open);
     }
 
     /// <summary>
@@ -471,7 +471,7 @@ public class OETestViewModel : BaseRemTestViewModel
             return;
         }
 
-        Start(OeCurveType.Reor);
+        Start(OeCurveType.Occluded);
     }
 
     /// <summary>
@@ -490,12 +490,12 @@ public class OETestViewModel : BaseRemTestViewModel
 
         // The running flag picks which flag to clear; if neither flag is set the method has
         // already returned.
-        var type = m_isOpenRunning ? OeCurveType.Reur : OeCurveType.Reor;
+        var type = m_isOpenRunning ? OeCurveType.Open : OeCurveType.Occluded;
 
         m_remViewModel.RemCore.Stop(Earside);
         var i = Earside.Index();
 
-        if (type == OeCurveType.Reur)
+        if (type == OeCurveType.Open)
         {
             IsOpenRunning = false;
         }

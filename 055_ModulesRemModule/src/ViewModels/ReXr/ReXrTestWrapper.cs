@@ -8,7 +8,6 @@ using Common.Config.TestSettings.Rem.ReXr;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.General;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
 using Common.Interfaces.Targets;
@@ -375,7 +374,7 @@ namespace Modules.RemModule.ViewModels.ReXr
 
       if (m_testId == TestId.REAR)
       {
-        var targetCalculator = RemViewModel.GetTargetCalculator();
+        var targetCalculator = RemViewModel.GetTargetCalculator(RemViewModel.Earside.Index());
         if (targetCalculator != null)
         {
           // The calculator's target is forced only when it supports exactly one of gain or SPL; if

@@ -8,10 +8,9 @@ using System.Windows;
 using System.Windows.Threading;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers;
-using Seldavex.MvvmTools.Helpers.Enums;
-using Seldavex.MvvmTools.Helpers.Extensions;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;
+using Common.Config.TestSettings.Rem;
 using Common.Config.TestSettings.Rem.Common;
 using Common.Config.TestSettings.Rem.Recd;
 using Common.Data.Rem.Common;
@@ -29,7 +28,6 @@ using Common.ElvaNia.Module.ViewModels.Rem;
 using Common.SettingsUi;
 using SeldavexAud = Common.Interfaces.Core.Common.AudConstants;
 using Common.SuiteTools;
-using Modules.RemModule.Domain.Infrastructure.History;
 using Modules.RemModule.ViewModels.RemCommon;
 using Modules.RemModule.Views.Recd;
 using Common.Data.Common;
@@ -37,7 +35,6 @@ using Newtonsoft.Json;
 using Modules.BaseModule.ViewModels.Common;
 using System.Windows.Media;
 using Common.Icons;
-using Common.Interfaces.Setup.MedCore2500;
 using Modules.RemModule.Views.Recd.Sidepanels;
 
 namespace Modules.RemModule.ViewModels.Recd

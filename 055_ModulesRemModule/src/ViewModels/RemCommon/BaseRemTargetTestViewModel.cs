@@ -6,28 +6,20 @@ using System.Windows.Media;
 using Common.Config.TestSettings.Rem;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Rem.Common;
-using Common.Interfaces.DataAccess.Entities;
-using Common.Interfaces.DataAccess.Modules;
-using Common.Interfaces.DataAccess.Modules.Rem;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Targets;
 using Common.Localization.Properties;
-using Common.ElvaNia.Devices;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.ElvaNia.Module.ViewModels.Common;
 using Common.ElvaNia.Module.ViewModels.Rem;
 using Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves;
-using Common.Modules.Helpers;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Modules.BaseModule.ViewModels.Aud.Audiometry;
 using Modules.BaseModule.ViewModels.Common;
-using Modules.RemModule.ViewModels.RemCommon.ModuleControl;
 using Modules.RemModule.Views.ReXr.Sidepanels;
-using TargetCalculator;
 
 namespace Modules.RemModule.ViewModels.RemCommon
 {
@@ -158,7 +150,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 var signalLevel = curveData?.Conditions?.SignalLevel;
                 if (!signalLevel.HasValue)
                     return null;
-                return TargetCurveViewModel.GetColor(signalLevel.Value);
+                return TargetCurveViewModel.GetColor((int)Math.Round(signalLevel.Value));
             }
             // Otherwise every live curve is coloured by the current dB level.
             return TargetCurveViewModel.GetColor(Level);
@@ -434,7 +426,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 }
             }
             // Passes the inline speaker calibration choice to the core before the base start runs.
-            RemCore.UseInlineSpeakerCalibration = UseInlineSpeakerCalibration;
+            RemCore.UseInlineSpeakerCalibration = GeneralRemSettings.FFSpeakerSettings.UseInlineSpeakerCalibration;
             return base.PreStart(earside);
         }
 
@@ -642,7 +634,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                     foreach (var target in m_mergedTargets)
                         target.IsSpeechOGram = (sender as IRemSpeechOGramOverlaySettings).ShowSpeechOGram;
                     break;
-                case (nameof(IHLOverlaySettings.ShowCanoe)):
+                case (nameof(IRemHLOverlaySettings.ShowCanoe)):
                     UpdateSpeechBanana();
                     break;
 

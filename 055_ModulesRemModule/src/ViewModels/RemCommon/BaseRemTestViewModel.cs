@@ -15,6 +15,7 @@ using Common.Config.TestSettings.Rem;
 using Common.Config.TestSettings.Rem.Fitting;
 using Common.Config.TestSettings.Rem.Fitting.Enum;
 using Common.Data.Aud.Audiometry;
+using Common.Data.Common;
 using Common.Data.Helpers.Calc;
 using Common.Data.Rem.Common;
 using Common.Icons;
@@ -27,7 +28,6 @@ using Common.Localization.Properties;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.ElvaNia.Module.ViewModels.Common;
 using Common.ElvaNia.Module.ViewModels.Rem;
-using Common.Settings.Rem.Overlay;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
@@ -229,7 +229,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             }
         }
 
-        protected override RemLegendViewModel CreateLegendViewModel(IRemCurveViewModel curve)
+        protected virtual RemLegendViewModel CreateLegendViewModel(IRemCurveViewModel curve)
         {
             return new RemLegendViewModel(curve, DeleteCurveCommand);
         }
@@ -346,7 +346,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
         {
             switch (args.PropertyName)
             {
-                case nameof(IDatabaseLib.SelectedClient):
+                case nameof(IDatabase.SelectedClient):
                     OpenFitControl.ClearAll();
                     break;
             }
@@ -418,7 +418,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
         {
             switch (args.PropertyName)
             {
-                case nameof(IRemLevelRegulatorControl.State):
+                case nameof(ILevelRegulator.State):
                     switch (LevelRegulator.State)
                     {
                         case RegulationState.Calibrating:
@@ -439,7 +439,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                     }
                     break;
 
-                case nameof(IRemLevelRegulatorControl.ErrorState):
+                case nameof(ILevelRegulator.ErrorState):
                     switch (LevelRegulator.ErrorState)
                     {
                         case RegulationErrorState.NoSignalDetected:
@@ -592,7 +592,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
         /// </summary>
         private void UpdateCanUseCoupler()
         {
-            bool has2Cc = !TestId.IsOneOf(TestId.OpenEarKemarMatch, TestId.ClosedEarKemarMatch, TestId.ClosedEarRemModel, TestId.ClosedEarRemModelSpeech);
+            bool has2Cc = !TestId.IsIn(TestId.OpenEarKemarMatch, TestId.ClosedEarKemarMatch, TestId.ClosedEarRemModel, TestId.ClosedEarRemModelSpeech);
 
             if (has2Cc)
             {
@@ -653,7 +653,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 curveData = AudDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.NormalHearing);
                 if (curveData != null)
                 {
-                    curveData = curveData.HL2SPL();
+                    curveData = HL2SPLCalculator.HL2SPL(curveData);
                 }
                 else if (thresholdType == ThresholdType.UCL)
                 {
@@ -888,6 +888,23 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
         protected virtual void DeleteCurve(IRemCurveViewModel remCurveViewModel)
         {
+        }
+
+        /// <summary>
+        /// Removes the curve's data from this test's data set in the session of the curve's ear.
+        /// Unless confirmed, the user is asked first (see CanDeleteCurve).
+        /// </summary>
+        protected bool DeleteCurve<TDataSet, TCurveData>(IRemCurveViewModel remCurveViewModel, bool confirmed = false)
+            where TDataSet : CollectionDataSet<TCurveData>
+            where TCurveData : class, IData
+        {
+            if (!confirmed && !CanDeleteCurve(remCurveViewModel))
+            {
+                return false;
+            }
+
+            var dataSet = GetSession(remCurveViewModel.Earside)?.FirstOrDefault(n => n.TestId == TestId) as TDataSet;
+            return remCurveViewModel.BaseRemCurveData is TCurveData curveData && dataSet != null && dataSet.Remove(curveData);
         }
 
         /// <summary>
@@ -1285,13 +1302,13 @@ namespace Modules.RemModule.ViewModels.RemCommon
                     UpdateAudiometryCurves(ThresholdType.UCL, (sender as IRemThresholdOverlaySettings).ShowUcl);
                     break;
 
-                case nameof(IKemarOverlaySettings.ShowKemar):
+                case nameof(IRemKemarOverlaySettings.ShowKemar):
                     UpdateKemarVisibilty();
                     break;
 
                 // Showing or hiding the REUR rebuilds the visible curves without refreshing
                 // audiograms or MPO curves.
-                case nameof(IReurOverlaySettings.ShowReur):
+                case nameof(IRemReurOverlaySettings.ShowReur):
                     Update();
                     break;
 
@@ -1299,7 +1316,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                     UpdateMpoCurves();
                     break;
 
-                case nameof(IRemHlOverlaySettings.ShowHearingLoss):
+                case nameof(IRemHLOverlaySettings.ShowHearingLoss):
                     foreach (BaseRemGraphViewModel graph in m_remGraphViewModel)
                     {
                         if (graph is RemGraphViewModel remGraph)

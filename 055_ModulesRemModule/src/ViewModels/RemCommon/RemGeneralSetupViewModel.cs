@@ -3,6 +3,7 @@ using Common.Config.TestSettings.Rem.Common;
 using Common.Icons;
 using Common.Interfaces.Core.Rem;
 using Common.Interfaces.Core.RemHit;
+using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
 using Common.Localization.Properties;
 using Common.SettingsUi;
@@ -43,12 +44,12 @@ namespace Modules.RemModule.ViewModels.RemCommon
             var svc = new SpeakerCalibrationValueConverter(core.SpeakerCalibrationManager);
             var ffSpeakerSettings = settings.GeneralRemSettings.FFSpeakerSettings;
 
-            // The K-speaker calibration choice lists only calibrations of that output type, with a
+            // The free-field speaker calibration choice lists only calibrations of that output type, with a
             // "(None)" entry.
             var coltsKSpeakerCalibrations = new List<ISettingViewModel>
             {
                 new DynamicSettingViewModel<ISpeakerCalibration>(nameof(FFSpeakerSettings.SpeakerCalibrationId), ffSpeakerSettings, true, SettingsViewModelFactory.Resources,
-                    new FilteredObservableCollection<ISpeakerCalibration>(core.SpeakerCalibrationManager.SpeakerCalibrations, n => n.OutputType == OutputType.KSpeaker), string.Format("({0})", SuiteProps.ResourceStringOrDefault("None"))) {ValueConverter = svc}
+                    new FilteredObservableCollection<ISpeakerCalibration>(core.SpeakerCalibrationManager.SpeakerCalibrations, n => n.OutputType == OutputType.FF), string.Format("({0})", SuiteProps.ResourceStringOrDefault("None"))) {ValueConverter = svc}
             };
 
             // The amplified speaker calibration choice is offered only when the amplified
@@ -57,7 +58,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             {
                 coltsKSpeakerCalibrations.Add(
                     new DynamicSettingViewModel<ISpeakerCalibration>(nameof(FFSpeakerSettings.AmplifiedSpeakerCalibrationId), ffSpeakerSettings, true, SettingsViewModelFactory.Resources,
-                        new FilteredObservableCollection<ISpeakerCalibration>(core.SpeakerCalibrationManager.SpeakerCalibrations, n => n.OutputType == OutputType.ColtsAntiNoiseSpeaker), string.Format("({0})", SuiteProps.ResourceStringOrDefault("None"))) { ValueConverter = svc });
+                        new FilteredObservableCollection<ISpeakerCalibration>(core.SpeakerCalibrationManager.SpeakerCalibrations, n => n.OutputType == OutputType.FFAmp), string.Format("({0})", SuiteProps.ResourceStringOrDefault("None"))) { ValueConverter = svc });
             }
 
             m_setupTabs.Insert(0, new GenericSetupTabViewModel(SettingsResources.General_Group, "General", new GlobalSettingsIcon(), new List<ISettings>

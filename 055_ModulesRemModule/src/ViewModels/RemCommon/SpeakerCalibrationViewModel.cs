@@ -5,7 +5,6 @@ using System.Windows;
 using Cores.Core.RemHit.SpeakerCalibrator;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
-using RemProbeGuide.Interfaces.Setup;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Commands;

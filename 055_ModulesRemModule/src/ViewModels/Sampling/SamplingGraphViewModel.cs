@@ -10,7 +10,6 @@ using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Math;
 using Seldavex.WpfGraph;
 
-using Core.Island.Calc;
 
 using Common.SuiteTools;
 using Common.Data.Helpers.Calc;

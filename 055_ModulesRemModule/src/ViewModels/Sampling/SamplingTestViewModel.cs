@@ -81,9 +81,9 @@ namespace Modules.RemModule.ViewModels.Sampling
     {
       if (m_sidePanels.Count==0)
       {
-        m_sidePanels.Add(new BaseSidePanel(an_icon:new Common.Icons.ControlsIcon(), 
-          an_panelContent:new SamplingControls(this), 
-          an_generalSidePanel:false));
+        m_sidePanels.Add(new BaseSidePanel(icon:new Common.Icons.ControlsIcon(), 
+          panel:new SamplingControls(this), 
+          needsKeyboardInput:false));
       }
       ActiveSidePanel=SidePanels.FirstOrDefault();
     }
