@@ -1,7 +1,9 @@
+using System.Windows;
 using Common.Config.TestSettings.Rem.Common;
 using Common.Interfaces.Hardware;
 using Common.Localization.Properties;
 using Seldavex.MvvmTools.Helpers.Implementations;
+using Modules.RemModule.Views.RemCommon;
 
 namespace Modules.RemModule.ViewModels.RemCommon
 {
@@ -44,5 +46,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 OnPropertyChanged();
             }
         }
+
+        protected override FrameworkElement GenerateView() => new ProbeMonitorView(this);
     }
 }

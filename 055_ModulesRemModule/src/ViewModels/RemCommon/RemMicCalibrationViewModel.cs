@@ -1,3 +1,4 @@
+using System.Windows;
 using System;
 using System.Collections.Generic;
 using Common.Interfaces.Core.Rem;
@@ -7,6 +8,7 @@ using Common.Localization.Properties;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
+using Modules.RemModule.Views.RemCommon;
 
 namespace Modules.RemModule.ViewModels.RemCommon
 {
@@ -126,5 +128,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             OnPropertyChanged(nameof(CalibrationValue));
             CalibrateCommand.Update();
         }
+
+        protected override FrameworkElement GenerateView() => new RemMicCalibrationView(this);
     }
 }

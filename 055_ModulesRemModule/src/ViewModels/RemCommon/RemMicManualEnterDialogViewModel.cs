@@ -1,8 +1,10 @@
+using System.Windows;
 using Common.Interfaces.Core.Rem;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Localization.Properties;
 using Seldavex.MvvmTools.Helpers.Implementations;
+using Modules.RemModule.Views.RemCommon;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 
 namespace Modules.RemModule.ViewModels.RemCommon
@@ -59,5 +61,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
         {
             return value != Get(earside, micType) && m_calibration.SetCalValue(earside, micType, value);
         }
+
+        protected override FrameworkElement GenerateView() => new RemMicManualEnterDialogView(this);
     }
 }
