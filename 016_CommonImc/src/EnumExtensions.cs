@@ -1,11 +1,10 @@
 using Himsa.IMC2.DataDefinitions;
 using System;
-using Common.Cores.Core.RemHit;
+using Cores.Core.RemHit;
 using Common.Interfaces.Enums;
 using EarsideEnum = Common.Interfaces.Enums.Earside;
 using TestIdEnum = Common.Interfaces.Enums.TestId;
 using SignalType = Common.Interfaces.Enums.SignalType;
-using Common.Cores.Core.RemProbeGuide;
 using Common.Interfaces.Core.RemHit;
 using VocalEffortType = Common.Interfaces.Enums.VocalEffortType;
 
@@ -18,9 +17,9 @@ namespace Common.Imc
         {
             switch (side)
             {
-                case TSide.Make_Left: return EarsideEnum.Left;
-                case TSide.Make_Right: return EarsideEnum.Right;
-                case TSide.Make_BinauralCombined: return EarsideEnum.Binaural;
+                case TSide.Left: return EarsideEnum.Left;
+                case TSide.Right: return EarsideEnum.Right;
+                case TSide.Both: return EarsideEnum.Both;
             }
 
             // Any other side, including an undefined numeric value, is rejected.
@@ -121,15 +120,15 @@ namespace Common.Imc
             switch (measurementIdentification)
             {
                 case TMeasurementIdentification.InSituLoudness:
-                    return TestIdEnum.LoudnessRating;
+                    return TestIdEnum.LiveSpeechMap;
                 case TMeasurementIdentification.NoiseMonitoring:
                 // Both noise monitoring variants collapse into one suite test.
                 case TMeasurementIdentification.InSituNoiseMonitoring:
-                    return TestIdEnum.NoiseMonitoring;
+                    return TestIdEnum.Monitor;
                 case TMeasurementIdentification.MonitoredReceivedLevel:
-                    return TestIdEnum.EnhancedReceivedLevel;
+                    return TestIdEnum.REAR;
                 case TMeasurementIdentification.RealEarUnaidedResponse:
-                    return TestIdEnum.RealEarToCoupAdjIfAdjusted;
+                    return TestIdEnum.RECD;
             }
 
             // Unmapped measurements return Undefined rather than throwing, so callers must check

@@ -194,7 +194,16 @@ namespace Common.Imc
 
         private void Invoke(Action a)
         {
-            Dispatcher.Invoke(a);
+            // Inline on the dispatcher's own thread, as Dispatcher.Invoke(Action) does; the
+            // explicit form is one Mono's WindowsBase also has.
+            if (Dispatcher.CheckAccess())
+            {
+                a();
+            }
+            else
+            {
+                Dispatcher.Invoke(DispatcherPriority.Send, a);
+            }
         }
 
         private void Invoke<T>(Action<T> a)
@@ -313,7 +322,7 @@ namespace Common.Imc
             // the regulated level is rounded away from zero, so 64.5 becomes 65.
             var mc = new MeasurementConditions
             {
-                Side = earside,
+                Side = (TSide)earside,
                 Date = DateTime.Now,
                 MeasurementIdentification = m_measurementIdentification,
                 MeasurementMode = TMeasurementMode.measREM,
@@ -476,11 +485,11 @@ namespace Common.Imc
 
             switch (args.PropertyName)
             {
-                case nameof(ITubeCalibrator.LeftCalibration):
-                case nameof(ITubeCalibrator.RightCalibration):
-                case nameof(ITubeCalibrator.InvalidCalibration):
+                case nameof(IProbeResponseCalibrator.LeftCalibration):
+                case nameof(IProbeResponseCalibrator.RightCalibration):
+                case nameof(IProbeResponseCalibrator.InvalidCalibration):
                     break;
-                case nameof(ITubeCalibrator.State):
+                case nameof(IProbeResponseCalibrator.State):
                     var state = TubeCalibrator.State;
                     switch (state)
                     {
@@ -489,7 +498,7 @@ namespace Common.Imc
                         case TubeCalibratorState.Success:
                             lock (this)
                             {
-                                TubeCalibrationEnded?.Invoke(TubeCalibrator.Earside, string.Empty);
+                                TubeCalibrationEnded?.Invoke((TSide)TubeCalibrator.Earside, string.Empty);
                             }
                             Log("Tube calibration stopped: Success");
                             // The calibrator is deactivated only after the end event is raised, so
@@ -506,7 +515,7 @@ namespace Common.Imc
                                 {
                                     str += $", Probe: {TubeCalibrator.InvalidCalibration}";
                                 }
-                                TubeCalibrationEnded?.Invoke(TubeCalibrator.Earside, str);
+                                TubeCalibrationEnded?.Invoke((TSide)TubeCalibrator.Earside, str);
                                 SendErrorOccurred(IMCErrorType.CALIBRATION, str);
                             }
                             Log($"Tube calibration stopped: Fail ({TubeCalibrator.InvalidCalibration})");
@@ -520,7 +529,7 @@ namespace Common.Imc
                                 // event follows them.
                                 if (TubeCalibrator.IsActive)
                                 {
-                                    TubeCalibrationEnded?.Invoke(TubeCalibrator.Earside, "Cancelled");
+                                    TubeCalibrationEnded?.Invoke((TSide)TubeCalibrator.Earside, "Cancelled");
                                 }
                                 Log("Tube calibration stopped: Cancelled");
                             }
@@ -693,12 +702,12 @@ namespace Common.Imc
             if (points != null && points.Length == 1 && points[0].Frequency == 0)
             {
                 m_remCore.LevelRegulator.ProbeLimit = points[0].Input;
-                m_remCore.SetProbeLevelLimits(side, null);
+                m_remCore.SetProbeLevelLimits((Earside)side, null);
             }
             else
             {
                 m_remCore.LevelRegulator.ProbeLimit = null;
-                m_remCore.SetProbeLevelLimits(side, points);
+                m_remCore.SetProbeLevelLimits((Earside)side, points);
             }
 
             returnValue = null;
@@ -829,9 +838,9 @@ namespace Common.Imc
                     mc.MeasurementResolution = TMeasurementResolution.mrFull;
                     break;
                 case TMeasurementResolution.mrFull:
-                case TMeasurementResolution.mr13Oct:
+                case TMeasurementResolution.ThirdOctave:
                 case TMeasurementResolution.mrLoss:
-                case TMeasurementResolution.mr16Oct:
+                case TMeasurementResolution.SiztOctave:
                     break;
                 default:
                     mc.MeasurementResolution = TMeasurementResolution.mrFull;
@@ -895,7 +904,7 @@ namespace Common.Imc
             // The EvaidTestGUI test always uses a pure tone, whatever signal was requested.
             if (m_testId == TestId.EvaidTestGUI)
             {
-                signal = TSignalType.nstPureTone;
+                signal = TSignalType.PureTone;
             }
             if (m_signals.Any(n => n.SignalType == signal))
             {
@@ -1131,7 +1140,7 @@ namespace Common.Imc
             // the client asynchronously as a tube-calibration end plus an END_VALIDATE error.
             if (IsReady(earside, text =>
             {
-                TubeCalibrationEnded?.Invoke(earside, text);
+                TubeCalibrationEnded?.Invoke((TSide)earside, text);
             }) == false)
             {
                 return IMC2RetParam.OK;
@@ -1322,7 +1331,7 @@ namespace Common.Imc
                     }
                     m_remCore.ProbeStateMonitor.StateChanged += OnProbeMonitorStateChanged;
                 }
-                m_telemetryControl?.EventStart("IMCRun", properties: new List<(string, object)>()
+                m_telemetryControl?.EventStart("IMCRun", action: null, args: new List<(string, object)>()
                 {
                     ("Hardware", m_hardwareDevice.Hardware.Id)
                 });
@@ -1480,6 +1489,40 @@ namespace Common.Imc
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Starts a measurement on the side of the stored measurement conditions; its result is
+        /// stored at the given index when it ends. Not-ready probes return OK and reach the client
+        /// later as a measurement end plus an END_VALIDATE error.
+        /// </summary>
+        public IMC2RetParam StartMeasurement(int index)
+        {
+            Log(LogFmt(index));
+            if (IsUiMode)
+            {
+                Log("UI is active!");
+                return IMC2RetParam.Busy;
+            }
+
+            if (Activate() == false)
+            {
+                return IMC2RetParam.NotInitialized;
+            }
+
+            if (IsRunning)
+            {
+                return IMC2RetParam.NotRunning;
+            }
+
+            m_measurementIndex = index;
+            m_earside = m_measurementConditions.Side.ToEarside();
+            if (IsReady(m_earside, text => MeasurementEnded?.Invoke(text)) == false)
+            {
+                return IMC2RetParam.OK;
+            }
+
+            return StartRemCore(IsAutoStop, m_earside) ? IMC2RetParam.OK : IMC2RetParam.Busy;
         }
 
         public IMC2RetParam StopMeasurement(int index)

@@ -1,4 +1,4 @@
-using Common.Cores.Core.Rem;
+using Cores.Core.Rem;
 using Common.Interfaces.ModuleInterface;
 using Seldavex.Imc.ServerWrapper;
 using Himsa.Noah.IMC;

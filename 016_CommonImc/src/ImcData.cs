@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Seldavex.Infrastructure.Utility.Common;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;

@@ -113,7 +113,7 @@ namespace Common.Imc
         }
 
         public string Name { get; set; }
-        public FittingPrescriptionType FittingType { get { return FittingPrescriptionType.ImcTarget; } }
+        public FittingPrescriptionType FittingType { get { return FittingPrescriptionType.CustomDynamic; } }
         public IList<TestId> SupportedTests { get; set; }
         public IList<FittingCurveType> SupportedCurveTypes { get; set; }
         public IList<int> SupportedLevels { get; set; }
@@ -122,7 +122,7 @@ namespace Common.Imc
             // One calculator per ear, created the first time it is asked for and reused
             // afterwards. Its Name is copied now, so a later rename of the parent does not reach
             // it.
-            return m_calculators[earside.Index()] ??= new ImcTargetCalculator(this) { Name = Name };
+            return m_calculators[earside.Index()] ??= new ImcTargetCalculator(this) { Name = Name, Earside = earside };
         }
 
         class ImcTargetCalculator : CustomTargetCalculator

@@ -15,7 +15,6 @@ using Common.TargetCalculator;
 using Common.Data.Helpers.Calc;
 using Himsa.IMC2.DataDefinitions;
 using Common.SuiteTools;
-using Common.SuiteTools.Validation;
 
 namespace Common.Imc
 {
@@ -339,7 +338,7 @@ namespace Common.Imc
         /// Sends a RequestTarget message to the external application. It uses a fresh GUID as id,
         /// so a reply cannot be matched to this call by id.
         /// </summary>
-        public static void RequestExternalTarget(ImcRpcRequestExternalTarget target)
+        public static void RequestExternalTarget(this ImcRpcRequestExternalTarget target)
         {
             string json = JsonTools.SaveText(new ImcNonCompliantRpcRequest<ImcRpcRequestExternalTarget>()
             {
@@ -449,7 +448,7 @@ namespace Common.Imc
             return IMC2RetParam.Data;
         }
 
-        public static void SendProbeGuideValue(double distance, bool isCorrect)
+        public static void SendProbeGuideValue(this double distance, bool isCorrect)
         {
             // Outgoing probe value messages carry no version-checked request; the params version
             // stays at its default "1.0.0".

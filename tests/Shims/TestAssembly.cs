@@ -56,6 +56,8 @@ namespace Tests.Shims
                         module.DefineType("System.Windows.UIElement", TypeAttributes.Public).CreateType();
                         // The type of a field of 017's WaitCursor, which the login code names.
                         module.DefineType("System.Windows.Input.Cursor", TypeAttributes.Public).CreateType();
+                        // The type of a field of 018's REM curves (their display colour).
+                        module.DefineType("System.Windows.Media.Color", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType)).CreateType();
                     }
                     else
                         DefineFramework(module);
@@ -79,6 +81,11 @@ namespace Tests.Shims
             il.Emit(OpCodes.Ret);
             application.DefineProperty("Current", PropertyAttributes.None, application, null).SetGetMethod(getCurrent);
             application.CreateType();
+
+            // 017's LogWindow (and its named TextBox), which the IMC control's constructor names
+            // for its debug log.
+            module.DefineType("System.Windows.Window", TypeAttributes.Public).CreateType();
+            module.DefineType("System.Windows.Controls.TextBox", TypeAttributes.Public).CreateType();
 
             // EnumLocalizationConverter (behind every ToLocalString) implements it.
             var converter = module.DefineType("System.Windows.Data.IValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);

@@ -1,0 +1,314 @@
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Threading;
+using System.Windows.Input;
+using System.Windows.Threading;
+using Common.Data.Common;
+using Common.Interfaces.Access;
+using Common.Interfaces.Configuration;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Core.Rem;
+using Common.Interfaces.Core.RemHit;
+using Common.Interfaces.Data;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Hardware;
+using Common.Interfaces.ModuleInterface;
+using Common.Interfaces.Setup;
+using Cores.Core.Rem;
+using Himsa.Noah.IMC;
+using Seldavex.MvvmTools.Collections;
+using Seldavex.MvvmTools.Collections.Interfaces;
+using Seldavex.MvvmTools.Services.Interfaces;
+
+namespace Tests.CommonImc
+{
+    /// <summary>The IMC host program: takes the server when it is ready and collects what it sends.</summary>
+    internal class FakeImcHost : IIMCClient
+    {
+        private readonly ManualResetEventSlim m_ready = new ManualResetEventSlim();
+        private readonly BlockingCollection<object> m_received = new BlockingCollection<object>();
+
+        public IIMCServerEx Server { get; private set; }
+
+        public void ServerReady(ref object server)
+        {
+            Server = (IIMCServerEx)server;
+            m_ready.Set();
+        }
+
+        public void DataReady(object data) => m_received.Add(data);
+
+        public void WaitForServer() => Assert(m_ready.Wait(5000), "server not ready");
+
+        public int Command(Himsa.IMC2.DataDefinitions.IMCCommandEnum command, int info = 0, object data = null) => Command(command, info, ref data);
+
+        public int Command(Himsa.IMC2.DataDefinitions.IMCCommandEnum command, int info, ref object data)
+        {
+            var result = -1;
+            Server.CommandEx((int)command, info, ref data, ref result);
+            return result;
+        }
+
+        /// <summary>The next message of this kind that matches, skipping the others (heartbeats).</summary>
+        public T Next<T>(Func<T, bool> match)
+        {
+            while (m_received.TryTake(out var item, 5000))
+            {
+                if (item is T t && match(t))
+                    return t;
+            }
+            throw new TimeoutException("no " + typeof(T).Name + " came");
+        }
+
+        private static void Assert(bool condition, string message)
+        {
+            if (!condition)
+                throw new TimeoutException(message);
+        }
+    }
+
+    /// <summary>The REM core with the tube calibrator and MPO control the IMC link drives.</summary>
+    internal class ImcRemCore : RemCore, IRemCore
+    {
+        public ImcRemCore() : base((int)ModuleId.Rem) { }
+        public FakeTubeCalibrator Tube { get; } = new FakeTubeCalibrator();
+        public FakeMpo Mpo { get; } = new FakeMpo();
+        IMpoControl IRemCore.MpoControl => Mpo;
+        IProbeResponseCalibrator IRemHitCore.ProbeResponseCalibrator => Tube;
+    }
+
+    internal class FakeTubeCalibrator : IProbeResponseCalibrator
+    {
+        public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+        public void Activate() => IsActive = true;
+        public void Deactivate() => IsActive = false;
+        public bool IsActive { get; private set; }
+        public void Start(Earside earside = Earside.Both) { }
+        public bool Start(out Exception exception, Earside earside = Earside.Both) { exception = null; return true; }
+        public void Stop() { }
+        public Earside Earside => Earside.Undefined;
+        public TubeCalibratorState State => TubeCalibratorState.Undefined;
+        public Earside InvalidCalibration => Earside.Undefined;
+        public IProbeResponseCalibration LeftCalibration => null;
+        public IProbeResponseCalibration RightCalibration => null;
+        public GainPoint[] LeftProbePoints => null;
+        public GainPoint[] RightProbePoints => null;
+        public void Clear(Earside earside) { }
+        public int OctaveBands { get; set; }
+        public int MinFrequency { get; set; }
+        public int MaxFrequency { get; set; }
+        public double TargetLevel { get; set; }
+        public double Tolerance { get; set; }
+    }
+
+    internal class FakeMpo : IMpoControl
+    {
+        public bool IsActive { get; set; }
+        public void Start(int runCount = 2) { }
+        public int ReferenceOffset => 0;
+        public int TargetLevel { get; set; }
+        public ProbePoint[] MakeMpo(Earside earside) => null;
+        public bool IsDataAvailable => false;
+        public void Clear() { }
+        public event Action<Earside, ProbePoint[]> DataAvailable { add { } remove { } }
+        public event Action<bool> Finished { add { } remove { } }
+    }
+
+    internal class FakeMeasurement : IMeasurement
+    {
+        public event NewMeasurementDataDelegate NewDataAvailable;
+        public void Raise(Earside earside, ProbePoint[] points) => NewDataAvailable?.Invoke(earside, points);
+    }
+
+    internal class FakeFft : IFftControl
+    {
+        public FakeMeasurement Left = new FakeMeasurement();
+        public FakeMeasurement Right = new FakeMeasurement();
+        public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+        public int CoreNumber => 2;
+        public IMeasurement[] Measurement => new IMeasurement[] { Left, Right };
+        public IRmsStreamMeasurement[] RmsStreamMeasurement => new IRmsStreamMeasurement[0];
+        public ISampleStreamControl SampleStreamControl => null;
+        public MicrophoneSystem MicrophoneSystem => MicrophoneSystem.RemProbe;
+        public bool Activate() => true;
+        public void Deactivate() { }
+        public void Start(Earside earside = Earside.Both) => IsRunning = true;
+        public void Stop() => IsRunning = false;
+        public bool IsRunning { get; private set; }
+        public GainControlMode ProbeGainControlMode { get; set; }
+        public GainControlMode ReferenceGainControlMode { get; set; }
+        public void SetProbeGain(int channel, double gain) { }
+        public double GetProbeGain(int channel) => 0;
+        public void AddFilter(FilterType filter, int frequency, double gain, double bandwidthOrQ = 1, bool isQ = false) { }
+        public IHardware Hardware => null;
+        public double Latency => 0;
+        public int MinFrequency { get; set; }
+        public int MaxFrequency { get; set; }
+        public int OctaveDivider { get; set; }
+        public bool FillEmptyBins { get; set; }
+        public int TransformsPerSecond { get; set; }
+        public int Channel { get; set; }
+        public Dispatcher Dispatcher { get; set; }
+        public void Dispose() { }
+    }
+
+    /// <summary>A connected REM device: the measuring hardware of the core and the NoahLink device.</summary>
+    internal class FakeHardware : IHardware, IHardwareDevice
+    {
+        private readonly IFftControl m_fft;
+        public FakeHardware(IFftControl fft) => m_fft = fft;
+        public string Id => "fake";
+        public string Name => "fake";
+        public Guid? DeviceClass => null;
+        public string HardwareId => "fake";
+        public string[] HardwareIds => new string[0];
+        public string AudioDevice => null;
+        public string[] AudioDevices => new string[0];
+        public string DllName => null;
+        public string ClassName => null;
+        public IList<ModuleId> SupportedModules => new List<ModuleId>();
+        public IHardwareDevice Device => this;
+        public IDictionary<string, string> Options => new Dictionary<string, string>();
+        public HardwareCaps Capabilities => HardwareCaps.Undefined;
+        public IHardware Hardware => this;
+        public bool IsConnected => true;
+        public bool Open(bool quickOpen = false) => true;
+        public void Close() { }
+        public bool IsOpen => true;
+        public string Serial => null;
+        public object DeviceData => null;
+        public string LongSerial => null;
+        public void SetLed(LedColors ledColor) { }
+        public bool IsSimulated => false;
+        public IList<OutputType> Outputs => new List<OutputType>();
+        public Dictionary<Common.Interfaces.Enums.InputType, double> VuMeterValues => null;
+        public event Action<uint, string> DeviceError { add { } remove { } }
+        public void InvokeDeviceError(uint code = 0, string message = null) { }
+        public double LevelLatency => 0;
+        public string GetText(bool longFormat = true) => Name;
+        public T GetInterface<T>() => m_fft is T fft ? fft : default;
+        public void Dispose() { }
+    }
+
+    internal class FakeSettingsManager : ISettingsManager
+    {
+        private readonly IRootSettings[] m_settings;
+        public FakeSettingsManager(params IRootSettings[] settings) { m_settings = settings; }
+        public T GetSetting<T>() where T : class, IRootSettings => Array.Find(m_settings, s => s is T) as T;
+        public bool IsReadOnly { get; set; }
+        public IUser User { get; set; }
+        public Func<IRootSettings, bool> CanSaveSettings { get; set; }
+        public void Load(IUser user) => throw new NotSupportedException();
+        public void Save() => throw new NotSupportedException();
+        public bool SaveSetting<T>(string fileName = null) where T : class, IRootSettings => throw new NotSupportedException();
+        public bool SaveSetting<T>(T settings, string fileName = null) where T : class, IRootSettings => throw new NotSupportedException();
+        public IList<ModuleId> GetExportModules() => throw new NotSupportedException();
+        public bool Export(string filePath, ModuleId[] moduleIds = null) => throw new NotSupportedException();
+        public bool Import(string filePath) => throw new NotSupportedException();
+    }
+
+    internal class TestSession : BaseSession
+    {
+        public TestSession(ModuleId moduleId, Earside earside) : base(moduleId, earside) { }
+        public int Saved { get; private set; }
+        public override Guid Guid { get; protected set; } = Guid.NewGuid();
+        public override bool Save(bool asNew = false) { Saved++; return true; }
+        protected override bool Load() => true;
+        public override object Clone() => throw new NotSupportedException();
+    }
+
+    internal class TestClient : ClientData, IClient
+    {
+        public IObservableCollection<ISession> Sessions { get; } = new ObservableCollection<ISession>();
+        public IObservableCollection<IJournal> Journals { get; } = new ObservableCollection<IJournal>();
+        public void Add(ISession session) { session.Client = this; Sessions.Add(session); }
+        public void Remove(ISession session) => Sessions.Remove(session);
+        public void Add(IJournal journal) => Journals.Add(journal);
+        public void Remove(IJournal journal) => Journals.Remove(journal);
+        public bool Save() => true;
+        public bool Load() => true;
+        public void RemoveFromDatabase() { }
+    }
+
+    internal class TestDatabase : IDatabase
+    {
+        public IClient SelectedClient { get; } = new TestClient();
+        public ISession CreateSession(ModuleId moduleId, Earside earside) => new TestSession(moduleId, earside);
+        public bool IsReadOnly => false;
+        public IEnumerator<IClient> GetEnumerator() => ((IEnumerable<IClient>)new[] { SelectedClient }).GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public event NotifyCollectionChangedEventHandler CollectionChanged { add { } remove { } }
+        public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+        public event Func<bool> CanSwitchClientFunc { add { } remove { } }
+        public ConnectionResult Connect() => throw new NotSupportedException();
+        public bool Disconnect() => true;
+        public bool IsConnected => true;
+        public DatabaseType DatabaseType => default;
+        public Type SessionType => typeof(TestSession);
+        public Type ClientType => typeof(TestClient);
+        public Type JournalType => null;
+        public IClient CreateClient() => throw new NotSupportedException();
+        public void AddClient(IClient client) => throw new NotSupportedException();
+        public void Remove(IClient client) => throw new NotSupportedException();
+        public bool SelectClient(IClient client) => false;
+        public bool SelectClient() => false;
+        public ISession GetLaunchSession(string[] args) => null;
+        public IJournal CreateJournal() => null;
+        public IJournal GetLaunchJournal(string[] args) => null;
+        public bool ExecutePrint(string[] args) => false;
+        public bool SaveUser(IUser user) => false;
+        public bool DeleteUser(IUser user) => false;
+        public ISqlDatabase SqlDb => null;
+    }
+
+    /// <summary>The Studio's module controller as the IMC link sees it, on the test thread's dispatcher.</summary>
+    internal class FakeModuleController : IModuleController
+    {
+        private readonly IHardware m_noahLink;
+        public FakeModuleController(IHardware noahLink, ISettingsManager settings)
+        {
+            m_noahLink = noahLink;
+            SettingsManager = settings;
+        }
+        public TestDatabase TestDatabase { get; } = new TestDatabase();
+        public IDatabase Database => TestDatabase;
+        public ISettingsManager SettingsManager { get; }
+        public IHardware GetHardware(ModuleId module) => module == ModuleId.NoahLink ? m_noahLink : null;
+        public Dispatcher Dispatcher => Dispatcher.CurrentDispatcher;
+        public bool CheckAccess() => Dispatcher.CheckAccess();
+        public int Closed { get; private set; }
+        public bool CloseApplication() { Closed++; return true; }
+        public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+        public IList<ModuleId> ModuleIds => null;
+        public IObservableCollection<IModule> Modules => null;
+        public IObservableCollection<IModule> ShownModules => null;
+        public IModule GetModuleIfAvailable(ModuleId moduleId) => null;
+        public IModule SelectedModule { get; set; }
+        public IConfiguration Configuration => null;
+        public IHardwareManager HardwareManager => null;
+        public IList<IHardware> SelectedHardware => null;
+        public IEarsideController EarsideController => null;
+        public IUser User => null;
+        public IObservableCollection<ISession> Sessions => null;
+        public IObservableCollection<IJournal> Journals => null;
+        public void NewSession() { }
+        public void SaveSession(ISession first, bool asNew = false) { }
+        public bool SaveSessions(bool asNew = false) => false;
+        public void UpdateSession(ISession session) { }
+        public void Back() { }
+        public string ModuleTitle { get; set; }
+        public ICommand ShowHelpCommand => null;
+        public void ShowHelp(string target) { }
+        public bool IsShowingJournalEditor { get; set; }
+        public IDialogHelper DialogHelper => null;
+        public void Print(bool direct = false) { }
+        public IAccessManager AccessManager => null;
+        public IKeyboardOverrider KeyboardOverrider => null;
+        public ITelemetryControl TelemetryControl => null;
+        public bool ShowUI(bool doShow) => false;
+    }
+}
