@@ -91,6 +91,8 @@ namespace Tests.Shims
             var frameworkElement = Class(module, "System.Windows.FrameworkElement", uiElement);
             Class(module, "System.Windows.Controls.UserControl", frameworkElement);
             Class(module, "System.Windows.Data.Binding");
+            Class(module, "System.Windows.Window", frameworkElement);
+            Class(module, "System.Windows.Controls.TextBox", frameworkElement);
             Enum(module, "System.Windows.HorizontalAlignment", "Left", "Center", "Right", "Stretch");
             var thickness = module.DefineType("System.Windows.Thickness", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType));
             thickness.DefineField("Left", typeof(double), FieldAttributes.Public);
