@@ -115,9 +115,6 @@ namespace Tests.CoresAudCalibrationViewModels
 
     public class CalibrationSetupViewModelTests
     {
-        // CalibrationSettings names its standards through a method (GetAvailableStandards), and 056's
-        // BaseSettingViewModel looks for a property of that name only: the settings tab then throws.
-        private const string WaitsFor = "waits for the AvailableValuesProperty look-up to take a method (056)";
 
         private readonly FakeSettingsManager m_settings = new FakeSettingsManager();
 
@@ -127,7 +124,7 @@ namespace Tests.CoresAudCalibrationViewModels
             SeldavexServiceProvider.UnRegister<IAccessManager>();
         }
 
-        [Fact(Skip = WaitsFor)]
+        [Fact]
         public void CancelPutsBackTheEditsInTheSameObjectsAndTheRoomConditionsAreSavedOnClose()
         {
             var calibration = m_settings.GetSetting<CalibrationSettings>();
@@ -147,7 +144,7 @@ namespace Tests.CoresAudCalibrationViewModels
             Assert.Contains(environment, m_settings.Saved);
         }
 
-        [Fact(Skip = WaitsFor)]
+        [Fact]
         public void AnotherSplMeterClearsTheStoredEquipmentDetails()
         {
             var equipment = m_settings.GetSetting<CalibrationSettings>().EquipmentSettings;

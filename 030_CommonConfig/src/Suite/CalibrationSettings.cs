@@ -141,11 +141,14 @@ namespace Common.Config.Suite
         /// The empty standard is put first so the combo box shows it, named "Default", above the
         /// real standards; the names list holds only that single entry.
         /// </summary>
-        private IList<object> GetAvailableStandards()
+        private IList<object> GetAvailableStandards
         {
+            get
+            {
             var standards = System.Enum.GetValues(typeof(AudStandard)).Cast<AudStandard>().Where(s => s != AudStandard.Undefined).Cast<object>().ToList();
             standards.Insert(0, AudStandard.Undefined);
             return standards;
+            }
         }
 
         [DoNotShow]

@@ -54,7 +54,7 @@ namespace Common.Config.TestSettings.Aud.Common
             set => SetProperty(value, Standard, () => SharedAudSettings().Standard = value);
         }
 
-        private IList<object> GetAudStandards() => System.Enum.GetValues(typeof(AudStandard)).Cast<AudStandard>().Where(s => s != AudStandard.Undefined).Cast<object>().ToList();
+        private IList<object> GetAudStandards => System.Enum.GetValues(typeof(AudStandard)).Cast<AudStandard>().Where(s => s != AudStandard.Undefined).Cast<object>().ToList();
 
         [DoNotShow]
         [AccessLevel(Interfaces.Enums.AccessLevel.Administrator)]
