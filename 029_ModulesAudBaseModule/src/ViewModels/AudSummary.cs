@@ -1,5 +1,3 @@
-using Common.Config.ConfigManager;
-using Common.Config.TestSettings.UiSettings;
 using Common.Data.Aud.QuickSin;
 using Common.Data.Aud.SpeechRecognition;
 using Common.Data.Aud.Speech;
@@ -12,11 +10,9 @@ using Common.Localization.Properties;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Seldavex.MvvmTools.Wrappers;
 using System;
 using System.Collections.Specialized;
 using System.Linq;
-using static Common.Interfaces.Data.IDataSetExtension;
 using static Common.Interfaces.Enums.StatusExtensions;
 using static Common.Interfaces.Enums.TestId;
 
@@ -269,7 +265,7 @@ namespace Modules.AudBaseModule.ViewModels
 
 		public void UpdateSrt()
 		{
-			var dataSet = m_currentSession?.FirstOrDefault(n => n.TestId == SpeechRecognitionThreshold) as SpeechRecognitionDataSet;
+			var dataSet = m_currentSession?.FirstOrDefault(n => n.TestId == SpeechRecognition) as SpeechRecognitionDataSet;
 			if (dataSet != null && m_outputsViewModel != null)
 			{
 				// This tries the closest match first. It looks for the selected transducer in the
@@ -448,7 +444,7 @@ namespace Modules.AudBaseModule.ViewModels
 					}
 					if (SrtCalculator.CurveData?.TransducerData?.Transducer != null)
 					{
-						text += SrtCalculator.CurveData?.TransducerData?.Transducer?.Type.ResourceEnumString(true);
+						text += SuiteProps.ResourceEnumString(SrtCalculator.CurveData?.TransducerData?.Transducer?.Type, true);
 					}
 					text += GetLevelText(SrtCalculator.Level, SrtCalculator.MaskingLevel, ",\u2009");
 					// CurveData is read without a null check here. This relies on Level being
@@ -474,7 +470,7 @@ namespace Modules.AudBaseModule.ViewModels
 			{
 				if (wrCalculator.CurveData?.TransducerData?.Transducer != null)
 				{
-					text += wrCalculator.CurveData?.TransducerData?.Transducer?.Type.ResourceEnumString(true);
+					text += SuiteProps.ResourceEnumString(wrCalculator.CurveData?.TransducerData?.Transducer?.Type, true);
 				}
 
 				text += $", {wrCalculator.Score:F0}%\u2009";
@@ -483,7 +479,7 @@ namespace Modules.AudBaseModule.ViewModels
 			}
 			else if (wrCalculator.Status.IsInvalid())
 			{
-				text += wrCalculator.Status.ResourceEnumString(true);
+				text += SuiteProps.ResourceEnumString(wrCalculator.Status, true);
 			}
 			else
 			{

@@ -8,46 +8,30 @@ using Modules.AudBaseModule.Helpers;
 using Modules.BaseModule;
 using Modules.BaseModule.ViewModels;
 using Modules.BaseModule.ViewModels.Common;
-using Modules.SettingsUi.ViewModels;
-using Settings;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Common.Config.Suite;
 using Common.Config.Suite.Aud;
 using Common.Config.TestSettings;
 using Common.Config.TestSettings.Aud;
+using Common.Config.TestSettings.Aud.Common;
 using Common.Config.TestSettings.Common;
-using Common.Config.TestSettings.Words;
 using Common.Icons;
 using Common.Interfaces;
 using Common.Interfaces.Core.Aud;
-using Common.Interfaces.Core.Aud.Words;
 using Common.Interfaces.Core.Common;
-using Common.Interfaces.Core.Manager;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Playlists;
-using Common.Interfaces.SoftwareFeatures;
 using Common.Playlists;
 using Common.SuiteTools;
-using Common.SuiteTools.Perf;
 using Seldavex.MvvmTools.Commands;
-using Common.Icons.SetupIcons;
-using Common.Interfaces.Devices;
 using Common.Interfaces.Hardware.Aud;
 using Common.Interfaces.Setup;
 using Seldavex.MvvmTools.Interfaces;
 using Common.Localization.Properties;
-using Data.Results;
-using Data.Storable;
-using Data.Storable.Aud;
-using Data.Storable.Suite.Aud;
 using Seldavex.MvvmTools.Helpers;
-using Seldavex.SuiteUi.Setup;
-using Modules.BaseModule.Settings;
-using Vs6.SetupUi.ViewModels;
-using StorableResult = Data.Storable.Suite.StorableResult;
 #pragma warning disable CS1998
 
 namespace Modules.AudBaseModule.ViewModels
@@ -138,9 +122,9 @@ namespace Modules.AudBaseModule.ViewModels
         protected virtual void AddActionButtons()
         {
             if (Audiometer.TalkForward != null)
-                m_actions.Add(new BaseAction(Resources.StartTalkForward, new ManualCommand(ShowTalkForward, null), new TalkForwardIcon(), null, null));
+                m_actions.Add(new BaseAction(Resources.StartTalkForward, new ManualCommand(ShowTalkForward), new TalkForwardIcon(), null, null));
             if (m_monitorsViewModel != null)
-                m_actions.Add(new BaseAction(Resources.ShowMonitorSettings, new ManualCommand(ShowMonitors, null), new TransducerIcon(), null, null));
+                m_actions.Add(new BaseAction(Resources.ShowMonitorSettings, new ManualCommand(ShowMonitors), new TransducerIcon(), null, null));
         }
 
         public InputCalibrationSettings InputCalibrationSettings { get { return m_inputCalibrationSettings; } }
@@ -371,7 +355,7 @@ namespace Modules.AudBaseModule.ViewModels
 
             // This must stay last, so the device receives the final state of everything set up
             // above in a single update.
-            Audiometer?.ResumeUpdate(updateNow: true);                  // Resumes a suspended update state, if needed and updates current state
+            Audiometer?.ResumeUpdate(doUpdate: true);                  // Resumes a suspended update state, if needed and updates current state
         }
 
         /// <summary>

@@ -9,6 +9,7 @@ using System.Windows.Markup;
 using System.Windows.Threading;
 using Common.Config.TestSettings;
 using Common.Config.TestSettings.Aud;
+using Common.Config.TestSettings.Aud.Common;
 using Common.Config.TestSettings.Aud.ToneAudiometry;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
@@ -664,9 +665,9 @@ namespace Modules.AudBaseModule.ViewModels
             m_moduleController.Sessions.CollectionChanged -= OnSessionsCollectionChanged;
             m_moduleController.Sessions.CollectionChanged += OnSessionsCollectionChanged;
 
-            // Ctrl+Alt held during activation, or demo mode, enables testing even when the
+            // Ctrl+Alt held during activation, or a simulated device, enables testing even when the
             // transducer is uncalibrated. The check is made only at activation.
-            m_isTestActionEnabledOverride = KeyboardHelper.IsCtrlAltDown || Hardware.Device.IsDemoMode;
+            m_isTestActionEnabledOverride = KeyboardHelper.IsCtrlAltDown || Hardware.Device.IsSimulated;
             OnPropertyChanged("IsTestActionEnabled");
 
             m_audSettings.GeneralAudSettings.PropertyChanged += OnGeneralAudSettingsPropertyChanged;
@@ -676,9 +677,11 @@ namespace Modules.AudBaseModule.ViewModels
             OnPropertyChanged("Transducer");
 
             bool isPlaylistTest = false;
-            if (m_moduleController.SelectedModule.Parameters != null)
+            var parameters = m_moduleController.SelectedModule.Parameters;
+            if (parameters != null)
             {
-                foreach (string s in m_moduleController.SelectedModule.Parameters)
+                // The parameters are a single command line ("calibrate Aud") or a list of them.
+                foreach (string s in parameters as IEnumerable<string> ?? new[] { parameters as string })
                 {
                     if (string.IsNullOrEmpty(s))
                         continue;

@@ -1,11 +1,9 @@
-using Common.Config.GeneralSettings.Suite;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Localization.Properties;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
-using Modules.AudBaseModule.Interfaces;
 using System;
 using System.Linq;
 

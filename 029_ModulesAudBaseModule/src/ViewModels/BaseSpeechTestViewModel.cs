@@ -9,9 +9,7 @@ using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Modules.BaseModule.ViewModels.Common;
-using Modules.BaseModule.ViewModels.SidePanel;
 using Common.Config;
-using Common.Config.Exceptions;
 using Common.Config.Suite;
 using Common.Config.Suite.Aud;
 using Common.Config.TestSettings.Aud.Common;
@@ -37,7 +35,6 @@ using Common.Interfaces.Data;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Playlists;
 using Seldavex.MvvmTools.Helpers;
-using Modules.BaseModule.ViewModels.EarsideController;
 
 namespace Modules.AudBaseModule.ViewModels
 {
@@ -83,14 +80,14 @@ namespace Modules.AudBaseModule.ViewModels
             m_vuMeterViewModel = new VuMeterViewModel(this);
             m_vuMeterViewModel.PropertyChanged += OnVuMeterPropertyChanged;
 
-            ExtraActions.Add(new BaseAction(Resources.DataEditor, new ManualCommand(() => { ShowDataEditor(); }), new EditIconLight()));
+            m_actions.Add(new BaseAction(Resources.DataEditor, new ManualCommand(() => { ShowDataEditor(); }), new EditIconLight()));
 
             CreateMaskingSignalsViewModel(CustomSignalType.SpeechMasking);
             m_localizationSettings = moduleController.SettingsManager.GetSetting<SuiteSettings>().LocalizationSettings;
 
             // Score values are converted with invariant culture so command parameters parse in any
             // locale.
-            StoreScoreCommand = new GenericManualCommand<double>(w => { StoreScore(w); }) { Converter = ConvertToDouble };
+            StoreScoreCommand = new GenericManualCommand<double>(w => { StoreScore(w); });
             StorePointStatusCommand = new GenericCommand<AudStatus>(StorePointStatus);
             StorePointCommand = new GenericManualCommand<Point>(StorePoint);
         }
@@ -782,7 +779,7 @@ namespace Modules.AudBaseModule.ViewModels
             // Get current audiogram.  If current not available, use external.
             var audiometryDataSet =
                 m_moduleController.Sessions.First(m => m.ModuleId == ModuleId.Aud)
-                    .DataSets.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry) as AudiometryDataSet;
+                    .FirstOrDefault(n => n.TestId == TestId.ToneAudiometry) as AudiometryDataSet;
 
             // An audiogram for the current transducer is preferred; failing that, any transducer's
             // audiogram for this ear and audio mode is used.
@@ -806,7 +803,7 @@ namespace Modules.AudBaseModule.ViewModels
             if (srtMethod == SrtCalculationMethod.Invalid)
                 srtMethod = SpeechRecognitionSettings.SrtCalcualtionMethod;
 
-            var srtDataSet = m_moduleController.Sessions.First(m => m.ModuleId == ModuleId.Aud).DataSets.FirstOrDefault(n => n.TestId == TestId.SpeechRecognition) as SpeechRecognitionDataSet;
+            var srtDataSet = m_moduleController.Sessions.First(m => m.ModuleId == ModuleId.Aud).FirstOrDefault(n => n.TestId == TestId.SpeechRecognition) as SpeechRecognitionDataSet;
             double? result = null;
 
             if (srtDataSet != null)
@@ -1257,6 +1254,22 @@ namespace Modules.AudBaseModule.ViewModels
         }
 
         public GenericManualCommand<double> StoreScoreCommand { get; }
+
+        /// <summary>
+        /// Scores the current word with the given weight (0 wrong, 1 right, or a weighted part).
+        /// </summary>
+        protected abstract void StoreScore(double weight);
+
+        /// <summary>
+        /// Stores the point clicked on the speech graph.
+        /// </summary>
+        protected abstract void StorePoint(Point point);
+
+        /// <summary>
+        /// The data point at the current (or the given) levels; with create, one is added when
+        /// there is none yet.
+        /// </summary>
+        protected abstract SpeechDataPoint GetCurrentSpeechPoint(bool create = true, int? level = null, int? level2 = null);
 
         protected virtual void StorePointStatus(AudStatus status)
         {

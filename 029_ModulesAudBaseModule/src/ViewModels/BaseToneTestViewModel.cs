@@ -1,5 +1,3 @@
-using Common.Config.GeneralSettings.Suite;
-using Common.Config.LocalSettings.Suite;
 using Common.Config.TestSettings.Aud.ToneAudiometry;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
@@ -9,7 +7,6 @@ using Common.Localization.Properties;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Services;
-using Modules.AudBaseModule.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -55,7 +52,7 @@ namespace Modules.AudBaseModule.ViewModels
         protected virtual FrequencyJumpStrategy FrequencyJumpStrategy => FrequencyJumpStrategy.None;
 
         /// <summary>
-        /// PendularFrom1kHz works through one side of the list and then the other. When a step runs
+        /// Butterfly (pendular from 1 kHz) works through one side of the list and then the other. When a step runs
         /// past the end of the list it jumps back to 1000 Hz and reverses direction. The flag set
         /// here makes the Frequency handler lower the level once after the jump.
         /// </summary>
@@ -63,12 +60,12 @@ namespace Modules.AudBaseModule.ViewModels
         {
             switch (FrequencyJumpStrategy)
             {
-                case FrequencyJumpStrategy.FrequencyUp:
+                case FrequencyJumpStrategy.BottomUp:
                     m_frequencyChangedWithJumpStrategy = true;
                     FrequencyUp();
                     break;
 
-                case FrequencyJumpStrategy.PendularFrom1kHz:
+                case FrequencyJumpStrategy.Butterfly:
                     m_frequencyChangedWithJumpStrategy = true;
                     if (m_jumpStrategyDirectionIsDown)
                     {

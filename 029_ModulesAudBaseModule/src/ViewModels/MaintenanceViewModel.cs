@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
@@ -23,9 +22,9 @@ using Cores.Core.Aud;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
-using Seldavex.MvvmTools.Controls;
+using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Extensions;
-using Seldavex.MvvmTools.Interfaces;
+using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Services;
 using Modules.AudBaseModule.Views;
 

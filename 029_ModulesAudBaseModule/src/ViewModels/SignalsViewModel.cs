@@ -1,5 +1,3 @@
-using Common.Core.Base;
-using Common.Interfaces.Core.Aud.SystemOutput;
 using Common.Interfaces.Enums;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Extensions;

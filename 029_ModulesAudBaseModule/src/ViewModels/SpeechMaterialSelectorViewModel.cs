@@ -1,9 +1,8 @@
 using Common.Icons;
 using Seldavex.MvvmTools.Commands;
-using Seldavex.MvvmTools.Controls;
-using Seldavex.MvvmTools.Interfaces;
+using Seldavex.MvvmTools.Helpers.Implementations;
+using Seldavex.MvvmTools.Helpers.Interfaces;
 using Modules.AudBaseModule.Views;
-using Common.Interfaces.Modules;
 using Common.Interfaces.Playlists;
 using Common.SuiteTools;
 using System;

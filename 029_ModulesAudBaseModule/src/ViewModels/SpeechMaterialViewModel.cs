@@ -9,7 +9,6 @@ using Seldavex.MvvmTools.Helpers.Implementations;
 using Common.Interfaces.Playlists;
 using Common.Playlists;
 using Common.Config.TestSettings.Common;
-using Common.Interfaces.Ui;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Interfaces;
 namespace Modules.AudBaseModule.ViewModels

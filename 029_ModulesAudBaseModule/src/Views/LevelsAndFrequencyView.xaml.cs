@@ -1,9 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Common.Core.Personalization.Frequency;
-using Common.Core.Personalization.Level;
-using Common.Core.Personalization.Options;
-using Common.SuiteTools.Controls.Warnings;
 
 namespace Modules.AudBaseModule.Views {
     public partial class LevelsAndFrequencyView : UserControl {

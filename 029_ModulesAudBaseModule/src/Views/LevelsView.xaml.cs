@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Common.Core.Personalization.Level;
-using Common.SuiteTools.Controls.Warnings;
 using Seldavex.MvvmTools.Converters;
 
 namespace Modules.AudBaseModule.Views

@@ -71,6 +71,7 @@ namespace Common.Config.TestSettings.Aud.Common
         /// SRT/2 + 50dB
         /// </summary>
         SrtDiv2Plus50,
+        ItomlB,
 
     }
 }
