@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Windows.Threading;
@@ -29,7 +30,8 @@ namespace Tests.Shims
     /// IConfiguration names; Cursor, a field type of WaitCursor; Keyboard.IsKeyDown, answering false; BindingOperations.EnableCollectionSynchronization,
     /// which the collections call and which does nothing here; Application, whose Current is null and whose
     /// ResourceAssembly is the tests' assembly; IValueConverter; FrameworkElement; Binding; MessageBox, which
-    /// shows nothing.
+    /// shows nothing; HorizontalAlignment, Thickness and UserControl, which dialog view models hold;
+    /// DoubleCollection (a list of doubles), the ticks of a slider setting.
     /// It is called by MonoTestFramework, before any test type is loaded.
     /// </summary>
     public static class PresentationCoreTypeName
@@ -60,6 +62,8 @@ namespace Tests.Shims
                         module.DefineType("System.Windows.Input.Cursor", TypeAttributes.Public).CreateType();
                         // The curves and their data carry a Color? field.
                         module.DefineType("System.Windows.Media.Color", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType)).CreateType();
+                        // The ticks of a slider setting (the settings pages 029's setup tabs build).
+                        module.DefineType("System.Windows.Media.DoubleCollection", TypeAttributes.Public, typeof(List<double>)).CreateType();
                         // Keyboard.IsKeyDown, which 017's KeyboardHelper asks (the data editors check Ctrl and
                         // Shift); no key is down here.
                         var keyboard = module.DefineType("System.Windows.Input.Keyboard", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
@@ -118,6 +122,26 @@ namespace Tests.Shims
                 converter.DefineMethod(method, MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
                     typeof(object), new[] { typeof(object), typeof(Type), typeof(object), typeof(System.Globalization.CultureInfo) });
             converter.CreateType();
+
+            // What a dialog view model and its buttons hold (029's dialogs): the buttons' alignment and
+            // border (a Thickness of one length all round), and UserControl, the base of the blank icons.
+            var alignment = module.DefineEnum("System.Windows.HorizontalAlignment", TypeAttributes.Public, typeof(int));
+            var alignments = new[] { "Left", "Center", "Right", "Stretch" };
+            for (var i = 0; i < alignments.Length; i++)
+                alignment.DefineLiteral(alignments[i], i);
+            alignment.CreateType();
+            var thickness = module.DefineType("System.Windows.Thickness", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType));
+            var sides = new[] { "Left", "Top", "Right", "Bottom" }.Select(n => thickness.DefineField(n, typeof(double), FieldAttributes.Public)).ToList();
+            il = thickness.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { typeof(double) }).GetILGenerator();
+            foreach (var side in sides)
+            {
+                il.Emit(OpCodes.Ldarg_0);
+                il.Emit(OpCodes.Ldarg_1);
+                il.Emit(OpCodes.Stfld, side);
+            }
+            il.Emit(OpCodes.Ret);
+            thickness.CreateType();
+            module.DefineType("System.Windows.Controls.UserControl", TypeAttributes.Public).CreateType();
         }
     }
 }

@@ -87,7 +87,7 @@ namespace Modules.AudBaseModule.ViewModels
 
             // Score values are converted with invariant culture so command parameters parse in any
             // locale.
-            StoreScoreCommand = new GenericManualCommand<double>(w => { StoreScore(w); });
+            StoreScoreCommand = new GenericManualCommand<double>(w => { StoreScore(w); }) { Converter = ConvertToDouble };
             StorePointStatusCommand = new GenericCommand<AudStatus>(StorePointStatus);
             StorePointCommand = new GenericManualCommand<Point>(StorePoint);
         }

@@ -105,7 +105,9 @@ namespace Modules.AudBaseModule.ViewModels
 
         // The defaults the selected word list asks of the test.
         public bool IsBinaural => SelectedWordList?.IsBinaural == true;
-        public SignalType DefaultMaskingSignalType => SelectedWordList?.MaskingSignal ?? SignalType.Invalid;
+        // A list that names no masking signal asks for none.
+        public SignalType DefaultMaskingSignalType =>
+            SelectedWordList == null || SelectedWordList.MaskingSignal == SignalType.Undefined ? SignalType.Invalid : SelectedWordList.MaskingSignal;
         public bool DefaultMaskingForced => HasMaskingFlag(MaskingFlags.Forced);
         public bool DefaultLevelsLocked => HasMaskingFlag(MaskingFlags.Locked);
         public bool DefaultIsMaskingLevelOffset => HasMaskingFlag(MaskingFlags.LevelIsOffset);
@@ -130,6 +132,9 @@ namespace Modules.AudBaseModule.ViewModels
             IsPlaying = MediaPlayer.Play();
             if (m_isPlaying)
             {
+                // A player that opens the track when it starts plays it from its beginning.
+                if (MediaPlayer.Position < word.StartTime)
+                    MediaPlayer.Position = word.StartTime;
                 var wordViewModel = m_speechMaterialViewModel.SelectedWordViewModel;
                 if (wordViewModel != null)
                     wordViewModel.IsPlayed = true;
