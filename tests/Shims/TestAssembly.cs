@@ -69,7 +69,17 @@ namespace Tests.Shims
         {
             Class(module, "System.Windows.UIElement");
             Class(module, "System.Windows.Input.Cursor");
-            Struct(module, "System.Windows.Media.Color");
+            // Color, with FromRgb, and the ear colours (Earside.GetLineColor) that curve view models
+            // take: each a blank Color.
+            var colorType = module.DefineType("System.Windows.Media.Color", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType));
+            var fromRgb = colorType.DefineMethod("FromRgb", Static, colorType, new[] { typeof(byte), typeof(byte), typeof(byte) });
+            fromRgb.GetILGenerator().DeclareLocal(colorType);
+            Returns(fromRgb, OpCodes.Ldloc_0);
+            var color = colorType.CreateType();
+            var colors = StaticClass(module, "System.Windows.Media.Colors");
+            foreach (var name in new[] { "Black", "Blue", "DarkBlue", "Red", "DarkRed", "DarkGreen" })
+                Property(colors, name, color, OpCodes.Ldloc_0);
+            colors.CreateType();
             Class(module, "System.Windows.Media.DoubleCollection", typeof(List<double>));
             var keyboard = StaticClass(module, "System.Windows.Input.Keyboard");
             Returns(keyboard.DefineMethod("IsKeyDown", Static, typeof(bool), new[] { typeof(System.Windows.Input.Key) }), OpCodes.Ldc_I4_0);
@@ -148,11 +158,13 @@ namespace Tests.Shims
             return type.CreateType();
         }
 
-        /// <summary>A getter answering null, zero or (Ldtoken) the tests' assembly.</summary>
+        /// <summary>A getter answering null, zero, (Ldloc_0) a blank struct or (Ldtoken) the tests' assembly.</summary>
         private static MethodBuilder Property(TypeBuilder type, string name, Type propertyType, OpCode value, bool isStatic = true)
         {
             var getter = type.DefineMethod("get_" + name, (isStatic ? Static : MethodAttributes.Public) | MethodAttributes.SpecialName, propertyType, Type.EmptyTypes);
             var il = getter.GetILGenerator();
+            if (value == OpCodes.Ldloc_0)
+                il.DeclareLocal(propertyType);
             if (value == OpCodes.Ldtoken)
             {
                 il.Emit(OpCodes.Ldtoken, typeof(PresentationCoreTypeName));

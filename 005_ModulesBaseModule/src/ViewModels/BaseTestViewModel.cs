@@ -29,6 +29,10 @@ namespace Modules.BaseModule.ViewModels
     {
         #region Fields
 
+        /// <summary>
+        /// Per-ear arrays of the tests are indexed by Earside.Index(): 0 left, 1 right.
+        /// </summary>
+        protected const int NumberOfSides = 2;
         private TestId m_testId;
         protected readonly IModuleController m_moduleController;
         protected bool m_isActive;

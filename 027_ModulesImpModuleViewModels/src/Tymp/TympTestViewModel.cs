@@ -263,7 +263,7 @@ namespace Modules.ImpModule.ViewModels.Tymp
         /// Reports the impedance source name under "Tymp"; with no source, null is returned and no
         /// metric is given.
         /// </summary>
-        protected override IList<(string metric, object value)> TelemetryMetrics
+        protected override IList<(string key, object value)> TelemetryMetrics
         {
             get
             {
@@ -273,7 +273,7 @@ namespace Modules.ImpModule.ViewModels.Tymp
                 }
                 else
                 {
-                    var metrics = new List<(string metric, object value)>(1) { ("Tymp", m_impViewModel.ImpSource.Name) };
+                    var metrics = new List<(string key, object value)>(1) { ("Tymp", m_impViewModel.ImpSource.Name) };
                     return metrics;
                 }
             }

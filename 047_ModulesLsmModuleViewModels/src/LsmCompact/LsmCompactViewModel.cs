@@ -5,14 +5,12 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using Cores.Core.Rem;
-using Common.Config.SettingsSections.Rem;
 using Common.Icons;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Targets;
-using Common.SettingsUi.Setup;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
@@ -20,7 +18,6 @@ using Seldavex.MvvmTools.Helpers.Interfaces;
 using Modules.BaseModule.ViewModels.Common;
 using Modules.LsmModule.Views.LiveSpeechMapCompact;
 using Modules.LsmModule.ViewModels.LiveSpeechMap;
-using Modules.LsmModule.Views.LsmCompact.Sidepanels;
 using Modules.RemModule.ViewModels.RemCommon;
 
 namespace Modules.LsmModule.ViewModels.LsmCompact

@@ -31,6 +31,11 @@ namespace Modules.RemModule.ViewModels.RemCommon
         /// </summary>
         private int m_count;
         private bool m_isActive;
+        /// <summary>
+        /// For a processor made for ears: one processor per ear (index 0 left, 1 right), null for an
+        /// ear it was not made for. The calls that name an ear go to that ear's processor.
+        /// </summary>
+        private readonly PercentileProcessor[] m_sides;
 
         public PercentileProcessor()
         {
@@ -51,12 +56,23 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 m_measurement.NewDataAvailable += OnMeasurementNewDataAvailable;
         }
 
+        public PercentileProcessor(IList<int> percentages, Earside earside, bool isActive = true) : this(percentages, isActive)
+        {
+            m_sides = new PercentileProcessor[2];
+            for (var i = 0; i < 2; i++)
+                if (earside.Includes(i.ToEarside()))
+                    m_sides[i] = new PercentileProcessor(percentages, isActive);
+        }
+
         public IList<int> Percentages
         {
             get => m_percentages;
             set
             {
                 m_percentages = value;
+                if (m_sides != null)
+                    foreach (var side in m_sides.Where(s => s != null))
+                        side.Percentages = value;
                 // A new percentage set starts the collection from scratch.
                 Reset();
             }
@@ -89,6 +105,18 @@ namespace Modules.RemModule.ViewModels.RemCommon
             m_averages = null;
             m_count = 0;
         }
+
+        public void Reset(Earside earside)
+        {
+            for (var i = 0; i < 2; i++)
+                if (earside.Includes(i.ToEarside()))
+                    m_sides?[i]?.Reset();
+        }
+
+        public void Process(Earside earside, ProbePoint[] points) => m_sides?[earside.Index()]?.Process(points);
+
+        public bool GetPercentiles(Earside earside, ref PercentileDataPoint[] points) =>
+            m_sides?[earside.Index()]?.GetPercentiles(ref points) == true;
 
         private IEnumerable<LinkedListNode<float>> ListNodes(LinkedList<float> list)
         {
@@ -145,9 +173,9 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 }
 
                 m_averages = new ProbePoint[points.Length];
-                // The copy supplies the frequency for each point, which GetPercentiles later
-                // reads.
-                points.CopyTo(m_averages, 0);
+                // Each sum starts at zero power, with the frequency of its point, which
+                // GetPercentiles later reads.
+                for (var i = 0; i < points.Length; i++) m_averages[i] = new ProbePoint(points[i].Frequency);
             }
 
             for (var i = 0; i < points.Length; i++)

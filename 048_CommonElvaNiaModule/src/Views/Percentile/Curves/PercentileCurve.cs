@@ -233,12 +233,15 @@ public class PercentileCurve : GraphCanvas
         switch( PercentileCurveViewModel.PercentileCurveType )
         {
             case PercentileCurveType.Input:
+            case PercentileCurveType.InputMax:
                 // The Input type still stores its bars in the Out array, so bin width and
                 // visibility handling apply to it.
                 UpdateBins(PercentileCurveViewModel, ref m_graphLinesOut,PercentileCurveType.Input);            
                 break;
             case PercentileCurveType.Undefined:
             case PercentileCurveType.Output:
+            case PercentileCurveType.OutputMax:
+            case PercentileCurveType.Pts:
                 UpdateBins(PercentileCurveViewModel, ref m_graphLinesOut,PercentileCurveType.Output);            
                 break;
             case PercentileCurveType.Both:
