@@ -25,6 +25,14 @@ namespace Common.Data.Vo
         /// <summary>
         /// Портрет
         /// </summary>
-        Portrait
+        Portrait,
+
+        Ear,
+
+        Pictures,
+
+        SingleFrame,
+
+        Telecoil
     }
 }

@@ -16,11 +16,12 @@ namespace Common.Config.Suite
         private string m_globalDefaultPrintTemplate;
         private bool m_ignoreDefaultTemplates;
         private bool? m_showPageNumbers;
-        private int m_pdfQuality = 300;
+        private int m_pdfQuality = 100;
         private string m_defaultPaperType;
         private double m_editorGrid = 5;
         private double m_editorWindowZoom = 0.75;
         private Thickness? m_editorPageMargin;
+        private bool m_boldMacros;
 
         /// <summary>
         /// The template used when the module has none of its own.
@@ -50,7 +51,8 @@ namespace Common.Config.Suite
         public bool? ShowPageNumbers { get => m_showPageNumbers; set => SetProperty(value, ref m_showPageNumbers); }
 
         /// <summary>
-        /// Resolution in dpi of the pages rendered into a PDF.
+        /// Quality of the page images in a PDF: 100 gives lossless PNG, a lower value JPEG at that
+        /// quality (1 to 100).
         /// </summary>
         [Label("PdfQuality")]
         public int PdfQuality { get => m_pdfQuality; set => SetProperty(value, ref m_pdfQuality); }
@@ -69,5 +71,11 @@ namespace Common.Config.Suite
 
         [DoNotShow]
         public WindowsPosition EditorWindowPosition { get; set; }
+
+        /// <summary>
+        /// When set, the values the text elements fill in for their macros print in semi-bold.
+        /// </summary>
+        [Label("BoldMacros")]
+        public bool BoldMacros { get => m_boldMacros; set => SetProperty(value, ref m_boldMacros); }
     }
 }

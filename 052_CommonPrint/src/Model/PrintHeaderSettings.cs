@@ -9,6 +9,9 @@ using Newtonsoft.Json;
 
 namespace Common.Print.Model
 {
+    // Inside the namespace, so Resources names the suite strings, not the namespace Common.Print.Resources.
+    using Resources = Common.Localization.Properties.Resources;
+
     /// <summary>
     /// Each user can have independently customized headers.
     /// This class handles persiting these header values so they do

@@ -3,8 +3,6 @@
 using Common.Print.Data;
 using Common.Print.Data.Events;
 using Common.Print.Model;
-using Common.Print.ViewModels.Data;
-using Common.Print.ViewModels.Scaling;
 using Common.Print.ViewModels.Standard;
 using Common.Print.ViewModels.Structure;
 using Seldavex.MvvmTools.Collections;
@@ -18,7 +16,6 @@ using interfacescommon = Common.Interfaces.Core.Common;
 using interfacedata = Common.Interfaces.Data;
 using interfacesEnums = Common.Interfaces.Enums;
 using interfacesSetup = Common.Interfaces.Setup;
-using Localization = Common.Localization.Properties;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -50,6 +47,9 @@ using Common.Print.ViewModels.Aud.Sisi;
 
 namespace Common.Print.ViewModels
 {
+  // Inside the namespace, so Localization names the properties namespace, not Common.Localization.
+  using Localization = Common.Localization.Properties;
+
   public class PrintEditorViewModel : SimpleBaseViewModel, IWindowViewModel
   {
     #region Static Fields

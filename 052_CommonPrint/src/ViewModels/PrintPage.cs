@@ -1,5 +1,4 @@
 using Common.Print.Data.Enums;
-using SelviTix.Suite.Common.ApplicationTools;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;

@@ -146,7 +146,7 @@ namespace Common.Print.ViewModels
       {
          if (m_templatePaths == null)
          {
-            m_templatePaths = new OrderedObservableCollection<string>();
+            m_templatePaths = new AsyncOrderedObservableCollection<string>();
          }
 
          string localFolder = Path.Combine(Configuration.DataPath, "PrintTemplates");

@@ -1,6 +1,7 @@
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Localization.Properties;
+using Common.ElvaNia.Module.ViewModels.Hit;
 using Common.ElvaNia.Module.ViewModels.Hit.AttackRelease;
 using Common.ElvaNia.Module.ViewModels.Common;
 using Common.Print.ViewModels.Standard;
@@ -10,7 +11,6 @@ using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using System.Collections.Generic;
 using System.Linq;
-using Seldavex.MvvmTools.EqDataModels;
 using Common.Print.Views.Standard;
 using Common.Print.Views.Hit;
 using Common.Config.TestSettings.Hit;
@@ -145,7 +145,7 @@ namespace Common.Print.ViewModels.Hit
                     // Every curve in the data set is cast; a curve of another IHitCurveData type
                     // would throw here.
                     var curve = (AttackReleaseCurveData)curveData;
-                    var curveViewModel = new AttackReleaseCurveViewModel(curve, earside, ArCurveType.AttackAndRelease);
+                    var curveViewModel = new AttackReleaseCurveViewModel(curve, earside, ArCurveType.AttackRelease);
                     m_hitCurveViewModels.Add(curveViewModel);
                 }
             }

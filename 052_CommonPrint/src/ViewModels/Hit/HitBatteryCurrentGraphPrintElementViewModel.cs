@@ -9,7 +9,6 @@ using Common.ElvaNia.Module.ViewModels.Common;
 using Common.ElvaNia.Module.ViewModels.Hit;
 using Common.ElvaNia.Module.ViewModels.Hit.BatteryCurrent;
 using Common.Print.Data.Enums;
-using Common.Print.Data.Objects;
 using Common.Print.ViewModels.Standard;
 using Common.Print.Views.Hit;
 using Common.Print.Views.Standard;

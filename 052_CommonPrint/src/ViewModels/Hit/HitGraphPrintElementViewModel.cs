@@ -169,7 +169,6 @@ namespace Common.Print.ViewModels.Hit
             // earlier are lost until UpdateCurves runs again.
             this.GraphViewModel = new HitGraphViewModel(this.Earside, this, null, this)
                                       {
-                                          CurveTypeUnits = this.CurveType,
                                           IsIcon = true,
                                           IsPrinting = true
                                       };
@@ -357,13 +356,13 @@ namespace Common.Print.ViewModels.Hit
                     {
                         // The audiogram is converted from HL to SPL so it shares units with the
                         // test-box curves.
-                        curveData = curveData.HL2SPL();
+                        curveData = HL2SPLCalculator.HL2SPL(curveData);
                     }
                     else if (thresholdType == ThresholdType.UCL)
                     {
                         // When no measured discomfort level exists, a predicted one is derived
                         // from the threshold curve.
-                        curveData = (audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Normal)).CalcPredictedUCL();
+                        curveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Normal));
                     }
                 }
                 else

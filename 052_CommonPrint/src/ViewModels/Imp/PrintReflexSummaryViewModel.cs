@@ -8,7 +8,6 @@ using Common.Print.Views.Standard;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Seldavex.MvvmTools.Statics;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;

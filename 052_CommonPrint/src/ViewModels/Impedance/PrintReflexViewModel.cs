@@ -21,6 +21,9 @@ using Common.Localization.Properties;
 
 namespace Common.Print.ViewModels.Impedance
 {
+    // Inside the namespace, so Resources names the suite strings, not the namespace Common.Print.Resources.
+    using Resources = Common.Localization.Properties.Resources;
+
     /// <summary>
     /// One table row of the reflex summary for a single ear: one cell per frequency, in the order
     /// the frequencies were given.

@@ -33,7 +33,7 @@ namespace Common.Print.ViewModels.Rem
     {
     }
 
-    public override double? DefaultWidth => new double?(this.DefaultHalfPageWidth);
+    public override double? DefaultWidth => new double?(DefaultHalfPageWidth);
 
     public override double? DefaultHeight => new double?(540.0);
 

@@ -28,7 +28,7 @@ namespace Common.Print.ViewModels.Rem
       this.UseShowMpo = true;
     }
 
-    public override double? DefaultWidth => new double?(this.DefaultHalfPageWidth);
+    public override double? DefaultWidth => new double?(DefaultHalfPageWidth);
 
     public override double? DefaultHeight => new double?(540.0);
 

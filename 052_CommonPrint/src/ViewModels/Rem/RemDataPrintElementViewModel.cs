@@ -14,34 +14,23 @@ using Common.Config.TestSettings.Rem.Fitting;
 using Common.Config.TestSettings.Rem.Lsm;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
-using Common.Data.Conditions;
 using Common.Data.Rem.Common;
 using Common.Data.Rem.Lsm;
 using Common.Data.Rem.Mpo;
 using Common.Data.Rem.ReXr;
 using Common.Data.Rem.Recd;
-using Common.Data.Stats;
-using Common.Data.Themes.Generic;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Rem;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Localization;
 using Common.Interfaces.Targets;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.ElvaNia.Module.ViewModels.Common;
 using Common.ElvaNia.Module.ViewModels.Rem;
-using Common.ElvaNia.Module.ViewModels.Rem.Fittings;
-using Common.ElvaNia.Module.ViewModels.Settings;
-using Common.ElvaNia.Module.ViewModels.Settings.Rem;
 using Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves;
-using Common.Print.Data.Converters.Image;
 using Common.Print.Data.Enums;
-using Common.Print.Data.Localization;
-using Common.Print.ViewModels.Export;
 using Common.Print.ViewModels.Standard;
-using Common.Print.Views.Rem.EarCanalVolume;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
@@ -797,14 +786,13 @@ namespace Common.Print.ViewModels.Rem
                             audiometryCurveData = audiometryDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.Au);
                             if (audiometryCurveData != null)
                             {
-                                audiometryCurveData = audiometryCurveData.HL2SPL();
+                                audiometryCurveData = HL2SPLCalculator.HL2SPL(audiometryCurveData);
                             }
                             else if (thresholdType == ThresholdType.UCL)
                             {
                                 // With no measured UCL, a predicted UCL is derived from the
                                 // threshold audiogram.
-                                audiometryCurveData = audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Au)
-                                    .CalcPredictedUCL();
+                                audiometryCurveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Au));
                             }
                         }
                         else
@@ -835,8 +823,7 @@ namespace Common.Print.ViewModels.Rem
                             }
                             else if (thresholdType == ThresholdType.UCL)
                             {
-                                audiometryCurveData = audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Au)
-                                    .CalcPredictedUCL();
+                                audiometryCurveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Au));
                             }
                         }
 

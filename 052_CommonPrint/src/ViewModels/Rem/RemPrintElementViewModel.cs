@@ -24,7 +24,7 @@ namespace Common.Print.ViewModels.Rem
       this.m_testId = TestId.DataPointsXml;
     }
 
-    public override double? DefaultWidth => new double?(this.DefaultHalfPageWidth);
+    public override double? DefaultWidth => new double?(DefaultHalfPageWidth);
 
     public override double? DefaultHeight => new double?(540.0);
 

@@ -18,7 +18,7 @@ namespace Common.Print.ViewModels.Rem
       this.m_remCurveViewModel = (ReXrCurveViewModel) remCurveViewModel;
     }
 
-    public override double? DefaultWidth => new double?(this.DefaultHalfPageWidth);
+    public override double? DefaultWidth => new double?(DefaultHalfPageWidth);
 
     public override double? DefaultHeight => new double?(130.0);
 

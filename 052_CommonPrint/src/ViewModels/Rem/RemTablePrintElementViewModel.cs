@@ -39,7 +39,7 @@ namespace Common.Print.ViewModels.Rem
 
     public override double? DefaultHeight => new double?(205.0);
 
-    public override double? DefaultWidth => new double?(this.DefaultHalfPageWidth);
+    public override double? DefaultWidth => new double?(DefaultHalfPageWidth);
 
     public IList<RemDataContainer> RemDataContainers
     {

@@ -67,7 +67,7 @@ namespace Common.Print.ViewModels.Standard
 		public bool EarsidesSwapped
 		{
 			get => m_earsidesSwapped;
-			set => SetProperty(ref m_earsidesSwapped, value);
+			set => SetProperty(value, ref m_earsidesSwapped);
 		}
 
 		private bool m_earsidesSwapped;

@@ -13,7 +13,6 @@ using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
 using Common.Localization.Properties;
 using Common.Print.Data.Enums;
-using Common.Print.ViewModels.Interfaces;
 using Common.Print.ViewModels.Structure;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections.Interfaces;
@@ -94,7 +93,7 @@ namespace Common.Print.ViewModels.Standard
 			{
 				// Adopts the minimum size of new FrameworkElement content. Non-element content
 				// leaves the previous minimums in place.
-				if (SetProperty(ref m_content, value))
+				if (SetProperty(value, ref m_content))
 				{
 					var content = m_content as FrameworkElement;
 					if (content != null)
@@ -112,7 +111,7 @@ namespace Common.Print.ViewModels.Standard
 		public string StatusText
 		{
 			get { return m_statusText; }
-			set { SetProperty(ref m_statusText, value); }
+			set { SetProperty(value, ref m_statusText); }
 		}
 
 		/// <summary>
@@ -121,7 +120,7 @@ namespace Common.Print.ViewModels.Standard
 		public virtual Binding AllowDropBinding
 		{
 			get { return m_bindingAllowDrop; }
-			set { SetProperty(ref m_bindingAllowDrop, value); }
+			set { SetProperty(value, ref m_bindingAllowDrop); }
 		}
 
 		#region View
@@ -129,14 +128,14 @@ namespace Common.Print.ViewModels.Standard
 		public FrameworkElement View
 		{
 			get { return m_view; }
-			set { SetProperty(ref m_view, value); }
+			set { SetProperty(value, ref m_view); }
 		}
 		#endregion // View
 
 		public virtual SolidColorBrush PrintElementBackGround
 		{
 			get { return m_printElementBackground; }
-			set { SetProperty(ref m_printElementBackground, value); }
+			set { SetProperty(value, ref m_printElementBackground); }
 		}
 
 		[CloneIgnore]
@@ -150,25 +149,25 @@ namespace Common.Print.ViewModels.Standard
 		public double Width
 		{
 			get { return m_width; }
-			set { SetProperty(ref m_width, value); }
+			set { SetProperty(value, ref m_width); }
 		}
 
 		public double Height
 		{
 			get { return m_height; }
-			set { SetProperty(ref m_height, value); }
+			set { SetProperty(value, ref m_height); }
 		}
 
 		public double MinWidth
 		{
 			get { return m_minWidth; }
-			set { SetProperty(ref m_minWidth, value); }
+			set { SetProperty(value, ref m_minWidth); }
 		}
 
 		public double MinHeight
 		{
 			get { return m_minHeight; }
-			set { SetProperty(ref m_minHeight, value); }
+			set { SetProperty(value, ref m_minHeight); }
 		}
 
 		#endregion // Width & Height
@@ -180,7 +179,7 @@ namespace Common.Print.ViewModels.Standard
 			get { return m_sessions; }
 			set
 			{
-				if (SetProperty(ref m_sessions, value))
+				if (SetProperty(value, ref m_sessions))
 					OnSessionsUpdated();
 			}
 		}
@@ -198,7 +197,7 @@ namespace Common.Print.ViewModels.Standard
 		public Control SettingsView
 		{
 			get { return m_settingsView; }
-			set { SetProperty(ref m_settingsView, value); }
+			set { SetProperty(value, ref m_settingsView); }
 		}
 
 		public bool HasTextTools { get; set; }
@@ -210,13 +209,13 @@ namespace Common.Print.ViewModels.Standard
 		public virtual IClient Client
 		{
 			get { return m_client; }
-			set { SetProperty(ref m_client, value); }
+			set { SetProperty(value, ref m_client); }
 		}
 
 		public virtual IUser User
 		{
 			get { return m_user; }
-			set { SetProperty(ref m_user, value); }
+			set { SetProperty(value, ref m_user); }
 		}
 
 		#endregion // Properties
@@ -227,7 +226,7 @@ namespace Common.Print.ViewModels.Standard
 		public string GroupId
 		{
 			get { return m_groupId; }
-			set { SetProperty(ref m_groupId, value); }
+			set { SetProperty(value, ref m_groupId); }
 		}
 
 		[JsonIgnore]
@@ -243,7 +242,7 @@ namespace Common.Print.ViewModels.Standard
 		public string Name
 		{
 			get { return m_name; }
-			set { SetProperty(ref m_name, value); }
+			set { SetProperty(value, ref m_name); }
 		}
 
 		#region Printing
@@ -253,7 +252,7 @@ namespace Common.Print.ViewModels.Standard
 			get { return m_isPrinting; }
 			set
 			{
-				SetProperty(ref m_isPrinting, value);
+				SetProperty(value, ref m_isPrinting);
 			}
 		}
 
@@ -262,7 +261,7 @@ namespace Common.Print.ViewModels.Standard
 		public bool AllowDrop
 		{
 			get => m_allowDrop;
-			set => SetProperty(ref m_allowDrop, value);
+			set => SetProperty(value, ref m_allowDrop);
 		}
 
 		#region FontSize Properties with Notify
@@ -280,7 +279,7 @@ namespace Common.Print.ViewModels.Standard
 			}
 			set
 			{
-				SetProperty(ref m_fontSize, value);
+				SetProperty(value, ref m_fontSize);
 			}
 		}
 
@@ -297,7 +296,7 @@ namespace Common.Print.ViewModels.Standard
 			}
 			set
 			{
-				SetProperty(ref m_horizontalAlignment, value);
+				SetProperty(value, ref m_horizontalAlignment);
 			}
 		}
 		#endregion // HorizontalAlignment Properties with Notify

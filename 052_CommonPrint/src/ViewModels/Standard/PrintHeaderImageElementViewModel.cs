@@ -41,7 +41,7 @@ namespace Common.Print.ViewModels.Standard
 			get { return m_headerId; }
 			set
 			{
-				if (SetProperty(ref m_headerId, value))
+				if (SetProperty(value, ref m_headerId))
 				{
 					UpdateImageSource();
 					UpdateStatusText();

@@ -26,6 +26,9 @@ using NullValueHandling = Newtonsoft.Json.NullValueHandling;
 
 namespace Common.Print.ViewModels.Standard;
 
+// Inside the namespace, so Resources names the suite strings, not the namespace Common.Print.Resources.
+using Resources = Common.Localization.Properties.Resources;
+
 [JsonObject(MemberSerialization.OptIn)]
 public class PrintJournalElementViewModel : PrintElementViewModel
 {

@@ -7,14 +7,11 @@ using System.IO;
 using System.Linq;
 using Common.Config.Suite;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Structure;
 using Common.Localization.Properties;
 using Common.Print.Data;
-using Common.Print.Data.Attributes;
 using Common.Print.Data.Enums;
 using Common.Print.Model;
 using Common.SuiteTools;
-using Common.SuiteTools.Settings;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Newtonsoft.Json;
 using PropertyChangeHelper = Seldavex.MvvmTools.Helpers.Implementations.PropertyChangeHelper;
@@ -168,7 +165,7 @@ namespace Common.Print.ViewModels.Structure
 		public bool? ShowPageNumbers
 		{
 			get => m_showPageNumbers;
-			set => SetProperty(ref m_showPageNumbers, value);
+			set => SetProperty(value, ref m_showPageNumbers);
 		}
 
 		#endregion // Template Properties

@@ -223,7 +223,7 @@ namespace Common.Print.ViewModels.Vo
             {
                 Comments = image.Description;
                 AIComments = image.AIResponse;
-                BitmapImage bitmap = image.Image.BytesToBitmapImage();
+                BitmapImage bitmap = BitmapHelper.BytesToBitmapImage(image.Image);
 
                 m_image.Source = bitmap;
                 Bitmap = bitmap;
@@ -297,6 +297,6 @@ namespace Common.Print.ViewModels.Vo
         /// <value>
         /// The bitmap image.
         /// </value>
-        public BitmapImage BitmapImage => m_bitmapImage ?? (m_bitmapImage = Image.Image.BytesToBitmapImage());
+        public BitmapImage BitmapImage => m_bitmapImage ?? (m_bitmapImage = BitmapHelper.BytesToBitmapImage(Image.Image));
     }
 }

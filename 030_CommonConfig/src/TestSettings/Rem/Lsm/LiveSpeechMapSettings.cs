@@ -12,7 +12,7 @@ namespace Common.Config.TestSettings.Rem.Lsm
     /// <summary>
     /// class LiveSpeechMapSettings.
     /// </summary>
-    public class LiveSpeechMapSettings : Settings, IRemTargetOverlaySettings
+    public class LiveSpeechMapSettings : Settings, IRemTargetOverlaySettings, IRemThresholdOverlaySettings, IRemMpoOverlaySettings
     {
         #region Variables
         /// <summary>

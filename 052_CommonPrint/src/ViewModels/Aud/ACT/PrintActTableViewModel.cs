@@ -12,6 +12,9 @@ using Newtonsoft.Json;
 
 namespace Common.Print.ViewModels.Aud.ACT
 {
+    // Inside the namespace, so Resources names the suite strings, not the namespace Common.Print.Resources.
+    using Resources = Common.Localization.Properties.Resources;
+
     [JsonObject(MemberSerialization.OptIn)]
     public partial class PrintActTableViewModel : PrintElementEarsideViewModel
     {

@@ -9,18 +9,19 @@ using Common.Data.Aud.Common;
 using Common.Data.Aud.Stenger;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Interfaces.Settings;
 using Common.Localization.Properties;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.Print.Data.Enums;
 using Common.Print.ViewModels.Standard;
 using Common.Print.Views.Aud.Audiometry;
-using Common.Report.Parameters;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Newtonsoft.Json;
 
 namespace Common.Print.ViewModels.Aud.Audiometry
 {
+    // Inside the namespace, so Resources names the suite strings, not the namespace Common.Print.Resources.
+    using Resources = Common.Localization.Properties.Resources;
+
     /// <summary>
     /// Opt-in serialization, so only members marked JsonProperty, here AudioMode, are saved with
     /// the layout; sessions and lines are rebuilt on load.

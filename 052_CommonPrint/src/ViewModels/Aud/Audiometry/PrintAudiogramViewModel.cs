@@ -12,7 +12,6 @@ using Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram;
 using Common.Print.Data.Enums;
 using Common.Print.ViewModels.Standard;
 using Common.Print.Views.Aud.Audiometry;
-using Common.Report.Parameters;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Services;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Linq;
 using Common.Config.TestSettings.Aud;
 using Common.Config.TestSettings.Aud.ToneAudiometry;
@@ -20,6 +19,9 @@ using Newtonsoft.Json;
 
 namespace Common.Print.ViewModels.Aud.Audiometry
 {
+    // Inside the namespace, so Resources names the suite strings, not the namespace Common.Print.Resources.
+    using Resources = Common.Localization.Properties.Resources;
+
     /// <summary>
     /// One row of the threshold table, holding one point per requested frequency in the same order,
     /// so a row lines up with the column headers.

@@ -124,6 +124,11 @@ namespace Common.Print.ViewModels.Aud.Speech
             get { return m_wordRecognitionCurveViewModels; }
         }
 
+        /// <summary>
+        /// A printed graph shows no overlay curves.
+        /// </summary>
+        public IObservableCollection<WordRecognitionCurveViewModel> OverlayWordRecognitionCurveViewModels => null;
+
         /*--------------------------------------------------------------------*/
 
         public override System.Collections.Generic.IList<ISession> Sessions

@@ -16,6 +16,9 @@ using Seldavex.MvvmTools.Helpers.Implementations;
 namespace Common.Print.ViewModels.Aud.Speech
 {
 
+    // Inside the namespace, so Resources names the suite strings, not the namespace Common.Print.Resources.
+    using Resources = Common.Localization.Properties.Resources;
+
     /// <summary>
     /// One printed row of speech results for a single ear and masking state. All rows of one print
     /// element share the same two calculators. Each calculator is loaded with curve data and then

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Common.Config.Manager.Interfaces;
 using Common.Config.TestSettings;
 using Common.Config.TestSettings.Aud;
 using Common.Config.TestSettings.Aud.Common;

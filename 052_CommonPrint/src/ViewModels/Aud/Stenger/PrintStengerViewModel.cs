@@ -9,7 +9,6 @@ using Common.ElvaNia.Module.ViewModels.Aud.Stenger;
 using Common.ElvaNia.Module.Views.Aud.Stenger;
 using Common.Print.ViewModels.Aud.Stenger;
 using Common.Print.ViewModels.Standard;
-using Common.Print.Views.Aud.Stenger.Settings;
 using Common.Print.Views.Standard;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;

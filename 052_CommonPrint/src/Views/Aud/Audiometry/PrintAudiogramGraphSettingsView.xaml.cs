@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Common.Print.ViewModels;
-using Common.Print.ViewModels.Aud;
 using Common.Print.ViewModels.Aud.Audiometry;
 
 namespace Common.Print.Views.Aud.Audiometry

@@ -2,7 +2,6 @@ namespace Common.Print.Views.Aud.Speech
 {
    using System.Windows.Controls;
    using Common.Print.ViewModels.Aud.Speech;
-   using SelviTix.UI.Controls;
 
    public partial class PrintElmentEarsideToggleSettingsView : UserControl
    {
