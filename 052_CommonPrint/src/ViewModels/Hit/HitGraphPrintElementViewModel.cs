@@ -268,7 +268,7 @@ namespace Common.Print.ViewModels.Hit
 
                 // The same prescription type is used for both ears. A null calculator is still
                 // stored, which clears the target curves for that side.
-                var calc = TargetCalculatorManager.CreateTargetCalculator(this.FittingSettings.GetPrescriptionType(this.m_testId));
+                var calc = TargetCalculatorManager.CreateTargetCalculator(this.FittingSettings.GetPrescriptionType(TestId.CouplerConfiguration));
                 if (calc != null)
                 {
                     calc.Earside = i.ToEarside();
@@ -346,7 +346,7 @@ namespace Common.Print.ViewModels.Hit
                     continue;
                 }
 
-                if (this.FittingSettings.GetPrescriptionType(this.m_testId) == FittingPrescriptionType.PureTone)
+                if (this.FittingSettings.GetPrescriptionType(TestId.CouplerConfiguration) == FittingPrescriptionType.PureTone)
                 {
                     // The whole earside value is passed here, not the current side, so with Both
                     // the same common audiogram is built on each pass.

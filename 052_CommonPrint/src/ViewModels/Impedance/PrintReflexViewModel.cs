@@ -78,13 +78,11 @@ namespace Common.Print.ViewModels.Impedance
                             .OrderByDescending(y => y.Level)
                             .FirstOrDefault();
 
-                        // If the line has neither a present nor a not-present entry, no cell is
-                        // added, so later values shift one column left.
-                        if (reflexCurveData != null)
-                        {
-                            Data.Add(
-                                $"{EnumResources.short_Common_Interfaces_Enums_AudStatus_NoResponse} ({reflexCurveData.Level} {Resources.dB}/{(reflexCurveData.MaxImpedanceLevel).ToString("N2")} {Resources.MilliLitre_Symbol})");
-                        }
+                        // A line with neither a present nor a not-present entry gets an empty
+                        // cell, so the later values stay in their columns.
+                        Data.Add(reflexCurveData != null
+                            ? $"{EnumResources.short_Common_Interfaces_Enums_AudStatus_NoResponse} ({reflexCurveData.Level} {Resources.dB}/{(reflexCurveData.MaxImpedanceLevel).ToString("N2")} {Resources.MilliLitre_Symbol})"
+                            : "");
                     }
                 }
             }

@@ -370,7 +370,7 @@ namespace Common.Print.ViewModels.Rem
 
                 // Prescription type depends on the test id, so calculators must be recreated
                 // whenever TestId changes.
-                var targetCalculator = TargetCalculatorManager.CreateTargetCalculator(FittingSettings.GetPrescriptionType(TestId));
+                var targetCalculator = TargetCalculatorManager.CreateTargetCalculator(FittingSettings.GetPrescriptionType(PrescriptionTestId));
                 if (targetCalculator != null)
                 {
                     targetCalculator.Earside = i.ToEarside();
@@ -781,7 +781,7 @@ namespace Common.Print.ViewModels.Rem
                         Earside earside = earsideIdx.ToEarside();
                         // For SPL prescriptions the HL audiogram is converted to SPL; for other
                         // types thresholds and UCL come from the target calculator in dB HL.
-                        if (FittingSettings.GetPrescriptionType(m_testId) == FittingPrescriptionType.Spl)
+                        if (FittingSettings.GetPrescriptionType(PrescriptionTestId) == FittingPrescriptionType.Spl)
                         {
                             audiometryCurveData = audiometryDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.Au);
                             if (audiometryCurveData != null)
@@ -917,6 +917,12 @@ namespace Common.Print.ViewModels.Rem
         [CloneIgnore] public List<TestId> TestIds => m_testIds;
 
         /// <summary>
+        /// The fitting settings keep one prescription per configuration: LSM, REIG, and REAR for
+        /// every other REM test.
+        /// </summary>
+        private TestId PrescriptionTestId => IsLsm ? TestId.HeadphoneLsmConfiguration : m_testId == TestId.REIG ? TestId.ReigConfiguration : TestId.RearConfiguration;
+
+        /// <summary>
         /// The speech-curve LSM view shifts the banana down by 10 dB; every other view uses no
         /// offset.
         /// </summary>
@@ -939,7 +945,7 @@ namespace Common.Print.ViewModels.Rem
             // curve type; otherwise it is removed from the graph.
             if (TestId == TestId.Re_Both || TestId == TestId.LiveSpeechMap)
             {
-                if (FittingSettings.GetPrescriptionType(m_testId) == FittingPrescriptionType.Spl)
+                if (FittingSettings.GetPrescriptionType(PrescriptionTestId) == FittingPrescriptionType.Spl)
                 {
                     if (!IsGainCurveType)
                     {

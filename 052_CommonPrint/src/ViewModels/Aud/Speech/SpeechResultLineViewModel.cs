@@ -157,7 +157,8 @@ namespace Common.Print.ViewModels.Aud.Speech
                 // withoutAid may be null here. What the row shows then depends on the Status the
                 // calculator reports.
                 m_wrCalculator.CurveData = withoutAid;
-                if (m_wrCalculator.Status.IsValid())
+                // The calculator reports a found score as Valid.
+                if (m_wrCalculator.Status == AudStatus.Valid || m_wrCalculator.Status.IsValid())
                 {
                     // Convert.ToInt32 rounds halves to even, so a score of 72.5 prints as 72%.
                     var nb = $"{Convert.ToInt32(m_wrCalculator.Score)}%";

@@ -1,0 +1,168 @@
+using System.Collections.Generic;
+using System.Linq;
+using Common.Data.Aud.Audiometry;
+using Common.Data.Aud.WordRecognition;
+using Common.Data.Aud.Speech;
+using Common.Data.Common;
+using Common.Data.Helpers.Calc;
+using Common.Data.Impedance.Reflex;
+using Common.Interfaces.Data;
+using Common.Interfaces.Enums;
+using Common.Print.Resources;
+using Common.Print.ViewModels.Aud.Audiometry;
+using Common.Print.ViewModels.Aud.Speech;
+using Common.Print.ViewModels.Impedance;
+using Xunit;
+using Resources = Common.Localization.Properties.Resources;
+
+namespace Tests.Print
+{
+    public class AudiometryTableTests
+    {
+        private static readonly int[] s_columns = { 250, 500, 1000, 2000 };
+
+        /// <summary>
+        /// An AUD session of one client with a right-ear threshold curve, masked at 1000 Hz.
+        /// </summary>
+        private static AudiometryCurveData SessionCurve(out ISession session)
+        {
+            var curve = new AudiometryCurveData { Earside = Earside.Right, AudioMode = AudioMode.HL, ThresholdType = ThresholdType.Threshold };
+            curve.Add(new AudiometryDataPoint(500, 20));
+            curve.Add(new AudiometryDataPoint(1000, 35.5));
+            curve.Add(new AudiometryDataPoint(1000, 45) { MaskingLevel = 60 });
+            curve.Add(new AudiometryDataPoint(2000, 50, AudStatus.NoResponse));
+            var dataSet = new AudiometryDataSet { curve };
+            session = new SimpleSession(ModuleId.Aud, Earside.Both);
+            session.Add(dataSet);
+            return curve;
+        }
+
+        [Fact]
+        public void TableRowHoldsOneCellPerFrequencyColumnFromTheSession()
+        {
+            SessionCurve(out var session);
+            var curve = ((AudiometryDataSet)session.First(n => n.TestId == TestId.ToneAudiometry)).Single();
+
+            var row = new PrintAudiometryTableLineViewModel(curve, s_columns, true, false);
+
+            // No point at 250 Hz leaves an empty cell; at 1000 Hz the masked threshold wins.
+            Assert.Equal(4, row.Points.Count);
+            Assert.Null(row.Points[0]);
+            Assert.Equal(new int?[] { 20, 45, 50 }, row.Points.Skip(1).Select(p => p.Level));
+            // Only an invalid status is marked.
+            Assert.Null(row.Points[1].Status);
+            Assert.Equal(AudStatus.NoResponse, row.Points[3].Status);
+            Assert.EndsWith("\u2009" + Earside.Right, row.Label);
+            Assert.False(row.IsMasking);
+        }
+
+        [Fact]
+        public void MaskingRowShowsTheMaskingLevels()
+        {
+            var curve = SessionCurve(out _);
+
+            var row = new PrintAudiometryTableLineViewModel(curve, s_columns, false, true);
+
+            Assert.True(row.IsMasking);
+            Assert.Equal(60, row.Points[2].Level);
+            Assert.Null(row.Points[1].Level);
+            Assert.Null(row.Points[2].Status);
+            Assert.Contains(Resources.Masking_String, row.Label);
+        }
+
+        [Fact]
+        public void LevelsRoundHalfAwayFromZero()
+        {
+            var curve = new AudiometryCurveData { Earside = Earside.Left, AudioMode = AudioMode.HL, ThresholdType = ThresholdType.Threshold };
+            curve.Add(new AudiometryDataPoint(1000, 32.5));
+            curve.Add(new AudiometryDataPoint(2000, -2.5));
+
+            var row = new PrintAudiometryTableLineViewModel(curve, new[] { 1000, 2000 }, false, false);
+
+            Assert.Equal(new int?[] { 33, -3 }, row.Points.Select(p => p.Level));
+        }
+    }
+
+    public class SpeechResultTests
+    {
+        private static WordRecognitionCurveData WordCurve(Earside earside, ThresholdType type, params (double level, double score)[] points)
+        {
+            var curve = new WordRecognitionCurveData { Earside = earside, AudioMode = AudioMode.HL, ThresholdType = type };
+            foreach (var (level, score) in points)
+                curve.Add(new SpeechDataPoint { Level = level, FixedScore = score });
+            return curve;
+        }
+
+        [Fact]
+        public void SpeechResultRowIsFilledFromTheAudSession()
+        {
+            var session = new SimpleSession(ModuleId.Aud, Earside.Both);
+            session.Add(new WordRecognitionDataSet
+            {
+                WordCurve(Earside.Right, ThresholdType.Threshold, (40, 30), (65, 88)),
+                WordCurve(Earside.Right, ThresholdType.MCL, (55, 0)),
+            });
+            var srt = new SrtCalculator();
+            var wr = new WrCalculator();
+            var right = new SpeechResultLineViewModel(srt, wr, Earside.Right, false, AudioMode.HL) { AudSession = session };
+            var left = new SpeechResultLineViewModel(srt, wr, Earside.Left, false, AudioMode.HL) { AudSession = session };
+
+            right.Update();
+            left.Update();
+
+            // Word recognition: the first level reaching 50 %, with its score.
+            Assert.StartsWith("88%\u2009@\u200965\u2009" + Resources.dB, right.SpeechData.Wr);
+            Assert.StartsWith("55\u2009" + Resources.dB, right.SpeechData.Mcl);
+            Assert.Null(right.SpeechData.Ucl);
+            Assert.True(right.IsVisible);
+            // The left ear has no results: no data, and the row is hidden.
+            Assert.Null(left.SpeechData);
+            Assert.False(left.IsVisible);
+        }
+    }
+
+    public class ReflexSummaryTests
+    {
+        private static ReflexDataLine Line(int frequency, params (int level, ReflexStatus status, double ml)[] curves)
+        {
+            var line = new ReflexDataLine { Frequency = frequency };
+            foreach (var (level, status, ml) in curves)
+                line.Add(new ReflexCurveData { Level = level, Status = status, MaxImpedanceLevel = ml });
+            return line;
+        }
+
+        [Fact]
+        public void SummaryRowKeepsEveryValueInItsFrequencyColumn()
+        {
+            var lines = new List<ReflexDataLine>
+            {
+                Line(500, (90, ReflexStatus.NotFound, 0.01), (100, ReflexStatus.NotFound, 0.02)),
+                // A line with neither a found nor a not-found entry.
+                Line(1000, (80, ReflexStatus.None, 0)),
+                Line(2000, (85, ReflexStatus.NotFound, 0.01), (95, ReflexStatus.Found, 0.12)),
+            };
+
+            var row = new ReflexSummaryTableLineModel(lines, new[] { 500, 1000, 2000, 4000 }, Earside.Left, ImpOutputType.Contra);
+
+            Assert.Equal(4, row.Data.Count);
+            // No reflex found: no response, at the highest level tested.
+            Assert.StartsWith(EnumResourcesNoResponse + " (100 " + Resources.dB + "/", row.Data[0]);
+            Assert.Equal("", row.Data[1]);
+            Assert.StartsWith("95 " + Resources.dB + " (", row.Data[2]);
+            Assert.Equal("", row.Data[3]);
+        }
+
+        private static string EnumResourcesNoResponse => Common.Localization.Properties.EnumResources.short_Common_Interfaces_Enums_AudStatus_NoResponse;
+    }
+
+    public class MacroTests
+    {
+        [Fact]
+        public void MacroNamesAreReadFromThePrintAssembly()
+        {
+            Assert.False(string.IsNullOrEmpty(MacroResources.cfull));
+            Assert.False(string.IsNullOrEmpty(MacroResources.audSessionDate));
+            Assert.False(string.IsNullOrEmpty(MacroResources.voSessionTime));
+        }
+    }
+}
