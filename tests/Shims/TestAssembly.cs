@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Windows.Threading;
@@ -24,16 +25,17 @@ namespace Tests.Shims
     }
 
     /// <summary>
-    /// Mono has no PresentationCore or PresentationFramework. Ensure() answers both with a few empty
-    /// stand-ins, so that logic naming them can load (no WPF code runs): UIElement, which
-    /// IConfiguration names; Cursor, a field type of WaitCursor; Keyboard.IsKeyDown, answering false; BindingOperations.EnableCollectionSynchronization,
-    /// which the collections call and which does nothing here; Application, whose Current is null and whose
-    /// ResourceAssembly is the tests' assembly; IValueConverter; FrameworkElement; Binding; MessageBox, which
-    /// shows nothing; FlowDocument, a field type of JournalData, with what its TextData names.
-    /// It is called by MonoTestFramework, before any test type is loaded.
+    /// Mono has no PresentationCore or PresentationFramework. Ensure() answers both with empty
+    /// stand-ins of the few WPF types that the tested logic names, so that it can load; no WPF code
+    /// runs. Methods do nothing and answer null, false or zero: BindingOperations, which the
+    /// collections call; Application, whose Current is null and whose ResourceAssembly is the tests'
+    /// assembly (it lies in bin/, where the managers look for plug-ins); MessageBox.Show, which shows
+    /// nothing; Keyboard.IsKeyDown; the document types of 018's JournalData. It is called by
+    /// MonoTestFramework, before any test type is loaded.
     /// </summary>
     public static class PresentationCoreTypeName
     {
+        private const MethodAttributes Static = MethodAttributes.Public | MethodAttributes.Static;
         private static readonly Dictionary<string, Assembly> s_assemblies = new Dictionary<string, Assembly>();
 
         public static void Ensure()
@@ -52,98 +54,127 @@ namespace Tests.Shims
                 if (!s_assemblies.TryGetValue(name, out var assembly))
                 {
                     var builder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(e.Name), AssemblyBuilderAccess.Run);
+                    s_assemblies[name] = assembly = builder;
                     var module = builder.DefineDynamicModule(name);
                     if (name == "PresentationCore")
-                    {
-                        module.DefineType("System.Windows.UIElement", TypeAttributes.Public).CreateType();
-                        // The type of a field of 017's WaitCursor, which the login code names.
-                        module.DefineType("System.Windows.Input.Cursor", TypeAttributes.Public).CreateType();
-                        // The curves and their data carry a Color? field.
-                        module.DefineType("System.Windows.Media.Color", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType)).CreateType();
-                        // Keyboard.IsKeyDown, which 017's KeyboardHelper asks (the data editors check Ctrl and
-                        // Shift); no key is down here.
-                        var keyboard = module.DefineType("System.Windows.Input.Keyboard", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
-                        var isKeyDown = keyboard.DefineMethod("IsKeyDown", MethodAttributes.Public | MethodAttributes.Static, typeof(bool), new[] { typeof(System.Windows.Input.Key) }).GetILGenerator();
-                        isKeyDown.Emit(OpCodes.Ldc_I4_0);
-                        isKeyDown.Emit(OpCodes.Ret);
-                        keyboard.CreateType();
-                    }
+                        DefineCore(module);
                     else
                         DefineFramework(module);
-                    s_assemblies[name] = assembly = builder;
                 }
                 return assembly;
             }
         }
 
+        private static void DefineCore(ModuleBuilder module)
+        {
+            Class(module, "System.Windows.UIElement");
+            Class(module, "System.Windows.Input.Cursor");
+            Struct(module, "System.Windows.Media.Color");
+            Class(module, "System.Windows.Media.DoubleCollection", typeof(List<double>));
+            var keyboard = StaticClass(module, "System.Windows.Input.Keyboard");
+            Returns(keyboard.DefineMethod("IsKeyDown", Static, typeof(bool), new[] { typeof(System.Windows.Input.Key) }), OpCodes.Ldc_I4_0);
+            keyboard.CreateType();
+        }
+
         private static void DefineFramework(ModuleBuilder module)
         {
-            var bindingOperations = module.DefineType("System.Windows.Data.BindingOperations", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
-            bindingOperations.DefineMethod("EnableCollectionSynchronization", MethodAttributes.Public | MethodAttributes.Static,
-                typeof(void), new[] { typeof(IEnumerable), typeof(object) }).GetILGenerator().Emit(OpCodes.Ret);
+            var bindingOperations = StaticClass(module, "System.Windows.Data.BindingOperations");
+            Returns(bindingOperations.DefineMethod("EnableCollectionSynchronization", Static, typeof(void), new[] { typeof(IEnumerable), typeof(object) }));
             bindingOperations.CreateType();
 
             var application = module.DefineType("System.Windows.Application", TypeAttributes.Public, typeof(DispatcherObject));
-            var getCurrent = application.DefineMethod("get_Current", MethodAttributes.Public | MethodAttributes.Static | MethodAttributes.SpecialName, application, Type.EmptyTypes);
-            var il = getCurrent.GetILGenerator();
-            il.Emit(OpCodes.Ldnull);
-            il.Emit(OpCodes.Ret);
-            application.DefineProperty("Current", PropertyAttributes.None, application, null).SetGetMethod(getCurrent);
-            // The program's assembly; here the tests', which lies in bin/ where the managers look for plug-ins.
-            var getResourceAssembly = application.DefineMethod("get_ResourceAssembly", MethodAttributes.Public | MethodAttributes.Static | MethodAttributes.SpecialName, typeof(Assembly), Type.EmptyTypes);
-            il = getResourceAssembly.GetILGenerator();
-            il.Emit(OpCodes.Ldtoken, typeof(PresentationCoreTypeName));
-            il.Emit(OpCodes.Call, typeof(Type).GetMethod(nameof(Type.GetTypeFromHandle)));
-            il.Emit(OpCodes.Callvirt, typeof(Type).GetProperty(nameof(Type.Assembly)).GetGetMethod());
-            il.Emit(OpCodes.Ret);
-            application.DefineProperty("ResourceAssembly", PropertyAttributes.None, typeof(Assembly), null).SetGetMethod(getResourceAssembly);
+            Property(application, "Current", application, OpCodes.Ldnull);
+            Property(application, "ResourceAssembly", typeof(Assembly), OpCodes.Ldtoken);
             application.CreateType();
 
-            // Field types of the environment sensor manager and of 017's Command; MessageBox.Show
-            // (answering None, showing nothing) is named by the sensor and SPL meter managers' constructors.
-            module.DefineType("System.Windows.FrameworkElement", TypeAttributes.Public).CreateType();
-            module.DefineType("System.Windows.Data.Binding", TypeAttributes.Public).CreateType();
-            var result = module.DefineEnum("System.Windows.MessageBoxResult", TypeAttributes.Public, typeof(int));
-            result.DefineLiteral("None", 0);
-            var resultType = result.CreateType();
-            var messageBox = module.DefineType("System.Windows.MessageBox", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
-            il = messageBox.DefineMethod("Show", MethodAttributes.Public | MethodAttributes.Static, resultType, new[] { typeof(string) }).GetILGenerator();
-            il.Emit(OpCodes.Ldc_I4_0);
-            il.Emit(OpCodes.Ret);
+            var uiElement = Type.GetType("System.Windows.UIElement, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
+            var frameworkElement = Class(module, "System.Windows.FrameworkElement", uiElement);
+            Class(module, "System.Windows.Controls.UserControl", frameworkElement);
+            Class(module, "System.Windows.Data.Binding");
+            Class(module, "System.Windows.Window", frameworkElement);
+            Class(module, "System.Windows.Controls.TextBox", frameworkElement);
+            Enum(module, "System.Windows.HorizontalAlignment", "Left", "Center", "Right", "Stretch");
+            var thickness = module.DefineType("System.Windows.Thickness", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType));
+            thickness.DefineField("Left", typeof(double), FieldAttributes.Public);
+            Returns(thickness.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { typeof(double) }));
+            thickness.CreateType();
+
+            var result = Enum(module, "System.Windows.MessageBoxResult", "None");
+            Enum(module, "System.Windows.MessageBoxButton", "OK");
+            Enum(module, "System.Windows.MessageBoxImage", "None");
+            var messageBox = StaticClass(module, "System.Windows.MessageBox");
+            Returns(messageBox.DefineMethod("Show", Static, result, new[] { typeof(string) }), OpCodes.Ldc_I4_0);
             messageBox.CreateType();
 
-            // EnumLocalizationConverter (behind every ToLocalString) implements it.
             var converter = module.DefineType("System.Windows.Data.IValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
             foreach (var method in new[] { "Convert", "ConvertBack" })
                 converter.DefineMethod(method, MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
-                    typeof(object), new[] { typeof(object), typeof(Type), typeof(object), typeof(System.Globalization.CultureInfo) });
+                    typeof(object), new[] { typeof(object), typeof(Type), typeof(object), typeof(CultureInfo) });
             converter.CreateType();
 
-            // The type of a field of 018's JournalData, and what its TextData setter names (Blocks.Clear()),
-            // which never runs here: journals under Mono keep their bytes and have no document.
-            var block = module.DefineType("System.Windows.Documents.Block", TypeAttributes.Public);
-            block.CreateType();
+            // JournalData's document and what its TextData names (Blocks.Clear(), a TextRange over the content).
+            var block = Class(module, "System.Windows.Documents.Block");
             var elements = module.DefineType("System.Windows.Documents.TextElementCollection`1", TypeAttributes.Public);
             elements.DefineGenericParameters("TextElementType");
             elements.DefineDefaultConstructor(MethodAttributes.Public);
-            elements.DefineMethod("Clear", MethodAttributes.Public | MethodAttributes.Virtual, typeof(void), Type.EmptyTypes).GetILGenerator().Emit(OpCodes.Ret);
+            Returns(elements.DefineMethod("Clear", MethodAttributes.Public | MethodAttributes.Virtual, typeof(void), Type.EmptyTypes));
             elements.CreateType();
-            var blocks = module.DefineType("System.Windows.Documents.BlockCollection", TypeAttributes.Public, elements.MakeGenericType(block));
-            blocks.CreateType();
-            // TextData's getter, where Mono inlines RtfHelper.GetBytes(document), names TextPointer and TextRange.
-            var pointer = module.DefineType("System.Windows.Documents.TextPointer", TypeAttributes.Public);
-            pointer.CreateType();
+            var blocks = Class(module, "System.Windows.Documents.BlockCollection", elements.MakeGenericType(block));
+            var pointer = Class(module, "System.Windows.Documents.TextPointer");
             var range = module.DefineType("System.Windows.Documents.TextRange", TypeAttributes.Public);
-            range.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new Type[] { pointer, pointer }).GetILGenerator().Emit(OpCodes.Ret);
+            Returns(range.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { pointer, pointer }));
             range.CreateType();
             var document = module.DefineType("System.Windows.Documents.FlowDocument", TypeAttributes.Public);
-            foreach (var (getter, type) in new[] { ("get_Blocks", (Type)blocks), ("get_ContentStart", pointer), ("get_ContentEnd", pointer) })
-            {
-                var body = document.DefineMethod(getter, MethodAttributes.Public | MethodAttributes.SpecialName, type, Type.EmptyTypes).GetILGenerator();
-                body.Emit(OpCodes.Ldnull);
-                body.Emit(OpCodes.Ret);
-            }
+            Property(document, "Blocks", blocks, OpCodes.Ldnull, false);
+            Property(document, "ContentStart", pointer, OpCodes.Ldnull, false);
+            Property(document, "ContentEnd", pointer, OpCodes.Ldnull, false);
             document.CreateType();
+        }
+
+        private static Type Class(ModuleBuilder module, string name, Type parent = null) =>
+            module.DefineType(name, TypeAttributes.Public, parent).CreateType();
+
+        private static void Struct(ModuleBuilder module, string name) =>
+            module.DefineType(name, TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType)).CreateType();
+
+        private static TypeBuilder StaticClass(ModuleBuilder module, string name) =>
+            module.DefineType(name, TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
+
+        private static Type Enum(ModuleBuilder module, string name, params string[] members)
+        {
+            var type = module.DefineEnum(name, TypeAttributes.Public, typeof(int));
+            for (var i = 0; i < members.Length; i++)
+                type.DefineLiteral(members[i], i);
+            return type.CreateType();
+        }
+
+        /// <summary>A getter answering null, zero or (Ldtoken) the tests' assembly.</summary>
+        private static MethodBuilder Property(TypeBuilder type, string name, Type propertyType, OpCode value, bool isStatic = true)
+        {
+            var getter = type.DefineMethod("get_" + name, (isStatic ? Static : MethodAttributes.Public) | MethodAttributes.SpecialName, propertyType, Type.EmptyTypes);
+            var il = getter.GetILGenerator();
+            if (value == OpCodes.Ldtoken)
+            {
+                il.Emit(OpCodes.Ldtoken, typeof(PresentationCoreTypeName));
+                il.Emit(OpCodes.Call, typeof(Type).GetMethod(nameof(Type.GetTypeFromHandle)));
+                il.Emit(OpCodes.Callvirt, typeof(Type).GetProperty(nameof(Type.Assembly)).GetGetMethod());
+            }
+            else
+                il.Emit(value);
+            il.Emit(OpCodes.Ret);
+            type.DefineProperty(name, PropertyAttributes.None, propertyType, null).SetGetMethod(getter);
+            return getter;
+        }
+
+        private static void Returns(MethodBuilder method, OpCode? value = null) => Returns(method.GetILGenerator(), value);
+
+        private static void Returns(ConstructorBuilder constructor) => Returns(constructor.GetILGenerator(), null);
+
+        private static void Returns(ILGenerator il, OpCode? value)
+        {
+            if (value != null)
+                il.Emit(value.Value);
+            il.Emit(OpCodes.Ret);
         }
     }
 }

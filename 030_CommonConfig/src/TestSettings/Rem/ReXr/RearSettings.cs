@@ -14,7 +14,7 @@ namespace Common.Config.TestSettings.Rem.ReXr
     /// <summary>
     /// class RearSettings.
     /// </summary>
-    public class RearSettings : Settings, IRemTargetOverlaySettings, IRemThresholdOverlaySettings, IRemMpoOverlaySettings
+    public class RearSettings : Settings, IRemTargetOverlaySettings, IRemThresholdOverlaySettings, IRemMpoOverlaySettings, IRemSpeechOGramOverlaySettings
     {
         #region Variables
         /// <summary>
