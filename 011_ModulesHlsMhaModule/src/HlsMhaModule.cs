@@ -21,7 +21,7 @@ namespace Modules.HlsMhaModule
         #endregion
         #region ctor
         /// <summary>
-        /// The module is registered under the Habil id.
+        /// The module is registered under the HlsMha id.
         /// </summary>
         public HlsMhaModule(IModuleController moduleController) : base(moduleController, ModuleId.HlsMha)
         {

@@ -319,6 +319,13 @@ namespace Common.TargetCalculator
                     return new ThirdGainTargetCalculator();
                 case FittingPrescriptionType.NalNl2:
                     return new NalNl2TargetCalculator();
+                case FittingPrescriptionType.Audiogram:
+                case FittingPrescriptionType.LeftRight:
+                case FittingPrescriptionType.RightLeft:
+                case FittingPrescriptionType.BinauralMean:
+                case FittingPrescriptionType.BinauralWorst:
+                case FittingPrescriptionType.BinauralBetter:
+                    return new AudiogramTargetCalculator(prescriptionType);
                 case FittingPrescriptionType.Invalid:
                 case FittingPrescriptionType.None:
                 case FittingPrescriptionType.CustomStart:

@@ -5,7 +5,6 @@ using Common.Config.TestSettings.Aud;
 using Common.Config.TestSettings.Simulators;
 using Common.Config.TestSettings.Simulators.Hls;
 using Common.Config.TestSettings.Simulators.Mha;
-using Common.Config.TestSettings.Speech;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;

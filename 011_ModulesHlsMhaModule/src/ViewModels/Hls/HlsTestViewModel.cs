@@ -1,4 +1,3 @@
-namespace Modules.HlsMhaModule.ViewModels.Hls;
 using Common.Config.TestSettings;
 using Common.Config.TestSettings.Aud;
 using Common.Config.TestSettings.Aud.ToneAudiometry;
@@ -6,21 +5,13 @@ using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
 using Common.Data.Helpers;
 using Common.Data.Tinnitus;
-using Common.Drawing.Translator;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
-using Common.Interfaces.Data.Aud.Common;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Enums.Aud;
-using Common.Interfaces.Events;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Playlists;
 using Common.Interfaces.Setup;
-using Common.Interfaces.Signal;
-using Common.Interfaces.UI;
-using Common.Interfaces.UI.Messaging;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
-using Common.Resources;
 using Common.SettingsUi;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
@@ -31,12 +22,13 @@ using Modules.BaseModule.ViewModels;
 using Modules.BaseModule.ViewModels.Aud;
 using Modules.BaseModule.ViewModels.Common;
 using Modules.HlsMhaModule.Views.Hls;
-using SuiteTools.Interfaces;
 using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+
+namespace Modules.HlsMhaModule.ViewModels.Hls;
 
 /// <summary>
 /// The Test Page ViewModel for HLS.
@@ -116,7 +108,7 @@ internal class HlsTestViewModel : BaseTestViewModel, IAudiometryDataViewModel, I
     /// <summary>
     /// Saved HLS settings.
     /// </summary>
-    private readonly Common.Config.TestSettings.Simulators.Hls.HlsSettings m_hlsSettings;
+    private readonly global::Common.Config.TestSettings.Simulators.Hls.HlsSettings m_hlsSettings;
 
     /// <summary>
     /// The playback control.
@@ -142,7 +134,7 @@ internal class HlsTestViewModel : BaseTestViewModel, IAudiometryDataViewModel, I
         this.m_hlsMhaViewModel = hlsMhaViewModel;
         this.m_generalSettings = moduleController.SettingsManager.GetSetting<GeneralSettings>();
         this.m_audSettings = moduleController.SettingsManager.GetSetting<AudSettings>();
-        this.m_hlsSettings = moduleController.SettingsManager.GetSetting<Common.Config.TestSettings.Simulators.SimSettings>().HlsSettings;
+        this.m_hlsSettings = moduleController.SettingsManager.GetSetting<global::Common.Config.TestSettings.Simulators.SimSettings>().HlsSettings;
 
         this.m_audiogramCurveViewModels = new ConverterObservableCollection<
             AudiometryCurveData,
@@ -277,7 +269,7 @@ internal class HlsTestViewModel : BaseTestViewModel, IAudiometryDataViewModel, I
         // The stored tone audiometry of the HLS session is the reset source. First throws if there
         // is no HLS session, while a missing data set only leaves the curves empty.
         AudiometryDataSet dataSet = (AudiometryDataSet)this.m_moduleController.Sessions
-            .First(m => m.ModuleId == ModuleId.HlsMha).DataSets.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
+            .First(m => m.ModuleId == ModuleId.HlsMha).FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
 
         for (int index = 0; index < 2; index++)
         {
@@ -687,7 +679,7 @@ internal class HlsTestViewModel : BaseTestViewModel, IAudiometryDataViewModel, I
 
         var storedThresholdsSet = (AudiometryDataSet)this.m_moduleController.Sessions
             .First(m => m.ModuleId == ModuleId.HlsMha)
-            .DataSets.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
+            .FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
         for (int index = 0; index < 2; index++)
         {
             // Load the saved values.

@@ -164,7 +164,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
     /// </summary>
     internal int RoundLevel(double dValue)
     {
-      int num = (int) dValue.Round();
+      int num = (int) Calc.Round(dValue);
       if (num % 5 < 2.5)
         num -= num % 5;
       else
