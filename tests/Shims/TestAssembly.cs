@@ -71,6 +71,11 @@ namespace Tests.Shims
             Class(module, "System.Windows.Input.Cursor");
             Struct(module, "System.Windows.Media.Color");
             Class(module, "System.Windows.Media.DoubleCollection", typeof(List<double>));
+            var brush = Class(module, "System.Windows.Media.SolidColorBrush", Class(module, "System.Windows.Media.Brush"));
+            var brushes = StaticClass(module, "System.Windows.Media.Brushes");
+            foreach (var colour in new[] { "Blue", "Red", "Green" })
+                Property(brushes, colour, brush, OpCodes.Ldnull);
+            brushes.CreateType();
             var keyboard = StaticClass(module, "System.Windows.Input.Keyboard");
             Returns(keyboard.DefineMethod("IsKeyDown", Static, typeof(bool), new[] { typeof(System.Windows.Input.Key) }), OpCodes.Ldc_I4_0);
             keyboard.CreateType();
@@ -90,6 +95,9 @@ namespace Tests.Shims
             var uiElement = Type.GetType("System.Windows.UIElement, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
             var frameworkElement = Class(module, "System.Windows.FrameworkElement", uiElement);
             Class(module, "System.Windows.Controls.UserControl", frameworkElement);
+            Class(module, "System.Windows.Controls.Image", frameworkElement);
+            Class(module, "System.Windows.Controls.Decorator", frameworkElement);
+            Class(module, "System.Windows.Interop.HwndHost", frameworkElement);
             Class(module, "System.Windows.Data.Binding");
             Class(module, "System.Windows.Window", frameworkElement);
             Class(module, "System.Windows.Controls.TextBox", frameworkElement);

@@ -57,13 +57,13 @@ namespace Modules.VoModule.ViewModels
         {
             switch(m_dataImage.VOType)
             {
-                case VoDataType.Ear:
-                case VoDataType.Telecoil:
+                case VoDataType.InsideEar:
+                case VoDataType.HearingAid:
                     // Any ear side other than Left, including Undefined, gets the right-side
                     // colour.
                     BorderBrush = Earside == Earside.Left ? Brushes.Blue : Brushes.Red;
                     break;
-                case VoDataType.Pictures:
+                case VoDataType.Portrait:
                     BorderBrush = Brushes.Green;
                     break;
             }
@@ -144,13 +144,13 @@ namespace Modules.VoModule.ViewModels
 
                 switch(m_dataImage.VOType)
                 {
-                    case VoDataType.Pictures:
+                    case VoDataType.Portrait:
                         ret += Resources.Portrait;
                         break;
-                    case VoDataType.Ear:
+                    case VoDataType.InsideEar:
                         ret += $"{Resources.Ear}: ";
                         break;
-                    case VoDataType.Telecoil:
+                    case VoDataType.HearingAid:
                         ret += $"{Resources.HearingAid}: ";
                         break;
                     default:
@@ -158,7 +158,7 @@ namespace Modules.VoModule.ViewModels
                         break;
                 }
 
-                if(m_dataImage.VOType != VoDataType.Pictures)
+                if(m_dataImage.VOType != VoDataType.Portrait)
                 {
                     ret += SuiteProps.ResourceEnumString(m_dataImage.Earside);
                 }
