@@ -169,7 +169,6 @@ namespace Common.Print.ViewModels.Hit
             // earlier are lost until UpdateCurves runs again.
             this.GraphViewModel = new HitGraphViewModel(this.Earside, this, null, this)
                                       {
-                                          CurveTypeUnits = this.CurveType,
                                           IsIcon = true,
                                           IsPrinting = true
                                       };
@@ -269,7 +268,7 @@ namespace Common.Print.ViewModels.Hit
 
                 // The same prescription type is used for both ears. A null calculator is still
                 // stored, which clears the target curves for that side.
-                var calc = TargetCalculatorManager.CreateTargetCalculator(this.FittingSettings.GetPrescriptionType(this.m_testId));
+                var calc = TargetCalculatorManager.CreateTargetCalculator(this.FittingSettings.GetPrescriptionType(TestId.CouplerConfiguration));
                 if (calc != null)
                 {
                     calc.Earside = i.ToEarside();
@@ -347,7 +346,7 @@ namespace Common.Print.ViewModels.Hit
                     continue;
                 }
 
-                if (this.FittingSettings.GetPrescriptionType(this.m_testId) == FittingPrescriptionType.PureTone)
+                if (this.FittingSettings.GetPrescriptionType(TestId.CouplerConfiguration) == FittingPrescriptionType.PureTone)
                 {
                     // The whole earside value is passed here, not the current side, so with Both
                     // the same common audiogram is built on each pass.
@@ -357,13 +356,13 @@ namespace Common.Print.ViewModels.Hit
                     {
                         // The audiogram is converted from HL to SPL so it shares units with the
                         // test-box curves.
-                        curveData = curveData.HL2SPL();
+                        curveData = HL2SPLCalculator.HL2SPL(curveData);
                     }
                     else if (thresholdType == ThresholdType.UCL)
                     {
                         // When no measured discomfort level exists, a predicted one is derived
                         // from the threshold curve.
-                        curveData = (audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Normal)).CalcPredictedUCL();
+                        curveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Normal));
                     }
                 }
                 else

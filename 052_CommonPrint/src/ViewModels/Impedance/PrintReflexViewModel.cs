@@ -21,6 +21,9 @@ using Common.Localization.Properties;
 
 namespace Common.Print.ViewModels.Impedance
 {
+    // Inside the namespace, so Resources names the suite strings, not the namespace Common.Print.Resources.
+    using Resources = Common.Localization.Properties.Resources;
+
     /// <summary>
     /// One table row of the reflex summary for a single ear: one cell per frequency, in the order
     /// the frequencies were given.
@@ -75,13 +78,11 @@ namespace Common.Print.ViewModels.Impedance
                             .OrderByDescending(y => y.Level)
                             .FirstOrDefault();
 
-                        // If the line has neither a present nor a not-present entry, no cell is
-                        // added, so later values shift one column left.
-                        if (reflexCurveData != null)
-                        {
-                            Data.Add(
-                                $"{EnumResources.short_Common_Interfaces_Enums_AudStatus_NoResponse} ({reflexCurveData.Level} {Resources.dB}/{(reflexCurveData.MaxImpedanceLevel).ToString("N2")} {Resources.MilliLitre_Symbol})");
-                        }
+                        // A line with neither a present nor a not-present entry gets an empty
+                        // cell, so the later values stay in their columns.
+                        Data.Add(reflexCurveData != null
+                            ? $"{EnumResources.short_Common_Interfaces_Enums_AudStatus_NoResponse} ({reflexCurveData.Level} {Resources.dB}/{(reflexCurveData.MaxImpedanceLevel).ToString("N2")} {Resources.MilliLitre_Symbol})"
+                            : "");
                     }
                 }
             }
