@@ -19,7 +19,6 @@ using Common.Interfaces.Core;
 using Common.Interfaces.ModuleInterface;
 using Common.Localization.Properties;
 using Common.ElvaNia.Module.ViewModels.Hit;
-using Common.ElvaNia.Module.ViewModels.Progress;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Converters;

@@ -9,15 +9,10 @@ using Modules.HitModule.Views.Fitting;
 using Modules.RemModule.ViewModels.RemCommon;
 using System.Linq;
 using System.Windows;
-using Common.Interfaces.DialogSupport;
-using Common.Interfaces.Session;
 using Common.SuiteTools;
-using Modules.BaseModule.ViewModels.Models.Interfaces;
 using Common.ElvaNia.Module.ViewModels.Hit;
 using Common.ElvaNia.Module.Views.Hit;
 using Common.Icons;
-using Common.Resources.Localization;
-using Seldavex.Gn.EquipmentSuiteLibrary;
 
 namespace Modules.HitModule.ViewModels.Fitting
 {

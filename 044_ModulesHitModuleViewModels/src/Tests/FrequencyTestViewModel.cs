@@ -12,25 +12,17 @@ using Common.ElvaNia.Module.ViewModels.Common;
 using Common.ElvaNia.Module.ViewModels.Hit;
 using Common.ElvaNia.Module.ViewModels.Hit.FrequencyResponse;
 using Common.SuiteTools;
-using Common.Settings.Core.Hearing.Audiogram;
 using Common.Data.Hit.Common;
 using Common.Data.Hit.FrequencyResponse;
-using Common.Data.Probe;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Common.ElvaNia.UiHelpers.Helpers;
-using Modules.BaseModule.ViewModels.Helpers;
-using Modules.HitModule.ViewModels.Helpers;
 using Modules.HitModule.Views.Hit.Common;
 using Modules.HitModule.Views.Test;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Input;
-using Common.Data.Hit.SpeechMapping;
-using Common.Data.Hit.Common.Interfaces;
-using Common.Interfaces.Core.Hit.Common;
 
 namespace Modules.HitModule.ViewModels.Tests
 {

@@ -7,13 +7,11 @@ using Common.Interfaces.Enums;
 using Common.Localization.Properties;
 using Common.ElvaNia.Module.ViewModels.Hit;
 using Common.ElvaNia.Module.ViewModels.Hit.InputOutput;
-using Seldavex.MvvmTools.Busy;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Modules.HitModule.Views.Test;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
-using UIPlugin.Settings.SettingsManager;
 
 namespace Modules.HitModule.ViewModels.Tests
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using Common.Interfaces.Enums;
 using Seldavex.MvvmTools.Converters;
-using Seldavex.MvvmTools.Dialog;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Modules.HitModule.Views.Test;
