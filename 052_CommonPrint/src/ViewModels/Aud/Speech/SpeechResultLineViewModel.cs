@@ -16,6 +16,9 @@ using Seldavex.MvvmTools.Helpers.Implementations;
 namespace Common.Print.ViewModels.Aud.Speech
 {
 
+    // Inside the namespace, so Resources names the suite strings, not the namespace Common.Print.Resources.
+    using Resources = Common.Localization.Properties.Resources;
+
     /// <summary>
     /// One printed row of speech results for a single ear and masking state. All rows of one print
     /// element share the same two calculators. Each calculator is loaded with curve data and then
@@ -154,7 +157,8 @@ namespace Common.Print.ViewModels.Aud.Speech
                 // withoutAid may be null here. What the row shows then depends on the Status the
                 // calculator reports.
                 m_wrCalculator.CurveData = withoutAid;
-                if (m_wrCalculator.Status.IsValid())
+                // The calculator reports a found score as Valid.
+                if (m_wrCalculator.Status == AudStatus.Valid || m_wrCalculator.Status.IsValid())
                 {
                     // Convert.ToInt32 rounds halves to even, so a score of 72.5 prints as 72%.
                     var nb = $"{Convert.ToInt32(m_wrCalculator.Score)}%";
