@@ -698,6 +698,24 @@ namespace Modules.HitModule.ViewModels
 			}
 		}
 
+		/// <summary>
+		/// The curve type a test starts with.
+		/// </summary>
+		protected virtual HitCurveType DefaultCurveType => default;
+
+		/// <summary>
+		/// Stamps the standard, signal, level, frequency (of a test that has one) and hearing aid of
+		/// the run into the conditions of a curve.
+		/// </summary>
+		protected virtual void SetDataConditions(HitDataConditions conditions)
+		{
+			conditions.Standard = GeneralHitSettings.Standard;
+			conditions.SignalType = m_hitTestViewModel.HitSignalType;
+			conditions.Level = m_level;
+			conditions.Frequency = IsFixedFrequency ? null : m_frequency;
+			conditions.HearingAidInfo = (HearingAidInfo)m_hitModuleViewModel.HearingAidInfo?.Clone();
+		}
+
 		protected virtual int? DefaultLevel
 		{
 			get

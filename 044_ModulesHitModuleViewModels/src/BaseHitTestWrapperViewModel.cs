@@ -84,7 +84,7 @@ namespace Modules.HitModule.ViewModels
 
             // Reading HitSignalsViewModel here creates it lazily and hooks its PropertyChanged
             // handler.
-            HitSignalType = m_hitSignalSettings.DefaultSignal;
+            HitSignalType = (HitSignalType)m_hitSignalSettings.DefaultSignal;
 
 
             m_hitModuleViewModel.PropertyChanged += OnHitModuleViewModelPropertyChanged;
@@ -484,18 +484,23 @@ namespace Modules.HitModule.ViewModels
 
         public HitSignalType HitSignalType
         {
-            get => HitSignalsViewModel.SignalType;
+            get => (HitSignalType)HitSignalsViewModel.SignalType;
             set
             {
-                if (value != HitSignalsViewModel.SignalType)
+                if ((SignalType)value != HitSignalsViewModel.SignalType)
                 {
                     // The test is stopped before the signal changes; the stop also ends a batch
                     // run.
                     Stop();
-                    HitSignalsViewModel.SignalType = value;
+                    HitSignalsViewModel.SignalType = (SignalType)value;
                 }
             }
         }
+
+        /// <summary>
+        /// The curve type of the selected test.
+        /// </summary>
+        public HitCurveType CurveType => (m_selectedTestViewModel as IHitDataViewModel)?.CurveType ?? default;
 
         public virtual int MinLevel => m_selectedTestViewModel?.MinLevel ?? 0;
 

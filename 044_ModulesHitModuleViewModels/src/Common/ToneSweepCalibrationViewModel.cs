@@ -55,7 +55,7 @@ namespace Modules.HitModule.ViewModels.Common
 		{
 			// Shows the calibration already stored in the device; null when none is stored.
 			m_calCurveData.Points = HitCore.HitCalibration?.ToneSweepCalibration?
-				.Select(p => new ProbePoint(p))
+				.Select(p => new ProbePoint(ref p))
 				.ToArray();
 			HitCore.PropertyChanged += OnHitCorePropertyChanged;
 
@@ -105,7 +105,7 @@ namespace Modules.HitModule.ViewModels.Common
 			// After stopping, the plot returns to the stored calibration rather than the partial
 			// sweep.
 			m_calCurveData.Points = HitCore.HitCalibration?.ToneSweepCalibration?
-				.Select(p => new ProbePoint(p))
+				.Select(p => new ProbePoint(ref p))
 				.ToArray();
 			m_curveData.Points = null;
         }
@@ -115,7 +115,7 @@ namespace Modules.HitModule.ViewModels.Common
             m_curveData.Points = points;
             // Plots the sweep calibration gathered so far beside the current stable points.
             m_calCurveData.Points = HitCore.SweepCalibration?
-				.Select(p => new ProbePoint(p))
+				.Select(p => new ProbePoint(ref p))
 				.ToArray();
         }
 

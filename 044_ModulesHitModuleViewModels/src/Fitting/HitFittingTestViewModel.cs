@@ -13,7 +13,6 @@ using Modules.BaseModule.Views;
 using Modules.HitModule.ViewModels.Common;
 using Modules.HitModule.ViewModels.Tests;
 using Modules.HitModule.Views.Fitting;
-using Modules.HitModule.Views.MainView;
 using Modules.RemModule.ViewModels.RemCommon;
 
 using Common.Config.TestSettings.Common;
@@ -362,7 +361,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
                 // A null RECD or REUG means no correction. This applies both when the toggle is
                 // off and when no data exists for this ear.
                 calculator.Recd = UseRecd ? GetRecd(earside)?.CalcRecd() : null;
-                calculator.Reug = UseReug ? GetReug(earside)?.Points?.Select(p => new GainPoint(ref p)).ToArray() : null;
+                calculator.Reug = UseReug ? GetReug(earside)?.Points?.Select(p => new GainPoint(p.Frequency, p.Gain)).ToArray() : null;
             }
 
             // Unsubscribe the outgoing calculator before replacing it. Otherwise a discarded

@@ -86,7 +86,7 @@ namespace Modules.HitModule.ViewModels.Fitting
 		{
 			// The PreOpMPORef test uses the MPO signal settings. Every other test uses the general
 			// fitting signal settings.
-			var signalSettings = TestId != TestId.PreOpMPORef			
+			HitSignalSettings signalSettings = TestId != TestId.PreOpMPORef			
 				? HitSettings.HitFittingSettings.HitSignalSettings
 				: HitSettings.HitFittingSettings.MpoSignalSettings;
 

@@ -77,7 +77,7 @@ namespace Modules.HitModule.ViewModels.Tests
             var arCurve = curveData as AttackReleaseCurveData;
             if (arCurve != null)
             {
-                return new AttackReleaseCurveViewModel(arCurve, earside, ArCurveType.AttackAndRelease);
+                return new AttackReleaseCurveViewModel(arCurve, earside, ArCurveType.AttackRelease);
             }
 
             return null;
@@ -96,7 +96,7 @@ namespace Modules.HitModule.ViewModels.Tests
             {
                 // Null frequencies are passed unless custom frequencies are selected in the
                 // settings.
-                m_attackReleaseTest.Frequencies = this.HitTestSettings.AttackReleaseFrequencyToUse == FrequencyToUse.CUSTOM ? this.HitTestSettings.AttackReleaseCustomFrequencies : null;
+                m_attackReleaseTest.Frequencies = this.HitTestSettings.AttackReleaseFrequencyToUse == FrequencyToUse.Custom ? this.HitTestSettings.AttackReleaseCustomFrequencies : null;
                 m_attackReleaseTest.Start();
                 return true;
             }

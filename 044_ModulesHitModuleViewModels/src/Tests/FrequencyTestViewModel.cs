@@ -18,7 +18,6 @@ using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Modules.HitModule.Views.Hit.Common;
 using Modules.HitModule.Views.Test;
 using System.Windows;
 using System.Windows.Media;
@@ -45,14 +44,14 @@ namespace Modules.HitModule.ViewModels.Tests
             m_hitModuleViewModel.PropertyChanged += OnHitModuleViewModelPropertyChanged;
             
             // m_test is read-only and set once here, so the test type follows the TestId passed to
-            // the base constructor. The H_00 to H_49 remap below comes after this line, so it does
+            // the base constructor. The Undefined to FrequencyResponse remap below comes after this line, so it does
             // not change which test is fetched.
             m_test = HitTest;
 
-            // H_00 is also the "not given" marker in CreateCurveViewModel, so it is replaced by
-            // H_49 before the graph and curve types are built.
-            if (m_testId == TestId.H_00)
-                TestId = TestId.H_49;
+            // Undefined is also the "not given" marker in CreateCurveViewModel, so it is replaced by
+            // FrequencyResponse before the graph and curve types are built.
+            if (m_testId == TestId.Undefined)
+                TestId = TestId.FrequencyResponse;
 
             // The graph is created before the settings handlers are attached, because the
             // MaxFrequency handler writes to every graph in GraphViewModels.
@@ -112,7 +111,7 @@ namespace Modules.HitModule.ViewModels.Tests
             if (m_curveTypes != null)
             {
                 // The shared global type is reused only when this test offers it. For example,
-                // with a global Distortion and H_47, which offers only Gain, the test falls back
+                // with a global Distortion and FullOnGain, which offers only Gain, the test falls back
                 // to its first type.
                 m_curveType = UseGlobalCurveType && m_curveTypes.Contains(m_globalCurveType) ? m_globalCurveType : DefaultCurveType;
                 // The reference input curve is shown only for SPL curves, and only if the user
@@ -137,39 +136,39 @@ namespace Modules.HitModule.ViewModels.Tests
         /// <returns></returns>
         protected virtual IList<HitCurveType> CreateCurveTypes()
         {
-            // Each case also sets m_level, the stimulus level in dB used by PresetTest. H_55 and
-            // H_52 keep the previous level. Any id not listed returns null, and InitCurveType then
+            // Each case also sets m_level, the stimulus level in dB used by PresetTest. InductionCoil and
+            // BatteryCurrent keep the previous level. Any id not listed returns null, and InitCurveType then
             // leaves the curve type unchanged.
             switch (TestId)
             {
-                case TestId.H_00:
+                case TestId.Undefined:
                     m_level = 70;
                     return new List<HitCurveType> { HitCurveType.Spl, HitCurveType.Distortion };
 
-                case TestId.H_46:
-                case TestId.H_48:
+                case TestId.Ospl90:
+                case TestId.ReferenceTestGain:
                     m_level = 90;
                     return new List<HitCurveType> { HitCurveType.Spl, HitCurveType.Distortion };
 
-                case TestId.H_47:
+                case TestId.FullOnGain:
                     m_level = 50;
                     return new List<HitCurveType> { HitCurveType.Gain };
 
-                case TestId.H_49:
+                case TestId.FrequencyResponse:
                     m_level = 60;
                     return new List<HitCurveType> { HitCurveType.Spl, HitCurveType.Distortion };
 
-                case TestId.H_55:
+                case TestId.InductionCoil:
                     return new List<HitCurveType> { HitCurveType.Spl };
 
-                case TestId.H_52:
+                case TestId.BatteryCurrent:
                     return new List<HitCurveType> { HitCurveType.Current };
 
-                case TestId.H_57:
+                case TestId.HitFitting:
                     m_level = 65;
                     return new List<HitCurveType> { HitCurveType.Gain, HitCurveType.Distortion };
 
-                case TestId.H_58:
+                case TestId.HitMPO:
                     m_level = 90;
                     return new List<HitCurveType> { HitCurveType.Spl, HitCurveType.Distortion };
             }
@@ -196,8 +195,8 @@ namespace Modules.HitModule.ViewModels.Tests
             base.CreateLiveCurveViewModels(liveDataCurve);
 
             // The input curve is a second view model over the same live data, drawn as Input type.
-            // Passing -1 and H_00 makes the overload fall back to the current earside and test id.
-            m_liveInputCurve = CreateCurveViewModel(liveDataCurve, HitCurveType.Input, (Earside)(-1), TestId.H_00);
+            // Passing -1 and Undefined makes the overload fall back to the current earside and test id.
+            m_liveInputCurve = CreateCurveViewModel(liveDataCurve, HitCurveType.Input, (Earside)(-1), TestId.Undefined);
         }
 
         /// <summary>
@@ -208,17 +207,17 @@ namespace Modules.HitModule.ViewModels.Tests
         /// <returns></returns>
         protected override IHitCurveViewModel CreateCurveViewModel(Earside earside, IHitCurveData dataCurve)
         {
-            return CreateCurveViewModel(dataCurve, CurveType, earside, TestId.H_00);
+            return CreateCurveViewModel(dataCurve, CurveType, earside, TestId.Undefined);
         }
 
         #endregion Curve
 
         #region Test
         /// <summary>
-        /// Zero for the curve type, -1 for the earside and H_00 for the test id are "not given"
+        /// Zero for the curve type, -1 for the earside and Undefined for the test id are "not given"
         /// markers, each replaced by the current value of this view model.
         /// </summary>
-        protected IHitCurveViewModel CreateCurveViewModel(IHitCurveData curveData, HitCurveType curveType = 0, Earside earside = (Earside)(-1), TestId testId = TestId.H_00)
+        protected IHitCurveViewModel CreateCurveViewModel(IHitCurveData curveData, HitCurveType curveType = 0, Earside earside = (Earside)(-1), TestId testId = TestId.Undefined)
         {
             if (curveType == 0)
                 curveType = CurveType;
@@ -226,7 +225,7 @@ namespace Modules.HitModule.ViewModels.Tests
             if ((int)earside == -1)
                 earside = Earside;
 
-            if (testId == TestId.H_00)
+            if (testId == TestId.Undefined)
                 testId = TestId;
 
             if (curveData is FrequencyResponseCurveData)
@@ -267,56 +266,56 @@ namespace Modules.HitModule.ViewModels.Tests
             {
                 // Once the constructor has run, m_test is returned whenever it is set. The switch
                 // below is reached from the base constructor and whenever the lookup yielded null.
-                // H_50, H_51, H_53, H_54 and H_56 give a null test.
+                // EquivalentInputNoise, HarmonicDistortion, InputOutput, AttackRelease and HearingAidInfo give a null test.
                 if (m_test != null)
                     return m_test;
 
                 IHitTest test = null;
                 switch (TestId)
                 {
-                    case TestId.H_00:
+                    case TestId.Undefined:
                         test = HitControl.GetTest<IBasicFrequencyTest>();
                         break;
 
-                    case TestId.H_46:
-                    case TestId.H_48:
+                    case TestId.Ospl90:
+                    case TestId.ReferenceTestGain:
                         test = HitControl.GetTest<IOspl90Test>();
                         break;
 
-                    case TestId.H_47:
+                    case TestId.FullOnGain:
                         test = HitControl.GetTest<IFullOnGainTest>();
                         break;
                         
-                    case TestId.H_49:
+                    case TestId.FrequencyResponse:
                         test = HitControl.GetTest<IFrequencyResponseTest>();
                         break;
                         
-                    case TestId.H_55:
+                    case TestId.InductionCoil:
                         test = HitControl.GetTest<IInductionCoilTest>();
                         break;
 
-                    case TestId.H_52:
+                    case TestId.BatteryCurrent:
                         test = HitControl.GetTest<IBatteryCurrentTest>();
                         break;
 
-                    case TestId.H_57:
-                    case TestId.H_58:
+                    case TestId.HitFitting:
+                    case TestId.HitMPO:
                         test = HitControl.GetTest<ICouplerFittingTest>();
                         break;
 
-                    case TestId.H_50:
+                    case TestId.EquivalentInputNoise:
                         break;
 
-                    case TestId.H_51:
+                    case TestId.HarmonicDistortion:
                         break;
 
-                    case TestId.H_53:
+                    case TestId.InputOutput:
                         break;
 
-                    case TestId.H_54:
+                    case TestId.AttackRelease:
                         break;
 
-                    case TestId.H_56:
+                    case TestId.HearingAidInfo:
                         break;
                 }
 
@@ -555,16 +554,16 @@ namespace Modules.HitModule.ViewModels.Tests
         {
             switch (TestId)
             {
-                case TestId.H_46:
+                case TestId.Ospl90:
                     m_level = 90;
                     break;
-                case TestId.H_47:
+                case TestId.FullOnGain:
                     m_level = 50;
                     break;
-                case TestId.H_48:
+                case TestId.ReferenceTestGain:
                     break;
-                case TestId.H_49:
-                    // In a batch, H_49 uses the configured auto-test level, and H_48 keeps its
+                case TestId.FrequencyResponse:
+                    // In a batch, FrequencyResponse uses the configured auto-test level, and ReferenceTestGain keeps its
                     // earlier level.
                     m_level = HitTestSettings.AutoTestLevel;
                     break;
@@ -593,10 +592,10 @@ namespace Modules.HitModule.ViewModels.Tests
             {
                 // A telecoil test in a batch needs the user to switch the aid over. Cancel aborts
                 // the start before any curves are added.
-                if(m_hitTestViewModel.IsBatchRunning && TestId == TestId.H_55 /*IC*/)
+                if(m_hitTestViewModel.IsBatchRunning && TestId == TestId.InductionCoil /*IC*/)
                 {
                     //switch Telecoil in batch test.
-                    var result = SuiteProps.MessageBox(Resources.Hit_SwicthHearingAidToTelecoil, EnumLocalizationConverter.Convert(TestId.H_55, null), MessageBoxButton.OKCancel);
+                    var result = SuiteProps.MessageBox(Resources.Hit_SwicthHearingAidToTelecoil, EnumLocalizationConverter.Convert(TestId.InductionCoil, null), MessageBoxButton.OKCancel);
                     if (result != MessageBoxResult.OK)
                         return false;
                 }
@@ -712,7 +711,7 @@ namespace Modules.HitModule.ViewModels.Tests
         {
             base.SetDataConditions(conditions);
             // Telecoil tests store no level, since their stimulus is not an acoustic level.
-            conditions.Level = TestId != TestId.H_55 ? (double?)Level : null;
+            conditions.Level = TestId != TestId.InductionCoil ? (double?)Level : null;
         }
 
         /// <summary>

@@ -81,7 +81,7 @@ namespace Modules.HitModule.ViewModels.Tests
 
             // Null frequencies are passed unless custom frequencies are selected; the harmonic
             // number comes from the test settings.
-            m_harmonicDistortionTest.Frequencies = this.HitTestSettings.HarmonicDistortionFrequencyToUse == FrequencyToUse.CUSTOM ? this.HitTestSettings.HarmonicDistortionCustomFrequencies : null;
+            m_harmonicDistortionTest.Frequencies = this.HitTestSettings.HarmonicDistortionFrequencyToUse == FrequencyToUse.Custom ? this.HitTestSettings.HarmonicDistortionCustomFrequencies : null;
             m_harmonicDistortionTest.HarmonicNumber = this.HitTestSettings.HarmonicDistortionNumber;
         }
 

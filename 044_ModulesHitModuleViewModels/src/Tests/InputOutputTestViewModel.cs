@@ -115,7 +115,7 @@ namespace Modules.HitModule.ViewModels.Tests
             // The base start is called with true whatever autoStop was passed.
             if (!base.Start(true)) return false;
 
-            m_inputOutputTest.Frequencies = this.HitTestSettings.InputOutputFrequencyToUse == FrequencyToUse.CUSTOM ? this.HitTestSettings.InputOutputCustomFrequencies : null;
+            m_inputOutputTest.Frequencies = this.HitTestSettings.InputOutputFrequencyToUse == FrequencyToUse.Custom ? this.HitTestSettings.InputOutputCustomFrequencies : null;
 
             m_inputOutputTest.LevelStart = this.HitTestSettings.InputOutputStartLevel;
             m_inputOutputTest.UseTrueRms = this.HitTestSettings.InputOutputUseTrueRMS;
@@ -191,7 +191,7 @@ namespace Modules.HitModule.ViewModels.Tests
         {
             // Only a change to Interpolate is handled; casting to HitCurveViewModel requires every
             // visible and live curve to derive from it.
-            if (args.PropertyName == nameof(IGeneralHitSettings.Interpolate))
+            if (args.PropertyName == nameof(GeneralHitSettings.Interpolate))
             {
                 foreach (var item in m_visibleHitCurves)
                 {

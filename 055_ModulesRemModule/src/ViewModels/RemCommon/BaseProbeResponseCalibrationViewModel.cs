@@ -62,9 +62,14 @@ namespace Modules.RemModule.ViewModels.RemCommon
             if (args.PropertyName == nameof(IProbeResponseCalibrator.State))
             {
                 OnPropertyChanged(nameof(IsCalibrating));
-                StartCommand.Update();
-                StopCommand.Update();
+                UpdateCommands();
             }
+        }
+
+        protected virtual void UpdateCommands()
+        {
+            StartCommand.Update();
+            StopCommand.Update();
         }
     }
 }

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace Modules.HitModule.Views.Test
+{
+    /// <summary>
+    /// The reference gain setting: the target gain and the gain measured now (the dialog is its data context).
+    /// </summary>
+    public partial class RefGainDialogView : UserControl
+    {
+        public RefGainDialogView(object context = null)
+        {
+            DataContext = context;
+            InitializeComponent();
+        }
+    }
+}
