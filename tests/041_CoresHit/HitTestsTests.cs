@@ -123,7 +123,7 @@ namespace Tests.CoresHit
         /// and the aid in the coupler adds its gain, which follows a new input with the attack or
         /// release time constant. Each Feed gives one FFT block and 100 ms of the level stream.
         /// </summary>
-        private class FakeBox
+        internal class FakeBox
         {
             public static readonly int[] Bands = { 125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000, 6300, 8000 };
             private const double c_Floor = 10;
@@ -173,19 +173,19 @@ namespace Tests.CoresHit
             }
         }
 
-        private class FakeMeasurement : IMeasurement
+        internal class FakeMeasurement : IMeasurement
         {
             public event NewMeasurementDataDelegate NewDataAvailable;
             public void Raise(ProbePoint[] points) => NewDataAvailable?.Invoke(Earside.Left, points);
         }
 
-        private class FakeStream : IRmsStreamMeasurement
+        internal class FakeStream : IRmsStreamMeasurement
         {
             public event RmsStreamDataDelegate NewRmsDataAvailable;
             public void Raise(StreamRmsPoint[] points) => NewRmsDataAvailable?.Invoke(Earside.Left, points);
         }
 
-        private class FakeFft : IFftControl
+        internal class FakeFft : IFftControl
         {
             public readonly FakeMeasurement[] Measurement = { new FakeMeasurement() };
             public readonly FakeStream Stream = new FakeStream();
@@ -218,7 +218,7 @@ namespace Tests.CoresHit
             public void Dispose() { }
         }
 
-        private class FakeOutput : IOutputControl
+        internal class FakeOutput : IOutputControl
         {
             public double OutputGain;
             public IList<OutputType> Outputs => new List<OutputType>();
@@ -250,7 +250,7 @@ namespace Tests.CoresHit
             public void Dispose() { }
         }
 
-        private class FakeHardware : IHardware, IHardwareDevice
+        internal class FakeHardware : IHardware, IHardwareDevice
         {
             private readonly object[] m_interfaces;
             public FakeHardware(params object[] interfaces) => m_interfaces = interfaces;

@@ -69,7 +69,18 @@ namespace Tests.Shims
         {
             Class(module, "System.Windows.UIElement");
             Class(module, "System.Windows.Input.Cursor");
-            Struct(module, "System.Windows.Media.Color");
+            // Color: every colour is the one empty value (FromRgb, the Colors, a scaled colour), and equal to itself.
+            var color = module.DefineType("System.Windows.Media.Color", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType));
+            var empty = color.DefineField("Empty", color, FieldAttributes.Public | FieldAttributes.Static);
+            Returns(color.DefineMethod("FromRgb", Static, color, new[] { typeof(byte), typeof(byte), typeof(byte) }), empty);
+            Returns(color.DefineMethod("op_Multiply", Static | MethodAttributes.SpecialName, color, new[] { color, typeof(float) }), empty);
+            Returns(color.DefineMethod("op_Equality", Static | MethodAttributes.SpecialName, typeof(bool), new[] { color, color }), OpCodes.Ldc_I4_1);
+            Returns(color.DefineMethod("op_Inequality", Static | MethodAttributes.SpecialName, typeof(bool), new[] { color, color }), OpCodes.Ldc_I4_0);
+            color.CreateType();
+            var colors = StaticClass(module, "System.Windows.Media.Colors");
+            foreach (var name in new[] { "Black", "Blue", "DarkBlue", "Red", "DarkRed", "DarkGreen" })
+                Returns(colors.DefineMethod("get_" + name, Static | MethodAttributes.SpecialName, color, Type.EmptyTypes), empty);
+            colors.CreateType();
             Class(module, "System.Windows.Media.DoubleCollection", typeof(List<double>));
             var keyboard = StaticClass(module, "System.Windows.Input.Keyboard");
             Returns(keyboard.DefineMethod("IsKeyDown", Static, typeof(bool), new[] { typeof(System.Windows.Input.Key) }), OpCodes.Ldc_I4_0);
@@ -167,6 +178,13 @@ namespace Tests.Shims
         }
 
         private static void Returns(MethodBuilder method, OpCode? value = null) => Returns(method.GetILGenerator(), value);
+
+        private static void Returns(MethodBuilder method, FieldInfo value)
+        {
+            var il = method.GetILGenerator();
+            il.Emit(OpCodes.Ldsfld, value);
+            il.Emit(OpCodes.Ret);
+        }
 
         private static void Returns(ConstructorBuilder constructor) => Returns(constructor.GetILGenerator(), null);
 
