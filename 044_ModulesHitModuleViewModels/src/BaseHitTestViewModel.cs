@@ -8,7 +8,6 @@ using System.Windows.Media;
 using Common.Config.TestSettings.Hit;
 using Common.Config.TestSettings.Hit.Common;
 using Common.Data.Hit.Common;
-using Common.Data.Hit.ThresholdMsc;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Core.RemHit;
@@ -16,7 +15,6 @@ using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
-using Common.ElvaNia.Module.ViewModels.Clinic;
 using Common.ElvaNia.Module.ViewModels.Common;
 using Common.ElvaNia.Module.ViewModels.Hit;
 using Cores.Hit;
@@ -698,6 +696,24 @@ namespace Modules.HitModule.ViewModels
 			{
 				m_level = defaultLevel.Value;
 			}
+		}
+
+		/// <summary>
+		/// The curve type a test starts with.
+		/// </summary>
+		protected virtual HitCurveType DefaultCurveType => default;
+
+		/// <summary>
+		/// Stamps the standard, signal, level, frequency (of a test that has one) and hearing aid of
+		/// the run into the conditions of a curve.
+		/// </summary>
+		protected virtual void SetDataConditions(HitDataConditions conditions)
+		{
+			conditions.Standard = GeneralHitSettings.Standard;
+			conditions.SignalType = m_hitTestViewModel.HitSignalType;
+			conditions.Level = m_level;
+			conditions.Frequency = IsFixedFrequency ? null : m_frequency;
+			conditions.HearingAidInfo = (HearingAidInfo)m_hitModuleViewModel.HearingAidInfo?.Clone();
 		}
 
 		protected virtual int? DefaultLevel

@@ -10,14 +10,9 @@ using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Modules.BaseModule.ViewModels;
 using Modules.BaseModule.Views;
-using Modules.RemModule.ViewModels.Rem.Session;
-using Modules.HitModule.ViewModels.Fitting.Setups;
 using Modules.HitModule.ViewModels.Common;
-using Modules.HitModule.ViewModels.Reports;
 using Modules.HitModule.ViewModels.Tests;
-using Modules.HitModule.ViewModels.MainView;
 using Modules.HitModule.Views.Fitting;
-using Modules.HitModule.Views.MainView;
 using Modules.RemModule.ViewModels.RemCommon;
 
 using Common.Config.TestSettings.Common;
@@ -25,13 +20,11 @@ using Common.Config.TestSettings.Hit;
 using Common.Config.TestSettings.Rem.Fitting;
 using Common.Data.Hit.Common;
 using Common.Data.Rem.Common;
-using Common.Data.Rem.FittingSession;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Core.Rem;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Core.Common;
-using Common.Interfaces.Sessions;
 using Common.Interfaces.Setup;
 using Common.Interfaces.Targets;
 using Common.ElvaNia.Module.ViewModels.Common;
@@ -368,7 +361,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
                 // A null RECD or REUG means no correction. This applies both when the toggle is
                 // off and when no data exists for this ear.
                 calculator.Recd = UseRecd ? GetRecd(earside)?.CalcRecd() : null;
-                calculator.Reug = UseReug ? GetReug(earside)?.Points?.Select(p => new GainPoint(ref p)).ToArray() : null;
+                calculator.Reug = UseReug ? GetReug(earside)?.Points?.Select(p => new GainPoint(p.Frequency, p.Gain)).ToArray() : null;
             }
 
             // Unsubscribe the outgoing calculator before replacing it. Otherwise a discarded

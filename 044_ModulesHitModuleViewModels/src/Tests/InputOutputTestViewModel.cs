@@ -7,13 +7,11 @@ using Common.Interfaces.Enums;
 using Common.Localization.Properties;
 using Common.ElvaNia.Module.ViewModels.Hit;
 using Common.ElvaNia.Module.ViewModels.Hit.InputOutput;
-using Seldavex.MvvmTools.Busy;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Modules.HitModule.Views.Test;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
-using UIPlugin.Settings.SettingsManager;
 
 namespace Modules.HitModule.ViewModels.Tests
 {
@@ -117,7 +115,7 @@ namespace Modules.HitModule.ViewModels.Tests
             // The base start is called with true whatever autoStop was passed.
             if (!base.Start(true)) return false;
 
-            m_inputOutputTest.Frequencies = this.HitTestSettings.InputOutputFrequencyToUse == FrequencyToUse.CUSTOM ? this.HitTestSettings.InputOutputCustomFrequencies : null;
+            m_inputOutputTest.Frequencies = this.HitTestSettings.InputOutputFrequencyToUse == FrequencyToUse.Custom ? this.HitTestSettings.InputOutputCustomFrequencies : null;
 
             m_inputOutputTest.LevelStart = this.HitTestSettings.InputOutputStartLevel;
             m_inputOutputTest.UseTrueRms = this.HitTestSettings.InputOutputUseTrueRMS;
@@ -193,7 +191,7 @@ namespace Modules.HitModule.ViewModels.Tests
         {
             // Only a change to Interpolate is handled; casting to HitCurveViewModel requires every
             // visible and live curve to derive from it.
-            if (args.PropertyName == nameof(IGeneralHitSettings.Interpolate))
+            if (args.PropertyName == nameof(GeneralHitSettings.Interpolate))
             {
                 foreach (var item in m_visibleHitCurves)
                 {
