@@ -10,6 +10,7 @@ using Common.Interfaces.Hardware;
 using Cores.AudCalibration.ViewModels;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Services;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.CoresAudCalibrationViewModels

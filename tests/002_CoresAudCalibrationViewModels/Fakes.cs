@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Windows;
 using Common.Interfaces.Access;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
@@ -149,89 +148,6 @@ namespace Tests.CoresAudCalibrationViewModels
         public double OutputGain { get; set; }
         public CompressorData CompressorData { get; set; }
         public object Clone() => MemberwiseClone();
-    }
-
-    /// <summary>The audiometer behind the equalizer dialog: nests suspensions and counts what is asked of it.</summary>
-    internal class FakeAudiometer : IAudiometer, IHardware, IHardwareDevice
-    {
-        public int Depth, Suspends, Updates, ResponseReads;
-        public readonly IList<Point> Response = new List<Point> { new Point(1000, 2.5) };
-
-        public void SuspendUpdate() { Depth++; Suspends++; }
-        public void ResumeUpdate(bool doUpdate = true) { if (Depth > 0) Depth--; }
-        public bool IsUpdateSuspended => Depth > 0;
-        public void Update() => Updates++;
-        public bool GetEqualizerResponse(Earside earside, ref IList<Point> response) { ResponseReads++; response = Response; return true; }
-        public SpeechEqType SpeechEqType { get; set; } = SpeechEqType.Linear;
-        public T GetInterface<T>() => (T)(object)this;
-        public IHardwareDevice Device => this;
-
-        // IAudiometer
-        public AudiometerMode Mode { get; set; }
-        public IHardware Hardware => this;
-        public IList<OutputType> Outputs => null;
-        public bool NegotiateTransducers(IList<ITransducer> transducers) => false;
-        public bool NegotiateFrequencies(IList<int> frequencies) => false;
-        public bool NegotiateSignals(IList<SignalType> signalTypes) => false;
-        public IList<ISignalChannel> Channels => null;
-        public AudStandard Standard { get; set; }
-        public AudioMode AudioMode { get; set; }
-        public double GetAbsMaxLevel(OutputType outputType, SignalType signalType, int frequency) => 0;
-        public double CalculateTargetOffset(ISignalChannel signalChannel, Earside earsdie, ITransducer transducer, int? frequency = null, SignalType? signalType = null, AudioMode? audioMode = null) => 0;
-        public IHardwareMonitor Monitor => null;
-        public IHardwareTalkForward TalkForward => null;
-        public IVuMeter VuMeter => null;
-        public int MicrophoneNumber => 0;
-        public int MicrophoneIndex { get; set; }
-        public IMediaPlayer WavePlayer => null;
-        public IMediaPlayer CdPlayer => null;
-        public IPatientResponse PatientResponse => null;
-        public ICustomSignalManager CustomSignalManager { get; set; }
-        public bool IsSimulated => true;
-        public void Activate() { }
-        public void Deactivate() { }
-        public bool IsActive => true;
-        public void MuteOutputs(bool mute) { }
-        public bool IsSignalSuspended { get; set; }
-        public int PulseOnTime { get; set; }
-        public int PulseOffTime { get; set; }
-        public int WarbleModulationFrequency { get; set; }
-        public int WarbleDeviationPercent { get; set; }
-        public double PlaybackLatency => 0;
-        public IStreamingDeviceInfo StreamingDeviceInfo => null;
-        public ILoopbackControl LoopbackControl => null;
-        public ITinnitusControl ActivateTinnitusControl(bool activate, bool softReset = false) => null;
-        public void Dispose() { }
-
-        // IHardware
-        public string Id => "Fake";
-        public string Name => "Fake";
-        public Guid? DeviceClass => null;
-        public string HardwareId => null;
-        public string[] HardwareIds => null;
-        public string AudioDevice => null;
-        public string[] AudioDevices => null;
-        public string DllName => null;
-        public string ClassName => null;
-        public IList<ModuleId> SupportedModules => null;
-        public IDictionary<string, string> Options => null;
-
-        // IHardwareDevice
-        public HardwareCaps Capabilities => HardwareCaps.Undefined;
-        public bool IsConnected => true;
-        public bool Open(bool quickOpen = false) => true;
-        public void Close() { }
-        public bool IsOpen => true;
-        public string Serial => null;
-        public object DeviceData => null;
-        public string LongSerial => null;
-        public void SetLed(LedColors ledColor) { }
-        IList<OutputType> IHardwareDevice.Outputs => null;
-        public Dictionary<InputType, double> VuMeterValues => null;
-        public event Action<uint, string> DeviceError;
-        public void InvokeDeviceError(uint code = 0, string message = null) { }
-        public double LevelLatency => 0;
-        public string GetText(bool longFormat = true) => null;
     }
 
     internal class FakeSplMeterManager : ISplMeterManager, ISplMeter, ISplMeterInformation

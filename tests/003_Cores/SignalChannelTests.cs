@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Windows;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Cores.AudCore;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.AudCore
@@ -134,57 +133,6 @@ namespace Tests.AudCore
             public bool Equals(IOutputChannel other) => other != null && other.OutputType == OutputType && other.Earside == Earside;
             public override bool Equals(object obj) => Equals(obj as IOutputChannel);
             public override int GetHashCode() => (int)OutputType ^ (int)Earside;
-        }
-
-        // The audiometer a channel belongs to: counts updates and answers the limits it is given.
-        private class FakeAudiometer : IAudiometer
-        {
-            public int Updates;
-            public double TargetOffset;
-            public readonly Dictionary<OutputType, double> AbsMaxLevels = new Dictionary<OutputType, double>();
-
-            public void Update() => Updates++;
-            public double GetAbsMaxLevel(OutputType outputType, SignalType signalType, int frequency) => AbsMaxLevels[outputType];
-            public double CalculateTargetOffset(ISignalChannel signalChannel, Earside earsdie, ITransducer transducer, int? frequency = null, SignalType? signalType = null, AudioMode? audioMode = null) => TargetOffset;
-            public AudioMode AudioMode { get; set; } = AudioMode.HL;
-
-            public AudiometerMode Mode { get; set; }
-            public IHardware Hardware => null;
-            public IList<OutputType> Outputs => null;
-            public bool NegotiateTransducers(IList<ITransducer> transducers) => false;
-            public bool NegotiateFrequencies(IList<int> frequencies) => false;
-            public bool NegotiateSignals(IList<SignalType> signalTypes) => false;
-            public IList<ISignalChannel> Channels => null;
-            public AudStandard Standard { get; set; }
-            public SpeechEqType SpeechEqType { get; set; }
-            public IHardwareMonitor Monitor => null;
-            public IHardwareTalkForward TalkForward => null;
-            public IVuMeter VuMeter => null;
-            public int MicrophoneNumber => 0;
-            public int MicrophoneIndex { get; set; }
-            public IMediaPlayer WavePlayer => null;
-            public IMediaPlayer CdPlayer => null;
-            public IPatientResponse PatientResponse => null;
-            public ICustomSignalManager CustomSignalManager { get; set; }
-            public bool IsSimulated => true;
-            public void Activate() { }
-            public void Deactivate() { }
-            public bool IsActive => true;
-            public void MuteOutputs(bool mute) { }
-            public bool IsSignalSuspended { get; set; }
-            public int PulseOnTime { get; set; }
-            public int PulseOffTime { get; set; }
-            public int WarbleModulationFrequency { get; set; }
-            public int WarbleDeviationPercent { get; set; }
-            public double PlaybackLatency => 0;
-            public IStreamingDeviceInfo StreamingDeviceInfo => null;
-            public bool GetEqualizerResponse(Earside earside, ref IList<Point> response) => false;
-            public ILoopbackControl LoopbackControl => null;
-            public ITinnitusControl ActivateTinnitusControl(bool activate, bool softReset = false) => null;
-            public void SuspendUpdate() { }
-            public void ResumeUpdate(bool doUpdate = true) { }
-            public bool IsUpdateSuspended => false;
-            public void Dispose() { }
         }
     }
 }

@@ -18,6 +18,7 @@ using Newtonsoft.Json.Linq;
 using Seldavex.Imc.ServerWrapper;
 using Seldavex.MvvmTools.Services;
 using Tests.CommonSuiteTools;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.CommonImc
@@ -42,7 +43,7 @@ namespace Tests.CommonImc
             var settings = new FakeSettingsManager(new RemSettings(), new FittingSettings());
             SeldavexServiceProvider.Register<ISettingsManager>(settings);
             m_core = new ImcRemCore { Hardware = new FakeHardware(m_fft) };
-            m_controller = new FakeModuleController(new FakeHardware(null), settings);
+            m_controller = new FakeModuleController(new FakeHardware { IsSimulated = false }, settings);
             m_control = new ImcControl(m_controller, m_core);
 
             var wrapper = new ImcServerWrapper();

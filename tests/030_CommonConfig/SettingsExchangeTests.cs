@@ -5,6 +5,7 @@ using Common.Config;
 using Common.Config.Suite;
 using Common.Config.TestSettings.Impedance;
 using Common.Interfaces.Enums;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.CommonConfig
@@ -12,17 +13,9 @@ namespace Tests.CommonConfig
     /// <summary>
     /// Settings moved between machines: export files, import files and the OEM defaults package.
     /// </summary>
-    public class SettingsExchangeTests : IDisposable
+    public class SettingsExchangeTests : TempFolderTests
     {
-        private readonly string m_root = Path.Combine(Path.GetTempPath(), "SettingsExchange_" + Guid.NewGuid().ToString("N"));
-
-        public void Dispose()
-        {
-            if (Directory.Exists(m_root))
-            {
-                Directory.Delete(m_root, true);
-            }
-        }
+        public SettingsExchangeTests() : base("SettingsExchange_") { }
 
         private TestConfiguration NewMachine(string name) => new TestConfiguration(Path.Combine(m_root, name));
 

@@ -7,6 +7,7 @@ using Common.Config.Suite;
 using Common.Config.TestSettings.Vo;
 using Common.Interfaces.Access;
 using Common.Interfaces.Enums;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.CommonConfig
@@ -14,17 +15,9 @@ namespace Tests.CommonConfig
     /// <summary>
     /// The settings of one machine, kept below a temporary company data folder.
     /// </summary>
-    public class SettingsManagerTests : IDisposable
+    public class SettingsManagerTests : TempFolderTests
     {
-        private readonly string m_root = Path.Combine(Path.GetTempPath(), "SettingsTests_" + Guid.NewGuid().ToString("N"));
-
-        public void Dispose()
-        {
-            if (Directory.Exists(m_root))
-            {
-                Directory.Delete(m_root, true);
-            }
-        }
+        public SettingsManagerTests() : base("SettingsTests_") { }
 
         private TestConfiguration NewConfiguration() => new TestConfiguration(m_root);
 

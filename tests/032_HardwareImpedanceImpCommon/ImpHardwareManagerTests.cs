@@ -2,19 +2,14 @@ using System;
 using System.IO;
 using Hardware.Impedance.ImpCommon;
 using Tests.CommonConfig;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.HardwareImpedanceImpCommon
 {
-    public class ImpHardwareManagerTests : IDisposable
+    public class ImpHardwareManagerTests : TempFolderTests
     {
-        private readonly string m_root = Path.Combine(Path.GetTempPath(), "ImpHardware_" + Guid.NewGuid().ToString("N"));
-
-        public void Dispose()
-        {
-            if (Directory.Exists(m_root))
-                Directory.Delete(m_root, true);
-        }
+        public ImpHardwareManagerTests() : base("ImpHardware_") { }
 
         // The sources come from the *.imp.dll files of the program folder: EasyTymp.imp (a creator),
         // NORRINIX.imp (a creator) and VelraVel.imp (an enumerator of three).

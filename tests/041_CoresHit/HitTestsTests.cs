@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Threading;
-using System.Windows.Threading;
 using Common.Config.TestSettings.Hit;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
@@ -11,6 +9,7 @@ using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Cores.Hit;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.CoresHit
@@ -129,7 +128,8 @@ namespace Tests.CoresHit
             private const double c_Floor = 10;
 
             public readonly FakeOutput Output = new FakeOutput();
-            public readonly FakeFft Fft = new FakeFft();
+            public readonly FakeFft Fft = new FakeFft { CoreNumber = 1, MicrophoneSystem = MicrophoneSystem.SlmInput1 };
+            public readonly FakeStream Stream = new FakeStream();
             public Func<int, double, double> AidGain = (f, input) => 20;
             public bool ReferenceFollowsSignal = true;
             public double Latency;
@@ -140,7 +140,9 @@ namespace Tests.CoresHit
 
             public HitControl CreateControl()
             {
-                Fft.LatencyValue = Latency;
+                Fft.Latency = Latency;
+                Fft.Measurement = new IMeasurement[] { Fft.Left };
+                Fft.RmsStreamMeasurement = new IRmsStreamMeasurement[] { Stream };
                 var control = new HitControl(new HitSettings()) { Hardware = new FakeHardware(Fft, Output) };
                 control.Activate();
                 return control;
@@ -159,7 +161,7 @@ namespace Tests.CoresHit
                     input = Math.Max(input, c_Floor);
                     return new ProbePoint(f, input, input + AidGain(f, played));
                 }).ToArray();
-                Fft.Measurement[0].Raise(points);
+                Fft.Left.Raise(Earside.Left, points);
 
                 for (int i = 0; i < 20; i++)
                 {
@@ -168,54 +170,15 @@ namespace Tests.CoresHit
                     var tau = m_gain > target ? AttackTau : ReleaseTau;
                     m_gain = m_gain == null ? target : target + (m_gain.Value - target) * Math.Exp(-5 / tau);
                     m_time += 5;
-                    Fft.Stream.Raise(new[] { new StreamRmsPoint(m_time, input, input + m_gain.Value) });
+                    Stream.Raise(new[] { new StreamRmsPoint(m_time, input, input + m_gain.Value) });
                 }
             }
-        }
-
-        private class FakeMeasurement : IMeasurement
-        {
-            public event NewMeasurementDataDelegate NewDataAvailable;
-            public void Raise(ProbePoint[] points) => NewDataAvailable?.Invoke(Earside.Left, points);
         }
 
         private class FakeStream : IRmsStreamMeasurement
         {
             public event RmsStreamDataDelegate NewRmsDataAvailable;
             public void Raise(StreamRmsPoint[] points) => NewRmsDataAvailable?.Invoke(Earside.Left, points);
-        }
-
-        private class FakeFft : IFftControl
-        {
-            public readonly FakeMeasurement[] Measurement = { new FakeMeasurement() };
-            public readonly FakeStream Stream = new FakeStream();
-            public double LatencyValue;
-            public event PropertyChangedEventHandler PropertyChanged;
-            public int CoreNumber => 1;
-            IMeasurement[] IFftControl.Measurement => Measurement;
-            public IRmsStreamMeasurement[] RmsStreamMeasurement => new IRmsStreamMeasurement[] { Stream };
-            public ISampleStreamControl SampleStreamControl => null;
-            public MicrophoneSystem MicrophoneSystem => MicrophoneSystem.SlmInput1;
-            public bool Activate() => true;
-            public void Deactivate() { }
-            public void Start(Earside earside = Earside.Both) => IsRunning = true;
-            public void Stop() => IsRunning = false;
-            public bool IsRunning { get; private set; }
-            public GainControlMode ProbeGainControlMode { get; set; }
-            public GainControlMode ReferenceGainControlMode { get; set; }
-            public void SetProbeGain(int channel, double gain) { }
-            public double GetProbeGain(int channel) => 0;
-            public void AddFilter(FilterType filter, int frequency, double gain, double bandwidthOrQ = 1, bool isQ = false) { }
-            public IHardware Hardware => null;
-            public double Latency => LatencyValue;
-            public int MinFrequency { get; set; }
-            public int MaxFrequency { get; set; }
-            public int OctaveDivider { get; set; }
-            public bool FillEmptyBins { get; set; }
-            public int TransformsPerSecond { get; set; }
-            public int Channel { get; set; }
-            public Dispatcher Dispatcher { get; set; }
-            public void Dispose() { }
         }
 
         private class FakeOutput : IOutputControl
@@ -247,43 +210,6 @@ namespace Tests.CoresHit
             public void SuspendUpdate() { }
             public void ResumeUpdate(bool doUpdate = true) { }
             public bool IsUpdateSuspended => false;
-            public void Dispose() { }
-        }
-
-        private class FakeHardware : IHardware, IHardwareDevice
-        {
-            private readonly object[] m_interfaces;
-            public FakeHardware(params object[] interfaces) => m_interfaces = interfaces;
-            public string Id => "box";
-            public string Name => "box";
-            public Guid? DeviceClass => null;
-            public string HardwareId => "box";
-            public string[] HardwareIds => new string[0];
-            public string AudioDevice => null;
-            public string[] AudioDevices => new string[0];
-            public string DllName => null;
-            public string ClassName => null;
-            public IList<ModuleId> SupportedModules => new List<ModuleId>();
-            public IHardwareDevice Device => this;
-            public IDictionary<string, string> Options => new Dictionary<string, string>();
-            public HardwareCaps Capabilities => HardwareCaps.Undefined;
-            public IHardware Hardware => this;
-            public bool IsConnected => true;
-            public bool Open(bool quickOpen = false) => true;
-            public void Close() { }
-            public bool IsOpen => true;
-            public string Serial => null;
-            public object DeviceData => null;
-            public string LongSerial => null;
-            public void SetLed(LedColors ledColor) { }
-            public bool IsSimulated => true;
-            public IList<OutputType> Outputs => new List<OutputType>();
-            public Dictionary<InputType, double> VuMeterValues => null;
-            public event Action<uint, string> DeviceError;
-            public void InvokeDeviceError(uint code = 0, string message = null) { }
-            public double LevelLatency => 0;
-            public string GetText(bool longFormat = true) => Name;
-            public T GetInterface<T>() => m_interfaces.OfType<T>().FirstOrDefault();
             public void Dispose() { }
         }
     }

@@ -4,6 +4,7 @@ using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Cores.RemHit;
 using Hardware.CommonHardware;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.RemHit
@@ -27,27 +28,10 @@ namespace Tests.RemHit
             public override void Apply() { }
         }
 
-        private class Hardware : IHardware
-        {
-            public IHardwareDevice Device { get; } = new Device();
-            public string Id => "1";
-            public string Name => "test";
-            public Guid? DeviceClass => null;
-            public string HardwareId => null;
-            public string[] HardwareIds => null;
-            public string AudioDevice => null;
-            public string[] AudioDevices => null;
-            public string DllName => null;
-            public string ClassName => null;
-            public IList<ModuleId> SupportedModules => null;
-            public IDictionary<string, string> Options => null;
-            public void Dispose() { }
-        }
-
         [Fact]
         public void InputGainWithoutChannelSetsBothChannels()
         {
-            var control = new OutputControl(new Hardware(), IntPtr.Zero);
+            var control = new OutputControl(new FakeHardware { Device = new Device() }, IntPtr.Zero);
             control.SetInputGain(-6);
             control.SetInputGain(-3, 1);
 
@@ -59,7 +43,7 @@ namespace Tests.RemHit
         [Fact]
         public void OutputGainIsAttenuationOnly()
         {
-            var control = new OutputControl(new Hardware(), IntPtr.Zero);
+            var control = new OutputControl(new FakeHardware { Device = new Device() }, IntPtr.Zero);
             control.SetOutputGain(Earside.Both, 0);
             Assert.Throws<ArgumentException>(() => control.SetOutputGain(Earside.Left, 1));
         }
@@ -67,7 +51,7 @@ namespace Tests.RemHit
         [Fact]
         public void UnbalancedResumeIsRefused()
         {
-            var control = new OutputControl(new Hardware(), IntPtr.Zero);
+            var control = new OutputControl(new FakeHardware { Device = new Device() }, IntPtr.Zero);
             control.SuspendUpdate(() => control.Level = 40);
             Assert.False(control.IsUpdateSuspended);
             Assert.Equal(40, control.Level);

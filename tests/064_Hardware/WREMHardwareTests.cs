@@ -1,35 +1,17 @@
-using System;
 using System.Collections.Generic;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Hardware;
 using Hardware.WREMHardware;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.WREMHardware
 {
     public class WremTests
     {
-        private class Hardware : IHardware
-        {
-            public IHardwareDevice Device => null;
-            public string Id => "1";
-            public string Name => "test";
-            public Guid? DeviceClass => null;
-            public string HardwareId => null;
-            public string[] HardwareIds => null;
-            public string AudioDevice => null;
-            public string[] AudioDevices => null;
-            public string DllName => null;
-            public string ClassName => null;
-            public IList<ModuleId> SupportedModules => null;
-            public IDictionary<string, string> Options => null;
-            public void Dispose() { }
-        }
-
         [Fact]
         public void EachSideOfAnOutputHasItsOwnEnvelope()
         {
-            var device = new WREM(new Hardware());
+            var device = new WREM(new FakeHardware { Device = null });
             var ff = new List<OutputType> { OutputType.FF };
             Assert.False(device.MuteOutputs(ff, false, false));
 
@@ -44,7 +26,7 @@ namespace Tests.WREMHardware
         [Fact]
         public void MaximumLevelFollowsTheOutputGroup()
         {
-            var device = new WREM(new Hardware());
+            var device = new WREM(new FakeHardware { Device = null });
             Assert.Equal(131, device.GetMaxLevel(OutputType.FFLeft, SignalType.Wave, null));
             Assert.Equal(130, device.GetMaxLevel(OutputType.FFAmpRight, SignalType.Wave, null));
             Assert.Equal(100, device.GetMaxLevel(OutputType.MonitorHeadset, SignalType.Wave, null));
