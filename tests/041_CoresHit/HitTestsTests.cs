@@ -138,12 +138,12 @@ namespace Tests.CoresHit
             private int m_time;
             private double? m_gain;
 
-            public HitControl CreateControl()
+            public HitControl CreateControl(params object[] interfaces)
             {
                 Fft.Latency = Latency;
                 Fft.Measurement = new IMeasurement[] { Fft.Left };
                 Fft.RmsStreamMeasurement = new IRmsStreamMeasurement[] { Stream };
-                var control = new HitControl(new HitSettings()) { Hardware = new FakeHardware(Fft, Output) };
+                var control = new HitControl(new HitSettings()) { Hardware = new FakeHardware(new object[] { Fft, Output }.Concat(interfaces).ToArray()) };
                 control.Activate();
                 return control;
             }

@@ -93,8 +93,7 @@ namespace Tests.HitModule
         /// </summary>
         private FrequencyTestViewModel Run(HitTestsTests.FakeBox box)
         {
-            var control = new HitControl(new HitSettings()) { Hardware = new Tests.Shims.FakeHardware(box.Fft, box.Output, new SimulatedHitCalibrations()) };
-            control.Activate();
+            var control = box.CreateControl(new SimulatedHitCalibrations());
             var test = new FrequencyTestViewModel(Module(control, m_left, m_right, null), new HitTestViewModel(), TestId.FrequencyResponse);
             test.Activate(false);
             Assert.True(test.Start(true));
