@@ -1,21 +1,15 @@
-using Common.CommonHardware;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Enums;
-using Common.Interfaces.NoahApi;
-using Common.Interfaces.OtoAccessApi;
 using Common.ElvaNia.Module.Helpers;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Services;
 using Seldavex.MvvmTools.Services.Interfaces;
-using SelviTix.Studio.Interfaces;
 using SelviTix.Studio.Services;
 using SelviTix.Studio.ViewModels;
 using SelviTix.Studio.Views;
 using Microsoft.Win32;
-using MvvmTools;
-using Security;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -26,7 +20,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Markup;
 using System.Windows.Media;
-using CommonHardware;
 using Common.SuiteTools;
 using Common.Localization.Properties;
 using System.Reflection;
@@ -37,11 +30,10 @@ using HearingBI;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Core.Common;
 using Common.Telemetry;
-using Common.Config.Client;
 using Common.Interfaces.Data;
-using Common.ElvaNia.Utility;
 using SelviTix.Studio.Views;
 using ConfigurationManager = System.Configuration.ConfigurationManager;
+using Configuration = ConfigurationNS.Configuration;
 
 namespace SelviTix.Studio
 {
@@ -259,7 +251,7 @@ namespace SelviTix.Studio
             }
             else if (!m_configuration.IsUiHidden)
             {
-                SplashWindow splashWindow = new SplashWindow(m_configuration, m_configuration.ApplicationIcon.IconToImageSource());
+                SplashWindow splashWindow = new SplashWindow(m_configuration, BitmapHelper.IconToImageSource(m_configuration.ApplicationIcon));
                 splashWindow.Show();
                 // Initialize runs only after the splash window has drawn, so it stays visible
                 // while the main view model is built.
@@ -299,7 +291,7 @@ namespace SelviTix.Studio
             }
             else
             {
-                var logWindow = SuiteProps.LogWindow ?? SeldavexServiceProvider.Register<ILogWindow>(new LogWindow());
+                var logWindow = SuiteProps.LogWindow ?? SuiteProps.Register<ILogWindow>(new LogWindow());
                 var h = m_configuration.MainWindowHandle;
             }
             m_mainViewModel.Activate();
@@ -451,7 +443,7 @@ namespace SelviTix.Studio
                     outFile = Path.GetDirectoryName(inFile) + "\\"  + Path.GetFileNameWithoutExtension(inFile) + ".c" + ext;
                 }
                 // An empty password uses the configured encryptor.
-                var transform = !string.IsNullOrEmpty(password) ? SuiteProps.CreateCryptoTransform(password) : m_configuration.EncryptorTransform;
+                var transform = !string.IsNullOrEmpty(password) ? SuiteProps.CreateCryptoTransform(password, true) : m_configuration.EncryptorTransform;
                 using (var inStream = new FileStream(inFile, FileMode.Open, FileAccess.Read))
                 using (var outStream = new CryptoStream(new FileStream(outFile, FileMode.Create, FileAccess.Write), transform, CryptoStreamMode.Write))
                 {
@@ -522,7 +514,7 @@ namespace SelviTix.Studio
 
         static void SyncHearingBI()
         {
-            var hbi = new StudioHBIControl() { AutoSyncOfflineData = false };
+            var hbi = new StudioHBIControl(m_configuration.SettingsManager.GetSetting<DatabaseSettings>().HearingBISettings) { AutoSyncOfflineData = false };
             // If Open fails, the method returns, and the caller still exits with 0.
             if (!((BaseHBIControl)hbi).Open())
             { return; }

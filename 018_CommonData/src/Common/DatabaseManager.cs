@@ -33,7 +33,7 @@ namespace Common.Data.Common
 
         //-------------------------------------------------------------------------------
 
-        public enum LoadDataPolicyType { LoadAll, LoadToday, LoadLast, DoNotLoad, Lazy }
+        public enum LoadDataPolicyType { LoadAll, LoadToday, LoadLast, DoNotLoad, Lazy, Specified }
 
         public static IList<ModuleId> ModuleIds { get; set; }
         public static object SyncObject => m_syncObject;

@@ -14,8 +14,6 @@ using Common.Data.Aud.WordRecognition;
 using Common.Data.Common;
 using Common.Data.Helpers;
 using Common.Data.Helpers.Calc;
-using Common.Data.Hin.Temporal;
-using Common.Interfaces.Core;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
@@ -486,7 +484,7 @@ namespace SelviTix.Studio.Services
             }
             var storedData = new StoredData();
             var isOk = Path.GetExtension(path).ToLower() == ".xml"
-                       ? JsonTools.LoadXml(storedData, path, isSilent: true, SessionSerializerHelper.SerializerSettings, flags: JsonTools.Flags.ReadOnly)
+                       ? JsonTools.LoadXml(storedData, path, omitRootObject: true, SessionSerializerHelper.SerializerSettings, flags: JsonTools.Flags.ReadOnly)
                        : JsonTools.Load(storedData, path, SessionSerializerHelper.GetSerializer(), flags: JsonTools.Flags.ReadOnly);
             // A file that is not stored JSON/XML is tried again as database XML. This covers files
             // whose names carry no ".noah" marker.

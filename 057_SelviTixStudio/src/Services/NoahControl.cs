@@ -4,13 +4,11 @@ using System.Linq;
 using System.Reflection;
 using Common.Config.Suite;
 using Common.Data.Common;
-using Common.Interfaces;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.SuiteTools;
-using SelviTix.Studio.Logic;
 
 namespace SelviTix.Studio.Services;
 

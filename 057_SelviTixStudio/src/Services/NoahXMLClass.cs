@@ -1,7 +1,4 @@
-using Common.Data.Fitting.Noah;
-using Common.Data.Noah;
 using Common.Interfaces.Data;
-using SelviTix.Data.Noah;
 using System;
 using System.Collections.Generic;
 

@@ -5,7 +5,6 @@ using Common.Config.Suite;
 using Common.Interfaces.Configuration;
 using Microsoft.Win32;
 using SelviTix.Studio.Properties;
-using Settings = Common.Settings.Suite;
 
 namespace SelviTix.Studio.Services
 {

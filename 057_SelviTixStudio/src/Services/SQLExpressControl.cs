@@ -10,7 +10,6 @@ using Common.Interfaces.Enums;
 using Common.SuiteTools;
 using DatabaseSettings = Common.Config.Suite.DatabaseSettings;
 using Microsoft.Win32;
-using Settings = Common.Settings.Suite;
 
 namespace SelviTix.Studio.Services
 {

@@ -22,7 +22,6 @@ using Common.Data.Tinnitus;
 
 namespace SelviTix.Studio.Services
 {
-    using HardwareManager;
 
 
     class StudioHBIControl : HBIControl

@@ -6,11 +6,9 @@ using Common.Interfaces.Access;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Common.Interfaces.Mvvm;
 using Common.Interfaces.Setup;
 using Common.Localization.Properties;
 using Common.SuiteTools;
-using Seldavex.MvvmTools.Helpers.Base;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Services.Interfaces;
@@ -18,10 +16,8 @@ using Hardware.CommonHardware;
 using Hardware.HardwareManager;
 using SelviTix.Studio.ViewModels;
 using SelviTix.Studio.Views;
-using SettingsUi;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Seldavex.MvvmTools.Helpers;
 
 #pragma warning disable CS0067,CS0612,CS0618
 
@@ -248,7 +244,7 @@ namespace SelviTix.Studio.Services
     public class DialogOwner : BaseDialogOwner
     {
         public DialogOwner()
-            : base(() => new MessageBoxViewModel(), () => new InputBoxViewModel(), () => new DialogWindowTemplate())
+            : base(new MessageBoxViewModel(), new InputBoxViewModel(), () => new DialogWindowTemplate())
         {
         }
     }

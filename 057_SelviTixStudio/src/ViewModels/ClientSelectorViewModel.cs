@@ -124,7 +124,7 @@ namespace SelviTix.Studio.ViewModels
             // before.
             IsFilteringEnabled = false;
             FilterText = "";
-            var vm = new EditClientViewModel(this);
+            var vm = new EditClientViewModel(this, null);
             if (SuiteProps.Dialog.ShowDialog(vm).IsOK())
             {
                 // Filtering resumes before the new client is selected, so the pass that follows

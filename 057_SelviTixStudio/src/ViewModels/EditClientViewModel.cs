@@ -43,7 +43,7 @@ namespace SelviTix.Studio.ViewModels
             var newClient = Database.CreateClient();
             // Editing copies the given client into a fresh record; the original is only
             // overwritten on OK.
-            Client = editClient == null ? newClient : editClient.Copy(newClient);
+            Client = editClient == null ? newClient : (IClient)editClient.Clone(newClient);
 
             Title = Resources.Client;
         }
@@ -166,7 +166,7 @@ namespace SelviTix.Studio.ViewModels
                         {
                             // Copies the edited fields back into the original client, then saves
                             // that record.
-                            Client.Copy(m_editClient);
+                            Client.Clone(m_editClient);
                             m_editClient.Save();
                         }
                     }

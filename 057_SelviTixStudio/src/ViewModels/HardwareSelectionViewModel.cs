@@ -176,7 +176,7 @@ public class HardwareSelectionViewModel : BaseDialogViewModel
             var hardwareNeeded = moduleId.HardwareNeeded();
             // The saved default is preferred, and the simulated device is the fallback. The
             // hardware may be null if neither is available.
-            var hardwareAuto = m_availableHardwares[hardwareNeeded].FirstOrDefault(n => n == m_hardwareSettings.DefaultHardware);
+            var hardwareAuto = m_availableHardwares[hardwareNeeded].FirstOrDefault(n => n == m_hardwareSettings.GetDefaultHardware(moduleId));
             if (hardwareAuto == null)
             {
                 hardwareAuto = m_availableHardwares[hardwareNeeded].FirstOrDefault(n => n.Device.IsSimulated);

@@ -12,11 +12,9 @@ using Common.Access;
 using Common.Config.Suite;
 using Common.Config.TestSettings;
 using Common.Config.TestSettings.Impedance;
-using Common.Config.TestSettings.Speech;
 using Common.Data.Common;
 using Common.Data.Helpers;
 using Common.Icons;
-using Common.Interfaces;
 using Common.Interfaces.Access;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Common;
@@ -29,7 +27,6 @@ using Common.Interfaces.Symbol;
 using Help;
 using HearingBI;
 using Common.Localization.Properties;
-using SelviTix.Studio.ModuleInterface;
 using SelviTix.Studio.Services;
 using SelviTix.Studio.Views;
 using Common.ElvaNia.Module.ViewModels.Common;
@@ -51,7 +48,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using Common.Data;
 using Type = System.Type;
 
 namespace SelviTix.Studio.ViewModels
@@ -505,7 +501,7 @@ namespace SelviTix.Studio.ViewModels
                 DatabaseManager.ModuleIds = ModuleIds;
                 if (!DatabaseManager.ModuleIds.Contains(ModuleId.Aud))
                     DatabaseManager.ModuleIds.Add(ModuleId.Aud);
-                DatabaseManager.LoadDataPolicy = DatabaseManager.LoadDataPolicyType.All;
+                DatabaseManager.LoadDataPolicy = DatabaseManager.LoadDataPolicyType.LoadAll;
                 Database.SelectedClient?.Load();
                 DatabaseManager.LoadSessions();
             }
@@ -661,10 +657,10 @@ namespace SelviTix.Studio.ViewModels
 
             SeldavexServiceProvider.Register<IModuleController>(this);
             SeldavexServiceProvider.Register<IFileExportImport>(new FileExportImport());
-            SeldavexServiceProvider.Register<INotifyHardwareChanged>(new NotifyHardwareChanged()).HardwareChanged += OnHardwareChanged;
+            SuiteProps.Register<INotifyHardwareChanged>(new NotifyHardwareChanged()).HardwareChanged += OnHardwareChanged;
             CreateCommands();
 
-            m_view = new MainWindow(this, m_configuration.ApplicationIcon.IconToImageSource());
+            m_view = new MainWindow(this, BitmapHelper.IconToImageSource(m_configuration.ApplicationIcon));
             WindowsPositionHelper.RecallPosition(m_windowsPositionSettings.MainWindowPosition, (Window)m_view);
             WindowInteropHelper interopHelper = new WindowInteropHelper((Window)m_view);
             m_configuration.MainWindowHandle = interopHelper.EnsureHandle();
@@ -918,8 +914,8 @@ namespace SelviTix.Studio.ViewModels
                     database = SQLExpressControl.Connect();
                     if (database == null)
                     {
-                        if (SuiteProps.QuestionMessageBox("CannotConnectToSQLEXPRESS".Resource(),
-                            "Common_Interfaces_Enums_DatabaseType_SQLExpress".Resource(), MessageBoxButton.YesNo) == true)
+                        if (SuiteProps.QuestionMessageBox("CannotConnectToSQLEXPRESS".ResourceStringOrDefault(),
+                            SuiteProps.ResourceStringOrDefault("Common_Interfaces_Enums_DatabaseType_SQLExpress", EnumResources.ResourceManager), MessageBoxButton.YesNo) == true)
                         {
                             // Go on without db
                             database = DatabaseManager.Database = new Common.Data.Common.Database(true);
@@ -936,8 +932,8 @@ namespace SelviTix.Studio.ViewModels
                     database = ConnectToNoah();
                     if (database == null)
                     {
-                        if (SuiteProps.QuestionMessageBox("CannotConnectToNOAH_Question".Resource(),
-                                                          "NoahString".Resource(), MessageBoxButton.YesNo) == true)
+                        if (SuiteProps.QuestionMessageBox("CannotConnectToNOAH_Question".ResourceStringOrDefault(),
+                                                          "NoahString".ResourceStringOrDefault(), MessageBoxButton.YesNo) == true)
                         {
                             database = DatabaseManager.Database = new Common.Data.Common.Database(true);
                             NoahControl.DisconnectFromNoah();
@@ -954,8 +950,8 @@ namespace SelviTix.Studio.ViewModels
                     database = ConnectToOtoAccess();
                     if (database == null)
                     {
-                        if (SuiteProps.QuestionMessageBox("CannotConnectToOtoAccess_Question".Resource(),
-                                                          "Common_Interfaces_Enums_DatabaseType_OtoAccess".Resource(), MessageBoxButton.YesNo) == true)
+                        if (SuiteProps.QuestionMessageBox("CannotConnectToOtoAccess_Question".ResourceStringOrDefault(),
+                                                          SuiteProps.ResourceStringOrDefault("Common_Interfaces_Enums_DatabaseType_OtoAccess", EnumResources.ResourceManager), MessageBoxButton.YesNo) == true)
                         {
                             database = DatabaseManager.Database = new Common.Data.Common.Database(true);
                         }
@@ -1084,7 +1080,7 @@ namespace SelviTix.Studio.ViewModels
             {
                 try
                 {
-                    noahUserId = NoahControl.NoahHelper.GetUserName().FromSHA1();
+                    noahUserId = GuidHelper.FromSHA1(NoahControl.NoahHelper.GetUserName());
                 }
                 catch //Will probably not occur - only if NOAH has other account schema
                 {
@@ -1134,7 +1130,7 @@ namespace SelviTix.Studio.ViewModels
                 if (userGuid == default)
                 {
                     // Check Otoaccess GUID set before SHA1 experiment
-                    userGuid = OtoAccessControl.OtoAccessHelper.GetExaminerName().FromSHA1();
+                    userGuid = GuidHelper.FromSHA1(OtoAccessControl.OtoAccessHelper.GetExaminerName());
                     success = AccessManager.ChangeUser(userGuid);
                 }
                 if (!success)
@@ -1694,7 +1690,7 @@ namespace SelviTix.Studio.ViewModels
         {
             try
             {
-                if (SuiteProps.QuestionMessageBox("Clear_Data_Question".Resource(), null, MessageBoxButton.YesNo) == true)
+                if (SuiteProps.QuestionMessageBox("Clear_Data_Question".ResourceStringOrDefault(), null, MessageBoxButton.YesNo) == true)
                 {
                     foreach (ISession session in Sessions)
                     {

@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 
 namespace Seldavex.MvvmTools.Helpers.Implementations
 {
-    using BaseStyledWindow = Seldavex.MvvmTools.Helpers.Interfaces.BaseStyledWindow;
+    using BaseStyledWindow = Seldavex.MvvmTools.BaseStyledWindow;
 
     public class BaseDialogOwner : IDialogOwner
     {

@@ -14,6 +14,6 @@ namespace Seldavex.MvvmTools.Helpers.Interfaces
         IMessageBoxViewModel MessageBoxViewModel { get; }
         IInputBoxViewModel InputBoxViewModel { get; }
 
-        Func<BaseStyledWindow> CreateDialogWindow { get; }
+        Func<Seldavex.MvvmTools.BaseStyledWindow> CreateDialogWindow { get; }
     }
 }

@@ -8,7 +8,6 @@ using Common.Config.TestSettings.Aud;
 using Common.Config.TestSettings.Aud.ToneAudiometry;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Main;
 using Common.Interfaces.Setup;
 using Common.Interfaces.Symbol;
 using Common.Localization.Properties;

@@ -29,7 +29,7 @@ namespace SelviTix.Studio.ViewModels.Setup
             // The view is built once here from the combined general, telemetry and advanced
             // settings, and the same instance is reused for the page.
             m_genericSetupTabViewModel = new GenericSetupTabViewModel(null, null, null, Settings, null, true);
-            m_view = m_genericSetupTabViewModel.View;
+            m_view = (FrameworkElement)m_genericSetupTabViewModel.View;
         }
 
         public override string AccessLevelName => "SuiteGeneral";
