@@ -511,7 +511,7 @@ namespace Common.SuiteTools
 			button == MessageBoxButton.YesNo || button == MessageBoxButton.YesNoCancel
 		) ? MessageBoxImage.Question : MessageBoxImage.Warning;
 
-		private static T Invoke<T>(Func<T> a) => InvokeRequired ? Application.Current.Dispatcher.Invoke(a) : a();
+		private static T Invoke<T>(Func<T> a) => InvokeRequired ? (T)Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, a) : a();
 		private static bool InvokeRequired => Application.Current?.Dispatcher != null && Application.Current.Dispatcher.Thread != System.Threading.Thread.CurrentThread;
 		#endregion
 

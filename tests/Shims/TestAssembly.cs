@@ -28,9 +28,10 @@ namespace Tests.Shims
     /// Mono has no PresentationCore or PresentationFramework. Ensure() answers both with empty
     /// stand-ins of the few WPF types that the tested logic names, so that it can load; no WPF code
     /// runs. Methods do nothing and answer null, false or zero: BindingOperations, which the
-    /// collections call; Application, whose Current is null and whose ResourceAssembly is the tests'
-    /// assembly (it lies in bin/, where the managers look for plug-ins); MessageBox.Show, which shows
-    /// nothing; Keyboard.IsKeyDown; the document types of 018's JournalData. It is called by
+    /// collections call; Application, whose Current is null, whose LoadComponent loads nothing (so the
+    /// icons' InitializeComponent runs) and whose ResourceAssembly is the tests'
+    /// assembly (it lies in bin/, where the managers look for plug-ins); MessageBox.Show (also with title, buttons and icon),
+    /// which shows nothing; Keyboard.IsKeyDown; the document types of 018's JournalData. It is called by
     /// MonoTestFramework, before any test type is loaded.
     /// </summary>
     public static class PresentationCoreTypeName
@@ -85,6 +86,7 @@ namespace Tests.Shims
             var application = module.DefineType("System.Windows.Application", TypeAttributes.Public, typeof(DispatcherObject));
             Property(application, "Current", application, OpCodes.Ldnull);
             Property(application, "ResourceAssembly", typeof(Assembly), OpCodes.Ldtoken);
+            Returns(application.DefineMethod("LoadComponent", Static, typeof(void), new[] { typeof(object), typeof(Uri) }));
             application.CreateType();
 
             var uiElement = Type.GetType("System.Windows.UIElement, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
@@ -100,10 +102,11 @@ namespace Tests.Shims
             thickness.CreateType();
 
             var result = Enum(module, "System.Windows.MessageBoxResult", "None");
-            Enum(module, "System.Windows.MessageBoxButton", "OK");
-            Enum(module, "System.Windows.MessageBoxImage", "None");
+            var button = Enum(module, "System.Windows.MessageBoxButton", "OK");
+            var image = Enum(module, "System.Windows.MessageBoxImage", "None");
             var messageBox = StaticClass(module, "System.Windows.MessageBox");
             Returns(messageBox.DefineMethod("Show", Static, result, new[] { typeof(string) }), OpCodes.Ldc_I4_0);
+            Returns(messageBox.DefineMethod("Show", Static, result, new[] { typeof(string), typeof(string), button, image }), OpCodes.Ldc_I4_0);
             messageBox.CreateType();
 
             var converter = module.DefineType("System.Windows.Data.IValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
