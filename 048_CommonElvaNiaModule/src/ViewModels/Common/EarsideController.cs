@@ -7,9 +7,9 @@ using Seldavex.MvvmTools.Helpers.Implementations;
 namespace Common.ElvaNia.Module.ViewModels.Common
 {
     /// <summary>
-    /// The earside of the suite or of one module. The default earside is the one of the general
-    /// settings (right without settings); the earsides count as swapped while the settings switch
-    /// the dual graphs.
+    /// Holds the ear side that the modules work on. The general settings, when given, supply the
+    /// natural default side and whether the sides are shown swapped; without them the default side
+    /// is Right and nothing is swapped.
     /// </summary>
     public class EarsideController : PropertyChangeHelper, IEarsideController
     {
@@ -32,7 +32,10 @@ namespace Common.ElvaNia.Module.ViewModels.Common
             set
             {
                 if (value == m_earside)
+                {
                     return;
+                }
+
                 EarsideChanging?.Invoke(EarsidesSwapped, value);
                 m_earside = value;
                 OnPropertyChanged();
@@ -51,28 +54,44 @@ namespace Common.ElvaNia.Module.ViewModels.Common
             set => SetProperty(value, ref m_isBothDisabled);
         }
 
-        public bool EarsidesSwapped => m_generalSettings?.SwitchDualGraphs ?? false;
+        public bool EarsidesSwapped => m_generalSettings?.SwitchDualGraphs == true;
 
         public Earside DefaultEarside => m_generalSettings?.DefaultEarside ?? Earside.Right;
 
-        public Earside SingleEarside => m_earside.IsSingleSide() ? m_earside : DefaultEarside.SingleOrDefault(Earside.Right);
+        public Earside SingleEarside => m_earside.IsSingleSide() ? m_earside : DefaultEarside;
 
-        public Earside MakeDefaultEarside() => Earside = DefaultEarside;
+        public Earside MakeDefaultEarside()
+        {
+            Earside = DefaultEarside;
+            return m_earside;
+        }
 
-        public Earside MakeSingleEarside() => Earside = SingleEarside;
+        public Earside MakeSingleEarside()
+        {
+            Earside = SingleEarside.SingleOrDefault(Earside.Right);
+            return m_earside;
+        }
 
         /// <summary>
-        /// Left, right, and both only when asked for, supported and not disabled.
+        /// Left goes to Right; Right goes to Both when both sides are offered and allowed, else to
+        /// Left; any other side goes to Left.
         /// </summary>
         public Earside Toggle(bool supportDualEarside = false)
         {
-            var includeBoth = supportDualEarside && m_supportDualEarside && !m_isBothDisabled;
-            return Earside = m_earside switch
+            switch (m_earside)
             {
-                Earside.Left => Earside.Right,
-                Earside.Right when includeBoth => Earside.Both,
-                _ => Earside.Left
-            };
+                case Earside.Left:
+                    Earside = Earside.Right;
+                    break;
+                case Earside.Right:
+                    Earside = supportDualEarside && !m_isBothDisabled ? Earside.Both : Earside.Left;
+                    break;
+                default:
+                    Earside = Earside.Left;
+                    break;
+            }
+
+            return m_earside;
         }
     }
 }
