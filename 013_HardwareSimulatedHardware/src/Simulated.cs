@@ -27,7 +27,8 @@ namespace Hardware.SimulatedHardware
     private IHardwareMonitor m_monitor;
     private IAudiometer m_audiometer;
     private IOutputControl m_outputControl;
-    private readonly OutputType[] m_outputs;
+    // The outputs of the simulated transducers: DD45 and IP30 on the two AC outputs, BC71 on BC, FF and FFAmp.
+    private readonly OutputType[] m_outputs = { OutputType.AC1, OutputType.AC2, OutputType.BC, OutputType.FF, OutputType.FFAmp };
 
     public Simulated(IHardware hardware) : base(hardware) { }
 
@@ -81,6 +82,7 @@ namespace Hardware.SimulatedHardware
     }
 
     public override bool IsSimulated { get; } = true;
+    public override HardwareCaps Capabilities => HardwareCaps.AudiometerTinnitus;
     public override bool IsPatientResponsePushed { get; } = false;
     public override double GetMaxLevel(OutputType outputType, SignalType signalType, int? frequency = null)
     {
@@ -132,9 +134,6 @@ namespace Hardware.SimulatedHardware
       return base.GetInterface<T>();
     }
 
-    /// <summary>
-    /// m_outputs is never assigned here, so Outputs is null.
-    /// </summary>
     public override System.Collections.Generic.IList<OutputType> Outputs => m_outputs;
 
     public override event Action<uint, string> DeviceError;

@@ -10,13 +10,13 @@ using System.IO;
 namespace Hardware.SimulatedHardware
 {
   /// <summary>
-  /// Calibration storage that serves fixed simulated transducers. Add, Remove and Clear do nothing,
-  /// so the list stays empty unless Load fills it.
+  /// Calibration storage that serves fixed simulated transducers; the calibrations added to it are
+  /// saved to and loaded from one file.
   /// </summary>
   internal class SimulatedAudCalibrationStorage : IAudiometerCalibrationStorage
   {
     private const string CalibrationCache = @"Calibration\Cache";
-    private readonly IList<ITransducerCalibration> m_calibrations = new List<ITransducerCalibration>();
+    private readonly List<ITransducerCalibration> m_calibrations = new List<ITransducerCalibration>();
     private ITransducerOutputMap m_outputMap;
 
     public bool IsReadOnly => false;
@@ -31,10 +31,12 @@ namespace Hardware.SimulatedHardware
 
     public void Add(ITransducerCalibration data)
     {
+      m_calibrations.Add(data);
     }
 
     public void Remove(string id)
     {
+      m_calibrations.RemoveAll(c => c.TransducerId == id);
     }
 
     public bool Save()
@@ -45,8 +47,9 @@ namespace Hardware.SimulatedHardware
 
     public bool Load()
     {
-      // Deserializes into this instance, so Load can populate the list that Save writes out.
-      return JsonTools.Load(this, Path.Combine(SuiteProps.Configuration.DataPath, CalibrationCache, "Simulated.cal"), JsonTools.Flags.NoBackup);
+      // Reads back the list that Save writes out.
+      m_calibrations.Clear();
+      return JsonTools.Load(m_calibrations, Path.Combine(SuiteProps.Configuration.DataPath, CalibrationCache, "Simulated.cal"), JsonTools.Flags.NoBackup);
     }
 
     public List<ITransducerCalibration> GetLegacyCalibrationDatasFromEprom(ITransducerManager transducerManager)
@@ -64,6 +67,7 @@ namespace Hardware.SimulatedHardware
 
     public void Clear()
     {
+      m_calibrations.Clear();
     }
   }
 }

@@ -823,7 +823,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
 
         public TinnitusMatchingSuccess MatchingSuccess
         {
-            get => m_result?.MatchingSuccess ?? TinnitusMatchingSuccess.NoAnswer;
+            get => m_result?.MatchingSuccess ?? TinnitusMatchingSuccess.NoResponse;
             set
             {
                 if (m_result != null)

@@ -9,7 +9,6 @@ using Common.Config.TestSettings.Aud;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
 using Common.Data.Common;
-using Common.Data.Common.Models;
 using Common.Data.Helpers.Calc;
 using Common.Data.Tinnitus;
 using Common.Icons;
@@ -72,7 +71,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             {
                 // Items that are not legend items, and null, arrive here as null and RemovePoint
                 // ignores them.
-                RemovePoint((o as TinLegendItemViewModel)?.TinPoint);
+                RemovePoint((o as TinLegendViewModel)?.TinPoint);
             });
 
             // Create a collection of legend view models
@@ -80,7 +79,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
                 m_tinDataSet, p => new TinLegendViewModel(p, DeleteLegendItemCommand), false);
         }
 
-        public override bool IsFeatureAllowed => ((DevCap)Hardware.Device.Capabilities).IsSet(DevCap.AudiometerTinnitus);
+        public override bool IsFeatureAllowed => Hardware.Device.Capabilities.HasFlag(HardwareCaps.AudiometerTinnitus);
 
         public TinnitusSettings TinSettings => m_audSettings.TinnitusSettings;
 
@@ -413,11 +412,11 @@ namespace Modules.AudModule.Tinnitus.ViewModels
         /// Returns null rather than an empty list when there is no new data. Each stored point
         /// becomes one entry, for example TinPoint[0], TinPoint[1].
         /// </summary>
-        protected override IList<(string Name, object Value)> TelemetryMetrics
+        protected override IList<(string key, object value)> TelemetryMetrics
         {
             get
             {
-                IList<(string Name, object Value)> list = null;
+                IList<(string key, object value)> list = null;
 
                 if (m_tinDataSet != null && m_tinDataSet.HasNewData)
                 {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using Cores.AudCalibration.ViewModels;
-using CustomControls.DataContexts;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;

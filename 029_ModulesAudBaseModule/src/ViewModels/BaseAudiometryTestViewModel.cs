@@ -1334,9 +1334,16 @@ namespace Modules.AudBaseModule.ViewModels
         }
 
         /// <summary>
-        /// Exposes PatientResponse.
+        /// The patient response button of the test; each test takes it from its audiometer when it
+        /// activates (null while the test shows none).
         /// </summary>
-        public IPatientResponse PatientResponse => m_audViewModel.PatientResponse;
+        protected IPatientResponse m_patientResponse;
+
+        public IPatientResponse PatientResponse
+        {
+            get => m_patientResponse;
+            protected set => SetProperty(value, ref m_patientResponse);
+        }
 
         /// <summary>
         /// Called when the PatientResponse button state changed.

@@ -15,7 +15,8 @@ namespace Common.Interfaces.Hardware
         NoAudioInput = 2,
         SlowOutputMute = 4,
         InstanceMethods = 8,
-        OVERLOAD_STATE = 16
+        OVERLOAD_STATE = 16,
+        AudiometerTinnitus = 32
     }
 
     public interface IHardwareDevice : IDisposable

@@ -17,21 +17,15 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
-using Common.InterfacesAdapters.NotifyPropertyChanged;
 using Common.Data.Aud.Common;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Ablb;
+using Modules.AudBaseModule.ViewModels;
 using Common.Data.Common;
 using Common.Data;
-using Common.Enums.Aud;
-using Common.Enums.Common;
-using Common.Messages;
-using Common.ElvaNia.Module.ViewBases.Aud;
 using Common.ElvaNia.Module.ViewModels.Aud.Ablb;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
-using Common.ElvaNia.Module.ViewModels.Aud.ModuleMenuOptions;
-using Common.ElvaNia.Module.ViewModels.Aud.Tone;
 
 
 
@@ -42,7 +36,7 @@ namespace Modules.AudModule.ViewModels.Ablb
     /// right channel, and the operator sets each ear's level until the two sound equally loud. Each
     /// stored point holds a frequency and a left and right level pair.
     /// </summary>
-    internal class AblbTestViewModel : BaseDualToneTestViewModel, IAblbTestViewModel
+    internal class AblbTestViewModel : BaseDualToneTestViewModel, IAblbTestViewModel, IAblbDataViewModel
     {
         private AblbGraphViewModel m_ablbGraphViewModel;
         private readonly ConverterObservableCollection<AudiometryCurveData, AudiogramCurveViewModel> m_audiogramCurveViewModels;

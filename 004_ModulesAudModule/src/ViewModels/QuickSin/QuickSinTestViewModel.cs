@@ -200,13 +200,13 @@ namespace Modules.AudModule.ViewModels.QuickSin
             if (m_outputsViewModel == null)
             {
                 // Only the speaker output is offered for this test.
-                OutputsViewModel = new BaseAudModule.ViewModels.OutputsViewModel(
-                    m_audViewModel.AudSettings.GeneralAudSettings.TransducerSettings,
-                    m_audViewModel,
-                    new List<OutputType>
+                OutputsViewModel = new AudBaseModule.ViewModels.OutputsViewModel(
+                    new ObservableCollection<OutputType>
                     {
                         OutputType.FF
-                    });
+                    },
+                    m_audViewModel,
+                    m_audViewModel.AudSettings.GeneralAudSettings.TransducerSettings);
 
                 // Select the first available output
                 OutputsViewModel.SelectedOutputViewModel = OutputsViewModel.AvailableOutputs.FirstOrDefault();

@@ -9,7 +9,6 @@ namespace Modules.AudModule.ViewModels.Sisi
   using System.Threading;
   using System.Windows;
   using Common.Config.TestSettings.Aud;
-  using Common.Config.TestSettings.Aud.Channels;
   using Common.Config.TestSettings.Common;
   using Common.Data.Aud.Common;
   using Common.Data.Aud.Sisi;
@@ -23,8 +22,6 @@ namespace Modules.AudModule.ViewModels.Sisi
   using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
   using Seldavex.MvvmTools.Collections;
   using Seldavex.MvvmTools.Helpers.Implementations;
-  using MET = Common.EnumText.ModuleTypeText;
-  using VR = Common.VersionResources.VersionResources;
 
   internal class SisiTestViewModel : BaseToneTestViewModel, IAudiometryTestViewModel
   {

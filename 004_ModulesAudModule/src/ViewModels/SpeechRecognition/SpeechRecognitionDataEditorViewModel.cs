@@ -5,7 +5,6 @@ using Common.Data.Aud.Speech;
 using Common.Data.Aud.Speech.SpeechRecognition;
 using Common.Data.Aud.SpeechRecognition;
 using Common.Interfaces.Core.Aud;
-using Common.Interfaces.DeviceControllerInterface;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Localization.Properties;

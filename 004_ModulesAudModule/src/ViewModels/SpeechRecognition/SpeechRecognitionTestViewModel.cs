@@ -54,6 +54,35 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
 
         private SrtCalculator m_srtCalculator;
 
+        public SpeechRecognitionTestViewModel(IModuleController moduleController, AudViewModel audViewModel)
+            : base(TestId.SpeechRecognition, moduleController, audViewModel)
+        {
+            m_thresholdType = ThresholdType.Threshold;
+
+            // The curves of the data set, wrapped for the graph and split per ear for the legends.
+            m_internalSrtCurveViewModels = new ConverterObservableCollection<SpeechRecognitionCurveData, SpeechRecognitionCurveViewModel>(
+                m_dataSet, curve => new SpeechRecognitionCurveViewModel(curve, this, this));
+            SpeechRecognitionCurveViewModels = m_internalSrtCurveViewModels;
+
+            m_legend = new IObservableCollection<SpeechRecognitionLegendViewModel>[2];
+            for (var i = 0; i < m_legend.Length; i++)
+            {
+                var earside = (Earside)i;
+                m_legend[i] = new ConverterObservableCollection<SpeechRecognitionCurveViewModel, SpeechRecognitionLegendViewModel>(
+                    new FilteredObservableCollection<SpeechRecognitionCurveViewModel>(m_internalSrtCurveViewModels,
+                        curve => curve.SpeechRecognitionCurveData.Earside == earside),
+                    curve => new SpeechRecognitionLegendViewModel(curve, this));
+            }
+
+            m_speechGraph = new SpeechGraphViewModel(Earside.Both, this, this, m_audViewModel.EarsideController);
+
+            ChangeLevelCommand = new GenericManualCommand<Point>(ChangeLevel);
+            CopyLegendItemToOppositeEarCommand = CopyToOppositeEarCommand;
+
+            m_audViewModel.PropertyChanged += OnAudViewModelPropertyChanged;
+            SpeechRecognitionSettings.PropertyChanged += OnSpeechSettingsPropertyChanged;
+        }
+
         #region ISpeechTestViewModel
 
         public override BaseSpeechSettings SpeechSettings => SpeechRecognitionSettings;

@@ -88,6 +88,7 @@ namespace Modules.AudModule.ViewModels.Stenger
 
             stengerDataPoint.LevelLeft = m_level;
             stengerDataPoint.LevelRight = m_level2;
+            stengerDataPoint.IsPositive = true;
 
             // The transducer is recorded as binaural, because one stored point always holds both
             // ear levels.
@@ -412,5 +413,6 @@ namespace Modules.AudModule.ViewModels.Stenger
 
         IPatientResponse IStengerTestViewModel.PatientResponse => PatientResponse;
         GeneralSettings IStengerTestViewModel.GeneralSettings => GeneralSettings;
+        void IStengerTestViewModel.DeletePoint(System.Windows.Point point) => DeletePoint(point);
     }
 }

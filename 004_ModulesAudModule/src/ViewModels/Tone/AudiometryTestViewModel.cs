@@ -10,7 +10,6 @@ using System.Security;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Effects;
-using Common.Config.CalibrationSettings.Aud;
 using Common.Config.TestSettings.Aud;
 using Common.Config.TestSettings.Aud.ToneAudiometry;
 using Common.Config.TestSettings.Common;
@@ -34,7 +33,6 @@ using Modules.BaseModule.Views.Aud;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
-using Seldavex.MvvmTools.Commands.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Common.Interfaces.ModuleInterface;
@@ -547,7 +545,7 @@ namespace Modules.AudModule.ViewModels.Tone
         /// </summary>
         public override bool IsReversedInterrupt => m_reversedInterrupt ?? AudiometryGeneralSettings.ReversePresentInterrupt;
 
-        public override Action<bool> TestAction => test =>
+        public override Action<bool, object> TestAction => (test, o) =>
         {
             // In reversed mode, pressing does nothing. Each release toggles the signal.
             if (IsReversedInterrupt)

@@ -10,14 +10,10 @@ using Common.Data.Aud.Audiometry;
 using Common.Data.Tinnitus;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Localization;
-using Common.Interfaces.Module;
 using Common.Interfaces.ModuleInterface;
-using Common.Interfaces.Settings.Aud.ToneAudiometry;
 using Common.ElvaNia.Module.ViewModels.Aud;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Seldavex.MvvmTools.Collections;
-using Seldavex.MvvmTools.Collections.Implementations;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;
@@ -117,7 +113,7 @@ namespace Modules.AudModule.ViewModels.Tone
           ((IEnumerable<AudiometryCurveData>) s.First(d => d.TestId == TestId.ToneAudiometry)).Any(curve => s != currentAudSession))
         .OrderByDescending(n => n.CreationDate))
       {
-        AudiometrySessionOverlayViewModel viewModel = new(session, AudSettings)
+        AudiometrySessionOverlayViewModel viewModel = new(session, AudSettings, null)
         {
           OverrideColor = m_overlayColors[i]
         };
@@ -191,6 +187,37 @@ namespace Modules.AudModule.ViewModels.Tone
     #endregion
 
     #region Constructor & Initialization
+
+    /// <summary>
+    /// Shows the audiogram of the current audiometry session to the patient: its air and bone
+    /// curves and its MCL/UCL curves, with the earlier sessions as overlays and the tinnitus
+    /// points of the current tinnitus session.
+    /// </summary>
+    public PatientAudiogramViewModel(IModuleController moduleController)
+    {
+      m_moduleController = moduleController;
+      AudSettings = moduleController.SettingsManager.GetSetting<AudSettings>();
+      GeneralSettings = moduleController.SettingsManager.GetSetting<GeneralSettings>();
+      m_overlayColors = new List<Color> { Colors.Gray, Colors.DarkGray, Colors.SlateGray };
+
+      m_filteredAudiogramCurveData = new FilteredObservableCollection<AudiometryCurveData>(null,
+        curve => curve != null && (curve.TransducerData?.Transducer?.Type == TransducerType.AC ||
+                                   curve.TransducerData?.Transducer?.Type == TransducerType.BC ||
+                                   curve.ThresholdType.IsMclUcl()));
+      m_audiogramCurveViewModels = new ConverterObservableCollection<AudiometryCurveData, AudiogramCurveViewModel>(
+        m_filteredAudiogramCurveData, CreateAudiogramCurveViewModel);
+      m_overlayAudiogramCurveViewModels = new ObservableCollection<AudiogramCurveViewModel>();
+      TinnitusPoints = moduleController.Sessions.FirstOrDefault(s => s.ModuleId == ModuleId.Tinnitus)?
+        .FirstOrDefault(d => d.TestId == TestId.Tinnitus) as TinnitusDataSet;
+      m_audioSymbolsViewModel = new AudioSymbolsViewModel();
+
+      m_audiogramGraphViewModels = new AudiogramGraphViewModel[3];
+      for (int i = 0; i < m_audiogramGraphViewModels.Length; i++)
+        m_audiogramGraphViewModels[i] = new AudiogramGraphViewModel(i.ToEarside(), this);
+
+      DataSet = moduleController.Sessions.First(s => s.ModuleId == ModuleId.Aud)
+        .FirstOrDefault(d => d.TestId == TestId.ToneAudiometry) as AudiometryDataSet;
+    }
 
     public override void Dispose()
     {

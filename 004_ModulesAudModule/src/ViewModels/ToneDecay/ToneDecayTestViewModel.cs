@@ -14,12 +14,7 @@ using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Localization;
-using Common.ElvaNia.Commands;
-using Common.ElvaNia.Module.Core.Plots;
 using Common.ElvaNia.Module.ViewModels.Aud.ToneDecay;
-using Common.Settings.Settings.Aud.General;
-using Common.Settings.Settings.Aud.Ui;
-using Common.SettingsUi.Ui.Models.Aud.Common;
 using Seldavex.MvvmTools.Collections;
 using Modules.AudBaseModule.ViewModels;
 using Modules.AudModule.Views.ToneDecay;
@@ -951,14 +946,14 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
     {
         switch (propertyChangedEventArgs.PropertyName)
         {
-            case nameof(IBaseSignalChannel.Level):
+            case nameof(ISignalChannel.Level):
                 // Hardware level changes come back through SetLevel so a step during a run leaves
                 // the start level unchanged.
                 this.SetLevel((int)SignalChannel.Level);
                 this.LevelUpCommand.Update();
                 this.LevelDownCommand.Update();
                 break;
-            case nameof(IBaseSignalChannel.Frequency):
+            case nameof(ISignalChannel.Frequency):
                 this.m_frequency = SignalChannel.Frequency;
                 this.OnPropertyChanged(nameof(this.Frequency));
                 // A new frequency or output resets the start level from the audiometry threshold
@@ -966,13 +961,13 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
                 this.m_startLevel = this.m_level = this.GetLevelFromAudiometryDataset();
                 this.OnPropertyChanged(nameof(this.Level));
                 break;
-            case nameof(IBaseSignalChannel.MaxLevel):
+            case nameof(ISignalChannel.MaxLevel):
                 this.LevelUpCommand.Update();
                 break;
-            case nameof(IBaseSignalChannel.MinLevel):
+            case nameof(ISignalChannel.MinLevel):
                 this.LevelDownCommand.Update();
                 break;
-            case nameof(IBaseSignalChannel.OutputChannel):
+            case nameof(ISignalChannel.OutputChannel):
                 this.m_startLevel = this.m_level = this.GetLevelFromAudiometryDataset();
                 this.OnPropertyChanged(nameof(this.Level));
                 break;

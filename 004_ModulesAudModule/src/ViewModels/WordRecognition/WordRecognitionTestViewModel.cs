@@ -12,7 +12,6 @@ using Modules.AudBaseModule.ViewModels;
 using Modules.AudBaseModule.Views;
 using Modules.AudModule.ViewModels.SpeechRecognition;
 using Modules.AudModule.Views.WordRecognition;
-using Modules.AudModule.Views.WordRecognition.ExportData;
 using Modules.BaseModule.ViewModels;
 using Modules.BaseModule.ViewModels.Common;
 using Common.Icons;
@@ -67,6 +66,36 @@ namespace Modules.AudModule.ViewModels.WordRecognition
         private double? m_srtValue;
 
         #endregion
+
+        public WordRecognitionTestViewModel(IModuleController moduleController, AudViewModel audViewModel)
+            : base(TestId.WordRecognition, moduleController, audViewModel)
+        {
+            m_thresholdType = ThresholdType.Threshold;
+
+            // The curves of the data set, wrapped for the graph and split per ear side (left, right
+            // and both) for the legends.
+            m_internalWrCurveViewModels = new ConverterObservableCollection<WordRecognitionCurveData, WordRecognitionCurveViewModel>(
+                m_dataSet, curve => new WordRecognitionCurveViewModel(curve, this, this));
+            WordRecognitionCurveViewModels = m_internalWrCurveViewModels;
+
+            for (var i = 0; i < m_legend.Length; i++)
+            {
+                var earside = (Earside)i;
+                m_legend[i] = new ConverterObservableCollection<WordRecognitionCurveViewModel, WordRecognitionLegendViewModel>(
+                    new FilteredObservableCollection<WordRecognitionCurveViewModel>(m_internalWrCurveViewModels,
+                        curve => curve.WordRecognitionCurveData.Earside == earside),
+                    curve => new WordRecognitionLegendViewModel(curve, this));
+            }
+
+            m_speechGraph = new SpeechGraphViewModel(Earside.Both, this, this, m_audViewModel.EarsideController);
+
+            LevelUnitsCommand = new GenericCommand<int[]>(OnLevelUnits);
+            CopyLegendItemToOppositeEarCommand = CopyToOppositeEarCommand;
+
+            m_audViewModel.PropertyChanged += OnAudViewModelPropertyChanged;
+            SpeechMaterialViewModel.PropertyChanged += SpeechMaterialViewModelOnPropertyChanged;
+            WordRecognitionSettings.PropertyChanged += OnSpeechSettingsPropertyChanged;
+        }
 
         #region SpeechData
 
@@ -791,7 +820,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
 
             CurrentCurveData =
                 m_dataSet.FirstOrDefault(n =>
-                                (IsSingleSide(Earside) || IsLevelBinaural==n.IsBinaural)
+                                (Earside.IsSingleSide() || IsLevelBinaural==n.IsBinaural)
                                     && n.Earside == Earside
                                     && m_outputsViewModel.SelectedOutputViewModel.Transducer.Type.Match(n.TransducerData?.Transducer?.Type)
                                     && n.ThresholdType == m_thresholdType

@@ -17,6 +17,17 @@ namespace Common.Interfaces.Core.Aud
         int MaxFrequency { get; set; }
         double GetMaxLevel(Earside earsdie);
         void Update();
+
+        /// <summary>
+        /// The noise band a tinnitus signal shapes (the side index of ITinnitusSignal.SetNoise):
+        /// the low band, the high band, or both.
+        /// </summary>
+        public static class BandIndex
+        {
+            public const int LoFrequency = 0;
+            public const int HiFrequency = 1;
+            public const int Both = 2;
+        }
     }
 
 }

@@ -3,7 +3,6 @@ namespace Modules.AudModule.ViewModels.Tone.Setup
    using Common.Config.TestSettings.Aud.ToneAudiometry;
    using Common.Icons;
    using Common.Interfaces.Enums;
-   using Common.Interfaces.Services;
    using Common.Localization.Properties;
    using Common.SettingsUi;
    using Seldavex.MvvmTools.Collections;

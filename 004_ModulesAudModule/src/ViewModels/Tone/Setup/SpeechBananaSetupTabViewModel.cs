@@ -140,7 +140,7 @@ namespace Modules.AudModule.ViewModels.Tone.Setup
 
 				// Saved before it is added so its file exists, and NameValidator then rejects the
 				// same name again.
-				newSettings.Save(false);
+				newSettings.Save();
 				AvailableSpeechBananaSettings.Add(newSettings);
 				SelectedSpeechBananaSetting = newSettings;
 			}

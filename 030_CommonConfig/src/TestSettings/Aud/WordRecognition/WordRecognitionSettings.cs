@@ -24,6 +24,8 @@ namespace Common.Config.TestSettings.Aud.WordRecognition
     private int m_autoAdvanceLimit = 25;
     private DefaultSpeechLevelMethod m_defaultLevelMethod = DefaultSpeechLevelMethod.PtaPlus40;
     private int m_levelUnits = 5;
+    private int m_levelUnitUpStep = 1;
+    private int m_levelUnitDownStep = 2;
     private int m_wrCalculationScore = 50;
 
     #endregion
@@ -96,6 +98,26 @@ namespace Common.Config.TestSettings.Aud.WordRecognition
     {
       get { return m_levelUnits; }
       set { SetProperty(value, ref m_levelUnits); }
+    }
+
+    [Group(CommonGroups.KeyboardGroup)]
+    [View(ViewType.ComboBox)]
+    [AvailableValuesList(1, 2, 3, 4)]
+    [Label("LevelUnitUpStep_Desc")]
+    public int LevelUnitUpStep
+    {
+      get { return m_levelUnitUpStep; }
+      set { SetProperty(value, ref m_levelUnitUpStep); }
+    }
+
+    [Group(CommonGroups.KeyboardGroup)]
+    [View(ViewType.ComboBox)]
+    [AvailableValuesList(1, 2, 3, 4)]
+    [Label("LevelUnitDownStep_Desc")]
+    public int LevelUnitDownStep
+    {
+      get { return m_levelUnitDownStep; }
+      set { SetProperty(value, ref m_levelUnitDownStep); }
     }
 
     [Group(CommonGroups.KeyboardGroup)]

@@ -3,33 +3,25 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Common.Config.ConfigLoader;
 using Common.Data;
 using Common.Data.Aud.ACT;
-using Common.Data.Aud.Legend;
 using Common.Data.Helpers;
 using Common.Icons;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Files;
-using Common.Interfaces.Gui.Aud;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
-using Common.Interfaces.Printing;
 using Common.Interfaces.Setup;
 using Common.Localization.Properties;
 using Common.ElvaNia.Module.ViewModels.Aud.ACT;
-using Common.Settings.StentorSettings;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;
-using Modules.AudBaseModule.Interfaces;
 using Modules.AudBaseModule.ViewModels;
-using Modules.AudModule.ACT.Interfaces;
 using Modules.AudModule.ACT.Models;
 using Modules.AudModule.ACT.Views;
 using Modules.AudModule.ACT.Views.SidePanels;
@@ -82,7 +74,7 @@ namespace Modules.AudModule.ACT.ViewModels
                     return m_isFeatureAvailable.Value;
                 }
 
-                var isAllowed = IsFeatureAllowedStentor;
+                var isAllowed = base.IsFeatureAllowed;
 
                 m_isFeatureAvailable = isAllowed;
 
@@ -386,7 +378,7 @@ namespace Modules.AudModule.ACT.ViewModels
         {
             switch (args.PropertyName)
             {
-                case nameof(StentorAudiometryGeneralSettings.TestAudioMode) :
+                case nameof(AudiometryGeneralSettings.TestAudioMode) :
                     AudioMode = AudiometryGeneralSettings.TestAudioMode.ToAudioMode(OutputType);
                     break;
             }
