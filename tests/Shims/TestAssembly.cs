@@ -69,8 +69,16 @@ namespace Tests.Shims
         {
             Class(module, "System.Windows.UIElement");
             Class(module, "System.Windows.Input.Cursor");
-            Struct(module, "System.Windows.Media.Color");
+            // The audiometry view settings' default colours (Color.FromArgb, Colors.White) answer the empty colour.
+            var color = module.DefineType("System.Windows.Media.Color", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType));
+            Default(color.DefineMethod("FromArgb", Static, color, new[] { typeof(byte), typeof(byte), typeof(byte), typeof(byte) }), color);
+            color.CreateType();
+            var colors = StaticClass(module, "System.Windows.Media.Colors");
+            colors.DefineProperty("White", PropertyAttributes.None, color, null).SetGetMethod(Default(colors.DefineMethod("get_White", Static | MethodAttributes.SpecialName, color, Type.EmptyTypes), color));
+            colors.CreateType();
             Class(module, "System.Windows.Media.DoubleCollection", typeof(List<double>));
+            Class(module, "System.Windows.Media.Brush");
+            Enum(module, "System.Windows.Visibility", "Visible", "Hidden", "Collapsed");
             var keyboard = StaticClass(module, "System.Windows.Input.Keyboard");
             Returns(keyboard.DefineMethod("IsKeyDown", Static, typeof(bool), new[] { typeof(System.Windows.Input.Key) }), OpCodes.Ldc_I4_0);
             keyboard.CreateType();
@@ -85,12 +93,23 @@ namespace Tests.Shims
             var application = module.DefineType("System.Windows.Application", TypeAttributes.Public, typeof(DispatcherObject));
             Property(application, "Current", application, OpCodes.Ldnull);
             Property(application, "ResourceAssembly", typeof(Assembly), OpCodes.Ldtoken);
+            Returns(application.DefineMethod("LoadComponent", Static, typeof(void), new[] { typeof(object), typeof(Uri) }));
             application.CreateType();
 
             var uiElement = Type.GetType("System.Windows.UIElement, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
-            var frameworkElement = Class(module, "System.Windows.FrameworkElement", uiElement);
+            // A test screen's side panel view is made with its view model as data context.
+            var frameworkElementBuilder = module.DefineType("System.Windows.FrameworkElement", TypeAttributes.Public, uiElement);
+            Property(frameworkElementBuilder, "DataContext", typeof(object), OpCodes.Ldnull, false);
+            Returns(frameworkElementBuilder.DefineMethod("set_DataContext", MethodAttributes.Public | MethodAttributes.SpecialName, typeof(void), new[] { typeof(object) }));
+            var frameworkElement = frameworkElementBuilder.CreateType();
             Class(module, "System.Windows.Controls.UserControl", frameworkElement);
-            Class(module, "System.Windows.Data.Binding");
+            // A module action's enabled/visible binding (BaseAction): its source and path.
+            var path = module.DefineType("System.Windows.PropertyPath", TypeAttributes.Public);
+            Property(path, "Path", typeof(string), OpCodes.Ldnull, false);
+            var binding = module.DefineType("System.Windows.Data.Binding", TypeAttributes.Public);
+            Property(binding, "Source", typeof(object), OpCodes.Ldnull, false);
+            Property(binding, "Path", path.CreateType(), OpCodes.Ldnull, false);
+            binding.CreateType();
             Class(module, "System.Windows.Window", frameworkElement);
             Class(module, "System.Windows.Controls.TextBox", frameworkElement);
             Enum(module, "System.Windows.HorizontalAlignment", "Left", "Center", "Right", "Stretch");
@@ -167,6 +186,16 @@ namespace Tests.Shims
         }
 
         private static void Returns(MethodBuilder method, OpCode? value = null) => Returns(method.GetILGenerator(), value);
+
+        /// <summary>A method answering the default value of a type.</summary>
+        private static MethodBuilder Default(MethodBuilder method, Type type)
+        {
+            var il = method.GetILGenerator();
+            il.DeclareLocal(type);
+            il.Emit(OpCodes.Ldloc_0);
+            il.Emit(OpCodes.Ret);
+            return method;
+        }
 
         private static void Returns(ConstructorBuilder constructor) => Returns(constructor.GetILGenerator(), null);
 

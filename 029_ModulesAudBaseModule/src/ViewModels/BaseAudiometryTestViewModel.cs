@@ -782,7 +782,7 @@ namespace Modules.AudBaseModule.ViewModels
         {
             get
             {
-                return !Hardware.Device.IsSimulated && (m_audViewModel.IsCalibrated(Transducer) || m_isTestActionEnabledOverride);
+                return m_audViewModel.IsCalibrated(Transducer) || m_isTestActionEnabledOverride;
             }
         }
 
@@ -1334,15 +1334,17 @@ namespace Modules.AudBaseModule.ViewModels
         }
 
         /// <summary>
-        /// The patient response button of the test; each test takes it from its audiometer when it
-        /// activates (null while the test shows none).
+        /// The patient response button of the test (null while the test shows none). A test takes
+        /// its audiometer's button when it activates; where the module wraps that button in its
+        /// soft response (which the on-screen button and the instruction keys push too), the test
+        /// gets the module's one.
         /// </summary>
         protected IPatientResponse m_patientResponse;
 
         public IPatientResponse PatientResponse
         {
             get => m_patientResponse;
-            protected set => SetProperty(value, ref m_patientResponse);
+            protected set => SetProperty(value == null ? null : m_audViewModel.PatientResponse ?? value, ref m_patientResponse);
         }
 
         /// <summary>
@@ -1900,6 +1902,10 @@ namespace Modules.AudBaseModule.ViewModels
                     break;
 
                 case "PatientResponse":
+                    // A test that shows the patient response takes the module's new soft response
+                    // (made again on each module activation).
+                    if (m_patientResponse != null && m_audViewModel.PatientResponse != null)
+                        m_patientResponse = m_audViewModel.PatientResponse;
                     OnPropertyChanged("PatientResponse");
                     break;
             }
@@ -2491,7 +2497,7 @@ namespace Modules.AudBaseModule.ViewModels
             // the result is null.
             return (m_moduleController.Sessions.FirstOrDefault(s => s.ModuleId == ModuleId.Aud)?
                     .FirstOrDefault(d => d.TestId == TestId.ToneAudiometry) is AudiometryDataSet curves)
-                ? curves.GetCommonAudiogram(earside, transducer, ThresholdType.Pure, audioMode ?? AudioMode)
+                ? curves.GetCommonAudiogram(earside, transducer, ThresholdType.Hearing, audioMode ?? AudioMode)
                 : null;
         }
 

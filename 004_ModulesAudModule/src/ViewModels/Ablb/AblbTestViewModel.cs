@@ -188,7 +188,7 @@ namespace Modules.AudModule.ViewModels.Ablb
         public override void UpdateDataSet(ISession session)
         {
             if (session == null)
-                session = m_moduleController.Sessions.FirstOrDefault(m => m.ModuleId == ModuleId.Hearing);
+                session = m_moduleController.Sessions.FirstOrDefault(m => m.ModuleId == ModuleId.Aud);
             DataSet = session.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry) as AudiometryDataSet;
             m_ablbDataSet = session.FirstOrDefault(n => n.TestId == TestId.Ablb) as AblbDataSet;
             if (m_ablbDataSet == null)

@@ -179,8 +179,8 @@ namespace Modules.AudModule.ViewModels.Stenger
             // and right switch together rather than one after the other.
             using (new SuspendUpdate(m_audiometer))
             {
-                IsTestingLeft = Earside.Includes(Earside.OD) && test;
-                IsTestingRight = Earside.Includes(Earside.OS) && test;
+                IsTestingLeft = Earside.Includes(Earside.Left) && test;
+                IsTestingRight = Earside.Includes(Earside.Right) && test;
             }
         }
 
@@ -206,8 +206,7 @@ namespace Modules.AudModule.ViewModels.Stenger
             SetOutputsViewModel();
 
             // Both channels start silent with the current levels and the current frequency. The
-            // right ear (OD) output goes to SignalChannel and the left ear (OS) output to
-            // MaskingChannel.
+            // left ear output goes to SignalChannel and the right ear output to MaskingChannel.
             using (new SuspendUpdate(m_audiometer))
             {
                 if (m_audiometer != null)
@@ -215,14 +214,14 @@ namespace Modules.AudModule.ViewModels.Stenger
                     SignalChannel.Level = m_level;
                     SignalChannel.IsSignalPresented = false;
                     SignalChannel.PulseType = PulseType;
-                    SignalChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.OD);
+                    SignalChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.Left);
                     SignalChannel.SignalType = SignalType.Mono;
                     SignalChannel.Frequency = m_frequency;
 
                     MaskingChannel.Level = m_level2;
                     MaskingChannel.IsSignalPresented = false;
                     MaskingChannel.PulseType = PulseType;
-                    MaskingChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.OS);
+                    MaskingChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.Right);
                     MaskingChannel.SignalType = SignalType.Mono;
                     MaskingChannel.Frequency = m_frequency;
 
