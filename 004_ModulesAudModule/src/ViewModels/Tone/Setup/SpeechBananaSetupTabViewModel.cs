@@ -376,9 +376,9 @@ namespace Modules.AudModule.ViewModels.Tone.Setup
 		public bool CanChangeReadOnly => base.AccessManager.CurrentAccessLevel >= AccessLevel.Factory;
 
 		//----------------------------------------------------------------------------------------------------------------------------------
-		public Action<bool, Point, object> DragEventAction {
-			// A new delegate is returned on each read.
-			get => new Action<bool, Point, object>(OnDragEvent);
+		public Action<bool, Point> DragEventAction {
+			// A new delegate is returned on each read, in the form the graph's points take.
+			get => (status, point) => OnDragEvent(status, point, null);
 		}
 
 		//----------------------------------------------------------------------------------------------------------------------------------
