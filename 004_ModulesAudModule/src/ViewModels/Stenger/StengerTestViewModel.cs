@@ -88,6 +88,7 @@ namespace Modules.AudModule.ViewModels.Stenger
 
             stengerDataPoint.LevelLeft = m_level;
             stengerDataPoint.LevelRight = m_level2;
+            stengerDataPoint.IsPositive = true;
 
             // The transducer is recorded as binaural, because one stored point always holds both
             // ear levels.
@@ -178,8 +179,8 @@ namespace Modules.AudModule.ViewModels.Stenger
             // and right switch together rather than one after the other.
             using (new SuspendUpdate(m_audiometer))
             {
-                IsTestingLeft = Earside.Includes(Earside.OD) && test;
-                IsTestingRight = Earside.Includes(Earside.OS) && test;
+                IsTestingLeft = Earside.Includes(Earside.Left) && test;
+                IsTestingRight = Earside.Includes(Earside.Right) && test;
             }
         }
 
@@ -205,8 +206,7 @@ namespace Modules.AudModule.ViewModels.Stenger
             SetOutputsViewModel();
 
             // Both channels start silent with the current levels and the current frequency. The
-            // right ear (OD) output goes to SignalChannel and the left ear (OS) output to
-            // MaskingChannel.
+            // left ear output goes to SignalChannel and the right ear output to MaskingChannel.
             using (new SuspendUpdate(m_audiometer))
             {
                 if (m_audiometer != null)
@@ -214,14 +214,14 @@ namespace Modules.AudModule.ViewModels.Stenger
                     SignalChannel.Level = m_level;
                     SignalChannel.IsSignalPresented = false;
                     SignalChannel.PulseType = PulseType;
-                    SignalChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.OD);
+                    SignalChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.Left);
                     SignalChannel.SignalType = SignalType.Mono;
                     SignalChannel.Frequency = m_frequency;
 
                     MaskingChannel.Level = m_level2;
                     MaskingChannel.IsSignalPresented = false;
                     MaskingChannel.PulseType = PulseType;
-                    MaskingChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.OS);
+                    MaskingChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.Right);
                     MaskingChannel.SignalType = SignalType.Mono;
                     MaskingChannel.Frequency = m_frequency;
 
@@ -412,5 +412,6 @@ namespace Modules.AudModule.ViewModels.Stenger
 
         IPatientResponse IStengerTestViewModel.PatientResponse => PatientResponse;
         GeneralSettings IStengerTestViewModel.GeneralSettings => GeneralSettings;
+        void IStengerTestViewModel.DeletePoint(System.Windows.Point point) => DeletePoint(point);
     }
 }
