@@ -105,7 +105,7 @@ namespace Tests.SelviTixStudio
         [Fact]
         public void LoginIsRefusedWithAWrongPasswordAndAcceptedWithTheRightOne()
         {
-            var accessManager = new AccessManager(m_configuration);
+            using var accessManager = new AccessManager(m_configuration);
             accessManager.CreateUser("Anna", null, "secret", AccessLevel.Administrator, AccessLevel.Basic);
 
             var refused = new UserLoginViewModel(accessManager) { UserName = "Anna", GetPassword = () => "guess" };
