@@ -461,13 +461,13 @@ namespace Common.Imc
                         // Regulation faults stop the run before reporting a hardware error,
                         // whereas an output-limit breach is reported first and stopped after.
                         // Other error states are ignored.
-                        case RegulationErrorState.Overload:
-                        case RegulationErrorState.Unstable:
-                        case RegulationErrorState.SignalTooLow:
+                        case RegulationErrorState.TooMuchNoise:
+                        case RegulationErrorState.CannotReachLevel:
+                        case RegulationErrorState.NotIncreasing:
                             m_remCore.Stop();
                             SendErrorOccurred(IMCErrorType.HARDWARE, LevelRegulator.ErrorText);
                             return;
-                        case RegulationErrorState.OutputLimitExceeded:
+                        case RegulationErrorState.ProbeLimitOverload:
                             SendErrorOccurred(IMCErrorType.USER_CLOSED);
                             m_remCore.Stop();
                             return;

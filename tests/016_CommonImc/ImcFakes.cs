@@ -11,14 +11,11 @@ using Common.Data.Common;
 using Common.Interfaces.Access;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Common;
-using Common.Interfaces.Core.Rem;
-using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
-using Cores.Core.Rem;
 using Himsa.Noah.IMC;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
@@ -69,53 +66,6 @@ namespace Tests.CommonImc
             if (!condition)
                 throw new TimeoutException(message);
         }
-    }
-
-    /// <summary>The REM core with the tube calibrator and MPO control the IMC link drives.</summary>
-    internal class ImcRemCore : RemCore, IRemCore
-    {
-        public ImcRemCore() : base((int)ModuleId.Rem) { }
-        public FakeTubeCalibrator Tube { get; } = new FakeTubeCalibrator();
-        public FakeMpo Mpo { get; } = new FakeMpo();
-        IMpoControl IRemCore.MpoControl => Mpo;
-        IProbeResponseCalibrator IRemHitCore.ProbeResponseCalibrator => Tube;
-    }
-
-    internal class FakeTubeCalibrator : IProbeResponseCalibrator
-    {
-        public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
-        public void Activate() => IsActive = true;
-        public void Deactivate() => IsActive = false;
-        public bool IsActive { get; private set; }
-        public void Start(Earside earside = Earside.Both) { }
-        public bool Start(out Exception exception, Earside earside = Earside.Both) { exception = null; return true; }
-        public void Stop() { }
-        public Earside Earside => Earside.Undefined;
-        public TubeCalibratorState State => TubeCalibratorState.Undefined;
-        public Earside InvalidCalibration => Earside.Undefined;
-        public IProbeResponseCalibration LeftCalibration => null;
-        public IProbeResponseCalibration RightCalibration => null;
-        public GainPoint[] LeftProbePoints => null;
-        public GainPoint[] RightProbePoints => null;
-        public void Clear(Earside earside) { }
-        public int OctaveBands { get; set; }
-        public int MinFrequency { get; set; }
-        public int MaxFrequency { get; set; }
-        public double TargetLevel { get; set; }
-        public double Tolerance { get; set; }
-    }
-
-    internal class FakeMpo : IMpoControl
-    {
-        public bool IsActive { get; set; }
-        public void Start(int runCount = 2) { }
-        public int ReferenceOffset => 0;
-        public int TargetLevel { get; set; }
-        public ProbePoint[] MakeMpo(Earside earside) => null;
-        public bool IsDataAvailable => false;
-        public void Clear() { }
-        public event Action<Earside, ProbePoint[]> DataAvailable { add { } remove { } }
-        public event Action<bool> Finished { add { } remove { } }
     }
 
     internal class FakeSettingsManager : ISettingsManager

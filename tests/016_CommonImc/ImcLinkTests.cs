@@ -13,6 +13,7 @@ using Common.Interfaces.Setup;
 using Common.Interfaces.Targets;
 using Common.SuiteTools;
 using Common.TargetCalculator;
+using Cores.Core.Rem;
 using Himsa.IMC2.DataDefinitions;
 using Newtonsoft.Json.Linq;
 using Seldavex.Imc.ServerWrapper;
@@ -33,7 +34,7 @@ namespace Tests.CommonImc
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), "Imc_" + Guid.NewGuid().ToString("N"));
         private readonly FakeImcHost m_host = new FakeImcHost();
         private readonly FakeFft m_fft = new FakeFft();
-        private readonly ImcRemCore m_core;
+        private readonly RemCore m_core;
         private readonly FakeModuleController m_controller;
         private readonly ImcControl m_control;
 
@@ -42,7 +43,7 @@ namespace Tests.CommonImc
             SuiteProps.Configuration = new FakeConfiguration(m_dir);
             var settings = new FakeSettingsManager(new RemSettings(), new FittingSettings());
             SeldavexServiceProvider.Register<ISettingsManager>(settings);
-            m_core = new ImcRemCore { Hardware = new FakeHardware(m_fft) };
+            m_core = new RemCore((int)ModuleId.Rem) { Hardware = new FakeHardware(m_fft) };
             m_controller = new FakeModuleController(new FakeHardware { IsSimulated = false }, settings);
             m_control = new ImcControl(m_controller, m_core);
 
@@ -64,7 +65,7 @@ namespace Tests.CommonImc
                 Directory.Delete(m_dir, true);
         }
 
-        private int SetConditions(TSide side)
+        private int SetConditions(TSide side, int level = 65)
         {
             object conditions = new MeasurementConditions
             {
@@ -72,7 +73,7 @@ namespace Tests.CommonImc
                 MeasurementIdentification = TMeasurementIdentification.RealEarUnaidedResponse,
                 MeasurementMode = TMeasurementMode.measREUR,
                 SignalType = TSignalType.PureTone,
-                SignalLevel = 65,
+                SignalLevel = level,
                 AveragingTime = -1,
             };
             var result = m_host.Command(IMCCommandEnum.ic_SetMeasurement, 0, ref conditions);
@@ -133,6 +134,42 @@ namespace Tests.CommonImc
 
             Assert.Equal(IMCErrorType.USER_CLOSED, m_host.Next<ErrorInfo>(e => true).ErrorType);
             m_host.Next<DataReady>(d => d.Status == DataReadyType.MeasurementEnded);
+            Assert.False(m_core.IsRunning);
+            Assert.DoesNotContain(m_controller.TestDatabase.SelectedClient.Sessions, s => s.Any());
+        }
+
+        [Fact]
+        public void ATubeCalibrationTheHostStartsEndsWithItsReportAndCorrectsTheMeasurementAfterIt()
+        {
+            object calibration = new ProbeCalibration { Side = TSide.Right };
+            Assert.Equal(Ok, m_host.Command(IMCCommandEnum.ic_Calibration, 0, ref calibration));
+            Measure(m_fft.Right, Earside.Right);
+            var ended = m_host.Next<DataReady>(d => d.Status == DataReadyType.CalibrationTubeCalibratonEnded);
+            Assert.Equal(TSide.Right, ended.Side);
+            Assert.Equal(string.Empty, ended.StatusText ?? string.Empty);
+
+            // The host's level holds for the right ear too; the tubes' 10 and 15 dB are taken off.
+            Assert.Equal(Ok, SetConditions(TSide.Right, 72));
+            Assert.Equal(Ok, m_host.Command(IMCCommandEnum.ic_StartMeas));
+            Measure(m_fft.Right, Earside.Right);
+            var curve = m_host.Next<DataReady>(d => d.Status == DataReadyType.NewCurve);
+            m_host.Next<DataReady>(d => d.Status == DataReadyType.MeasurementEnded);
+            Assert.Equal(new[] { 0.0, 0.0 }, curve.Data.Select(p => Math.Round((double)(p.Output - p.Input), 3)));
+            var right = (TestSession)m_controller.TestDatabase.SelectedClient.Sessions.Single(s => s.Earside == Earside.Right);
+            Assert.Equal(72.0, ((RemCurveData)((ReXrDataSet)right.Single())[0]).Conditions.SignalLevel);
+        }
+
+        [Fact]
+        public void ALevelTheSignalCannotRaiseStopsTheMeasurementWithAHardwareError()
+        {
+            Assert.Equal(Ok, SetConditions(TSide.Left));
+            Assert.Equal(Ok, m_host.Command(IMCCommandEnum.ic_StartMeas));
+            for (int i = 0; i < 20 && m_core.IsRunning; i++)
+                m_fft.Left.Raise(Earside.Left, new[] { new ProbePoint(1000, 40, 50) });
+
+            // The run is stopped first, then the error is reported.
+            m_host.Next<DataReady>(d => d.Status == DataReadyType.MeasurementEnded);
+            Assert.Equal(IMCErrorType.HARDWARE, m_host.Next<ErrorInfo>(e => true).ErrorType);
             Assert.False(m_core.IsRunning);
             Assert.DoesNotContain(m_controller.TestDatabase.SelectedClient.Sessions, s => s.Any());
         }

@@ -10,8 +10,8 @@ using Seldavex.MvvmTools.Services;
 namespace Cores.Core.Rem
 {
     /// <summary>
-    /// The REM core: the measuring core with the free-field speaker calibrations and the probe
-    /// state monitor of the device.
+    /// The REM core: the measuring core with the free-field speaker calibrations, the probe
+    /// state monitor of the device, its probe tube calibrator and its MPO control.
     /// </summary>
     public class RemCore : RemHitCore, IRemCore
     {
@@ -21,6 +21,7 @@ namespace Cores.Core.Rem
         private GeneralRemSettings m_generalRemSettings;
         private ISpeakerCalibrationManager m_speakerCalibrationManager;
         private IHardware m_outputHardware;
+        private MpoControl m_mpoControl;
 
         public RemCore(int coreNumber)
             : base(coreNumber)
@@ -32,10 +33,7 @@ namespace Cores.Core.Rem
         public ISpeakerCalibrationManager SpeakerCalibrationManager => m_speakerCalibrationManager ??= new SpeakerCalibrationManager(
             Path.Combine(SeldavexServiceProvider.ResolveOrDefault<IConfiguration>()?.CommonSettingsPath ?? string.Empty, SpeakerCalibrationsFile));
 
-        /// <summary>
-        /// No MPO measurement is part of this core.
-        /// </summary>
-        public IMpoControl MpoControl => null;
+        public IMpoControl MpoControl => m_mpoControl ??= new MpoControl(this);
 
         /// <summary>
         /// Hardware that plays the test signal, when another device than the measuring one does;
@@ -54,6 +52,8 @@ namespace Cores.Core.Rem
         }
 
         protected override IHardware SignalHardware => OutputHardware;
+
+        protected override IProbeResponseCalibrator CreateProbeResponseCalibrator() => new RemProbeResponseCalibrator(this);
 
         public IRemProbeStateMonitor ProbeStateMonitor => m_hardware?.Device?.GetInterface<IRemProbeStateMonitor>();
     }

@@ -47,7 +47,6 @@ namespace Cores.Core.RemHit
         private readonly GainPoint[][] m_recd = new GainPoint[2][];
         private readonly ProbePoint[][] m_probeLevelLimits = new ProbePoint[2][];
         private readonly ProbePoint[][] m_sum = new ProbePoint[2][];
-        private readonly ProbePoint[][] m_peak = new ProbePoint[2][];
         private readonly int[] m_count = new int[2];
         private readonly int[] m_sampleCount = new int[2];
         private readonly Result[] m_results = new Result[2];
@@ -82,6 +81,8 @@ namespace Cores.Core.RemHit
             m_testSignal = CreateTestSignal();
             m_testSignal.PropertyChanged += OnTestSignalPropertyChanged;
             m_levelRegulator = CreateLevelRegulator();
+            if (m_levelRegulator != null)
+                m_levelRegulator.TargetLevel = m_level;
         }
 
         public event NewDataPointsDelegate OnProcessData;
@@ -174,7 +175,6 @@ namespace Cores.Core.RemHit
             SetLevelRegulator();
 
             m_probeResponseCalibrator ??= CreateProbeResponseCalibrator();
-            m_probeResponseCalibrator?.Activate();
 
             ApplyMeasurementSettings();
             ActivateSpeakerCalibration();
@@ -217,13 +217,14 @@ namespace Cores.Core.RemHit
         }
 
         /// <summary>
-        /// Hands the current measurements to a level regulator made before.
+        /// Hands the current measurements to a level regulator made before: the RMS of the side
+        /// being measured (left when both are).
         /// </summary>
         protected virtual void SetLevelRegulator()
         {
             if (m_levelRegulator is LevelRegulator regulator)
             {
-                regulator.RmsMeasurement = m_rmsRegulatorMeasurement[0];
+                regulator.RmsMeasurement = m_rmsRegulatorMeasurement[m_activeRunningEarside.SingleOrDefault().Index()];
                 regulator.FftControl = m_fftControl;
             }
         }
@@ -353,15 +354,21 @@ namespace Cores.Core.RemHit
 
         public ITestSignal TestSignal => m_testSignal;
 
+        /// <summary>
+        /// The level to regulate to: one value with the regulator's TargetLevel, whichever of the
+        /// two a caller sets.
+        /// </summary>
         public virtual double Level
         {
-            get => m_level;
+            get => m_levelRegulator?.TargetLevel ?? m_level;
             set
             {
-                if (!SetProperty(value, ref m_level))
+                if (Level == value)
                     return;
+                m_level = value;
                 if (m_levelRegulator != null)
                     m_levelRegulator.TargetLevel = value;
+                OnPropertyChanged(nameof(Level));
             }
         }
 
@@ -547,7 +554,7 @@ namespace Cores.Core.RemHit
         protected void CreateResult(Earside earside, ProbePoint[] points, double referenceRms)
         {
             var index = earside.SingleOrDefault().Index();
-            m_results[index] = new Result(points, referenceRms, m_levelRegulator?.Mode == LevelRegulatorMode.Regulate ? m_level : (double?)null, m_testSignal?.Level ?? 0);
+            m_results[index] = new Result(points, referenceRms, m_levelRegulator?.Mode == LevelRegulatorMode.Regulate ? Level : (double?)null, m_testSignal?.Level ?? 0);
             OnResultData?.Invoke(earside, points);
         }
 
@@ -588,8 +595,8 @@ namespace Cores.Core.RemHit
                     openFit.LevelRegulator = m_levelRegulator;
                     openFit.TestSignal = m_testSignal;
                 }
+                SetLevelRegulator();
                 m_levelRegulator.Mode = IsLevelRegulatorDisabled == true || useStoredLevel ? LevelRegulatorMode.Measure : LevelRegulatorMode.Regulate;
-                m_levelRegulator.TargetLevel = m_level;
                 m_levelRegulator.Tolerance = m_tolerance ?? DefaultLevelTolerance;
                 m_levelRegulator.Reset();
                 if (useStoredLevel)
@@ -658,7 +665,6 @@ namespace Cores.Core.RemHit
         private void ResetSide(int index)
         {
             m_sum[index] = null;
-            m_peak[index] = null;
             m_count[index] = 0;
             m_sampleCount[index] = 0;
             m_refRms[index] = double.NaN;
@@ -713,7 +719,7 @@ namespace Cores.Core.RemHit
 
             OnProcessData?.Invoke(earside, points);
             var average = Accumulate(index, points);
-            OnPeakData?.Invoke(earside, HoldPeak(index, points));
+            OnPeakData?.Invoke(earside, points);
             CreateResult(earside, average, m_refRms[index]);
 
             var stable = m_measurementTime.HasValue
@@ -755,22 +761,6 @@ namespace Cores.Core.RemHit
                 result[i] = new ProbePoint(points[i].Frequency, 10 * Math.Log10(sum[i].Input / count), 10 * Math.Log10(sum[i].Output / count));
             }
             return result;
-        }
-
-        /// <summary>
-        /// Highest level of each band since the start.
-        /// </summary>
-        private ProbePoint[] HoldPeak(int index, ProbePoint[] points)
-        {
-            var peak = m_peak[index];
-            if (peak == null || peak.Length != points.Length)
-                return m_peak[index] = (ProbePoint[])points.Clone();
-            for (int i = 0; i < points.Length; i++)
-            {
-                peak[i].Input = Math.Max(peak[i].Input, points[i].Input);
-                peak[i].Output = Math.Max(peak[i].Output, points[i].Output);
-            }
-            return (ProbePoint[])peak.Clone();
         }
 
         private ProbePoint[] ApplyOffsets(int index, ProbePoint[] points)
