@@ -80,17 +80,7 @@ namespace Common.Interfaces.Core.RemHit
 		/// signal level is to high or limited by probe limits
 		/// </summary>
 		ProbeLimitOverload,
-		NoError = 5,
-		Overload = 6,
-		Unstable = 7,
-		SignalTooLow = 8,
-		OutputLimitExceeded = 9,
-		LevelAboveRange = 10,
-		LevelBelowRange = 11,
-		NoSignalDetected = 12,
-		InvalidMeasurement = 13,
-		UnstableRms = 14,
-		Timeout = 15
+		NoError = 5
 	}
 
 	/// <summary>

@@ -273,8 +273,8 @@ namespace Modules.RemModule.ViewModels.RemCommon
                             TestState = TestState.TooMuchNoise;
                             break;
 
-                        case RegulationErrorState.LevelAboveRange:
-                        case RegulationErrorState.LevelBelowRange:
+                        case RegulationErrorState.CannotReachLevel:
+                        case RegulationErrorState.NotIncreasing:
                             TestState = TestState.CannotReachLevel;
                             break;
                     }

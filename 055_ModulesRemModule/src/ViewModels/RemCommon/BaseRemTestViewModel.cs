@@ -442,15 +442,15 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 case nameof(ILevelRegulator.ErrorState):
                     switch (LevelRegulator.ErrorState)
                     {
-                        case RegulationErrorState.NoSignalDetected:
+                        case RegulationErrorState.TooMuchNoise:
                             TestState = TestState.TooMuchNoise;
                             break;
-                        case RegulationErrorState.InvalidMeasurement:
-                        case RegulationErrorState.UnstableRms:
+                        case RegulationErrorState.CannotReachLevel:
+                        case RegulationErrorState.NotIncreasing:
                             TestState = TestState.CannotReachLevel;
                             break;
-                        // A timeout leaves the test state as it was.
-                        case RegulationErrorState.Timeout:
+                        // A probe limit overload leaves the test state as it was.
+                        case RegulationErrorState.ProbeLimitOverload:
                             break;
                     }
                     break;
