@@ -141,12 +141,12 @@ namespace Common.TargetCalculator
 
         protected AudiometryCurveData GetCommonAudiogram(Earside earside)
         {
-            return m_dataSet?.GetCommonAudiogram(earside, Transducer, ThresholdType.Hearing, AudioMode.Normal);
+            return m_dataSet?.GetCommonAudiogram(earside, Transducer, ThresholdType.Threshold, AudioMode.HL);
         }
 
 		protected AudiometryCurveData GetCommonAudiogram(Earside earside, ITransducer transducer)
 		{
-			return m_dataSet?.GetCommonAudiogram(earside, transducer, ThresholdType.Hearing, AudioMode.Normal);
+			return m_dataSet?.GetCommonAudiogram(earside, transducer, ThresholdType.Threshold, AudioMode.HL);
 		}
 
 		protected virtual AudiometryCurveData CommonAudiogram

@@ -26,7 +26,7 @@ namespace Common.TargetCalculator
 			{
 				return n.TransducerData?.Transducer?.Type == TransducerType.Receiver
 					&& n.Earside == earside
-					&& n.ThresholdType == ThresholdType.Hearing;
+					&& n.ThresholdType == ThresholdType.Threshold;
 			});
 
 			var commonAudiogram = GetCommonAudiogram(earside);

@@ -55,7 +55,7 @@ namespace Common.TargetCalculator
         /// </summary>
         private void UpdateAudiometryData()
         {
-            AudiometryCurveData fittingACAudiogramCurve = m_dataSet?.GetCommonAudiogram(Earside, Transducer, ThresholdType.ACAudiogram, AudioMode.Normal);
+            AudiometryCurveData fittingACAudiogramCurve = m_dataSet?.GetCommonAudiogram(Earside, Transducer, ThresholdType.Threshold, AudioMode.HL);
             var acAudiogramPoints = new List<GainPoint>();
             if (fittingACAudiogramCurve != null)
             {
@@ -72,7 +72,7 @@ namespace Common.TargetCalculator
                 // The BC curve is identified by a bone-conductor transducer on this ear. Its
                 // ThresholdType is still ACAudiogram, so the transducer type is what separates it
                 // from the AC curve.
-                var fittingBCAudiogramCurve = m_dataSet?.FirstOrDefault(audiometryCurveData => audiometryCurveData.TransducerData?.Transducer?.Type == TransducerType.BC && audiometryCurveData.Earside == Earside && audiometryCurveData.ThresholdType == ThresholdType.ACAudiogram);
+                var fittingBCAudiogramCurve = m_dataSet?.FirstOrDefault(audiometryCurveData => audiometryCurveData.TransducerData?.Transducer?.Type == TransducerType.BC && audiometryCurveData.Earside == Earside && audiometryCurveData.ThresholdType == ThresholdType.Threshold);
                 if (fittingBCAudiogramCurve != null)
                 {
                     foreach (var audiometryDataPoint in fittingBCAudiogramCurve)

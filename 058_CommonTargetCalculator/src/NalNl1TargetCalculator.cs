@@ -424,7 +424,7 @@ namespace Common.TargetCalculator
 
       private IList<FittingPoint> ACAudiogramInSpl()
       {
-         var curve = m_dataSet?.GetCommonAudiogram(Earside, Transducer, ThresholdType.Normal, AudioMode.AC);
+         var curve = m_dataSet?.GetCommonAudiogram(Earside, Transducer, ThresholdType.Threshold, AudioMode.HL);
          return MakeSplAudiogram(curve);
       }
 
@@ -458,7 +458,7 @@ namespace Common.TargetCalculator
 
          // The main curve must have usable thresholds at 500, 1000, 2000 and 4000 Hz; otherwise no
          // target is produced.
-         var curveMain = EnsureRequiredThresholds(m_dataSet.GetCommonAudiogram(Earside, Transducer, ThresholdType.Normal, AudioMode.AC), c_RequiredFrequencies);
+         var curveMain = EnsureRequiredThresholds(m_dataSet.GetCommonAudiogram(Earside, Transducer, ThresholdType.Threshold, AudioMode.HL), c_RequiredFrequencies);
          if (curveMain == null)
             return false;
 
@@ -482,7 +482,7 @@ namespace Common.TargetCalculator
             {
                // The opposite ear is read with the transducer of the main curve, so both ears come
                // from the same measurement.
-               curveOther = m_dataSet.GetCommonAudiogram(Earside.Opposite(), curveMain.TransducerData?.Transducer, ThresholdType.Normal, AudioMode.AC);
+               curveOther = m_dataSet.GetCommonAudiogram(Earside.Opposite(), curveMain.TransducerData?.Transducer, ThresholdType.Threshold, AudioMode.HL);
                
                if (curveOther != null)
                {
@@ -504,7 +504,7 @@ namespace Common.TargetCalculator
 
          if (FittingSettings.FittingOutputSettings.UseBone)
          {
-            var curveBoneOrReu = m_dataSet.FirstOrDefault(n => (n.TransducerData?.Transducer?.Type == TransducerType.BC) && n.Earside == Earside && n.ThresholdType == ThresholdType.Normal);
+            var curveBoneOrReu = m_dataSet.FirstOrDefault(n => (n.TransducerData?.Transducer?.Type == TransducerType.BC) && n.Earside == Earside && n.ThresholdType == ThresholdType.Threshold);
 
             if (curveBoneOrReu != null)
             {

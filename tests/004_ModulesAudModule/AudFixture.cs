@@ -85,7 +85,7 @@ namespace Tests.AudModule
                 curve = dataSet.CreateCurve();
                 curve.Earside = earside;
                 curve.AudioMode = AudioMode.HL;
-                curve.ThresholdType = ThresholdType.Hearing;
+                curve.ThresholdType = ThresholdType.Threshold;
                 curve.TransducerData = new TransducerData(AudCore.TransducerManager.FindTransducer("DD45"), earside);
                 dataSet.Add(curve);
             }

@@ -26,7 +26,7 @@ namespace Tests.BaseModule
         [Fact]
         public void EnteringALevelStoresThePointAndClearingItRemovesIt()
         {
-            var curve = new AudiometryCurveData { Earside = Earside.Left, ThresholdType = ThresholdType.Air };
+            var curve = new AudiometryCurveData { Earside = Earside.Left, ThresholdType = ThresholdType.Threshold };
             var editor = new AudometryDataPointEditorViewModel(1000, curve);
 
             editor.Level = 130;
@@ -45,7 +45,7 @@ namespace Tests.BaseModule
         [Fact]
         public void APointAddedToTheCurveShowsInItsFrequencyEditor()
         {
-            var curve = new AudiometryCurveData { Earside = Earside.Right, ThresholdType = ThresholdType.Air };
+            var curve = new AudiometryCurveData { Earside = Earside.Right, ThresholdType = ThresholdType.Threshold };
             var editor = new AudometryDataPointEditorViewModel(2000, curve);
 
             curve.Add(new AudiometryDataPoint(500, 10));
@@ -58,7 +58,7 @@ namespace Tests.BaseModule
         [Fact]
         public void HighFrequenciesShowWhenTheCurveHoldsThemOrWhenAsked()
         {
-            var curve = new AudiometryCurveData { Earside = Earside.Left, ThresholdType = ThresholdType.Air };
+            var curve = new AudiometryCurveData { Earside = Earside.Left, ThresholdType = ThresholdType.Threshold };
             var editor = new AudiometryCurveDataEditorViewModel(curve);
             Assert.Equal(8000, editor.AllPoints.Max(p => p.Frequency));
 

@@ -92,7 +92,7 @@ namespace Tests.HlsMhaModule
         public void MhaAmplifiesTheAudiogramTargetWithTheCompressor()
         {
             var dataSet = TargetCalculatorTests.DataSet(
-                TargetCalculatorTests.Curve(Earside.Left, TransducerType.AC, ThresholdType.Hearing, AudioMode.Normal, (1000, 26), (2000, 52)));
+                TargetCalculatorTests.Curve(Earside.Left, TransducerType.AC, ThresholdType.Threshold, AudioMode.HL, (1000, 26), (2000, 52)));
             var target = TargetCalculatorManager.CreateTargetCalculator(FittingPrescriptionType.Audiogram);
             target.DataSet = dataSet;
             target.Earside = Earside.Left;
@@ -115,8 +115,8 @@ namespace Tests.HlsMhaModule
         public void TheMhaPrescriptionsTakeOneEarOrJoinBothAtTheirSharedFrequencies()
         {
             var dataSet = TargetCalculatorTests.DataSet(
-                TargetCalculatorTests.Curve(Earside.Left, TransducerType.AC, ThresholdType.Hearing, AudioMode.Normal, (1000, 20), (2000, 40)),
-                TargetCalculatorTests.Curve(Earside.Right, TransducerType.AC, ThresholdType.Hearing, AudioMode.Normal, (1000, 30), (2000, 10), (4000, 50)));
+                TargetCalculatorTests.Curve(Earside.Left, TransducerType.AC, ThresholdType.Threshold, AudioMode.HL, (1000, 20), (2000, 40)),
+                TargetCalculatorTests.Curve(Earside.Right, TransducerType.AC, ThresholdType.Threshold, AudioMode.HL, (1000, 30), (2000, 10), (4000, 50)));
 
             IEnumerable<(int, double)> Target(FittingPrescriptionType type, Earside ear)
             {

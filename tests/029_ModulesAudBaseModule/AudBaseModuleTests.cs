@@ -352,6 +352,9 @@ namespace Tests.AudBaseModule
         private readonly ITransducer m_insert = Transducer("IP30", TransducerType.AC);
         private readonly ITransducer m_bone = Transducer("B71", TransducerType.BC);
 
+        // The core registered by other tests, given back afterwards.
+        private readonly IAudCore m_registeredCore = SeldavexServiceProvider.ResolveOrDefault<IAudCore>();
+
         public TransducerSetupTests()
         {
             var manager = Fake<ITransducerManager>.Create(new Dictionary<string, object>
@@ -365,6 +368,8 @@ namespace Tests.AudBaseModule
         public void Dispose()
         {
             SeldavexServiceProvider.UnRegister<IAudCore>();
+            if (m_registeredCore != null)
+                SeldavexServiceProvider.Register(m_registeredCore);
             SuiteProps.Configuration = null;
         }
 

@@ -33,8 +33,8 @@ namespace Tests.RemModule
         {
             var curve = new AudiometryDataSet().CreateCurve();
             curve.Earside = Earside.Right;
-            curve.ThresholdType = ThresholdType.Hearing;
-            curve.AudioMode = AudioMode.Normal;
+            curve.ThresholdType = ThresholdType.Threshold;
+            curve.AudioMode = AudioMode.HL;
             curve.TransducerData = new TransducerData { Type = TransducerType.AC };
             curve.Add(new AudiometryDataPoint(500, 40));
             curve.Add(new AudiometryDataPoint(1000, 50));

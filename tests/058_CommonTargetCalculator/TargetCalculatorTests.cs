@@ -48,7 +48,7 @@ namespace Tests.CommonTargetCalculator
         }
 
         private static AudiometryCurveData Audiogram(params (int f, double level)[] points) =>
-            Curve(Earside.Right, TransducerType.AC, ThresholdType.Hearing, AudioMode.Normal, points);
+            Curve(Earside.Right, TransducerType.AC, ThresholdType.Threshold, AudioMode.HL, points);
 
         private static IList<FittingPoint> Reig(FittingPrescriptionType rule, AudiometryDataSet dataSet, Earside ear = Earside.Right)
         {
@@ -113,7 +113,7 @@ namespace Tests.CommonTargetCalculator
         [Fact]
         public void BergerAddsAFifthOfTheGapToTheReceiverThresholdWhenItExceeds3Db()
         {
-            var receiver = Curve(Earside.Right, TransducerType.Receiver, ThresholdType.Hearing, AudioMode.Normal, (1000, 44), (2000, 30));
+            var receiver = Curve(Earside.Right, TransducerType.Receiver, ThresholdType.Threshold, AudioMode.HL, (1000, 44), (2000, 30));
             receiver.TransducerData.Transducer = new FakeTransducer(TransducerType.Receiver);
 
             var target = Reig(FittingPrescriptionType.Berger, DataSet(Audiogram((1000, 48), (2000, 60)), receiver));
@@ -247,7 +247,7 @@ namespace Tests.CommonTargetCalculator
         [Fact]
         public void DslTargetFollowsTheAudiogramOfTheCalculatorsEar()
         {
-            var audiogram = TargetCalculatorTests.Curve(Earside.Right, TransducerType.AC, ThresholdType.ACAudiogram, AudioMode.Normal,
+            var audiogram = TargetCalculatorTests.Curve(Earside.Right, TransducerType.AC, ThresholdType.Threshold, AudioMode.HL,
                 (500, 30), (1000, 40), (2000, 50), (4000, 60));
             var calculator = TargetCalculatorManager.CreateTargetCalculator(FittingPrescriptionType.Dsl);
             calculator.Settings = m_settings;

@@ -193,7 +193,7 @@ namespace Modules.AudBaseModule.ViewModels
             OnPropertyChanged(nameof(CurrentAudioMode));
         }
 
-        public AudioMode CurrentAudioMode { get { return (SelectedTest as BaseAudiometryTestViewModel)?.AudioMode ?? AudioMode.Normal; } }
+        public AudioMode CurrentAudioMode { get { return (SelectedTest as BaseAudiometryTestViewModel)?.AudioMode ?? AudioMode.HL; } }
 
         void OnSelectedTestPropertyChanged(object sender, PropertyChangedEventArgs args)
         {

@@ -2497,7 +2497,7 @@ namespace Modules.AudBaseModule.ViewModels
             // the result is null.
             return (m_moduleController.Sessions.FirstOrDefault(s => s.ModuleId == ModuleId.Aud)?
                     .FirstOrDefault(d => d.TestId == TestId.ToneAudiometry) is AudiometryDataSet curves)
-                ? curves.GetCommonAudiogram(earside, transducer, ThresholdType.Hearing, audioMode ?? AudioMode)
+                ? curves.GetCommonAudiogram(earside, transducer, ThresholdType.Threshold, audioMode ?? AudioMode)
                 : null;
         }
 

@@ -23,7 +23,7 @@ namespace Modules.AudBaseModule.ViewModels
         protected bool m_isHighFrequencySupported;
         protected bool m_frequencyChangedWithJumpStrategy;
         protected bool m_jumpStrategyDirectionIsDown;
-        protected ThresholdType m_thresholdType = ThresholdType.Hearing;
+        protected ThresholdType m_thresholdType = ThresholdType.Threshold;
         protected int m_frequency = 1000;
         protected FrequencyRange m_frequencyRange = FrequencyRange.Normal;
         protected int m_maxSupportedFrequency = 8000;
@@ -350,7 +350,7 @@ namespace Modules.AudBaseModule.ViewModels
                 Stop();
                 m_thresholdType = value;
                 DeletePointCommand.Update();
-                IsAidedAllowed = m_outputsViewModel.SelectedOutputViewModel.OutputType.IsFreeField() && m_thresholdType == ThresholdType.Hearing;
+                IsAidedAllowed = m_outputsViewModel.SelectedOutputViewModel.OutputType.IsFreeField() && m_thresholdType == ThresholdType.Threshold;
                 OnPropertyChanged("ThresholdType");
             }
         }

@@ -134,7 +134,7 @@ namespace Common.Interfaces.Enums
         Yellow = Red | Green
     }
 
-    public enum ThresholdType { Undefined, Threshold, UCL, MCL, SDT, Discomfort, Srt, Normal, BoneConduction, HL, Hearing, Air, Manual, Masked, Apct, Tolerance, ACAudiogram, Loudness, Acceleration, UnmaskedBone, Aided, SD50, NonInvasive, Recorded, Test, Retest, UnMasked, Behavioral, Pure, NotThreshold }
+    public enum ThresholdType { Undefined, Threshold, UCL, MCL, SDT, Discomfort, Srt, BoneConduction, HL, Masked, Apct, Tolerance, Loudness, Acceleration, UnmaskedBone, Aided, SD50, NonInvasive, Recorded, Test, Retest, UnMasked, Behavioral, NotThreshold }
 
     [DataContract]
     public enum TransducerType
@@ -901,7 +901,7 @@ namespace Common.Interfaces.Enums
         InductionCoil = TestId.InductionCoil,
     }
 
-    public enum AudioMode { Undefined, HL, SPL, Absolute, Normal, Unaided, None, AC, NormalHearing, PURETONE, Au, OverPhones, Audiometry, SpeechOnly, STD_AudioMode, A40mVpa, NCL, Speaker, Free, Diotic, eAC_Earphone, RecordMode, SL, External, Aided, SoundInNoise, Listen, AudioModeHi }
+    public enum AudioMode { Undefined, HL, SPL, Absolute, Unaided, None, NormalHearing, PURETONE, Au, OverPhones, Audiometry, SpeechOnly, STD_AudioMode, A40mVpa, NCL, Speaker, Free, Diotic, eAC_Earphone, RecordMode, SL, External, Aided, SoundInNoise, Listen, AudioModeHi }
 
     public enum FrequencyRange { Undefined, Normal, Full, Mid, High, Below8k, Above8k, SpeechToneRange, Narrow, Default, Expanded, Low, Tin, Extended, Standard }
 

@@ -423,7 +423,7 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
         var curveData = curveDataObject as AudiometryCurveData;
         // Air curves are matched by transducer. Other threshold types are matched regardless of
         // transducer.
-        var oppositeCurveData = (curveData.ThresholdType == ThresholdType.Air) ? DataSet.GetAudiogram(
+        var oppositeCurveData = (curveData.ThresholdType == ThresholdType.Threshold) ? DataSet.GetAudiogram(
             curveData.Earside.Opposite(), curveData.TransducerData.Transducer, curveData.AudioMode, curveData.ThresholdType, curveData.IsAided) :
             DataSet.GetAudiogram(curveData.Earside.Opposite(), null, curveData.AudioMode,
             curveData.ThresholdType, curveData.IsAided);
@@ -989,14 +989,14 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
     public AudiometryCurveData GetCurrentAudiogram(Earside earside, bool create = false)
     {
         var curveData = m_dataSet.GetAudiogram(earside, OutputsViewModel.SelectedOutputViewModel.Transducer,
-            AudioMode, ThresholdType.Air, m_isAided);
+            AudioMode, ThresholdType.Threshold, m_isAided);
         if (curveData is null && create)
         {
             curveData = m_dataSet.CreateCurve();
             curveData.AudioMode = m_audioMode;
             curveData.Signal = SignalChannel.SignalType;
             curveData.IsPulsed = SignalChannel.PulseType.IsPulsed();
-            curveData.ThresholdType = ThresholdType.Air;
+            curveData.ThresholdType = ThresholdType.Threshold;
             curveData.TransducerData = new TransducerData(OutputsViewModel.SelectedOutputViewModel.Transducer, earside);
             curveData.Earside = earside;
             curveData.IsAided = m_isAided;

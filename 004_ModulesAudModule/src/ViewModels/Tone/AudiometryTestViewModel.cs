@@ -171,7 +171,7 @@ namespace Modules.AudModule.ViewModels.Tone
             // The caller must pass an AudiometryCurveData. Anything else becomes null here and is
             // dereferenced on the next line.
             var data = curveDataObject as AudiometryCurveData;
-            var old = data.ThresholdType == ThresholdType.Manual
+            var old = data.ThresholdType == ThresholdType.Threshold
                     ? DataSet.GetAudiogram(data.Earside.Opposite(), data.TransducerData.Transducer, data.AudioMode,
                         data.ThresholdType, data.IsAided)
                     : DataSet.GetAudiogram(data.Earside.Opposite(), null, data.AudioMode, data.ThresholdType,
@@ -513,7 +513,7 @@ namespace Modules.AudModule.ViewModels.Tone
             if (earside == Earside.Current)
                 earside = Earside;
 
-            var data = m_thresholdType == ThresholdType.Manual
+            var data = m_thresholdType == ThresholdType.Threshold
                     ? DataSet.GetAudiogram(earside, m_outputsViewModel.SelectedOutputViewModel.Transducer, m_audioMode,
                         m_thresholdType, m_isAided)
                     : DataSet.GetAudiogram(earside, null, m_audioMode, m_thresholdType, m_isAided);
@@ -884,7 +884,7 @@ namespace Modules.AudModule.ViewModels.Tone
                 switch (outputType)
                 {
                     case OutputType.Manual:
-                        ThresholdType = ThresholdType.Manual;
+                        ThresholdType = ThresholdType.Threshold;
                         break;
 
                     case OutputType.AC2:
@@ -900,7 +900,7 @@ namespace Modules.AudModule.ViewModels.Tone
             }
 
             // Aided testing applies only to free field with manual thresholds.
-            IsAidedAllowed = outputType.IsFreeField() && m_thresholdType == ThresholdType.Manual;
+            IsAidedAllowed = outputType.IsFreeField() && m_thresholdType == ThresholdType.Threshold;
         }
 
         #endregion

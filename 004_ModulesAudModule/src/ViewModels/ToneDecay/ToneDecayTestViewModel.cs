@@ -295,7 +295,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
 
             if (m_audiometer != null)
             {
-                m_audiometer.AudioMode = AudioMode.Normal;
+                m_audiometer.AudioMode = AudioMode.HL;
                 SignalChannel.PropertyChanged += OnMainChannelPropertyChanged;
 
                 // The tone is continuous and stays off until Start presents it.

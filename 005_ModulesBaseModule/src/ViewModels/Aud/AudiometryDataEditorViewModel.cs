@@ -37,13 +37,13 @@ namespace Modules.BaseModule.ViewModels.Aud
 
         private ITransducer m_selectedTransducer;
 
-        private ThresholdType m_selectedThresholdType = ThresholdType.Air;
+        private ThresholdType m_selectedThresholdType = ThresholdType.Threshold;
 
         private readonly List<Earside> m_earsides = new List<Earside> { Earside.Left, Earside.Right };
 
         private readonly IObservableCollection<ThresholdType> m_thresholdTypes = new ObservableCollection<ThresholdType>
         {
-            ThresholdType.Air,
+            ThresholdType.Threshold,
             ThresholdType.BoneConduction,
             ThresholdType.UnmaskedBone
         };
@@ -137,7 +137,7 @@ namespace Modules.BaseModule.ViewModels.Aud
         /// </summary>
         private bool OnCanExecute()
         {
-            if (SelectedThresholdType == ThresholdType.Air)
+            if (SelectedThresholdType == ThresholdType.Threshold)
             {
                 return !m_audiometryDataSet.Any(n =>
                     n.ThresholdType == SelectedThresholdType && n.Earside == SelectedEarside);

@@ -350,7 +350,7 @@ namespace Common.Print.ViewModels.Hit
                 {
                     // The whole earside value is passed here, not the current side, so with Both
                     // the same common audiogram is built on each pass.
-                    curveData = audiometryDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.Normal);
+                    curveData = audiometryDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.HL);
 
                     if (curveData != null)
                     {
@@ -362,7 +362,7 @@ namespace Common.Print.ViewModels.Hit
                     {
                         // When no measured discomfort level exists, a predicted one is derived
                         // from the threshold curve.
-                        curveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Normal));
+                        curveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.HL));
                     }
                 }
                 else

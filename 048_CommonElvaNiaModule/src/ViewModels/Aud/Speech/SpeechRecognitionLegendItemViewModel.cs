@@ -113,7 +113,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 			// ReSharper disable once SwitchStatementMissingSomeCases
 			switch (SpeechCurveData.ThresholdType)
 			{
-				case ThresholdType.Normal:
+				case ThresholdType.Threshold:
 				case ThresholdType.Discomfort:
 					// The aided marker is added even when no level and score are available yet.
 					if (SpeechCurveData.IsAided) { description += ", " + Resources.Aided_String; }

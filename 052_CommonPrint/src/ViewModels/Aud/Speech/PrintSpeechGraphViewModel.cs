@@ -45,7 +45,7 @@ namespace Common.Print.ViewModels.Aud.Speech
         /// </summary>
         private bool m_isSpeechRecognitionShown = true;
         private bool m_isWordRecognitionShown = true;
-        private AudioMode m_audioMode = AudioMode.AC;
+        private AudioMode m_audioMode = AudioMode.HL;
         #endregion
 
         /*--------------------------------------------------------------------*/
