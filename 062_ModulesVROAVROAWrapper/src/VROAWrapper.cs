@@ -15,7 +15,15 @@ public enum VROAEventType
 	NetworkError,
 	EnterTest,
 	ClientAppQuitTest,
-	ModeEntry
+	ModeEntry,
+	// The names the module reads these events under.
+	VROA_EVENT_OPENED = HandshakeOK,
+	VROA_EVENT_CLOSED = ClientAppCloseConnection,
+	VROA_EVENT_TEST_RESUMED = EnterTest,
+	VROA_EVENT_TEST_STOPPED = ClientAppQuitTest,
+	VROA_EVENT_TEST_MODE = ModeEntry,
+	VROA_EVENT_UNKNOWN = Undefined,
+	VROA_EVENT_TEST_PAUSED = ModeEntry + 1
 }
 
 public delegate void VROAPresentReward2MonitorsDelegate(int rewardId, int msDuration, int nFlag);
@@ -38,7 +46,9 @@ public enum VROATransducerType
 	Inserts,
 	FF,
 	BC,
-	Headphone
+	Headphone,
+	// The one engine value no other module name takes, so the transducer setter accepts it.
+	VROA_TRANSDUCER_BONE_OTICON = Inserts
 }
 
 public enum VROAModeType

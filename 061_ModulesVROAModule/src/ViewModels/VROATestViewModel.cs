@@ -733,10 +733,10 @@ namespace Modules.VROAModule.ViewModels
             switch (transducer.Type)
             {
                 case TransducerType.Ear:
-                    return VROATransducerType.VROA_TRANSDUCER_EARPHONE;
+                    return VROATransducerType.Headphone;
 
                 case TransducerType.FF:
-                    return VROATransducerType.VROA_TRANSDUCER_FF;
+                    return VROATransducerType.FF;
 
                 case TransducerType.BC:
                     if (transducer.SubType == TransducerSubType.Oticon)
@@ -744,7 +744,7 @@ namespace Modules.VROAModule.ViewModels
                         return VROATransducerType.VROA_TRANSDUCER_BONE_OTICON;
                     }
 
-                    return VROATransducerType.VROA_TRANSDUCER_BONE;
+                    return VROATransducerType.BC;
 
                 case TransducerType.None:
                     throw new Exception("Unable to convert to VROATransducerType");
