@@ -14,34 +14,23 @@ using Common.Config.TestSettings.Rem.Fitting;
 using Common.Config.TestSettings.Rem.Lsm;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
-using Common.Data.Conditions;
 using Common.Data.Rem.Common;
 using Common.Data.Rem.Lsm;
 using Common.Data.Rem.Mpo;
 using Common.Data.Rem.ReXr;
 using Common.Data.Rem.Recd;
-using Common.Data.Stats;
-using Common.Data.Themes.Generic;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Rem;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Localization;
 using Common.Interfaces.Targets;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.ElvaNia.Module.ViewModels.Common;
 using Common.ElvaNia.Module.ViewModels.Rem;
-using Common.ElvaNia.Module.ViewModels.Rem.Fittings;
-using Common.ElvaNia.Module.ViewModels.Settings;
-using Common.ElvaNia.Module.ViewModels.Settings.Rem;
 using Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves;
-using Common.Print.Data.Converters.Image;
 using Common.Print.Data.Enums;
-using Common.Print.Data.Localization;
-using Common.Print.ViewModels.Export;
 using Common.Print.ViewModels.Standard;
-using Common.Print.Views.Rem.EarCanalVolume;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
@@ -381,7 +370,7 @@ namespace Common.Print.ViewModels.Rem
 
                 // Prescription type depends on the test id, so calculators must be recreated
                 // whenever TestId changes.
-                var targetCalculator = TargetCalculatorManager.CreateTargetCalculator(FittingSettings.GetPrescriptionType(TestId));
+                var targetCalculator = TargetCalculatorManager.CreateTargetCalculator(FittingSettings.GetPrescriptionType(PrescriptionTestId));
                 if (targetCalculator != null)
                 {
                     targetCalculator.Earside = i.ToEarside();
@@ -792,19 +781,18 @@ namespace Common.Print.ViewModels.Rem
                         Earside earside = earsideIdx.ToEarside();
                         // For SPL prescriptions the HL audiogram is converted to SPL; for other
                         // types thresholds and UCL come from the target calculator in dB HL.
-                        if (FittingSettings.GetPrescriptionType(m_testId) == FittingPrescriptionType.Spl)
+                        if (FittingSettings.GetPrescriptionType(PrescriptionTestId) == FittingPrescriptionType.Spl)
                         {
                             audiometryCurveData = audiometryDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.Au);
                             if (audiometryCurveData != null)
                             {
-                                audiometryCurveData = audiometryCurveData.HL2SPL();
+                                audiometryCurveData = HL2SPLCalculator.HL2SPL(audiometryCurveData);
                             }
                             else if (thresholdType == ThresholdType.UCL)
                             {
                                 // With no measured UCL, a predicted UCL is derived from the
                                 // threshold audiogram.
-                                audiometryCurveData = audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Au)
-                                    .CalcPredictedUCL();
+                                audiometryCurveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Au));
                             }
                         }
                         else
@@ -835,8 +823,7 @@ namespace Common.Print.ViewModels.Rem
                             }
                             else if (thresholdType == ThresholdType.UCL)
                             {
-                                audiometryCurveData = audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Au)
-                                    .CalcPredictedUCL();
+                                audiometryCurveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Au));
                             }
                         }
 
@@ -930,6 +917,12 @@ namespace Common.Print.ViewModels.Rem
         [CloneIgnore] public List<TestId> TestIds => m_testIds;
 
         /// <summary>
+        /// The fitting settings keep one prescription per configuration: LSM, REIG, and REAR for
+        /// every other REM test.
+        /// </summary>
+        private TestId PrescriptionTestId => IsLsm ? TestId.HeadphoneLsmConfiguration : m_testId == TestId.REIG ? TestId.ReigConfiguration : TestId.RearConfiguration;
+
+        /// <summary>
         /// The speech-curve LSM view shifts the banana down by 10 dB; every other view uses no
         /// offset.
         /// </summary>
@@ -952,7 +945,7 @@ namespace Common.Print.ViewModels.Rem
             // curve type; otherwise it is removed from the graph.
             if (TestId == TestId.Re_Both || TestId == TestId.LiveSpeechMap)
             {
-                if (FittingSettings.GetPrescriptionType(m_testId) == FittingPrescriptionType.Spl)
+                if (FittingSettings.GetPrescriptionType(PrescriptionTestId) == FittingPrescriptionType.Spl)
                 {
                     if (!IsGainCurveType)
                     {
