@@ -10,7 +10,6 @@ using Modules.BaseModule.ViewModels;
 using Modules.VROAModule.Base;
 using Modules.VROAModule.Print.ViewModels;
 using Modules.VROAModule.ViewModels;
-using Modules.VROAModule.ViewModels.Data;
 using System;
 using System.IO;
 using System.Linq;

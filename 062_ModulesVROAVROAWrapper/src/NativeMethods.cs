@@ -65,6 +65,10 @@ internal static unsafe class NativeMethods
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void SetStimOnsetDelay(int delay);
 
+	[DllImport(Engine, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+	[SuppressUnmanagedCodeSecurity]
+	internal static extern void SetRewardsTitles(string titles);
+
 	[DllImport(Engine, CallingConvention = CallingConvention.Cdecl)] internal static extern void RegisterCallbackOnHandshakeOK(void* callback);
 	[DllImport(Engine, CallingConvention = CallingConvention.Cdecl)] internal static extern void RegisterCallbackOnClientAppCloseConnection(void* callback);
 	[DllImport(Engine, CallingConvention = CallingConvention.Cdecl)] internal static extern void RegisterCallbackOnNetworkError(void* callback);

@@ -38,6 +38,19 @@ public partial class VROAWrapper
 	}
 
 	/// <summary>
+	/// The reward titles, comma separated in playlist order; the engine names a reward by its
+	/// place in this list.
+	/// </summary>
+	public string RewardsTitles
+	{
+		set
+		{
+			NativeMethods.SetRewardsTitles(value ?? string.Empty);
+			GC.KeepAlive(this);
+		}
+	}
+
+	/// <summary>
 	/// Closes the engine when it is open and drops the host window; safe to call when not open.
 	/// </summary>
 	public void Close()

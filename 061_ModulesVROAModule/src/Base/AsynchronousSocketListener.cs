@@ -10,6 +10,7 @@ using System.Windows.Threading;
 using Common.Data.Helpers;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Helpers.Implementations;
+using Common.Data.VROA;
 using Modules.VROAModule.Base.Remote;
 using Newtonsoft.Json;
 

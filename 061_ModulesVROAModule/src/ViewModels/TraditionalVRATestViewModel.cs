@@ -19,8 +19,6 @@ using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Playlists;
 using Common.Localization.Properties;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
-using Common.Presentation.Common;
-using Common.Settings.Helpers;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
@@ -36,6 +34,7 @@ using Modules.VROAModule.Base.Remote;
 using Modules.VROAModule.Views;
 using Modules.VROAModule.Views.SidePanels;
 using Newtonsoft.Json;
+using InputType = Common.Interfaces.Enums.InputType;
 
 namespace Modules.VROAModule.ViewModels;
 

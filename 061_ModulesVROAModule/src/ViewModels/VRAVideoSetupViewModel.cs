@@ -7,6 +7,7 @@ using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Modules.VROAModule.Base;
+using Common.Data.VROA;
 using Modules.VROAModule.Base.Remote;
 using Modules.VROAModule.ViewModels.Setup;
 using Modules.VROAModule.Views.Setup;

@@ -17,18 +17,13 @@ using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Events;
 using Common.Interfaces.ModuleInterface;
 using Common.Localization.Properties;
-using Common.ElvaNia.Events;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
-using Common.ElvaNia.SidePanels;
 using Common.SuiteTools;
-using Common.Utilities;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
-using Seldavex.MvvmTools.Exceptions;
 using Seldavex.MvvmTools.Helpers;
 using Modules.AudBaseModule.ViewModels;
 using Modules.BaseModule.ViewModels;
@@ -42,7 +37,6 @@ using Resources = Common.Localization.Properties;
 #region Using - bottom
 
 using Common.Icons;
-using ValueType = Common.Interfaces.Enums.ValueType;
 
 #endregion
 

@@ -69,8 +69,8 @@ namespace Modules.VROAModule.ViewModels
             // Order matters here: ShownTestSettings is assigned before the tests are added to
             // m_tests.
             ShownTestSettings = VROASettings.ShownTestSettings;
-            m_tests.Add(m_vraTestViewModel);
-            m_tests.Add(m_traditionalVRATestViewModel);
+            Tests.Add(m_vraTestViewModel);
+            Tests.Add(m_traditionalVRATestViewModel);
         }
 
         protected override string PlaylistManagerKey

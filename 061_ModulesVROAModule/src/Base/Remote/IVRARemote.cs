@@ -1,6 +1,7 @@
 namespace Modules.VROAModule.Base.Remote
 {
     using Common.Interfaces.Enums;
+    using Common.Data.VROA;
     using System;
     using System.Collections.Generic;
     using System.IO;

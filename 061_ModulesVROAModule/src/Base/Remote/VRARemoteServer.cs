@@ -3,7 +3,7 @@ namespace Modules.VROAModule.Base.Remote
     using Common.Interfaces.Enums;
     using Common.SuiteTools;
     using Seldavex.MvvmTools.Helpers.Implementations;
-    using SettingsUi.Settings;
+    using Common.Data.VROA;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -136,7 +136,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         /// </value>
         [Group("Default")]
         [AvailableValuesList(SignalType.SpeechNoise, SignalType.Narrowband,SignalType.MultiSignal,SignalType.Speech)]
-        [View(ViewType.Radio)]
+        [View(ViewType.ListRadioButton)]
         [Label("DefaultSignal_Desc")]
         public SignalType DefaultSignalType
         {

@@ -12,6 +12,7 @@ using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Microsoft.Win32;
 using Modules.VROAModule.Base;
+using Common.Data.VROA;
 using Modules.VROAModule.Base.Remote;
 using Modules.VROAModule.Views.Setup;
 
@@ -26,7 +27,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         #endregion
 
         #region Constructor
-        public VRAVideoDetailsViewModel(VRAPlaylistManager playlistManager, IList<RewardVideoDTO> allRewards, RewardVideoDTO editReward)
+        public VRAVideoDetailsViewModel(VRAPlaylistManager playlistManager, IList<RewardVideoDTO> allRewards = null, RewardVideoDTO editReward = null)
         {
             m_playlistManager = playlistManager;
             IsNew = editReward == null;

@@ -205,7 +205,7 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         private void OnVROASettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (args.PropertyName == nameof(VROASettings.PortNumber))
+            if (args.PropertyName == nameof(VRACommonSettings.PortNumber))
                 return;
         }
 

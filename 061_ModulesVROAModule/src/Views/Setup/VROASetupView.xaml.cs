@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using Common.SuiteTools;
-using Common.SuiteTools.UserControls;
 
 namespace Modules.VROAModule.Views.Setup
 {
