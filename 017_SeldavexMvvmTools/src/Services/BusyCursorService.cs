@@ -9,7 +9,7 @@ namespace Seldavex.MvvmTools.Services
     /// <summary>
     ///   The busy cursor service. 
     /// </summary>
-    public class BusyCursorService : IBusyCursorService
+    public class BusyCursorService : IBusyCursorService, Seldavex.MvvmTools.Services.Interfaces.IBusyCursorService
     {
         private readonly FrameworkElement m_frameworkElement;
         /// <summary>

@@ -39,6 +39,8 @@ namespace SelviTix.VRAClient
             {
                 // STEP: Create configuration
                 m_configuration = new Configuration("VRAClient");
+                SuiteProps.Configuration = m_configuration;
+                SuiteProps.Register<Common.Interfaces.Configuration.IConfiguration>(m_configuration);
 
                 // STEP: Setup single instance
                 var singleInstaceProvider = new SingleInstance(@"Global\SelviTix_VRAClient_UID");

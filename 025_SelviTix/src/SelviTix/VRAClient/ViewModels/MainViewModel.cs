@@ -17,7 +17,6 @@ using System.Windows.Threading;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Services;
 using SelviTix.VRAClient.Properties;
-using SelviTix.VRAClient.ViewModels.Controls;
 using SelviTix.VRAClient.ViewModels.Setup;
 using SelviTix.VRAClient.Views;
 using Common.Localization.Properties;
@@ -198,17 +197,16 @@ namespace SelviTix.VRAClient.ViewModels
         {
             // PropertyChanged is raised only once a view exists to bind to the commands.
             var notify = (m_view != null);
-            ShowSetupCommand = new ManualCommand(() => { IsShowingSetup = !IsShowingSetup; },
-                null);
+            ShowSetupCommand = new ManualCommand(() => { IsShowingSetup = !IsShowingSetup; });
             if (notify) OnPropertyChanged("ShowSetupCommand");
 
-            BackCommand = new ManualCommand(Back, null);
+            BackCommand = new ManualCommand(Back);
             if (notify) OnPropertyChanged("BackCommand");
 
             OpenSupportPageCommand = new ManualCommand(() =>
             {
-                Process.Start(Properties.Resources.ManufacturerURL);
-            }, null);
+                Process.Start(m_configuration.ManufacturerUrl);
+            });
             if (notify) OnPropertyChanged("OpenSupportPageCommand");
         }
 

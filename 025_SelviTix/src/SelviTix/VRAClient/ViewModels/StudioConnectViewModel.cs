@@ -15,6 +15,7 @@ using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Services.Interfaces;
 using SelviTix.VRAClient.ViewModels.Setup;
 using SelviTix.VRAClient.Views;
+using Common.Data.VROA;
 using Modules.VROAModule.Base;
 using Modules.VROAModule.Base.Remote;
 

@@ -43,7 +43,7 @@ namespace SelviTix.VRAClient.ViewModels.Setup
 			// The generic tab builds its editor view from the wrapped settings list; the other
 			// arguments are left null.
 			m_genericSetupTabViewModel = new GenericSetupTabViewModel(null, null, null, base.Settings, null, true);
-			m_view = m_genericSetupTabViewModel.View;
+			m_view = (FrameworkElement)m_genericSetupTabViewModel.View;
 		}
 
 		public override string AccessLevelName => "ConnectionSetup";
