@@ -37,9 +37,9 @@ namespace Modules.VROAModule.Base
         public static string RewardsFolderPath => Path.Combine(SuiteProps.Configuration.DataPath, "Rewards");
 
         /// <summary>
-        /// The reward videos installed with the program.
+        /// The reward videos installed with the program (its RewardsBase folder).
         /// </summary>
-        public static string BaseRewardsFolderPath => Path.Combine(SuiteProps.Configuration.InstallPath, "Rewards");
+        public static string BaseRewardsFolderPath => Path.Combine(SuiteProps.Configuration.InstallPath, "RewardsBase");
 
         private static string PlaylistsFolderPath => Path.Combine(SuiteProps.Configuration.DataPath, "Playlists");
 

@@ -174,7 +174,7 @@ namespace Modules.VROAModule.ViewModels
                 // Assigned through RemoteServer, not the field, so the ClientCount handler is
                 // attached.
                 this.RemoteServer = new VRARemoteServer();
-                this.RemoteServer.StartServer(this.VRACommonSettings.ControlPortNumber);
+                this.RemoteServer.StartServer(this.VRACommonSettings.ControlPortNumber, this.VRACommonSettings.ControlHostName);
             }
 
             if (this.VRACommonSettings.EnableIPBroadcast && this.m_ipBroadcaster == null)

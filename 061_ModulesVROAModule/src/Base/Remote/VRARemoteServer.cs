@@ -31,7 +31,7 @@ namespace Modules.VROAModule.Base.Remote
         private readonly Dictionary<Guid, IVRARemoteClient> m_clients = new Dictionary<Guid, IVRARemoteClient>();
         private TimeSpan m_initTimeout = TimeSpan.FromSeconds(10);
         private TimeSpan m_ioTimeout = TimeSpan.FromSeconds(10);
-        public void StartServer(int port)
+        public void StartServer(int port, string hostName)
 		{
 			// Check if already started
 			if (m_serviceHost != null)
@@ -41,7 +41,7 @@ namespace Modules.VROAModule.Base.Remote
 
             try
             {
-                Uri serverUri = new Uri(string.Format("net.tcp://0.0.0.0:{0}/VRARemote", port));
+                Uri serverUri = new Uri(string.Format("net.tcp://{0}:{1}/VRARemote", hostName, port));
                 m_serviceHost = new ServiceHost(this)
                 {
                     CloseTimeout = m_initTimeout,

@@ -29,6 +29,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         /// </summary>
         private ushort m_portNumber = 39063;
         private ushort m_controlPortNumber = 39060;
+        private string m_controlHostName = "localhost";
         /// <summary>
         /// Takes effect only while IsLocalPresentation is false.
         /// </summary>
@@ -231,6 +232,24 @@ namespace Modules.VROAModule.ViewModels.Setup
             set
             {
                 this.SetProperty(value, ref this.m_controlPortNumber);
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the name of this computer that the remote server listens under; the
+        /// server takes the VRA clients' connections on every address of the computer.
+        /// </summary>
+        [DoNotShow]
+        public string ControlHostName
+        {
+            get
+            {
+                return this.m_controlHostName;
+            }
+
+            set
+            {
+                this.SetProperty(value, ref this.m_controlHostName);
             }
         }
 
