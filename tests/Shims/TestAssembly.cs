@@ -28,9 +28,10 @@ namespace Tests.Shims
     /// Mono has no PresentationCore or PresentationFramework. Ensure() answers both with empty
     /// stand-ins of the few WPF types that the tested logic names, so that it can load; no WPF code
     /// runs. Methods do nothing and answer null, false or zero: BindingOperations, which the
-    /// collections call; Application, whose Current is null and whose ResourceAssembly is the tests'
-    /// assembly (it lies in bin/, where the managers look for plug-ins); MessageBox.Show, which shows
-    /// nothing; Keyboard.IsKeyDown; the document types of 018's JournalData. It is called by
+    /// collections call; Application, whose Current is null, whose LoadComponent loads nothing (so the
+    /// icons' InitializeComponent runs) and whose ResourceAssembly is the tests'
+    /// assembly (it lies in bin/, where the managers look for plug-ins); MessageBox.Show (also with title, buttons and icon),
+    /// which shows nothing; Keyboard.IsKeyDown; the document types of 018's JournalData. It is called by
     /// MonoTestFramework, before any test type is loaded.
     /// </summary>
     public static class PresentationCoreTypeName
@@ -69,8 +70,24 @@ namespace Tests.Shims
         {
             Class(module, "System.Windows.UIElement");
             Class(module, "System.Windows.Input.Cursor");
-            Struct(module, "System.Windows.Media.Color");
+            // Color: every colour is the one empty value (FromRgb, the Colors, a scaled colour), and equal to itself.
+            var color = module.DefineType("System.Windows.Media.Color", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType));
+            var empty = color.DefineField("Empty", color, FieldAttributes.Public | FieldAttributes.Static);
+            Returns(color.DefineMethod("FromRgb", Static, color, new[] { typeof(byte), typeof(byte), typeof(byte) }), empty);
+            Returns(color.DefineMethod("op_Multiply", Static | MethodAttributes.SpecialName, color, new[] { color, typeof(float) }), empty);
+            Returns(color.DefineMethod("op_Equality", Static | MethodAttributes.SpecialName, typeof(bool), new[] { color, color }), OpCodes.Ldc_I4_1);
+            Returns(color.DefineMethod("op_Inequality", Static | MethodAttributes.SpecialName, typeof(bool), new[] { color, color }), OpCodes.Ldc_I4_0);
+            color.CreateType();
+            var colors = StaticClass(module, "System.Windows.Media.Colors");
+            foreach (var name in new[] { "Black", "Blue", "DarkBlue", "Red", "DarkRed", "DarkGreen" })
+                Returns(colors.DefineMethod("get_" + name, Static | MethodAttributes.SpecialName, color, Type.EmptyTypes), empty);
+            colors.CreateType();
             Class(module, "System.Windows.Media.DoubleCollection", typeof(List<double>));
+            var brush = Class(module, "System.Windows.Media.SolidColorBrush", Class(module, "System.Windows.Media.Brush"));
+            var brushes = StaticClass(module, "System.Windows.Media.Brushes");
+            foreach (var colour in new[] { "Blue", "Red", "Green" })
+                Property(brushes, colour, brush, OpCodes.Ldnull);
+            brushes.CreateType();
             var keyboard = StaticClass(module, "System.Windows.Input.Keyboard");
             Returns(keyboard.DefineMethod("IsKeyDown", Static, typeof(bool), new[] { typeof(System.Windows.Input.Key) }), OpCodes.Ldc_I4_0);
             keyboard.CreateType();
@@ -85,11 +102,15 @@ namespace Tests.Shims
             var application = module.DefineType("System.Windows.Application", TypeAttributes.Public, typeof(DispatcherObject));
             Property(application, "Current", application, OpCodes.Ldnull);
             Property(application, "ResourceAssembly", typeof(Assembly), OpCodes.Ldtoken);
+            Returns(application.DefineMethod("LoadComponent", Static, typeof(void), new[] { typeof(object), typeof(Uri) }));
             application.CreateType();
 
             var uiElement = Type.GetType("System.Windows.UIElement, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
             var frameworkElement = Class(module, "System.Windows.FrameworkElement", uiElement);
             Class(module, "System.Windows.Controls.UserControl", frameworkElement);
+            Class(module, "System.Windows.Controls.Image", frameworkElement);
+            Class(module, "System.Windows.Controls.Decorator", frameworkElement);
+            Class(module, "System.Windows.Interop.HwndHost", frameworkElement);
             Class(module, "System.Windows.Data.Binding");
             Class(module, "System.Windows.Window", frameworkElement);
             Class(module, "System.Windows.Controls.TextBox", frameworkElement);
@@ -100,10 +121,11 @@ namespace Tests.Shims
             thickness.CreateType();
 
             var result = Enum(module, "System.Windows.MessageBoxResult", "None");
-            Enum(module, "System.Windows.MessageBoxButton", "OK");
-            Enum(module, "System.Windows.MessageBoxImage", "None");
+            var button = Enum(module, "System.Windows.MessageBoxButton", "OK");
+            var image = Enum(module, "System.Windows.MessageBoxImage", "None");
             var messageBox = StaticClass(module, "System.Windows.MessageBox");
             Returns(messageBox.DefineMethod("Show", Static, result, new[] { typeof(string) }), OpCodes.Ldc_I4_0);
+            Returns(messageBox.DefineMethod("Show", Static, result, new[] { typeof(string), typeof(string), button, image }), OpCodes.Ldc_I4_0);
             messageBox.CreateType();
 
             var converter = module.DefineType("System.Windows.Data.IValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
@@ -148,11 +170,13 @@ namespace Tests.Shims
             return type.CreateType();
         }
 
-        /// <summary>A getter answering null, zero or (Ldtoken) the tests' assembly.</summary>
+        /// <summary>A getter answering null, zero, (Ldloc_0) a blank struct or (Ldtoken) the tests' assembly.</summary>
         private static MethodBuilder Property(TypeBuilder type, string name, Type propertyType, OpCode value, bool isStatic = true)
         {
             var getter = type.DefineMethod("get_" + name, (isStatic ? Static : MethodAttributes.Public) | MethodAttributes.SpecialName, propertyType, Type.EmptyTypes);
             var il = getter.GetILGenerator();
+            if (value == OpCodes.Ldloc_0)
+                il.DeclareLocal(propertyType);
             if (value == OpCodes.Ldtoken)
             {
                 il.Emit(OpCodes.Ldtoken, typeof(PresentationCoreTypeName));
@@ -167,6 +191,13 @@ namespace Tests.Shims
         }
 
         private static void Returns(MethodBuilder method, OpCode? value = null) => Returns(method.GetILGenerator(), value);
+
+        private static void Returns(MethodBuilder method, FieldInfo value)
+        {
+            var il = method.GetILGenerator();
+            il.Emit(OpCodes.Ldsfld, value);
+            il.Emit(OpCodes.Ret);
+        }
 
         private static void Returns(ConstructorBuilder constructor) => Returns(constructor.GetILGenerator(), null);
 

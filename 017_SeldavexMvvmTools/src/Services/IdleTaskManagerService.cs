@@ -1,63 +1,36 @@
 using System;
-using System.Collections.Generic;
 using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Threading;
 using Seldavex.MvvmTools.Services.Interfaces;
 
 namespace Seldavex.MvvmTools.Services
 {
     /// <summary>
-    /// Runs work once the program is idle: queued on the dispatcher (the caller's when none is
-    /// given) below every input and render. Disposing drops the work not yet started.
+    /// Runs queued tasks once the dispatcher is idle: a task added with AddTask runs on the
+    /// dispatcher thread, one added with AddAsyncTask is started on the thread pool. After Dispose
+    /// nothing more runs.
     /// </summary>
     public class IdleTaskManagerService : IIdleTaskMangerService
     {
-        private readonly List<DispatcherOperation> m_pending = new List<DispatcherOperation>();
-        private bool m_isDisposed;
+        private volatile bool m_isDisposed;
 
-        /// <summary>
-        /// The task runs on the dispatcher's thread.
-        /// </summary>
-        public void AddTask(Task task, Dispatcher dispatcher = null) => Queue(task.RunSynchronously, dispatcher);
+        public void AddTask(Task task, Dispatcher dispatcher = null) => Queue(task, dispatcher, t => t.RunSynchronously());
 
-        /// <summary>
-        /// The task is started from the dispatcher's thread and runs on the thread pool.
-        /// </summary>
-        public void AddAsyncTask(Task task, Dispatcher dispatcher = null) => Queue(task.Start, dispatcher);
+        public void AddAsyncTask(Task task, Dispatcher dispatcher = null) => Queue(task, dispatcher, t => t.Start());
 
-        private void Queue(Action start, Dispatcher dispatcher)
+        private void Queue(Task task, Dispatcher dispatcher, Action<Task> run)
         {
-            if (m_isDisposed)
-            {
+            if (m_isDisposed || task == null)
                 return;
-            }
-
-            DispatcherOperation operation = null;
-            operation = (dispatcher ?? Dispatcher.CurrentDispatcher).BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() =>
+            dispatcher = dispatcher ?? Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
+            dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, (Action)(() =>
             {
-                lock (m_pending)
-                {
-                    m_pending.Remove(operation);
-                }
-                start();
+                if (!m_isDisposed && task.Status == TaskStatus.Created)
+                    run(task);
             }));
-            lock (m_pending)
-            {
-                m_pending.Add(operation);
-            }
         }
 
-        public void Dispose()
-        {
-            m_isDisposed = true;
-            lock (m_pending)
-            {
-                foreach (var operation in m_pending)
-                {
-                    operation.Abort();
-                }
-                m_pending.Clear();
-            }
-        }
+        public void Dispose() => m_isDisposed = true;
     }
 }

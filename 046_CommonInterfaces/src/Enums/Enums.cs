@@ -747,7 +747,7 @@ namespace Common.Interfaces.Enums
     public enum WrCalculationMethod { Undefined, FirstAbove, Aproximate, BestScore, PresentationPoint, Product, FivePointSrt, Upper, Interpolation, Closest }
     public enum AutoAudiometryTestMethod { Undefined, Ascending, Bracketing, ThreeMinuteTest, ContinuousTest }
 
-    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, None, Tested, Valid, Reviewed, Invalid, Normal, Good, Present, Responded, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, OverMax, Cleared, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable }
+    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, Tested, Reviewed, Invalid, Normal, Good, Present, Responded, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, OverMax, Cleared, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable, None = Undefined, Valid = Heard }
 
     /// <summary>
     /// Left and Right are 0 and 1, so they can be used directly as array indices; Undefined is -1
@@ -1150,20 +1150,6 @@ namespace Common.Interfaces.Enums
         IntermodulationDistortion = 89,
         User1 = 90,
         VocalReinforcementAudiometry = 91,
-        H_00 = 92,
-        H_46 = 93,
-        H_47 = 94,
-        H_48 = 95,
-        H_49 = 96,
-        H_50 = 97,
-        H_51 = 98,
-        H_52 = 99,
-        H_53 = 100,
-        H_54 = 101,
-        H_55 = 102,
-        H_56 = 103,
-        H_57 = 104,
-        H_58 = 105,
         EvaidTestGUI = 106,
         HitGraph = 107,
         SpecialDistortion = 108,

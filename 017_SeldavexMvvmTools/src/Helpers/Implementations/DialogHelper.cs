@@ -2,438 +2,287 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Services.Interfaces;
-using OwnerFactory = Seldavex.MvvmTools.Interfaces.IDialogOwner;
 
 namespace Seldavex.MvvmTools.Helpers.Implementations
 {
     /// <summary>
-    /// Shows a program's dialogs, message boxes and tool windows: a dialog in a window made by the
-    /// program's dialog owner (with the dialog's buttons under its view), a tool window as the type
-    /// its view model names, with the view model as its data context.
+    /// Shows the program's dialogs, message boxes and windows. Each dialog opens in a window made
+    /// by the dialog owner (a plain window without one); the message and input boxes are the
+    /// owner's. The dialogs open stack on each other: the top one gets the keys.
     /// </summary>
     public class DialogHelper : IDialogHelper
     {
-        private readonly OwnerFactory m_dialogOwner;
-        private readonly Stack<IViewModel> m_views = new Stack<IViewModel>();
+        private readonly List<IDialogViewModel> m_openDialogs = new List<IDialogViewModel>();
         private readonly Dictionary<IWindowViewModel, Window> m_windows = new Dictionary<IWindowViewModel, Window>();
-        private readonly List<IDialogViewModel> m_dialogs = new List<IDialogViewModel>();
-        private int m_messageBoxCount;
+        private readonly List<IViewModel> m_views = new List<IViewModel>();
 
-        public DialogHelper(IViewModel rootViewModel, OwnerFactory dialogOwner, bool isWindowed = true)
+        public DialogHelper(IViewModel rootViewModel, IDialogOwner dialogOwner, bool isWindowed = true)
         {
             RootViewModel = rootViewModel;
-            m_dialogOwner = dialogOwner;
+            DialogOwner = dialogOwner;
             IsWindowed = isWindowed;
         }
 
         public bool IsWindowed { get; }
-
         public IViewModel RootViewModel { get; }
-
-        public IDialogOwner DialogOwner => m_dialogOwner as IDialogOwner;
+        public IDialogOwner DialogOwner { get; }
 
         public event WindowShownDelegate WindowShown;
-
         public event Action<bool> IsShowingDialogOrMessageBoxChanged;
 
-        public bool IsDialogOrMessageBoxShown => m_dialogs.Count > 0 || IsMessageBoxShown;
+        public bool IsDialogOrMessageBoxShown => m_openDialogs.Count > 0;
+        public bool IsMessageBoxShown => m_openDialogs.Any(d => d is IMessageBoxViewModel);
 
-        public bool IsMessageBoxShown => m_messageBoxCount > 0;
-
-        #region Views
-
-        public void PushView(IViewModel view, bool windowed = false) => m_views.Push(view);
+        public void PushView(IViewModel view, bool windowed = false) => m_views.Add(view);
 
         public void PopView(IViewModel view = null)
         {
-            if (m_views.Count > 0 && (view == null || m_views.Peek() == view))
-            {
-                m_views.Pop();
-            }
+            if (m_views.Count > 0)
+                m_views.Remove(view ?? m_views[m_views.Count - 1]);
         }
 
-        #endregion
+        private Window RootWindow => (RootViewModel?.View as Window) is Window w && w.IsVisible ? w : null;
 
-        #region Dialogs
+        public ButtonType ShowDialogWindow(IDialogViewModel viewModel, TimeSpan? timespan = null, Rect? rect = null, bool modal = true, bool topmost = false, StructRef<Rect> outRect = null)
+        {
+            Window window = DialogOwner?.CreateDialogWindow?.Invoke() ?? new Window { Content = viewModel.View, SizeToContent = SizeToContent.WidthAndHeight };
+            window.Title = viewModel.Title;
+            window.Topmost = topmost;
+            if (RootWindow != null && RootWindow != window)
+                window.Owner = RootWindow;
+            if (rect.HasValue)
+                SetPosition(window, rect.Value);
+            else
+                window.WindowStartupLocation = window.Owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
+
+            // The window shows a dialog stack of its own, so its keys and its closing go to the dialog.
+            var stack = new DialogViewModel();
+            if (!stack.Show(viewModel))
+                return viewModel.Result;
+            window.DataContext = stack;
+            m_openDialogs.Add(viewModel);
+            if (m_openDialogs.Count == 1)
+                IsShowingDialogOrMessageBoxChanged?.Invoke(true);
+
+            void OnStackPropertyChanged(object s, System.ComponentModel.PropertyChangedEventArgs e)
+            {
+                if (e.PropertyName == nameof(DialogViewModel.IsShown) && !stack.IsShown && window.IsVisible)
+                    window.Close();
+            }
+            stack.PropertyChanged += OnStackPropertyChanged;
+            DispatcherTimer timer = null;
+            if (timespan.HasValue)
+            {
+                timer = new DispatcherTimer { Interval = timespan.Value };
+                timer.Tick += (s, e) => { timer.Stop(); window.Close(); };
+                timer.Start();
+            }
+            window.Closed += (s, e) =>
+            {
+                timer?.Stop();
+                stack.PropertyChanged -= OnStackPropertyChanged;
+                if (outRect != null)
+                    outRect.Value = new Rect(window.Left, window.Top, window.ActualWidth, window.ActualHeight);
+                stack.Close(viewModel);
+                m_openDialogs.Remove(viewModel);
+                if (m_openDialogs.Count == 0)
+                    IsShowingDialogOrMessageBoxChanged?.Invoke(false);
+            };
+
+            if (modal)
+                window.ShowDialog();
+            else
+                window.Show();
+            return viewModel.Result;
+        }
+
+        public ButtonType ShowDialog(FrameworkElement view) => ShowDialogWindow(new BaseDialogViewModel(view.DataContext, view));
 
         public ButtonType ShowDialog(IDialogViewModel viewModel) => ShowDialogWindow(viewModel);
 
         public ButtonType ShowEmbeddedDialog(IDialogViewModel viewModel, bool modal = true) => ShowDialogWindow(viewModel, modal: modal);
 
-        public ButtonType ShowDialog(FrameworkElement view)
+        private static IList<DialogButton> Buttons(MessageBoxButton button)
         {
-            var viewModel = new BaseDialogViewModel(view.DataContext, view);
-            return ShowDialogWindow(viewModel);
-        }
-
-        /// <summary>
-        /// Shows the dialog until it closes (or the time runs out) and answers the button that
-        /// closed it.
-        /// </summary>
-        public ButtonType ShowDialogWindow(IDialogViewModel viewModel, TimeSpan? timespan = null, Rect? rect = null, bool modal = true, bool topmost = false, StructRef<Rect> outRect = null)
-        {
-            viewModel.IsShown = true;
-            if (!viewModel.IsShown)
+            switch (button)
             {
-                return viewModel.Result;
-            }
-
-            var window = (Window)m_dialogOwner?.CreateDialogWindow() ?? new Window { SizeToContent = SizeToContent.WidthAndHeight, ResizeMode = ResizeMode.NoResize };
-            window.Title = viewModel.Title;
-            window.Topmost = topmost;
-            window.Content = CreateDialogContent(viewModel);
-            window.DataContext = (viewModel as BaseDialogViewModel)?.DataContext ?? viewModel;
-            window.Owner = Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive) ?? Application.Current?.MainWindow;
-            if (rect.HasValue)
-            {
-                SetPosition(window, rect.Value);
-            }
-            else
-            {
-                window.WindowStartupLocation = window.Owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
-            }
-
-            void OnViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-            {
-                if (e.PropertyName == nameof(IDialogViewModel.IsShown) && !viewModel.IsShown && window.IsVisible)
-                {
-                    window.Close();
-                }
-            }
-
-            viewModel.PropertyChanged += OnViewModelPropertyChanged;
-            window.Closing += (s, e) =>
-            {
-                if (viewModel.IsShown && viewModel.DisableSystemClose)
-                {
-                    e.Cancel = true;
-                }
-            };
-            window.Closed += (s, e) =>
-            {
-                viewModel.PropertyChanged -= OnViewModelPropertyChanged;
-                if (outRect != null)
-                {
-                    outRect.Value = GetPosition(window);
-                }
-                if (viewModel.IsShown)
-                {
-                    viewModel.Close(ButtonType.Close);
-                }
-                SetDialogShown(viewModel, false);
-            };
-            window.PreviewKeyDown += (s, e) => e.Handled = viewModel.HandleKeyDown(e.Key, e.IsRepeat);
-
-            DispatcherTimer timer = null;
-            if (timespan.HasValue)
-            {
-                timer = new DispatcherTimer { Interval = timespan.Value };
-                timer.Tick += (s, e) =>
-                {
-                    timer.Stop();
-                    viewModel.Close(ButtonType.Cancel);
-                };
-                timer.Start();
-            }
-
-            SetDialogShown(viewModel, true);
-            if (modal)
-            {
-                window.ShowDialog();
-                timer?.Stop();
-            }
-            else
-            {
-                window.Show();
-            }
-            return viewModel.Result;
-        }
-
-        /// <summary>
-        /// The dialog's view above its buttons.
-        /// </summary>
-        private static FrameworkElement CreateDialogContent(IDialogViewModel viewModel)
-        {
-            var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(8) };
-            var buttonCommand = (viewModel as BaseDialogViewModel)?.ButtonCommand;
-            foreach (var dialogButton in viewModel.Buttons ?? Enumerable.Empty<DialogButton>())
-            {
-                var button = new Button
-                {
-                    Content = dialogButton.Label ?? dialogButton.ButtonType.ToString(),
-                    MinWidth = 80,
-                    Margin = new Thickness(4, 0, 0, 0),
-                    Command = buttonCommand ?? new RelayButtonCommand(() => viewModel.Close(dialogButton.ButtonType)),
-                    CommandParameter = dialogButton,
-                    IsEnabled = dialogButton.IsEnabled,
-                    Visibility = dialogButton.Visibility,
-                };
-                buttons.Children.Add(button);
-            }
-
-            var panel = new DockPanel();
-            DockPanel.SetDock(buttons, Dock.Bottom);
-            panel.Children.Add(buttons);
-            if (viewModel.View != null)
-            {
-                panel.Children.Add(viewModel.View);
-            }
-            return panel;
-        }
-
-        private void SetDialogShown(IDialogViewModel viewModel, bool shown)
-        {
-            var wasShown = IsDialogOrMessageBoxShown;
-            if (shown)
-            {
-                m_dialogs.Add(viewModel);
-            }
-            else
-            {
-                m_dialogs.Remove(viewModel);
-            }
-            if (wasShown != IsDialogOrMessageBoxShown)
-            {
-                IsShowingDialogOrMessageBoxChanged?.Invoke(IsDialogOrMessageBoxShown);
+                case MessageBoxButton.OKCancel:
+                    return new List<DialogButton> { new DialogButton(ButtonType.OK), new DialogButton(ButtonType.Cancel) };
+                case MessageBoxButton.YesNo:
+                    return new List<DialogButton> { new DialogButton(ButtonType.Yes), new DialogButton(ButtonType.No) };
+                case MessageBoxButton.YesNoCancel:
+                    return new List<DialogButton> { new DialogButton(ButtonType.Yes), new DialogButton(ButtonType.No), new DialogButton(ButtonType.Cancel) };
+                default:
+                    return new List<DialogButton> { new DialogButton(ButtonType.OK) };
             }
         }
 
-        /// <summary>
-        /// Closes the dialog with the button pressed.
-        /// </summary>
-        private class RelayButtonCommand : ICommand
+        public MessageBoxResult ShowMessageBox(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null)
+            => ShowMessageBoxWithTimeout(title, text, messageBoxButton, icon);
+
+        public MessageBoxResult ShowMessageBoxWithTimeout(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null, TimeSpan? timeout = null)
         {
-            private readonly Action m_execute;
-            public RelayButtonCommand(Action execute) => m_execute = execute;
-            public event EventHandler CanExecuteChanged { add { } remove { } }
-            public bool CanExecute(object parameter) => true;
-            public void Execute(object parameter) => m_execute();
+            var messageBox = DialogOwner?.MessageBoxViewModel;
+            if (messageBox == null)
+                return MessageBox.Show(text ?? string.Empty, title ?? string.Empty, messageBoxButton);
+            messageBox.Title = title;
+            messageBox.Text = text;
+            messageBox.Icon = icon;
+            messageBox.Buttons = Buttons(messageBoxButton);
+            ShowDialogWindow(messageBox, timeout, topmost: true);
+            return messageBox.MessageBoxResult;
+        }
+
+        public MessageBoxResult ShowMessageBoxWindow(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null)
+            => ShowMessageBox(title, text, messageBoxButton, icon);
+
+        public MessageBoxResult ShowMessageBoxFromNonUiThread(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null)
+        {
+            var dispatcher = Application.Current?.Dispatcher;
+            return dispatcher == null || dispatcher.CheckAccess()
+                ? ShowMessageBox(title, text, messageBoxButton, icon)
+                : dispatcher.Invoke(() => ShowMessageBox(title, text, messageBoxButton, icon));
         }
 
         public ButtonType ShowMessageDialog(string title, string text, IList<DialogButton> buttons, UIElement icon = null)
         {
-            var viewModel = new BaseDialogViewModel(null, new TextBlock { Text = text, Margin = new Thickness(16), TextWrapping = TextWrapping.Wrap, MaxWidth = 600 })
-            {
-                Title = title,
-                Icon = icon,
-                Buttons = buttons,
-            };
-            return ShowDialogWindow(viewModel);
+            var messageBox = DialogOwner?.MessageBoxViewModel;
+            if (messageBox == null)
+                return ButtonType.Undefined;
+            messageBox.Title = title;
+            messageBox.Text = text;
+            messageBox.Icon = icon;
+            messageBox.Buttons = buttons;
+            return ShowDialogWindow(messageBox, topmost: true);
         }
 
         public bool ShowInputBox(ref string text, string title = null, string textTitle = null, Func<string, bool> validator = null, UIElement icon = null)
         {
-            var textBox = new TextBox { Text = text ?? string.Empty, MinWidth = 250 };
-            var panel = new StackPanel { Margin = new Thickness(16) };
-            if (!string.IsNullOrEmpty(textTitle))
-            {
-                panel.Children.Add(new TextBlock { Text = textTitle });
-            }
-            panel.Children.Add(textBox);
-            var viewModel = new BaseDialogViewModel(null, panel)
-            {
-                Title = title,
-                Icon = icon,
-                Buttons = new List<DialogButton> { new DialogButton(ButtonType.OK), new DialogButton(ButtonType.Cancel) },
-            };
-            while (ShowDialogWindow(viewModel).IsOK())
-            {
-                if (validator == null || validator(textBox.Text))
-                {
-                    text = textBox.Text;
-                    return true;
-                }
-            }
-            return false;
+            var inputBox = DialogOwner?.InputBoxViewModel;
+            if (inputBox == null)
+                return false;
+            inputBox.Text = text;
+            inputBox.Title = title;
+            inputBox.TextTitle = textTitle;
+            inputBox.Validator = validator;
+            inputBox.Icon = icon;
+            if (ShowDialogWindow(inputBox) != ButtonType.OK)
+                return false;
+            text = inputBox.Text;
+            return true;
         }
 
-        #endregion
-
-        #region Message boxes
-
-        public MessageBoxResult ShowMessageBox(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null)
+        private Window GetWindow(IWindowViewModel viewModel, bool create)
         {
-            var dispatcher = Application.Current?.Dispatcher;
-            if (dispatcher != null && !dispatcher.CheckAccess())
-            {
-                return dispatcher.Invoke(() => ShowMessageBox(title, text, messageBoxButton, icon));
-            }
-
-            var wasShown = IsDialogOrMessageBoxShown;
-            m_messageBoxCount++;
-            if (!wasShown)
-            {
-                IsShowingDialogOrMessageBoxChanged?.Invoke(true);
-            }
-            try
-            {
-                var owner = Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
-                return owner != null ? MessageBox.Show(owner, text, title ?? string.Empty, messageBoxButton) : MessageBox.Show(text, title ?? string.Empty, messageBoxButton);
-            }
-            finally
-            {
-                m_messageBoxCount--;
-                if (!IsDialogOrMessageBoxShown)
-                {
-                    IsShowingDialogOrMessageBoxChanged?.Invoke(false);
-                }
-            }
-        }
-
-        /// <summary>
-        /// Standard message boxes cannot close themselves: the timeout is not applied.
-        /// </summary>
-        public MessageBoxResult ShowMessageBoxWithTimeout(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null, TimeSpan? timeout = null) =>
-            ShowMessageBox(title, text, messageBoxButton, icon);
-
-        public MessageBoxResult ShowMessageBoxWindow(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null) =>
-            ShowMessageBox(title, text, messageBoxButton, icon);
-
-        public MessageBoxResult ShowMessageBoxFromNonUiThread(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null) =>
-            ShowMessageBox(title, text, messageBoxButton, icon);
-
-        #endregion
-
-        #region Windows
-
-        public void ShowWindow(IWindowViewModel viewModel = null, Rect? rect = null)
-        {
-            var window = GetOrCreateWindow(viewModel, null);
-            if (window == null)
-            {
-                return;
-            }
-            if (rect.HasValue)
-            {
-                SetPosition(window, rect.Value);
-            }
-            window.Show();
-        }
-
-        /// <summary>
-        /// Shows the view model's window; the callback hears when it opens and when it closes.
-        /// </summary>
-        public void ShowWindow(IWindowViewModel viewModel, Action<Window, bool> onOpenOrClose)
-        {
-            var isNew = viewModel != null && !m_windows.ContainsKey(viewModel);
-            var window = GetOrCreateWindow(viewModel, onOpenOrClose);
-            if (window == null)
-            {
-                return;
-            }
-            if (isNew)
-            {
-                onOpenOrClose?.Invoke(window, true);
-            }
-            window.Show();
-        }
-
-        private Window GetOrCreateWindow(IWindowViewModel viewModel, Action<Window, bool> onOpenOrClose)
-        {
+            viewModel = viewModel ?? RootViewModel as IWindowViewModel;
             if (viewModel == null)
-            {
-                return Application.Current?.MainWindow;
-            }
+                return null;
             if (m_windows.TryGetValue(viewModel, out var window))
-            {
                 return window;
-            }
-
-            window = (Window)Activator.CreateInstance(viewModel.WindowsType);
-            window.DataContext = viewModel;
+            if (viewModel is IViewModel { View: Window view })
+                window = view;
+            else if (create && viewModel.WindowsType != null)
+                window = (Window)Activator.CreateInstance(viewModel.WindowsType);
+            if (window == null)
+                return null;
+            if (window.DataContext == null)
+                window.DataContext = viewModel;
             m_windows[viewModel] = window;
             window.Closed += (s, e) =>
             {
                 m_windows.Remove(viewModel);
-                onOpenOrClose?.Invoke(window, false);
                 WindowShown?.Invoke(viewModel, false);
             };
-            window.IsVisibleChanged += (s, e) => WindowShown?.Invoke(viewModel, window.IsVisible);
             return window;
+        }
+
+        public void ShowWindow(IWindowViewModel viewModel = null, Rect? rect = null)
+        {
+            var window = GetWindow(viewModel, true);
+            if (window == null)
+                return;
+            if (rect.HasValue)
+                SetPosition(window, rect.Value);
+            window.Show();
+            WindowShown?.Invoke((object)viewModel ?? RootViewModel, true);
+        }
+
+        public void ShowWindow(IWindowViewModel viewModel, Action<Window, bool> onOpenOrClose)
+        {
+            var window = GetWindow(viewModel, true);
+            if (window == null)
+                return;
+            window.Closed += (s, e) => onOpenOrClose?.Invoke(window, false);
+            window.Show();
+            onOpenOrClose?.Invoke(window, true);
+            WindowShown?.Invoke(viewModel, true);
         }
 
         public void HideWindow(IWindowViewModel viewModel = null)
         {
-            if (viewModel == null)
-            {
-                Application.Current?.MainWindow?.Hide();
-            }
-            else if (m_windows.TryGetValue(viewModel, out var window))
-            {
-                window.Hide();
-            }
+            var window = GetWindow(viewModel, false);
+            if (window == null)
+                return;
+            window.Hide();
+            WindowShown?.Invoke((object)viewModel ?? RootViewModel, false);
         }
 
         public void CloseWindow(IWindowViewModel viewModel)
         {
             if (viewModel != null && m_windows.TryGetValue(viewModel, out var window))
-            {
                 window.Close();
-            }
         }
 
         public void BringToFront(IWindowViewModel viewModel)
         {
-            if (viewModel != null && m_windows.TryGetValue(viewModel, out var window))
-            {
-                if (window.WindowState == WindowState.Minimized)
-                {
-                    window.WindowState = WindowState.Normal;
-                }
-                window.Activate();
-            }
+            var window = GetWindow(viewModel, false);
+            if (window == null)
+                return;
+            if (window.WindowState == WindowState.Minimized)
+                window.WindowState = WindowState.Normal;
+            window.Activate();
         }
 
         public Rect GetPosition(FrameworkElement frameworkElement)
         {
-            if (frameworkElement is Window window)
-            {
-                return window.WindowState == WindowState.Normal
-                    ? new Rect(window.Left, window.Top, window.ActualWidth, window.ActualHeight)
-                    : window.RestoreBounds;
-            }
-            return new Rect(0, 0, frameworkElement.ActualWidth, frameworkElement.ActualHeight);
+            var window = frameworkElement as Window ?? Window.GetWindow(frameworkElement);
+            return window == null ? Rect.Empty : new Rect(window.Left, window.Top, window.ActualWidth, window.ActualHeight);
         }
 
-        public Rect GetPosition(object viewModel) =>
-            viewModel is IWindowViewModel windowViewModel && m_windows.TryGetValue(windowViewModel, out var window) ? GetPosition(window) : Rect.Empty;
+        public Rect GetPosition(object viewModel)
+        {
+            var window = viewModel is IWindowViewModel windowViewModel ? GetWindow(windowViewModel, false) : (viewModel as IViewModel)?.View;
+            return window == null ? Rect.Empty : GetPosition(window);
+        }
 
         public void SetPosition(object viewModel, Rect rect, bool setSize = true)
         {
-            if (viewModel is IWindowViewModel windowViewModel && m_windows.TryGetValue(windowViewModel, out var window))
-            {
+            var window = viewModel is IWindowViewModel windowViewModel ? GetWindow(windowViewModel, false) : (viewModel as IViewModel)?.View;
+            if (window != null)
                 SetPosition(window, rect, setSize);
-            }
         }
 
         public void SetPosition(FrameworkElement frameworkElement, Rect rect, bool setSize = true)
         {
-            if (frameworkElement is Window window)
-            {
-                window.WindowStartupLocation = WindowStartupLocation.Manual;
-                window.Left = rect.Left;
-                window.Top = rect.Top;
-            }
+            var window = frameworkElement as Window ?? Window.GetWindow(frameworkElement);
+            if (window == null)
+                return;
+            window.WindowStartupLocation = WindowStartupLocation.Manual;
+            window.Left = rect.Left;
+            window.Top = rect.Top;
             if (setSize && !rect.IsEmpty)
             {
-                frameworkElement.Width = rect.Width;
-                frameworkElement.Height = rect.Height;
+                window.Width = rect.Width;
+                window.Height = rect.Height;
             }
         }
 
-        #endregion
+        public bool HandleKeyDown(Key key, bool repeat) => m_openDialogs.LastOrDefault()?.HandleKeyDown(key, repeat) ?? false;
 
-        #region Keys
-
-        public bool HandleKeyDown(Key key, bool repeat) => m_dialogs.LastOrDefault()?.HandleKeyDown(key, repeat) ?? false;
-
-        public bool HandleKeyUp(Key key) => m_dialogs.LastOrDefault()?.HandleKeyUp(key) ?? false;
-
-        #endregion
+        public bool HandleKeyUp(Key key) => m_openDialogs.LastOrDefault()?.HandleKeyUp(key) ?? false;
     }
 }
