@@ -74,15 +74,17 @@ namespace Tests.Shims
             var color = module.DefineType("System.Windows.Media.Color", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType));
             var empty = color.DefineField("Empty", color, FieldAttributes.Public | FieldAttributes.Static);
             Returns(color.DefineMethod("FromRgb", Static, color, new[] { typeof(byte), typeof(byte), typeof(byte) }), empty);
+            Returns(color.DefineMethod("FromArgb", Static, color, new[] { typeof(byte), typeof(byte), typeof(byte), typeof(byte) }), empty);
             Returns(color.DefineMethod("op_Multiply", Static | MethodAttributes.SpecialName, color, new[] { color, typeof(float) }), empty);
             Returns(color.DefineMethod("op_Equality", Static | MethodAttributes.SpecialName, typeof(bool), new[] { color, color }), OpCodes.Ldc_I4_1);
             Returns(color.DefineMethod("op_Inequality", Static | MethodAttributes.SpecialName, typeof(bool), new[] { color, color }), OpCodes.Ldc_I4_0);
             color.CreateType();
             var colors = StaticClass(module, "System.Windows.Media.Colors");
-            foreach (var name in new[] { "Black", "Blue", "DarkBlue", "Red", "DarkRed", "DarkGreen" })
+            foreach (var name in new[] { "Black", "Blue", "DarkBlue", "Red", "DarkRed", "DarkGreen", "White" })
                 Returns(colors.DefineMethod("get_" + name, Static | MethodAttributes.SpecialName, color, Type.EmptyTypes), empty);
             colors.CreateType();
             Class(module, "System.Windows.Media.DoubleCollection", typeof(List<double>));
+            Enum(module, "System.Windows.Visibility", "Visible", "Hidden", "Collapsed");
             var brush = Class(module, "System.Windows.Media.SolidColorBrush", Class(module, "System.Windows.Media.Brush"));
             var brushes = StaticClass(module, "System.Windows.Media.Brushes");
             foreach (var colour in new[] { "Blue", "Red", "Green" })
@@ -106,12 +108,22 @@ namespace Tests.Shims
             application.CreateType();
 
             var uiElement = Type.GetType("System.Windows.UIElement, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
-            var frameworkElement = Class(module, "System.Windows.FrameworkElement", uiElement);
+            // A test screen's side panel view is made with its view model as data context.
+            var frameworkElementBuilder = module.DefineType("System.Windows.FrameworkElement", TypeAttributes.Public, uiElement);
+            Property(frameworkElementBuilder, "DataContext", typeof(object), OpCodes.Ldnull, false);
+            Returns(frameworkElementBuilder.DefineMethod("set_DataContext", MethodAttributes.Public | MethodAttributes.SpecialName, typeof(void), new[] { typeof(object) }));
+            var frameworkElement = frameworkElementBuilder.CreateType();
             Class(module, "System.Windows.Controls.UserControl", frameworkElement);
             Class(module, "System.Windows.Controls.Image", frameworkElement);
             Class(module, "System.Windows.Controls.Decorator", frameworkElement);
             Class(module, "System.Windows.Interop.HwndHost", frameworkElement);
-            Class(module, "System.Windows.Data.Binding");
+            // A module action's enabled/visible binding (BaseAction): its source and path.
+            var path = module.DefineType("System.Windows.PropertyPath", TypeAttributes.Public);
+            Property(path, "Path", typeof(string), OpCodes.Ldnull, false);
+            var binding = module.DefineType("System.Windows.Data.Binding", TypeAttributes.Public);
+            Property(binding, "Source", typeof(object), OpCodes.Ldnull, false);
+            Property(binding, "Path", path.CreateType(), OpCodes.Ldnull, false);
+            binding.CreateType();
             Class(module, "System.Windows.Window", frameworkElement);
             Class(module, "System.Windows.Controls.TextBox", frameworkElement);
             Enum(module, "System.Windows.HorizontalAlignment", "Left", "Center", "Right", "Stretch");
