@@ -69,8 +69,8 @@ namespace Modules.VROAModule.ViewModels
             // Order matters here: ShownTestSettings is assigned before the tests are added to
             // m_tests.
             ShownTestSettings = VROASettings.ShownTestSettings;
-            m_tests.Add(m_vraTestViewModel);
-            m_tests.Add(m_traditionalVRATestViewModel);
+            Tests.Add(m_vraTestViewModel);
+            Tests.Add(m_traditionalVRATestViewModel);
         }
 
         protected override string PlaylistManagerKey
@@ -174,7 +174,7 @@ namespace Modules.VROAModule.ViewModels
                 // Assigned through RemoteServer, not the field, so the ClientCount handler is
                 // attached.
                 this.RemoteServer = new VRARemoteServer();
-                this.RemoteServer.StartServer(this.VRACommonSettings.ControlPortNumber);
+                this.RemoteServer.StartServer(this.VRACommonSettings.ControlPortNumber, this.VRACommonSettings.ControlHostName);
             }
 
             if (this.VRACommonSettings.EnableIPBroadcast && this.m_ipBroadcaster == null)
