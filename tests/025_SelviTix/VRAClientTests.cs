@@ -56,27 +56,43 @@ namespace Tests.VRAClient
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
         }
 
-        private void ConnectAndFetch()
+        private static ServiceHost OpenStation(VRARemoteServer station, out int port)
         {
             // The station's control endpoint alone: Mono's net.tcp cannot share one port between
             // the two endpoints that StartServer opens (nor answer the station's calls back, so
             // the commands are not sent here).
-            var port = FreePort();
-            var station = new VRARemoteServer();
+            port = FreePort();
             var host = new ServiceHost(station);
             var binding = new NetTcpBinding();
             binding.Security.Mode = SecurityMode.None;
             host.AddServiceEndpoint(typeof(IVRARemoteServer), binding, new Uri($"net.tcp://localhost:{port}/VRARemote"));
             host.Open();
+            return host;
+        }
 
+        private void ConnectAndFetch()
+        {
+            // A station of its own for each connect: Mono's net.tcp listener may leave the next
+            // connection unanswered after one it refused.
             var client = new VRARemoteClient(new Presentation());
+            var refusing = new VRARemoteServer();
+            var host = OpenStation(refusing, out var port);
             try
             {
                 m_folder.Configuration.Version = new Version(1, 3, 1, 42);
                 Assert.ThrowsAny<Exception>(() => client.StartClient("localhost", port).GetAwaiter().GetResult());
                 Assert.False(client.IsConnected);
-                Assert.Equal(0, station.ClientCount);
+                Assert.Equal(0, refusing.ClientCount);
+            }
+            finally
+            {
+                host.Abort();
+            }
 
+            var station = new VRARemoteServer();
+            host = OpenStation(station, out port);
+            try
+            {
                 m_folder.Configuration.Version = new Version(1, 3, 1, 43);
                 client.StartClient("localhost", port).GetAwaiter().GetResult();
                 Assert.True(client.IsConnected);
