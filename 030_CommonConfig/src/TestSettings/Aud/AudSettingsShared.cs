@@ -15,9 +15,11 @@ namespace Common.Config.TestSettings.Aud
   {
     public AudStandard Standard { get; set; }
 
-    public AsyncObservableCollection<int> PTAFrequencies { get; set; }
+    [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
+    public AsyncObservableCollection<int> PTAFrequencies { get; set; } = new AsyncObservableCollection<int> { 500, 1000, 2000 };
 
-    public AsyncObservableCollection<int> HFAFrequencies { get; set; }
+    [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
+    public AsyncObservableCollection<int> HFAFrequencies { get; set; } = new AsyncObservableCollection<int> { 1000, 2000, 4000 };
     public bool EnableMidFrequencies { get; set; }
 
     public int HighLevelWarningLimit { get; set; }
