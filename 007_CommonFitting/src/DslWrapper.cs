@@ -108,7 +108,11 @@ namespace Common.Fitting
 
                 case FittingCurveType.InsertionGainInSpl:
                 case FittingCurveType.InsertionGainPredictedInSpl:
+                case FittingCurveType.REIG:
                     return DSL.Verification_Format.Insertion_Gain;
+
+                case FittingCurveType.REAG:
+                    return DSL.Verification_Format.Added_Gain;
 
                 case FittingCurveType.GainDecibel:
                 case FittingCurveType.GainInDb:

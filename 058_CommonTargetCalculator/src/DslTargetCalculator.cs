@@ -136,6 +136,15 @@ namespace Common.TargetCalculator
                         return m_dslWrapper.GetTargetCurve(FittingCurveType.DslTarget_LTASS_Loudspeaker, inputLevel);
                     case FittingCurveType.DslTarget_HTL_Fitting_Polar:
                         return m_dslWrapper.GetTargetCurve(FittingCurveType.DslTarget_HTL_Fitting_Polar, inputLevel);
+                    // The curves the REM and LSM tests measure against: the aided response in SPL,
+                    // the aided gain and the insertion gain.
+                    case FittingCurveType.REARSpl:
+                    case FittingCurveType.REAREqSpl:
+                    case FittingCurveType.PeakSpl:
+                    case FittingCurveType.LtasSpl:
+                    case FittingCurveType.REAG:
+                    case FittingCurveType.REIG:
+                        return m_dslWrapper.GetTargetCurve(fittingCurveType, inputLevel);
                     // This case only runs for callers inside this class: CalculateTarget already
                     // passes 90 for DslTarget_LKO_MPO, and the constructor does not list it among
                     // the supported curves.
@@ -362,6 +371,12 @@ namespace Common.TargetCalculator
                 case FittingCurveType.DslTarget_LTASS_45_65_75_95_OutputLimited:
                 case FittingCurveType.DslTarget_IIF_45_65_75_95_OutputLimited:
                 case FittingCurveType.DslTarget_HTL_45_65_75_95_OutputLimited:
+                case FittingCurveType.REARSpl:
+                case FittingCurveType.REAREqSpl:
+                case FittingCurveType.PeakSpl:
+                case FittingCurveType.LtasSpl:
+                case FittingCurveType.REAG:
+                case FittingCurveType.REIG:
                     return GetTarget(inputLevel, fittingCurveType);
                 case FittingCurveType.PredictedRecd:
                     return PredictedRecdValues();

@@ -80,10 +80,9 @@ namespace Common.TargetCalculator
             var customPrescriptions = m_externalCalculators
                 .Where(c => c.Value.SupportedTests.Contains(testId))
                 .Select(c => c.Key);
-            // If the test has no built-in types this is null, and the Concat below throws
-            // ArgumentNullException.
+            // A test without built-in types has only the plug-in names.
             var buildInPrescriptions = FittingPrescriptionTypeExtensions.GetPrescriptionTypes(testId, false)?.Select(t => EnumLocalizationConverter.Convert(t, null));
-            return customPrescriptions.Concat(buildInPrescriptions).ToList();
+            return customPrescriptions.Concat(buildInPrescriptions ?? Enumerable.Empty<string>()).ToList();
         }
 
         /// <summary>
@@ -299,6 +298,8 @@ namespace Common.TargetCalculator
         {
             switch (prescriptionType)
             {
+                case FittingPrescriptionType.MSS:
+                    return new MssTargetCalculator();
                 case FittingPrescriptionType.Berger:
                     return new BergerTargetCalculator();
                 case FittingPrescriptionType.Dsl:

@@ -160,7 +160,6 @@ namespace Tests.CommonTargetCalculator
         {
             Assert.Equal(FittingPrescriptionType.NalNl1, TargetCalculatorManager.CreateTargetCalculator(FittingPrescriptionType.NalNl1).FittingType);
             Assert.Null(TargetCalculatorManager.CreateTargetCalculator(FittingPrescriptionType.None));
-            Assert.Throws<ArgumentOutOfRangeException>(() => TargetCalculatorManager.CreateTargetCalculator(FittingPrescriptionType.MSS));
         }
 
         private sealed class FakeTransducer : ITransducer

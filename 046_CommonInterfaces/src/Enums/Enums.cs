@@ -1238,7 +1238,7 @@ namespace Common.Interfaces.Enums
         ManufacturerDefault = 191,
         Narrowband = 192,
         Custom = 193,
-        Gain = 194,
+        Gain = REIG,
         OeReOrOer = 195,
         ClosedEarRemModel = 196,
         ClosedEarRemModelSpeech = 197,

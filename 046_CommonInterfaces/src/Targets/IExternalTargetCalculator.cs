@@ -156,8 +156,8 @@ public enum FittingCurveType {
 	VeryLoud,
 	Location,
 	Power,
-	SplThresholds,
-	SplUcl,
+	SplThresholds = AcInSpl,
+	SplUcl = UclInSpl,
 	Gain,
 	Input
 }

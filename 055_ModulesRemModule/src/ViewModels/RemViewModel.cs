@@ -45,6 +45,8 @@ namespace Modules.RemModule.ViewModels
       Tests.Add(ReorTestViewModel);
       Tests.Add(OETestViewModel);
       Tests.Add(RecdTestViewModel);
+      // REM keeps no list of shown tests: every test the device allows is shown.
+      ShownTestSettings = null;
     }
 
     #endregion

@@ -34,9 +34,9 @@ namespace Modules.RemModule.ViewModels.ReXr
         #region Curve types
 
         /// <summary>
-        /// The curve type the REM curve processor draws a test curve type as: responses as the probe
-        /// SPL, gains as the probe gain, and insertion gain as the aided gain less the unaided gain
-        /// (the REUR given as base).
+        /// The curve type the REM curve processor draws a test curve type as: responses (the
+        /// SPL-o-gram) as the probe SPL, gains (the flat output) as the probe gain, and insertion
+        /// gain as the aided gain less the unaided gain (the REUR given as base).
         /// </summary>
         public static RemCurveType ToDrawnCurveType(RemCurveType curveType)
         {
@@ -46,9 +46,11 @@ namespace Modules.RemModule.ViewModels.ReXr
                 case RemCurveType.GainDiff:
                     return RemCurveType.BaseRemtarget;
                 case RemCurveType.GainFittingTarget:
+                case RemCurveType.FlatOutput:
                 case RemCurveType.Gain:
                     return RemCurveType.Gain;
                 case RemCurveType.SplFittingTarget:
+                case RemCurveType.Ogram:
                 case RemCurveType.ReUr:
                 case RemCurveType.ReAr:
                 case RemCurveType.SplCanal:
@@ -173,7 +175,7 @@ namespace Modules.RemModule.ViewModels.ReXr
             {
                 Points = points.Select(p => new ProbePoint(ref p)).ToArray(),
                 TargetData = CreateTargetData(m_remViewModel.GetTargetCalculator(earside.Index()), FittingCurveType,
-                    m_testSettings?.TargetOverlaySettings?.TargetLevels)
+                    TargetLevels?.Select(l => l.Level))
             };
             SetCurveDataConditions(curveData, earside);
             dataSet.Add(curveData);
