@@ -362,6 +362,8 @@ public class PercentileCurve : GraphCanvas
         if( newGraph != null )
         {
             newGraph.PropertyChanged += GraphOnPropertyChanged;
+            // Bars need a graph; a view model set before the graph came gets its bars now.
+            Update();
         }
     }
 

@@ -148,6 +148,8 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
 
 				foreach (var offsetHelperItem in m_symbols)
 					m_offsetHelper.Add(offsetHelperItem, true);
+
+				BuildLinesAndSymbols();
 			}
 		}
 
@@ -353,8 +355,9 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
 		private void BuildLinesAndSymbols()
 		{
 			// Without a graph there is no scale or OffsetHelper to draw with, so nothing is
-			// cleared or built.
-			if (Graph == null)
+			// cleared or built. A new graph is scaled before OnGraphChanged hands over its
+			// OffsetHelper, and OnGraphChanged then builds the curve.
+			if (Graph == null || m_offsetHelper == null)
 				return;
 
 			ClearLinesAndSymbols();
