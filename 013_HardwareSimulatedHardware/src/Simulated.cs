@@ -95,7 +95,7 @@ namespace Hardware.SimulatedHardware
       if(typeof(T) == typeof(IAudiometerCalibrationStorage))
       {
         // Lazily created and then cached, so repeated calls return the same storage instance.
-        return (T)(m_audCalibrationControl = m_audCalibrationControl ?? new SimulatedAudCalibrationStorage());
+        return (T)(m_audCalibrationControl = m_audCalibrationControl ?? new SimulatedAudCalibrationStorage(m_hardware.Id));
       }
       if (typeof(T) == typeof(IRemHitCalibration))
       {

@@ -18,6 +18,13 @@ namespace Hardware.SimulatedHardware
     private const string CalibrationCache = @"Calibration\Cache";
     private readonly List<ITransducerCalibration> m_calibrations = new List<ITransducerCalibration>();
     private ITransducerOutputMap m_outputMap;
+    private readonly string m_file;
+
+    // The file is named after the device id, so each device that keeps this storage has its own.
+    public SimulatedAudCalibrationStorage(string deviceId = "Simulated")
+    {
+      m_file = deviceId + ".cal";
+    }
 
     public bool IsReadOnly => false;
 
@@ -42,14 +49,14 @@ namespace Hardware.SimulatedHardware
     public bool Save()
     {
       // Saved under the configured data path with no backup copy. The same path is used by Load.
-      return m_calibrations != null && JsonTools.Save(m_calibrations, Path.Combine(SuiteProps.Configuration.DataPath, CalibrationCache, "Simulated.cal"), JsonTools.Flags.NoBackup);
+      return m_calibrations != null && JsonTools.Save(m_calibrations, Path.Combine(SuiteProps.Configuration.DataPath, CalibrationCache, m_file), JsonTools.Flags.NoBackup);
     }
 
     public bool Load()
     {
       // Reads back the list that Save writes out.
       m_calibrations.Clear();
-      return JsonTools.Load(m_calibrations, Path.Combine(SuiteProps.Configuration.DataPath, CalibrationCache, "Simulated.cal"), JsonTools.Flags.NoBackup);
+      return JsonTools.Load(m_calibrations, Path.Combine(SuiteProps.Configuration.DataPath, CalibrationCache, m_file), JsonTools.Flags.NoBackup);
     }
 
     public List<ITransducerCalibration> GetLegacyCalibrationDatasFromEprom(ITransducerManager transducerManager)

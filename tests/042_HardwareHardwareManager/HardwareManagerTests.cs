@@ -35,13 +35,14 @@ namespace Tests.HardwareHardwareManager
             $"{{\"Id\":\"{id}\",\"Name\":\"{id}\",\"DllName\":\"{dllName}\",\"ClassName\":\"Hardware.SimulatedHardware.Simulated\",\"SupportedModules\":[{string.Join(",", modules.Select(m => "\"" + m + "\""))}]}}";
 
         // The program's way: the configuration's ProtectedDataPath (the program folder) holds the
-        // shipped Hardware.dat and Simulated.hw, and the settings come from its settings manager.
+        // shipped Hardware.dat, Simulated.hw and Demo.hw, and the settings come from its settings
+        // manager. Only the demo device is given where a simulated one is not allowed.
         [Fact]
-        public void ShippedDescriptorsGiveTheSimulatedDeviceForAudiometry()
+        public void ShippedDescriptorsGiveTheSimulatedAndTheDemoDeviceForAudiometry()
         {
             var manager = new Hardware.HardwareManager.HardwareManager(new TestConfiguration(m_root), ModuleId.Aud);
 
-            var hardware = manager.GetHardware(ModuleId.Aud);
+            var hardware = manager.AvailableDevices.Single(h => h.Device.IsSimulated);
             Assert.Equal("Simulated", hardware.Id);
             Assert.Same(manager, SeldavexServiceProvider.Resolve<IHardwareManager>());
             Assert.Null(manager.GetActiveHardware());
@@ -49,7 +50,7 @@ namespace Tests.HardwareHardwareManager
             Assert.True(hardware.Device.Open());
             Assert.Same(hardware, manager.GetActiveHardware());
             Assert.Equal(125, ((IRoutedHardwareDevice)hardware.Device).GetMaxLevel(OutputType.Left, SignalType.Tone, 1000));
-            Assert.Null(manager.GetHardware(ModuleId.Aud, allowSimulated: false));
+            Assert.Equal("Demo", manager.GetHardware(ModuleId.Aud, allowSimulated: false).Id);
         }
 
         [Fact]

@@ -69,6 +69,7 @@ namespace Tests.Shims
         public string LongSerial => null;
         public void SetLed(LedColors ledColor) { }
         public bool IsSimulated { get; set; } = true;
+        public bool IsDemoMode => false;
         public IList<OutputType> Outputs => new List<OutputType>();
         public Dictionary<InputType, double> VuMeterValues => null;
         public event Action<uint, string> DeviceError;

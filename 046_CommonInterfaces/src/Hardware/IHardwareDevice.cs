@@ -39,6 +39,7 @@ namespace Common.Interfaces.Hardware
         void SetLed(LedColors ledColor);
 
         bool IsSimulated { get; }
+        bool IsDemoMode { get; }
         IList<OutputType> Outputs { get; }
         
 

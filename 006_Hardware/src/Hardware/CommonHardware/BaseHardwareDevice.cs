@@ -329,6 +329,15 @@ namespace Hardware.CommonHardware
 			}
 		}
 		//---------------------------------------------------------------------
+		public virtual bool IsDemoMode
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				return false;
+			}
+		}
+		//---------------------------------------------------------------------
 		public virtual string Serial
 		{
 			get

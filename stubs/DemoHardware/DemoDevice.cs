@@ -1,0 +1,34 @@
+// Stand-in for a measuring device (audiometer, REM and HIT unit); no device is rebuilt. The demo
+// device is no simulated device and runs in demo mode: for Aud it offers what the simulated device
+// (013) offers, the audiometer and its calibrations (the audiometer calibration kept in the file
+// Calibration\Cache\Demo.cal under the configuration's data path), and for REM, LSM and HIT an
+// output control and an FFT control. What the output control plays is what the device's
+// microphones hear: its level spread over the analysis bands, nothing else.
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Core.RemHit;
+using Common.Interfaces.Hardware;
+using Hardware.SimulatedHardware;
+
+namespace Hardware.DemoHardware
+{
+  public class DemoDevice : Simulated
+  {
+    private DemoOutputControl m_output;
+    private DemoFftControl m_fft;
+
+    public DemoDevice(IHardware hardware) : base(hardware) { }
+
+    public override bool IsSimulated => false;
+
+    public override bool IsDemoMode => true;
+
+    public override T GetInterface<T>()
+    {
+      if (typeof(T) == typeof(IOutputControl) || typeof(T) == typeof(IPlaybackControl))
+        return (T)(object)(m_output = m_output ?? new DemoOutputControl(this));
+      if (typeof(T) == typeof(IFftControl))
+        return (T)(object)(m_fft = m_fft ?? new DemoFftControl(m_hardware, GetInterface<IOutputControl>() as DemoOutputControl));
+      return base.GetInterface<T>();
+    }
+  }
+}
