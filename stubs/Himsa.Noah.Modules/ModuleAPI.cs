@@ -1,10 +1,15 @@
 // Stand-in for the Noah module API (Himsa.Noah.Modules), outside code no registry serves.
 // Written from its callers: a module connects under its registered id, reads the host's current
 // user and patient, adds actions to the patient's session of the day, asks the host to set a
-// patient, and hears the host's notifications. The records live in HostStore, in memory.
+// patient, and hears the host's notifications. Noah counts as installed only when the
+// environment variable NOAH_HOST names an existing folder (a test sets it, for its own process or
+// a child's); otherwise creating the API throws as a missing host's COM server does. The host keeps
+// its module registrations in that folder, so they outlive the process (HostStore).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Himsa.Noah.IMC;
 
 namespace Himsa.Noah.Modules
@@ -94,6 +99,8 @@ namespace Himsa.Noah.Modules
         private ICallbackHandler m_callbackHandler;
         private int? m_moduleId;
 
+        public ModuleAPI() => HostStore.CheckInstalled();
+
         public EventPublisher EventPublisher { get; } = new EventPublisher();
 
         /// <summary>Connects under the id the module was registered with (manufacturer in the
@@ -104,7 +111,7 @@ namespace Himsa.Noah.Modules
             {
                 if (m_moduleId != null)
                     return ConnectRes.ModuleAlreadyConnected;
-                if (!HostStore.Modules.ContainsKey(moduleId))
+                if (!File.Exists(HostStore.RegistrationFile(moduleId)))
                     return ConnectRes.RegModuleDataMissing;
 
                 m_moduleId = moduleId;
@@ -198,11 +205,11 @@ namespace Himsa.Noah.Modules
         }
     }
 
-    /// <summary>The host's records, kept for the running process.</summary>
+    /// <summary>The host's records: the registrations in the host's folder, one file a module; the
+    /// patients, their sessions and the user for the running process.</summary>
     internal static class HostStore
     {
         internal static readonly object Lock = new object();
-        internal static readonly Dictionary<int, RegistrationData> Modules = new Dictionary<int, RegistrationData>();
         internal static readonly List<Patient> Patients = new List<Patient>();
         internal static readonly List<ModuleAPI> Connected = new List<ModuleAPI>();
         internal static Patient CurrentPatient;
@@ -210,5 +217,16 @@ namespace Himsa.Noah.Modules
         private static int s_lastId;
 
         internal static int NextId() => ++s_lastId;
+
+        /// <summary>The host's folder; without it the host is not installed.</summary>
+        internal static string CheckInstalled()
+        {
+            var folder = Environment.GetEnvironmentVariable("NOAH_HOST");
+            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
+                throw new COMException("Class not registered", unchecked((int)0x80040154));
+            return folder;
+        }
+
+        internal static string RegistrationFile(int moduleId) => Path.Combine(CheckInstalled(), moduleId + ".xml");
     }
 }

@@ -1,8 +1,10 @@
 // Stand-in for the Noah module registration (Himsa.Noah.Modules), outside code no registry
 // serves: a module registers under its manufacturer and module ids before it may connect. The
-// registrations are kept in memory with the host's other records (HostStore).
+// registrations are kept as files in the host's folder (HostStore), which must exist.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
 
 namespace Himsa.Noah.Modules
 {
@@ -43,15 +45,18 @@ namespace Himsa.Noah.Modules
             public short DataFmtStd { get; set; }
         }
 
+        public Registration() => HostStore.CheckInstalled();
+
         /// <summary>False when the module is registered already.</summary>
         public bool RegisterModule(RegistrationData data)
         {
-            var id = data.ManufacturerId << 16 | data.ManufacturerModuleId;
+            var file = HostStore.RegistrationFile(data.ManufacturerId << 16 | data.ManufacturerModuleId);
             lock (HostStore.Lock)
             {
-                if (HostStore.Modules.ContainsKey(id))
+                if (File.Exists(file))
                     return false;
-                HostStore.Modules[id] = data;
+                using (var stream = File.Create(file))
+                    new XmlSerializer(typeof(RegistrationData)).Serialize(stream, data);
                 return true;
             }
         }
@@ -59,7 +64,7 @@ namespace Himsa.Noah.Modules
         public void UnRegisterModule(short manufacturerId, short moduleId)
         {
             lock (HostStore.Lock)
-                HostStore.Modules.Remove(manufacturerId << 16 | moduleId);
+                File.Delete(HostStore.RegistrationFile(manufacturerId << 16 | moduleId));
         }
 
         public void Dispose()

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Common.Data.Common;
@@ -13,9 +14,23 @@ using DataSetConverter = NoahData.DataSetConverter;
 
 namespace Tests.Noah
 {
-    public class NoahTests
+    public class NoahTests : IDisposable
     {
         private const short VendorId = 31;
+        private readonly string m_host = Path.Combine(Path.GetTempPath(), "NoahHost_" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>Noah is installed while the test runs: the stand-in's host folder is named.</summary>
+        public NoahTests()
+        {
+            Directory.CreateDirectory(m_host);
+            Environment.SetEnvironmentVariable("NOAH_HOST", m_host);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("NOAH_HOST", null);
+            Directory.Delete(m_host, true);
+        }
 
         /// <summary>The module's installation registers it with the host (NoahHelper.RegisterModule
         /// needs the program's entry assembly, which the test host has not).</summary>
