@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using Common.Config.TestSettings.Common;
 using Common.Config.TestSettings.Rem.Lsm;
+using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
 using Modules.BaseModule;
 using Modules.LsmModule.ViewModels.LiveSpeechMap;
@@ -76,7 +77,7 @@ namespace Modules.LsmModule.ViewModels
 
         protected override FittingSidePanelViewModel CreateFittingSidePanelViewModel()
         {
-            return new FittingSidePanelViewModel(this, TargetCalculatorManager, LsmTestViewModel);
+            return new FittingSidePanelViewModel(this, TargetCalculatorManager, LsmTestViewModel, TestId.LiveSpeechMap);
         }
 
         protected override OverlaySidePanelViewModel CreateOverlaySidePanelViewModel()

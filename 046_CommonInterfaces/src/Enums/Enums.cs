@@ -1238,7 +1238,6 @@ namespace Common.Interfaces.Enums
         ManufacturerDefault = 191,
         Narrowband = 192,
         Custom = 193,
-        Gain = REIG,
         OeReOrOer = 195,
         ClosedEarRemModel = 196,
         ClosedEarRemModelSpeech = 197,

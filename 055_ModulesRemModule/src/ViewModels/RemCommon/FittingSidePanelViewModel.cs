@@ -37,7 +37,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
         public HearingAidManager HearingAidManager => FittingSettings.HearingAidManager;
 
-        private TestId m_testId = TestId.Gain;
+        private TestId m_testId = TestId.REIG;
 
         private readonly ObservableCollection<string> m_fittingPrescriptions =
             new ObservableCollection<string>();
@@ -243,7 +243,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             m_hearingAidViewModel = new HearingAidViewModel();
             m_hearingAidViewModel.PropertyChanged += OnHearingAidViewModelPropertyChanged;
             m_targetLevelControl = targetLevelControl;
-            // TestId.None means no test was given, and the Gain default stays.
+            // TestId.None means no test was given, and the REIG default stays.
             if (testId != TestId.None)
                 m_testId = testId;
 
