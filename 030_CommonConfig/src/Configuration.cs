@@ -30,8 +30,6 @@ namespace ConfigurationNS
         private string m_installPath;
         private string m_protectedDataPath;
         private ISettingsManager m_settingsManager;
-        private ICryptoTransform m_encryptorTransform;
-        private ICryptoTransform m_decryptorTransform;
         private Guid? m_machineGuid;
 
         public Configuration(string programKey = null, string dataKey = null)
@@ -171,10 +169,11 @@ namespace ConfigurationNS
 
         /// <summary>
         /// Common settings files are encrypted with a key made from the data key, as a user's files
-        /// are with one made from the user's id.
+        /// are with one made from the user's id. Each use gets a transform of its own: one that has
+        /// done a final block can't be used again.
         /// </summary>
-        public ICryptoTransform EncryptorTransform => m_encryptorTransform ?? (m_encryptorTransform = SuiteProps.CreateCryptoTransform(DataKey.ToUpperInvariant(), true));
-        public ICryptoTransform DecryptorTransform => m_decryptorTransform ?? (m_decryptorTransform = SuiteProps.CreateCryptoTransform(DataKey.ToUpperInvariant(), false));
+        public ICryptoTransform EncryptorTransform => SuiteProps.CreateCryptoTransform(DataKey.ToUpperInvariant(), true);
+        public ICryptoTransform DecryptorTransform => SuiteProps.CreateCryptoTransform(DataKey.ToUpperInvariant(), false);
 
         public bool ShowWindow { get; set; } = true;
         public bool IsUiHidden { get; set; }

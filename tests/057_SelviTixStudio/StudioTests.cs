@@ -20,62 +20,11 @@ using Seldavex.MvvmTools.Services.Interfaces;
 using SelviTix.Studio.ViewModels;
 using SelviTix.Studio.ViewModels.Setup;
 using Tests.CommonConfig;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.SelviTixStudio
 {
-    /// <summary>
-    /// The dialogs as the user would answer them: a dialog is handed to Answer, message boxes say OK.
-    /// </summary>
-    internal class AnsweringDialogs : IDialogHelper
-    {
-        public Func<IDialogViewModel, ButtonType> Answer = d => ButtonType.Cancel;
-        public List<string> Messages { get; } = new List<string>();
-
-        public ButtonType ShowDialog(IDialogViewModel viewModel)
-        {
-            viewModel.IsShown = true;
-            var button = Answer(viewModel);
-            viewModel.Close(button);
-            return viewModel.Result;
-        }
-
-        public MessageBoxResult ShowMessageBox(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null)
-        {
-            Messages.Add(text);
-            return MessageBoxResult.OK;
-        }
-
-        public bool IsWindowed => false;
-        public IViewModel RootViewModel => null;
-        public IDialogOwner DialogOwner => null;
-        public void PushView(IViewModel view, bool windowed = false) { }
-        public void PopView(IViewModel view = null) { }
-        public ButtonType ShowDialogWindow(IDialogViewModel viewModel, TimeSpan? timespan = null, Rect? rect = null, bool modal = true, bool topmost = false, StructRef<Rect> outRect = null) => ShowDialog(viewModel);
-        public ButtonType ShowDialog(FrameworkElement view) => ButtonType.Cancel;
-        public ButtonType ShowEmbeddedDialog(IDialogViewModel viewModel, bool modal = true) => ShowDialog(viewModel);
-        public MessageBoxResult ShowMessageBoxWithTimeout(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null, TimeSpan? timeout = null) => ShowMessageBox(title, text);
-        public MessageBoxResult ShowMessageBoxWindow(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null) => ShowMessageBox(title, text);
-        public MessageBoxResult ShowMessageBoxFromNonUiThread(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null) => ShowMessageBox(title, text);
-        public ButtonType ShowMessageDialog(string title, string text, IList<DialogButton> buttons, UIElement icon = null) => ButtonType.Cancel;
-        public bool ShowInputBox(ref string text, string title = null, string textTitle = null, Func<string, bool> validator = null, UIElement icon = null) => false;
-        public event WindowShownDelegate WindowShown;
-        public void ShowWindow(IWindowViewModel viewModel = null, Rect? rect = null) { }
-        public void ShowWindow(IWindowViewModel viewModel, Action<Window, bool> onOpenOrClose) { }
-        public void HideWindow(IWindowViewModel viewModel = null) { }
-        public void CloseWindow(IWindowViewModel viewModel) { }
-        public void BringToFront(IWindowViewModel viewModel) { }
-        public Rect GetPosition(FrameworkElement frameworkElement) => default;
-        public Rect GetPosition(object viewModel) => default;
-        public void SetPosition(object viewModel, Rect rect, bool setSize = true) { }
-        public void SetPosition(FrameworkElement frameworkElement, Rect rect, bool setSize = true) { }
-        public bool IsDialogOrMessageBoxShown => false;
-        public bool IsMessageBoxShown => false;
-        public event Action<bool> IsShowingDialogOrMessageBoxChanged;
-        public bool HandleKeyDown(Key key, bool repeat) => false;
-        public bool HandleKeyUp(Key key) => false;
-    }
-
     public class StudioTests : IDisposable
     {
         private readonly string m_root = Path.Combine(Path.GetTempPath(), "Studio_" + Guid.NewGuid().ToString("N"));

@@ -2,8 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Windows;
 using System.Windows.Threading;
 using Xunit;
 using Xunit.Abstractions;
@@ -13,6 +15,7 @@ using Xunit.Sdk;
 // one after another; the framework below answers PresentationCore before any test type is loaded.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 [assembly: TestFramework("Tests.Shims.MonoTestFramework", "Tests")]
+[assembly: TestCollectionOrderer("Tests.Shims.StudioLast", "Tests")]
 
 namespace Tests.Shims
 {
@@ -26,13 +29,17 @@ namespace Tests.Shims
 
     /// <summary>
     /// Mono has no PresentationCore or PresentationFramework. Ensure() answers both with empty
-    /// stand-ins of the few WPF types that the tested logic names, so that it can load; no WPF code
+    /// stand-ins of the WPF types that the tested logic names, so that it can load; no WPF code
     /// runs. Methods do nothing and answer null, false or zero: BindingOperations, which the
-    /// collections call; Application, whose Current is null, whose LoadComponent loads nothing (so the
-    /// icons' InitializeComponent runs) and whose ResourceAssembly is the tests'
-    /// assembly (it lies in bin/, where the managers look for plug-ins); MessageBox.Show (also with title, buttons and icon),
-    /// which shows nothing; Keyboard.IsKeyDown; the document types of 018's JournalData. It is called by
-    /// MonoTestFramework, before any test type is loaded.
+    /// collections call; Application, whose Current has no dispatcher and only the theme's colours,
+    /// whose LoadComponent loads nothing (so the views' and icons' InitializeComponent runs) and
+    /// whose ResourceAssembly is the tests' assembly (it lies in bin/, where the managers look for
+    /// plug-ins); the Studio's main window (a dependency object, like every element) and its
+    /// interop handle; the elements that views name; brushes and geometries (freezables that are not
+    /// frozen), bindings that keep their source and path; MessageBox.Show (also with title, buttons
+    /// and icon), which shows nothing; Keyboard.IsKeyDown; the document types of 018's JournalData.
+    /// It is called by MonoTestFramework, before any test type is loaded. WindowsBase is Mono's own,
+    /// completed by Shims/Mono.
     /// </summary>
     public static class PresentationCoreTypeName
     {
@@ -68,8 +75,18 @@ namespace Tests.Shims
 
         private static void DefineCore(ModuleBuilder module)
         {
-            Class(module, "System.Windows.UIElement");
+            // The Studio's main window is a dependency object: its styles register properties on it.
+            Class(module, "System.Windows.UIElement", typeof(DependencyObject));
             Class(module, "System.Windows.Input.Cursor");
+            Delegate(module, "System.Windows.RoutedEventHandler", typeof(object), Class(module, "System.Windows.RoutedEventArgs", typeof(EventArgs)));
+            // The application icon as an image (there is none: the icon is null).
+            var bitmapSource = Class(module, "System.Windows.Media.Imaging.BitmapSource", Class(module, "System.Windows.Media.ImageSource"));
+            var sizeOptions = module.DefineType("System.Windows.Media.Imaging.BitmapSizeOptions", TypeAttributes.Public);
+            Method(sizeOptions, "FromEmptyOptions", Static, sizeOptions);
+            var imaging = StaticClass(module, "System.Windows.Interop.Imaging");
+            Method(imaging, "CreateBitmapSourceFromHIcon", Static, bitmapSource, typeof(IntPtr), typeof(Int32Rect), sizeOptions.CreateType());
+            imaging.CreateType();
+            Enum(module, "System.Windows.Interop.RenderMode", "Default", "SoftwareOnly");
             // Color: every colour is the one empty value (FromRgb, the Colors, a scaled colour), and equal to itself.
             var color = module.DefineType("System.Windows.Media.Color", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType));
             var empty = color.DefineField("Empty", color, FieldAttributes.Public | FieldAttributes.Static);
@@ -80,16 +97,38 @@ namespace Tests.Shims
             Returns(color.DefineMethod("op_Inequality", Static | MethodAttributes.SpecialName, typeof(bool), new[] { color, color }), OpCodes.Ldc_I4_0);
             color.CreateType();
             var colors = StaticClass(module, "System.Windows.Media.Colors");
-            foreach (var name in new[] { "Black", "Blue", "DarkBlue", "Red", "DarkRed", "DarkGreen", "White" })
+            // Every named colour (WPF's names are System.Drawing's), and a brush of each.
+            var colorNames = typeof(System.Drawing.Color).GetProperties(BindingFlags.Public | BindingFlags.Static)
+                .Where(p => p.PropertyType == typeof(System.Drawing.Color)).Select(p => p.Name).ToList();
+            foreach (var name in colorNames)
                 Returns(colors.DefineMethod("get_" + name, Static | MethodAttributes.SpecialName, color, Type.EmptyTypes), empty);
             colors.CreateType();
             Class(module, "System.Windows.Media.DoubleCollection", typeof(List<double>));
             Enum(module, "System.Windows.Visibility", "Visible", "Hidden", "Collapsed");
-            var brush = Class(module, "System.Windows.Media.SolidColorBrush", Class(module, "System.Windows.Media.Brush"));
+            var solidBrush = module.DefineType("System.Windows.Media.SolidColorBrush", TypeAttributes.Public, Freezable(module, "System.Windows.Media.Brush"));
+            solidBrush.DefineDefaultConstructor(MethodAttributes.Public);
+            Returns(solidBrush.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { color }));
+            AutoProperty(solidBrush, "Color", color);
+            var brush = solidBrush.CreateType();
+            // The level warning's glow.
+            var effect = module.DefineType("System.Windows.Media.Effects.DropShadowEffect", TypeAttributes.Public, Class(module, "System.Windows.Media.Effects.Effect"));
+            Method(effect, "set_Color", typeof(void), color);
+            foreach (var name in new[] { "Opacity", "BlurRadius", "ShadowDepth" })
+                Method(effect, "set_" + name, typeof(void), typeof(double));
+            Method(effect, "set_RenderingBias", typeof(void), Enum(module, "System.Windows.Media.Effects.RenderingBias", "Performance", "Quality"));
+            effect.CreateType();
             var brushes = StaticClass(module, "System.Windows.Media.Brushes");
-            foreach (var colour in new[] { "Blue", "Red", "Green" })
+            foreach (var colour in colorNames)
                 Property(brushes, colour, brush, OpCodes.Ldnull);
             brushes.CreateType();
+            var geometry = Freezable(module, "System.Windows.Media.Geometry");
+            foreach (var name in new[] { "RectangleGeometry", "LineGeometry", "PathGeometry", "GeometryGroup" })
+                Freezable(module, "System.Windows.Media." + name, geometry);
+            var fontWeight = Struct(module, "System.Windows.FontWeight");
+            var fontWeights = StaticClass(module, "System.Windows.FontWeights");
+            foreach (var name in new[] { "Normal", "SemiBold", "Bold" })
+                Property(fontWeights, name, fontWeight, OpCodes.Ldloc_0);
+            fontWeights.CreateType();
             var keyboard = StaticClass(module, "System.Windows.Input.Keyboard");
             Returns(keyboard.DefineMethod("IsKeyDown", Static, typeof(bool), new[] { typeof(System.Windows.Input.Key) }), OpCodes.Ldc_I4_0);
             keyboard.CreateType();
@@ -101,10 +140,31 @@ namespace Tests.Shims
             Returns(bindingOperations.DefineMethod("EnableCollectionSynchronization", Static, typeof(void), new[] { typeof(IEnumerable), typeof(object) }));
             bindingOperations.CreateType();
 
+            // Current is one application (see NewApplication). Its resources are the theme's colours
+            // (blank) and nothing else.
             var application = module.DefineType("System.Windows.Application", TypeAttributes.Public, typeof(DispatcherObject));
-            Property(application, "Current", application, OpCodes.Ldnull);
+            var current = application.DefineField("s_current", application, FieldAttributes.Private | FieldAttributes.Static);
+            var il = application.DefineMethod("get_Current", Static | MethodAttributes.SpecialName, application, Type.EmptyTypes).GetILGenerator();
+            var made = il.DefineLabel();
+            il.Emit(OpCodes.Ldsfld, current);
+            il.Emit(OpCodes.Brtrue, made);
+            il.Emit(OpCodes.Ldtoken, application);
+            il.Emit(OpCodes.Call, typeof(Type).GetMethod(nameof(Type.GetTypeFromHandle)));
+            il.Emit(OpCodes.Call, typeof(PresentationCoreTypeName).GetMethod(nameof(NewApplication)));
+            il.Emit(OpCodes.Stsfld, current);
+            il.MarkLabel(made);
+            il.Emit(OpCodes.Ldsfld, current);
+            il.Emit(OpCodes.Ret);
+            foreach (var name in new[] { "FindResource", "TryFindResource" })
+            {
+                il = application.DefineMethod(name, MethodAttributes.Public, typeof(object), new[] { typeof(object) }).GetILGenerator();
+                il.Emit(OpCodes.Ldarg_1);
+                il.Emit(OpCodes.Call, typeof(PresentationCoreTypeName).GetMethod(nameof(FindResource)));
+                il.Emit(OpCodes.Ret);
+            }
             Property(application, "ResourceAssembly", typeof(Assembly), OpCodes.Ldtoken);
             Returns(application.DefineMethod("LoadComponent", Static, typeof(void), new[] { typeof(object), typeof(Uri) }));
+            Method(application, "Shutdown", typeof(void));
             application.CreateType();
 
             var uiElement = Type.GetType("System.Windows.UIElement, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
@@ -112,20 +172,105 @@ namespace Tests.Shims
             var frameworkElementBuilder = module.DefineType("System.Windows.FrameworkElement", TypeAttributes.Public, uiElement);
             Property(frameworkElementBuilder, "DataContext", typeof(object), OpCodes.Ldnull, false);
             Returns(frameworkElementBuilder.DefineMethod("set_DataContext", MethodAttributes.Public | MethodAttributes.SpecialName, typeof(void), new[] { typeof(object) }));
+            var routedHandler = Type.GetType("System.Windows.RoutedEventHandler, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
+            Method(frameworkElementBuilder, "add_Loaded", typeof(void), routedHandler);
+            Method(frameworkElementBuilder, "set_Style", typeof(void), Class(module, "System.Windows.Style"));
+            Method(frameworkElementBuilder, "set_Width", typeof(void), typeof(double));
+            Method(frameworkElementBuilder, "set_Height", typeof(void), typeof(double));
+            Method(frameworkElementBuilder, "remove_Loaded", typeof(void), routedHandler);
+            // A styled control overrides the metadata of DefaultStyleKeyProperty in its static constructor.
+            var styleKey = frameworkElementBuilder.DefineField("DefaultStyleKeyProperty", typeof(DependencyProperty), FieldAttributes.Public | FieldAttributes.Static | FieldAttributes.InitOnly);
+            il = frameworkElementBuilder.DefineTypeInitializer().GetILGenerator();
+            il.Emit(OpCodes.Ldstr, "DefaultStyleKey");
+            il.Emit(OpCodes.Ldtoken, typeof(object));
+            il.Emit(OpCodes.Call, typeof(Type).GetMethod(nameof(Type.GetTypeFromHandle)));
+            il.Emit(OpCodes.Ldtoken, frameworkElementBuilder);
+            il.Emit(OpCodes.Call, typeof(Type).GetMethod(nameof(Type.GetTypeFromHandle)));
+            il.Emit(OpCodes.Call, typeof(DependencyProperty).GetMethod(nameof(DependencyProperty.Register), new[] { typeof(string), typeof(Type), typeof(Type) }));
+            il.Emit(OpCodes.Stsfld, styleKey);
+            il.Emit(OpCodes.Ret);
+            frameworkElementBuilder.DefineDefaultConstructor(MethodAttributes.Public);
             var frameworkElement = frameworkElementBuilder.CreateType();
-            Class(module, "System.Windows.Controls.UserControl", frameworkElement);
-            Class(module, "System.Windows.Controls.Image", frameworkElement);
-            Class(module, "System.Windows.Controls.Decorator", frameworkElement);
+            // The metadata keeps the default value and the callback; the options are dropped.
+            var metadata = module.DefineType("System.Windows.FrameworkPropertyMetadata", TypeAttributes.Public, typeof(PropertyMetadata));
+            var options = Enum(module, "System.Windows.FrameworkPropertyMetadataOptions", "None", "AffectsMeasure", "AffectsArrange", "AffectsParentMeasure",
+                "AffectsParentArrange", "AffectsRender", "Inherits", "OverridesInheritanceBehavior", "NotDataBindable", "BindsTwoWayByDefault");
+            var callback = typeof(PropertyChangedCallback);
+            foreach (var parameters in new[] { new[] { typeof(object) }, new[] { typeof(object), callback }, new[] { typeof(object), options }, new[] { typeof(object), options, callback } })
+            {
+                var passed = parameters.Where(p => p != options).ToArray();
+                il = metadata.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, parameters).GetILGenerator();
+                il.Emit(OpCodes.Ldarg_0);
+                il.Emit(OpCodes.Ldarg_1);
+                if (passed.Length == 2)
+                    il.Emit(OpCodes.Ldarg, (short)parameters.Length);
+                il.Emit(OpCodes.Call, typeof(PropertyMetadata).GetConstructor(passed));
+                il.Emit(OpCodes.Ret);
+            }
+            metadata.CreateType();
+            var contentControl = Class(module, "System.Windows.Controls.ContentControl", Class(module, "System.Windows.Controls.Control", frameworkElement));
+            // The elements that views and icons name in their XAML (the fields of their generated code), each under its base.
+            var types = new Dictionary<string, Type> { ["FrameworkElement"] = frameworkElement, ["Control"] = contentControl.BaseType, ["ContentControl"] = contentControl };
+            foreach (var pair in new[]
+            {
+                "UserControl:ContentControl", "Label:ContentControl", "ScrollViewer:ContentControl", "ToolTip:ContentControl",
+                "Primitives.ButtonBase:ContentControl", "Button:Primitives.ButtonBase", "Primitives.ToggleButton:Primitives.ButtonBase",
+                "CheckBox:Primitives.ToggleButton", "RadioButton:Primitives.ToggleButton",
+                "ItemsControl:Control", "Primitives.Selector:ItemsControl", "ListBox:Primitives.Selector", "ListView:ListBox", "ComboBox:Primitives.Selector",
+                "Primitives.TextBoxBase:Control", "TextBox:Primitives.TextBoxBase", "RichTextBox:Primitives.TextBoxBase", "PasswordBox:Control",
+                "Primitives.RangeBase:Control", "Slider:Primitives.RangeBase", "ProgressBar:Primitives.RangeBase",
+                "Panel:FrameworkElement", "Canvas:Panel", "Grid:Panel", "StackPanel:Panel", "DockPanel:Panel", "WrapPanel:Panel",
+                "Decorator:FrameworkElement", "Border:Decorator", "Viewbox:Decorator", "TextBlock:FrameworkElement", "Image:FrameworkElement",
+                "ContentPresenter:FrameworkElement", "Primitives.Popup:FrameworkElement",
+            })
+            {
+                var names = pair.Split(':');
+                types[names[0]] = Class(module, "System.Windows.Controls." + names[0], types[names[1]]);
+            }
+            var shape = Class(module, "System.Windows.Shapes.Shape", frameworkElement);
+            foreach (var name in new[] { "Path", "Line", "Ellipse", "Polygon", "Rectangle" })
+                Class(module, "System.Windows.Shapes." + name, shape);
+            Class(module, "System.Windows.ResourceDictionary");
             Class(module, "System.Windows.Interop.HwndHost", frameworkElement);
             // A module action's enabled/visible binding (BaseAction): its source and path.
-            var path = module.DefineType("System.Windows.PropertyPath", TypeAttributes.Public);
-            Property(path, "Path", typeof(string), OpCodes.Ldnull, false);
+            var pathBuilder = module.DefineType("System.Windows.PropertyPath", TypeAttributes.Public);
+            var pathConstructor = Constructor(pathBuilder, AutoProperty(pathBuilder, "Path", typeof(string)), typeof(string));
+            var path = pathBuilder.CreateType();
             var binding = module.DefineType("System.Windows.Data.Binding", TypeAttributes.Public);
-            Property(binding, "Source", typeof(object), OpCodes.Ldnull, false);
-            Property(binding, "Path", path.CreateType(), OpCodes.Ldnull, false);
+            AutoProperty(binding, "Source", typeof(object));
+            il = binding.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { typeof(string) }).GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Call, typeof(object).GetConstructor(Type.EmptyTypes));
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Ldarg_1);
+            il.Emit(OpCodes.Newobj, pathConstructor);
+            il.Emit(OpCodes.Call, AutoProperty(binding, "Path", path));
+            il.Emit(OpCodes.Ret);
             binding.CreateType();
-            Class(module, "System.Windows.Window", frameworkElement);
-            Class(module, "System.Windows.Controls.TextBox", frameworkElement);
+            // The Studio's main window: made, shown and given a handle, all doing nothing.
+            var imageSource = Type.GetType("System.Windows.Media.ImageSource, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
+            Enum(module, "System.Windows.WindowStyle", "None", "SingleBorderWindow", "ThreeDBorderWindow", "ToolWindow");
+            var state = Enum(module, "System.Windows.WindowState", "Normal", "Minimized", "Maximized");
+            var startup = Enum(module, "System.Windows.WindowStartupLocation", "Manual", "CenterScreen", "CenterOwner");
+            var screen = StaticClass(module, "System.Windows.SystemParameters");
+            foreach (var name in new[] { "VirtualScreenLeft", "VirtualScreenTop", "VirtualScreenWidth", "VirtualScreenHeight" })
+                Method(screen, "get_" + name, Static, typeof(double));
+            screen.CreateType();
+            var windowBuilder = module.DefineType("System.Windows.Window", TypeAttributes.Public, contentControl);
+            Method(windowBuilder, "set_WindowState", typeof(void), state);
+            Method(windowBuilder, "set_WindowStartupLocation", typeof(void), startup);
+            foreach (var name in new[] { "Left", "Top" })
+                Method(windowBuilder, "set_" + name, typeof(void), typeof(double));
+            Method(windowBuilder, "set_Icon", typeof(void), imageSource);
+            Method(windowBuilder, "Show", typeof(void));
+            Method(windowBuilder, "Hide", typeof(void));
+            Method(windowBuilder, "OnSourceInitialized", MethodAttributes.Family | MethodAttributes.Virtual, typeof(void), typeof(EventArgs));
+            var window = windowBuilder.CreateType();
+            var interop = module.DefineType("System.Windows.Interop.WindowInteropHelper", TypeAttributes.Public);
+            Returns(interop.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { window }));
+            Method(interop, "EnsureHandle", typeof(IntPtr));
+            Method(interop, "get_Handle", typeof(IntPtr));
+            interop.CreateType();
             Enum(module, "System.Windows.HorizontalAlignment", "Left", "Center", "Right", "Stretch");
             var thickness = module.DefineType("System.Windows.Thickness", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType));
             thickness.DefineField("Left", typeof(double), FieldAttributes.Public);
@@ -145,6 +290,11 @@ namespace Tests.Shims
                 converter.DefineMethod(method, MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
                     typeof(object), new[] { typeof(object), typeof(Type), typeof(object), typeof(CultureInfo) });
             converter.CreateType();
+            const MethodAttributes Abstract = MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot;
+            var multiConverter = module.DefineType("System.Windows.Data.IMultiValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
+            multiConverter.DefineMethod("Convert", Abstract, typeof(object), new[] { typeof(object[]), typeof(Type), typeof(object), typeof(CultureInfo) });
+            multiConverter.DefineMethod("ConvertBack", Abstract, typeof(object[]), new[] { typeof(object), typeof(Type[]), typeof(object), typeof(CultureInfo) });
+            multiConverter.CreateType();
 
             // JournalData's document and what its TextData names (Blocks.Clear(), a TextRange over the content).
             var block = Class(module, "System.Windows.Documents.Block");
@@ -165,10 +315,107 @@ namespace Tests.Shims
             document.CreateType();
         }
 
+        /// <summary>
+        /// The application, made on a thread of its own that has no dispatcher: its Dispatcher is
+        /// null, so the code's "not on the UI thread" checks stay false.
+        /// </summary>
+        public static object NewApplication(Type type)
+        {
+            object application = null;
+            var thread = new System.Threading.Thread(() => application = Activator.CreateInstance(type));
+            thread.Start();
+            thread.Join();
+            return application;
+        }
+
+        /// <summary>The colours of SelviTixStyle's ColorsDefault.xaml, all blank; no other resource.</summary>
+        public static object FindResource(object key) =>
+            Array.IndexOf(new[] { "Foreground", "Background", "Highlight", "IconBackground", "LeftEar", "RightEar", "BothEars", "LeftEarInactive",
+                "RightEarInactive", "BothEarsInactive", "AudiogramBackground", "AudiogramDarkLine", "AudiogramLightLine" }, key) >= 0
+                ? Activator.CreateInstance(Type.GetType("System.Windows.Media.Color, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true))
+                : null;
+
+        /// <summary>A property that keeps its value; answers its setter.</summary>
+        private static MethodBuilder AutoProperty(TypeBuilder type, string name, Type propertyType)
+        {
+            var field = type.DefineField("m_" + name, propertyType, FieldAttributes.Private);
+            var getter = type.DefineMethod("get_" + name, MethodAttributes.Public | MethodAttributes.SpecialName, propertyType, Type.EmptyTypes);
+            var il = getter.GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Ldfld, field);
+            il.Emit(OpCodes.Ret);
+            var setter = type.DefineMethod("set_" + name, MethodAttributes.Public | MethodAttributes.SpecialName, typeof(void), new[] { propertyType });
+            il = setter.GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Ldarg_1);
+            il.Emit(OpCodes.Stfld, field);
+            il.Emit(OpCodes.Ret);
+            var property = type.DefineProperty(name, PropertyAttributes.None, propertyType, null);
+            property.SetGetMethod(getter);
+            property.SetSetMethod(setter);
+            return setter;
+        }
+
+        /// <summary>A constructor taking the value of one property (its setter).</summary>
+        private static ConstructorBuilder Constructor(TypeBuilder type, MethodBuilder setter, Type value)
+        {
+            var constructor = type.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { value });
+            var il = constructor.GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Call, typeof(object).GetConstructor(Type.EmptyTypes));
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Ldarg_1);
+            il.Emit(OpCodes.Call, setter);
+            il.Emit(OpCodes.Ret);
+            return constructor;
+        }
+
+        /// <summary>A method that does nothing and answers null, false, zero or a blank struct.</summary>
+        private static MethodBuilder Method(TypeBuilder type, string name, Type returnType, params Type[] parameters) =>
+            Method(type, name, MethodAttributes.Public, returnType, parameters);
+
+        private static MethodBuilder Method(TypeBuilder type, string name, MethodAttributes attributes, Type returnType, params Type[] parameters)
+        {
+            var method = type.DefineMethod(name, attributes | (name.StartsWith("get_") || name.StartsWith("set_") ? MethodAttributes.SpecialName : 0), returnType, parameters);
+            var il = method.GetILGenerator();
+            if (returnType.IsValueType && returnType != typeof(void))
+            {
+                il.DeclareLocal(returnType);
+                il.Emit(OpCodes.Ldloc_0);
+            }
+            else if (returnType != typeof(void))
+                il.Emit(OpCodes.Ldnull);
+            il.Emit(OpCodes.Ret);
+            return method;
+        }
+
+        /// <summary>A freezable (WindowsBase's) that can't be frozen (Mono's Freeze is not written) and makes no copies.</summary>
+        private static Type Freezable(ModuleBuilder module, string name, Type parent = null)
+        {
+            var type = module.DefineType(name, TypeAttributes.Public, parent ?? typeof(Freezable));
+            if (parent == null)
+            {
+                Method(type, "FreezeCore", MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig, typeof(bool), typeof(bool));
+                Method(type, "CreateInstanceCore", MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig, typeof(Freezable));
+            }
+            return type.CreateType();
+        }
+
+        /// <summary>A delegate type (its members are the runtime's).</summary>
+        private static Type Delegate(ModuleBuilder module, string name, params Type[] parameters)
+        {
+            var type = module.DefineType(name, TypeAttributes.Public | TypeAttributes.Sealed, typeof(MulticastDelegate));
+            type.DefineConstructor(MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.RTSpecialName | MethodAttributes.SpecialName,
+                CallingConventions.Standard, new[] { typeof(object), typeof(IntPtr) }).SetImplementationFlags(MethodImplAttributes.Runtime);
+            type.DefineMethod("Invoke", MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.Virtual,
+                typeof(void), parameters).SetImplementationFlags(MethodImplAttributes.Runtime);
+            return type.CreateType();
+        }
+
         private static Type Class(ModuleBuilder module, string name, Type parent = null) =>
             module.DefineType(name, TypeAttributes.Public, parent).CreateType();
 
-        private static void Struct(ModuleBuilder module, string name) =>
+        private static Type Struct(ModuleBuilder module, string name) =>
             module.DefineType(name, TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType)).CreateType();
 
         private static TypeBuilder StaticClass(ModuleBuilder module, string name) =>

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
 using Common.Config.Attributes;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
+using Common.SuiteTools;
 
 namespace Common.Config.Suite
 {
@@ -37,8 +39,11 @@ namespace Common.Config.Suite
         [DoNotShow]
         public bool IsDatabaseEnabled { get => m_isDatabaseEnabled; set => SetProperty(value, ref m_isDatabaseEnabled); }
 
+        /// <summary>
+        /// The local (SQLite) database file, in the Database folder of the data path unless set.
+        /// </summary>
         [DoNotShow]
-        public string DbFilePath { get => m_dbFilePath; set => SetProperty(value, ref m_dbFilePath); }
+        public string DbFilePath { get => m_dbFilePath ?? Path.Combine(SuiteProps.Configuration.DataPath, "Database", "Clients.sqlite"); set => SetProperty(value, ref m_dbFilePath); }
 
         [Label("RequireClientToEnterModule")]
         public bool RequireClientToEnterModule { get => m_requireClientToEnterModule; set => SetProperty(value, ref m_requireClientToEnterModule); }

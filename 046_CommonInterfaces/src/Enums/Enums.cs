@@ -64,7 +64,7 @@ namespace Common.Interfaces.Enums
         Nobody = Developer
     }
 
-    public enum DatabaseType { Undefined, None, SQLite, SQLExpress, OtoAccess, Noah, Local, Atlas, Imc }
+    public enum DatabaseType { Undefined, None, SQLite, SQLExpress, OtoAccess, Noah, Atlas, Imc, Local = SQLite }
 
     public enum PulseType { Undefined, Continuous, Pulse, Interrupted, Fast, Slow, Default, ContPulse, Pedestal, tone, toneplusmute }
 

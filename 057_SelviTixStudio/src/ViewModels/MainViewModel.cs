@@ -866,7 +866,7 @@ namespace SelviTix.Studio.ViewModels
             if (App.IsLocalImc)
                 m_databaseType = DatabaseType.Imc;
 
-            if (m_databaseType == DatabaseType.None) // Use databasetype from command line
+            if (m_databaseType == DatabaseType.Undefined) // None from the command line: use the setting
                 m_databaseType = m_databaseSettings.DatabaseToUse;
 
             if (m_databaseType == DatabaseType.None)

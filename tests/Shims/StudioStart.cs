@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Input;
+using Common.Config.Suite;
+using Common.Data.Common;
+using Common.Interfaces.Configuration;
+using Common.Interfaces.Enums;
+using Common.Interfaces.ModuleInterface;
+using Common.SuiteTools;
+using Seldavex.MvvmTools.Helpers;
+using Seldavex.MvvmTools.Helpers.Interfaces;
+using Seldavex.MvvmTools.Services;
+using Seldavex.MvvmTools.Services.Interfaces;
+using SelviTix.Studio.Services;
+using SelviTix.Studio.ViewModels;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+namespace Tests.Shims
+{
+    /// <summary>
+    /// The dialogs as the user would answer them: a dialog is handed to Answer, message boxes say OK.
+    /// </summary>
+    public class AnsweringDialogs : IDialogHelper
+    {
+        public Func<IDialogViewModel, ButtonType> Answer = d => ButtonType.Cancel;
+        public List<string> Messages { get; } = new List<string>();
+
+        public ButtonType ShowDialog(IDialogViewModel viewModel)
+        {
+            viewModel.IsShown = true;
+            var button = Answer(viewModel);
+            viewModel.Close(button);
+            return viewModel.Result;
+        }
+
+        public MessageBoxResult ShowMessageBox(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null)
+        {
+            Messages.Add(text);
+            return MessageBoxResult.OK;
+        }
+
+        public bool IsWindowed => false;
+        public IViewModel RootViewModel => null;
+        public IDialogOwner DialogOwner => null;
+        public void PushView(IViewModel view, bool windowed = false) { }
+        public void PopView(IViewModel view = null) { }
+        public ButtonType ShowDialogWindow(IDialogViewModel viewModel, TimeSpan? timespan = null, Rect? rect = null, bool modal = true, bool topmost = false, StructRef<Rect> outRect = null) => ShowDialog(viewModel);
+        public ButtonType ShowDialog(FrameworkElement view) => ButtonType.Cancel;
+        public ButtonType ShowEmbeddedDialog(IDialogViewModel viewModel, bool modal = true) => ShowDialog(viewModel);
+        public MessageBoxResult ShowMessageBoxWithTimeout(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null, TimeSpan? timeout = null) => ShowMessageBox(title, text);
+        public MessageBoxResult ShowMessageBoxWindow(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null) => ShowMessageBox(title, text);
+        public MessageBoxResult ShowMessageBoxFromNonUiThread(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null) => ShowMessageBox(title, text);
+        public ButtonType ShowMessageDialog(string title, string text, IList<DialogButton> buttons, UIElement icon = null) => ButtonType.Cancel;
+        public bool ShowInputBox(ref string text, string title = null, string textTitle = null, Func<string, bool> validator = null, UIElement icon = null) => false;
+        public event WindowShownDelegate WindowShown;
+        public void ShowWindow(IWindowViewModel viewModel = null, Rect? rect = null) { }
+        public void ShowWindow(IWindowViewModel viewModel, Action<Window, bool> onOpenOrClose) { }
+        public void HideWindow(IWindowViewModel viewModel = null) { }
+        public void CloseWindow(IWindowViewModel viewModel) { }
+        public void BringToFront(IWindowViewModel viewModel) { }
+        public Rect GetPosition(FrameworkElement frameworkElement) => default;
+        public Rect GetPosition(object viewModel) => default;
+        public void SetPosition(object viewModel, Rect rect, bool setSize = true) { }
+        public void SetPosition(FrameworkElement frameworkElement, Rect rect, bool setSize = true) { }
+        public bool IsDialogOrMessageBoxShown => false;
+        public bool IsMessageBoxShown => false;
+        public event Action<bool> IsShowingDialogOrMessageBoxChanged;
+        public bool HandleKeyDown(Key key, bool repeat) => false;
+        public bool HandleKeyUp(Key key) => false;
+    }
+
+    /// <summary>
+    /// The Studio started as App.Main and App.Initialize start it, on a data folder of its own (a
+    /// fresh one unless given): Main's configuration, its single-instance service and the Noah and
+    /// OtoAccess controls, then Initialize's culture, new MainViewModel(configuration,
+    /// DatabaseType.Undefined) and MainViewModel.Activate. The windows are the test shim's (WPF).
+    /// Database is the database chosen on the setup page before (the local one unless set; None
+    /// leaves the choice to the program). The start's dialogs are answered as a user would: the
+    /// login as it comes, the first start's module list with every module, the hardware selection
+    /// with the devices given by their .hw Id; after the start Dialogs.Answer is the test's.
+    /// </summary>
+    public sealed class StudioStart : IDisposable
+    {
+        /// <summary>
+        /// The collection of the tests that start the Studio; it runs after all others (StudioLast),
+        /// as the program keeps state for the life of its process (caches, background work).
+        /// </summary>
+        public const string Collection = "Studio";
+
+        // The program keeps its services and DatabaseManager's state for the life of its process;
+        // a test process starts it many times, so Stop puts back what was there before.
+        private static readonly FieldInfo s_services = typeof(SeldavexServiceProvider).GetField("s_services", BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly FieldInfo[] s_manager = typeof(DatabaseManager).GetFields(BindingFlags.NonPublic | BindingFlags.Static)
+            .Where(f => !f.IsInitOnly).ToArray();
+        private readonly bool m_ownsRoot;
+        private Dictionary<Type, object> m_services;
+        private object[] m_manager;
+        private SingleInstance m_singleInstance;
+
+        public StudioStart(string root = null)
+        {
+            m_ownsRoot = root == null;
+            Root = root ?? Path.Combine(Path.GetTempPath(), "Studio_" + Guid.NewGuid().ToString("N"));
+            // xunit runs shadow copies, and Mono looks for SQLite's native library beside System.Data.SQLite.dll.
+            var shadow = Path.Combine(Path.GetDirectoryName(typeof(System.Data.SQLite.SQLiteConnection).Assembly.Location), "SQLite.Interop.dll");
+            if (!File.Exists(shadow))
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SQLite.Interop.dll"), shadow);
+        }
+
+        public string Root { get; }
+        public DatabaseType Database { get; set; } = DatabaseType.SQLite;
+        public AnsweringDialogs Dialogs { get; } = new AnsweringDialogs();
+        internal ConfigurationNS.Configuration Configuration { get; private set; }
+        internal MainViewModel Main { get; private set; }
+
+        /// <summary>Main's and Initialize's steps up to the main view model, not activated yet.</summary>
+        internal MainViewModel Create()
+        {
+            m_services = new Dictionary<Type, object>((Dictionary<Type, object>)s_services.GetValue(null));
+            m_manager = s_manager.Select(f => f.GetValue(null)).ToArray();
+            Configuration = OemConfiguration.CreateConfiguration(null, "Studio");
+            Configuration.CompanyDataPath = Root;
+            SuiteProps.Configuration = Configuration;
+            SuiteProps.Register<IConfiguration>(Configuration);
+            Configuration.ReleaseChannel = ReleaseChannel.Release;
+            SeldavexServiceProvider.Register<ISingleAplicationArgumentProvider>(m_singleInstance = new SingleInstance(Configuration.GlobalUniqueId));
+            NoahControl.Configuration = Configuration;
+            OtoAccessControl.Configuration = Configuration;
+            if (Database != DatabaseType.None)
+                Configuration.SettingsManager.GetSetting<DatabaseSettings>().DatabaseToUse = Database;
+
+            Configuration.Culture = Configuration.SettingsManager.GetSetting<SuiteSettings>().LocalizationSettings.Language;
+            Main = new MainViewModel(Configuration, DatabaseType.Undefined);
+            // The main view model shows its dialogs and its busy cursor through WPF: here the test
+            // answers the dialogs, and there is no cursor.
+            SeldavexServiceProvider.Register<IDialogHelper>(Dialogs);
+            SeldavexServiceProvider.UnRegister<IBusyCursorService>();
+            return Main;
+        }
+
+        /// <summary>Create, then Activate as Initialize calls it, the given devices chosen in the hardware selection.</summary>
+        internal MainViewModel Start(params string[] hardwareIds)
+        {
+            Create();
+            var answer = Dialogs.Answer;
+            Dialogs.Answer = dialog =>
+            {
+                switch (dialog)
+                {
+                    case UserLoginViewModel _:
+                        return ButtonType.Login;
+                    case InitShownModulesViewModel modules:
+                        foreach (var module in modules.Modules)
+                            module.Selected = true;
+                        return ButtonType.OK;
+                    case HardwareSelectionViewModel selection:
+                        foreach (var hardware in selection.HardwareManager.AvailableDevices.Where(h => hardwareIds.Contains(h.Id)))
+                            foreach (var moduleId in hardware.SupportedModules)
+                                selection.SetHardware(moduleId, hardware);
+                        return ButtonType.Close;
+                }
+                return answer(dialog);
+            };
+            // The hardware setup page's "always show the hardware selector" (its settings read the manager's devices).
+            if (hardwareIds.Length > 0 && Main.HardwareManager != null)
+                Configuration.SettingsManager.GetSetting<HardwareSettings>().AlwaysShowHardwareSelector = true;
+            Main.Activate();
+            Dialogs.Answer = answer;
+            return Main;
+        }
+
+        /// <summary>Opens the module as its button on the main window does.</summary>
+        public IModule SelectModule(ModuleId moduleId)
+        {
+            Main.SelectModuleCommand.Execute(Main.Modules.Single(m => m.ModuleId == moduleId).Guid);
+            return Main.SelectedModule;
+        }
+
+        /// <summary>
+        /// What closing leaves: the module closed with its device, the settings saved, the database
+        /// disconnected; then the services and handlers of before the start.
+        /// </summary>
+        public void Stop()
+        {
+            if (Main == null)
+                return;
+            Main.SelectedModule = null;
+            Configuration.SettingsManager.Save();
+            DatabaseManager.Disconnect();
+            foreach (var hardware in Main.HardwareManager.Devices)
+                ((IDisposable)hardware).Dispose();
+            m_singleInstance.Dispose();
+            var services = (Dictionary<Type, object>)s_services.GetValue(null);
+            services.Clear();
+            foreach (var service in m_services)
+                services.Add(service.Key, service.Value);
+            for (var i = 0; i < s_manager.Length; i++)
+                s_manager[i].SetValue(null, m_manager[i]);
+            SuiteProps.Configuration = null;
+            Main = null;
+        }
+
+        /// <summary>Stop, then Start again on the same data folder.</summary>
+        internal MainViewModel Restart(params string[] hardwareIds)
+        {
+            Stop();
+            return Start(hardwareIds);
+        }
+
+        public void Dispose()
+        {
+            Stop();
+            if (m_ownsRoot && Directory.Exists(Root))
+                Directory.Delete(Root, true);
+        }
+    }
+
+    /// <summary>Runs the Studio's collection last, the others in xunit's own order.</summary>
+    public class StudioLast : ITestCollectionOrderer
+    {
+        private readonly DefaultTestCollectionOrderer m_default = new DefaultTestCollectionOrderer();
+
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections) =>
+            m_default.OrderTestCollections(testCollections).OrderBy(c => c.DisplayName == StudioStart.Collection);
+    }
+}
