@@ -105,7 +105,7 @@ namespace Common.Imc
                 }
             }
 
-            m_hardwareDevice = moduleController.GetHardware(ModuleId.NoahLink)?.Device;
+            m_hardwareDevice = moduleController.GetHardware(ModuleId.Rem)?.Device;
             // Current is static, so only the last constructed instance is reachable through it;
             // Shutdown sets it back to null.
             Current = this;
@@ -578,10 +578,10 @@ namespace Common.Imc
                     }
 
                     // Heartbeats start before the UI is shown so the client is kept alive while
-                    // the UI comes up. The second call inside the NoahLink branch sends one more
+                    // the UI comes up. The second call inside the Rem branch sends one more
                     // heartbeat and re-arms the timer.
                     StartHeartbeats();
-                    if (m_moduleController.GetModuleIfAvailable(ModuleId.NoahLink) != null)
+                    if (m_moduleController.GetModuleIfAvailable(ModuleId.Rem) != null)
                     {
                         StartHeartbeats();
                         if (m_moduleController.ShowUI(true))
@@ -591,7 +591,7 @@ namespace Common.Imc
                             // turned off.
                             Deactivate();
                             m_moduleController.SelectedModule = m_moduleController.ShownModules.FirstOrDefault(
-                                m => m.ModuleId == ModuleId.NoahLink);
+                                m => m.ModuleId == ModuleId.Rem);
                             IsUiMode = true;
                             return true;
                         }

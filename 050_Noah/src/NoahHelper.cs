@@ -221,24 +221,24 @@ namespace Noah {
         private List<Himsa.Noah.Modules.Registration.DataType> GetDataTypes(ModuleId[] supportedModules = null) {
             var dataTypes = new List<Himsa.Noah.Modules.Registration.DataType>();
             
-            Add(global::Common.Interfaces.Enums.ModuleId.Fitting,
-                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.Fitting),
+            Add(global::Common.Interfaces.Enums.ModuleId.Aud,
+                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.Aud),
                 singleSide: true);
 
-            Add(global::Common.Interfaces.Enums.ModuleId.Fitrite,
-                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.Fitrite));
+            Add(global::Common.Interfaces.Enums.ModuleId.Rem,
+                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.Rem));
 
-            Add(global::Common.Interfaces.Enums.ModuleId.CompassGoldPlus,
-                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.CompassGoldPlus));
+            Add(global::Common.Interfaces.Enums.ModuleId.Hit,
+                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.Hit));
 
-            Add(global::Common.Interfaces.Enums.ModuleId.NoahLink,
-                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.NoahLink));
+            Add(global::Common.Interfaces.Enums.ModuleId.Imp,
+                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.Imp));
 
-            Add(global::Common.Interfaces.Enums.ModuleId.Noah,
-                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.Noah));
+            Add(global::Common.Interfaces.Enums.ModuleId.Vo,
+                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.Vo));
 
-            Add(global::Common.Interfaces.Enums.ModuleId.AudPDF,
-                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.AudPDF),
+            Add(global::Common.Interfaces.Enums.ModuleId.Tinnitus,
+                ModuleIdExtensions.SupportedNoahFormats(global::Common.Interfaces.Enums.ModuleId.Tinnitus),
                 singleSide: true);
 
             return dataTypes;
@@ -307,7 +307,7 @@ namespace Noah {
                     },
                     ActionMake = dataTypes,
                     ActionShow = dataTypes,
-                    IMCServer = supportedModules != null && !supportedModules.Any(m => m == global::Common.Interfaces.Enums.ModuleId.Fitrite) ? null : System.Reflection.Assembly.GetEntryAssembly().Location,
+                    IMCServer = supportedModules != null && !supportedModules.Any(m => m == global::Common.Interfaces.Enums.ModuleId.Rem) ? null : System.Reflection.Assembly.GetEntryAssembly().Location,
                     UninstallCmd = ""
                 };
 
@@ -371,30 +371,30 @@ namespace Noah {
 
         public short ModuleIdToNoahCode(ModuleId moduleId, Earside earside, short format) {
             switch (moduleId) {
-                case global::Common.Interfaces.Enums.ModuleId.Fitting:
+                case global::Common.Interfaces.Enums.ModuleId.Aud:
                     return 1;
-                case global::Common.Interfaces.Enums.ModuleId.Fitrite:
+                case global::Common.Interfaces.Enums.ModuleId.Rem:
                     switch (earside) {
                         case Earside.Left: return 3;
                         default:           return 4;
                     }
-                case global::Common.Interfaces.Enums.ModuleId.CompassGoldPlus:
+                case global::Common.Interfaces.Enums.ModuleId.Hit:
                     switch (earside) {
                         case Earside.Left: return 5;
                         default:           return 6;
                     }
-                case global::Common.Interfaces.Enums.ModuleId.Noah:
+                case global::Common.Interfaces.Enums.ModuleId.Vo:
                     switch (earside) {
                         case Earside.Left: return 23;
                         default:           return 24;
                     }
-                case global::Common.Interfaces.Enums.ModuleId.NoahLink:
+                case global::Common.Interfaces.Enums.ModuleId.Imp:
                     switch (earside) {
                         case Earside.Left: return 15;
                         default:           return 16;
                     }
-                case global::Common.Interfaces.Enums.ModuleId.AudPDF:
-                    // The AudPDF code depends on the installed Noah version: versions below 4.15
+                case global::Common.Interfaces.Enums.ModuleId.Tinnitus:
+                    // The Tinnitus code depends on the installed Noah version: versions below 4.15
                     // get 126, later ones get 270.
                     if (NoahVersion < new Version(4, 15)) return 126;
                     return 270;

@@ -142,16 +142,17 @@ namespace Tests.CommonImc
     /// <summary>The Studio's module controller as the IMC link sees it, on the test thread's dispatcher.</summary>
     internal class FakeModuleController : IModuleController
     {
-        private readonly IHardware m_noahLink;
-        public FakeModuleController(IHardware noahLink, ISettingsManager settings)
+        private readonly IHardware m_remHardware;
+        public FakeModuleController(IHardware remHardware, ISettingsManager settings)
         {
-            m_noahLink = noahLink;
+            m_remHardware = remHardware;
             SettingsManager = settings;
         }
         public TestDatabase TestDatabase { get; } = new TestDatabase();
         public IDatabase Database => TestDatabase;
         public ISettingsManager SettingsManager { get; }
-        public IHardware GetHardware(ModuleId module) => module == ModuleId.NoahLink ? m_noahLink : null;
+        /// <summary>As the Studio's: the device selected for the hardware the module needs, here only REM's.</summary>
+        public IHardware GetHardware(ModuleId module) => module.HardwareNeeded() == ModuleId.Rem ? m_remHardware : null;
         public Dispatcher Dispatcher => Dispatcher.CurrentDispatcher;
         public bool CheckAccess() => Dispatcher.CheckAccess();
         public int Closed { get; private set; }

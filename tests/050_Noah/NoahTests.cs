@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Common.Data.Aud.Audiometry;
 using Common.Data.Common;
 using Common.Data.Impedance.Tympanometry;
 using Common.Interfaces.Data;
@@ -86,6 +87,42 @@ namespace Tests.Noah
             var curve = Assert.Single(Assert.IsType<TympDataSet>(Assert.Single(session)));
             Assert.Equal((226, 0.7, 1.1, -20.0, 5), (curve.ProbeFrequency, curve.Compliance, curve.Volume, curve.EarPressure, curve.Count));
             Assert.False(session.IsModified);
+            DatabaseManager.Close();
+            helper.Dispose();
+        }
+
+        [Fact]
+        public void AnAudiometrySessionSavedThroughNoahIsReadBackFromThePatientsRecords()
+        {
+            // The host's user picks a patient (here through another vendor's module).
+            Install(12, 2);
+            using (var other = new ModuleAPI())
+            {
+                other.Connect(12 << 16 | 2, null, false, true);
+                other.SetPatientByInfo(new Patient { FirstName = "Eva", LastName = "Lind" }, out _);
+            }
+            Install(VendorId, 3);
+            INoahHelper helper = new NoahHelper { VendorId = VendorId, ModuleId = 3, ModuleName = "Suite" };
+            var database = helper.CreateDatabase();
+            Assert.Equal(ConnectionResult.Ok, database.Connect());
+            var session = database.CreateSession(ModuleId.Aud, Earside.Both);
+            var curve = new AudiometryCurveData { Earside = Earside.Right, AudioMode = AudioMode.HL, ThresholdType = ThresholdType.Threshold };
+            curve.Add(new AudiometryDataPoint(1000, 35));
+            curve.Add(new AudiometryDataPoint(2000, 50));
+            session.Add(new AudiometryDataSet { curve });
+            Assert.True(DatabaseManager.SaveSession(session));
+            DatabaseManager.Close();
+            helper.Dispose();
+
+            // The next start finds it among the patient's records, as this module's own audiometry.
+            helper = new NoahHelper { VendorId = VendorId, ModuleId = 3, ModuleName = "Suite" };
+            database = helper.CreateDatabase();
+            Assert.Equal(ConnectionResult.Ok, database.Connect());
+            var read = Assert.Single(database.SelectedClient.Sessions);
+            Assert.Equal((ModuleId.Aud, Earside.Both, false), (read.ModuleId, read.Earside, read.IsReadOnly));
+            var readCurve = Assert.Single(Assert.IsType<AudiometryDataSet>(Assert.Single(read)));
+            Assert.Equal((Earside.Right, ThresholdType.Threshold), (readCurve.Earside, readCurve.ThresholdType));
+            Assert.Equal(new[] { (1000, 35.0), (2000, 50.0) }, readCurve.Select(p => (p.Frequency, p.Level)));
             DatabaseManager.Close();
             helper.Dispose();
         }

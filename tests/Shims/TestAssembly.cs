@@ -31,7 +31,7 @@ namespace Tests.Shims
     /// collections call; Application, whose Current is null, whose LoadComponent loads nothing (so the
     /// icons' InitializeComponent runs) and whose ResourceAssembly is the tests'
     /// assembly (it lies in bin/, where the managers look for plug-ins); MessageBox.Show (also with title, buttons and icon),
-    /// which shows nothing; Keyboard.IsKeyDown; the document types of 018's JournalData. It is called by
+    /// which shows nothing; Keyboard.IsKeyDown; the document types of 018's JournalData (an empty document). It is called by
     /// MonoTestFramework, before any test type is loaded.
     /// </summary>
     public static class PresentationCoreTypeName
@@ -146,15 +146,21 @@ namespace Tests.Shims
                     typeof(object), new[] { typeof(object), typeof(Type), typeof(object), typeof(CultureInfo) });
             converter.CreateType();
 
-            // JournalData's document and what its TextData names (Blocks.Clear(), a TextRange over the content).
+            // JournalData's document and what its TextData names (Blocks.Clear(), a TextRange over the content),
+            // and what HasData asks of it (the blocks' count, the content's insertion positions).
             var block = Class(module, "System.Windows.Documents.Block");
             var elements = module.DefineType("System.Windows.Documents.TextElementCollection`1", TypeAttributes.Public);
             elements.DefineGenericParameters("TextElementType");
             elements.DefineDefaultConstructor(MethodAttributes.Public);
             Returns(elements.DefineMethod("Clear", MethodAttributes.Public | MethodAttributes.Virtual, typeof(void), Type.EmptyTypes));
+            Property(elements, "Count", typeof(int), OpCodes.Ldc_I4_0, false);
             elements.CreateType();
             var blocks = Class(module, "System.Windows.Documents.BlockCollection", elements.MakeGenericType(block));
-            var pointer = Class(module, "System.Windows.Documents.TextPointer");
+            var direction = Enum(module, "System.Windows.Documents.LogicalDirection", "Backward", "Forward");
+            var pointerBuilder = module.DefineType("System.Windows.Documents.TextPointer", TypeAttributes.Public);
+            Returns(pointerBuilder.DefineMethod("GetNextInsertionPosition", MethodAttributes.Public, pointerBuilder, new[] { direction }), OpCodes.Ldnull);
+            Returns(pointerBuilder.DefineMethod("CompareTo", MethodAttributes.Public, typeof(int), new Type[] { pointerBuilder }), OpCodes.Ldc_I4_0);
+            var pointer = pointerBuilder.CreateType();
             var range = module.DefineType("System.Windows.Documents.TextRange", TypeAttributes.Public);
             Returns(range.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { pointer, pointer }));
             range.CreateType();

@@ -297,7 +297,7 @@ namespace Common.Interfaces.Enums
         TypeC = 1 << 27
     }
 
-    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, None, General, Unknown, NoahLink, Fitrite, Hearing, Fitting, CompassGoldPlus, Noah, AudPDF, VoiceTest, AdaptiveAudiometryEcho, CurrentModule, Invalid, Audiogram, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
+    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, None, General, Unknown, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
 
     /// <summary>
     /// The numeric values are shared with the audio layer, so entries cannot be renumbered or
@@ -747,7 +747,7 @@ namespace Common.Interfaces.Enums
     public enum WrCalculationMethod { Undefined, FirstAbove, Aproximate, BestScore, PresentationPoint, Product, FivePointSrt, Upper, Interpolation, Closest }
     public enum AutoAudiometryTestMethod { Undefined, Ascending, Bracketing, ThreeMinuteTest, ContinuousTest }
 
-    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, Tested, Reviewed, Invalid, Normal, Good, Present, Responded, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, OverMax, Cleared, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable, None = Undefined, Valid = Heard }
+    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, Tested, Reviewed, Invalid, Good, Present, Responded, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, OverMax, Cleared, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable, None = Undefined, Valid = Heard, Normal = Heard }
 
     /// <summary>
     /// Left and Right are 0 and 1, so they can be used directly as array indices; Undefined is -1

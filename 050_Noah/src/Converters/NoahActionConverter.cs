@@ -65,7 +65,7 @@ namespace Noah.Converters
 			switch (noahAction.DataType.Code)
 			{
 				case (short)NoahDataTypeCode.Audiogram:
-					return DataSetConverter.LoadFromXML(_LoadModuleXml(ModuleId.Audiogram));
+					return DataSetConverter.LoadFromXML(_LoadModuleXml(ModuleId.Aud));
 				case (short)NoahDataTypeCode.Tinnitus:
 					// Tinnitus records are read in their stored format with no conversion.
 					return DataSetConverter.LoadFromXML(_LoadActionXml(noahAction));
@@ -74,7 +74,7 @@ namespace Noah.Converters
 					return DataSetConverter.LoadFromXML(_LoadModuleXml(ModuleId.Imp));
 				case (short)NoahDataTypeCode.RealEarLeft:
 				case (short)NoahDataTypeCode.RealEarRight:
-					return DataSetConverter.LoadFromXML(_LoadModuleXml(ModuleId.Hearing));
+					return DataSetConverter.LoadFromXML(_LoadModuleXml(ModuleId.Rem));
 				case (short)NoahDataTypeCode.HitLeft:
 				case (short)NoahDataTypeCode.HitRight:
 					return DataSetConverter.LoadFromXML(_LoadModuleXml(ModuleId.Hit));
@@ -151,7 +151,7 @@ namespace Noah.Converters
 			bool containsMany = false;
 			switch (session.ModuleId)
 			{
-				case ModuleId.VoiceTest:
+				case ModuleId.Vo:
 					if (!session.Any())
 					{
 						break;

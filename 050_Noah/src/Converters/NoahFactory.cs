@@ -23,7 +23,7 @@ internal static class NoahFactory
 		{
 			case NoahDataTypeCode.Audiogram:
 				earside = Earside.Both;
-				return ModuleId.Audiogram;
+				return ModuleId.Aud;
 
 			case NoahDataTypeCode.ImpLeft:
 				earside = Earside.Left;
@@ -34,10 +34,10 @@ internal static class NoahFactory
 
 			case NoahDataTypeCode.RealEarLeft:
 				earside = Earside.Left;
-				return ModuleId.Hearing;
+				return ModuleId.Rem;
 			case NoahDataTypeCode.RealEarRight:
 				earside = Earside.Right;
-				return ModuleId.Hearing;
+				return ModuleId.Rem;
 
 			case NoahDataTypeCode.HitLeft:
 				earside = Earside.Left;
@@ -48,10 +48,10 @@ internal static class NoahFactory
 
 			case NoahDataTypeCode.VoLeft:
 				earside = Earside.Left;
-				return ModuleId.VoiceTest;
+				return ModuleId.Vo;
 			case NoahDataTypeCode.VoRight:
 				earside = Earside.Right;
-				return ModuleId.VoiceTest;
+				return ModuleId.Vo;
 
 			case NoahDataTypeCode.OtherMeasurementRight:
 				earside = Earside.Both;
