@@ -6,12 +6,14 @@ using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
+using System.Xml.Serialization;
 using Common.Config;
 using Common.Config.Suite;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Enums;
 using Common.SuiteTools;
 using ConfigurationNS;
+using Himsa.Noah.Modules;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using SelviTix.Studio;
 using SelviTix.Studio.Services;
@@ -64,6 +66,7 @@ namespace Tests.SelviTixStudio
         private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         private static readonly string Launcher = Path.Combine(Bin, "StudioCommandLine.exe");
         private readonly string m_root = Path.Combine(Path.GetTempPath(), "StudioCommandLine_" + Guid.NewGuid().ToString("N"));
+        private readonly Dictionary<string, string> m_environment = new Dictionary<string, string>();
 
         public StudioCommandLineTests()
         {
@@ -93,6 +96,8 @@ namespace Tests.SelviTixStudio
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Bin
             };
             start.EnvironmentVariables["STUDIO_DATA"] = m_root;
+            foreach (var variable in m_environment)
+                start.EnvironmentVariables[variable.Key] = variable.Value;
             using (var process = Process.Start(start))
             {
                 var output = process.StandardOutput.ReadToEnd();
@@ -105,11 +110,37 @@ namespace Tests.SelviTixStudio
             }
         }
 
-        [Fact]
-        public void NoahRegistrationCommandsEndTheProgramWithSuccess()
+        /// <summary>Noah installed for the started program: the stand-in's host folder, and the version
+        /// that Noah's installation writes to the registry (which Mono keeps in files).</summary>
+        private string InstallNoah()
         {
-            foreach (var command in new[] { "-registernoah", "-dregisternoah", "-unregisternoah" })
+            var registry = Path.Combine(m_root, "registry");
+            var key = Directory.CreateDirectory(Path.Combine(registry, "LocalMachine", "software", "himsa", "installationinfo", "noah", "v4"));
+            File.WriteAllText(Path.Combine(key.FullName, "values.xml"), "<values><value name=\"Version\" type=\"string\">4.16</value></values>");
+            m_environment["MONO_REGISTRY_PATH"] = registry;
+            return m_environment["NOAH_HOST"] = Directory.CreateDirectory(Path.Combine(m_root, "noah")).FullName;
+        }
+
+        [Fact]
+        public void NoahRegistrationRegistersTheStudioWithItsDataTypesAndUnregistrationRemovesIt()
+        {
+            // Where Noah is not installed the registration fails.
+            Assert.Equal(1, Start("-registernoah").Code);
+
+            var host = InstallNoah();
+            foreach (var command in new[] { "-registernoah", "-dregisternoah" })
+            {
                 Assert.Equal(0, Start(command).Code);
+                RegistrationData registration;
+                using (var stream = File.OpenRead(Assert.Single(Directory.GetFiles(host))))
+                    registration = (RegistrationData)new XmlSerializer(typeof(RegistrationData)).Deserialize(stream);
+                Assert.Equal(Launcher, registration.ExePath);
+                // Audiometry, then REM, HIT, impedance and Vo of each ear, and tinnitus as Noah 4.15 on codes it.
+                Assert.Equal(new short[] { 1, 3, 4, 5, 6, 15, 16, 23, 24, 270 }, registration.ActionMake.Select(d => d.DataTypeCode).Distinct());
+
+                Assert.Equal(0, Start("-unregisternoah").Code);
+                Assert.Empty(Directory.GetFiles(host));
+            }
         }
 
         [Fact]

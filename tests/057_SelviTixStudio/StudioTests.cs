@@ -17,6 +17,7 @@ using Seldavex.MvvmTools.Helpers;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Services;
 using Seldavex.MvvmTools.Services.Interfaces;
+using SelviTix.Studio.Services;
 using SelviTix.Studio.ViewModels;
 using SelviTix.Studio.ViewModels.Setup;
 using Tests.CommonConfig;
@@ -177,6 +178,15 @@ namespace Tests.SelviTixStudio
             m_configuration.SettingsManager.Save();
 
             Assert.Contains(ModuleId.Imp, new TestConfiguration(m_root).SettingsManager.GetSetting<ShownModuleSettings>().ModuleIds);
+        }
+
+        [Fact]
+        public void ASignedOutOtoAccessGivesNoDatabase()
+        {
+            // The record system's service answers, but nobody is signed in to it: the start asks
+            // whether to go on without it.
+            Assert.Null(OtoAccessControl.ConnectToOtoAccess(m_configuration.SettingsManager.GetSetting<DatabaseSettings>()));
+            OtoAccessControl.DisconnectFromOtoAccess();
         }
 
         [Fact]

@@ -75,9 +75,8 @@ public static class NoahControl
 
         var db = helper.CreateDatabase();
         var connectionResult = db.Connect();
-        // NoAccess and Error give up at once, unlike ModuleNotRegistered, which can be recovered
-        // below.
-        if (connectionResult is ConnectionResult.NoAccess or ConnectionResult.Error) return null;
+        // Anything but Ok gives up at once, except NotRegistered, which can be recovered below.
+        if (connectionResult is not (ConnectionResult.Ok or ConnectionResult.NotRegistered)) return null;
         // An unregistered module is registered once and the connection retried; anything but
         // Success on the retry gives null.
         if (connectionResult == ConnectionResult.NotRegistered)
@@ -113,15 +112,16 @@ public static class NoahControl
 
             helper = GetHelper();
             if (helper == null) return false;
+            var result = true;
             if (doRegister)
-                helper.RegisterModule(VendorId, ModuleId, ModuleName, IconModulePath,
+                result = helper.RegisterModule(VendorId, ModuleId, ModuleName, IconModulePath,
                     Configuration.VersionText, supportedModules, interactive);
             else
                 helper.UnRegisterModule(VendorId, ModuleId);
             // The helper is disposed even though it is the cached one, so later use must go
             // through GetHelper again.
             helper.Dispose();
-            return true;
+            return result;
         }
         catch (Exception ex)
         {

@@ -48,16 +48,10 @@ namespace SelviTix.Studio.Services
             m_databaseSettings = dbSettings;
             
             db = helper.CreateDatabase();
-            // Only these three results mean failure; every other result is treated as a usable
-            // connection.
-            switch (db.Connect())
-            {
-                case Common.Interfaces.Data.ConnectionResult.NoDatabaseFile:
-                case Common.Interfaces.Data.ConnectionResult.VersionNotSupported:
-                case Common.Interfaces.Data.ConnectionResult.NotConnected:
-                    // Assume the OtoAccess doesn't exist
-                    return null;
-            }
+            // Anything but Ok means failure.
+            if (db.Connect() != Common.Interfaces.Data.ConnectionResult.Ok)
+                // Assume the OtoAccess doesn't exist
+                return null;
 
             m_otoAccessAvailable = true;
             return db;
