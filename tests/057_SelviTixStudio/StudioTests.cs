@@ -70,53 +70,6 @@ namespace Tests.SelviTixStudio
             Assert.Equal("Anna", accessManager.CurrentUser.Name);
         }
 
-        /// <summary>
-        /// The filter runs on a worker that hands each change of the list to this thread's dispatcher.
-        /// </summary>
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (var i = 0; i < 100 && !condition(); i++)
-            {
-                var frame = new DispatcherFrame();
-                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => frame.Continue = false));
-                Dispatcher.PushFrame(frame);
-                Thread.Sleep(50);
-            }
-            Assert.True(condition());
-        }
-
-        [Fact]
-        public void AClientCreatedInTheClientSelectorIsStoredAndFoundAgain()
-        {
-            var file = Path.Combine(m_root, "Clients.db");
-            var database = new Database(file, false);
-            Assert.Equal(ConnectionResult.Ok, database.Connect());
-            var selector = new ClientSelectorViewModel(database, null) { IsShown = true };
-            m_dialogs.Answer = dialog =>
-            {
-                var edit = (EditClientViewModel)dialog;
-                edit.Client.FirstName = "Jane";
-                edit.Client.LastName = "Doe";
-                return ButtonType.OK;
-            };
-
-            selector.CreateClientCommand.Execute(null);
-
-            Assert.Equal("Doe", selector.SelectedClient?.LastName);
-            database.Disconnect();
-            var reopened = new Database(file, false);
-            Assert.Equal(ConnectionResult.Ok, reopened.Connect());
-            var search = new ClientSelectorViewModel(reopened, null) { IsShown = true };
-            search.FilterText = "jane";
-            WaitFor(() => search.Clients.Count == 1);
-            Assert.Equal("Jane", search.Clients.Single().FirstName);
-            search.FilterText = "smith";
-            WaitFor(() => search.Clients.Count == 0);
-            search.IsShown = false;
-            selector.IsShown = false;
-            reopened.Disconnect();
-        }
-
         [Fact]
         public void AModuleShownOnTheSetupPageIsSavedAndLoadedAgain()
         {

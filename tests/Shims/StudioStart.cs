@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Threading;
 using Common.Config.Suite;
 using Common.Data.Common;
 using Common.Interfaces.Configuration;
@@ -98,6 +100,9 @@ namespace Tests.Shims
         private static readonly FieldInfo s_services = typeof(SeldavexServiceProvider).GetField("s_services", BindingFlags.NonPublic | BindingFlags.Static);
         private static readonly FieldInfo[] s_manager = typeof(DatabaseManager).GetFields(BindingFlags.NonPublic | BindingFlags.Static)
             .Where(f => !f.IsInitOnly).ToArray();
+        // The thread whose dispatcher a dispatcher object has (Mono's WindowsBase).
+        private static readonly FieldInfo s_thread = typeof(DispatcherObject).GetField("base_thread", BindingFlags.NonPublic | BindingFlags.Instance);
+        private object m_applicationThread;
         private readonly bool m_ownsRoot;
         private Dictionary<Type, object> m_services;
         private object[] m_manager;
@@ -124,6 +129,9 @@ namespace Tests.Shims
         {
             m_services = new Dictionary<Type, object>((Dictionary<Type, object>)s_services.GetValue(null));
             m_manager = s_manager.Select(f => f.GetValue(null)).ToArray();
+            // The test's thread is the program's UI thread: the application's dispatcher is its one.
+            m_applicationThread = s_thread.GetValue(Application.Current);
+            s_thread.SetValue(Application.Current, Dispatcher.CurrentDispatcher.Thread);
             Configuration = OemConfiguration.CreateConfiguration(null, "Studio");
             Configuration.CompanyDataPath = Root;
             SuiteProps.Configuration = Configuration;
@@ -175,6 +183,22 @@ namespace Tests.Shims
             return Main;
         }
 
+        /// <summary>
+        /// Runs the work queued on this thread's dispatcher (the program's BeginInvoke, a worker's
+        /// handover) until the condition holds, five seconds at most.
+        /// </summary>
+        public static void WaitFor(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+            {
+                var frame = new DispatcherFrame();
+                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => frame.Continue = false));
+                Dispatcher.PushFrame(frame);
+                Thread.Sleep(50);
+            }
+            Assert.True(condition());
+        }
+
         /// <summary>Opens the module as its button on the main window does.</summary>
         public IModule SelectModule(ModuleId moduleId)
         {
@@ -202,6 +226,7 @@ namespace Tests.Shims
                 services.Add(service.Key, service.Value);
             for (var i = 0; i < s_manager.Length; i++)
                 s_manager[i].SetValue(null, m_manager[i]);
+            s_thread.SetValue(Application.Current, m_applicationThread);
             SuiteProps.Configuration = null;
             Main = null;
         }

@@ -297,7 +297,7 @@ namespace Common.Interfaces.Enums
         TypeC = 1 << 27
     }
 
-    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, None, General, Unknown, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
+    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, General, Unknown, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest, None = Undefined }
 
     /// <summary>
     /// The numeric values are shared with the audio layer, so entries cannot be renumbered or
