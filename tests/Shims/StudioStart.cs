@@ -10,6 +10,7 @@ using System.Windows.Threading;
 using Common.Config.Suite;
 using Common.Data.Common;
 using Common.Interfaces.Configuration;
+using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.SuiteTools;
@@ -220,10 +221,14 @@ namespace Tests.Shims
             foreach (var hardware in Main.HardwareManager.Devices)
                 ((IDisposable)hardware).Dispose();
             m_singleInstance.Dispose();
+            // The Aud core registers itself once a process (AudCore.Register): that registration stays.
             var services = (Dictionary<Type, object>)s_services.GetValue(null);
+            var core = SeldavexServiceProvider.ResolveOrDefault<IAudCore>();
             services.Clear();
             foreach (var service in m_services)
                 services.Add(service.Key, service.Value);
+            if (core != null)
+                services[typeof(IAudCore)] = core;
             for (var i = 0; i < s_manager.Length; i++)
                 s_manager[i].SetValue(null, m_manager[i]);
             s_thread.SetValue(Application.Current, m_applicationThread);

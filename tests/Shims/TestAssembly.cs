@@ -232,7 +232,9 @@ namespace Tests.Shims
             foreach (var name in new[] { "Path", "Line", "Ellipse", "Polygon", "Rectangle" })
                 Class(module, "System.Windows.Shapes." + name, shape);
             Class(module, "System.Windows.ResourceDictionary");
-            Class(module, "System.Windows.Interop.HwndHost", frameworkElement);
+            var hwndHost = module.DefineType("System.Windows.Interop.HwndHost", TypeAttributes.Public, frameworkElement);
+            Method(hwndHost, "Dispose", MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig, typeof(void), typeof(bool));
+            hwndHost.CreateType();
             // A module action's enabled/visible binding (BaseAction): its source and path.
             var pathBuilder = module.DefineType("System.Windows.PropertyPath", TypeAttributes.Public);
             var pathConstructor = Constructor(pathBuilder, AutoProperty(pathBuilder, "Path", typeof(string)), typeof(string));
@@ -292,6 +294,10 @@ namespace Tests.Shims
                     typeof(object), new[] { typeof(object), typeof(Type), typeof(object), typeof(CultureInfo) });
             converter.CreateType();
             const MethodAttributes Abstract = MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot;
+            // What the generated code of a view with handlers in its styles or templates implements.
+            var styleConnector = module.DefineType("System.Windows.Markup.IStyleConnector", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
+            styleConnector.DefineMethod("Connect", Abstract, typeof(void), new[] { typeof(int), typeof(object) });
+            styleConnector.CreateType();
             var multiConverter = module.DefineType("System.Windows.Data.IMultiValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
             multiConverter.DefineMethod("Convert", Abstract, typeof(object), new[] { typeof(object[]), typeof(Type), typeof(object), typeof(CultureInfo) });
             multiConverter.DefineMethod("ConvertBack", Abstract, typeof(object[]), new[] { typeof(object), typeof(Type[]), typeof(object), typeof(CultureInfo) });
