@@ -1,11 +1,17 @@
 using System;
 using System.Linq;
+using Common.Data.Helpers.Calc;
 using Common.Data.Rem.Percentile;
 using Common.ElvaNia.Module.ViewModels.Percentile;
 using Common.ElvaNia.Module.ViewModels.Rem;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
+using Modules.BaseModule;
+using Modules.LsmModule.ViewModels;
 using Modules.RemModule.ViewModels.RemCommon;
+using Seldavex.MvvmTools.Helpers.Interfaces;
+using Tests.RemModule;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.LsmModule
@@ -75,6 +81,51 @@ namespace Tests.LsmModule
             processor.Reset(Earside.Both);
             Assert.False(processor.GetPercentiles(Earside.Left, ref points));
             Assert.False(processor.GetPercentiles(Earside.Right, ref points));
+        }
+    }
+
+    /// <summary>
+    /// LSM as the Studio opens it on the demo device, for a client whose audiometry session holds an
+    /// audiogram.
+    /// </summary>
+    [Collection(StudioStart.Collection)]
+    public class LsmModuleTests
+    {
+        [Fact]
+        public void ThePercentilesOfWhatTheDemoDevicePlaysAreMeasuredOverTheThresholdsAndKeptInTheClientsSession()
+        {
+            using var studio = new StudioStart();
+            studio.Start("Demo");
+            RemModuleTests.SelectClient(studio);
+            RemModuleTests.AddAudiogram(studio, (500, 40), (1000, 50), (2000, 60));
+
+            var lsm = (LsmViewModel)((Module)studio.SelectModule(ModuleId.Lsm)).ViewModel;
+            Assert.Empty(studio.Dialogs.Messages);
+            Assert.Equal(new[] { TestId.LiveSpeechMap, TestId.Percentiles }, lsm.VisibleTests.Select(t => t.TestId).ToArray());
+            var test = (BaseRemTargetTestViewModel)lsm.VisibleTests.Single(t => t.TestId == TestId.Percentiles);
+            lsm.SelectedTest = test;
+
+            // The default LSM prescription, MSS, puts the ear's thresholds in SPL under the speech.
+            Assert.Equal(FittingPrescriptionType.MSS, lsm.FittingPrescriptionType);
+            var thresholds = test.AudiogramCurveViewModels.Select(c => c.AudiometryCurveData)
+                .Single(c => c.Earside == Earside.Right && c.ThresholdType == ThresholdType.Threshold);
+            Assert.Equal(new[] { (500, HL2SPLCalculator.HL2SPL(500, 40)), (1000, HL2SPLCalculator.HL2SPL(1000, 50)), (2000, HL2SPLCalculator.HL2SPL(2000, 60)) },
+                thresholds.Select(p => (p.Frequency, p.Level)).ToArray());
+
+            test.StartCommand.Execute(null);
+            Func<PercentileCurveData> curve = () => lsm.Session[Earside.Right.Index()].OfType<PercentileDataSet>().SingleOrDefault()?.SingleOrDefault();
+            StudioStart.WaitFor(() => curve()?.Points?.Length > 0);
+            test.StopCommand.Execute(null);
+
+            // A steady sound: each band's percentiles are the level the demo device played there.
+            var percentiles = curve();
+            Assert.Equal(new[] { 30, 65, 80, 90 }, percentiles.Percentiles);
+            var perBand = percentiles.Conditions.SignalLevel.Value - 10 * Math.Log10(percentiles.Points.Length);
+            Assert.All(percentiles.Points.SelectMany(p => p.OutputPercentiles), l => Assert.Equal(perBand, l, 3));
+
+            studio.Dialogs.Answer = dialog => dialog is Common.Data.Common.SaveSessionDialogViewModel ? ButtonType.Yes : ButtonType.Cancel;
+            studio.Main.SaveSessionCommand.Execute(null);
+            Assert.True(studio.Main.Sessions.Single(s => s.ModuleId == ModuleId.Rem && s.Earside == Earside.Right).IsInDatabase);
         }
     }
 }

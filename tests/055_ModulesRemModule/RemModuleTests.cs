@@ -4,87 +4,153 @@ using System.Linq;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
 using Common.Data.Rem.Common;
-using Common.ElvaNia.Module.ViewModels.Rem;
+using Common.Data.Rem.ReXr;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
+using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Targets;
-using Common.TargetCalculator;
+using Common.Localization.Properties;
 using Cores.Core.RemHit.SpeakerCalibrator;
+using Modules.BaseModule;
+using Modules.RemModule.ViewModels;
 using Modules.RemModule.ViewModels.ReXr;
 using Modules.RemModule.ViewModels.RemCommon;
 using Modules.RemModule.ViewModels.Sampling;
+using Seldavex.MvvmTools.Helpers.Interfaces;
+using SelviTix.Studio.ViewModels;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.RemModule
 {
     /// <summary>
-    /// The simulated device has no FFT control, so the REM core does not run on it, and the REM test
-    /// view model needs the module view model, which builds WPF icons. These tests feed measured
-    /// points to the REM test view model's own curve and target computation instead.
+    /// REM as the Studio opens it (module scan, SelectModule, the hardware selection choosing the
+    /// demo device), for a client whose audiometry session holds an audiogram.
     /// </summary>
-    public class ReXrTestTests
+    [Collection(StudioStart.Collection)]
+    public class RemModuleTests
     {
-        private static ProbePoint[] Points(double input, params (int f, double output)[] points) =>
-            points.Select(p => new ProbePoint(p.f, input, p.output)).ToArray();
-
-        private static ITargetCalculator HalfGain()
+        /// <summary>The client Jane Doe, created (or found) in the client selector.</summary>
+        internal static void SelectClient(StudioStart studio)
         {
-            var curve = new AudiometryDataSet().CreateCurve();
-            curve.Earside = Earside.Right;
-            curve.ThresholdType = ThresholdType.Threshold;
-            curve.AudioMode = AudioMode.HL;
-            curve.TransducerData = new TransducerData { Type = TransducerType.AC };
-            curve.Add(new AudiometryDataPoint(500, 40));
-            curve.Add(new AudiometryDataPoint(1000, 50));
-            curve.Add(new AudiometryDataPoint(2000, 60));
-            var dataSet = new AudiometryDataSet();
-            dataSet.Add(curve);
+            studio.Dialogs.Answer = dialog =>
+            {
+                switch (dialog)
+                {
+                    case ClientSelectorViewModel selector:
+                        selector.FilterText = "jane";
+                        StudioStart.WaitFor(() => selector.Clients.Count <= 1);
+                        if (selector.Clients.Count == 1)
+                            selector.SelectedClient = selector.Clients.Single();
+                        else
+                            selector.CreateClientCommand.Execute(null);
+                        return ButtonType.OK;
+                    case EditClientViewModel edit:
+                        edit.Client.FirstName = "Jane";
+                        edit.Client.LastName = "Doe";
+                        return ButtonType.OK;
+                }
+                return ButtonType.Cancel;
+            };
+            studio.Main.SelectNewPatientCommand.Execute(null);
+            Assert.Equal("Doe", studio.Main.Database.SelectedClient?.LastName);
+        }
 
-            var calculator = TargetCalculatorManager.CreateTargetCalculator(FittingPrescriptionType.HalfGain);
-            calculator.DataSet = dataSet;
-            calculator.Earside = Earside.Right;
-            return calculator;
+        /// <summary>
+        /// Air-conduction thresholds of both ears in the client's audiometry session, in its tone
+        /// audiometry data set (a module open on the session may have made it already).
+        /// </summary>
+        internal static void AddAudiogram(StudioStart studio, params (int f, double level)[] thresholds)
+        {
+            var session = studio.Main.Sessions.Single(s => s.ModuleId == ModuleId.Aud);
+            var tone = session.OfType<AudiometryDataSet>().FirstOrDefault(d => d.TestId == TestId.ToneAudiometry);
+            if (tone == null)
+                session.Add(tone = new AudiometryDataSet());
+            foreach (var ear in new[] { Earside.Left, Earside.Right })
+            {
+                var curve = tone.CreateCurve();
+                curve.Earside = ear;
+                curve.ThresholdType = ThresholdType.Threshold;
+                curve.AudioMode = AudioMode.HL;
+                curve.TransducerData = new TransducerData { Type = TransducerType.AC };
+                foreach (var (f, level) in thresholds)
+                    curve.Add(new AudiometryDataPoint(f, level));
+                tone.Add(curve);
+            }
+        }
+
+        private static ReXrTestViewModel Select(RemViewModel rem, TestId testId)
+        {
+            var test = (ReXrTestWrapper)rem.VisibleTests.Single(t => t.TestId == testId);
+            rem.SelectedTest = test;
+            return (ReXrTestViewModel)test.XrTestViewModel;
+        }
+
+        /// <summary>Starts the test as its Start button does and lets it run until the ear's data set has the curve.</summary>
+        private static RemCurveData Measure(RemViewModel rem, ReXrTestViewModel test, TestId dataSet, int count)
+        {
+            test.StartCommand.Execute(null);
+            Func<ReXrDataSet> curves = () => rem.Session[Earside.Right.Index()].OfType<ReXrDataSet>().SingleOrDefault(d => d.TestId == dataSet);
+            StudioStart.WaitFor(() => !test.IsRunning && curves()?.Count == count);
+            return curves().Last();
         }
 
         [Fact]
-        public void InsertionGainIsTheAidedLessTheUnaidedGainAndIsMeasuredAgainstTheReigTarget()
+        public void AReurThenAReigAreMeasuredOnTheDemoDeviceAgainstTheTargetsOfTwoPrescriptionsAndKeptInTheClientsSessions()
         {
-            var reur = new RemCurveData { Points = Points(65, (500, 67), (1000, 68), (2000, 77)) };
-            var rear = new RemCurveData { Points = Points(65, (500, 87), (1000, 91), (2000, 110)) };
+            using var studio = new StudioStart();
+            studio.Start("Demo");
+            SelectClient(studio);
+            AddAudiogram(studio, (250, 30), (500, 40), (1000, 50), (2000, 60), (4000, 70));
 
-            var curve = new ReXrCurveViewModel(rear, ReXrTestViewModel.ToDrawnCurveType(RemCurveType.ReIg), Earside.Right, TestId.REIG,
-                InterpolationMethod.Linear, 0, reur);
-            var fittingCurveType = ReXrTestViewModel.ToFittingCurveType(RemCurveType.ReIg, TestId.REIG);
-            var targetData = ReXrTestViewModel.CreateTargetData(HalfGain(), fittingCurveType, new[] { 65 });
+            var rem = (RemViewModel)((Module)studio.SelectModule(ModuleId.Rem)).ViewModel;
+            Assert.Empty(studio.Dialogs.Messages);
+            Assert.Equal(new[] { "REUR", "REAR", "REIG", "REOR" },
+                rem.VisibleTests.OfType<ReXrTestWrapper>().Select(t => t.Name));
 
-            Assert.Equal(new double[] { 500, 1000, 2000 }, curve.Frequencies);
-            Assert.Equal(new double[] { 20, 23, 33 }, curve.Levels);
-            Assert.Equal(FittingCurveType.REIG, targetData.FittingType);
-            Assert.Equal(FittingPrescriptionType.HalfGain, targetData.PrescriptionType);
-            var target = targetData.Targets[65];
-            Assert.Equal(new[] { 500, 1000, 2000 }, target.Select(p => p.Frequency));
-            // Half the loss: 20, 25, 30; the fitting is on target at 500 Hz, 2 dB under at 1 kHz and
-            // 3 dB over at 2 kHz.
-            Assert.Equal(new double[] { 0, -2, 3 }, curve.Levels.Select((l, i) => l - target[i].Gain));
-        }
+            // An insertion gain is the aided less the unaided response: without a REUR it can't start.
+            var reig = Select(rem, TestId.REIG);
+            reig.StartCommand.Execute(null);
+            Assert.False(reig.IsRunning);
+            Assert.Equal(Resources.Start_Please_recored_a_REUR_first, studio.Dialogs.Messages.Single());
 
-        [Fact]
-        public void AidedResponseIsDrawnAndTargetedAsSplOrAsGainAndUnaidedResponseHasNoTarget()
-        {
-            var rear = new RemCurveData { Points = Points(65, (1000, 90), (2000, 95)) };
+            var reur = Measure(rem, Select(rem, TestId.REUR), TestId.REUR, 1);
+            // The demo ear hears what the speaker plays: the played level spread over the bands.
+            var perBand = reur.Conditions.SignalLevel.Value - 10 * Math.Log10(reur.Points.Length);
+            Assert.All(reur.Points, p => Assert.Equal(perBand, p.Output, 6));
 
-            var spl = new ReXrCurveViewModel(rear, ReXrTestViewModel.ToDrawnCurveType(RemCurveType.SplFittingTarget), Earside.Left, TestId.REAR, InterpolationMethod.Linear);
-            var gain = new ReXrCurveViewModel(rear, ReXrTestViewModel.ToDrawnCurveType(RemCurveType.GainFittingTarget), Earside.Left, TestId.REAR, InterpolationMethod.Linear);
+            // The insertion gain target of half the loss at 65 dB, chosen and added on the fitting
+            // panel (by the rule's name: the manager keeps the display names of its first use).
+            reig = Select(rem, TestId.REIG);
+            var panel = rem.FittingSidePanelViewModel;
+            panel.FittingPrescription = nameof(FittingPrescriptionType.HalfGain);
+            panel.AddTargetCommand.Execute(null);
+            var halfGain = Measure(rem, reig, TestId.REIG, 1);
+            Assert.Equal(FittingPrescriptionType.HalfGain, halfGain.TargetData.PrescriptionType);
+            Assert.Equal(FittingCurveType.REIG, halfGain.TargetData.FittingType);
+            Assert.Equal(new double[] { 15, 20, 25, 30, 35 }, halfGain.TargetData.Targets[65].Select(p => p.Gain));
+            // Aided and unaided alike, the demo ear gives no insertion gain.
+            Assert.All(reig.VisibleRemCurves.Single(c => c.Earside == Earside.Right).Levels, l => Assert.Equal(0, l, 6));
 
-            Assert.Equal(new double[] { 90, 95 }, spl.Levels);
-            Assert.Equal(new double[] { 25, 30 }, gain.Levels);
-            Assert.Equal(FittingCurveType.REARSpl, ReXrTestViewModel.ToFittingCurveType(RemCurveType.SplFittingTarget, TestId.REAR));
-            Assert.Equal(FittingCurveType.REAG, ReXrTestViewModel.ToFittingCurveType(RemCurveType.GainFittingTarget, TestId.REAR));
-            var unaided = ReXrTestViewModel.ToFittingCurveType(RemCurveType.ReUr, TestId.REUR);
-            Assert.Equal(FittingCurveType.None, unaided);
-            Assert.Null(ReXrTestViewModel.CreateTargetData(HalfGain(), unaided, new[] { 65 }));
+            // The DSL stand-in's target for the same ear: its insertion gain for 65 dB speech.
+            panel.FittingPrescription = nameof(FittingPrescriptionType.Dsl);
+            var dsl = Measure(rem, reig, TestId.REIG, 2);
+            Assert.Equal(FittingPrescriptionType.Dsl, dsl.TargetData.PrescriptionType);
+            Assert.Equal(new[] { 250, 500, 1000, 2000, 4000 }, dsl.TargetData.Targets[65].Select(p => p.Frequency));
+            Assert.NotEqual(halfGain.TargetData.Targets[65].Select(p => p.Gain), dsl.TargetData.Targets[65].Select(p => p.Gain));
+
+            // Saved as the Save button saves, then found again for the client after a restart.
+            studio.Dialogs.Answer = dialog => dialog is Common.Data.Common.SaveSessionDialogViewModel ? ButtonType.Yes : ButtonType.Cancel;
+            studio.Main.SaveSessionCommand.Execute(null);
+            studio.Restart("Demo");
+            SelectClient(studio);
+            rem = (RemViewModel)((Module)studio.SelectModule(ModuleId.Rem)).ViewModel;
+            var kept = rem.Session[Earside.Right.Index()].OfType<ReXrDataSet>().ToDictionary(d => d.TestId);
+            Assert.All(kept[TestId.REUR].Single().Points, p => Assert.Equal(perBand, p.Output, 2));
+            Assert.Equal(new[] { FittingPrescriptionType.HalfGain, FittingPrescriptionType.Dsl }, kept[TestId.REIG].Select(c => c.TargetData.PrescriptionType).ToArray());
+            Assert.Equal(halfGain.TargetData.Targets[65].Select(p => p.Gain), kept[TestId.REIG].First().TargetData.Targets[65].Select(p => p.Gain));
         }
     }
 

@@ -6,7 +6,8 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
 {
     /// <summary>
     /// Base of the tests of the live speech map module: REM target tests run with the LSM settings
-    /// of the module view model, whose targets are at the live speech map's target levels.
+    /// of the module view model: targets at the live speech map's target levels, over the ear's
+    /// thresholds.
     /// </summary>
     public abstract class BaseLsmTestViewModel : BaseRemTargetTestViewModel
     {
@@ -19,6 +20,7 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
             m_lsmViewModel = lsmViewModel;
             m_lsmSettings = lsmViewModel.LsmSettings;
             m_testSettings.TargetOverlaySettings = m_lsmSettings.LiveSpeechMapSettings;
+            m_testSettings.ThresholdOverlaySettings = m_lsmSettings.LiveSpeechMapSettings;
         }
 
         public LsmSettings LsmSettings => m_lsmSettings;

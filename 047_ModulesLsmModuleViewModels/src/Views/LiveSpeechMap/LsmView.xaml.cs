@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Common.Interfaces.Enums;
 
 namespace Modules.LsmModule.Views.LiveSpeechMap
 {
@@ -10,8 +9,6 @@ namespace Modules.LsmModule.Views.LiveSpeechMap
             // Set before InitializeComponent so the bindings of the XAML resolve against it.
             DataContext = context;
             InitializeComponent();
-            // The live speech map draws its peaks or its LTAS.
-            CurveTypes.ItemsSource = new[] { LsmCurveType.Peaks, LsmCurveType.Ltas };
         }
     }
 }
