@@ -116,10 +116,13 @@ namespace Tests.RemModule
             Assert.False(reig.IsRunning);
             Assert.Equal(Resources.Start_Please_recored_a_REUR_first, studio.Dialogs.Messages.Single());
 
-            var reur = Measure(rem, Select(rem, TestId.REUR), TestId.REUR, 1);
-            // The demo ear hears what the speaker plays: the played level spread over the bands.
+            var reurTest = Select(rem, TestId.REUR);
+            var reur = Measure(rem, reurTest, TestId.REUR, 1);
+            // The demo ear hears what the speaker plays: the played level spread over the bands,
+            // drawn in SPL (the REUR's default SPL-o-gram).
             var perBand = reur.Conditions.SignalLevel.Value - 10 * Math.Log10(reur.Points.Length);
             Assert.All(reur.Points, p => Assert.Equal(perBand, p.Output, 6));
+            Assert.All(reurTest.VisibleRemCurves.Single(c => c.Earside == Earside.Right).Levels, l => Assert.Equal(perBand, l, 6));
 
             // The insertion gain target of half the loss at 65 dB, chosen and added on the fitting
             // panel (by the rule's name: the manager keeps the display names of its first use).
