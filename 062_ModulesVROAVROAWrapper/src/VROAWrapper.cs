@@ -47,8 +47,8 @@ public enum VROATransducerType
 	FF,
 	BC,
 	Headphone,
-	// The one engine value no other module name takes, so the transducer setter accepts it.
-	VROA_TRANSDUCER_BONE_OTICON = Inserts
+	// The module's name for an Oticon bone conductor: the engine knows one bone type.
+	VROA_TRANSDUCER_BONE_OTICON = BC
 }
 
 public enum VROAModeType

@@ -150,7 +150,7 @@ namespace Common.Interfaces.Enums
         [EnumMember] Phones = 8,
         [EnumMember] Insert = 9,
         [EnumMember] ER3A = 10,
-        [EnumMember] Ear = 11,
+        [EnumMember] Ear = AC,
         [EnumMember] Sound = 12,
         [EnumMember] Vibration = 13,
         [EnumMember] Receiver = 14,

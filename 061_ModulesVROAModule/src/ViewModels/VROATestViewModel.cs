@@ -727,6 +727,11 @@ namespace Modules.VROAModule.ViewModels
             switch (transducer.Type)
             {
                 case TransducerType.Ear:
+                    if (transducer.SubType == TransducerSubType.Inserts)
+                    {
+                        return VROATransducerType.Inserts;
+                    }
+
                     return VROATransducerType.Headphone;
 
                 case TransducerType.FF:
