@@ -358,15 +358,19 @@ namespace Modules.VoModule.ViewModels
                 }
             }
 
-            foreach (var image in m_images)
+            // The view models of pictures still present are kept, so an analysis under way goes on
+            // showing its status.
+            var images = m_dataSets.Where(d => d != null).SelectMany(d => d).OrderBy(d => d.Created)
+                .Select(d => m_images.FirstOrDefault(n => n.DataImage == d) ?? new VoImageViewModel(d, this)).ToList();
+            foreach (var image in m_images.Except(images))
             {
                 image.Dispose();
             }
 
             m_images.Clear();
-            foreach (var dataImage in m_dataSets.Where(d => d != null).SelectMany(d => d).OrderBy(d => d.Created))
+            foreach (var image in images)
             {
-                m_images.Add(new VoImageViewModel(dataImage, this));
+                m_images.Add(image);
             }
 
             if (!m_images.Contains(m_selectedImage))
