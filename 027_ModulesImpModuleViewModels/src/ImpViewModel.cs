@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using Common.Config.TestSettings;
 using Common.Config.TestSettings.Impedance;
 using Common.Data.Impedance.Reflex;
@@ -7,13 +9,17 @@ using Common.Data.Impedance.Tympanometry;
 using Common.Icons;
 using Common.Interfaces.Core.Impedance;
 using Common.Interfaces.Enums;
+using Common.Interfaces.Setup;
 using Common.Localization.Properties;
+using Common.SettingsUi;
+using Common.SettingsUi.ViewModels;
 using Common.SuiteTools;
 using Hardware.Impedance.ImpCommon;
 using Microsoft.Win32;
 using Modules.BaseModule;
 using Modules.BaseModule.ViewModels;
 using Modules.BaseModule.ViewModels.Common;
+using Modules.BaseModule.ViewModels.Setup;
 using Modules.ImpModule.ViewModels.Reflex;
 using Modules.ImpModule.ViewModels.Tymp;
 using Seldavex.MvvmTools.Commands;
@@ -119,6 +125,21 @@ namespace Modules.ImpModule.ViewModels
             var ofd = new OpenFileDialog { InitialDirectory = ImpSource.DataPath, Filter = ImpSource.DataFilter, CheckFileExists = true };
             if (ofd.ShowDialog().GetValueOrDefault())
                 ImpSource.LoadFile(ofd.FileName);
+        }
+
+        /// <summary>
+        /// The general page offers the impedance sources that the hardware manager found; the one
+        /// chosen is the settings' device, which the manager follows.
+        /// </summary>
+        protected override ISetup GenerateGeneralSetup()
+        {
+            var setup = new GeneralModuleSetup(ShownTestSettings, this, null);
+            setup.SetupTabs.Insert(0, new GenericSetupTabViewModel(SettingsResources.Hardware_Group, "Hardware", new SettingsIcon(), ImpSettings, new List<ISettingViewModel>
+            {
+                new ExternalSettingViewModel(nameof(ImpSettings.Device), ImpSettings, SettingsViewModelFactory.Resources, null, m_impHardwareManager.AvailableImps.Cast<object>().ToList())
+            }));
+            setup.SelectedSetupTab = setup.SetupTabs.First();
+            return setup;
         }
 
         public override void Activate()
