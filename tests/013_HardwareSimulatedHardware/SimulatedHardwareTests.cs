@@ -9,10 +9,13 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
+using Common.SuiteTools;
+using Cores.Core.Aud;
 using Newtonsoft.Json;
 using Seldavex.MvvmTools.Services;
-using Tests.CommonSuiteTools;
+using Tests.CommonConfig;
 using Xunit;
+using HardwareManager = Hardware.HardwareManager.HardwareManager;
 
 namespace Tests.HardwareSimulatedHardware
 {
@@ -48,44 +51,52 @@ namespace Tests.HardwareSimulatedHardware
         public void Dispose() { }
     }
 
+    /// <summary>
+    /// The simulated device as the Studio gets it: 042's hardware manager on the shipped
+    /// descriptors of the configuration's protected data folder (the program folder).
+    /// </summary>
     public class SimulatedHardwareTests : IDisposable
     {
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), "SimulatedHw_" + Guid.NewGuid().ToString("N"));
+        private readonly HardwareManager m_manager;
 
         public SimulatedHardwareTests()
         {
             Directory.CreateDirectory(m_dir);
-            SeldavexServiceProvider.Register<IConfiguration>(new FakeConfiguration(m_dir));
+            var configuration = new TestConfiguration(m_dir);
+            SeldavexServiceProvider.Register<IConfiguration>(configuration);
+            m_manager = new HardwareManager(configuration);
         }
 
         public void Dispose()
         {
+            SeldavexServiceProvider.UnRegister<IHardwareManager>();
             SeldavexServiceProvider.UnRegister<IConfiguration>();
+            SuiteProps.Configuration = null;
             Directory.Delete(m_dir, true);
         }
 
-        private static IHardwareDevice OpenShippedDevice()
+        private IHardwareDevice OpenShippedDevice()
         {
-            var device = DescribedHardware.LoadShipped().Single().Device;
+            var device = m_manager.GetHardware(ModuleId.Aud).Device;
             Assert.True(device.Open(false));
             return device;
         }
 
-        // The transducers of the simulated storage; the interface does not carry this method (its
-        // caller, the transducer manager, is not in the tree), so it is reached by name.
+        // The calibrations of the simulated storage, as the audiometry core's transducer manager
+        // reads them.
         private static List<ITransducerCalibration> SimulatedTransducers(IHardwareDevice device)
         {
-            var storage = device.GetInterface<IAudiometerCalibrationStorage>();
-            return (List<ITransducerCalibration>)storage.GetType().GetMethod("GetLegacyCalibrationDatasFromEprom").Invoke(storage, new object[] { null });
+            return new TransducerManager { Hardware = device.Hardware }.Transducers.Select(t => t.Calibration).ToList();
         }
 
         [Fact]
         public void ShippedDescriptorOpensTheSimulatedDeviceForAudRemAndHit()
         {
-            var hardware = DescribedHardware.LoadShipped().Single();
+            var hardware = m_manager.GetHardware(ModuleId.Aud);
             Assert.Equal(new[] { ModuleId.Aud, ModuleId.Rem, ModuleId.Hit }, hardware.SupportedModules);
-            Assert.Equal(ModuleId.Rem, ModuleId.Lsm.HardwareNeeded());
-            Assert.Contains(ModuleId.Lsm.HardwareNeeded(), hardware.SupportedModules);
+            Assert.Same(hardware, m_manager.GetHardware(ModuleId.Rem));
+            Assert.Same(hardware, m_manager.GetHardware(ModuleId.Lsm));
 
             var device = hardware.Device;
             Assert.Equal("Hardware.SimulatedHardware.Simulated", device.GetType().FullName);
