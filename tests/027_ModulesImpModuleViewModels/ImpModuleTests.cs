@@ -1,61 +1,122 @@
-using System.ComponentModel;
-using Common.Config.TestSettings.Impedance;
+using System;
+using System.Linq;
+using Common.Data.Impedance.Reflex;
 using Common.Data.Impedance.Tympanometry;
-using Common.ElvaNia.Module.ViewModels.Impedance.Tymp;
+using Common.Interfaces.Core.Impedance;
 using Common.Interfaces.Enums;
+using Common.Interfaces.Setup;
 using Common.Localization.Properties;
-using Seldavex.MvvmTools.Collections;
-using Seldavex.MvvmTools.Collections.Interfaces;
+using Common.SettingsUi;
+using Common.SettingsUi.ViewModels;
+using Hardware.Impedance.ImpCommon;
+using Modules.ImpModule.ViewModels;
+using Seldavex.MvvmTools.Helpers.Interfaces;
+using SelviTix.Studio.ViewModels;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.ImpModule
 {
     /// <summary>
-    /// The tymp test view model needs the impedance module view model, which builds WPF icons. This
-    /// test takes what it stores and shows: the tympanogram a source hands over, its curve view
-    /// model and the graph of each ear.
+    /// The impedance module as the Studio opens it, for a client of the local database.
     /// </summary>
-    public class TympanogramTests
+    [Collection(StudioStart.Collection)]
+    public class ImpModuleTests
     {
-        private class TympData : ITympDataViewModel
+        /// <summary>
+        /// The impedance device (a host): it hands over what the test gives it.
+        /// </summary>
+        private class FakeSource : IImpSource
         {
-            public event PropertyChangedEventHandler PropertyChanged;
-            public IObservableCollection<TympCurveViewModel> TympCurveViewModels { get; } = new ObservableCollection<TympCurveViewModel>();
-            public IObservableCollection<TympCurveViewModel> OverlayCurveViewModels { get; } = new ObservableCollection<TympCurveViewModel>();
+            public string Id => "Fake";
+            public string Name => "Fake";
+            public string Serial => null;
+            public bool IsStarted { get; private set; }
+            public void Start() => IsStarted = true;
+            public void Stop() => IsStarted = false;
+            public void Transfer() { }
+            public bool DoesAutoTransfer => true;
+            public bool CanLoadFiles => false;
+            public void LoadFile(string path) { }
+            public string DataPath => null;
+            public string DataFilter => null;
+            public ISettings Settings => null;
+            public event Action<Earside, object, DateTime?> NewTympCurveReady;
+            public event Action<Earside, object, DateTime?> NewReflexLineReady;
+            public event Action<string> Error { add { } remove { } }
+            public void Send(Earside earside, TympCurveData curve) => NewTympCurveReady?.Invoke(earside, curve, DateTime.Now);
+            public void Send(Earside earside, ReflexDataLine line) => NewReflexLineReady?.Invoke(earside, line, DateTime.Now);
         }
 
-        private static TympCurveData Tympanogram(double volume, params (double pressure, double admittance)[] points)
+        /// <summary>
+        /// The Studio started on the local database, with a new client chosen in the client selector.
+        /// </summary>
+        internal static MainViewModel NewClient(StudioStart studio)
         {
-            var curve = new TympCurveData { Volume = volume };
-            foreach (var (pressure, admittance) in points)
-                curve.Add(new TympDataPoint(pressure, admittance));
-            return curve;
+            var main = studio.Start();
+            studio.Dialogs.Answer = dialog =>
+            {
+                switch (dialog)
+                {
+                    case ClientSelectorViewModel selector:
+                        selector.CreateClientCommand.Execute(null);
+                        return ButtonType.OK;
+                    case EditClientViewModel edit:
+                        edit.Client.LastName = "Doe";
+                        return ButtonType.OK;
+                }
+                return ButtonType.Cancel;
+            };
+            main.SelectNewPatientCommand.Execute(null);
+            studio.Dialogs.Answer = dialog => ButtonType.Cancel;
+            return main;
         }
 
         [Fact]
-        public void PeakIsTheHighestAdmittanceAtItsPressureAndEachEarsGraphShowsItsOwnTympanogram()
+        public void TheDeviceChosenOnTheSetupPageFeedsEachEarsTympanogramAndReflexesIntoItsSession()
         {
-            var right = Tympanogram(1.2, (-300, 0.1), (-150, 0.3), (-20, 0.8), (0, 0.7), (200, 0.2));
-            var left = Tympanogram(0.9, (-300, 0.1), (-100, 0.5), (200, 0.1));
-            Assert.True(right.CalculateCompliance());
-            Assert.True(left.CalculateCompliance());
-            Assert.Equal(0.8, right.Compliance);
-            Assert.Equal(-20, right.EarPressure);
-            Assert.Equal(-100, left.EarPressure);
+            using var studio = new StudioStart();
+            var main = NewClient(studio);
+            var imp = (ImpViewModel)((Modules.BaseModule.Module)studio.SelectModule(ModuleId.Imp)).ViewModel;
+            using var manager = ImpHardwareManager.Current;
 
-            var data = new TympData();
-            data.TympCurveViewModels.Add(new TympCurveViewModel(right, Earside.Right));
-            data.TympCurveViewModels.Add(new TympCurveViewModel(left, Earside.Left));
-            var rightGraph = new TympGraphViewModel(Earside.Right, data, new TympSettings());
+            // The setup page's general setup offers the sources found beside the program.
+            imp.CommonActions.Single(a => a.Description == Resources.Show_settings).Command.Execute(null);
+            imp.SelectedSetup = imp.VisibleSetups.First();
+            var device = (ExternalSettingViewModel)((GenericSetupTabViewModel)imp.SelectedSetup.SelectedSetupTab).SetupPage.ViewModels.Single();
+            Assert.Equal(manager.AvailableImps, device.AvailableValues);
+            Assert.Contains("GSI39", manager.AvailableImps);
+            device.Value = "GSI39";
+            Assert.Equal("GSI39", imp.ImpSettings.Device);
+            Assert.Equal("GSI39", imp.ImpSource?.Name);
 
-            var shown = Assert.Single(rightGraph.TympCurveViewModels);
-            Assert.Same(right, shown.TympCurveData);
+            // The device the manager hands in next is the one heard, and started.
+            var source = new FakeSource();
+            manager.SelectedImp = source;
+            Assert.Same(source, imp.ImpSource);
+            Assert.True(source.IsStarted);
+
+            var curve = new TympCurveData { Volume = 1.2 };
+            foreach (var (pressure, admittance) in new[] { (-300.0, 0.1), (-150.0, 0.3), (-20.0, 0.8), (0.0, 0.7), (200.0, 0.2) })
+                curve.Add(new TympDataPoint(pressure, admittance));
+            Assert.True(curve.CalculateCompliance());
+            source.Send(Earside.Right, curve);
+            var line = new ReflexDataLine { Frequency = 1000, OutputType = ImpOutputType.Ipsi };
+            source.Send(Earside.Left, line);
+
+            var tymp = imp.TympTestViewModel;
+            Assert.Same(curve, tymp.RightTympCurveViewModels.Single().TympCurveData);
+            Assert.Empty(tymp.LeftTympCurveViewModels);
+            var shown = tymp.RightGraphViewModel.TympCurveViewModels.Single();
             Assert.StartsWith($"{Resources.Volume}:\u2009{1.2:F2}\u2009{Resources.CC}, {Resources.Tymp_Compliance}:\u2009{0.8:F2}\u2009{Resources.CC}, " +
                 $"{Resources.Pressure}:\u2009{-20.0:F1}\u2009{Resources.daPa}", shown.Description);
-            Assert.Equal(2, new TympGraphViewModel(Earside.Both, data, new TympSettings()).TympCurveViewModels.Count);
+            Assert.Same(line, imp.ReflexTestViewModel.LeftDataSet.Single());
+            Assert.Null(imp.ReflexTestViewModel.RightDataSet?.SingleOrDefault());
 
-            // An empty tympanogram has no peak.
-            Assert.False(new TympCurveData().CalculateCompliance());
+            // Each lands in the Imp session of its ear, which the client's sessions hold.
+            var sessions = main.Sessions.Where(s => s.ModuleId == ModuleId.Imp).ToList();
+            Assert.Same(curve, sessions.Single(s => s.Earside == Earside.Right).OfType<TympDataSet>().Single().Single());
+            Assert.Same(line, sessions.Single(s => s.Earside == Earside.Left).OfType<ReflexDataSet>().Single().Single());
         }
     }
 }

@@ -96,6 +96,8 @@ namespace Tests.Shims
             Returns(color.DefineMethod("op_Multiply", Static | MethodAttributes.SpecialName, color, new[] { color, typeof(float) }), empty);
             Returns(color.DefineMethod("op_Equality", Static | MethodAttributes.SpecialName, typeof(bool), new[] { color, color }), OpCodes.Ldc_I4_1);
             Returns(color.DefineMethod("op_Inequality", Static | MethodAttributes.SpecialName, typeof(bool), new[] { color, color }), OpCodes.Ldc_I4_0);
+            // A faded tympanogram sets its colour's alpha.
+            AutoProperty(color, "A", typeof(byte));
             color.CreateType();
             var colors = StaticClass(module, "System.Windows.Media.Colors");
             // Every named colour (WPF's names are System.Drawing's), and a brush of each.
@@ -212,6 +214,10 @@ namespace Tests.Shims
             var contentControl = Class(module, "System.Windows.Controls.ContentControl", Class(module, "System.Windows.Controls.Control", frameworkElement));
             // The elements that views and icons name in their XAML (the fields of their generated code), each under its base.
             var types = new Dictionary<string, Type> { ["FrameworkElement"] = frameworkElement, ["Control"] = contentControl.BaseType, ["ContentControl"] = contentControl };
+            // The VO camera's window host is put in its view's placeholder.
+            var decorator = module.DefineType("System.Windows.Controls.Decorator", TypeAttributes.Public, frameworkElement);
+            Method(decorator, "set_Child", typeof(void), uiElement);
+            types["Decorator"] = decorator.CreateType();
             foreach (var pair in new[]
             {
                 "UserControl:ContentControl", "Label:ContentControl", "ScrollViewer:ContentControl", "ToolTip:ContentControl",
@@ -221,7 +227,7 @@ namespace Tests.Shims
                 "Primitives.TextBoxBase:Control", "TextBox:Primitives.TextBoxBase", "RichTextBox:Primitives.TextBoxBase", "PasswordBox:Control",
                 "Primitives.RangeBase:Control", "Slider:Primitives.RangeBase", "ProgressBar:Primitives.RangeBase",
                 "Panel:FrameworkElement", "Canvas:Panel", "Grid:Panel", "StackPanel:Panel", "DockPanel:Panel", "WrapPanel:Panel",
-                "Decorator:FrameworkElement", "Border:Decorator", "Viewbox:Decorator", "TextBlock:FrameworkElement", "Image:FrameworkElement",
+                "Border:Decorator", "Viewbox:Decorator", "TextBlock:FrameworkElement", "Image:FrameworkElement",
                 "ContentPresenter:FrameworkElement", "Primitives.Popup:FrameworkElement",
             })
             {
@@ -232,7 +238,9 @@ namespace Tests.Shims
             foreach (var name in new[] { "Path", "Line", "Ellipse", "Polygon", "Rectangle" })
                 Class(module, "System.Windows.Shapes." + name, shape);
             Class(module, "System.Windows.ResourceDictionary");
-            Class(module, "System.Windows.Interop.HwndHost", frameworkElement);
+            var hwndHost = module.DefineType("System.Windows.Interop.HwndHost", TypeAttributes.Public, frameworkElement);
+            Method(hwndHost, "Dispose", MethodAttributes.Family | MethodAttributes.Virtual, typeof(void), typeof(bool));
+            hwndHost.CreateType();
             // A module action's enabled/visible binding (BaseAction): its source and path.
             var pathBuilder = module.DefineType("System.Windows.PropertyPath", TypeAttributes.Public);
             var pathConstructor = Constructor(pathBuilder, AutoProperty(pathBuilder, "Path", typeof(string)), typeof(string));
@@ -296,6 +304,10 @@ namespace Tests.Shims
             multiConverter.DefineMethod("Convert", Abstract, typeof(object), new[] { typeof(object[]), typeof(Type), typeof(object), typeof(CultureInfo) });
             multiConverter.DefineMethod("ConvertBack", Abstract, typeof(object[]), new[] { typeof(object), typeof(Type[]), typeof(object), typeof(CultureInfo) });
             multiConverter.CreateType();
+            // A view whose styles hook events (the VO test view) connects them through this.
+            var styleConnector = module.DefineType("System.Windows.Markup.IStyleConnector", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
+            styleConnector.DefineMethod("Connect", Abstract, typeof(void), new[] { typeof(int), typeof(object) });
+            styleConnector.CreateType();
 
             // JournalData's document and what its TextData names (Blocks.Clear(), a TextRange over the content),
             // and what HasData asks of it (the blocks' count, the content's insertion positions).
