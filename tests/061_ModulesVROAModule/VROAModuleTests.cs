@@ -166,8 +166,10 @@ namespace Tests.VROAModule
                 Assert.Equal(rightThresholds, right);
                 Assert.Equal("E0F2 40dB Z3", log);
 
-                // every transducer the module reports is one the engine takes
+                // every transducer the module reports is one the engine takes, an Oticon bone
+                // conductor as bone
                 wrapper.TransducerType = VROATransducerType.VROA_TRANSDUCER_BONE_OTICON;
+                Assert.Equal(2, wrapper.InternalOnReportTestTransducerType());
                 wrapper.TransducerType = VROATransducerType.Headphone;
                 Assert.Equal(3, wrapper.InternalOnReportTestTransducerType());
             }
