@@ -214,10 +214,6 @@ namespace Tests.Shims
             var contentControl = Class(module, "System.Windows.Controls.ContentControl", Class(module, "System.Windows.Controls.Control", frameworkElement));
             // The elements that views and icons name in their XAML (the fields of their generated code), each under its base.
             var types = new Dictionary<string, Type> { ["FrameworkElement"] = frameworkElement, ["Control"] = contentControl.BaseType, ["ContentControl"] = contentControl };
-            // The VO camera's window host is put in its view's placeholder.
-            var decorator = module.DefineType("System.Windows.Controls.Decorator", TypeAttributes.Public, frameworkElement);
-            Method(decorator, "set_Child", typeof(void), uiElement);
-            types["Decorator"] = decorator.CreateType();
             foreach (var pair in new[]
             {
                 "UserControl:ContentControl", "Label:ContentControl", "ScrollViewer:ContentControl", "ToolTip:ContentControl",
@@ -227,7 +223,7 @@ namespace Tests.Shims
                 "Primitives.TextBoxBase:Control", "TextBox:Primitives.TextBoxBase", "RichTextBox:Primitives.TextBoxBase", "PasswordBox:Control",
                 "Primitives.RangeBase:Control", "Slider:Primitives.RangeBase", "ProgressBar:Primitives.RangeBase",
                 "Panel:FrameworkElement", "Canvas:Panel", "Grid:Panel", "StackPanel:Panel", "DockPanel:Panel", "WrapPanel:Panel",
-                "Border:Decorator", "Viewbox:Decorator", "TextBlock:FrameworkElement", "Image:FrameworkElement",
+                "Decorator:FrameworkElement", "Border:Decorator", "Viewbox:Decorator", "TextBlock:FrameworkElement", "Image:FrameworkElement",
                 "ContentPresenter:FrameworkElement", "Primitives.Popup:FrameworkElement",
             })
             {
@@ -239,7 +235,7 @@ namespace Tests.Shims
                 Class(module, "System.Windows.Shapes." + name, shape);
             Class(module, "System.Windows.ResourceDictionary");
             var hwndHost = module.DefineType("System.Windows.Interop.HwndHost", TypeAttributes.Public, frameworkElement);
-            Method(hwndHost, "Dispose", MethodAttributes.Family | MethodAttributes.Virtual, typeof(void), typeof(bool));
+            Method(hwndHost, "Dispose", MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig, typeof(void), typeof(bool));
             hwndHost.CreateType();
             // A module action's enabled/visible binding (BaseAction): its source and path.
             var pathBuilder = module.DefineType("System.Windows.PropertyPath", TypeAttributes.Public);
@@ -300,14 +296,14 @@ namespace Tests.Shims
                     typeof(object), new[] { typeof(object), typeof(Type), typeof(object), typeof(CultureInfo) });
             converter.CreateType();
             const MethodAttributes Abstract = MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot;
+            // What the generated code of a view with handlers in its styles or templates implements.
+            var styleConnector = module.DefineType("System.Windows.Markup.IStyleConnector", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
+            styleConnector.DefineMethod("Connect", Abstract, typeof(void), new[] { typeof(int), typeof(object) });
+            styleConnector.CreateType();
             var multiConverter = module.DefineType("System.Windows.Data.IMultiValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
             multiConverter.DefineMethod("Convert", Abstract, typeof(object), new[] { typeof(object[]), typeof(Type), typeof(object), typeof(CultureInfo) });
             multiConverter.DefineMethod("ConvertBack", Abstract, typeof(object[]), new[] { typeof(object), typeof(Type[]), typeof(object), typeof(CultureInfo) });
             multiConverter.CreateType();
-            // A view whose styles hook events (the VO test view) connects them through this.
-            var styleConnector = module.DefineType("System.Windows.Markup.IStyleConnector", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
-            styleConnector.DefineMethod("Connect", Abstract, typeof(void), new[] { typeof(int), typeof(object) });
-            styleConnector.CreateType();
 
             // JournalData's document and what its TextData names (Blocks.Clear(), a TextRange over the content),
             // and what HasData asks of it (the blocks' count, the content's insertion positions).
