@@ -94,7 +94,7 @@ namespace Cores.AudCalibration.ViewModels
             // This runs only when the Transducer setter did not pick an output, for example when
             // no transducer passed the filter. It falls back to the first device output allowed by
             // m_allowedOutputs, or to any output when that list is null.
-            if (OutputType == OutputType.None)
+            if (OutputType == OutputType.Undefined)
             {
                 OutputType = m_hardware.Device.Outputs
                                        .Where(o => m_allowedOutputs?.Contains(o) ?? true)
@@ -134,7 +134,7 @@ namespace Cores.AudCalibration.ViewModels
             setupButton.HorizontalAlignment = HorizontalAlignment.Center;
             setupButton.Icon = new SettingsIcon();
 
-            // Calibration needs a chosen output. OutputType.None is assumed to be zero here.
+            // Calibration needs a chosen output. OutputType.Undefined is assumed to be zero here.
             var calibrateButton = AddButton(ButtonType.Refresh, new Command(Calibrate, () => OutputType != 0));
             calibrateButton.Label = SuiteProps.ResourceString("Calibrate");
             calibrateButton.Icon = new CalibrationIcon();
@@ -310,7 +310,7 @@ namespace Cores.AudCalibration.ViewModels
             }
 
             // If the current output is not valid for the new transducer, the first valid output is
-            // taken, or None when there is none. If the output stays the same, a change notice is
+            // taken, or Undefined when there is none. If the output stays the same, a change notice is
             // still raised so the UI picks up the rebuilt list.
             if (!m_outputTypes.Any(o => o == OutputType))
             {
@@ -320,7 +320,7 @@ namespace Cores.AudCalibration.ViewModels
                 }
                 else
                 {
-                    OutputType = OutputType.None;
+                    OutputType = OutputType.Undefined;
                 }
             }
             else

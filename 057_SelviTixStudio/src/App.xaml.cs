@@ -298,7 +298,7 @@ namespace SelviTix.Studio
 
             // The requested module is selected only if activation did not already pick one. If no
             // module has the requested id, FirstOrDefault passes null.
-            if (m_defaultModuleId != ModuleId.None && m_mainViewModel.SelectedModule == null)
+            if (m_defaultModuleId != ModuleId.Undefined && m_mainViewModel.SelectedModule == null)
             { m_mainViewModel.SelectModule(m_mainViewModel.Modules.FirstOrDefault(n => n.ModuleId == m_defaultModuleId), m_moduleParameters); }
             // The parameters are used once, so later activations do not receive the command-line
             // test again.

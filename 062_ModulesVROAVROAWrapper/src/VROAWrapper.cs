@@ -16,13 +16,7 @@ public enum VROAEventType
 	EnterTest,
 	ClientAppQuitTest,
 	ModeEntry,
-	// The names the module reads these events under.
-	VROA_EVENT_OPENED = HandshakeOK,
-	VROA_EVENT_CLOSED = ClientAppCloseConnection,
-	VROA_EVENT_TEST_RESUMED = EnterTest,
-	VROA_EVENT_TEST_STOPPED = ClientAppQuitTest,
-	VROA_EVENT_TEST_MODE = ModeEntry,
-	VROA_EVENT_UNKNOWN = Undefined,
+	// The name the module reads a pause under.
 	VROA_EVENT_TEST_PAUSED = ModeEntry + 1
 }
 

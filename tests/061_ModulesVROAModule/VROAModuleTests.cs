@@ -140,12 +140,12 @@ namespace Tests.VROAModule
                 wrapper.VROAEvent += (e, param) =>
                 {
                     events.Add(e);
-                    return e == VROAEventType.VROA_EVENT_TEST_RESUMED ? 1 : 0;
+                    return e == VROAEventType.EnterTest ? 1 : 0;
                 };
                 wrapper.InternalOnVroaEvent(VROAEventType.HandshakeOK);
                 Assert.Equal(1, wrapper.InternalOnVroaEvent(VROAEventType.EnterTest));
                 wrapper.InternalOnModeEntry(3);
-                Assert.True(events.SequenceEqual(new[] { VROAEventType.VROA_EVENT_OPENED, VROAEventType.VROA_EVENT_TEST_RESUMED, VROAEventType.VROA_EVENT_TEST_MODE }));
+                Assert.True(events.SequenceEqual(new[] { VROAEventType.HandshakeOK, VROAEventType.EnterTest, VROAEventType.ModeEntry }));
 
                 int frequency = 0, level = 0;
                 wrapper.VROAPresentStimulus += (type, ear, f, l, ms) => { frequency = f; level = l; };

@@ -38,7 +38,7 @@ namespace Common.Data.Helpers
             }
 
             // A blank spacer paragraph is put in front of the tag only when the document already
-            // has blocks, so the first entry starts at the top. A ModuleId of None inserts no tag
+            // has blocks, so the first entry starts at the top. A ModuleId of Undefined inserts no tag
             // at all.
             InsertJournalTag(document, item.ModuleId, document.Blocks.Count > 0);
             RtfHelper.Merge(document, item.RtfString);
@@ -61,7 +61,7 @@ namespace Common.Data.Helpers
 
             // The tag shown here is the localized short module name, so JournalItemsFromRtf cannot
             // parse it back into a ModuleId. Text written this way is meant for display only.
-            if (!ignoreTag && item.ModuleId != ModuleId.None)
+            if (!ignoreTag && item.ModuleId != ModuleId.Undefined)
             {
                 InsertJournalTag(document, CreateDisplayedTag(item.ModuleId), document.Blocks.Count != 0);
             }
@@ -93,9 +93,9 @@ namespace Common.Data.Helpers
                 }
             }
 
-            ModuleId moduleId = ModuleId.None;
+            ModuleId moduleId = ModuleId.Undefined;
             // When the whole document holds no recognizable tag, the text is treated as one
-            // untagged entry stored under ModuleId.None.
+            // untagged entry stored under ModuleId.Undefined.
             int blockMatchCount = MatchTags(RtfHelper.GetRtf(flowDocument)).Count;
             if (blockMatchCount == 0)
             {
@@ -131,7 +131,7 @@ namespace Common.Data.Helpers
             }
 
             // This flushes the text after the last tag. Text before the first tag is stored under
-            // ModuleId.None.
+            // ModuleId.Undefined.
             ProcessBlock();
             return items;
 
@@ -178,7 +178,7 @@ namespace Common.Data.Helpers
 
         private static string CreateDisplayedTag(ModuleId moduleId)
         {
-            string moduleString = moduleId != ModuleId.None ? EnumLocalizationConverter.Convert(moduleId, "short") : Resources.General;
+            string moduleString = moduleId != ModuleId.Undefined ? EnumLocalizationConverter.Convert(moduleId, "short") : Resources.General;
             return moduleString ?? "";
         }
 
@@ -209,7 +209,7 @@ namespace Common.Data.Helpers
 
         private static bool InsertJournalTag(FlowDocument document, ModuleId moduleId, bool addNewLine = false)
         {
-            if (moduleId == ModuleId.None)
+            if (moduleId == ModuleId.Undefined)
             {
                 return false;
             }
@@ -234,15 +234,15 @@ namespace Common.Data.Helpers
         {
             string moduleIdString = tag.Replace(LeftSeparator, string.Empty).Replace(RightSeparator, string.Empty).Trim();
             // Matching is case-insensitive, but Enum.TryParse here is case-sensitive, so a tag
-            // that differs only in case falls back to None.
-            return System.Enum.TryParse(moduleIdString, out ModuleId moduleId) ? moduleId : ModuleId.None;
+            // that differs only in case falls back to Undefined.
+            return System.Enum.TryParse(moduleIdString, out ModuleId moduleId) ? moduleId : ModuleId.Undefined;
         }
 
         private static MatchCollection MatchTags(string text)
         { 
             var modules = System.Enum.GetValues(typeof(ModuleId)).Cast<ModuleId>().Select(m => m.ToString());
             // The pattern is rebuilt on every call from all ModuleId names, for example
-            // "\[(None|A|B)\]". This means "[None]" also counts as a tag.
+            // "\[(Undefined|A|B)\]". This means "[Undefined]" also counts as a tag.
             string pattern = Regex.Escape(LeftSeparator) + "(" + string.Join("|", modules) + ")" + Regex.Escape(RightSeparator);
             var regex = new Regex(pattern, RegexOptions.IgnoreCase);
             return regex.Matches(text);

@@ -102,9 +102,9 @@ namespace Modules.AudBaseModule.ViewModels
             m_outputsElementPropertyObserver = new CollectionElementPropertyObserver<OutputViewModel>(m_availableOutputs, OnOutputViewModelChanged);
 
             // If the initial selection is not air conduction, the first non-bone output stands in
-            // as the last AC output. With nothing available, this falls back to OutputType.None.
+            // as the last AC output. With nothing available, this falls back to OutputType.Undefined.
             m_lastAcOutputType = !OutputType.IsAC()
-                                    ? AvailableOutputs.FirstOrDefault(n => !n.OutputType.IsBC())?.OutputType ?? OutputType.None
+                                    ? AvailableOutputs.FirstOrDefault(n => !n.OutputType.IsBC())?.OutputType ?? OutputType.Undefined
                                     : OutputType;
             // Both "last" values start out equal, so LastOutputType is meaningful before the user
             // has made any selection.
@@ -129,7 +129,7 @@ namespace Modules.AudBaseModule.ViewModels
         public IObservableCollection<OutputType> AvailableOutputTypes => m_availableOutputTypes;
         public IObservableCollection<OutputViewModel> AvailableOutputs => m_availableOutputs;
 
-        public OutputType OutputType => m_selectedOutputViewModel?.OutputType ?? OutputType.None;
+        public OutputType OutputType => m_selectedOutputViewModel?.OutputType ?? OutputType.Undefined;
 
         public bool IsOutputMonophonic => m_selectedOutputViewModel != null && m_selectedOutputViewModel.OutputType.IsMonophonic();
 

@@ -81,7 +81,7 @@ namespace Cores.Hit.Tests
                     HitCore.LevelRegulator.Mode = Common.Interfaces.Core.RemHit.LevelRegulatorMode.FixedGain;
                     HitCore.IsLevelRegulatorDisabled = true;
                     HitCore.TestSignal.IsPlaying = false;
-                    HitCore.TestSignal.OutputType = Common.Interfaces.Enums.OutputType.None;
+                    HitCore.TestSignal.OutputType = Common.Interfaces.Enums.OutputType.Undefined;
                     HitCore.ProbeGainControlMode = GainControlMode.Free;
                     HitCore.MeasurementTime = 3;
                     HitCore.Reset(true);

@@ -207,7 +207,6 @@ namespace Common.Interfaces.Enums
         /// names apart.
         /// </summary>
         Side = Left | Right, // <= old name of Both
-        None = Undefined,
         LeftSelector = 1 << 10,
         RightSelector = 1 << 11,
         External = 2 << 24,
@@ -297,7 +296,7 @@ namespace Common.Interfaces.Enums
         TypeC = 1 << 27
     }
 
-    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, General, Unknown, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest, None = Undefined }
+    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, General, Unknown, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
 
     /// <summary>
     /// The numeric values are shared with the audio layer, so entries cannot be renumbered or
@@ -747,7 +746,7 @@ namespace Common.Interfaces.Enums
     public enum WrCalculationMethod { Undefined, FirstAbove, Aproximate, BestScore, PresentationPoint, Product, FivePointSrt, Upper, Interpolation, Closest }
     public enum AutoAudiometryTestMethod { Undefined, Ascending, Bracketing, ThreeMinuteTest, ContinuousTest }
 
-    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, Tested, Reviewed, Invalid, Good, Present, Responded, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, OverMax, Cleared, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable, None = Undefined, Valid = Heard, Normal = Heard }
+    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, Tested, Reviewed, Invalid, Good, Present, Responded, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, OverMax, Cleared, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable, Valid = Heard, Normal = Heard }
 
     /// <summary>
     /// Left and Right are 0 and 1, so they can be used directly as array indices; Undefined is -1

@@ -540,7 +540,6 @@ public enum OutputPinType {
 	/// Side flag. Same as Both.
 	/// </summary>
 	Side = Both,
-	SIDE_MASK = Both,
 	Phone = 1 << 14,
 	Fm = 1 << 15,
 	Aux = 1 << 16,

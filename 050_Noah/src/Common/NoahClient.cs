@@ -149,7 +149,7 @@ namespace Noah.Common
 		{
 			foreach (var noahAction in session.Actions)
 			{
-				if (noahAction.DataType.Code == (short)NoahDataTypeCode.ClinicNote)
+				if (noahAction.DataType.Code == (short)NoahDataTypeCode.Journal)
 				{
 					var journal = NoahFactory.CreateNoahJournal(this, noahAction);
 					// The factory never returns null here, since the code is already checked to be

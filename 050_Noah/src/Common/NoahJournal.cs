@@ -98,7 +98,7 @@ internal class NoahJournal : JournalData, IJournal
 				{
 					DataType = new Himsa.Noah.Modules.DataType
 					{
-						Code = (short)Noah.Enums.NoahDataTypeCode.ClinicNote,
+						Code = (short)Noah.Enums.NoahDataTypeCode.Journal,
 						Format = NoahJournalFormat,
 						FormatExt = 0
 					},

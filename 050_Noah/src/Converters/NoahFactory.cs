@@ -88,7 +88,7 @@ internal static class NoahFactory
 	/// </summary>
 	public static NoahJournal CreateNoahJournal(NoahClient client, Action action)
 	{
-		if (action.DataType.Code != (short)NoahDataTypeCode.ClinicNote)
+		if (action.DataType.Code != (short)NoahDataTypeCode.Journal)
 			return null;
 
 

@@ -29,7 +29,6 @@ namespace Noah.Enums
         /// Journal uses a separate, higher range from the measurement codes.
         /// </summary>
         Journal = 256,
-        ClinicNote = Journal,
         Tinnitus = 270,
     }
 

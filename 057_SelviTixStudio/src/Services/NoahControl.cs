@@ -174,7 +174,7 @@ public static class NoahControl
                 m_noahHelper.PreferredDataFormats = m_databaseSettings.NoahDataFormats;
             else
             {
-                var modules = Enum.GetValues(typeof(ModuleId)).Cast<ModuleId>().Where(m => m != Common.Interfaces.Enums.ModuleId.None);
+                var modules = Enum.GetValues(typeof(ModuleId)).Cast<ModuleId>().Where(m => m != Common.Interfaces.Enums.ModuleId.Undefined);
                 System.Collections.Generic.Dictionary<ModuleId, short> mixed = null;
                 switch (m_databaseSettings.NoahDataFormat)
                 {

@@ -143,10 +143,10 @@ namespace SelviTix.Studio.Services
             // every module.
             if (available != null)
             {
-                var allModules = Enum.GetValues(typeof(ModuleId)).Cast<ModuleId>().Where(m => m != ModuleId.None);
-                // Unknown names parse to None and are dropped, so typos neither fail nor exclude
+                var allModules = Enum.GetValues(typeof(ModuleId)).Cast<ModuleId>().Where(m => m != ModuleId.Undefined);
+                // Unknown names parse to Undefined and are dropped, so typos neither fail nor exclude
                 // anything extra.
-                var availableModules = available.Select(ms => Enum.TryParse(ms, out ModuleId m) ? m : ModuleId.None).Where(m => m != ModuleId.None).Distinct();
+                var availableModules = available.Select(ms => Enum.TryParse(ms, out ModuleId m) ? m : ModuleId.Undefined).Where(m => m != ModuleId.Undefined).Distinct();
                 m_config.ExcludedModules = allModules.Except(availableModules).ToList();
             }
         }

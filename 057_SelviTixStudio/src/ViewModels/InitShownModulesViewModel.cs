@@ -30,7 +30,7 @@ namespace SelviTix.Studio.ViewModels
                     var hwNeeded = moduleId.HardwareNeeded();
                     // A module starts selected when it needs no hardware, or when a non-simulated
                     // available device supports the module it needs.
-                    initShownModuleVM.Selected = (hwNeeded == ModuleId.None || hardwareManager.AvailableDevices.Any(n => !n.Device.IsSimulated && n.SupportedModules.Contains(hwNeeded)));
+                    initShownModuleVM.Selected = (hwNeeded == ModuleId.Undefined || hardwareManager.AvailableDevices.Any(n => !n.Device.IsSimulated && n.SupportedModules.Contains(hwNeeded)));
                     m_modules.Add(initShownModuleVM);
                 }
             }

@@ -288,11 +288,11 @@ namespace Modules.VROAModule.ViewModels
         {
             switch (vroaEventType)
             {
-                case VROAEventType.VROA_EVENT_OPENED:
+                case VROAEventType.HandshakeOK:
                     IsDeviceConnected = true;
                     break;
 
-                case VROAEventType.VROA_EVENT_CLOSED:
+                case VROAEventType.ClientAppCloseConnection:
                     IsDeviceConnected = false;
                     break;
 
@@ -300,18 +300,18 @@ namespace Modules.VROAModule.ViewModels
                     StopVRA();
                     break;
 
-                case VROAEventType.VROA_EVENT_TEST_RESUMED:
+                case VROAEventType.EnterTest:
                     StartVRA();
                     // Resume is the only event that returns 1 to the remote program; every other
                     // event returns 0.
                     return 1;
 
-                case VROAEventType.VROA_EVENT_TEST_STOPPED:
+                case VROAEventType.ClientAppQuitTest:
                     IsDeviceConnected = false;
                     StopVRA();
                     break;
 
-                case VROAEventType.VROA_EVENT_TEST_MODE:
+                case VROAEventType.ModeEntry:
                     // The remote program sends the numeric value of the mode. Parsing its decimal
                     // text makes Enum.Parse accept any integer, so an undefined value yields an
                     // unnamed TestModeEntry instead of throwing.
@@ -319,7 +319,7 @@ namespace Modules.VROAModule.ViewModels
                     TestLog.Add($"{VRAResources.VRATestModeMessage}: {TestMode}");
                     break;
 
-                case VROAEventType.VROA_EVENT_UNKNOWN:
+                case VROAEventType.Undefined:
                     SuiteProps.WarningMessageBox("Resources.Unknown");
                     break;
             }

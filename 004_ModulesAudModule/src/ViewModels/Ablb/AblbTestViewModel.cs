@@ -499,7 +499,7 @@ namespace Modules.AudModule.ViewModels.Ablb
                 case Commands.Back: m_audViewModel.BackCommand.Execute(null); return true;
                 // Both data commands store the current pair. The status argument is passed to the
                 // command, and Store does not use it.
-                case Commands.DataAdd: StoreCommand.Execute(AudStatus.None); return true;
+                case Commands.DataAdd: StoreCommand.Execute(AudStatus.Undefined); return true;
                 case Commands.DataSubtract: StoreCommand.Execute(AudStatus.NoResponse); return true;
                 default:
                     return base.CommandExecuter(command);

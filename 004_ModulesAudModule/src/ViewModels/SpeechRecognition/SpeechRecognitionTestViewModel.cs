@@ -443,7 +443,7 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
             // Any fixed score, from a point entered by clicking on the graph, is dropped here.
             // From now on the score comes from the recorded words.
             CurrentDataPoint.FixedScore = null;
-            CurrentDataPoint.Status = AudStatus.None;
+            CurrentDataPoint.Status = AudStatus.Undefined;
 
             // Words are added only for threshold-type curves. For detection types the point marks
             // a response level and holds no words.

@@ -249,7 +249,7 @@ namespace Modules.AudModule.ViewModels.Tone
         /// test runs or the curve is read-only, otherwise true. An existing point at the same
         /// frequency is updated, not duplicated.
         /// </summary>
-        private bool StorePoint(Earside earside, int frequency, int level, AudStatus status = AudStatus.None)
+        private bool StorePoint(Earside earside, int frequency, int level, AudStatus status = AudStatus.Undefined)
         {
             if (m_isConfTest)
                 return false;
@@ -773,7 +773,7 @@ namespace Modules.AudModule.ViewModels.Tone
                     // With auto-record on, every level change made while the tone is presented
                     // stores a threshold.
                     if (SignalChannel.IsSignalPresented && AudiometryGeneralSettings.AutoRecord)
-                        StorePoint(AudStatus.None);
+                        StorePoint(AudStatus.Undefined);
                     break;
 
                 case nameof(ISignalChannel.Frequency):
@@ -802,7 +802,7 @@ namespace Modules.AudModule.ViewModels.Tone
                     // Auto-record on presentation is skipped during automatic testing, which
                     // records its own points.
                     if (SignalChannel.IsSignalPresented && AudiometryGeneralSettings.AutoRecord && !m_autoAudiometryViewModel.IsTesting)
-                        StorePoint(AudStatus.None);
+                        StorePoint(AudStatus.Undefined);
                     break;
 
                 case nameof(ISignalChannel.SignalType):
@@ -1039,7 +1039,7 @@ namespace Modules.AudModule.ViewModels.Tone
                     return true;
 
                 case Commands.StoreAudPoint:
-                    StorePoint(AudStatus.None);
+                    StorePoint(AudStatus.Undefined);
                     return true;
 
                 case Commands.StoreAudNoResponsePoint:

@@ -107,7 +107,7 @@ namespace Modules.BaseModule.ViewModels.Aud
                 if (value == m_level) return;
                 // Entering a level with no status yet marks the response as present so the new
                 // point has a status.
-                if (value.HasValue && m_status == AudStatus.None)
+                if (value.HasValue && m_status == AudStatus.Undefined)
                     Status = AudStatus.Present;
                 m_level = value;
 

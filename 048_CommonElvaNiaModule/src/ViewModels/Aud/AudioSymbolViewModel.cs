@@ -40,7 +40,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud
           result += SuiteProps.ResourceEnumString(SymbolKey.ToThresholdType(), UseShortNames);
         else if (SymbolKey.SymbolType() != global::Common.Interfaces.Enums.SymbolKey.None)
           result += SuiteProps.ResourceEnumString(SymbolKey.SymbolType(), UseShortNames);
-        else if (SymbolKey.ToStatus() != AudStatus.None)
+        else if (SymbolKey.ToStatus() != AudStatus.Undefined)
           result += SuiteProps.ResourceEnumString(SymbolKey.ToStatus(), UseShortNames);
 
         if (SymbolKey.IsMasked())

@@ -45,20 +45,20 @@ namespace Common.Print.Data.Enums
     {
         public static bool IsModuleId(this string id)
         {
-            return id.ToModuleId() != ModuleId.None;
+            return id.ToModuleId() != ModuleId.Undefined;
         }
 
         /// <summary>
-        /// Case-insensitive parse. Null, empty, unknown text and "None" all give ModuleId.None.
+        /// Case-insensitive parse. Null, empty, unknown text and "Undefined" all give ModuleId.Undefined.
         /// </summary>
         public static ModuleId ToModuleId(this string id)
         {
             if (string.IsNullOrEmpty(id))
-                return ModuleId.None;
+                return ModuleId.Undefined;
 
-            ModuleId moduleId = ModuleId.None;
-            if (!Enum.TryParse(id, true, out moduleId) || moduleId == ModuleId.None)
-                return ModuleId.None;
+            ModuleId moduleId = ModuleId.Undefined;
+            if (!Enum.TryParse(id, true, out moduleId) || moduleId == ModuleId.Undefined)
+                return ModuleId.Undefined;
 
             return moduleId;
         }
@@ -69,7 +69,7 @@ namespace Common.Print.Data.Enums
         /// </summary>
         public static string LocalizedGroupId(this string id)
         {
-            if (id.ToModuleId() != ModuleId.None)
+            if (id.ToModuleId() != ModuleId.Undefined)
                 return EnumLocalizationConverter.Convert(id.ToModuleId(), "short");
             else
                 return SuiteProps.ResourceStringOrDefault(id, PrintModuleResources.ResourceManager);

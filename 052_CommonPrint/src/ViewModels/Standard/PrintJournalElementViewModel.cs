@@ -88,20 +88,20 @@ public class PrintJournalElementViewModel : PrintElementViewModel
             }
         }
 
-        // The None entry is always added by UpdateAvailableModules, so it is assumed present here.
+        // The Undefined entry is always added by UpdateAvailableModules, so it is assumed present here.
         // It ends up selected in every case.
-        m_availableModules.FirstOrDefault(m => m.ModuleId == ModuleId.None).IsSelected = true;
+        m_availableModules.FirstOrDefault(m => m.ModuleId == ModuleId.Undefined).IsSelected = true;
     }
 
     /// <summary>
     /// Folds a module into the module its data is saved in. Modules that cannot print collapse into
-    /// None.
+    /// Undefined.
     /// </summary>
     private ModuleId TranslateModuleId(ModuleId moduleId)
     {
         moduleId = moduleId.DataSaveIn();
         if (!moduleId.CanPrint())
-            moduleId = ModuleId.None;
+            moduleId = ModuleId.Undefined;
         return moduleId;
     }
 
@@ -135,7 +135,7 @@ public class PrintJournalElementViewModel : PrintElementViewModel
 
     /// <summary>
     /// Modules saved as selected but no longer shown are added again so the selection is not lost.
-    /// The list is ordered by enum value, and None is inserted first if it is missing.
+    /// The list is ordered by enum value, and Undefined is inserted first if it is missing.
     /// </summary>
     private void UpdateAvailableModules(IList<ModuleId> selectedModuleIds = null)
     {
@@ -154,8 +154,8 @@ public class PrintJournalElementViewModel : PrintElementViewModel
                 selectedModuleIds?.Contains(module) ?? false));
         }
 
-        if (!m_availableModules.Any(m => m.ModuleId == ModuleId.None))
-            m_availableModules.Insert(0, new ModuleSelectionViewModel(this, ModuleId.None));
+        if (!m_availableModules.Any(m => m.ModuleId == ModuleId.Undefined))
+            m_availableModules.Insert(0, new ModuleSelectionViewModel(this, ModuleId.Undefined));
 
         OnPropertyChanged(nameof(AvailableModules));
     }
@@ -291,7 +291,7 @@ public class PrintJournalElementViewModel : PrintElementViewModel
         {
             m_editor = editor;
             ModuleId = moduleId;
-            ShortName = moduleId != ModuleId.None
+            ShortName = moduleId != ModuleId.Undefined
                 ? EnumLocalizationConverter.Convert(moduleId, "short")
                 : Resources.General;
             m_isSelected = isSelected;
@@ -303,7 +303,7 @@ public class PrintJournalElementViewModel : PrintElementViewModel
             set
             {
                 // The list must never have nothing selected. Clearing the last one selects the
-                // first entry (None) instead, and that nested set reloads the text.
+                // first entry (Undefined) instead, and that nested set reloads the text.
                 if (!SetProperty(value, ref m_isSelected))
                     return;
 

@@ -116,7 +116,7 @@ namespace SelviTix.Studio.ViewModels.Setup
             // loaded once per call and not at all when every module already has a default.
             List<(string TemplatePath, IList<ModuleId> Modules, Earside Side)> groups = null;
             foreach (var moduleId in Enum.GetValues(typeof(ModuleId)).Cast<ModuleId>()
-                .Where(m => m != ModuleId.None))
+                .Where(m => m != ModuleId.Undefined))
             {
                 // Skip modules that are not available, so they get no default entry.
                 if (!m_moduleController.Modules.Any(m => m.ModuleId == moduleId.Actual()))
@@ -144,11 +144,11 @@ namespace SelviTix.Studio.ViewModels.Setup
                             if (template == null)
                                 continue;
 
-                            // A template with no group ids, or only ids that map to None, cannot
+                            // A template with no group ids, or only ids that map to Undefined, cannot
                             // serve as any module's default.
                             var moduleIds = template.GetGroupIds()?
                                 .Select(id => id.ToModuleId())
-                                .Where(id => id != ModuleId.None)
+                                .Where(id => id != ModuleId.Undefined)
                                 .ToList();
 
                             if (moduleIds != null && moduleIds.Count > 0)

@@ -86,9 +86,9 @@ namespace Hardware.WREMHardware
 
 		internal double GetMaxLevel(OutputPinType outputType)
 		{
-			// SIDE_MASK is stripped so left and right pins of one group share a limit; unknown
+			// Both (the side bits) is stripped so left and right pins of one group share a limit; unknown
 			// groups fall back to 131.
-			switch ((int)(outputType & ~OutputPinType.SIDE_MASK))
+			switch ((int)(outputType & ~OutputPinType.Both))
 			{
 			case 8:
 				return 131.0;
@@ -244,7 +244,7 @@ namespace Hardware.WREMHardware
 					// Each output group owns one routing bit: group 8 is bit 1, 16 is bit 16 and
 					// 32 is bit 2. The masks -2, -17 and -3 clear exactly that bit, e.g. -17 is
 					// ~16.
-					switch ((int)(outputPin & ~OutputPinType.SIDE_MASK))
+					switch ((int)(outputPin & ~OutputPinType.Both))
 					{
 					case 8:
 						this.m_routings |= 1;
@@ -259,7 +259,7 @@ namespace Hardware.WREMHardware
 				}
 				else
 				{
-					switch ((int)(outputPin & ~OutputPinType.SIDE_MASK))
+					switch ((int)(outputPin & ~OutputPinType.Both))
 					{
 					case 8:
 						this.m_routings &= -2;
@@ -303,7 +303,7 @@ namespace Hardware.WREMHardware
 				mixerLine.MuteExternalDampings();
 				// Clearing mutes all external dampings, so the group's routing bit is always
 				// cleared, with no IsRoutedToAny check as in SetRoutingValue.
-				switch ((int)(outputPin & ~OutputPinType.SIDE_MASK))
+				switch ((int)(outputPin & ~OutputPinType.Both))
 				{
 				case 8:
 					this.m_routings &= -2;
@@ -414,7 +414,7 @@ namespace Hardware.WREMHardware
 			bool muted = false;
 			// Each side is handled on its own with the opposite side bit masked off. The result is
 			// true if either side reported a change.
-			if ((outputType & OutputType.Right) != OutputType.None)
+			if ((outputType & OutputType.Right) != OutputType.Undefined)
 			{
 				WREMMixerLine mixerLine = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.Left));
 				if (mixerLine != null)
@@ -422,7 +422,7 @@ namespace Hardware.WREMHardware
 					muted = (mixerLine.MuteInput(inputPin, mute) || muted);
 				}
 			}
-			if ((outputType & OutputType.Left) != OutputType.None)
+			if ((outputType & OutputType.Left) != OutputType.Undefined)
 			{
 				WREMMixerLine mixerLine2 = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.Right));
 				if (mixerLine2 != null)
