@@ -16,13 +16,7 @@ public enum VROAEventType
 	EnterTest,
 	ClientAppQuitTest,
 	ModeEntry,
-	// The names the module reads these events under.
-	VROA_EVENT_OPENED = HandshakeOK,
-	VROA_EVENT_CLOSED = ClientAppCloseConnection,
-	VROA_EVENT_TEST_RESUMED = EnterTest,
-	VROA_EVENT_TEST_STOPPED = ClientAppQuitTest,
-	VROA_EVENT_TEST_MODE = ModeEntry,
-	VROA_EVENT_UNKNOWN = Undefined,
+	// The name the module reads a pause under.
 	VROA_EVENT_TEST_PAUSED = ModeEntry + 1
 }
 
@@ -47,8 +41,8 @@ public enum VROATransducerType
 	FF,
 	BC,
 	Headphone,
-	// The one engine value no other module name takes, so the transducer setter accepts it.
-	VROA_TRANSDUCER_BONE_OTICON = Inserts
+	// The module's name for an Oticon bone conductor: the engine knows one bone type.
+	VROA_TRANSDUCER_BONE_OTICON = BC
 }
 
 public enum VROAModeType

@@ -140,12 +140,12 @@ namespace Tests.VROAModule
                 wrapper.VROAEvent += (e, param) =>
                 {
                     events.Add(e);
-                    return e == VROAEventType.VROA_EVENT_TEST_RESUMED ? 1 : 0;
+                    return e == VROAEventType.EnterTest ? 1 : 0;
                 };
                 wrapper.InternalOnVroaEvent(VROAEventType.HandshakeOK);
                 Assert.Equal(1, wrapper.InternalOnVroaEvent(VROAEventType.EnterTest));
                 wrapper.InternalOnModeEntry(3);
-                Assert.True(events.SequenceEqual(new[] { VROAEventType.VROA_EVENT_OPENED, VROAEventType.VROA_EVENT_TEST_RESUMED, VROAEventType.VROA_EVENT_TEST_MODE }));
+                Assert.True(events.SequenceEqual(new[] { VROAEventType.HandshakeOK, VROAEventType.EnterTest, VROAEventType.ModeEntry }));
 
                 int frequency = 0, level = 0;
                 wrapper.VROAPresentStimulus += (type, ear, f, l, ms) => { frequency = f; level = l; };
@@ -166,8 +166,10 @@ namespace Tests.VROAModule
                 Assert.Equal(rightThresholds, right);
                 Assert.Equal("E0F2 40dB Z3", log);
 
-                // every transducer the module reports is one the engine takes
+                // every transducer the module reports is one the engine takes, an Oticon bone
+                // conductor as bone
                 wrapper.TransducerType = VROATransducerType.VROA_TRANSDUCER_BONE_OTICON;
+                Assert.Equal(2, wrapper.InternalOnReportTestTransducerType());
                 wrapper.TransducerType = VROATransducerType.Headphone;
                 Assert.Equal(3, wrapper.InternalOnReportTestTransducerType());
             }

@@ -96,6 +96,8 @@ namespace Tests.Shims
             Returns(color.DefineMethod("op_Multiply", Static | MethodAttributes.SpecialName, color, new[] { color, typeof(float) }), empty);
             Returns(color.DefineMethod("op_Equality", Static | MethodAttributes.SpecialName, typeof(bool), new[] { color, color }), OpCodes.Ldc_I4_1);
             Returns(color.DefineMethod("op_Inequality", Static | MethodAttributes.SpecialName, typeof(bool), new[] { color, color }), OpCodes.Ldc_I4_0);
+            // A faded tympanogram sets its colour's alpha.
+            AutoProperty(color, "A", typeof(byte));
             color.CreateType();
             var colors = StaticClass(module, "System.Windows.Media.Colors");
             // Every named colour (WPF's names are System.Drawing's), and a brush of each.
