@@ -535,9 +535,9 @@ namespace Common.TargetCalculator
       {
          switch (referencePosition)
          {
-            case NalReferencePosition.Face:
+            case NalReferencePosition.HeadSurface:
                return 1;
-            case NalReferencePosition.Throat:
+            case NalReferencePosition.UnditurbedField:
                return 0;
             default:
                throw new ArgumentOutOfRangeException("referencePosition");
@@ -548,9 +548,9 @@ namespace Common.TargetCalculator
       {
          switch (referenceOrientation)
          {
-            case NalReferenceOrientation.Angle0:
+            case NalReferenceOrientation.Degree0:
                return 0;
-            case NalReferenceOrientation.Angle45:
+            case NalReferenceOrientation.Degree45:
                return 1;
             default:
                throw new ArgumentOutOfRangeException("referenceOrientation");

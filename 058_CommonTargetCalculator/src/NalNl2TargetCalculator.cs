@@ -563,9 +563,9 @@ namespace Common.TargetCalculator
     {
       switch (referencePosition)
       {
-        case NalReferencePosition.OneThird:
+        case NalReferencePosition.HeadSurface:
           return 1;
-        case NalReferencePosition.Uxb:
+        case NalReferencePosition.UnditurbedField:
           return 0;
         default:
           throw new ArgumentOutOfRangeException("referencePosition");
@@ -575,9 +575,9 @@ namespace Common.TargetCalculator
     {
       switch (referenceOrientation)
       {
-        case NalReferenceOrientation.Normal:
+        case NalReferenceOrientation.Degree0:
           return 0;
-        case NalReferenceOrientation.inHouseSpecial:
+        case NalReferenceOrientation.Degree45:
           return 1;
         default:
           throw new ArgumentOutOfRangeException("referenceOrientation");

@@ -11,10 +11,6 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     Degree0,
     [Label("45°")]
     Degree45,
-    Normal = Degree0,
-    inHouseSpecial = Degree45,
-    Angle0 = Degree0,
-    Angle45 = Degree45,
   }
 
   public enum NalReferencePosition
@@ -22,10 +18,6 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     Undefined,
     HeadSurface,
     UnditurbedField,
-    OneThird = HeadSurface,
-    Uxb = UnditurbedField,
-    Face = HeadSurface,
-    Throat = UnditurbedField,
     Invalid = -1,
     FreeField = UnditurbedField,
     Freefield = UnditurbedField,
