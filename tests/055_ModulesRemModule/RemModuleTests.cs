@@ -9,7 +9,6 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Targets;
 using Common.Localization.Properties;
 using Cores.Core.RemHit.SpeakerCalibrator;
