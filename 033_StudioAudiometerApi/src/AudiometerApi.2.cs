@@ -56,6 +56,7 @@ namespace StudioAudiometerApi
             }
 
             m_configuration = new Configuration();
+            SeldavexServiceProvider.Register<IConfiguration>(m_configuration);
 
             // for EnsureHandle below via DIOContainer (we need viewmodel or UI part not real UI)
             if (Application.Current?.MainWindow != null)

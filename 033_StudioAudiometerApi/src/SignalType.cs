@@ -18,6 +18,6 @@ namespace StudioAudiometerApi
         MediaFile = 10,
         Custom1 = 11,
         Custom2 = 12,
-        Unknown = 13
+        Unknown = Undefined
     }
 }

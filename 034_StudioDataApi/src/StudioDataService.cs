@@ -61,7 +61,6 @@ namespace StudioDataApi
     private readonly StudioDataServer m_server;
     private readonly IModuleController m_moduleController;
     private bool m_isConnected;
-    private ClientInfo m_client;
 
     internal LoggerService m_errorLogger;
     internal bool m_isDebugging;
@@ -82,7 +81,6 @@ namespace StudioDataApi
       {
       m_server = server;
       m_moduleController = moduleController;
-      m_client = Database.SelectedClient == null ? null : new ClientInfo (Database.SelectedClient);
       using (var regSelviTix = Registry.CurrentUser.OpenSubKey (@"Software\SelviTix", false))
         {
         m_isDebugging = regSelviTix?.GetValue ("DebugInterproc", 0) is int iDebug && iDebug != 0;
@@ -109,7 +107,7 @@ namespace StudioDataApi
         }
       }
 
-    public ClientInfo Client => m_client;
+    public ClientInfo Client => Database.SelectedClient == null ? null : new ClientInfo (Database.SelectedClient);
 
     private IDatabase Database => m_moduleController.Database;
 

@@ -1,4 +1,4 @@
-using Seldavex.MvvmTools.Interfaces;
+using Seldavex.MvvmTools.Helpers.Interfaces;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;

@@ -9,9 +9,8 @@ namespace Common.Interfaces.Enums
     /// <summary>
     /// Values are ordered from least to most privileged, so numeric comparisons between levels rank
     /// them; Lowest and Highest alias the two ends and must move if a level is added outside them.
-    /// None (-1) is no level at all (no user logged in) and lies below Lowest. The names after it
-    /// are other names the callers use for a level: each shares the value of the level of equal
-    /// rank, and none lies above Highest.
+    /// The names after them are other names the callers use for a level: each shares the value of
+    /// the level of equal rank, and none lies above Highest.
     /// </summary>
     public enum AccessLevel
     {
@@ -25,7 +24,7 @@ namespace Common.Interfaces.Enums
         Developer = 7,
         Lowest = Restricted,
         Highest = Developer,
-        None = -1,
+        None = Lowest,
         Level0 = Restricted,
         Patient = Restricted,
         Basic = User,
@@ -61,7 +60,7 @@ namespace Common.Interfaces.Enums
         Super = Developer,
         SuperUser = Developer,
         Master = Developer,
-        Nobody = Developer
+        Nobody = Lowest
     }
 
     public enum DatabaseType { Undefined, None, SQLite, SQLExpress, OtoAccess, Noah, Local, Atlas, Imc }
@@ -297,7 +296,7 @@ namespace Common.Interfaces.Enums
         TypeC = 1 << 27
     }
 
-    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, None, General, Unknown, NoahLink, Fitrite, Hearing, Fitting, CompassGoldPlus, Noah, AudPDF, VoiceTest, AdaptiveAudiometryEcho, CurrentModule, Invalid, Audiogram, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
+    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, None, NoahLink, Fitrite, Hearing, Fitting, CompassGoldPlus, Noah, AudPDF, VoiceTest, AdaptiveAudiometryEcho, CurrentModule, Invalid, Audiogram, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest, General = Undefined, Unknown = Undefined }
 
     /// <summary>
     /// The numeric values are shared with the audio layer, so entries cannot be renumbered or

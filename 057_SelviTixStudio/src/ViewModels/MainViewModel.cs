@@ -92,6 +92,7 @@ namespace SelviTix.Studio.ViewModels
         private readonly KeyboardModifierSource m_keyboardModifierSource;
         private UpdateManager m_updateManager;
         private StudioHBIControl m_hbiControl;
+        private StudioDataApi.StudioDataServer m_studioDataServer;
 
         #endregion
 
@@ -656,6 +657,7 @@ namespace SelviTix.Studio.ViewModels
 
 
             SeldavexServiceProvider.Register<IModuleController>(this);
+            (m_studioDataServer = new StudioDataApi.StudioDataServer()).Start();
             SeldavexServiceProvider.Register<IFileExportImport>(new FileExportImport());
             SuiteProps.Register<INotifyHardwareChanged>(new NotifyHardwareChanged()).HardwareChanged += OnHardwareChanged;
             CreateCommands();
@@ -1030,7 +1032,7 @@ namespace SelviTix.Studio.ViewModels
             ClearSessionsCommand = new ManualCommand(ClearSessions, () => DatabaseManager.HasData);
             _Notify(nameof(ClearSessionsCommand));
 
-            ShowHelpCommand = new GenericManualCommand<string>(ShowHelp);
+            ShowHelpCommand = new GenericManualCommand<string>(target => { if (target == null) ShowHelp(); else ShowHelp(target); });
             _Notify(nameof(ShowHelpCommand));
 
             PrintCommand = new GenericManualCommand<bool>(Print);
@@ -1844,6 +1846,7 @@ namespace SelviTix.Studio.ViewModels
             foreach (IHardware hardware in HardwareSelectionViewModel.HardwareManager.Devices)
                 ((IDisposable)hardware).Dispose();
             ((IDisposable)SeldavexServiceProvider.UnRegister<ISingleAplicationArgumentProvider>())?.Dispose();
+            m_studioDataServer?.Stop();
 
             // ShutdownAsync touches the main window and the Application, so it must start on the
             // dispatcher thread.

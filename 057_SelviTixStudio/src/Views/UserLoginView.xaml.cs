@@ -4,8 +4,9 @@ using Seldavex.MvvmTools.Helpers.Implementations;
 namespace SelviTix.Studio.Views
 {
     /// <summary>
-    /// The sign-in and user dialog: the user's name, the password (twice for a new one) and the
-    /// access level. The password boxes are handed to the view model as readers.
+    /// The sign-in and user dialog: the user's name, the password (twice for a new one), the
+    /// access levels and the hidden flag. The password boxes are handed to the view model through
+    /// PasswordHelper, which also tells it of each change.
     /// </summary>
     public partial class UserLoginView : UserControl
     {
@@ -14,17 +15,9 @@ namespace SelviTix.Studio.Views
             DataContext = context;
             InitializeComponent();
             if (context is IPasswordConsumer consumer)
-            {
-                Password.Password = consumer.InitialPassword;
-                consumer.GetPassword = () => Password.Password;
-                consumer.ResetPassword += () => Password.Password = consumer.InitialPassword;
-            }
+                PasswordHelper.SetPasswordConsumer(Password, consumer);
             if (context is IPasswordConsumer2 consumer2)
-            {
-                Password2.Password = consumer2.InitialPassword2;
-                consumer2.GetPassword2 = () => Password2.Password;
-                consumer2.ResetPassword2 += () => Password2.Password = consumer2.InitialPassword2;
-            }
+                PasswordHelper.SetPasswordConsumer2(Password2, consumer2);
         }
     }
 }

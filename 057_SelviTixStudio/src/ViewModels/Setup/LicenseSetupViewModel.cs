@@ -40,6 +40,7 @@ namespace SelviTix.Studio.ViewModels.Setup
     {
       m_hardwareManager = hardwareManager;
       m_accessLevel = AccessLevel.SuiteLicensing;
+      IsShown = AccessManager.CurrentAccessLevel >= AccessLevel;
       LoadSoftLicenseCommand = new Command(LoadSoftLicense);
       SoftLicenseUserCodeCommand = new Command(MakeSoftLicenseKey);
     }
