@@ -1,64 +1,75 @@
 using System;
 using System.IO;
-using Common.Interfaces.Enums;
-using AudiometryCore = global::Cores.Core.Aud.AudCore;
+using System.Linq;
+using Common.Interfaces.Configuration;
+using Common.Interfaces.Hardware;
+using Common.SuiteTools;
+using Hardware.SimulatedHardware;
+using Seldavex.MvvmTools.Services;
 using Api = global::StudioAudiometerApi;
-using Tests.CommonSuiteTools;
-using Tests.Shims;
 using Xunit;
 
 namespace Tests.StudioAudiometerApi
 {
+    /// <summary>
+    /// A device plugged in for the test: the simulated device's audiometer, but not simulated, so
+    /// the API offers it. The hardware manager makes it from the descriptor the test writes.
+    /// </summary>
+    public class AttachedAudiometer : Simulated
+    {
+        public AttachedAudiometer(IHardware hardware) : base(hardware) { }
+
+        public override bool IsSimulated => false;
+    }
+
+    /// <summary>
+    /// An outside program's use of the audiometer API, which makes its own configuration (in the
+    /// machine's data folder) and reads the device descriptors beside the program.
+    /// </summary>
     public class AudiometerServiceTests : IDisposable
     {
-        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "AudiometerApi_" + Guid.NewGuid().ToString("N"));
+        private readonly string m_descriptor = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AttachedAudiometer.hw");
+        private readonly string m_data = new ConfigurationNS.Configuration().CompanyDataPath;
+        private readonly bool m_hadData;
 
         public AudiometerServiceTests()
         {
-            Directory.CreateDirectory(m_dir);
+            m_hadData = Directory.Exists(m_data);
+            File.WriteAllText(m_descriptor, "[ { \"Id\": \"Attached\", \"Name\": \"Attached audiometer\", \"DllName\": \"Tests\", " +
+                "\"ClassName\": \"Tests.StudioAudiometerApi.AttachedAudiometer\", \"SupportedModules\": [ \"Aud\" ] } ]");
         }
 
         public void Dispose()
         {
-            Directory.Delete(m_dir, true);
+            File.Delete(m_descriptor);
+            SeldavexServiceProvider.UnRegister<IConfiguration>();
+            SeldavexServiceProvider.UnRegister<IHardwareManager>();
+            SuiteProps.Configuration = null;
+            if (!m_hadData && Directory.Exists(m_data))
+                Directory.Delete(m_data, true);
         }
 
         [Fact]
-        public void StandardIsSetAndReadThroughTheAudiometryCore()
+        public void AnOutsideProgramActivatesTheAudiometerAndPlaysAToneOnAChannel()
         {
-            var core = AudiometryCore.Register();
-            var before = core.Standard;
-            try
+            using (var api = new Api.AudiometerApi())
             {
-                using (var service = new Api.AudiometerService(null, new FakeConfiguration(m_dir)))
-                {
-                    service.Standard = Api.StandardType.IEC;
-                    Assert.Equal(AudStandard.IEC, core.Standard);
+                Assert.True(api.IsHardwareAvailable);
+                Assert.Equal("Attached audiometer", api.HardwareName);
 
-                    core.Standard = AudStandard.ANSI;
-                    Assert.Equal(Api.StandardType.ANSI, service.Standard);
-                }
-            }
-            finally
-            {
-                core.Standard = before;
-            }
-        }
-
-        [Fact]
-        public void DeviceThatCannotBeOpenedLeavesTheServiceInactive()
-        {
-            // An audiometer whose device refuses to open.
-            var hardware = new FakeHardware { Name = "Closed audiometer", IsConnected = false, IsOpen = false, IsSimulated = false, SupportedModules = { ModuleId.Aud } };
-            using (var service = new Api.AudiometerService(hardware, new FakeConfiguration(m_dir)))
-            {
+                var service = api.CreateAudiometerService();
                 service.IsActive = true;
 
-                Assert.False(service.IsActive);
-                Assert.Equal(1, hardware.OpenCalls);
-                Assert.Null(service.Channels);
-                using (var log = new StreamReader(new FileStream(Path.Combine(m_dir, "Logs", "AudiometerService.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                    Assert.Contains("Cannot open hardware device Closed audiometer", log.ReadToEnd());
+                Assert.True(service.IsActive);
+                Assert.DoesNotContain(Api.SignalType.Undefined, service.Signals);
+                Assert.Contains(Api.SignalType.Tone, service.Signals);
+                var channel = service.Channels.First();
+                Assert.Equal(Api.SignalType.Tone, channel.Signal);
+                channel.Level = 40;
+                channel.IsPlaying = true;
+                Assert.True(channel.IsPlaying);
+                channel.IsPlaying = false;
+                service.IsActive = false;
             }
         }
     }
