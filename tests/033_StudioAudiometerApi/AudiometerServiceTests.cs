@@ -4,7 +4,6 @@ using System.Linq;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Hardware;
 using Common.SuiteTools;
-using Hardware.SimulatedHardware;
 using Seldavex.MvvmTools.Services;
 using Api = global::StudioAudiometerApi;
 using Xunit;
@@ -12,36 +11,22 @@ using Xunit;
 namespace Tests.StudioAudiometerApi
 {
     /// <summary>
-    /// A device plugged in for the test: the simulated device's audiometer, but not simulated, so
-    /// the API offers it. The hardware manager makes it from the descriptor the test writes.
-    /// </summary>
-    public class AttachedAudiometer : Simulated
-    {
-        public AttachedAudiometer(IHardware hardware) : base(hardware) { }
-
-        public override bool IsSimulated => false;
-    }
-
-    /// <summary>
     /// An outside program's use of the audiometer API, which makes its own configuration (in the
-    /// machine's data folder) and reads the device descriptors beside the program.
+    /// machine's data folder) and reads the device descriptors beside the program: the shipped
+    /// demo device (stubs/DemoHardware) is the device present, the simulated one is not offered.
     /// </summary>
     public class AudiometerServiceTests : IDisposable
     {
-        private readonly string m_descriptor = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AttachedAudiometer.hw");
         private readonly string m_data = new ConfigurationNS.Configuration().CompanyDataPath;
         private readonly bool m_hadData;
 
         public AudiometerServiceTests()
         {
             m_hadData = Directory.Exists(m_data);
-            File.WriteAllText(m_descriptor, "[ { \"Id\": \"Attached\", \"Name\": \"Attached audiometer\", \"DllName\": \"Tests\", " +
-                "\"ClassName\": \"Tests.StudioAudiometerApi.AttachedAudiometer\", \"SupportedModules\": [ \"Aud\" ] } ]");
         }
 
         public void Dispose()
         {
-            File.Delete(m_descriptor);
             SeldavexServiceProvider.UnRegister<IConfiguration>();
             SeldavexServiceProvider.UnRegister<IHardwareManager>();
             SuiteProps.Configuration = null;
@@ -55,7 +40,7 @@ namespace Tests.StudioAudiometerApi
             using (var api = new Api.AudiometerApi())
             {
                 Assert.True(api.IsHardwareAvailable);
-                Assert.Equal("Attached audiometer", api.HardwareName);
+                Assert.Equal("Demo", api.HardwareName);
 
                 var service = api.CreateAudiometerService();
                 service.IsActive = true;
