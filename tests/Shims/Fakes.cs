@@ -148,7 +148,7 @@ namespace Tests.Shims
         public bool NegotiateTransducers(IList<ITransducer> transducers) => false;
         public bool NegotiateFrequencies(IList<int> frequencies) => false;
         public bool NegotiateSignals(IList<SignalType> signalTypes) => false;
-        public IList<ISignalChannel> Channels => null;
+        public IList<ISignalChannel> Channels { get; set; }
         public AudStandard Standard { get; set; }
         public IHardwareMonitor Monitor => null;
         public IHardwareTalkForward TalkForward => null;
@@ -157,7 +157,7 @@ namespace Tests.Shims
         public int MicrophoneIndex { get; set; }
         public IMediaPlayer WavePlayer => null;
         public IMediaPlayer CdPlayer => null;
-        public IPatientResponse PatientResponse => null;
+        public IPatientResponse PatientResponse { get; set; }
         public ICustomSignalManager CustomSignalManager { get; set; }
         public void Activate() { }
         public void Deactivate() { }

@@ -105,7 +105,6 @@ namespace Tests.Shims
             Property(application, "Current", application, OpCodes.Ldnull);
             Property(application, "ResourceAssembly", typeof(Assembly), OpCodes.Ldtoken);
             Returns(application.DefineMethod("LoadComponent", Static, typeof(void), new[] { typeof(object), typeof(Uri) }));
-            application.CreateType();
 
             var uiElement = Type.GetType("System.Windows.UIElement, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
             // A test screen's side panel view is made with its view model as data context.
@@ -124,7 +123,17 @@ namespace Tests.Shims
             Property(binding, "Source", typeof(object), OpCodes.Ldnull, false);
             Property(binding, "Path", path.CreateType(), OpCodes.Ldnull, false);
             binding.CreateType();
-            Class(module, "System.Windows.Window", frameworkElement);
+            var window = Class(module, "System.Windows.Window", frameworkElement);
+            // The main window and its handle, which the audiometer API asks for (there is none).
+            Property(application, "MainWindow", window, OpCodes.Ldnull, false);
+            application.CreateType();
+            var interop = module.DefineType("System.Windows.Interop.WindowInteropHelper", TypeAttributes.Public);
+            Returns(interop.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { window }));
+            Property(interop, "Handle", typeof(IntPtr), OpCodes.Ldloc_0, false);
+            var ensureHandle = interop.DefineMethod("EnsureHandle", MethodAttributes.Public, typeof(IntPtr), Type.EmptyTypes).GetILGenerator();
+            ensureHandle.DeclareLocal(typeof(IntPtr));
+            Returns(ensureHandle, OpCodes.Ldloc_0);
+            interop.CreateType();
             Class(module, "System.Windows.Controls.TextBox", frameworkElement);
             Enum(module, "System.Windows.HorizontalAlignment", "Left", "Center", "Right", "Stretch");
             var thickness = module.DefineType("System.Windows.Thickness", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType));
