@@ -66,7 +66,7 @@ namespace Tests.CommonTelemetry
             Directory.Delete(m_dir, true);
         }
 
-        private static void SetEnvironment(string value, params string[] names)
+        internal static void SetEnvironment(string value, params string[] names)
         {
             foreach (var name in names)
             {
@@ -78,7 +78,7 @@ namespace Tests.CommonTelemetry
         /// The client takes the program's version from the entry assembly, which the test domain lacks:
         /// a small program with version 3.4.5.6 is run once in it and stands for the Studio.
         /// </summary>
-        private static void EnsureEntryAssembly()
+        internal static void EnsureEntryAssembly()
         {
             if (Assembly.GetEntryAssembly() != null)
             {
@@ -106,7 +106,7 @@ namespace Tests.CommonTelemetry
             return m_control;
         }
 
-        private static void WaitUntil(Func<bool> condition)
+        internal static void WaitUntil(Func<bool> condition)
         {
             var end = DateTime.Now.AddSeconds(30);
             while (!condition() && DateTime.Now < end)
@@ -114,27 +114,6 @@ namespace Tests.CommonTelemetry
                 Thread.Sleep(50);
             }
             Assert.True(condition());
-        }
-
-        [Fact]
-        public void EventsAndLoggedErrorsReachTheTelemetryService()
-        {
-            var tc = StartControl();
-            SeldavexServiceProvider.Register<ITelemetryControl>(tc);
-
-            tc.Event("Help", new List<(string, object)> { ("Page", "index"), ("When", new DateTime(2001, 2, 3, 4, 5, 6)) });
-            tc.Flush();
-            // The error log hands the exception on; its messages go along as properties.
-            ErrorLogger.Log("Job", new InvalidOperationException("disk full"), "while saving");
-
-            WaitUntil(() => m_ingestion.Received.Any(b => b.Contains("disk full")));
-            var exception = m_ingestion.Received.First(b => b.Contains("disk full"));
-            Assert.Contains("while saving", exception);
-            Assert.Contains("logTag", exception);
-            var help = m_ingestion.Received.Single(b => b.Contains("\"Help\""));
-            Assert.Contains("index", help);
-            Assert.Contains("2001-02-03 04:05:06Z", help);
-            Assert.Contains("3.4.5.6", help);
         }
 
         [Fact]
@@ -215,72 +194,72 @@ namespace Tests.CommonTelemetry
             m_control.ClearHash("Recent");
             Assert.False(m_control.CheckHash("Recent", 7));
         }
+    }
 
-        /// <summary>
-        /// An HTTP listener on 127.0.0.1 that accepts every post and keeps its (unzipped) body; other
-        /// requests are answered 404.
-        /// </summary>
-        private sealed class LocalIngestion : IDisposable
+    /// <summary>
+    /// An HTTP listener on 127.0.0.1 that accepts every post and keeps its (unzipped) body; other
+    /// requests are answered 404.
+    /// </summary>
+    internal sealed class LocalIngestion : IDisposable
+    {
+        private readonly HttpListener m_listener = new HttpListener();
+        private readonly List<string> m_received = new List<string>();
+
+        public LocalIngestion()
         {
-            private readonly HttpListener m_listener = new HttpListener();
-            private readonly List<string> m_received = new List<string>();
-
-            public LocalIngestion()
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                Url = $"http://127.0.0.1:{port}/";
-                m_listener.Prefixes.Add(Url);
-                m_listener.Start();
-                new Thread(Serve) { IsBackground = true }.Start();
-            }
-
-            public string Url { get; }
-
-            public IList<string> Received { get { lock (m_received) { return m_received.ToList(); } } }
-
-            private void Serve()
-            {
-                try
-                {
-                    while (m_listener.IsListening)
-                    {
-                        var context = m_listener.GetContext();
-                        if (context.Request.HttpMethod != "POST")
-                        {
-                            context.Response.StatusCode = 404;
-                            context.Response.Close();
-                            continue;
-                        }
-                        Stream body = context.Request.InputStream;
-                        if (string.Equals(context.Request.Headers["Content-Encoding"], "gzip", StringComparison.OrdinalIgnoreCase))
-                        {
-                            body = new GZipStream(body, CompressionMode.Decompress);
-                        }
-                        string text;
-                        using (var reader = new StreamReader(body, Encoding.UTF8))
-                        {
-                            text = reader.ReadToEnd();
-                        }
-                        lock (m_received)
-                        {
-                            m_received.Add(text);
-                        }
-                        var count = text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Length;
-                        var answer = Encoding.UTF8.GetBytes($"{{\"itemsReceived\":{count},\"itemsAccepted\":{count},\"errors\":[]}}");
-                        context.Response.ContentType = "application/json";
-                        context.Response.OutputStream.Write(answer, 0, answer.Length);
-                        context.Response.Close();
-                    }
-                }
-                catch (Exception) when (!m_listener.IsListening)
-                {
-                }
-            }
-
-            public void Dispose() => m_listener.Close();
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Url = $"http://127.0.0.1:{port}/";
+            m_listener.Prefixes.Add(Url);
+            m_listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
         }
+
+        public string Url { get; }
+
+        public IList<string> Received { get { lock (m_received) { return m_received.ToList(); } } }
+
+        private void Serve()
+        {
+            try
+            {
+                while (m_listener.IsListening)
+                {
+                    var context = m_listener.GetContext();
+                    if (context.Request.HttpMethod != "POST")
+                    {
+                        context.Response.StatusCode = 404;
+                        context.Response.Close();
+                        continue;
+                    }
+                    Stream body = context.Request.InputStream;
+                    if (string.Equals(context.Request.Headers["Content-Encoding"], "gzip", StringComparison.OrdinalIgnoreCase))
+                    {
+                        body = new GZipStream(body, CompressionMode.Decompress);
+                    }
+                    string text;
+                    using (var reader = new StreamReader(body, Encoding.UTF8))
+                    {
+                        text = reader.ReadToEnd();
+                    }
+                    lock (m_received)
+                    {
+                        m_received.Add(text);
+                    }
+                    var count = text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Length;
+                    var answer = Encoding.UTF8.GetBytes($"{{\"itemsReceived\":{count},\"itemsAccepted\":{count},\"errors\":[]}}");
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(answer, 0, answer.Length);
+                    context.Response.Close();
+                }
+            }
+            catch (Exception) when (!m_listener.IsListening)
+            {
+            }
+        }
+
+        public void Dispose() => m_listener.Close();
     }
 }
