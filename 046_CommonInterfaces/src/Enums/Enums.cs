@@ -63,7 +63,7 @@ namespace Common.Interfaces.Enums
         Nobody = Lowest
     }
 
-    public enum DatabaseType { Undefined, None, SQLite, SQLExpress, OtoAccess, Noah, Local, Atlas, Imc }
+    public enum DatabaseType { Undefined, None, SQLite, SQLExpress, OtoAccess, Noah, Atlas, Imc, Local = SQLite }
 
     public enum PulseType { Undefined, Continuous, Pulse, Interrupted, Fast, Slow, Default, ContPulse, Pedestal, tone, toneplusmute }
 
@@ -296,7 +296,7 @@ namespace Common.Interfaces.Enums
         TypeC = 1 << 27
     }
 
-    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, None, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest, General = Undefined, Unknown = Undefined }
+    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest, None = Undefined, General = Undefined, Unknown = Undefined }
 
     /// <summary>
     /// The numeric values are shared with the audio layer, so entries cannot be renumbered or
