@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Linq;
+using Common.Config.Suite;
+using Common.Interfaces.Enums;
+using Seldavex.MvvmTools.Helpers.Interfaces;
+using SelviTix.Studio.ViewModels;
+using SelviTix.Studio.ViewModels.Setup;
+using Tests.Shims;
+using Xunit;
+
+namespace Tests.SelviTixStudio
+{
+    /// <summary>
+    /// The setup pages, the user dialog, the journal editor and the settings export as the running
+    /// Studio makes them, answered as the user would.
+    /// </summary>
+    [Collection(StudioStart.Collection)]
+    public class StudioSetupTests : IDisposable
+    {
+        private readonly StudioStart m_studio = new StudioStart();
+
+        public void Dispose() => m_studio.Dispose();
+
+        [Fact]
+        public void TheAdministratorCreatesAUserWithALowerLevelWhoIsThenRefusedWhatHisLevelMayNotDo()
+        {
+            var main = m_studio.Start();
+            Assert.Equal(AccessLevel.Administrator, main.AccessManager.CurrentAccessLevel);
+            main.ShowSetupCommand.Execute(null);
+            var users = main.GeneralSettingViewModel.ShownSetups.OfType<UserSetupViewModel>().Single();
+            Assert.Single(main.GeneralSettingViewModel.ShownSetups.OfType<LicenseSetupViewModel>());
+
+            m_studio.Dialogs.Answer = dialog =>
+            {
+                var login = (UserLoginViewModel)dialog;
+                Assert.True(login.ShowAccessLevels && login.ShowHidden);
+                Assert.Equal(new[] { AccessLevel.Restricted, AccessLevel.User, AccessLevel.Administrator }, login.HighestAccessLevels.ToArray());
+                login.UserName = "Bob";
+                login.GetPassword = login.GetPassword2 = () => "secret";
+                login.HighestAccessLevel = AccessLevel.User;
+                return ButtonType.OK;
+            };
+            users.CreateUserCommand.Execute(null);
+
+            var bob = main.AccessManager.Users.Single(u => u.Name == "Bob");
+            Assert.Equal((AccessLevel.User, AccessLevel.User, false), (bob.HighestAccessLevel, bob.DefaultAccessLevel, bob.Hidden));
+            Assert.True(main.AccessManager.ChangeUser("Bob", "secret"));
+            Assert.False(main.AccessManager.TryToSetAccessLevel(AccessLevel.Administrator));
+            Assert.False(users.CreateUserCommand.CanExecute(null));
+            Assert.Contains(users, main.GeneralSettingViewModel.ShownSetups);
+            Assert.Empty(main.GeneralSettingViewModel.ShownSetups.OfType<LicenseSetupViewModel>());
+        }
+    }
+}
