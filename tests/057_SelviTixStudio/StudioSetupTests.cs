@@ -51,5 +51,38 @@ namespace Tests.SelviTixStudio
             Assert.Contains(users, main.GeneralSettingViewModel.ShownSetups);
             Assert.Empty(main.GeneralSettingViewModel.ShownSetups.OfType<LicenseSetupViewModel>());
         }
+
+        [Fact]
+        public void TheGeneralRowOfTheExportDialogExportsTheGeneralSettingsWhichAnImportBringsBack()
+        {
+            var main = m_studio.Start();
+            var shown = main.SettingsManager.GetSetting<ShownModuleSettings>();
+            shown.ModuleIds.Remove(ModuleId.Vo);
+            var file = Path.Combine(m_studio.Root, "General.settings");
+            // The file the user picks in the save dialog (the test shim's).
+            var answer = Type.GetType("Microsoft.Win32.CommonDialog, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true).GetField("Answer");
+            answer.SetValue(null, file);
+            try
+            {
+                main.ShowSetupCommand.Execute(null);
+                m_studio.Dialogs.Answer = dialog =>
+                {
+                    foreach (var row in ((SaveLoadSettingsDialogViewModel)dialog).SelectedModules)
+                        row.IsSelected = row.ModuleId == ModuleId.General;
+                    return ButtonType.Export;
+                };
+                main.GeneralSettingViewModel.ExportSettingsCommand.Execute(null);
+            }
+            finally
+            {
+                answer.SetValue(null, null);
+            }
+            Assert.True(File.Exists(file));
+
+            shown.ModuleIds.Add(ModuleId.Vo);
+            main.SettingsManager.Save();
+            Assert.True(main.SettingsManager.Import(file));
+            Assert.DoesNotContain(ModuleId.Vo, main.SettingsManager.GetSetting<ShownModuleSettings>().ModuleIds);
+        }
     }
 }

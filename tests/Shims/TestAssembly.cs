@@ -290,6 +290,33 @@ namespace Tests.Shims
             Returns(messageBox.DefineMethod("Show", Static, result, new[] { typeof(string), typeof(string), button, image }), OpCodes.Ldc_I4_0);
             messageBox.CreateType();
 
+            // The file dialogs: the user picks CommonDialog.Answer (a test sets it), or cancels while it is null.
+            var commonDialog = module.DefineType("Microsoft.Win32.CommonDialog", TypeAttributes.Public);
+            var answer = commonDialog.DefineField("Answer", typeof(string), FieldAttributes.Public | FieldAttributes.Static);
+            il = commonDialog.DefineMethod("ShowDialog", MethodAttributes.Public, typeof(bool?), Type.EmptyTypes).GetILGenerator();
+            il.Emit(OpCodes.Ldsfld, answer);
+            il.Emit(OpCodes.Ldnull);
+            il.Emit(OpCodes.Cgt_Un);
+            il.Emit(OpCodes.Newobj, typeof(bool?).GetConstructor(new[] { typeof(bool) }));
+            il.Emit(OpCodes.Ret);
+            commonDialog.DefineDefaultConstructor(MethodAttributes.Public);
+            var fileDialog = module.DefineType("Microsoft.Win32.FileDialog", TypeAttributes.Public, commonDialog.CreateType());
+            foreach (var name in new[] { "Title", "DefaultExt", "Filter", "InitialDirectory" })
+                Method(fileDialog, "set_" + name, typeof(void), typeof(string));
+            foreach (var name in new[] { "CheckFileExists", "RestoreDirectory" })
+                Method(fileDialog, "set_" + name, typeof(void), typeof(bool));
+            il = fileDialog.DefineMethod("get_FileName", MethodAttributes.Public | MethodAttributes.SpecialName, typeof(string), Type.EmptyTypes).GetILGenerator();
+            il.Emit(OpCodes.Ldsfld, answer);
+            il.Emit(OpCodes.Ret);
+            fileDialog.DefineDefaultConstructor(MethodAttributes.Public);
+            var file = fileDialog.CreateType();
+            foreach (var name in new[] { "Microsoft.Win32.OpenFileDialog", "Microsoft.Win32.SaveFileDialog" })
+            {
+                var dialog = module.DefineType(name, TypeAttributes.Public, file);
+                dialog.DefineDefaultConstructor(MethodAttributes.Public);
+                dialog.CreateType();
+            }
+
             var converter = module.DefineType("System.Windows.Data.IValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
             foreach (var method in new[] { "Convert", "ConvertBack" })
                 converter.DefineMethod(method, MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
