@@ -6,6 +6,9 @@ using Common.Interfaces.Enums;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using SelviTix.Studio.ViewModels;
 using SelviTix.Studio.ViewModels.Setup;
+using Common.Interfaces.ModuleInterface;
+using Seldavex.MvvmTools.Controls;
+using Seldavex.MvvmTools.Services;
 using Tests.Shims;
 using Xunit;
 
@@ -83,6 +86,40 @@ namespace Tests.SelviTixStudio
             main.SettingsManager.Save();
             Assert.True(main.SettingsManager.Import(file));
             Assert.DoesNotContain(ModuleId.Vo, main.SettingsManager.GetSetting<ShownModuleSettings>().ModuleIds);
+        }
+
+        [Fact]
+        public void TheJournalEditorsTextBoxTakesTheClientsJournalAndATypedChangeCanBeSaved()
+        {
+            var main = m_studio.Start();
+            m_studio.Dialogs.Answer = dialog =>
+            {
+                switch (dialog)
+                {
+                    case ClientSelectorViewModel selector:
+                        selector.CreateClientCommand.Execute(null);
+                        return ButtonType.OK;
+                    case EditClientViewModel edit:
+                        edit.Client.LastName = "Doe";
+                        return ButtonType.OK;
+                }
+                return ButtonType.Cancel;
+            };
+            main.SelectNewPatientCommand.Execute(null);
+            main.ShowJournalEditorCommand.Execute(null);
+            var editor = (JournalEditorViewModel)SeldavexServiceProvider.Resolve<IJournalEditor>();
+            // The editor's window opens (WPF's).
+            editor.Activate();
+
+            var journal = editor.CurrentJournal;
+            Assert.IsAssignableFrom(BindableRichTextBox.ViewModelProperty.PropertyType, journal);
+            Assert.Contains(editor.AvailableModules, m => m.ModuleId == ModuleId.General);
+            Assert.Contains(editor.AvailableModules, m => m.ModuleId == ModuleId.Aud);
+            Assert.False(editor.SaveCommand.CanExecute(null));
+            // A key typed in the box.
+            ((IBindableRichTextBoxViewModel)journal).TextChanged();
+            // Saving writes the text as RTF, which is WPF's: it can't run here.
+            Assert.True(editor.SaveCommand.CanExecute(null));
         }
     }
 }
