@@ -71,7 +71,7 @@ namespace Tests.SelviTixStudio
                 m_studio.Dialogs.Answer = dialog =>
                 {
                     foreach (var row in ((SaveLoadSettingsDialogViewModel)dialog).SelectedModules)
-                        row.IsSelected = row.ModuleId == ModuleId.General;
+                        row.IsSelected = row.ModuleId == ModuleId.Undefined;
                     return ButtonType.Export;
                 };
                 main.GeneralSettingViewModel.ExportSettingsCommand.Execute(null);
@@ -113,7 +113,7 @@ namespace Tests.SelviTixStudio
 
             var journal = editor.CurrentJournal;
             Assert.IsAssignableFrom(BindableRichTextBox.ViewModelProperty.PropertyType, journal);
-            Assert.Contains(editor.AvailableModules, m => m.ModuleId == ModuleId.General);
+            Assert.Contains(editor.AvailableModules, m => m.ModuleId == ModuleId.Undefined);
             Assert.Contains(editor.AvailableModules, m => m.ModuleId == ModuleId.Aud);
             Assert.False(editor.SaveCommand.CanExecute(null));
             // A key typed in the box.

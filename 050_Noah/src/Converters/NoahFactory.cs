@@ -62,14 +62,14 @@ internal static class NoahFactory
 
 			default:
 				earside = Earside.None;
-				return ModuleId.Unknown;
+				return ModuleId.Undefined;
 		}
 	}
  
 	public static NoahSession CreateNoahSession(Action action)
 	{
 		var moduleId = GetSessionId(action, out var earside);
-		if (moduleId == ModuleId.Unknown)
+		if (moduleId == ModuleId.Undefined)
 		{
 			return null;
 		}
@@ -88,7 +88,7 @@ internal static class NoahFactory
 	/// </summary>
 	public static NoahJournal CreateNoahJournal(NoahClient client, Action action)
 	{
-		if (action.DataType.Code != (short)NoahDataTypeCode.ClinicNote)
+		if (action.DataType.Code != (short)NoahDataTypeCode.Journal)
 			return null;
 
 

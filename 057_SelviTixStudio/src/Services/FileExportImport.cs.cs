@@ -321,7 +321,7 @@ namespace SelviTix.Studio.Services
             var any = false;
             // Each module gets at most one session per action: the first matching session in the
             // list is the one replaced.
-            foreach (var moduleId in Enum.GetValues(typeof(ModuleId)).Cast<ModuleId>().Where(id => id != ModuleId.Unknown))
+            foreach (var moduleId in Enum.GetValues(typeof(ModuleId)).Cast<ModuleId>().Where(id => id != ModuleId.Undefined))
             {
                 var session = sessions.FirstOrDefault(s => s.ModuleId == moduleId);
                 if (session != null)
