@@ -220,6 +220,8 @@ namespace Tests.Shims
             DatabaseManager.Disconnect();
             foreach (var hardware in Main.HardwareManager.Devices)
                 ((IDisposable)hardware).Dispose();
+            // The data API's server that the start opened (closing stops it).
+            ((global::StudioDataApi.StudioDataServer)typeof(MainViewModel).GetField("m_studioDataServer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Main)).Stop();
             m_singleInstance.Dispose();
             // The Aud core registers itself once a process (AudCore.Register): that registration stays.
             var services = (Dictionary<Type, object>)s_services.GetValue(null);
