@@ -25,8 +25,8 @@ namespace Common.Access
         // While inheritors have a custom default Condition, it can still be overridden.
         public bool Condition { get; set; } = true;
 
-        public AccessLevel MinAccessLevel { get; set; } = AccessLevel.Advanced;
-        public AccessLevel MaxAccessLevel { get; set; } = AccessLevel.Super;
+        public AccessLevel MinAccessLevel { get; set; } = AccessLevel.Administrator;
+        public AccessLevel MaxAccessLevel { get; set; } = AccessLevel.Developer;
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -40,7 +40,7 @@ namespace Common.Access
             bool test1;
 
             // A Min above Max is read as "no upper bound": only the minimum is checked, so
-            // Min=Super, Max=Advanced accepts Super and everything above it.
+            // Min=Developer, Max=Administrator accepts Developer and everything above it.
             if(MinAccessLevel > MaxAccessLevel)
                 test1 = test0 >= MinAccessLevel;
             else

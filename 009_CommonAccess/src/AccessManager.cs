@@ -131,9 +131,9 @@ namespace Common.Access
 
         private void CreateDefaultUsers()
         {
-            // The name depends on the configured ceiling: "Administrator" at Projector or higher,
+            // The name depends on the configured ceiling: "Administrator" at Administrator or higher,
             // otherwise "User". The account starts with the hash of an empty password.
-            IUser user = CreateUser(m_accessSettings.HighestUserAccessLevel >= AccessLevel.Projector ? "Administrator" : "User");
+            IUser user = CreateUser(m_accessSettings.HighestUserAccessLevel >= AccessLevel.Administrator ? "Administrator" : "User");
 
             user.HighestAccessLevel = m_accessSettings.HighestUserAccessLevel;
             user.DefaultAccessLevel = m_accessSettings.DefaultUserAccessLevel;
@@ -191,14 +191,14 @@ namespace Common.Access
 
             if (m_currentUser == null)
             {
-                CurrentAccessLevel = AccessLevel.None;
-                HighestAccessLevel = AccessLevel.None;
+                CurrentAccessLevel = AccessLevel.Lowest;
+                HighestAccessLevel = AccessLevel.Lowest;
             }
             else
             {
                 // The starting level is the lower of default and highest, so a default above the
-                // ceiling is clamped. For example, default Super with highest Advanced starts at
-                // Advanced.
+                // ceiling is clamped. For example, default Developer with highest Administrator starts at
+                // Administrator.
                 CurrentAccessLevel = (AccessLevel)Math.Min((int)m_currentUser.HighestAccessLevel, (int)m_currentUser.DefaultAccessLevel);
                 HighestAccessLevel = m_currentUser.HighestAccessLevel;
             }
@@ -221,8 +221,8 @@ namespace Common.Access
 
                 if (m_currentUser == null)
                 {
-                    CurrentAccessLevel = AccessLevel.None;
-                    HighestAccessLevel = AccessLevel.None;
+                    CurrentAccessLevel = AccessLevel.Lowest;
+                    HighestAccessLevel = AccessLevel.Lowest;
                 }
                 else
                 {
@@ -296,7 +296,7 @@ namespace Common.Access
         private bool m_canEditAccessLevels;
 
         /// <summary>
-        /// Returns true if the current user has access to any editable AccessLevel (At least Advanced) and
+        /// Returns true if the current user has access to any editable AccessLevel (At least Administrator) and
         /// that the setting in this class for that access level is enabled.
         /// </summary>
         [JsonIgnore]
@@ -380,8 +380,8 @@ namespace Common.Access
             string name,
             Guid? guid,
             string password = "",
-            AccessLevel highestAccess = AccessLevel.Basic,
-            AccessLevel defaultAccess = AccessLevel.Basic,
+            AccessLevel highestAccess = AccessLevel.User,
+            AccessLevel defaultAccess = AccessLevel.User,
             bool show = true
         )
         {
@@ -533,15 +533,15 @@ namespace Common.Access
         }
 
         /// <summary>
-        /// Updates AvailableAccessLevels to contain all AccessLevels between None and Special if the current user's HighestAccessLevel is Special.
+        /// Updates AvailableAccessLevels to contain all AccessLevels between Lowest and Special if the current user's HighestAccessLevel is Special.
         /// </summary>
         private void UpdateAccessLevels()
         {
             m_availableAccessLevels.Clear();
 
             // Loop from 0 to & including HighestAccess level, so if your current user's HighestAccessLevel is
-            // Basic, it adds None and Basic to the list.
-            for (int i = (int)AccessLevel.None; i <= (int)m_highestAccessLevel; ++i)
+            // User, it adds Restricted and User to the list.
+            for (int i = (int)AccessLevel.Lowest; i <= (int)m_highestAccessLevel; ++i)
             {
                 m_availableAccessLevels.Add((AccessLevel)i);
             }
@@ -640,8 +640,8 @@ namespace Common.Access
                 OnPropertyChanged(nameof(HighestAccessLevel));
 
                 // Telemetry records only a hash of the name. m_currentUser must be non-null here
-                // when the level is at least Programmer.
-                if (m_highestAccessLevel >= AccessLevel.Programmer)
+                // when the level is at least Developer.
+                if (m_highestAccessLevel >= AccessLevel.Developer)
                 {
                     var telemetry = SuiteProps.Resolve<ITelemetryControl>();
                     telemetry?.Event("HighAccessLevel", new List<(string, object)>

@@ -6,8 +6,8 @@ namespace Common.Access
 {
     /// <summary>
     /// Persisted access policy. Lockout defaults to 5 failed attempts followed by a 5000 ms delay.
-    /// Regular users and Noah users each default to a highest level of Advanced and a default level
-    /// of Projector.
+    /// Regular users and Noah users each default to a highest level of Administrator and a default level
+    /// of Administrator.
     /// </summary>
     public class AccessSettings :
         PropertyChangeHelper,
@@ -19,10 +19,10 @@ namespace Common.Access
         private int m_minimumPasswordLength;
         private int m_lockoutAttempts = 5;
         private int m_lockoutDelay = 5000;
-        private AccessLevel m_highestUserAccessLevel = AccessLevel.Advanced;
-        private AccessLevel m_defaultUserAccessLevel = AccessLevel.Projector;
-        private AccessLevel m_highestNoahAccessLevel = AccessLevel.Advanced;
-        private AccessLevel m_defaultNoahAccessLevel = AccessLevel.Projector;
+        private AccessLevel m_highestUserAccessLevel = AccessLevel.Administrator;
+        private AccessLevel m_defaultUserAccessLevel = AccessLevel.Administrator;
+        private AccessLevel m_highestNoahAccessLevel = AccessLevel.Administrator;
+        private AccessLevel m_defaultNoahAccessLevel = AccessLevel.Administrator;
 
         #endregion
 

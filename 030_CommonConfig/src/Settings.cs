@@ -33,10 +33,10 @@ namespace Common.Config
                     return attribute.Level;
                 }
 
-                return m_settingsAccessLevelManager?.GetAccessLevel(GetType().FullName, propName ?? This, attribute.Level.Max(defaultAccessLevel ?? 0)) ?? AccessLevel.None;
+                return m_settingsAccessLevelManager?.GetAccessLevel(GetType().FullName, propName ?? This, attribute.Level.Max(defaultAccessLevel ?? 0)) ?? AccessLevel.Lowest;
             }
 
-            return m_settingsAccessLevelManager?.GetAccessLevel(GetType().FullName, propName ?? This, defaultAccessLevel) ?? AccessLevel.None;
+            return m_settingsAccessLevelManager?.GetAccessLevel(GetType().FullName, propName ?? This, defaultAccessLevel) ?? AccessLevel.Lowest;
         }
 
         public void SetAccessLevel(string propName, AccessLevel value)

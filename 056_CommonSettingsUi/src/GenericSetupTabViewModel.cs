@@ -43,7 +43,7 @@ namespace Common.SettingsUi
 
       // Always show access level if there is no settings
       var showLevel = true;
-      var accessLevel = AccessLevel.Master;
+      var accessLevel = AccessLevel.Developer;
       foreach (var settings in m_sources)
       {
         if (settings == null)
@@ -52,7 +52,7 @@ namespace Common.SettingsUi
         }
 
         // The tab's level starts from the lowest level found among the non-null sources. If every
-        // source is null, or the list is empty, it stays Master.
+        // source is null, or the list is empty, it stays Developer.
         accessLevel = accessLevel.Min(settings.GetAccessLevel());
         var forced = settings.GetType().GetCustomAttributes(typeof(AccessLevelAttribute), true).FirstOrDefault() as AccessLevelAttribute;
         // A single source without a forced AccessLevelAttribute clears showLevel for the whole
@@ -63,12 +63,12 @@ namespace Common.SettingsUi
         }
       }
 
-      // Operator is the floor. The computed minimum only replaces it when at least one source
-      // reported a level below Master, and even then it is never allowed below Operator.
-      m_accessLevel = AccessLevel.Operator;
-      if (accessLevel != AccessLevel.Master)
+      // User is the floor. The computed minimum only replaces it when at least one source
+      // reported a level below Developer, and even then it is never allowed below User.
+      m_accessLevel = AccessLevel.User;
+      if (accessLevel != AccessLevel.Developer)
       {
-        // All sources force their level and that level is above Operator, so the per-setting level
+        // All sources force their level and that level is above User, so the per-setting level
         // display is turned off for the contained settings.
         if (accessLevel > m_accessLevel && showLevel)
         {
@@ -81,7 +81,7 @@ namespace Common.SettingsUi
       // Reading ViewModels here builds and filters the page right away. This relies on m_sources
       // and canShowLevel already being final.
       m_setupPage = new SetupPageViewModel(sources, extraItems, canShowLevel);
-      accessLevel = AccessLevel.Master;
+      accessLevel = AccessLevel.Developer;
       foreach (var viewModel in m_setupPage.ViewModels)
       {
         // The minimum is taken over the view models that pass the access filter for the current
@@ -89,10 +89,10 @@ namespace Common.SettingsUi
         accessLevel = accessLevel.Min(viewModel.AccessLevel);
       }
 
-      if (accessLevel != AccessLevel.Master)
+      if (accessLevel != AccessLevel.Developer)
       {
         // Max keeps the level from the sources if the settings are more restrictive. Example:
-        // sources give Service and the settings' minimum is Operator, so the tab stays at Service.
+        // sources give Technician and the settings' minimum is User, so the tab stays at Technician.
         m_accessLevel = accessLevel.Max(m_accessLevel);
       }
     }

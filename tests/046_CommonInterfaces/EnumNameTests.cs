@@ -11,7 +11,10 @@ namespace Tests.CommonInterfaces
     public class EnumNameTests
     {
         // Values that the first commit itself declares under two names; either may print.
-        private static readonly string[][] FirstCommitSynonyms = { new[] { "Both", "Side" } };
+        private static readonly string[][] FirstCommitSynonyms =
+        {
+            new[] { "Both", "Side" }, new[] { "Restricted", "Lowest" }, new[] { "Developer", "Highest" }
+        };
 
         [Fact]
         public void EachValuePrintsTheNameItWasFirstDeclaredUnder()
@@ -19,7 +22,7 @@ namespace Tests.CommonInterfaces
             // The Studio turns these names into text: module DLL names, resource keys, journal tags, Noah codes.
             var types = new[]
             {
-                typeof(ModuleId), typeof(AudStatus), typeof(OutputType), typeof(OutputPinType), typeof(VROAEventType),
+                typeof(ModuleId), typeof(AccessLevel), typeof(AudStatus), typeof(OutputType), typeof(OutputPinType), typeof(VROAEventType),
                 typeof(global::Noah.NoahHelper).Assembly.GetType("Noah.Enums.NoahDataTypeCode", true)
             };
             var wrong = from type in types

@@ -223,7 +223,7 @@ namespace Tests.CommonSettingsUi
             var settings = new TabSampleSettings();
             var tab = new GenericSetupTabViewModel("Sample", null, null, settings);
 
-            Assert.Equal(AccessLevel.Operator, tab.AccessLevel);
+            Assert.Equal(AccessLevel.User, tab.AccessLevel);
             Assert.True(tab.Contains(settings));
 
             tab.AccessLevel = AccessLevel.Calibrator;

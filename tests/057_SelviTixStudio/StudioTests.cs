@@ -56,7 +56,7 @@ namespace Tests.SelviTixStudio
         public void LoginIsRefusedWithAWrongPasswordAndAcceptedWithTheRightOne()
         {
             using var accessManager = new AccessManager(m_configuration);
-            accessManager.CreateUser("Anna", null, "secret", AccessLevel.Administrator, AccessLevel.Basic);
+            accessManager.CreateUser("Anna", null, "secret", AccessLevel.Administrator, AccessLevel.User);
 
             var refused = new UserLoginViewModel(accessManager) { UserName = "Anna", GetPassword = () => "guess" };
             refused.Close(ButtonType.Login);

@@ -340,7 +340,7 @@ namespace Modules.BaseModule.ViewModels
             if (KeyboardHelper.IsCtrlDown)
             {
                 // Ctrl steps the access level down and wraps from below zero to the highest level.
-                // Without Ctrl it steps up and wraps from above the highest level back to Level0.
+                // Without Ctrl it steps up and wraps from above the highest level back to Restricted.
                 // The access manager may still refuse the new level.
                 accessLevel = accessManager.CurrentAccessLevel - 1;
                 if (accessLevel < 0)
@@ -353,7 +353,7 @@ namespace Modules.BaseModule.ViewModels
                 accessLevel = accessManager.CurrentAccessLevel + 1;
                 if (accessLevel > accessManager.HighestAccessLevel)
                 {
-                    accessLevel = AccessLevel.Level0;
+                    accessLevel = AccessLevel.Restricted;
                 }
             }
 

@@ -22,7 +22,7 @@ namespace Modules.AudBaseModule.ViewModels
 		/// <summary>
 		/// Access level is fixed and cannot be set, since this setup has no access control.
 		/// </summary>
-		public AccessLevel AccessLevel { get => AccessLevel.Default; set { } }
+		public AccessLevel AccessLevel { get => AccessLevel.User; set { } }
 		public IList<AccessLevel> AccessLevels => null;
 		public IDictionary<object, string> AvailableValueNames => null;
 		public List<ITransducer> AvailableValues { get => m_availableValues; }

@@ -3,7 +3,7 @@ using Common.Interfaces.Enums;
 
 namespace Common.Config.Suite
 {
-    [AccessLevel(AccessLevel.Debug, true)]
+    [AccessLevel(AccessLevel.Developer, true)]
     public class AdvancedSettings : Settings
     {
         #region Public properties
@@ -13,13 +13,13 @@ namespace Common.Config.Suite
         /// </summary>
         [Group(nameof(Localization.Properties.Resources.General))]
         [Label("Recovery Time (seconds, 0 to disable)")]
-        [AccessLevel(AccessLevel.Debug, true)]
+        [AccessLevel(AccessLevel.Developer, true)]
         [View(ViewType.Slider, 0, 60, 1)]
         public int RecoveryBackupTimeSeconds { get => m_recoveryTimeSeconds; set => SetProperty(value, ref m_recoveryTimeSeconds); }
 
         [Group(nameof(Localization.Properties.Resources.General))]
         [Label("Check for Updates")]
-        [AccessLevel(AccessLevel.Debug, true)]
+        [AccessLevel(AccessLevel.Developer, true)]
         public bool CheckForUpdates { get => m_checkForUpdates; set => SetProperty(value, ref m_checkForUpdates); }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace Common.Config.Suite
 
         [Group("GUI")]
         [Label("Consume Mouse Click on Plot Selection")]
-        [AccessLevel(AccessLevel.Debug, true)]
+        [AccessLevel(AccessLevel.Developer, true)]
         public bool ConsumePlotSelectionMouseClick { get => m_consumePlotSelectionMouseClick; set => SetProperty(value, ref m_consumePlotSelectionMouseClick); }
 
         #endregion

@@ -36,7 +36,7 @@ namespace Common.Config.Suite
 
 		[Group("Maintenance_Group")]
 		[Label("Enable")]
-		[AccessLevel(AccessLevel.Engineer, false)]
+		[AccessLevel(AccessLevel.Technician, false)]
 		public bool EnableMaintenanceCheck
 		{
 			get { return m_enableMaintenanceCheck; }
@@ -46,7 +46,7 @@ namespace Common.Config.Suite
 		[Group("Maintenance_Group")]
 		[View(ViewType.Slider, 3, 10, 0.5, true)]
 		[Label("ResponseTimeoutSeconds_Desc")]
-		[AccessLevel(AccessLevel.Engineer, false)]
+		[AccessLevel(AccessLevel.Technician, false)]
 		public double WaitSeconds
 		{
 			get { return m_waitSeconds; }
@@ -69,7 +69,7 @@ namespace Common.Config.Suite
 		[RequiredValues(1000)]
 		[View(ViewType.ListCheckbox)]
 		[Label("EnabledACFrequencies_Desc")]
-		[AccessLevel(AccessLevel.Engineer, false)]
+		[AccessLevel(AccessLevel.Technician, false)]
 		public AsyncObservableCollection<int> EnabledACFrequencies
 		{
 			get { return m_enabledACFrequencies; }
@@ -81,7 +81,7 @@ namespace Common.Config.Suite
 		[AvailableValueNames("NA")]
 		[View(ViewType.ListRadioButton)]
 		[Label("ACLevelLow_Desc")]
-		[AccessLevel(AccessLevel.Engineer, false)]
+		[AccessLevel(AccessLevel.Technician, false)]
 		public int ACLevelLow
 		{
 			get
@@ -107,7 +107,7 @@ namespace Common.Config.Suite
 		[AvailableValueNames("NA")]
 		[View(ViewType.ListRadioButton)]
 		[Label("ACLevelHigh_Desc")]
-		[AccessLevel(AccessLevel.Engineer, false)]
+		[AccessLevel(AccessLevel.Technician, false)]
 		public int ACLevelHigh
 		{
 			get
@@ -134,7 +134,7 @@ namespace Common.Config.Suite
 		[RequiredValues(1000)]
 		[View(ViewType.ListCheckbox)]
 		[Label("EnabledBCFrequencies_Desc")]
-		[AccessLevel(AccessLevel.Engineer, false)]
+		[AccessLevel(AccessLevel.Technician, false)]
 		public AsyncObservableCollection<int> EnabledBCFrequencies
 		{
 			get { return m_enabledBCFrequencies; }
@@ -146,7 +146,7 @@ namespace Common.Config.Suite
 		[AvailableValueNames("NA")]
 		[View(ViewType.ListRadioButton)]
 		[Label("BCLevelLow_Desc")]
-		[AccessLevel(AccessLevel.Engineer, false)]
+		[AccessLevel(AccessLevel.Technician, false)]
 		public int BCLevelLow
 		{
 			get
@@ -172,7 +172,7 @@ namespace Common.Config.Suite
 		[AvailableValueNames("NA")]
 		[View(ViewType.ListRadioButton)]
 		[Label("BCLevelHigh_Desc")]
-		[AccessLevel(AccessLevel.Engineer, false)]
+		[AccessLevel(AccessLevel.Technician, false)]
 		public int BCLevelHigh
 		{
 			get

@@ -34,7 +34,7 @@ namespace Common.Config.Suite
 
         #region Properties
 
-        [AccessLevel(AccessLevel.Engineer, false)]
+        [AccessLevel(AccessLevel.Technician, false)]
         [Group("PostgreSQL")]
         [Label("Server Address")]
         public string ConnectAddress
@@ -42,7 +42,7 @@ namespace Common.Config.Suite
             get { return m_address; }
             set { SetProperty(value, ref m_address); }
         }
-        [AccessLevel(AccessLevel.Engineer, false)]
+        [AccessLevel(AccessLevel.Technician, false)]
         [Group("PostgreSQL")]
         public int ConnectPort
         {
@@ -51,10 +51,10 @@ namespace Common.Config.Suite
         }
 
         /// <summary>
-        /// Unlike the other connection fields, the catalog needs the Production access level to
+        /// Unlike the other connection fields, the catalog needs the Manager access level to
         /// edit.
         /// </summary>
-        [AccessLevel(AccessLevel.Production, false)]
+        [AccessLevel(AccessLevel.Manager, false)]
         [Group("PostgreSQL")]
         [Label("Catalog Name")]
         public string Catalog
@@ -63,7 +63,7 @@ namespace Common.Config.Suite
             set { SetProperty(value, ref m_catalog); }
         }
 
-        [AccessLevel(AccessLevel.Engineer, false)]
+        [AccessLevel(AccessLevel.Technician, false)]
         [Group("PostgreSQL")]
         [Label("User Name")]
         public string UserName
@@ -71,7 +71,7 @@ namespace Common.Config.Suite
             get { return m_username; }
             set { SetProperty(value, ref m_username); }
         }
-        [AccessLevel(AccessLevel.Engineer, false)]
+        [AccessLevel(AccessLevel.Technician, false)]
         [Group("PostgreSQL")]
         public string Password
         {
@@ -79,7 +79,7 @@ namespace Common.Config.Suite
             set { SetProperty(value, ref m_password); }
         }
 
-        [AccessLevel(AccessLevel.Engineer, false)]
+        [AccessLevel(AccessLevel.Technician, false)]
         [Group("PostgreSQL")]
         public bool TrustServerCertificate
         {
@@ -88,7 +88,7 @@ namespace Common.Config.Suite
         }
         #endregion
 
-        [AccessLevel(AccessLevel.Engineer, false)]
+        [AccessLevel(AccessLevel.Technician, false)]
         [Group("PostgreSQL")]
         [Label("SSL Mode")]
         [View(ViewType.ComboBox)]

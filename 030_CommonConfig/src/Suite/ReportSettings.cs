@@ -13,7 +13,7 @@ namespace Common.Config.Suite
     using Seldavex.MvvmTools.Collections.Interfaces;
     using System.Collections.Specialized;
 
-    [AccessLevel(AccessLevel.Realtor, false)]
+    [AccessLevel(AccessLevel.User, false)]
     public class ReportSettings : Settings
     {
         private string m_path;

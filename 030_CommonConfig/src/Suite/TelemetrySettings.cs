@@ -8,7 +8,7 @@ namespace Common.Config.Suite
     /// The editor may not change these properties.
     /// </summary>
     [SettingFlags(SettingFlags.CannotModifyProperties)]
-    [AccessLevel(AccessLevel.Debug)]
+    [AccessLevel(AccessLevel.Developer)]
     [Group("Telemetry")]
     public class TelemetrySettings : RootSettings
     {

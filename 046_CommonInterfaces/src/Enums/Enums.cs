@@ -9,8 +9,6 @@ namespace Common.Interfaces.Enums
     /// <summary>
     /// Values are ordered from least to most privileged, so numeric comparisons between levels rank
     /// them; Lowest and Highest alias the two ends and must move if a level is added outside them.
-    /// The names after them are other names the callers use for a level: each shares the value of
-    /// the level of equal rank, and none lies above Highest.
     /// </summary>
     public enum AccessLevel
     {
@@ -23,44 +21,7 @@ namespace Common.Interfaces.Enums
         Manager = 6,
         Developer = 7,
         Lowest = Restricted,
-        Highest = Developer,
-        None = Lowest,
-        Level0 = Restricted,
-        Patient = Restricted,
-        Basic = User,
-        Operator = User,
-        Default = User,
-        Assistant = User,
-        Clinic = User,
-        Clinician = User,
-        Audiologist = User,
-        HearingInstrumentSpecialist = User,
-        ExperimenterHearingScreener = User,
-        Realtor = User,
-        Projector = Administrator,
-        Advanced = Administrator,
-        SuiteLicensing = Administrator,
-        DeveloperSalesRep = Administrator,
-        Engineer = Technician,
-        Service = Technician,
-        ServiceMode = Technician,
-        Support = Technician,
-        Biomed = Technician,
-        Skilled = Technician,
-        Expert = Technician,
-        Verifier = Technician,
-        EngineerPlus = Supervisor,
-        HearingCenterSupervisor = Supervisor,
-        PhysicalAudiologistSupervisor = Supervisor,
-        Factory = Manager,
-        Manufacturer = Manager,
-        Production = Manager,
-        Debug = Developer,
-        Programmer = Developer,
-        Super = Developer,
-        SuperUser = Developer,
-        Master = Developer,
-        Nobody = Lowest
+        Highest = Developer
     }
 
     public enum DatabaseType { Undefined, None, SQLite, SQLExpress, OtoAccess, Noah, Atlas, Imc, Local = SQLite }

@@ -1072,9 +1072,9 @@ namespace Common.Print.ViewModels
 
       /// <summary>
       /// True only when an access manager is registered and its level is at least
-      /// DeveloperSalesRep.
+      /// Administrator.
       /// </summary>
-      public bool IsAdministrator => SuiteProps.Resolve<IAccessManager>()?.CurrentAccessLevel >= AccessLevel.DeveloperSalesRep;
+      public bool IsAdministrator => SuiteProps.Resolve<IAccessManager>()?.CurrentAccessLevel >= AccessLevel.Administrator;
 
       protected override void Deactivate()
       {

@@ -415,8 +415,8 @@ namespace Modules.VROAModule.ViewModels
         {
             get
             {
-                // At or below Patient access, calibration is refused whatever the device can do.
-                if (this.m_accessManager.CurrentAccessLevel <= AccessLevel.Patient)
+                // At or below Restricted access, calibration is refused whatever the device can do.
+                if (this.m_accessManager.CurrentAccessLevel <= AccessLevel.Restricted)
                 {
                     return false; // no calibration at patient access level
                 }

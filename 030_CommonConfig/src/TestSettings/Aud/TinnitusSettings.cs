@@ -109,7 +109,7 @@ namespace Common.Config.TestSettings.Aud
     }
     
     [Label("NoiseCarrier")]
-    [AccessLevel(AccessLevel.SuperUser)]
+    [AccessLevel(AccessLevel.Developer)]
     [AvailableValuesList(SignalType.ReferenceNoiseTinnitus, SignalType.ReferenceHFNoiseTinnitus)]
     public SignalType NoiseCarrierSignalType
     {
@@ -125,7 +125,7 @@ namespace Common.Config.TestSettings.Aud
     }
 
     [Label("MMLCarrier")]
-    [AccessLevel(AccessLevel.SuperUser)]
+    [AccessLevel(AccessLevel.Developer)]
     [AvailableValuesList(SignalType.ReferenceNoiseTinnitus, SignalType.ReferenceHFNoiseTinnitus)]
     public SignalType MmlCarrierSignalType
     {
@@ -144,7 +144,7 @@ namespace Common.Config.TestSettings.Aud
     /// Limited to 0.0 through 1.0 by the slider; the field default is 0.5.
     /// </summary>
     [Label("ToneToNoiseRatio")]
-    [AccessLevel(AccessLevel.SuperUser)]
+    [AccessLevel(AccessLevel.Developer)]
     [View(ViewType.Slider, 0.0, 1.0, 0.01, true)]
     [Format("{0:F2}")]
     public double ToneToNoiseRatio

@@ -53,7 +53,7 @@ namespace Common.Config.TestSettings.Common
     [AvailableValuesList(8000, 12500)]
     [View(ViewType.ListRadioButton)]
     [Label("FrequencyRange_Desc")]
-    [AccessLevel(AccessLevel.Manufacturer, false)]
+    [AccessLevel(AccessLevel.Manager, false)]
     public int MaxFrequency
     {
       get
@@ -68,7 +68,7 @@ namespace Common.Config.TestSettings.Common
     }
 
     [Group("Analyzer_Group")]
-    [AccessLevel(AccessLevel.SuperUser, false)]
+    [AccessLevel(AccessLevel.Developer, false)]
     public bool DitherEmptyBins
     {
       get
@@ -95,7 +95,7 @@ namespace Common.Config.TestSettings.Common
     [View(ViewType.Slider, 0.0, 15.0, 0.5, true)]
     [Format("{0:F1}")]
     [Label("NoiseSettlingPeriod_Desc")]
-    [AccessLevel(AccessLevel.SuperUser, false)]
+    [AccessLevel(AccessLevel.Developer, false)]
     public double NoiseSettlingPeriod
     {
       get
@@ -131,7 +131,7 @@ namespace Common.Config.TestSettings.Common
     [View(ViewType.Slider, 0.0, 15.0, 0.5, true)]
     [Format("{0:F1}")]
     [Label("SpeechSettlingPeriod_Desc")]
-    [AccessLevel(AccessLevel.SuperUser, false)]
+    [AccessLevel(AccessLevel.Developer, false)]
     public double SpeechSettlingPeriod
     {
       get
@@ -194,7 +194,7 @@ namespace Common.Config.TestSettings.Common
     [View(ViewType.Slider, 0.0, 3.0, 0.05, true)]
     [Format("{0:F2}")]
     [Label("RMS Averaging Time (s)")]
-    [AccessLevel(AccessLevel.SuperUser, false)]
+    [AccessLevel(AccessLevel.Developer, false)]
     [Default(0.35)]
     public double RmsAveragingTime
     {
@@ -213,7 +213,7 @@ namespace Common.Config.TestSettings.Common
     [View(ViewType.Slider, 0, 3.0, 0.1, true)]
     [Format("{0:F1}")]
     [Label("Immediate Averaging Time (s)")]
-    [AccessLevel(AccessLevel.SuperUser, false)]
+    [AccessLevel(AccessLevel.Developer, false)]
     public double ImmediateAveragingPeriod
     {
       get
@@ -229,7 +229,7 @@ namespace Common.Config.TestSettings.Common
 
     [Group("Measurement_Group")]
     [Label("Detect Bad Reference Microphone")]
-    [AccessLevel(AccessLevel.Service, false)]
+    [AccessLevel(AccessLevel.Technician, false)]
     public bool DetectReferenceMicrophone
     {
       get

@@ -85,7 +85,7 @@ namespace Common.Config.TestSettings.Hit
 
         [AvailableValuesList(HitCurveType.Mpo, HitCurveType.Ogs)]
         [Group("View_Group")]
-        [AccessLevel(AccessLevel.ServiceMode)]
+        [AccessLevel(AccessLevel.Technician)]
         public HitCurveType DefaultMpoCurveType
         {
             get => m_defaultMpoCurveType;

@@ -183,7 +183,7 @@ namespace Common.Config.TestSettings.Hit
 
         [Group("InputOutput_Group")]
         [Label("Use True RMS")]
-        [AccessLevel(AccessLevel.ServiceMode)]
+        [AccessLevel(AccessLevel.Technician)]
         public bool InputOutputUseTrueRMS
         {
             get => m_inputOutputUseTrueRMS;

@@ -40,7 +40,7 @@ namespace SelviTix.Studio.ViewModels.Setup
 			AccessManager.PropertyChanged += OnAccessManagerPropertyChanged;
 
 			m_settingsList = settings;
-			m_accessLevel = AccessLevel.Nobody;
+			m_accessLevel = AccessLevel.Lowest;
 			ShowAccessLevel = AccessManager.CanEditAccessLevels;
 
 			if (m_settingsList != null)
@@ -55,7 +55,7 @@ namespace SelviTix.Studio.ViewModels.Setup
 		protected void AdjustAccessLevel(IList<ISettings> settings)
 		{
 			// int.MaxValue acts as a marker for "no setting seen". If the list is empty the level
-			// stays Nobody.
+			// stays Lowest.
 			var accessLevel = (AccessLevel)int.MaxValue;
 			bool forceAccessLevel = true;
 			foreach (var setting in settings)

@@ -39,7 +39,7 @@ namespace SelviTix.Studio.ViewModels.Setup
     public LicenseSetupViewModel(IHardwareManager hardwareManager)
     {
       m_hardwareManager = hardwareManager;
-      m_accessLevel = AccessLevel.SuiteLicensing;
+      m_accessLevel = AccessLevel.Administrator;
       IsShown = AccessManager.CurrentAccessLevel >= AccessLevel;
       LoadSoftLicenseCommand = new Command(LoadSoftLicense);
       SoftLicenseUserCodeCommand = new Command(MakeSoftLicenseKey);

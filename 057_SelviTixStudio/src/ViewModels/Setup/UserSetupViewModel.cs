@@ -57,18 +57,18 @@ namespace SelviTix.Studio.ViewModels.Setup
         private void Init()
         {
             AccessManager.PropertyChanged += OnAccessManagerPropertyChanged;
-            // Hidden users are listed only when the highest access level is EngineerPlus or above.
+            // Hidden users are listed only when the highest access level is Supervisor or above.
             // The filter reads the level when Update is called, so a level change needs
             // RefreshUsers to take effect.
-            m_shownUsers = new FilteredObservableCollection<IUser>(AccessManager.Users, (user) => !user.Hidden || HighestAccessLevel >= AccessLevel.EngineerPlus);
+            m_shownUsers = new FilteredObservableCollection<IUser>(AccessManager.Users, (user) => !user.Hidden || HighestAccessLevel >= AccessLevel.Supervisor);
             SelectedUser = CurrentUser;
         }
 
         private void UpdateProperties()
         {
             // Auto-login can be changed only for a non-Noah current user whose highest level is
-            // above Assistant.
-            CanChangeAutoLogin = !CurrentUser.IsNoahUser && AccessManager.HighestAccessLevel > AccessLevel.Assistant;
+            // above User.
+            CanChangeAutoLogin = !CurrentUser.IsNoahUser && AccessManager.HighestAccessLevel > AccessLevel.User;
             CanChangeUser = !CurrentUser.IsNoahUser;
 
             // Only these three commands depend on the selection and on access level, so only they

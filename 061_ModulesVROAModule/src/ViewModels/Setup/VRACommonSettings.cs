@@ -73,7 +73,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         [Group("VROATestSettings")]
         [Label("dBWeighting")]
         [AvailableValuesList(TestAudioMode.Speaker, TestAudioMode.Phone)]
-        [Common.Config.Attributes.AccessLevel(AccessLevel.Clinician)]
+        [Common.Config.Attributes.AccessLevel(AccessLevel.User)]
         public TestAudioMode TestAudioMode
         {
             get

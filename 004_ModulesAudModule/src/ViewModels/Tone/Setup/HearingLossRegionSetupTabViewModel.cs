@@ -170,7 +170,7 @@ namespace Modules.AudModule.ViewModels.Tone.Setup
       /// <summary>
       ///    Gets a value indicating whether the current user can change the read-only state.
       /// </summary>
-      public bool CanChangeReadOnly => AccessManager.CurrentAccessLevel >= AccessLevel.PhysicalAudiologistSupervisor;
+      public bool CanChangeReadOnly => AccessManager.CurrentAccessLevel >= AccessLevel.Supervisor;
 
       //---------------------------------------------------------------------------------------
       /// <summary>

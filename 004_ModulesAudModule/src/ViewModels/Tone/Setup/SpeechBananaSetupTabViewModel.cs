@@ -373,7 +373,7 @@ namespace Modules.AudModule.ViewModels.Tone.Setup
 		public bool CanEdit => base.AccessManager.CurrentAccessLevel.CanSupervise();
 
 		//----------------------------------------------------------------------------------------------------------------------------------
-		public bool CanChangeReadOnly => base.AccessManager.CurrentAccessLevel >= AccessLevel.Factory;
+		public bool CanChangeReadOnly => base.AccessManager.CurrentAccessLevel >= AccessLevel.Manager;
 
 		//----------------------------------------------------------------------------------------------------------------------------------
 		public Action<bool, Point> DragEventAction {

@@ -71,7 +71,7 @@ namespace Common.Config.TestSettings.Aud.Common
         [View(ViewType.ComboBox)] 
         [AvailableValuesRange(90, 130, 5)]
         [Label("High Level Warning Limit (dB)")]
-        [AccessLevel(Interfaces.Enums.AccessLevel.Debug)]
+        [AccessLevel(Interfaces.Enums.AccessLevel.Developer)]
         [DoNotSave]
         public int HighLevelWarningLimit
         {
@@ -84,7 +84,7 @@ namespace Common.Config.TestSettings.Aud.Common
         /// </summary>
         [Group(nameof(Resources.General))]
         [Label("Enable Broadband Signal Equalizer")]
-        [AccessLevel(Interfaces.Enums.AccessLevel.Debug,true)]
+        [AccessLevel(Interfaces.Enums.AccessLevel.Developer,true)]
         public bool BroadbandEqEnabled
         {
             get => m_broadbandEqEnabled;

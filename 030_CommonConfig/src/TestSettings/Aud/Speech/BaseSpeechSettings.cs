@@ -159,7 +159,7 @@ namespace Common.Config.TestSettings.Aud.Speech
     [Label("SpeechScoreWeighting")]
     [View(ViewType.ComboBox)]
     [AvailableValueNames("Normal")]
-    [AccessLevel(AccessLevel.Clinic)]
+    [AccessLevel(AccessLevel.User)]
     public SpeechScoringType ScoreWeighting
     {
       get { return m_scoreWeighting; }
@@ -170,7 +170,7 @@ namespace Common.Config.TestSettings.Aud.Speech
 
     [Group(CommonGroups.ScoringGroup)]
     [Label("SeparateMaskedAndUnmasked_Desc")]
-    [AccessLevel(AccessLevel.Clinic)]
+    [AccessLevel(AccessLevel.User)]
     public bool SeparateMaskedScore
     {
       get { return m_separateMaskedScore; }

@@ -73,7 +73,7 @@ namespace Common.Config.TestSettings.Aud.SpeechRecognition
       DefaultSpeechLevelMethod.PtaPlus25, DefaultSpeechLevelMethod.PtaPlus30, DefaultSpeechLevelMethod.PtaPlus40, DefaultSpeechLevelMethod.PtaPlus50,
       DefaultSpeechLevelMethod.PtaDiv2Plus50)]
     [Label("DefalutLevelMethod_Desc")]
-    [AccessLevel(AccessLevel.Clinic)]
+    [AccessLevel(AccessLevel.User)]
     public DefaultSpeechLevelMethod DefaultLevelMethod
     {
       get { return m_defaultLevelMethod; }
@@ -91,7 +91,7 @@ namespace Common.Config.TestSettings.Aud.SpeechRecognition
     [Group(CommonGroups.ScoringGroup)]
     [Label("SrtCalculationMethod_Desc")]
     [AvailableValuesProperty(nameof(AvailableSrtCalculationMethods))]
-    [AccessLevel(AccessLevel.Clinic)]
+    [AccessLevel(AccessLevel.User)]
     public SrtCalculationMethod SrtCalcualtionMethod
     {
       get { return m_srtCalcualtionMethod; }

@@ -4,7 +4,7 @@ using Common.Interfaces.Enums;
 namespace Common.Config.TestSettings.Aud.ToneAudiometry
 {
   /// <summary>
-  /// Ablb signal settings, editable only at Biomed access level.
+  /// Ablb signal settings, editable only at Technician access level.
   /// </summary>
   public class AblbSettings : Settings
   {
@@ -15,7 +15,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
     [Group(CommonGroups.SignalGroup)]
     [Label("Pulse Period")]
     [View(ViewType.Slider, 200, 4000, 50, false)]
-    [AccessLevel(AccessLevel.Biomed)]
+    [AccessLevel(AccessLevel.Technician)]
     public int PulsePeriod
     {
       get { return m_pulsePeriod; }

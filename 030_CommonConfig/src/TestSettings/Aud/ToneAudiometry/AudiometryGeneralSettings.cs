@@ -69,7 +69,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         /// Defaults to false.
         /// </summary>
         [Group(Resex.StartUp_Group)]
-        [AccessLevel(AccessLevel.ExperimenterHearingScreener)]
+        [AccessLevel(AccessLevel.User)]
         public bool ResetOutputOnActivate
         {
             get => m_resetOutputOnActivate;
@@ -120,7 +120,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         [Group(Resex.Signal_Group)]
         [Label(Resex.PulseOnTime_Desc)]
         [View(ViewType.Slider, 150, 1000, 1, 50, false)]
-        [AccessLevel(AccessLevel.HearingCenterSupervisor)]
+        [AccessLevel(AccessLevel.Supervisor)]
         public int PulseOnTime
         {
             get => m_pulseOnTime;
@@ -131,7 +131,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         [Group(Resex.Signal_Group)]
         [Label(Resex.PulseOffTime_Desc)]
         [View(ViewType.Slider, 50, 1000, 1, 50, false)]
-        [AccessLevel(AccessLevel.HearingCenterSupervisor)]
+        [AccessLevel(AccessLevel.Supervisor)]
         public int PulseOffTime
         {
             get => m_pulseOffTime;
@@ -168,7 +168,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         [Group(Resex.Signal_Group)]
         [Label("dBWeighting")]
         [AvailableValuesList(TestAudioMode.Nonweighted, TestAudioMode.HfWeighted)]
-        [AccessLevel(AccessLevel.HearingCenterSupervisor)]
+        [AccessLevel(AccessLevel.Supervisor)]
         public TestAudioMode TestAudioMode
         {
             get => m_testAudioMode;
@@ -246,7 +246,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
 
         [Group(Resex.Keyboard_Group)]
         [Label("Mouse Sets Cursor")]
-        [AccessLevel(AccessLevel.ExperimenterHearingScreener)]
+        [AccessLevel(AccessLevel.User)]
         public bool MouseSetsCursor
         {
             get => m_mouseSetsCursor;
@@ -413,7 +413,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         [AvailableValuesList(125, 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000)]
         [View(ViewType.ListCheckbox)]
         [Label(Resex.PtaFrequencies_Desc)]
-        [AccessLevel(AccessLevel.HearingCenterSupervisor)]
+        [AccessLevel(AccessLevel.Supervisor)]
         [DoNotSave]
         public AsyncObservableCollection<int> PTAFrequencies
         {
@@ -428,7 +428,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         [AvailableValuesList(125, 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000)]
         [View(ViewType.ListCheckbox)]
         [Label(Resex.HFAFrequencies_Desc)]
-        [AccessLevel(AccessLevel.HearingCenterSupervisor)]
+        [AccessLevel(AccessLevel.Supervisor)]
         [DoNotSave]
         public AsyncObservableCollection<int> HFAFrequencies
         {
@@ -441,7 +441,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         /// The label and the property name differ. The value lives in the shared settings.
         /// </summary>
         [Group(Resex.Advanced_Group)]
-        [AccessLevel(AccessLevel.HearingInstrumentSpecialist)]
+        [AccessLevel(AccessLevel.User)]
         [Label("Enable12500Hz")]
         [DoNotSave]
         public bool EnableMidFrequencies

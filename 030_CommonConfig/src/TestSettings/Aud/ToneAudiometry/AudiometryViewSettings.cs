@@ -95,11 +95,11 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         }
 
         /// <summary>
-        /// Has no Label attribute and carries a Verifier access level, unlike the other view
+        /// Has no Label attribute and carries a Technician access level, unlike the other view
         /// options.
         /// </summary>
         [Group(Groups.View_Group)]
-        [AccessLevel(global::Common.Interfaces.Enums.AccessLevel.Verifier)]
+        [AccessLevel(global::Common.Interfaces.Enums.AccessLevel.Technician)]
         public System.Windows.Media.Color ShadeHearingLossColor
         {
             get { return m_shadeHearingLossColor; }

@@ -6,12 +6,12 @@ using Seldavex.MvvmTools.Collections;
 namespace Common.Config.TestSettings.Aud.ToneAudiometry
 {
     /// <summary>
-    /// Settings for automated tone audiometry, shown at the Audiologist access level. The timing
+    /// Settings for automated tone audiometry, shown at the User access level. The timing
     /// properties keep SilenceMax &gt;= SilenceMin &gt;= SignalDuration and ResponseTimeOut &gt;=
     /// SignalDuration; the setters enforce this, so assignments must go through the properties, not
     /// the fields.
     /// </summary>
-    [AccessLevel(AccessLevel.Audiologist)]
+    [AccessLevel(AccessLevel.User)]
     public class AutoAudiometrySettings : Settings
     {
         public AutoAudiometrySettings()

@@ -41,7 +41,7 @@ namespace Common.Config.TestSettings.Aud.WordRecognition
     [View(ViewType.ComboBox)]
     [ExcludedValues(DefaultSpeechLevelMethod.Undefined)]
     [Label("DefalutLevelMethod_Desc")]
-    [AccessLevel(AccessLevel.Clinic)]
+    [AccessLevel(AccessLevel.User)]
     public DefaultSpeechLevelMethod DefaultLevelMethod
     {
       get { return m_defaultLevelMethod; }
@@ -55,7 +55,7 @@ namespace Common.Config.TestSettings.Aud.WordRecognition
     [Group(CommonGroups.ScoringGroup)]
     [Label("WrCalculationMethod_Desc")]
     [AvailableValuesList(WrCalculationMethod.Product, WrCalculationMethod.FivePointSrt, WrCalculationMethod.PresentationPoint)]
-    [AccessLevel(AccessLevel.Clinic)]
+    [AccessLevel(AccessLevel.User)]
     public WrCalculationMethod WrCalcualtionMethod
     {
       get { return m_wrCalculationMethod; }
@@ -82,7 +82,7 @@ namespace Common.Config.TestSettings.Aud.WordRecognition
     [Label("CalculationScore_Desc")]
     [View(ViewType.ComboBox)]
     [AvailableValuesRange(50, 90, 5)]
-    [AccessLevel(AccessLevel.Clinic)]
+    [AccessLevel(AccessLevel.User)]
     [VisibilityBinding(nameof(IsCalculationScoreVisible))]
     public int WrCalculationScore
     {
@@ -131,7 +131,7 @@ namespace Common.Config.TestSettings.Aud.WordRecognition
     [Group(CommonGroups.AutoPlayGroup)]
     [View(ViewType.Slider, 1, 50, 1)]
     [Label("AutoAdvanceLimit")]
-    [AccessLevel(AccessLevel.Clinic)]
+    [AccessLevel(AccessLevel.User)]
     public int AutoAdvanceLimit
     {
       get { return m_autoAdvanceLimit; }

@@ -28,7 +28,7 @@ namespace Common.Config.TestSettings.Hit.Common
         [Group("Advanced_Group")]
         [ExcludedValues(HitStandard.Undefined)]
         [Label("Standard_Group")]
-        [AccessLevel(AccessLevel.Factory, false)]
+        [AccessLevel(AccessLevel.Manager, false)]
         public HitStandard Standard
         {
             get => m_standard;
@@ -37,7 +37,7 @@ namespace Common.Config.TestSettings.Hit.Common
 
         [Group("Advanced_Group")]
         [Label("UseInlineSpeakerEqualization")]
-        [AccessLevel(AccessLevel.Factory, false)]
+        [AccessLevel(AccessLevel.Manager, false)]
         public bool UseInlineSpeakerCalibration
         {
             get => m_useInlineSpeakerCalibration;
@@ -77,7 +77,7 @@ namespace Common.Config.TestSettings.Hit.Common
 
         [Group("View_Group")]
         [Label("Show Full Tone Curve")]
-        [AccessLevel(AccessLevel.Support, false)]
+        [AccessLevel(AccessLevel.Technician, false)]
         public bool ShowFullToneCurve
         {
             get => m_showFullToneCurve;
@@ -92,7 +92,7 @@ namespace Common.Config.TestSettings.Hit.Common
         [AvailableValuesList(125, 200, 250, 300, 500)]
         [View(ViewType.ListRadioButton)]
         [Label("ToneSweepStartFrequency_Desc")]
-        [AccessLevel(AccessLevel.Factory, false)]
+        [AccessLevel(AccessLevel.Manager, false)]
         public int ToneSweepStartFrequency
         {
             get => m_toneSweepStartFrequency;
@@ -103,7 +103,7 @@ namespace Common.Config.TestSettings.Hit.Common
         [AvailableValuesList(125, 160, 200, 250, 300)]
         [View(ViewType.ListRadioButton)]
         [Label("Start RMS Calculation from Frequency")]
-        [AccessLevel(AccessLevel.Support, false)]
+        [AccessLevel(AccessLevel.Technician, false)]
         public int RmsStartFrequency
         {
             get => m_rmsStartFrequency;
@@ -116,7 +116,7 @@ namespace Common.Config.TestSettings.Hit.Common
         /// </summary>
         [Group("Analyzer_Group")]
         [Label("RMS Weighting")]
-        [AccessLevel(AccessLevel.Support, false)]
+        [AccessLevel(AccessLevel.Technician, false)]
         [ExcludedValues(WeightingType.SixDBPerOctave)]
         public WeightingType RmsWeighting
         {
@@ -150,7 +150,7 @@ namespace Common.Config.TestSettings.Hit.Common
         [AvailableValuesList(8000, 12500)]
         [View(ViewType.ListRadioButton)]
         [Label("Maximum Calibration Frequency")]
-        [AccessLevel(AccessLevel.Support, false)]
+        [AccessLevel(AccessLevel.Technician, false)]
         public int MaxCalibrationFrequency
         {
             get => m_maxCalibrationFrequency;

@@ -219,7 +219,7 @@ namespace Common.Config.TestSettings.Rem.Common
 
 		[Group("Output_Group")]
 		[Label("UseInlineSpeakerEqualization")]
-		[AccessLevel(AccessLevel.Expert)]
+		[AccessLevel(AccessLevel.Technician)]
 		public bool UseInlineSpeakerCalibration
 		{
 			get

@@ -72,7 +72,7 @@ namespace Common.Config.TestSettings.Rem.Common
 
 		[Group("View_Group")]
 		[Label("InterpolateCurves_Desc")]
-		[AccessLevel(AccessLevel.Skilled)]
+		[AccessLevel(AccessLevel.Technician)]
 		public bool InterpolateCurves
 		{
 			get
@@ -104,7 +104,7 @@ namespace Common.Config.TestSettings.Rem.Common
 		[Group("View_Group")]
 		[Label("SmoothIndex_Desc")]
 		[View(ViewType.Slider, 0, 7)]
-		[AccessLevel(AccessLevel.Skilled)]
+		[AccessLevel(AccessLevel.Technician)]
 		public int SmoothIndex
 		{
 			get
@@ -148,7 +148,7 @@ namespace Common.Config.TestSettings.Rem.Common
 		[Group("View_Group")]
 		[Label("GraphRatio_Desc")]
 		[AvailableValuesList(GraphRatio.Ansi, GraphRatio.Verifit)]
-		[AccessLevel(AccessLevel.Expert)]
+		[AccessLevel(AccessLevel.Technician)]
 		public GraphRatio GraphRatio
 		{
 			get
@@ -219,7 +219,7 @@ namespace Common.Config.TestSettings.Rem.Common
 		#region ANALYZER_GROUP
 		[Group("Advanced_Group")]
 		[Label("LinkMeasurements_Desc")]
-		[AccessLevel(AccessLevel.Skilled)]
+		[AccessLevel(AccessLevel.Technician)]
 		public bool LinkMeasurements
 		{
 			get

@@ -62,7 +62,7 @@ namespace Common.Config.TestSettings.Rem.Fitting
         [Group("Setup_Group")]
         [Label("Auto Transducer")]
         [ExcludedValues(FittingTransducer.Automatic)]
-        [AccessLevel(AccessLevel.Manufacturer)]
+        [AccessLevel(AccessLevel.Manager)]
         public FittingTransducer AutoFittingTransducer
         {
             get { return m_autoFittingTransducer; }

@@ -143,7 +143,7 @@ namespace Common.Config.TestSettings.Rem.ReXr
         /// The default SpeechOGram offset.
         /// </value>
         [Group("View_Group")]
-        [AccessLevel(AccessLevel.Manufacturer)]
+        [AccessLevel(AccessLevel.Manager)]
         public double DefaultSpeechOGramOffset
         {
             get { return m_defaultSpeechOGramOffset; }
