@@ -96,8 +96,8 @@ namespace Common.Config
                     else
                     {
                         // Files that are not module-dependent are kept only when the filter
-                        // contains ModuleId.Unknown.
-                        if (!moduleIds.Contains(ModuleId.Unknown))
+                        // contains ModuleId.Undefined, the export dialog's General row.
+                        if (!moduleIds.Contains(ModuleId.Undefined))
                         {
                             continue;
                         }
@@ -118,7 +118,7 @@ namespace Common.Config
             }
             var modules = exports.Where(s => (s.Item1 & SettingFlags.Module) != 0).Distinct();
             // Ids are sorted ascending, and Unknown is excluded.
-            return modules.Select(m => m.Item3["SettingModuleId"]?.ToObject<ModuleId>() ?? 0).Where(m => m != ModuleId.Unknown).Select(m => m).OrderBy(m => m).ToList();
+            return modules.Select(m => m.Item3["SettingModuleId"]?.ToObject<ModuleId>() ?? 0).Where(m => m != ModuleId.Undefined).Select(m => m).OrderBy(m => m).ToList();
         }
 
         public bool Import(string filePath) => Import(filePath, null);

@@ -9,9 +9,6 @@ namespace Common.Interfaces.Enums
     /// <summary>
     /// Values are ordered from least to most privileged, so numeric comparisons between levels rank
     /// them; Lowest and Highest alias the two ends and must move if a level is added outside them.
-    /// None (-1) is no level at all (no user logged in) and lies below Lowest. The names after it
-    /// are other names the callers use for a level: each shares the value of the level of equal
-    /// rank, and none lies above Highest.
     /// </summary>
     public enum AccessLevel
     {
@@ -24,44 +21,7 @@ namespace Common.Interfaces.Enums
         Manager = 6,
         Developer = 7,
         Lowest = Restricted,
-        Highest = Developer,
-        None = -1,
-        Level0 = Restricted,
-        Patient = Restricted,
-        Basic = User,
-        Operator = User,
-        Default = User,
-        Assistant = User,
-        Clinic = User,
-        Clinician = User,
-        Audiologist = User,
-        HearingInstrumentSpecialist = User,
-        ExperimenterHearingScreener = User,
-        Realtor = User,
-        Projector = Administrator,
-        Advanced = Administrator,
-        SuiteLicensing = Administrator,
-        DeveloperSalesRep = Administrator,
-        Engineer = Technician,
-        Service = Technician,
-        ServiceMode = Technician,
-        Support = Technician,
-        Biomed = Technician,
-        Skilled = Technician,
-        Expert = Technician,
-        Verifier = Technician,
-        EngineerPlus = Supervisor,
-        HearingCenterSupervisor = Supervisor,
-        PhysicalAudiologistSupervisor = Supervisor,
-        Factory = Manager,
-        Manufacturer = Manager,
-        Production = Manager,
-        Debug = Developer,
-        Programmer = Developer,
-        Super = Developer,
-        SuperUser = Developer,
-        Master = Developer,
-        Nobody = Developer
+        Highest = Developer
     }
 
     public enum DatabaseType { Undefined, None, SQLite, SQLExpress, OtoAccess, Noah, Atlas, Imc, Local = SQLite }
@@ -296,7 +256,7 @@ namespace Common.Interfaces.Enums
         TypeC = 1 << 27
     }
 
-    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, General, Unknown, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
+    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
 
     /// <summary>
     /// The numeric values are shared with the audio layer, so entries cannot be renumbered or

@@ -62,14 +62,14 @@ internal static class NoahFactory
 
 			default:
 				earside = Earside.None;
-				return ModuleId.Unknown;
+				return ModuleId.Undefined;
 		}
 	}
  
 	public static NoahSession CreateNoahSession(Action action)
 	{
 		var moduleId = GetSessionId(action, out var earside);
-		if (moduleId == ModuleId.Unknown)
+		if (moduleId == ModuleId.Undefined)
 		{
 			return null;
 		}

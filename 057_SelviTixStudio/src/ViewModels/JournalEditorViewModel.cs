@@ -103,7 +103,7 @@ namespace SelviTix.Studio.ViewModels
 		/// <summary>
 		/// Falls back to General when the module list is not built yet or nothing is selected.
 		/// </summary>
-		private ModuleId CurrentModuleId => CurrentModule?.ModuleId ?? ModuleId.General;
+		private ModuleId CurrentModuleId => CurrentModule?.ModuleId ?? ModuleId.Undefined;
 
 		#endregion Public Properties
 
@@ -164,7 +164,7 @@ namespace SelviTix.Studio.ViewModels
 			moduleId = moduleId.DataSaveIn();
 			if (!moduleId.CanPrint())
 			{
-				moduleId = ModuleId.General;
+				moduleId = ModuleId.Undefined;
 			}
 
 			return moduleId;
@@ -212,9 +212,9 @@ namespace SelviTix.Studio.ViewModels
 
 				// General must always be present because it is the fallback target of every
 				// translation. When missing it is inserted first.
-				if (!m_availableModules.Any(m => m.ModuleId == ModuleId.General))
+				if (!m_availableModules.Any(m => m.ModuleId == ModuleId.Undefined))
 				{
-					m_availableModules.Insert(0, new ModuleSelectionViewModel(this, ModuleId.General));
+					m_availableModules.Insert(0, new ModuleSelectionViewModel(this, ModuleId.Undefined));
 				}
 
 				return m_availableModules;
@@ -253,7 +253,7 @@ namespace SelviTix.Studio.ViewModels
 
 			// The module controller is looked up with ResolveOrDefault, and the result is then
 			// dereferenced without a null check.
-			var moduleId = (ModuleId?) m_moduleController.SelectedModule?.ModuleId ?? ModuleId.General;
+			var moduleId = (ModuleId?) m_moduleController.SelectedModule?.ModuleId ?? ModuleId.Undefined;
 			moduleId = TranslateModuleId(moduleId);
 			return moduleId;
 		}
@@ -310,7 +310,7 @@ namespace SelviTix.Studio.ViewModels
 					{
 						// When leaving ShowAll, the module that was selected is restored, or
 						// General if none was.
-						var currentModule = m_availableModules.FirstOrDefault(m => m.ModuleId == ModuleId.General);
+						var currentModule = m_availableModules.FirstOrDefault(m => m.ModuleId == ModuleId.Undefined);
 						SelectModule(m_availableModules?.FirstOrDefault(m => m.IsSelected) ?? currentModule);
 					}
 
