@@ -156,8 +156,6 @@ public enum FittingCurveType {
 	VeryLoud,
 	Location,
 	Power,
-	SplThresholds = AcInSpl,
-	SplUcl = UclInSpl,
 	Gain,
 	Input
 }

@@ -663,7 +663,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             else
             {
                 ITargetCalculator targetCalculator = m_remViewModel.GetTargetCalculator(earside.Index());
-                FittingCurveType fittingCurveType = thresholdType == ThresholdType.Threshold ? FittingCurveType.SplThresholds : FittingCurveType.SplUcl;
+                FittingCurveType fittingCurveType = thresholdType == ThresholdType.Threshold ? FittingCurveType.AcInSpl : FittingCurveType.UclInSpl;
                 IList<FittingPoint> fittingPoints = targetCalculator?.CalculateTarget(fittingCurveType);
                 // An empty point list is treated like a missing one, so an empty SPL curve is
                 // never built.
