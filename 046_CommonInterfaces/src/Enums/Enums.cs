@@ -370,8 +370,8 @@ namespace Common.Interfaces.Enums
         /// CustomSpeech1 through CustomSpeechLast form a contiguous range.
         /// </summary>
         CustomSpeechLast = CustomSpeech10,
-        None = 52,
-        Continuous = 53,
+        None = Undefined,
+        Continuous = Tone,
         Autoscale = 54,
         NoiseDistortions = 55,
         ThrershichIpsilateralSpeech = 56,
@@ -391,22 +391,22 @@ namespace Common.Interfaces.Enums
         FilteredVoice = 70,
         ParkingLot = 71,
         Camera = 72,
-        User = 73,
-        SpeechMaterial = 74,
-        Female = 75,
-        Mono = 76,
+        User = External,
+        SpeechMaterial = Speech,
+        Female = Speech,
+        Mono = Tone,
         OpenOrCustom = 77,
         Stable = 78,
         Custom1 = 79,
         Custom2 = 80,
         BinauralTone = 81,
         Audio = 82,
-        FreewayEq = 83,
-        Numbers = 84,
-        LowPassNoise = 85,
-        InputBasedInverse = 86,
-        UnWeightedLowPassNoiseWithPromote = 87,
-        FpSpectrum = 88,
+        FreewayEq = Tinnitus,
+        Numbers = Tone,
+        LowPassNoise = NarrowbandMasking,
+        InputBasedInverse = WhiteNoise,
+        UnWeightedLowPassNoiseWithPromote = SpeechNoise,
+        FpSpectrum = PinkNoise,
         NoSignalApplied = 89,
         WhiteNoiseUnMasked = 90,
         SpeechNoiseUnMasked = 91,
@@ -465,12 +465,12 @@ namespace Common.Interfaces.Enums
         MediaFile = 144,
         NotAvailable = 145,
         VAD = 146,
-        SpeechShapedDynamic = 147,
-        SpeechShapedNoiseFs = 148,
+        SpeechShapedDynamic = Wave,
+        SpeechShapedNoiseFs = Cd,
         NarrowBandNoiseCenter500 = 149,
         FmNbn = 150,
-        StationaryNoise = 151,
-        Invalid = 152,
+        StationaryNoise = SpeechNoise,
+        Invalid = Undefined,
         AuxiliarySignalTinnitusMatching = 153,
         SSpeech = 154,
         MidnoiseQs = 155,
@@ -481,10 +481,10 @@ namespace Common.Interfaces.Enums
         Noise = 160,
         Tones = 161,
         CustomSignal = 162,
-        RightHeadphones = 163,
-        LeftHeadphones = 164,
-        Boneosciliator = 165,
-        Soundfield = 166
+        RightHeadphones = Tone,
+        LeftHeadphones = Warble,
+        Boneosciliator = PedN,
+        Soundfield = Narrowband
     }
 
     [Flags]
@@ -499,8 +499,8 @@ namespace Common.Interfaces.Enums
         Noise = 16,
         Modulated = 32,
         VROA = 64,
-        Rmsn = 128,
-        Maybts = 256
+        Rmsn = ToneMasking,
+        Maybts = SpeechMasking
     }
 
     /// <summary>

@@ -63,7 +63,7 @@ public enum SpeechMaterialType {
 	/// REM signal.
 	/// </summary>
 	RemSignal,
-	SpeechMaterial
+	SpeechMaterial = Normal
 }
 
 /// <summary>
