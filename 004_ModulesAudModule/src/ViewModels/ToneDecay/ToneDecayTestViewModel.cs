@@ -482,6 +482,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
                 m_curveData[i] = m_dataSet.CreateCurve();
 
                 m_curveData[i].Earside = i.ToEarside();
+                m_dataSet.Add(m_curveData[i]);
 
                 foreach (int frequency in m_frequencies)
                 {
@@ -499,7 +500,9 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
             {
                 // A stored set may lack an ear's curve or some frequencies; these are filled in so
                 // later lookups find a point.
-                m_curveData[i] = m_dataSet.FirstOrDefault(n => n.Earside == i.ToEarside()) ?? m_dataSet.CreateCurve();
+                m_curveData[i] = m_dataSet.FirstOrDefault(n => n.Earside == i.ToEarside());
+                if (m_curveData[i] == null)
+                    m_dataSet.Add(m_curveData[i] = m_dataSet.CreateCurve());
 
                 m_curveData[i].Earside = i.ToEarside();
 
