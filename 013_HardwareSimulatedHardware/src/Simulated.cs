@@ -82,7 +82,6 @@ namespace Hardware.SimulatedHardware
     }
 
     public override bool IsSimulated { get; } = true;
-    public override HardwareCaps Capabilities => HardwareCaps.AudiometerTinnitus;
     public override bool IsPatientResponsePushed { get; } = false;
     public override double GetMaxLevel(OutputType outputType, SignalType signalType, int? frequency = null)
     {

@@ -782,7 +782,7 @@ namespace Modules.AudBaseModule.ViewModels
         {
             get
             {
-                return m_audViewModel.IsCalibrated(Transducer) || m_isTestActionEnabledOverride;
+                return !Hardware.Device.IsSimulated && (m_audViewModel.IsCalibrated(Transducer) || m_isTestActionEnabledOverride);
             }
         }
 
