@@ -665,9 +665,9 @@ namespace Modules.AudBaseModule.ViewModels
             m_moduleController.Sessions.CollectionChanged -= OnSessionsCollectionChanged;
             m_moduleController.Sessions.CollectionChanged += OnSessionsCollectionChanged;
 
-            // Ctrl+Alt held during activation, or a simulated device, enables testing even when the
+            // Ctrl+Alt held during activation, or demo mode, enables testing even when the
             // transducer is uncalibrated. The check is made only at activation.
-            m_isTestActionEnabledOverride = KeyboardHelper.IsCtrlAltDown || Hardware.Device.IsSimulated;
+            m_isTestActionEnabledOverride = KeyboardHelper.IsCtrlAltDown || Hardware.Device.IsDemoMode;
             OnPropertyChanged("IsTestActionEnabled");
 
             m_audSettings.GeneralAudSettings.PropertyChanged += OnGeneralAudSettingsPropertyChanged;
