@@ -93,7 +93,8 @@ public partial class BaseAudiometer
 		{
 			return;
 		}
-		if (!((IHardwareDevice)m_device).IsSimulated)
+		// A device in demo mode, like a simulated one, plays through no audio engine.
+		if (!((IHardwareDevice)m_device).IsSimulated && !((IHardwareDevice)m_device).IsDemoMode)
 		{
 			CreateEngine();
 		}
