@@ -64,7 +64,7 @@ namespace Common.Interfaces.Enums
         Nobody = Developer
     }
 
-    public enum DatabaseType { Undefined, None, SQLite, SQLExpress, OtoAccess, Noah, Local, Atlas, Imc }
+    public enum DatabaseType { Undefined, None, SQLite, SQLExpress, OtoAccess, Noah, Atlas, Imc, Local = SQLite }
 
     public enum PulseType { Undefined, Continuous, Pulse, Interrupted, Fast, Slow, Default, ContPulse, Pedestal, tone, toneplusmute }
 
@@ -297,7 +297,7 @@ namespace Common.Interfaces.Enums
         TypeC = 1 << 27
     }
 
-    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, None, General, Unknown, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
+    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, General, Unknown, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest, None = Undefined }
 
     /// <summary>
     /// The numeric values are shared with the audio layer, so entries cannot be renumbered or
