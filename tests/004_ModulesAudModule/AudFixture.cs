@@ -1,160 +1,179 @@
 using System;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization;
-using Common.Config.Suite;
-using Common.Config.TestSettings;
-using Common.Config.TestSettings.Aud;
-using Common.Data.Aud.Audiometry;
-using Common.Data.Aud.Common;
-using Common.Interfaces.Configuration;
-using Common.Interfaces.Core.Aud;
+using System.Text;
+using Common.Data.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
-using Common.Interfaces.Setup;
-using Common.SuiteTools;
+using Modules.AudBaseModule.ViewModels;
 using Modules.AudModule.ViewModels;
-using Seldavex.MvvmTools.Collections;
-using Seldavex.MvvmTools.Collections.Interfaces;
-using Seldavex.MvvmTools.Services;
-using Tests.CommonImc;
-using Tests.CommonSuiteTools;
-using Tests.HardwareSimulatedHardware;
+using Modules.BaseModule;
+using Seldavex.MvvmTools.Helpers.Interfaces;
+using SelviTix.Studio.ViewModels;
+using Tests.Shims;
 
 namespace Tests.AudModule
 {
     /// <summary>
-    /// The module's test screens on the shipped simulated device (Simulated.hw). The module view
-    /// model (AudViewModel) cannot be built under Mono: its base constructor (BaseModuleViewModel)
-    /// creates the action icons, WPF controls that load XAML. So it is made without running its
-    /// constructor and given the members the test screens read (module controller, hardware,
-    /// settings); each test screen's view model is then built by its own constructor.
+    /// The audiometry module as the Studio opens it: the Studio's start with the demo device chosen
+    /// in the hardware selection, a client created in the client selector, the module opened by its
+    /// button. Its audio tracks folder holds a speech material (Words.cdf: a calibration track and a
+    /// track of two word lists) and a QuickSIN material (QuickSin.qscdf: one list of six
+    /// sentences), their tracks silent WAV files of one second. The session's save question is
+    /// answered Save.
     /// </summary>
-    internal class AudFixture : IDisposable
+    internal sealed class AudStudio : IDisposable
     {
-        private readonly string m_root = Path.Combine(Path.GetTempPath(), "AudModule_" + Guid.NewGuid().ToString("N"));
-
-        public AudFixture()
+        public AudStudio()
         {
-            Directory.CreateDirectory(m_root);
-            var configuration = new FakeConfiguration(m_root);
-            SeldavexServiceProvider.Register<IConfiguration>(configuration);
-            SuiteProps.Configuration = configuration;
-
-            Hardware = DescribedHardware.LoadShipped().Single();
-            Hardware.Device.Open(false);
-
-            Controller = new AudModuleController(new FakeSettingsManager(AudSettings, GeneralSettings, new SuiteSettings()));
-            // Started as by the "calibrate" command line, the tests skip the calibration and
-            // maintenance checks, which the module queues on the dispatcher (BeginInvoke, not in
-            // Mono's WindowsBase).
-            Controller.SelectedModule = Tests.AudBaseModule.Fake<IModule>.Create(new System.Collections.Generic.Dictionary<string, object> { ["Parameters"] = "calibrate" });
-            Session = (TestSession)Controller.Database.CreateSession(ModuleId.Aud, Earside.Right);
-            Controller.Sessions.Add(Session);
-
-            AudViewModel = (AudViewModel)FormatterServices.GetUninitializedObject(typeof(AudViewModel));
-            Set(typeof(Modules.BaseModule.ViewModels.BaseModuleViewModel), "m_moduleController", Controller);
-            Set(typeof(Modules.AudBaseModule.ViewModels.BaseAudViewModel), "m_hardware", Hardware);
-            Set(typeof(Modules.AudBaseModule.ViewModels.BaseAudViewModel), "m_audSettings", AudSettings);
-            Set(typeof(Modules.AudBaseModule.ViewModels.BaseAudViewModel), "m_generalSettings", GeneralSettings);
-            Set(typeof(Modules.AudBaseModule.ViewModels.BaseAudViewModel), "m_calibrationSettings", new CalibrationSettings());
-
-            // As the module does when its hardware is assigned: the core reads the device's
-            // transducers and the audiometer is activated.
-            AudCore = global::Cores.Core.Aud.AudCore.Register();
-            AudCore.Hardware = Hardware;
-            Set(typeof(Modules.AudBaseModule.ViewModels.BaseAudViewModel), "m_audCore", AudCore);
-            AudViewModel.Audiometer.Activate();
-            AudViewModel.PatientResponse = new Modules.AudBaseModule.ViewModels.SoftPatientResponse(AudViewModel.Audiometer.PatientResponse);
-        }
-
-        /// <summary>
-        /// A tone threshold on the session's audiogram, as the tone audiometry test stores it: on
-        /// the curve of the ear and air conduction transducer, one point per frequency.
-        /// </summary>
-        public AudiometryCurveData StoreThreshold(Earside earside, int frequency, int level)
-        {
-            if (Session.FirstOrDefault(d => d.TestId == TestId.ToneAudiometry) is not AudiometryDataSet dataSet)
-                Session.Add(dataSet = new AudiometryDataSet());
-            var curve = dataSet.FirstOrDefault(c => c.Earside == earside);
-            if (curve == null)
+            var tracks = ConfigurationNS.Configuration.CreateConfiguration(null, "Studio");
+            tracks.CompanyDataPath = Studio.Root;
+            WriteMaterials(tracks.AudioTracksPath);
+            Start();
+            Studio.Dialogs.Answer = dialog =>
             {
-                curve = dataSet.CreateCurve();
-                curve.Earside = earside;
-                curve.AudioMode = AudioMode.HL;
-                curve.ThresholdType = ThresholdType.Threshold;
-                curve.TransducerData = new TransducerData(AudCore.TransducerManager.FindTransducer("DD45"), earside);
-                dataSet.Add(curve);
-            }
-
-            var point = curve.FirstOrDefault(p => p.Frequency == frequency);
-            if (point == null)
-                curve.Add(new AudiometryDataPoint(frequency, level));
-            else
-                point.SetThreshold(level, AudStatus.Heard);
-            return curve;
+                switch (dialog)
+                {
+                    case ClientSelectorViewModel selector:
+                        selector.CreateClientCommand.Execute(null);
+                        return ButtonType.OK;
+                    case EditClientViewModel edit:
+                        edit.Client.FirstName = "Jane";
+                        edit.Client.LastName = "Doe";
+                        return ButtonType.OK;
+                }
+                return ButtonType.Cancel;
+            };
+            Main.SelectNewPatientCommand.Execute(null);
+            Open();
         }
 
-        public IAudCore AudCore { get; }
+        public StudioStart Studio { get; } = new StudioStart();
+        public MainViewModel Main { get; private set; }
+        public AudViewModel Aud { get; private set; }
 
-        public AudSettings AudSettings { get; } = new AudSettings();
-        public GeneralSettings GeneralSettings { get; } = new GeneralSettings();
-        public DescribedHardware Hardware { get; }
-        public AudModuleController Controller { get; }
-        public TestSession Session { get; }
-        public AudViewModel AudViewModel { get; }
+        /// <summary>The module's audiometry session of the client.</summary>
+        public ISession Session => Main.Sessions.Single(s => s.ModuleId == ModuleId.Aud);
 
-        private void Set(Type type, string field, object value) =>
-            type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(AudViewModel, value);
+        private void Start() => Main = Studio.Start("Demo");
 
-        public void Dispose()
+        private void Open() => Aud = (AudViewModel)((Module)Studio.SelectModule(ModuleId.Aud)).ViewModel;
+
+        /// <summary>Picks the test in the module's test list.</summary>
+        public T Select<T>() where T : ITest
         {
-            AudViewModel.Audiometer.Deactivate();
-            AudCore.Hardware = null;
-            SuiteProps.Configuration = null;
-            SeldavexServiceProvider.UnRegister<IConfiguration>();
-            try { Directory.Delete(m_root, true); } catch (IOException) { }
+            var test = Aud.Tests.OfType<T>().Single();
+            Aud.SelectTestCommand.Execute(test);
+            return test;
         }
-    }
 
-    /// <summary>
-    /// The Studio's module controller as the test screens see it: its sessions, database, settings
-    /// and ear side.
-    /// </summary>
-    internal class AudModuleController : FakeModuleController, IModuleController
-    {
-        public AudModuleController(ISettingsManager settings) : base(null, settings) { }
-
-        public new IObservableCollection<ISession> Sessions { get; } = new ObservableCollection<ISession>();
-
-        public new IEarsideController EarsideController { get; } = new TestEarsideController();
-
-        public new IKeyboardOverrider KeyboardOverrider { get; } = Tests.AudBaseModule.Fake<IKeyboardOverrider>.Create(new System.Collections.Generic.Dictionary<string, object>());
-    }
-
-    internal class TestEarsideController : IEarsideController
-    {
-        private Earside m_earside = Earside.Right;
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        public Earside Earside
+        /// <summary>The patient pushes and lets go of the module's response button.</summary>
+        public void Respond()
         {
-            get => m_earside;
-            set { m_earside = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Earside))); }
+            var button = (SoftPatientResponse)Aud.PatientResponse;
+            button.IsPushed = true;
+            button.IsPushed = false;
         }
 
-        public bool SupportDualEarside { get; set; } = true;
-        public Earside DefaultEarside => Earside.Right;
-        public Earside SingleEarside => m_earside == Earside.Left ? Earside.Left : Earside.Right;
-        public Earside MakeDefaultEarside() => Earside = DefaultEarside;
-        public Earside MakeSingleEarside() => Earside = SingleEarside;
-        public bool IsBothDisabled { get; set; }
-        public bool EarsidesSwapped => false;
-        public event Action<bool, Earside> EarsideChanging { add { } remove { } }
-        public Earside Toggle(bool supportDualEarside = false) => Earside = Earside == Earside.Left ? Earside.Right : Earside.Left;
+        /// <summary>Saves the sessions as the main window's save button does, the question answered Save.</summary>
+        public void Save()
+        {
+            var answer = Studio.Dialogs.Answer;
+            Studio.Dialogs.Answer = dialog => dialog is SaveSessionDialogViewModel ? ButtonType.Yes : answer(dialog);
+            Main.SaveSessionCommand.Execute(null);
+            Studio.Dialogs.Answer = answer;
+        }
+
+        /// <summary>Closes the Studio, starts it again, picks the client in the client selector and opens the module.</summary>
+        public void Reopen()
+        {
+            Studio.Stop();
+            Start();
+            Studio.Dialogs.Answer = dialog =>
+            {
+                var selector = (ClientSelectorViewModel)dialog;
+                selector.FilterText = "doe";
+                StudioStart.WaitFor(() => selector.Clients.Count == 1);
+                selector.SelectedClient = selector.Clients.Single();
+                return ButtonType.OK;
+            };
+            Main.SelectNewPatientCommand.Execute(null);
+            Open();
+        }
+
+        public void Dispose() => Studio.Dispose();
+
+        private static void WriteMaterials(string folder)
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "Words"));
+            Directory.CreateDirectory(Path.Combine(folder, "QuickSin"));
+            foreach (var file in new[] { "Words/cal.wav", "Words/words.wav", "QuickSin/cal.wav", "QuickSin/list1.wav" })
+                WriteSilence(Path.Combine(folder, file), 1000);
+            File.WriteAllText(Path.Combine(folder, "Words", "Words.m3u"), "cal.wav\nwords.wav\n");
+            File.WriteAllText(Path.Combine(folder, "QuickSin", "QuickSin.m3u"), "cal.wav\nlist1.wav\n");
+            File.WriteAllText(Path.Combine(folder, "Words.cdf"), @"cd{
+  name=Words
+  filepath=Words/Words.m3u
+  track{
+    type=Calibration
+  }
+  track{
+    channel{
+      name=List 1
+      wordlist{
+        house=0.100,0.200
+        tree=0.300,0.400
+        boat=0.500,0.600
+        car=0.700,0.800
+      }
+    }
+    channel{
+      name=List 2
+      wordlist{
+        dog=0.100,0.200
+      }
+    }
+  }
+}
+");
+            var sentences = string.Join("\n", Enumerable.Range(0, 6).Select(i =>
+                $"        the &small &dog &ran &to &home{i}=0.{100 + i * 120},0.{200 + i * 120}"));
+            File.WriteAllText(Path.Combine(folder, "QuickSin.qscdf"), $@"cd{{
+  name=QuickSin
+  filepath=QuickSin/QuickSin.m3u
+  track{{
+    type=Calibration
+  }}
+  track{{
+    name=List 3
+    wordlist{{
+{sentences}
+    }}
+  }}
+}}
+");
+        }
+
+        /// <summary>A PCM WAV file (8 kHz, 16 bit, mono) of the given length, all silence.</summary>
+        private static void WriteSilence(string path, int milliseconds)
+        {
+            const int rate = 8000;
+            var size = rate * 2 * milliseconds / 1000;
+            using var writer = new BinaryWriter(File.Create(path), Encoding.ASCII);
+            writer.Write("RIFF".ToCharArray());
+            writer.Write(36 + size);
+            writer.Write("WAVEfmt ".ToCharArray());
+            writer.Write(16);
+            writer.Write((short)1);
+            writer.Write((short)1);
+            writer.Write(rate);
+            writer.Write(rate * 2);
+            writer.Write((short)2);
+            writer.Write((short)16);
+            writer.Write("data".ToCharArray());
+            writer.Write(size);
+            writer.Write(new byte[size]);
+        }
     }
 }
