@@ -25,8 +25,9 @@ public unsafe partial struct CPixMediaFileProducer
         public bool Loop;
         public int Run;
         public int LastStart;
-        public PositionCallback OnPosition;
-        public IsPlayingCallback OnIsPlaying;
+        // The players' own delegates where the runtime gives them back for their pointers.
+        public Delegate OnPosition;
+        public Delegate OnIsPlaying;
     }
 
     private static readonly Dictionary<IntPtr, State> s_producers = new Dictionary<IntPtr, State>();
@@ -37,8 +38,8 @@ public unsafe partial struct CPixMediaFileProducer
         {
             Length = ReadWaveLength(new string(fileName)),
             Loop = loop,
-            OnPosition = positionCallback == IntPtr.Zero ? null : (PositionCallback)Marshal.GetDelegateForFunctionPointer(positionCallback, typeof(PositionCallback)),
-            OnIsPlaying = isPlayingCallback == IntPtr.Zero ? null : (IsPlayingCallback)Marshal.GetDelegateForFunctionPointer(isPlayingCallback, typeof(IsPlayingCallback)),
+            OnPosition = positionCallback == IntPtr.Zero ? null : Marshal.GetDelegateForFunctionPointer(positionCallback, typeof(PositionCallback)),
+            OnIsPlaying = isPlayingCallback == IntPtr.Zero ? null : Marshal.GetDelegateForFunctionPointer(isPlayingCallback, typeof(IsPlayingCallback)),
         };
         var producer = Marshal.AllocHGlobal(1);
         lock (s_producers)
@@ -100,7 +101,7 @@ public unsafe partial struct CPixMediaFileProducer
 
     private static void Play(State state, int run)
     {
-        state.OnIsPlaying?.Invoke(true);
+        state.OnIsPlaying?.DynamicInvoke(true);
         while (IsRunning(state, run))
         {
             if (state.Position >= state.Length)
@@ -112,13 +113,13 @@ public unsafe partial struct CPixMediaFileProducer
             Thread.Sleep(StepMs);
             state.Position = Math.Min(state.Length, state.Position + StepMs);
             if (IsRunning(state, run))
-                state.OnPosition?.Invoke(state.Position);
+                state.OnPosition?.DynamicInvoke(state.Position);
         }
         // A deleted or started again producer leaves the report to its newer run.
         lock (s_producers)
             if (!s_producers.ContainsValue(state) || state.LastStart != run)
                 return;
-        state.OnIsPlaying?.Invoke(false);
+        state.OnIsPlaying?.DynamicInvoke(false);
     }
 
     // The length of a WAV file: its data chunk's size over the byte rate of its format chunk.
@@ -139,9 +140,11 @@ public unsafe partial struct CPixMediaFileProducer
                 var size = reader.ReadInt32();
                 if (id == "fmt ")
                 {
+                    // Format and channels, sample rate, then the byte rate.
+                    reader.ReadInt32();
                     reader.ReadInt32();
                     byteRate = reader.ReadInt32();
-                    reader.BaseStream.Seek(size - 8 + (size & 1), SeekOrigin.Current);
+                    reader.BaseStream.Seek(size - 12 + (size & 1), SeekOrigin.Current);
                 }
                 else if (id == "data")
                     return byteRate > 0 ? size * 1000.0 / byteRate : 0;

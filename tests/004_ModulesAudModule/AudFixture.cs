@@ -58,7 +58,11 @@ namespace Tests.AudModule
 
         private void Start() => Main = Studio.Start("Demo");
 
-        private void Open() => Aud = (AudViewModel)((Module)Studio.SelectModule(ModuleId.Aud)).ViewModel;
+        private void Open()
+        {
+            var module = Studio.SelectModule(ModuleId.Aud) ?? throw new InvalidOperationException(string.Join("\n", Studio.Dialogs.Messages));
+            Aud = (AudViewModel)((Module)module).ViewModel;
+        }
 
         /// <summary>Picks the test in the module's test list.</summary>
         public T Select<T>() where T : ITest

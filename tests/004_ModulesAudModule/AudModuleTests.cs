@@ -1,8 +1,15 @@
 using System;
 using System.Linq;
 using Common.Data.Aud.Audiometry;
+using Common.Data.Aud.QuickSin;
+using Common.Data.Aud.SpeechRecognition;
+using Common.Data.Aud.WordRecognition;
 using Common.Interfaces.Enums;
+using Modules.AudBaseModule.ViewModels;
+using Modules.AudModule.ViewModels.QuickSin;
+using Modules.AudModule.ViewModels.SpeechRecognition;
 using Modules.AudModule.ViewModels.Tone;
+using Modules.AudModule.ViewModels.WordRecognition;
 using Tests.Shims;
 using Xunit;
 
@@ -40,6 +47,80 @@ namespace Tests.AudModule
             Assert.Same(curves, aud.Select<AudiometryTestViewModel>().DataSet);
             Assert.Equal(new[] { (1000, 20.0), (4000, 35.0) }, curves.Single(c => c.Earside == Earside.Right).Select(p => (p.Frequency, p.Level)));
             Assert.Equal(new[] { (1000, 25.0), (4000, 40.0) }, curves.Single(c => c.Earside == Earside.Left).Select(p => (p.Frequency, p.Level)));
+        }
+    
+        /// <summary>
+        /// On the word list panel a word is played and scored right; the score plays the next word,
+        /// which is scored wrong.
+        /// </summary>
+        private static SpeechDataPointScore ScoreTwoWords(AudStudio aud, BaseSpeechTestViewModel test)
+        {
+            var player = aud.Aud.WordPlayerViewModel;
+            var material = aud.Aud.SpeechMaterialViewModel;
+            test.ActiveSidePanel = test.SidePanels[1];
+            var first = material.SelectedWord;
+            player.PlayWordCommand.Execute(null);
+            StudioStart.WaitFor(() => !player.IsPlaying);
+            test.StoreScoreCommand.Execute(1.0);
+            Assert.Same(material.SelectedWordList.Words[material.SelectedWordList.Words.IndexOf(first) + 1], material.SelectedWord);
+            Assert.True(player.IsPlaying);
+            StudioStart.WaitFor(() => !player.IsPlaying);
+            test.StoreScoreCommand.Execute(0.0);
+            StudioStart.WaitFor(() => !player.IsPlaying);
+            var point = test.CurrentDataPoint;
+            return new SpeechDataPointScore(point.Level, point.Score, point.Select(w => (w.Text, w.Weight)).ToArray());
+        }
+
+        private sealed class SpeechDataPointScore
+        {
+            public SpeechDataPointScore(double level, double? score, (string, double)[] words) { Level = level; Score = score; Words = words; }
+            public double Level { get; }
+            public double? Score { get; }
+            public (string, double)[] Words { get; }
+        }
+
+        [Fact]
+        public void WordRecognitionAndSpeechRecognitionScoreTheWordsPlayedOneAfterTheOther()
+        {
+            using var aud = new AudStudio();
+            var wordRecognition = aud.Select<WordRecognitionTestViewModel>();
+            wordRecognition.Level = 50;
+            var words = ScoreTwoWords(aud, wordRecognition);
+            Assert.Equal((50.0, 50.0), (words.Level, words.Score.Value));
+            Assert.Equal(new[] { ("house", 1.0), ("tree", 0.0) }, words.Words);
+            Assert.Contains(wordRecognition.CurrentDataPoint, aud.Session.OfType<WordRecognitionDataSet>().Single().SelectMany(c => c));
+
+            var speechRecognition = aud.Select<SpeechRecognitionTestViewModel>();
+            speechRecognition.Level = 40;
+            speechRecognition.SpeechRecognitionSettings.AutoPlayNextWord = true;
+            var point = ScoreTwoWords(aud, speechRecognition);
+            Assert.Equal((40.0, 50.0), (point.Level, point.Score.Value));
+            Assert.Equal(new[] { ("boat", 1.0), ("car", 0.0) }, point.Words);
+            Assert.Contains(speechRecognition.CurrentDataPoint, aud.Session.OfType<SpeechRecognitionDataSet>().Single().SelectMany(c => c));
+        }
+
+        [Fact]
+        public void QuickSinAfterASpeechTestPlaysTheSentencesAndStoresTheSnrLossOfTheWordsRepeated()
+        {
+            using var aud = new AudStudio();
+            aud.Select<WordRecognitionTestViewModel>();
+            var quickSin = aud.Select<QuickSinTestViewModel>();
+            var player = aud.Aud.WordPlayerViewModel;
+            Assert.Equal("List 3", quickSin.SelectedList.ListName);
+
+            for (var sentence = 0; sentence < 6; sentence++)
+            {
+                (sentence == 0 ? quickSin.PlayCommand : quickSin.NextCommand).Execute(null);
+                Assert.True(player.IsPlaying);
+                StudioStart.WaitFor(() => !player.IsPlaying);
+                foreach (var word in quickSin.CurrentSentence.Words.Where(w => w.IsScoreable).Take(sentence == 0 ? 5 : 3))
+                    word.IsScored = true;
+            }
+            quickSin.FinishCommand.Execute(null);
+
+            var point = aud.Session.OfType<QuickSinDataSet>().Single().Single();
+            Assert.Equal((3, 25.5 - 20), (point.SetNumber, point.SnrLoss));
+            Assert.Equal(5.5, quickSin.AverageSnrLoss);
         }
     }
 }

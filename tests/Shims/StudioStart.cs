@@ -101,8 +101,9 @@ namespace Tests.Shims
         private static readonly FieldInfo s_services = typeof(SeldavexServiceProvider).GetField("s_services", BindingFlags.NonPublic | BindingFlags.Static);
         private static readonly FieldInfo[] s_manager = typeof(DatabaseManager).GetFields(BindingFlags.NonPublic | BindingFlags.Static)
             .Where(f => !f.IsInitOnly).ToArray();
-        // The playlist catalogue, read once a process from the data folder of its first start.
+        // The playlist catalogue, read once a process from the data folder of its first start, and its list (one for all its copies).
         private static readonly FieldInfo s_playlists = typeof(Common.Playlists.PlaylistManager).GetField("m_staticData", BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly FieldInfo s_playlistItems = s_playlists.FieldType.GetField("m_playlists", BindingFlags.NonPublic | BindingFlags.Static);
         // The thread whose dispatcher a dispatcher object has (Mono's WindowsBase).
         private static readonly FieldInfo s_thread = typeof(DispatcherObject).GetField("base_thread", BindingFlags.NonPublic | BindingFlags.Instance);
         private object m_applicationThread;
@@ -134,6 +135,7 @@ namespace Tests.Shims
             m_manager = s_manager.Select(f => f.GetValue(null)).ToArray();
             // As in a process of its own, the catalogue is read from this start's data folder.
             s_playlists.SetValue(null, null);
+            s_playlistItems.SetValue(null, new Seldavex.MvvmTools.Collections.ObservableCollection<Common.Interfaces.Playlists.IPlaylist>());
             // The test's thread is the program's UI thread: the application's dispatcher is its one.
             m_applicationThread = s_thread.GetValue(Application.Current);
             s_thread.SetValue(Application.Current, Dispatcher.CurrentDispatcher.Thread);
