@@ -1,13 +1,21 @@
 using System;
 using System.Linq;
+using Common.Data.Aud.Ablb;
 using Common.Data.Aud.Audiometry;
+using Common.Data.Aud.Sisi;
+using Common.Data.Aud.Stenger;
+using Common.Data.Aud.ToneDecay;
 using Common.Data.Aud.QuickSin;
 using Common.Data.Aud.SpeechRecognition;
 using Common.Data.Aud.WordRecognition;
 using Common.Interfaces.Enums;
 using Modules.AudBaseModule.ViewModels;
+using Modules.AudModule.ViewModels.Ablb;
 using Modules.AudModule.ViewModels.QuickSin;
+using Modules.AudModule.ViewModels.Sisi;
 using Modules.AudModule.ViewModels.SpeechRecognition;
+using Modules.AudModule.ViewModels.Stenger;
+using Modules.AudModule.ViewModels.ToneDecay;
 using Modules.AudModule.ViewModels.Tone;
 using Modules.AudModule.ViewModels.WordRecognition;
 using Tests.Shims;
@@ -121,6 +129,82 @@ namespace Tests.AudModule
             var point = aud.Session.OfType<QuickSinDataSet>().Single().Single();
             Assert.Equal((3, 25.5 - 20), (point.SetNumber, point.SnrLoss));
             Assert.Equal(5.5, quickSin.AverageSnrLoss);
+        }
+    
+        private static void At2kHz(BaseToneTestViewModel test)
+        {
+            while (test.Frequency != 2000)
+                test.FrequencyUpCommand.Execute(null);
+        }
+
+        [Fact]
+        public void SisiCountsTheResponseToAnIncrementAt2kHz()
+        {
+            using var aud = new AudStudio();
+            var sisi = aud.Select<SisiTestViewModel>();
+            At2kHz(sisi);
+            sisi.Level = 30;
+
+            sisi.StartStopAction(true, null);
+            // The first increment comes 4 s after the start; the patient answers it at once.
+            var deadline = DateTime.Now.AddSeconds(8);
+            while (sisi.ControlState != SisiControlState.Present && DateTime.Now < deadline)
+                System.Threading.Thread.Sleep(20);
+            aud.Respond();
+            sisi.StartStopAction(true, null);
+
+            var point = sisi.RightDataCurve.Single(p => p.Frequency == 2000);
+            Assert.Equal((30, 1, 1), (point.Level, point.PresentationCount, point.DetectionCount));
+            Assert.Contains(sisi.RightDataCurve, aud.Session.OfType<SisiDataSet>().Single());
+        }
+
+        [Fact]
+        public void AblbStoresTheBalancedLevelsOfBothEarsAt2kHz()
+        {
+            using var aud = new AudStudio();
+            var ablb = aud.Select<AblbTestViewModel>();
+            At2kHz(ablb);
+            ablb.LeftLevel = 60;
+            ablb.RightLevel = 45;
+            ablb.StoreCommand.Execute(null);
+
+            var point = Assert.Single(ablb.AblbCurveData);
+            Assert.Equal((2000, 60, 45), (point.Frequency, point.LevelLeft, point.LevelRight));
+            Assert.Same(ablb.AblbCurveData, aud.Session.OfType<AblbDataSet>().Single().Single());
+        }
+
+        [Fact]
+        public void StengerStoresAPositiveResultAt2kHzWithTheLevelsOfBothEars()
+        {
+            using var aud = new AudStudio();
+            var stenger = aud.Select<StengerTestViewModel>();
+            At2kHz(stenger);
+            stenger.Level = 40;
+            stenger.Level2 = 50;
+            stenger.StoreCommand.Execute(null);
+
+            var point = Assert.Single(stenger.StengerCurveData);
+            Assert.Equal((2000, 40, 50, true), (point.Frequency, point.LevelLeft, point.LevelRight, point.IsPositive));
+            Assert.Same(stenger.DataSet, aud.Session.OfType<StengerDataSet>().Single());
+        }
+
+        [Fact]
+        public void ToneDecayAt2kHzRecordsThePatientsHoldAndIsSavedWithTheSession()
+        {
+            using var aud = new AudStudio();
+            var decay = aud.Select<ToneDecayTestViewModel>();
+            At2kHz(decay);
+            decay.Level = 40;
+
+            decay.StartStopAction(true, null);
+            aud.Respond();
+            decay.StartStopAction(true, null);
+            aud.Save();
+
+            aud.Reopen();
+            var point = aud.Session.OfType<ToneDecayDataSet>().Single().Single(c => c.Earside == Earside.Right).Single(p => p.Frequency == 2000);
+            Assert.Equal(new[] { 40, 40, 40, 40, 40, 45, 45 }, point.Select(t => (int)t.Level));
+            Assert.Equal(2, point.Count(t => t.IsButtonDown));
         }
     }
 }
