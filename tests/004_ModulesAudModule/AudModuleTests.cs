@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Common.Data.Aud.ACT;
 using Common.Data.Aud.Ablb;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Sisi;
@@ -10,6 +11,7 @@ using Common.Data.Aud.SpeechRecognition;
 using Common.Data.Aud.WordRecognition;
 using Common.Interfaces.Enums;
 using Modules.AudBaseModule.ViewModels;
+using Modules.AudModule.ACT.ViewModels;
 using Modules.AudModule.ViewModels.Ablb;
 using Modules.AudModule.ViewModels.QuickSin;
 using Modules.AudModule.ViewModels.Sisi;
@@ -205,6 +207,32 @@ namespace Tests.AudModule
             var point = aud.Session.OfType<ToneDecayDataSet>().Single().Single(c => c.Earside == Earside.Right).Single(p => p.Frequency == 2000);
             Assert.Equal(new[] { 40, 40, 40, 40, 40, 45, 45 }, point.Select(t => (int)t.Level));
             Assert.Equal(2, point.Count(t => t.IsButtonDown));
+        }
+    
+        [Fact]
+        public void ActScoresTheContrastWhereTheResponsesTurnAndIsSaved()
+        {
+            using var aud = new AudStudio();
+            var act = aud.Select<ActTestViewModel>();
+            act.StartStopAction(true, null);
+            foreach (var heard in new[] { true, true, false })
+            {
+                Assert.True(act.IsTestActionEnabled);
+                act.TestAction(true, null);
+                if (heard)
+                    aud.Respond();
+                // A stimulus not answered within its response time is missed.
+                StudioStart.WaitFor(() => act.IsTestActionEnabled);
+            }
+            act.StartStopAction(true, null);
+            var score = act.ActControl.ActScore;
+            Assert.InRange(score.Value, 6, 8);
+            aud.Save();
+
+            aud.Reopen();
+            var curve = aud.Session.OfType<ActDataSet>().Single().Single();
+            Assert.Equal(new[] { (10, true), (8, true), (6, false) }, curve.Select(p => (p.ContrastLevel, p.Heard)));
+            Assert.Equal(score, curve.NCL);
         }
     }
 }

@@ -141,6 +141,12 @@ namespace Tests.Shims
             var keyboard = StaticClass(module, "System.Windows.Input.Keyboard");
             Returns(keyboard.DefineMethod("IsKeyDown", Static, typeof(bool), new[] { typeof(System.Windows.Input.Key) }), OpCodes.Ldc_I4_0);
             keyboard.CreateType();
+            // Seldavex's Command has WPF query the commands again: there is nothing to query.
+            var commandManager = StaticClass(module, "System.Windows.Input.CommandManager");
+            Method(commandManager, "InvalidateRequerySuggested", Static, typeof(void));
+            foreach (var name in new[] { "add_RequerySuggested", "remove_RequerySuggested" })
+                Method(commandManager, name, Static | MethodAttributes.SpecialName, typeof(void), typeof(EventHandler));
+            commandManager.CreateType();
         }
 
         private static void DefineFramework(ModuleBuilder module)
