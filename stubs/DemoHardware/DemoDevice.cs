@@ -1,9 +1,10 @@
 // Stand-in for a measuring device (audiometer, REM and HIT unit); no device is rebuilt. The demo
 // device is no simulated device and runs in demo mode: for Aud it offers what the simulated device
-// (013) offers, the audiometer and its calibrations (the audiometer calibration kept in the file
-// Calibration\Cache\Demo.cal under the configuration's data path), and for REM, LSM and HIT an
+// (013) offers, the audiometer and its transducers, whose calibrations it keeps (DemoCalibration.cs:
+// in the file Calibration\Cache\Demo.cal under the configuration's data path), and for REM, LSM and HIT an
 // output control and an FFT control. What the output control plays is what the device's
 // microphones hear: its level spread over the analysis bands, nothing else.
+using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Hardware;
@@ -15,6 +16,7 @@ namespace Hardware.DemoHardware
   {
     private DemoOutputControl m_output;
     private DemoFftControl m_fft;
+    private DemoCalibrationStorage m_calibrations;
 
     public DemoDevice(IHardware hardware) : base(hardware) { }
 
@@ -22,8 +24,16 @@ namespace Hardware.DemoHardware
 
     public override bool IsDemoMode => true;
 
+    public override void Close()
+    {
+      m_calibrations = null;
+      base.Close();
+    }
+
     public override T GetInterface<T>()
     {
+      if (typeof(T) == typeof(IAudiometerCalibrationStorage))
+        return (T)(object)(m_calibrations = m_calibrations ?? new DemoCalibrationStorage(m_hardware.Id));
       if (typeof(T) == typeof(IOutputControl) || typeof(T) == typeof(IPlaybackControl))
         return (T)(object)(m_output = m_output ?? new DemoOutputControl(this));
       if (typeof(T) == typeof(IFftControl))

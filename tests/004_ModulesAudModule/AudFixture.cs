@@ -89,8 +89,11 @@ namespace Tests.AudModule
             Studio.Dialogs.Answer = answer;
         }
 
-        /// <summary>Closes the Studio, starts it again, picks the client in the client selector and opens the module.</summary>
-        public void Reopen()
+        /// <summary>
+        /// Closes the Studio, starts it again, picks the client in the client selector and opens the
+        /// module (with the parameters the command line gives it, as the start selects it).
+        /// </summary>
+        public void Reopen(object parameters = null)
         {
             Studio.Stop();
             Start();
@@ -103,7 +106,13 @@ namespace Tests.AudModule
                 return ButtonType.OK;
             };
             Main.SelectNewPatientCommand.Execute(null);
-            Open();
+            if (parameters == null)
+                Open();
+            else
+            {
+                Main.SelectModule(Main.Modules.Single(m => m.ModuleId == ModuleId.Aud), parameters);
+                Aud = (AudViewModel)((Module)Main.SelectedModule).ViewModel;
+            }
         }
 
         public void Dispose() => Studio.Dispose();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Common.Data.Aud.ACT;
 using Common.Data.Aud.Ablb;
@@ -9,7 +10,12 @@ using Common.Data.Aud.ToneDecay;
 using Common.Data.Aud.QuickSin;
 using Common.Data.Aud.SpeechRecognition;
 using Common.Data.Aud.WordRecognition;
+using Common.Config.Suite;
+using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
+using Cores.AudCalibration.ViewModels;
+using Seldavex.MvvmTools.Helpers.Interfaces;
+using Seldavex.MvvmTools.Services;
 using Modules.AudBaseModule.ViewModels;
 using Modules.AudModule.ACT.ViewModels;
 using Modules.AudModule.ViewModels.Ablb;
@@ -233,6 +239,67 @@ namespace Tests.AudModule
             var curve = aud.Session.OfType<ActDataSet>().Single().Single();
             Assert.Equal(new[] { (10, true), (8, true), (6, false) }, curve.Select(p => (p.ContrastLevel, p.Heard)));
             Assert.Equal(score, curve.NCL);
+        }
+    
+        /// <summary>
+        /// The calibration dialogs as the calibrator answers them: the transducer selection's
+        /// Calibrate, then the level of the tone at the frequency on the ear, first out of the
+        /// standard's limits (OK is refused), then within them.
+        /// </summary>
+        private static Func<IDialogViewModel, ButtonType> Calibrate(Earside earside, int frequency, double offset, List<string> transducers)
+        {
+            return dialog =>
+            {
+                switch (dialog)
+                {
+                    case TransducerSelectViewModel select:
+                        select.Earside = earside;
+                        transducers.Add(select.Transducer.Id);
+                        select.Buttons.Single(b => b.ButtonType == ButtonType.Refresh).Command.Execute(null);
+                        return ButtonType.Close;
+                    case CalibrationViewModel calibration:
+                        var point = calibration.Points.Single(p => p.Signal == SignalType.Tone && p.Frequency == frequency);
+                        point.Level = point.Standard + 30;
+                        calibration.Close(ButtonType.OK);
+                        Assert.True(calibration.IsShown);
+                        point.Level = point.Standard + offset;
+                        return ButtonType.OK;
+                }
+                return ButtonType.Cancel;
+            };
+        }
+
+        private static ITransducerCalibration Calibration(string transducer) =>
+            SeldavexServiceProvider.Resolve<IAudCore>().TransducerManager.Transducers.Single(t => t.Id == transducer).Calibration;
+
+        [Fact]
+        public void CalibrationsFromTheModulesActionAndTheCommandLineAreKeptWhenTheDeviceIsOpenedAgain()
+        {
+            using var aud = new AudStudio();
+            // The calibrating technician's account, as the user setup makes it, and the room's conditions.
+            aud.Main.AccessManager.CreateUser("Cal", null, "", AccessLevel.Calibrator, AccessLevel.Calibrator);
+            Assert.True(aud.Main.AccessManager.ChangeUser("Cal", ""));
+            var room = aud.Studio.Configuration.SettingsManager.GetSetting<EnvironmentSettings>();
+            (room.Temperature, room.Humidity, room.Pressure) = (23, 45, 101.3);
+            var transducers = new List<string>();
+
+            aud.Studio.Dialogs.Answer = Calibrate(Earside.Right, 1000, 2, transducers);
+            aud.Aud.ExtraActions.Single(a => a.Description == Common.Localization.Properties.Resources.OpenCalibration).Command.Execute(null);
+            var right = Calibration(transducers[0]).TryGetLevel(Earside.Right, SignalType.Tone, 1000);
+
+            aud.Reopen("calibrate Aud");
+            aud.Studio.Dialogs.Answer = Calibrate(Earside.Left, 2000, -1, transducers);
+            StudioStart.WaitFor(() => transducers.Count == 2);
+            var left = Calibration(transducers[1]).TryGetLevel(Earside.Left, SignalType.Tone, 2000);
+
+            aud.Reopen();
+            var stored = Calibration(transducers[0]);
+            Assert.Equal(right, stored.TryGetLevel(Earside.Right, SignalType.Tone, 1000));
+            Assert.Equal(DateTime.Today, stored.GetTime(Earside.Right).Date);
+            var environment = stored.GetEnvironment(Earside.Right, false);
+            Assert.Equal((23.0, 0.45, 101.3), (environment.Temperature.Value, environment.Humidity.Value, environment.Pressure.Value));
+            Assert.Equal(left, Calibration(transducers[1]).TryGetLevel(Earside.Left, SignalType.Tone, 2000));
+            Assert.NotEqual(right, left);
         }
     }
 }
