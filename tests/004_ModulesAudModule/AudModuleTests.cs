@@ -116,6 +116,24 @@ namespace Tests.AudModule
         }
 
         [Fact]
+        public void ThePlaylistPlayerOfASpeechTestPlaysTheChosenTrackToItsEnd()
+        {
+            using var aud = new AudStudio();
+            var speech = aud.Select<WordRecognitionTestViewModel>();
+            speech.SignalType = SignalType.Wave;
+            var player = aud.Aud.FilePlayerViewModel;
+            player.Playlist = aud.Aud.PlaylistManager.Playlists.Single(p => p.Name == "Words");
+            player.SelectedTrack = player.Playlist.AudioTracks[1];
+            Assert.Equal(1000, player.Length);
+            Assert.True(player.PlayCommand.CanExecute(null));
+
+            player.PlayCommand.Execute(null);
+            StudioStart.WaitFor(() => player.MediaPlayer.IsPlaying);
+            StudioStart.WaitFor(() => !player.MediaPlayer.IsPlaying);
+            Assert.Equal(1000, player.MediaPlayer.Position);
+        }
+
+        [Fact]
         public void QuickSinAfterASpeechTestPlaysTheSentencesAndStoresTheSnrLossOfTheWordsRepeated()
         {
             using var aud = new AudStudio();

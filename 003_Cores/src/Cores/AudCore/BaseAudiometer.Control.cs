@@ -430,11 +430,16 @@ public partial class BaseAudiometer
 	// microphone input come from their owners; a custom noise is read from its file; other signals are generated.
 	private unsafe void UpdateSignalProducer(SignalChannel channel)
 	{
+		SignalType signalType = channel.ProxySignalType ?? channel.SignalType;
 		if (!HasAudioEngine)
 		{
+			// Nothing is played, but the wave player still opens the file its channel plays.
+			if (signalType == SignalType.Wave && m_mode != AudiometerMode.Tinnitus)
+			{
+				_ = m_wavePlayer?.Producer;
+			}
 			return;
 		}
-		SignalType signalType = channel.ProxySignalType ?? channel.SignalType;
 		CPixAudioProducer* producer;
 		bool own = false;
 		switch (m_mode == AudiometerMode.Tinnitus ? SignalType.Tinnitus : signalType)
