@@ -137,7 +137,9 @@ namespace Tests.AudModule
         public void QuickSinAfterASpeechTestPlaysTheSentencesAndStoresTheSnrLossOfTheWordsRepeated()
         {
             using var aud = new AudStudio();
-            aud.Select<WordRecognitionTestViewModel>();
+            var speech = aud.Select<WordRecognitionTestViewModel>();
+            Assert.Equal(new[] { SignalType.WhiteNoise, SignalType.SpeechNoise, SignalType.PinkNoise }, speech.MaskingSignalsViewModel.MaskingSignals.Select(m => m.SignalType).ToArray());
+            Assert.Equal(SignalType.SpeechNoise, speech.MaskingSignalType);
             var quickSin = aud.Select<QuickSinTestViewModel>();
             var player = aud.Aud.WordPlayerViewModel;
             Assert.Equal("List 3", quickSin.SelectedList.ListName);
