@@ -100,6 +100,8 @@ namespace Tests.AudModule
         {
             using var aud = new AudStudio();
             var wordRecognition = aud.Select<WordRecognitionTestViewModel>();
+            var material = aud.Aud.SpeechMaterialViewModel;
+            material.SelectedSpeechMaterial = material.SpeechMaterials.Single(m => m.Name == "Words");
             wordRecognition.Level = 50;
             var words = ScoreTwoWords(aud, wordRecognition);
             Assert.Equal((50.0, 50.0), (words.Level, words.Score.Value));
