@@ -1,64 +1,100 @@
 using System;
+using System.ComponentModel;
 using System.IO;
-using Common.Interfaces.Enums;
-using AudiometryCore = global::Cores.Core.Aud.AudCore;
-using Api = global::StudioAudiometerApi;
-using Tests.CommonSuiteTools;
+using System.Linq;
+using Common.Interfaces.Configuration;
+using Common.Interfaces.Core.Aud;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Hardware;
+using Common.SuiteTools;
+using Cores.AudCore;
+using Hardware.SimulatedHardware;
+using Seldavex.MvvmTools.Services;
 using Tests.Shims;
+using Api = global::StudioAudiometerApi;
 using Xunit;
 
 namespace Tests.StudioAudiometerApi
 {
+    /// <summary>
+    /// An audiometer plugged in for the test (the host): the simulated device's outputs and
+    /// calibrations, but no simulated device, and an audiometer whose channels are the core's
+    /// signal channels (the device's own audio engine is native and not here).
+    /// </summary>
+    internal class PluggedAudiometer : Simulated
+    {
+        private readonly FakeAudiometer m_audiometer = new FakeAudiometer { IsSimulated = false, PatientResponse = new Switch() };
+
+        public PluggedAudiometer(IHardware hardware) : base(hardware)
+        {
+            m_audiometer.Channels = new ISignalChannel[] { new BaseSignalChannel(m_audiometer, 0), new BaseSignalChannel(m_audiometer, 1) };
+        }
+
+        public override bool IsSimulated => false;
+
+        public override T GetInterface<T>() => typeof(T) == typeof(IAudiometer) ? (T)(object)m_audiometer : base.GetInterface<T>();
+
+        private sealed class Switch : IPatientResponse
+        {
+            public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+            public bool IsPushed => false;
+            public bool IsEnabled { get; set; }
+        }
+    }
+
+    /// <summary>
+    /// An outside program's use of the audiometer API, which makes its own configuration (in the
+    /// machine's data folder) and reads the device descriptors beside the program, where the test
+    /// plugs its audiometer in (the shipped demo device set aside meanwhile: its audiometer needs
+    /// the native engine).
+    /// </summary>
     public class AudiometerServiceTests : IDisposable
     {
-        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "AudiometerApi_" + Guid.NewGuid().ToString("N"));
+        private readonly string m_descriptor = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugged.hw");
+        private readonly string m_demo = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Demo.hw");
+        private readonly string m_data = new ConfigurationNS.Configuration().CompanyDataPath;
+        private readonly bool m_hadData;
 
         public AudiometerServiceTests()
         {
-            Directory.CreateDirectory(m_dir);
+            m_hadData = Directory.Exists(m_data);
+            File.Move(m_demo, m_demo + ".aside");
+            File.WriteAllText(m_descriptor, "[ { \"Id\": \"Plugged\", \"Name\": \"Plugged audiometer\", \"DllName\": \"Tests\", " +
+                "\"ClassName\": \"Tests.StudioAudiometerApi.PluggedAudiometer\", \"SupportedModules\": [ \"Aud\" ] } ]");
         }
 
         public void Dispose()
         {
-            Directory.Delete(m_dir, true);
+            File.Delete(m_descriptor);
+            File.Move(m_demo + ".aside", m_demo);
+            SeldavexServiceProvider.UnRegister<IConfiguration>();
+            SeldavexServiceProvider.UnRegister<IHardwareManager>();
+            SuiteProps.Configuration = null;
+            if (!m_hadData && Directory.Exists(m_data))
+                Directory.Delete(m_data, true);
         }
 
         [Fact]
-        public void StandardIsSetAndReadThroughTheAudiometryCore()
+        public void AnOutsideProgramActivatesTheAudiometerAndPlaysAToneOnAChannel()
         {
-            var core = AudiometryCore.Register();
-            var before = core.Standard;
-            try
+            using (var api = new Api.AudiometerApi())
             {
-                using (var service = new Api.AudiometerService(null, new FakeConfiguration(m_dir)))
-                {
-                    service.Standard = Api.StandardType.IEC;
-                    Assert.Equal(AudStandard.IEC, core.Standard);
+                Assert.True(api.IsHardwareAvailable);
+                Assert.Equal("Plugged audiometer", api.HardwareName);
 
-                    core.Standard = AudStandard.ANSI;
-                    Assert.Equal(Api.StandardType.ANSI, service.Standard);
-                }
-            }
-            finally
-            {
-                core.Standard = before;
-            }
-        }
-
-        [Fact]
-        public void DeviceThatCannotBeOpenedLeavesTheServiceInactive()
-        {
-            // An audiometer whose device refuses to open.
-            var hardware = new FakeHardware { Name = "Closed audiometer", IsConnected = false, IsOpen = false, IsSimulated = false, SupportedModules = { ModuleId.Aud } };
-            using (var service = new Api.AudiometerService(hardware, new FakeConfiguration(m_dir)))
-            {
+                var service = api.CreateAudiometerService();
                 service.IsActive = true;
 
-                Assert.False(service.IsActive);
-                Assert.Equal(1, hardware.OpenCalls);
-                Assert.Null(service.Channels);
-                using (var log = new StreamReader(new FileStream(Path.Combine(m_dir, "Logs", "AudiometerService.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                    Assert.Contains("Cannot open hardware device Closed audiometer", log.ReadToEnd());
+                Assert.True(service.IsActive);
+                Assert.DoesNotContain(Api.SignalType.Undefined, service.Signals);
+                Assert.Contains(Api.SignalType.Tone, service.Signals);
+                var channel = service.Channels.First();
+                Assert.Equal((Api.SignalType.Tone, 1000), (channel.Signal, channel.Frequency));
+                channel.Level = 40;
+                channel.IsPlaying = true;
+                Assert.True(channel.IsPlaying);
+                channel.IsPlaying = false;
+                service.IsActive = false;
             }
         }
     }

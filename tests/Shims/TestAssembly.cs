@@ -96,6 +96,8 @@ namespace Tests.Shims
             Returns(color.DefineMethod("op_Multiply", Static | MethodAttributes.SpecialName, color, new[] { color, typeof(float) }), empty);
             Returns(color.DefineMethod("op_Equality", Static | MethodAttributes.SpecialName, typeof(bool), new[] { color, color }), OpCodes.Ldc_I4_1);
             Returns(color.DefineMethod("op_Inequality", Static | MethodAttributes.SpecialName, typeof(bool), new[] { color, color }), OpCodes.Ldc_I4_0);
+            // A faded tympanogram sets its colour's alpha.
+            AutoProperty(color, "A", typeof(byte));
             color.CreateType();
             var colors = StaticClass(module, "System.Windows.Media.Colors");
             // Every named colour (WPF's names are System.Drawing's), and a brush of each.
@@ -180,7 +182,6 @@ namespace Tests.Shims
             Property(application, "ResourceAssembly", typeof(Assembly), OpCodes.Ldtoken);
             Returns(application.DefineMethod("LoadComponent", Static, typeof(void), new[] { typeof(object), typeof(Uri) }));
             Method(application, "Shutdown", typeof(void));
-            application.CreateType();
 
             var uiElement = Type.GetType("System.Windows.UIElement, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
             // A test screen's side panel view is made with its view model as data context.
@@ -289,6 +290,9 @@ namespace Tests.Shims
             Method(windowBuilder, "Hide", typeof(void));
             Method(windowBuilder, "OnSourceInitialized", MethodAttributes.Family | MethodAttributes.Virtual, typeof(void), typeof(EventArgs));
             var window = windowBuilder.CreateType();
+            // The main window, which the audiometer API asks the application for (there is none).
+            Method(application, "get_MainWindow", window);
+            application.CreateType();
             var interop = module.DefineType("System.Windows.Interop.WindowInteropHelper", TypeAttributes.Public);
             Returns(interop.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { window }));
             Method(interop, "EnsureHandle", typeof(IntPtr));
@@ -307,6 +311,33 @@ namespace Tests.Shims
             Returns(messageBox.DefineMethod("Show", Static, result, new[] { typeof(string) }), OpCodes.Ldc_I4_0);
             Returns(messageBox.DefineMethod("Show", Static, result, new[] { typeof(string), typeof(string), button, image }), OpCodes.Ldc_I4_0);
             messageBox.CreateType();
+
+            // The file dialogs: the user picks CommonDialog.Answer (a test sets it), or cancels while it is null.
+            var commonDialog = module.DefineType("Microsoft.Win32.CommonDialog", TypeAttributes.Public);
+            var answer = commonDialog.DefineField("Answer", typeof(string), FieldAttributes.Public | FieldAttributes.Static);
+            il = commonDialog.DefineMethod("ShowDialog", MethodAttributes.Public, typeof(bool?), Type.EmptyTypes).GetILGenerator();
+            il.Emit(OpCodes.Ldsfld, answer);
+            il.Emit(OpCodes.Ldnull);
+            il.Emit(OpCodes.Cgt_Un);
+            il.Emit(OpCodes.Newobj, typeof(bool?).GetConstructor(new[] { typeof(bool) }));
+            il.Emit(OpCodes.Ret);
+            commonDialog.DefineDefaultConstructor(MethodAttributes.Public);
+            var fileDialog = module.DefineType("Microsoft.Win32.FileDialog", TypeAttributes.Public, commonDialog.CreateType());
+            foreach (var name in new[] { "Title", "DefaultExt", "Filter", "InitialDirectory" })
+                Method(fileDialog, "set_" + name, typeof(void), typeof(string));
+            foreach (var name in new[] { "CheckFileExists", "RestoreDirectory" })
+                Method(fileDialog, "set_" + name, typeof(void), typeof(bool));
+            il = fileDialog.DefineMethod("get_FileName", MethodAttributes.Public | MethodAttributes.SpecialName, typeof(string), Type.EmptyTypes).GetILGenerator();
+            il.Emit(OpCodes.Ldsfld, answer);
+            il.Emit(OpCodes.Ret);
+            fileDialog.DefineDefaultConstructor(MethodAttributes.Public);
+            var file = fileDialog.CreateType();
+            foreach (var name in new[] { "Microsoft.Win32.OpenFileDialog", "Microsoft.Win32.SaveFileDialog" })
+            {
+                var dialog = module.DefineType(name, TypeAttributes.Public, file);
+                dialog.DefineDefaultConstructor(MethodAttributes.Public);
+                dialog.CreateType();
+            }
 
             var converter = module.DefineType("System.Windows.Data.IValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
             foreach (var method in new[] { "Convert", "ConvertBack" })

@@ -9,9 +9,6 @@ namespace Common.Interfaces.Enums
     /// <summary>
     /// Values are ordered from least to most privileged, so numeric comparisons between levels rank
     /// them; Lowest and Highest alias the two ends and must move if a level is added outside them.
-    /// None (-1) is no level at all (no user logged in) and lies below Lowest. The names after it
-    /// are other names the callers use for a level: each shares the value of the level of equal
-    /// rank, and none lies above Highest.
     /// </summary>
     public enum AccessLevel
     {
@@ -24,44 +21,7 @@ namespace Common.Interfaces.Enums
         Manager = 6,
         Developer = 7,
         Lowest = Restricted,
-        Highest = Developer,
-        None = -1,
-        Level0 = Restricted,
-        Patient = Restricted,
-        Basic = User,
-        Operator = User,
-        Default = User,
-        Assistant = User,
-        Clinic = User,
-        Clinician = User,
-        Audiologist = User,
-        HearingInstrumentSpecialist = User,
-        ExperimenterHearingScreener = User,
-        Realtor = User,
-        Projector = Administrator,
-        Advanced = Administrator,
-        SuiteLicensing = Administrator,
-        DeveloperSalesRep = Administrator,
-        Engineer = Technician,
-        Service = Technician,
-        ServiceMode = Technician,
-        Support = Technician,
-        Biomed = Technician,
-        Skilled = Technician,
-        Expert = Technician,
-        Verifier = Technician,
-        EngineerPlus = Supervisor,
-        HearingCenterSupervisor = Supervisor,
-        PhysicalAudiologistSupervisor = Supervisor,
-        Factory = Manager,
-        Manufacturer = Manager,
-        Production = Manager,
-        Debug = Developer,
-        Programmer = Developer,
-        Super = Developer,
-        SuperUser = Developer,
-        Master = Developer,
-        Nobody = Developer
+        Highest = Developer
     }
 
     public enum DatabaseType { Undefined, None, SQLite, SQLExpress, OtoAccess, Noah, Atlas, Imc, Local = SQLite }
@@ -150,7 +110,7 @@ namespace Common.Interfaces.Enums
         [EnumMember] Phones = 8,
         [EnumMember] Insert = 9,
         [EnumMember] ER3A = 10,
-        [EnumMember] Ear = 11,
+        [EnumMember] Ear = AC,
         [EnumMember] Sound = 12,
         [EnumMember] Vibration = 13,
         [EnumMember] Receiver = 14,
@@ -207,7 +167,6 @@ namespace Common.Interfaces.Enums
         /// names apart.
         /// </summary>
         Side = Left | Right, // <= old name of Both
-        None = Undefined,
         LeftSelector = 1 << 10,
         RightSelector = 1 << 11,
         External = 2 << 24,
@@ -297,7 +256,7 @@ namespace Common.Interfaces.Enums
         TypeC = 1 << 27
     }
 
-    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, General, Unknown, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest, None = Undefined }
+    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
 
     /// <summary>
     /// The numeric values are shared with the audio layer, so entries cannot be renumbered or
@@ -747,7 +706,7 @@ namespace Common.Interfaces.Enums
     public enum WrCalculationMethod { Undefined, FirstAbove, Aproximate, BestScore, PresentationPoint, Product, FivePointSrt, Upper, Interpolation, Closest }
     public enum AutoAudiometryTestMethod { Undefined, Ascending, Bracketing, ThreeMinuteTest, ContinuousTest }
 
-    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, Tested, Reviewed, Invalid, Good, Present, Responded, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, OverMax, Cleared, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable, None = Undefined, Valid = Heard, Normal = Heard }
+    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, Tested, Reviewed, Invalid, Good, Present, Responded, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, OverMax, Cleared, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable, Valid = Heard, Normal = Heard }
 
     /// <summary>
     /// Left and Right are 0 and 1, so they can be used directly as array indices; Undefined is -1
