@@ -302,13 +302,13 @@ namespace Modules.AudModule.Tinnitus.ViewModels
                 Channel1.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.Left);
                 Channel1.PulseType = PulseType.Continuous;
                 Channel1.Frequency = 1000;
-                Channel1.SignalType = SignalType.FreewayEq;
+                Channel1.SignalType = SignalType.Tinnitus;
                 Channel1.Level = 65;
                 Channel2.IsSignalPresented = false;
                 Channel2.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.Right);
                 Channel2.PulseType = PulseType.Continuous;
                 Channel2.Frequency = 1000;
-                Channel2.SignalType = SignalType.FreewayEq;
+                Channel2.SignalType = SignalType.Tinnitus;
                 Channel2.Level = 65;
 
                 // base.Activate runs after the channel defaults, so the base setup works on the

@@ -219,7 +219,7 @@ namespace Tests.AudBaseModule
             Assert.Equal("List 2", wordPlayer.WordListName);
             Assert.Equal("boat", materialViewModel.SelectedWord.Text);
             Assert.False(wordPlayer.IsBinaural);
-            Assert.Equal(SignalType.Invalid, wordPlayer.DefaultMaskingSignalType);
+            Assert.Equal(SignalType.Undefined, wordPlayer.DefaultMaskingSignalType);
 
             wordPlayer.Advance(-1);
             Assert.Equal("List 1", wordPlayer.WordListName);

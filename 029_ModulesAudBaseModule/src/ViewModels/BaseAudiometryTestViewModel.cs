@@ -69,7 +69,7 @@ namespace Modules.AudBaseModule.ViewModels
 
         protected Earside m_signalChannelSide;
 
-        protected SignalType m_maskingSignalType = SignalType.LowPassNoise;
+        protected SignalType m_maskingSignalType = SignalType.NarrowbandMasking;
 
         protected PulseType m_pulseType = PulseType.Continuous;
         protected AudioMode m_audioMode = AudioMode.HL;
@@ -1608,25 +1608,25 @@ namespace Modules.AudBaseModule.ViewModels
         {
             if (signalTypes == null)
             {
-                // Only Rmsn and Maybts have default lists. Any other type, without an explicit
+                // Only ToneMasking and SpeechMasking have default lists. Any other type, without an explicit
                 // list, leaves the masking signals view model unchanged.
-                if (signalType == CustomSignalType.Rmsn)
+                if (signalType == CustomSignalType.ToneMasking)
                 {
                     signalTypes = new List<SignalType>(4)
                     {
-                        SignalType.LowPassNoise,
-                        SignalType.InputBasedInverse,
-                        SignalType.UnWeightedLowPassNoiseWithPromote,
-                        SignalType.FpSpectrum
+                        SignalType.NarrowbandMasking,
+                        SignalType.WhiteNoise,
+                        SignalType.SpeechNoise,
+                        SignalType.PinkNoise
                     };
                 }
-                else if (signalType == CustomSignalType.Maybts)
+                else if (signalType == CustomSignalType.SpeechMasking)
                 {
                     signalTypes = new List<SignalType>(3)
                     {
-                        SignalType.InputBasedInverse,
-                        SignalType.UnWeightedLowPassNoiseWithPromote,
-                        SignalType.FpSpectrum
+                        SignalType.WhiteNoise,
+                        SignalType.SpeechNoise,
+                        SignalType.PinkNoise
                     };
                 }
                 else
@@ -1637,7 +1637,7 @@ namespace Modules.AudBaseModule.ViewModels
             m_maskingSignalsViewModel = new MaskingSignalsViewModel(signalTypes,
                 m_audViewModel.AudCore.CustomSignalManager, signalType);
 
-            if (SignalType == SignalType.SpeechShapedDynamic || SignalType == SignalType.SpeechShapedNoiseFs)
+            if (SignalType == SignalType.Wave || SignalType == SignalType.Cd)
             {
                 // Add empty input based signal
                 m_maskingSignalsViewModel.InputBasedMaskingSignal = new MaskingSignalViewModel(SignalType);

@@ -67,7 +67,7 @@ namespace Modules.AudBaseModule.ViewModels
         {
             SignalType = SpeechSettings.DefaultSignal;
             m_level = SpeechSettings.DefaultLevel;
-            m_maskingSignalType = SignalType.StationaryNoise;
+            m_maskingSignalType = SignalType.SpeechNoise;
 
             // The filter shows only curves matching the current audio mode; the base collection is
             // attached later and OnAudioModeChanged refilters.
@@ -1519,7 +1519,7 @@ namespace Modules.AudBaseModule.ViewModels
                         Earside = m_wordlistSaveState.Earside.Value;
                 }
 
-                if (WordPlayerViewModel.DefaultMaskingSignalType != SignalType.Invalid)
+                if (WordPlayerViewModel.DefaultMaskingSignalType != SignalType.Undefined)
                 {
                     m_wordlistSaveState.MaskingSignalType ??= MaskingSignalType; 
                     MaskingSignalType = WordPlayerViewModel.DefaultMaskingSignalType;

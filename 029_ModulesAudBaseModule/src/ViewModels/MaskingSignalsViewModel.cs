@@ -44,7 +44,7 @@ namespace Modules.AudBaseModule.ViewModels
 
         public SignalType SignalType
         {
-            get { return m_selectedMaskingSignalViewModel?.SignalType ?? SignalType.None; }
+            get { return m_selectedMaskingSignalViewModel?.SignalType ?? SignalType.Undefined; }
             set
             {
                 // Setting a signal type that is not offered is ignored and the current selection

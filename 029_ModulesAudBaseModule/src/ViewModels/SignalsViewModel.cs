@@ -11,16 +11,16 @@ using Seldavex.MvvmTools.Commands;
 namespace Modules.AudBaseModule.ViewModels
 {
 	/// <summary>
-	/// Lists the signal types that can be chosen. Numbers and None are always offered, followed by
+	/// Lists the signal types that can be chosen. Tone and Warble are always offered, followed by
 	/// the signals from the settings.
 	/// </summary>
 	public class SignalsViewModel : PropertyChangeHelper
 	{
-		private static readonly List<SignalType> c_permanentSignals = new List<SignalType>(2) { SignalType.Numbers, SignalType.None };
+		private static readonly List<SignalType> c_permanentSignals = new List<SignalType>(2) { SignalType.Tone, SignalType.Warble };
 		private readonly ObservableCollection<SignalType> m_availableSignals = new ObservableCollection<SignalType>();
 
 		private Common.Config.TestSettings.Common.ISignalSettings m_signalSettings;
-		protected SignalType m_signalType = SignalType.Numbers;
+		protected SignalType m_signalType = SignalType.Tone;
 
 		/// <summary>
 		/// Represents signal used as patient response

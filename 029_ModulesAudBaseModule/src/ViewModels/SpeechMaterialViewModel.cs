@@ -87,7 +87,7 @@ namespace Modules.AudBaseModule.ViewModels
             SuiteProps.Dialog.ShowDialog(m_speechMaterialSelectorViewModel);
         }
 
-        public IEnumerable<ISpeechMaterial> SpeechMaterials => m_speechMaterials ?? (m_speechMaterials = m_speechMaterialManager.SpeechMaterials.Where(n => n.Type == SpeechMaterialType.SpeechMaterial));
+        public IEnumerable<ISpeechMaterial> SpeechMaterials => m_speechMaterials ?? (m_speechMaterials = m_speechMaterialManager.SpeechMaterials.Where(n => n.Type == SpeechMaterialType.Normal));
         /// <summary>
         /// Cached after the first lookup and not cleared by Refresh, so a null result is looked up
         /// again on each access.

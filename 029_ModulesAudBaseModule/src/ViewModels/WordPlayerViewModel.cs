@@ -107,7 +107,7 @@ namespace Modules.AudBaseModule.ViewModels
         public bool IsBinaural => SelectedWordList?.IsBinaural == true;
         // A list that names no masking signal asks for none.
         public SignalType DefaultMaskingSignalType =>
-            SelectedWordList == null || SelectedWordList.MaskingSignal == SignalType.Undefined ? SignalType.Invalid : SelectedWordList.MaskingSignal;
+            SelectedWordList?.MaskingSignal ?? SignalType.Undefined;
         public bool DefaultMaskingForced => HasMaskingFlag(MaskingFlags.Forced);
         public bool DefaultLevelsLocked => HasMaskingFlag(MaskingFlags.Locked);
         public bool DefaultIsMaskingLevelOffset => HasMaskingFlag(MaskingFlags.LevelIsOffset);

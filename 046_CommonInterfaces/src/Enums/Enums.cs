@@ -329,8 +329,8 @@ namespace Common.Interfaces.Enums
         /// CustomSpeech1 through CustomSpeechLast form a contiguous range.
         /// </summary>
         CustomSpeechLast = CustomSpeech10,
-        None = Undefined,
-        Continuous = Tone,
+        None = 52,
+        Continuous = 53,
         Autoscale = 54,
         NoiseDistortions = 55,
         ThrershichIpsilateralSpeech = 56,
@@ -350,22 +350,12 @@ namespace Common.Interfaces.Enums
         FilteredVoice = 70,
         ParkingLot = 71,
         Camera = 72,
-        User = External,
-        SpeechMaterial = Speech,
-        Female = Speech,
-        Mono = Tone,
         OpenOrCustom = 77,
         Stable = 78,
         Custom1 = 79,
         Custom2 = 80,
         BinauralTone = 81,
         Audio = 82,
-        FreewayEq = Tinnitus,
-        Numbers = Tone,
-        LowPassNoise = NarrowbandMasking,
-        InputBasedInverse = WhiteNoise,
-        UnWeightedLowPassNoiseWithPromote = SpeechNoise,
-        FpSpectrum = PinkNoise,
         NoSignalApplied = 89,
         WhiteNoiseUnMasked = 90,
         SpeechNoiseUnMasked = 91,
@@ -424,12 +414,9 @@ namespace Common.Interfaces.Enums
         MediaFile = 144,
         NotAvailable = 145,
         VAD = 146,
-        SpeechShapedDynamic = Wave,
-        SpeechShapedNoiseFs = Cd,
         NarrowBandNoiseCenter500 = 149,
         FmNbn = 150,
-        StationaryNoise = SpeechNoise,
-        Invalid = Undefined,
+        StationaryNoise = 151,
         AuxiliarySignalTinnitusMatching = 153,
         SSpeech = 154,
         MidnoiseQs = 155,
@@ -439,11 +426,7 @@ namespace Common.Interfaces.Enums
         LevelString = 159,
         Noise = 160,
         Tones = 161,
-        CustomSignal = 162,
-        RightHeadphones = Tone,
-        LeftHeadphones = Warble,
-        Boneosciliator = PedN,
-        Soundfield = Narrowband
+        CustomSignal = 162
     }
 
     [Flags]
@@ -457,9 +440,7 @@ namespace Common.Interfaces.Enums
         None = 0,
         Noise = 16,
         Modulated = 32,
-        VROA = 64,
-        Rmsn = ToneMasking,
-        Maybts = SpeechMasking
+        VROA = 64
     }
 
     /// <summary>

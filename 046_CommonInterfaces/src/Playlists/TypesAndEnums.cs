@@ -63,7 +63,6 @@ public enum SpeechMaterialType {
 	/// REM signal.
 	/// </summary>
 	RemSignal,
-	SpeechMaterial = Normal
 }
 
 /// <summary>

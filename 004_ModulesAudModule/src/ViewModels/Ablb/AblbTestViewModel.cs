@@ -204,7 +204,7 @@ namespace Modules.AudModule.ViewModels.Ablb
             if (propertyChangedEventArgs.PropertyName == "SelectedOutputViewModel" && m_outputsViewModel != null)
             {
                 var frequencies = m_outputsViewModel.SelectedOutputViewModel.Transducer.Calibration.GetCalibratedFrequencies(
-                    Earside.Left, SignalType.Continuous);
+                    Earside.Left, SignalType.Tone);
                 if (!frequencies.Contains(m_frequency))
                 {
                     // Moves to the next calibrated frequency above the current one. When there is
@@ -376,14 +376,14 @@ namespace Modules.AudModule.ViewModels.Ablb
                 SignalChannel.IsSignalPresented = false;
                 SignalChannel.PulseType = PulseType.Continuous;
                 SignalChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.Left);
-                SignalChannel.SignalType = SignalType.Continuous;
+                SignalChannel.SignalType = SignalType.Tone;
                 SignalChannel.Frequency = m_frequency;
 
                 MaskingChannel.Level = m_levels[1];
                 MaskingChannel.IsSignalPresented = false;
                 MaskingChannel.PulseType = PulseType.Continuous;
                 MaskingChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.Right);
-                MaskingChannel.SignalType = SignalType.Continuous;
+                MaskingChannel.SignalType = SignalType.Tone;
                 MaskingChannel.Frequency = m_frequency;
 
                 ((INotifyPropertyChanged)SignalChannel).PropertyChanged += OnSignalChannelPropertyChanged;

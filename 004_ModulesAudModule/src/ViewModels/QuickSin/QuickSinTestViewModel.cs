@@ -562,7 +562,7 @@ namespace Modules.AudModule.ViewModels.QuickSin
                     SignalChannel.Level = m_level;
                     SignalChannel.PulseType = PulseType.Continuous;
                     SignalChannel.OutputChannel = OutputsViewModel.CreateOutputChannel(EffectiveSignalEarside);
-                    SignalChannel.SignalType = SignalType.SpeechMaterial;
+                    SignalChannel.SignalType = SignalType.Speech;
                     // Frequency 0 selects noise in HL for speech material.
                     SignalChannel.Frequency = 0; // Noise in HL
                     SignalChannel.InputChannel = 0;
@@ -576,7 +576,7 @@ namespace Modules.AudModule.ViewModels.QuickSin
                     // The masking channel gets an output and presents a signal only in binaural
                     // mode. Otherwise its output is null.
                     MaskingChannel.OutputChannel = IsLevelBinaural ? OutputsViewModel.CreateOutputChannel(EffectiveMaskingEarside) : null;
-                    MaskingChannel.SignalType = SignalType.SpeechMaterial;
+                    MaskingChannel.SignalType = SignalType.Speech;
                     MaskingChannel.Frequency = 0; // Noise in HL
                     MaskingChannel.InputChannel = 0;
                     MaskingChannel.IsSignalPresented = IsLevelBinaural;

@@ -215,14 +215,14 @@ namespace Modules.AudModule.ViewModels.Stenger
                     SignalChannel.IsSignalPresented = false;
                     SignalChannel.PulseType = PulseType;
                     SignalChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.Left);
-                    SignalChannel.SignalType = SignalType.Mono;
+                    SignalChannel.SignalType = SignalType.Tone;
                     SignalChannel.Frequency = m_frequency;
 
                     MaskingChannel.Level = m_level2;
                     MaskingChannel.IsSignalPresented = false;
                     MaskingChannel.PulseType = PulseType;
                     MaskingChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.Right);
-                    MaskingChannel.SignalType = SignalType.Mono;
+                    MaskingChannel.SignalType = SignalType.Tone;
                     MaskingChannel.Frequency = m_frequency;
 
                     // These subscriptions are removed in Deactivate. The two methods must stay

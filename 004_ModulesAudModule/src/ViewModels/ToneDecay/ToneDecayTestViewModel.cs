@@ -301,7 +301,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
                 // The tone is continuous and stays off until Start presents it.
                 SignalChannel.PulseType = PulseType.Continuous;
                 SignalChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(m_audViewModel.Earside);
-                SignalChannel.SignalType = SignalType.Continuous;
+                SignalChannel.SignalType = SignalType.Tone;
                 SignalChannel.Frequency = m_frequency;
                 SignalChannel.Level = Level;
                 SignalChannel.IsSignalPresented = false;

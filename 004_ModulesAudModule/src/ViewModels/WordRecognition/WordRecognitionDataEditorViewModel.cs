@@ -128,7 +128,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
             data.Signal = SignalType.Speech;
             // Only binaural curves get a masking signal, and it copies the speech signal.
             // Single-ear curves start without masking.
-            data.MaskingSignal = m_selectedEarside.IsBinaural() ? data.Signal : SignalType.None;
+            data.MaskingSignal = m_selectedEarside.IsBinaural() ? data.Signal : SignalType.Undefined;
             data.TransducerData = new Common.Data.Aud.Common.TransducerData(m_selectedTransducer, m_selectedEarside);
             data.ThresholdType = ThresholdType.SD50;
             m_wrDataSet.Add(data);

@@ -718,7 +718,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
             if (CurrentCurveData.TransducerData?.Equals(m_outputsViewModel.Transducer, Earside) != true)
                 CurrentCurveData.TransducerData = m_outputsViewModel.CreateTransducerData(Earside);
             CurrentCurveData.Signal = SignalType;
-            CurrentCurveData.MaskingSignal = (IsLevelBinaural ? SignalType.Female : EffectiveMaskingSignalType);
+            CurrentCurveData.MaskingSignal = (IsLevelBinaural ? SignalType.Speech : EffectiveMaskingSignalType);
             CurrentCurveData.MaskingEarside = EffectiveMaskingEarside;
             CurrentCurveData.MaskingTransducerData = IsLevelBinaural ? null :
                 CurrentCurveData.HaveMasked && OutputsViewModel.Transducer != MaskingOutputsViewModel.Transducer ? new TransducerData(MaskingOutputsViewModel.Transducer, CurrentCurveData.MaskingEarside) : null;
@@ -838,7 +838,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
                     AudioMode = m_audioMode,
                     IsAided = m_isAided,
                     Signal = SignalType,
-                    MaskingSignal = (IsLevelBinaural ? SignalType.Female : EffectiveMaskingSignalType),
+                    MaskingSignal = (IsLevelBinaural ? SignalType.Speech : EffectiveMaskingSignalType),
                     TransducerData = m_outputsViewModel.CreateTransducerData(Earside)
                 };
 

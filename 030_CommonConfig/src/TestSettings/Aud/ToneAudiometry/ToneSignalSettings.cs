@@ -19,9 +19,9 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         /// instance, so code that changes it would change the defaults for every instance.
         /// </summary>
         static readonly IList<SignalType> c_defaultSignals = new List<SignalType> {
-                SignalType.RightHeadphones,
-                SignalType.Soundfield,
-                SignalType.Boneosciliator
+                SignalType.Tone,
+                SignalType.Narrowband,
+                SignalType.PedN
             };
 
         #endregion
@@ -31,9 +31,9 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         public ToneSignalSettings()
             : base(c_defaultSignals)
         {
-            // Must be one of the values the DefaultSignal property allows. RightHeadphones is in
+            // Must be one of the values the DefaultSignal property allows. Tone is in
             // that list.
-            m_defaultSignal = SignalType.RightHeadphones;
+            m_defaultSignal = SignalType.Tone;
         }
 
         #endregion
@@ -46,11 +46,11 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         #region Public Properties
 
         /// <summary>
-        /// Only bone and soundfield can be chosen here, even though the defaults also include
-        /// RightHeadphones.
+        /// Only PedN and narrowband can be chosen here, even though the defaults also include
+        /// Tone.
         /// </summary>
         [Attributes.Group(Groups.Signal_Group)]
-        [AvailableValuesList(SignalType.Boneosciliator, SignalType.Soundfield)]
+        [AvailableValuesList(SignalType.PedN, SignalType.Narrowband)]
         [View(ViewType.ListCheckbox)]
         [Label(Labels.Signals_Desc)]
         public override AsyncObservableCollection<SignalType> Signals
@@ -60,7 +60,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         }
 
         [Attributes.Group(Groups.Signal_Group)]
-        [AvailableValuesList(SignalType.RightHeadphones, SignalType.LeftHeadphones, SignalType.Boneosciliator, SignalType.Soundfield)]
+        [AvailableValuesList(SignalType.Tone, SignalType.Warble, SignalType.PedN, SignalType.Narrowband)]
         [View(ViewType.ListRadioButton)]
         [Label(Labels.DefaultSignal_Desc)]
         public override SignalType DefaultSignal

@@ -299,7 +299,7 @@ namespace Modules.AudModule.ACT.ViewModels
             if (transducer != null)
             {
                 foreach (var frequency in audiogram.Keys)
-                    retSpl[frequency] = transducer.GetRETSPL(SignalType.Mono, frequency);
+                    retSpl[frequency] = transducer.GetRETSPL(SignalType.Tone, frequency);
             }
 
             return m_filterGenerator.GenerateSignalFilter(audiogram, FilterOrder, retSpl, MaxSpl);

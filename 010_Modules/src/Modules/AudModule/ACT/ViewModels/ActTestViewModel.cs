@@ -204,7 +204,7 @@ namespace Modules.AudModule.ACT.ViewModels
                 Channel1.IsSignalPresented   = false;
                 Channel1.OutputChannel       = m_outputsViewModel.CreateOutputChannel(Earside.Left);
                 Channel1.PulseType           = PulseType.ContPulse;
-                Channel1.SignalType          = SignalType.User;
+                Channel1.SignalType          = SignalType.External;
                 Channel1.ExternalAudioStream = ActControl.ExternalSignal;
                 Channel1.EqualizerType       = SpeechEqType.ACT;
                 Channel1.InputChannel        = 0;
@@ -213,7 +213,7 @@ namespace Modules.AudModule.ACT.ViewModels
                 Channel2.IsSignalPresented   = false;
                 Channel2.OutputChannel       = m_outputsViewModel.CreateOutputChannel(Earside.Right);
                 Channel2.PulseType           = PulseType.ContPulse;
-                Channel2.SignalType          = SignalType.User;
+                Channel2.SignalType          = SignalType.External;
                 Channel2.ExternalAudioStream = ActControl.ExternalSignal;
                 Channel2.EqualizerType       = SpeechEqType.ACT;
                 Channel2.InputChannel        = 1;
