@@ -1178,7 +1178,6 @@ namespace Common.Interfaces.Enums
         ManufacturerDefault = 191,
         Narrowband = 192,
         Custom = 193,
-        Gain = 194,
         OeReOrOer = 195,
         ClosedEarRemModel = 196,
         ClosedEarRemModelSpeech = 197,
