@@ -1,328 +1,327 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.IO;
 using System.Linq;
-using System.Threading;
-using System.Windows;
 using Common.Data.Aud.ACT;
-using Common.Data.Aud.Common;
-using Common.Data.Aud.QuickSin;
-using Common.Data.Aud.Speech;
+using Common.Data.Aud.Ablb;
+using Common.Data.Aud.Audiometry;
+using Common.Data.Aud.Sisi;
 using Common.Data.Aud.Stenger;
-using Common.Data.Tinnitus;
+using Common.Data.Aud.ToneDecay;
+using Common.Data.Aud.QuickSin;
+using Common.Data.Aud.SpeechRecognition;
+using Common.Data.Aud.WordRecognition;
+using Common.Config.Suite;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Playlists;
+using Cores.AudCalibration.ViewModels;
+using Seldavex.MvvmTools.Helpers.Interfaces;
+using Seldavex.MvvmTools.Services;
 using Modules.AudBaseModule.ViewModels;
-using Modules.AudModule.ACT.Models;
 using Modules.AudModule.ACT.ViewModels;
-using Modules.AudModule.Tinnitus.ViewModels;
 using Modules.AudModule.ViewModels.Ablb;
 using Modules.AudModule.ViewModels.QuickSin;
 using Modules.AudModule.ViewModels.Sisi;
+using Modules.AudModule.ViewModels.SpeechRecognition;
 using Modules.AudModule.ViewModels.Stenger;
+using Modules.AudModule.ViewModels.ToneDecay;
+using Modules.AudModule.ViewModels.Tone;
+using Modules.AudModule.ViewModels.WordRecognition;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.AudModule
 {
     /// <summary>
-    /// The audiometry module's test screens on the shipped simulated device. Under Mono the tone
-    /// audiometry, speech and word recognition screens cannot be built (their audiogram and speech
-    /// graph view models take WPF brushes from the running application's resources), and the tone
-    /// decay screen cannot activate (it starts from the tone audiometry screen of the module); their
-    /// jobs are tested through the data classes they store through.
+    /// The audiometry module's tests as a user runs them in the Studio, on the demo device.
     /// </summary>
+    [Collection(StudioStart.Collection)]
     public class AudModuleTests
     {
         [Fact]
-        public void ToneThresholdIsStoredOnTheAudiogramOfTheEarAndFrequencyAndReadBackByTheTests()
+        public void ThresholdsOfBothEarsAtTwoFrequenciesAreStoredSavedAndReadBack()
         {
-            using var fixture = new AudFixture();
-            fixture.StoreThreshold(Earside.Left, 2000, 30);
-            fixture.StoreThreshold(Earside.Left, 2000, 45);
-            fixture.StoreThreshold(Earside.Right, 2000, 10);
+            using var aud = new AudStudio();
+            var tone = aud.Select<AudiometryTestViewModel>();
+            Assert.True(tone.IsTestActionEnabled);
 
-            var stenger = new StengerTestViewModel(fixture.Controller, fixture.AudViewModel);
-            var left = stenger.GetCommonAudiogram(Earside.Left, null, AudioMode.HL);
+            foreach (var (ear, frequency, level) in new[] { (Earside.Right, 1000, 20), (Earside.Right, 4000, 35), (Earside.Left, 1000, 25), (Earside.Left, 4000, 40) })
+            {
+                if (tone.Earside != ear)
+                    tone.SwitchEarsideCommand.Execute(null);
+                while (tone.Frequency != frequency)
+                    tone.FrequencyUpCommand.Execute(null);
+                tone.Level = level;
+                tone.IsSignalPresented = true;
+                aud.Respond();
+                tone.IsSignalPresented = false;
+                tone.StorePointCommand.Execute(AudStatus.Heard);
+            }
+            aud.Save();
 
-            Assert.Equal(45, left.FindLevel(2000));
-            Assert.Single(left);
-            Assert.Equal(10, stenger.GetCommonAudiogram(Earside.Right, null, AudioMode.HL).FindLevel(2000));
+            aud.Reopen();
+            var curves = aud.Session.OfType<AudiometryDataSet>().Single();
+            Assert.Same(curves, aud.Select<AudiometryTestViewModel>().DataSet);
+            Assert.Equal(new[] { (1000, 20.0), (4000, 35.0) }, curves.Single(c => c.Earside == Earside.Right).Select(p => (p.Frequency, p.Level)));
+            Assert.Equal(new[] { (1000, 25.0), (4000, 40.0) }, curves.Single(c => c.Earside == Earside.Left).Select(p => (p.Frequency, p.Level)));
+        }
+    
+        /// <summary>
+        /// On the word list panel a word is played and scored right; the score plays the next word,
+        /// which is scored wrong.
+        /// </summary>
+        private static SpeechDataPointScore ScoreTwoWords(AudStudio aud, BaseSpeechTestViewModel test)
+        {
+            var player = aud.Aud.WordPlayerViewModel;
+            var material = aud.Aud.SpeechMaterialViewModel;
+            test.ActiveSidePanel = test.SidePanels[1];
+            var first = material.SelectedWord;
+            player.PlayWordCommand.Execute(null);
+            StudioStart.WaitFor(() => !player.IsPlaying);
+            test.StoreScoreCommand.Execute(1.0);
+            Assert.Same(material.SelectedWordList.Words[material.SelectedWordList.Words.IndexOf(first) + 1], material.SelectedWord);
+            Assert.True(player.IsPlaying);
+            StudioStart.WaitFor(() => !player.IsPlaying);
+            test.StoreScoreCommand.Execute(0.0);
+            StudioStart.WaitFor(() => !player.IsPlaying);
+            var point = test.CurrentDataPoint;
+            return new SpeechDataPointScore(point.Level, point.Score, point.Select(w => (w.Text, w.Weight)).ToArray());
+        }
+
+        private sealed class SpeechDataPointScore
+        {
+            public SpeechDataPointScore(double level, double? score, (string, double)[] words) { Level = level; Score = score; Words = words; }
+            public double Level { get; }
+            public double? Score { get; }
+            public (string, double)[] Words { get; }
         }
 
         [Fact]
-        public void StengerStoresOnePositiveResultPerFrequencyWithTheLevelsOfBothEars()
+        public void WordRecognitionAndSpeechRecognitionScoreTheWordsPlayedOneAfterTheOther()
         {
-            using var fixture = new AudFixture();
-            var stenger = new StengerTestViewModel(fixture.Controller, fixture.AudViewModel);
-            stenger.Activate(true);
+            using var aud = new AudStudio();
+            var wordRecognition = aud.Select<WordRecognitionTestViewModel>();
+            var material = aud.Aud.SpeechMaterialViewModel;
+            material.SelectedSpeechMaterial = material.SpeechMaterials.Single(m => m.Name == "Words");
+            wordRecognition.Level = 50;
+            var words = ScoreTwoWords(aud, wordRecognition);
+            Assert.Equal((50.0, 50.0), (words.Level, words.Score.Value));
+            Assert.Equal(new[] { ("house", 1.0), ("tree", 0.0) }, words.Words);
+            Assert.Contains(wordRecognition.CurrentDataPoint, aud.Session.OfType<WordRecognitionDataSet>().Single().SelectMany(c => c));
 
-            stenger.Frequency = 1000;
-            stenger.Level = 40;
-            stenger.Level2 = 50;
-            stenger.StoreCommand.Execute(null);
-            stenger.Level = 35;
-            stenger.StoreCommand.Execute(null);
-
-            var point = Assert.Single(stenger.StengerCurveData);
-            Assert.Equal((1000, 35, 50, true), (point.Frequency, point.LevelLeft, point.LevelRight, point.IsPositive));
-            Assert.True(stenger.DataSet.IsStengerPositive());
-            Assert.Same(stenger.DataSet, fixture.Session.Single(d => d.TestId == TestId.Stenger));
-            stenger.Deactivate(true);
+            var speechRecognition = aud.Select<SpeechRecognitionTestViewModel>();
+            speechRecognition.Level = 40;
+            speechRecognition.SpeechRecognitionSettings.AutoPlayNextWord = true;
+            var point = ScoreTwoWords(aud, speechRecognition);
+            Assert.Equal((40.0, 50.0), (point.Level, point.Score.Value));
+            Assert.Equal(new[] { ("boat", 1.0), ("car", 0.0) }, point.Words);
+            Assert.Contains(speechRecognition.CurrentDataPoint, aud.Session.OfType<SpeechRecognitionDataSet>().Single().SelectMany(c => c));
         }
 
         [Fact]
-        public void AblbStoresTheBalancedLevelsOfBothEarsAtTheFrequency()
+        public void ThePlaylistPlayerOfASpeechTestPlaysTheChosenTrackToItsEnd()
         {
-            using var fixture = new AudFixture();
-            var ablb = new AblbTestViewModel(fixture.Controller, fixture.AudViewModel);
-            ablb.Activate(true);
+            using var aud = new AudStudio();
+            var speech = aud.Select<WordRecognitionTestViewModel>();
+            speech.SignalType = SignalType.Wave;
+            var player = aud.Aud.FilePlayerViewModel;
+            player.Playlist = aud.Aud.PlaylistManager.Playlists.Single(p => p.Name == "Words");
+            player.SelectedTrack = player.Playlist.AudioTracks[1];
+            Assert.Equal(1000, player.Length);
+            Assert.True(player.PlayCommand.CanExecute(null));
 
-            ablb.LeftLevel = 60;
-            ablb.RightLevel = 45;
-            ablb.StoreCommand.Execute(null);
-
-            var point = Assert.Single(ablb.AblbCurveData);
-            Assert.Equal((1000, 60, 45), (point.Frequency, point.LevelLeft, point.LevelRight));
-            Assert.Same(ablb.AblbCurveData, fixture.Session.OfType<Common.Data.Aud.Ablb.AblbDataSet>().Single().Single());
-            ablb.Deactivate(true);
+            player.PlayCommand.Execute(null);
+            StudioStart.WaitFor(() => player.MediaPlayer.IsPlaying);
+            StudioStart.WaitFor(() => !player.MediaPlayer.IsPlaying);
+            Assert.Equal(1000, player.MediaPlayer.Position);
         }
 
         [Fact]
-        public void SisiCountsAResponseToAPresentationOnTheTestedEarAndFrequency()
+        public void QuickSinAfterASpeechTestPlaysTheSentencesAndStoresTheSnrLossOfTheWordsRepeated()
         {
-            using var fixture = new AudFixture();
-            var sisi = new SisiTestViewModel(fixture.Controller, fixture.AudViewModel);
-            sisi.Activate(true);
-            sisi.Frequency = 1000;
+            using var aud = new AudStudio();
+            var speech = aud.Select<WordRecognitionTestViewModel>();
+            Assert.Equal(new[] { SignalType.WhiteNoise, SignalType.SpeechNoise, SignalType.PinkNoise }, speech.MaskingSignalsViewModel.MaskingSignals.Select(m => m.SignalType).ToArray());
+            Assert.Equal(SignalType.SpeechNoise, speech.MaskingSignalType);
+            var quickSin = aud.Select<QuickSinTestViewModel>();
+            var player = aud.Aud.WordPlayerViewModel;
+            Assert.Equal("List 3", quickSin.SelectedList.ListName);
+
+            for (var sentence = 0; sentence < 6; sentence++)
+            {
+                (sentence == 0 ? quickSin.PlayCommand : quickSin.NextCommand).Execute(null);
+                Assert.True(player.IsPlaying);
+                StudioStart.WaitFor(() => !player.IsPlaying);
+                foreach (var word in quickSin.CurrentSentence.Words.Where(w => w.IsScoreable).Take(sentence == 0 ? 5 : 3))
+                    word.IsScored = true;
+            }
+            quickSin.FinishCommand.Execute(null);
+
+            var point = aud.Session.OfType<QuickSinDataSet>().Single().Single();
+            Assert.Equal((3, 25.5 - 20), (point.SetNumber, point.SnrLoss));
+            Assert.Equal(5.5, quickSin.AverageSnrLoss);
+        }
+    
+        private static void At2kHz(BaseToneTestViewModel test)
+        {
+            while (test.Frequency != 2000)
+                test.FrequencyUpCommand.Execute(null);
+        }
+
+        [Fact]
+        public void SisiCountsTheResponseToAnIncrementAt2kHz()
+        {
+            using var aud = new AudStudio();
+            var sisi = aud.Select<SisiTestViewModel>();
+            At2kHz(sisi);
             sisi.Level = 30;
 
             sisi.StartStopAction(true, null);
             // The first increment comes 4 s after the start; the patient answers it at once.
             var deadline = DateTime.Now.AddSeconds(8);
             while (sisi.ControlState != SisiControlState.Present && DateTime.Now < deadline)
-                Thread.Sleep(20);
-            var response = (SoftPatientResponse)fixture.AudViewModel.PatientResponse;
-            response.IsPushed = true;
-            response.IsPushed = false;
+                System.Threading.Thread.Sleep(20);
+            aud.Respond();
             sisi.StartStopAction(true, null);
 
-            var point = sisi.RightDataCurve.Single(p => p.Frequency == 1000);
+            var point = sisi.RightDataCurve.Single(p => p.Frequency == 2000);
             Assert.Equal((30, 1, 1), (point.Level, point.PresentationCount, point.DetectionCount));
-            Assert.All(sisi.LeftDataCurve, p => Assert.Null(p.PresentationCount));
-            sisi.Deactivate(true);
-        }
-
-        private class WordList : IWordList
-        {
-            public string Name { get; set; }
-            public string Type { get; set; }
-            public Earside Earside => Earside.Both;
-            public int TrackIndex => 1;
-            public bool IsBinaural => false;
-            public MaskingFlags MaskingFlags => MaskingFlags.None;
-            public SignalType MaskingSignal => SignalType.Undefined;
-            public int MaskingLevel => 0;
-            public List<IWord> Words { get; } = new List<IWord>();
-        }
-
-        private static QuickSinSentenceListViewModel QuickSinList(string name, string type = "")
-        {
-            var list = new WordList { Name = name, Type = type };
-            for (var i = 0; i < 6; i++)
-                list.Words.Add(new Common.Playlists.Word($"the &small &dog &ran &to &home{i}", i * 4000, i * 4000 + 3000));
-            return new QuickSinSentenceListViewModel(list);
+            Assert.Contains(sisi.RightDataCurve, aud.Session.OfType<SisiDataSet>().Single());
         }
 
         [Fact]
-        public void QuickSinSnrLossIsTwentyFivePointFiveLessTheWordsMarkedRightAveragedForTheEar()
+        public void AblbStoresTheBalancedLevelsOfBothEarsAt2kHz()
         {
-            using var fixture = new AudFixture();
-            var dataSet = new QuickSinDataSet();
-            foreach (var (name, right) in new[] { ("List 3", 20), ("List 4", 12) })
+            using var aud = new AudStudio();
+            var ablb = aud.Select<AblbTestViewModel>();
+            At2kHz(ablb);
+            ablb.LeftLevel = 60;
+            ablb.RightLevel = 45;
+            ablb.StoreCommand.Execute(null);
+
+            var point = Assert.Single(ablb.AblbCurveData);
+            Assert.Equal((2000, 60, 45), (point.Frequency, point.LevelLeft, point.LevelRight));
+            Assert.Same(ablb.AblbCurveData, aud.Session.OfType<AblbDataSet>().Single().Single());
+        }
+
+        [Fact]
+        public void StengerStoresAPositiveResultAt2kHzWithTheLevelsOfBothEars()
+        {
+            using var aud = new AudStudio();
+            var stenger = aud.Select<StengerTestViewModel>();
+            At2kHz(stenger);
+            stenger.Level = 40;
+            stenger.Level2 = 50;
+            stenger.StoreCommand.Execute(null);
+
+            var point = Assert.Single(stenger.StengerCurveData);
+            Assert.Equal((2000, 40, 50, true), (point.Frequency, point.LevelLeft, point.LevelRight, point.IsPositive));
+            Assert.Same(stenger.DataSet, aud.Session.OfType<StengerDataSet>().Single());
+        }
+
+        [Fact]
+        public void ToneDecayAt2kHzRecordsThePatientsHoldAndIsSavedWithTheSession()
+        {
+            using var aud = new AudStudio();
+            var decay = aud.Select<ToneDecayTestViewModel>();
+            At2kHz(decay);
+            decay.Level = 40;
+
+            decay.StartStopAction(true, null);
+            aud.Respond();
+            decay.StartStopAction(true, null);
+            aud.Save();
+
+            aud.Reopen();
+            var point = aud.Session.OfType<ToneDecayDataSet>().Single().Single(c => c.Earside == Earside.Right).Single(p => p.Frequency == 2000);
+            Assert.Equal(new[] { 40, 40, 40, 40, 40, 45, 45 }, point.Select(t => (int)t.Level));
+            Assert.Equal(2, point.Count(t => t.IsButtonDown));
+        }
+    
+        [Fact]
+        public void ActScoresTheContrastWhereTheResponsesTurnAndIsSaved()
+        {
+            using var aud = new AudStudio();
+            var act = aud.Select<ActTestViewModel>();
+            act.StartStopAction(true, null);
+            foreach (var heard in new[] { true, true, false })
             {
-                var list = QuickSinList(name);
-                foreach (var word in list.Sentences.SelectMany(s => s.Words).Where(w => w.IsScoreable).Take(right))
-                    word.IsScored = true;
-                Assert.Equal(right, list.Score);
-
-                var point = new QuickSinDataPoint { Earside = Earside.Right, ListName = list.ListName, SetNumber = list.SetNumber };
-                foreach (var sentence in list.Sentences.Where(s => s.IsScored))
-                    point.Sentences.Add(new QuickSinSentenceData(sentence.SentenceData));
-                dataSet.Add(point);
-            }
-            fixture.Session.Add(dataSet);
-
-            var quickSin = new QuickSinTestViewModel(fixture.Controller, fixture.AudViewModel);
-            quickSin.UpdateDataSet(fixture.Session);
-
-            Assert.Equal(new[] { 5.5, 13.5 }, dataSet.Select(p => p.SnrLoss));
-            Assert.Equal(9.5, quickSin.AverageSnrLoss);
-            Assert.Equal(Common.Localization.Properties.Resources.QuickSin_DegreeOfSNRLoss_Moderate, quickSin.AverageSnrLossComment);
-        }
-
-        [Fact]
-        public void AStoredQuickSinListShowsItsMarksAgainAndClearingUnmarksIt()
-        {
-            var list = QuickSinList("List 7", "HFE-LP");
-            var stored = new QuickSinDataPoint();
-            var data = new QuickSinSentenceData(list.Sentences[2].SentenceData.Text);
-            data.SetScore(1, true);
-            data.SetScore(3, true);
-            stored.Sentences.Add(data);
-
-            list.DataPoint = stored;
-
-            Assert.Equal((7, QuickSinListType.HfeLp), (list.SetNumber.Value, list.ListType));
-            Assert.Equal(new[] { false, true, false, true, false, false }, list.Sentences[2].Words.Select(w => w.IsScored));
-            Assert.Equal(2, list.Score);
-            list.Clear();
-            Assert.Equal(0, list.Score);
-            Assert.DoesNotContain(list.Sentences[2].Words, w => w.IsScored);
-        }
-
-        [Fact]
-        public void SpeechScoreIsTheShareOfTheWordsMarkedRight()
-        {
-            // The speech screens store each scored word on the point of the presented level.
-            var point = new SpeechDataPoint { Level = 40 };
-            foreach (var weight in new[] { 1.0, 0.0, 1.0, 1.0, 0.5 })
-                point.Add(new SpeechWord("word", weight));
-
-            Assert.Equal(70, point.Score);
-            Assert.Equal(4, point.GetCorrectCount());
-        }
-
-        private sealed class Button : IPatientResponse
-        {
-            private bool m_isPushed;
-            public event PropertyChangedEventHandler PropertyChanged;
-            public bool IsEnabled { get; set; } = true;
-            public bool IsPushed
-            {
-                get => m_isPushed;
-                set { m_isPushed = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsPushed))); }
-            }
-        }
-
-        [Fact]
-        public void ActStepsTheContrastByTheResponsesAndScoresWhereTheyTurnFromMissedToHeard()
-        {
-            using var fixture = new AudFixture();
-            var act = new ActTestViewModel(fixture.Controller, fixture.AudViewModel);
-            act.UpdateDataSet(fixture.Session);
-            // Not handed to the screen: its command updates (Seldavex Command.Update) need a running
-            // WPF application's dispatcher.
-            var control = new ActControl(act);
-            var button = new Button();
-            var responses = new ActResponseControl(control, button);
-            responses.Start();
-            control.StartTest();
-
-            button.IsPushed = true;
-            button.IsPushed = false;
-            foreach (var heard in new[] { true, true, false, true, false, true })
-            {
-                control.Stimulate(true, false);
-                Assert.True(responses.IsWaitingForResponse);
+                Assert.True(act.IsTestActionEnabled);
+                act.TestAction(true, null);
                 if (heard)
+                    aud.Respond();
+                // A stimulus not answered within its response time is missed.
+                StudioStart.WaitFor(() => act.IsTestActionEnabled);
+            }
+            act.StartStopAction(true, null);
+            var score = act.ActControl.ActScore;
+            Assert.InRange(score.Value, 6, 8);
+            aud.Save();
+
+            aud.Reopen();
+            var curve = aud.Session.OfType<ActDataSet>().Single().Single();
+            Assert.Equal(new[] { (10, true), (8, true), (6, false) }, curve.Select(p => (p.ContrastLevel, p.Heard)));
+            Assert.Equal(score, curve.NCL);
+        }
+    
+        /// <summary>
+        /// The calibration dialogs as the calibrator answers them: the transducer selection's
+        /// Calibrate, then the level of the tone at the frequency on the ear, first out of the
+        /// standard's limits (OK is refused), then within them.
+        /// </summary>
+        private static Func<IDialogViewModel, ButtonType> Calibrate(Earside earside, int frequency, double offset, List<string> transducers)
+        {
+            return dialog =>
+            {
+                switch (dialog)
                 {
-                    button.IsPushed = true;
-                    button.IsPushed = false;
+                    case TransducerSelectViewModel select:
+                        select.Earside = earside;
+                        transducers.Add(select.Transducer.Id);
+                        select.Buttons.Single(b => b.ButtonType == ButtonType.Refresh).Command.Execute(null);
+                        return ButtonType.Close;
+                    case CalibrationViewModel calibration:
+                        var point = calibration.Points.Single(p => p.Signal == SignalType.Tone && p.Frequency == frequency);
+                        point.Level = point.Standard + 30;
+                        calibration.Close(ButtonType.OK);
+                        Assert.True(calibration.IsShown);
+                        point.Level = point.Standard + offset;
+                        return ButtonType.OK;
                 }
-                else
-                    responses.OnResponseTimeElapsed();
-            }
-
-            var curve = act.ActCurveData;
-            Assert.Equal(new[] { (10, true), (8, true), (6, false), (8, true), (7, false), (8, true) },
-                curve.Select(p => (p.ContrastLevel, p.Heard)));
-            Assert.Equal(1, curve.FalseAlarms);
-            Assert.Equal(7, control.ContrastLevel);
-            Assert.InRange(control.ActScore.Value, 7, 8);
-            Assert.Equal(control.ActScore, curve.NCL);
-            Assert.Equal(new[] { (6.0, 0.0), (7.0, 0.0), (8.0, 100.0), (10.0, 100.0) }, control.GetResponses());
-            Assert.Same(curve, fixture.Session.OfType<ActDataSet>().Single().Single());
-        }
-
-        private sealed class TinnitusSignal : ITinnitusSignal
-        {
-            private readonly Dictionary<Earside, double> m_levels = new Dictionary<Earside, double>();
-            private readonly ITinnitusSignal.NoiseShape[] m_noise = new ITinnitusSignal.NoiseShape[2];
-            public Earside Earside { get; set; }
-            public ITinnitusSignal.SignalShapeType SignalShape { get; set; } = ITinnitusSignal.SignalShapeType.ToneWithNoise;
-            public double Frequency { get; set; }
-            public double GetMaxLevel(Earside earside) => 100;
-            public void SetLevel(Earside earside, double level)
-            {
-                foreach (var side in earside == Earside.Both ? new[] { Earside.Left, Earside.Right } : new[] { earside })
-                    m_levels[side] = level;
-            }
-            public double GetLevel(Earside earside) => m_levels.TryGetValue(earside, out var level) ? level : 0;
-            public bool IsPresented { get; set; }
-            public void SetNoise(ITinnitusSignal.NoiseShape noiseShape, int side = 2) { if (side != 1) m_noise[0] = noiseShape; if (side != 0) m_noise[1] = noiseShape; }
-            public ITinnitusSignal.NoiseShape GetNoise(int side) => m_noise[side];
-            public double OrderToAttenuation(int order) => order * 6;
-            public int AttenuationToOrder(double attenuation) => (int)(attenuation / 6);
-            public double ToneToNoiseRatio { get; set; }
-            public int PulseTime { get; set; }
-            public SignalType NoiseSignalType { get; set; }
-            public SignalType MaskingSignalType { get; set; }
-            public IList<Point> Response { get; } = new List<Point>();
-            public void SuspendUpdate() { }
-            public void ResumeUpdate(bool doUpdate = true) { }
-            public bool IsUpdateSuspended => false;
-            public void Dispose() { }
-        }
-
-        [Fact]
-        public void TinnitusPitchAndThresholdAreStoredOnOnePointOfTheSignalsEarAndFrequency()
-        {
-            using var fixture = new AudFixture();
-            var tinnitus = new TinnitusTestViewModel(fixture.Controller, fixture.AudViewModel)
-            {
-                DataSet = new TinnitusDataSet(),
-                OutputsViewModel = new OutputsViewModel(new Seldavex.MvvmTools.Collections.ObservableCollection<OutputType> { OutputType.AC1 },
-                    fixture.AudViewModel, fixture.AudSettings.GeneralAudSettings.TransducerSettings)
+                return ButtonType.Cancel;
             };
-            var signal = new TinSignalViewModel(tinnitus, new TinnitusSignal()) { Earside = Earside.Right, Frequency = 4000, Level = 35 };
-
-            signal.StorePitch();
-            signal.Level = 20;
-            signal.StoreThreshold();
-
-            var point = Assert.Single(tinnitus.DataSet);
-            Assert.Same(point, signal.Result);
-            Assert.Equal((Earside.Right, 4000.0, 35.0, 20.0), (point.Earside, point.Frequency, point.RightLevel.Value, point.RightThreshold.Value));
-            Assert.Null(point.Threshold.LeftLevel);
-
-            tinnitus.RemovePoint(point);
-            Assert.Empty(tinnitus.DataSet);
         }
 
+        private static ITransducerCalibration Calibration(string transducer) =>
+            SeldavexServiceProvider.Resolve<IAudCore>().TransducerManager.Transducers.Single(t => t.Id == transducer).Calibration;
+
         [Fact]
-        public void TheSimulatedDeviceOffersItsTransducersOutputsAndKeepsTheCalibrationsItSaves()
+        public void CalibrationsFromTheModulesActionAndTheCommandLineAreKeptWhenTheDeviceIsOpenedAgain()
         {
-            using var fixture = new AudFixture();
-            var device = fixture.Hardware.Device;
-            Assert.Equal(new[] { OutputType.AC1, OutputType.AC2, OutputType.BC, OutputType.FF, OutputType.FFAmp }, device.Outputs);
+            using var aud = new AudStudio();
+            // The calibrating technician's account, as the user setup makes it, and the room's conditions.
+            aud.Main.AccessManager.CreateUser("Cal", null, "", AccessLevel.Calibrator, AccessLevel.Calibrator);
+            Assert.True(aud.Main.AccessManager.ChangeUser("Cal", ""));
+            var room = aud.Studio.Configuration.SettingsManager.GetSetting<EnvironmentSettings>();
+            (room.Temperature, room.Humidity, room.Pressure) = (23, 45, 101.3);
+            var transducers = new List<string>();
 
-            // The core's transducer manager has put the simulated transducers into the storage.
-            var storage = device.GetInterface<IAudiometerCalibrationStorage>();
-            var dd45 = storage.Calibrations.Single(c => c.TransducerId == "DD45");
-            storage.Remove("DD45");
-            Assert.Equal(new[] { "IP30", "BC71", "FF", "FFAmp" }, storage.Calibrations.Select(c => c.TransducerId));
-            storage.Add(dd45);
-            storage.Remove("FFAmp");
-            Assert.True(storage.Save());
+            aud.Studio.Dialogs.Answer = Calibrate(Earside.Right, 1000, 2, transducers);
+            aud.Aud.ExtraActions.Single(a => a.Description == Common.Localization.Properties.Resources.OpenCalibration).Command.Execute(null);
+            var right = Calibration(transducers[0]).TryGetLevel(Earside.Right, SignalType.Tone, 1000);
 
-            device.Close();
-            var reloaded = device.GetInterface<IAudiometerCalibrationStorage>();
-            Assert.NotSame(storage, reloaded);
-            Assert.True(reloaded.Load());
-            Assert.True(reloaded.Load());
-            Assert.Equal(new[] { "IP30", "BC71", "FF", "DD45" }, reloaded.Calibrations.Select(c => c.TransducerId));
+            aud.Reopen("calibrate Aud");
+            aud.Studio.Dialogs.Answer = Calibrate(Earside.Left, 2000, -1, transducers);
+            StudioStart.WaitFor(() => transducers.Count == 2);
+            var left = Calibration(transducers[1]).TryGetLevel(Earside.Left, SignalType.Tone, 2000);
+
+            aud.Reopen();
+            var stored = Calibration(transducers[0]);
+            Assert.Equal(right, stored.TryGetLevel(Earside.Right, SignalType.Tone, 1000));
+            Assert.Equal(DateTime.Today, stored.GetTime(Earside.Right).Date);
+            var environment = stored.GetEnvironment(Earside.Right, false);
+            Assert.Equal((23.0, 0.45, 101.3), (environment.Temperature.Value, environment.Humidity.Value, environment.Pressure.Value));
+            Assert.Equal(left, Calibration(transducers[1]).TryGetLevel(Earside.Left, SignalType.Tone, 2000));
+            Assert.NotEqual(right, left);
         }
     }
 }
