@@ -228,7 +228,11 @@ namespace Tests.Shims
                 ((IDisposable)hardware).Dispose();
             // The data API's server that the start opened (closing stops it).
             ((global::StudioDataApi.StudioDataServer)typeof(MainViewModel).GetField("m_studioDataServer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Main)).Stop();
-            m_singleInstance.Dispose();
+            // Its listener takes a moment to wait for the next connection again: the throwaway connect
+            // that ends it (50 ms) is tried again until it gets through.
+            for (var attempt = 0; ; attempt++)
+                try { m_singleInstance.Dispose(); break; }
+                catch (TimeoutException) when (attempt < 40) { }
             // The Aud core registers itself once a process (AudCore.Register): that registration stays.
             var services = (Dictionary<Type, object>)s_services.GetValue(null);
             var core = SeldavexServiceProvider.ResolveOrDefault<IAudCore>();
