@@ -899,7 +899,7 @@ namespace Common.Imc
 
             bSet(mc.TransducerType);
             bReady("SignalType", mc.SignalType);
-            var signalType = SignalType.None;
+            var signalType = SignalType.Undefined;
             var signal = mc.SignalType;
             // The EvaidTestGUI test always uses a pure tone, whatever signal was requested.
             if (m_testId == TestId.EvaidTestGUI)
@@ -963,7 +963,7 @@ namespace Common.Imc
                     {
                         bReady($"Error: No media files for signal {signalType}");
                         mc.SignalType = TSignalType.nstStationary;
-                        m_remCore.TestSignal.SignalType = SignalType.None;
+                        m_remCore.TestSignal.SignalType = SignalType.Undefined;
                         result = IMC2RetParam.NotSupported;
                         SendErrorOccurred(IMCErrorType.EVENT_NAME, $"No media files for signal {signalType}");
                     }

@@ -13,16 +13,20 @@ namespace Tests.CommonInterfaces
         // Values that the first commit itself declares under two names; either may print.
         private static readonly string[][] FirstCommitSynonyms =
         {
-            new[] { "Both", "Side" }, new[] { "Restricted", "Lowest" }, new[] { "Developer", "Highest" }
+            new[] { "Both", "Side" }, new[] { "Restricted", "Lowest" }, new[] { "Developer", "Highest" },
+            new[] { "CustomSpeech10", "CustomSpeechLast" }
         };
 
         [Fact]
         public void EachValuePrintsTheNameItWasFirstDeclaredUnder()
         {
-            // The Studio turns these names into text: module DLL names, resource keys, journal tags, Noah codes.
+            // The Studio turns these names into text: module DLL names, resource keys, stored test names,
+            // journal tags, Noah codes.
             var types = new[]
             {
                 typeof(ModuleId), typeof(AccessLevel), typeof(AudStatus), typeof(OutputType), typeof(OutputPinType), typeof(VROAEventType),
+                typeof(SignalType), typeof(CustomSignalType), typeof(TestId), typeof(TransducerType),
+                typeof(Common.Interfaces.Playlists.SpeechMaterialType), typeof(Common.Interfaces.Targets.FittingCurveType),
                 typeof(global::Noah.NoahHelper).Assembly.GetType("Noah.Enums.NoahDataTypeCode", true)
             };
             var wrong = from type in types

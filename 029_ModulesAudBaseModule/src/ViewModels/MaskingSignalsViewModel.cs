@@ -21,17 +21,17 @@ namespace Modules.AudBaseModule.ViewModels
         private MaskingSignalViewModel m_selectedMaskingSignalViewModel;
         private MaskingSignalViewModel m_inputBasedMaskingSignal;
 
-        public MaskingSignalsViewModel(IEnumerable<SignalType> baseSignals, ICustomSignalManager signalManager = null, CustomSignalType customSignalType = CustomSignalType.None)
+        public MaskingSignalsViewModel(IEnumerable<SignalType> baseSignals, ICustomSignalManager signalManager = null, CustomSignalType customSignalType = CustomSignalType.Undefined)
         {
             foreach (var baseSignal in baseSignals)
                 m_baseMaskingSignals.Add(new MaskingSignalViewModel(baseSignal));
 
-            if (signalManager != null && customSignalType != CustomSignalType.None)
+            if (signalManager != null && customSignalType != CustomSignalType.Undefined)
             {
                 // Custom signals are kept when their type flags share any bit with the requested
                 // flags.
                 foreach (var customSignal in signalManager.CustomSignals)
-                    if ((customSignal.SignalType & customSignalType) != CustomSignalType.None)
+                    if ((customSignal.SignalType & customSignalType) != CustomSignalType.Undefined)
                         m_baseMaskingSignals.Add(new MaskingSignalViewModel(customSignal));
             }
 

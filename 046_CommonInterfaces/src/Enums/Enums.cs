@@ -329,7 +329,6 @@ namespace Common.Interfaces.Enums
         /// CustomSpeech1 through CustomSpeechLast form a contiguous range.
         /// </summary>
         CustomSpeechLast = CustomSpeech10,
-        None = 52,
         Continuous = 53,
         Autoscale = 54,
         NoiseDistortions = 55,
@@ -437,7 +436,6 @@ namespace Common.Interfaces.Enums
         ToneMasking = 2,
         SpeechMasking = 4,
         Speech = 8,
-        None = 0,
         Noise = 16,
         Modulated = 32,
         VROA = 64

@@ -26,9 +26,9 @@ namespace Common.Config.TestSettings.Hit
         public HitSignalSettings(SignalType defaultSignal, Func<SignalType, bool> signalFilter)
             : base(c_defaultSignals, signalFilter)
         {
-            // SignalType.None is not accepted as a default and is replaced by Autoscale, so a
+            // SignalType.Undefined is not accepted as a default and is replaced by Autoscale, so a
             // default signal is always set.
-            m_defaultSignal = defaultSignal == SignalType.None ? SignalType.Autoscale : defaultSignal;
+            m_defaultSignal = defaultSignal == SignalType.Undefined ? SignalType.Autoscale : defaultSignal;
         }
 
         #endregion
