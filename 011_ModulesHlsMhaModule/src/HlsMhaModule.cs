@@ -54,22 +54,22 @@ namespace Modules.HlsMhaModule
             m_viewModel = null;
         }
         /// <summary>
-        /// Prefers the Technical hardware and falls back to Measure; hardware without playback
-        /// control is never kept, so the lookup repeats until one qualifies and may return null.
+        /// Takes the audiometry hardware, which the module's hardware is kept under; hardware without
+        /// playback control is never kept, so the lookup repeats until one qualifies and may return null.
         /// </summary>
         public override IHardware TryGetHardware()
         {
             if (m_hardware != null)
                 return m_hardware;
 
-            IHardware hardware = m_moduleController.GetHardware(ModuleId.Technical);
+            IHardware hardware = m_moduleController.GetHardware(ModuleId.Aud);
             if (hardware.Device.GetInterface<global::Common.Interfaces.Core.Common.IPlaybackControl>() != null)
             {
                 m_hardware = hardware;
             }
             else
             {
-                hardware = m_moduleController.GetHardware(ModuleId.Measure);
+                hardware = m_moduleController.GetHardware(ModuleId.Aud);
                 if (hardware.Device.GetInterface<global::Common.Interfaces.Core.Common.IPlaybackControl>() != null)
                 {
                     m_hardware = hardware;

@@ -297,7 +297,7 @@ namespace Common.Interfaces.Enums
         TypeC = 1 << 27
     }
 
-    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, None, General, Unknown, NoahLink, Fitrite, Hearing, Fitting, CompassGoldPlus, Noah, AudPDF, VoiceTest, AdaptiveAudiometryEcho, CurrentModule, Invalid, Audiogram, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
+    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, None, General, Unknown, NoahLink, Fitrite, Hearing, Fitting, CompassGoldPlus, Noah, AudPDF, VoiceTest, AdaptiveAudiometryEcho, CurrentModule, Invalid, Audiogram, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
 
     /// <summary>
     /// The numeric values are shared with the audio layer, so entries cannot be renumbered or
@@ -1160,11 +1160,11 @@ namespace Common.Interfaces.Enums
         NearHighLevelClippingFrequency = 113,
         DataPointsXml = 114,
         NrrOldRecd = 115,
-        Live = 116,
+        Live = Hit,
         TargetGain = 117,
         TargetGainLevelProcedure = 118,
-        FittingWizard = 119,
-        HearingAidTesting = 120,
+        FittingWizard = HitFitting,
+        HearingAidTesting = HitMPO,
         AutoHearingTesting = 121,
         RefGain = 122,
         InputOutput85 = 123,

@@ -266,10 +266,10 @@ internal class HlsTestViewModel : BaseTestViewModel, IAudiometryDataViewModel, I
     /// </summary>
     public void Reset()
     {
-        // The stored tone audiometry of the HLS session is the reset source. First throws if there
-        // is no HLS session, while a missing data set only leaves the curves empty.
+        // The stored tone audiometry of the audiometry session is the reset source, as MHA reads
+        // it; a missing session or data set only leaves the curves empty.
         AudiometryDataSet dataSet = (AudiometryDataSet)this.m_moduleController.Sessions
-            .First(m => m.ModuleId == ModuleId.HlsMha).FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
+            .FirstOrDefault(m => m.ModuleId == ModuleId.Aud)?.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
 
         for (int index = 0; index < 2; index++)
         {
@@ -678,8 +678,8 @@ internal class HlsTestViewModel : BaseTestViewModel, IAudiometryDataViewModel, I
         }
 
         var storedThresholdsSet = (AudiometryDataSet)this.m_moduleController.Sessions
-            .First(m => m.ModuleId == ModuleId.HlsMha)
-            .FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
+            .FirstOrDefault(m => m.ModuleId == ModuleId.Aud)
+            ?.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry);
         for (int index = 0; index < 2; index++)
         {
             // Load the saved values.

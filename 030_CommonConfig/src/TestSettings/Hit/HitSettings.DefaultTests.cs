@@ -6,11 +6,12 @@ namespace Common.Config.TestSettings.Hit
     public partial class HitSettings
     {
         /// <summary>
-        /// All tests of the Hit module, in the order TestId lists them.
+        /// All tests of the Hit module, in the order TestId lists them, each once (other names of a
+        /// test, such as Live for Hit, give no second entry).
         /// </summary>
         private static TestId[] GetDefaultTests()
         {
-            return System.Enum.GetValues(typeof(TestId)).Cast<TestId>().Where(t => t.ToModuleId() == ModuleId.Hit).ToArray();
+            return System.Enum.GetValues(typeof(TestId)).Cast<TestId>().Where(t => t.ToModuleId() == ModuleId.Hit).Distinct().ToArray();
         }
     }
 }
