@@ -45,7 +45,7 @@ namespace Modules.HitModule.ViewModels
         private bool m_constructed = false;
 
         public BaseHitTestWrapperViewModel(TestId testId, HitModuleViewModel hitModuleViewModel, IList<BaseHitTestViewModel> tests = null) : 
-            base(hitModuleViewModel.ModuleController, testId, testId == TestId.Live
+            base(hitModuleViewModel.ModuleController, testId, testId == TestId.Hit
                 ? EnumLocalizationConverter.Convert(ModuleId.Hit, "short")
                 : null)
         {
@@ -55,7 +55,7 @@ namespace Modules.HitModule.ViewModels
             m_tests = tests ?? new List<BaseHitTestViewModel>();
         }
 
-        public BaseHitTestWrapperViewModel(HitModuleViewModel hitModuleViewModel, IList<BaseHitTestViewModel> tests = null) : this(TestId.Live, hitModuleViewModel, tests)
+        public BaseHitTestWrapperViewModel(HitModuleViewModel hitModuleViewModel, IList<BaseHitTestViewModel> tests = null) : this(TestId.Hit, hitModuleViewModel, tests)
         {
         }
 
@@ -110,7 +110,7 @@ namespace Modules.HitModule.ViewModels
 
         protected virtual HitSignalsViewModel CreateSignalsViewModel()
         {
-            return new HitSignalsViewModel(TestId.Live, m_hitSettings.HitSignalSettings,
+            return new HitSignalsViewModel(TestId.Hit, m_hitSettings.HitSignalSettings,
                 new Command(() => m_hitModuleViewModel.ShowSetup(HitSignalSettings)));
         }
 

@@ -121,8 +121,8 @@ namespace Modules.HitModule.ViewModels
       {
         m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.AudThreshold);
         m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.AutoHearingTesting);
-        m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.FittingWizard);
-        m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.HearingAidTesting);
+        m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.HitFitting);
+        m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.HitMPO);
       }
 
       ShownTestSettings = m_hitSettings.ShownTestSettings;
@@ -167,9 +167,9 @@ namespace Modules.HitModule.ViewModels
       // testing wrapper is given the fitting wizard wrapper so the two can work together.
       if (!m_hitTestViewModel.ApiOnly)
       {
-        var fittingTestWrapperViewModel = new HitFittingTestWrapperViewModel(TestId.FittingWizard, this);
+        var fittingTestWrapperViewModel = new HitFittingTestWrapperViewModel(TestId.HitFitting, this);
         Tests.Add(fittingTestWrapperViewModel);
-        Tests.Add(new HitFittingTestWrapperViewModel(TestId.HearingAidTesting, this, fittingTestWrapperViewModel));
+        Tests.Add(new HitFittingTestWrapperViewModel(TestId.HitMPO, this, fittingTestWrapperViewModel));
       }
       // SelectedTest is read through HitTestViewModel, which was assigned at the start of this
       // method.

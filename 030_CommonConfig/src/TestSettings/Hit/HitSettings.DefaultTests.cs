@@ -6,12 +6,11 @@ namespace Common.Config.TestSettings.Hit
     public partial class HitSettings
     {
         /// <summary>
-        /// All tests of the Hit module, in the order TestId lists them, each once (other names of a
-        /// test, such as Live for Hit, give no second entry).
+        /// All tests of the Hit module, in the order TestId lists them.
         /// </summary>
         private static TestId[] GetDefaultTests()
         {
-            return System.Enum.GetValues(typeof(TestId)).Cast<TestId>().Where(t => t.ToModuleId() == ModuleId.Hit).Distinct().ToArray();
+            return System.Enum.GetValues(typeof(TestId)).Cast<TestId>().Where(t => t.ToModuleId() == ModuleId.Hit).ToArray();
         }
     }
 }
