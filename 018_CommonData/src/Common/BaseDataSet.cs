@@ -114,8 +114,9 @@ namespace Common.Data.Common
         public virtual void Store(IDatabase database)
         {
             // Serialization runs before DataVersion is reset or the row is written, so a failed
-            // save throws and leaves the database row and the flags unchanged.
-            if (!JsonTools.Save(this, out byte[] data, converters: SessionSerializerHelper.Converters.ToArray()))
+            // save throws and leaves the database row and the flags unchanged. The type names are
+            // written, as LoadData reads them (curves kept under an interface, such as HIT's).
+            if (!JsonTools.Save(this, out byte[] data, JsonTools.Flags.None, converters: SessionSerializerHelper.Converters.ToArray()))
             {
                 throw new Exception("Cannnot store object");
             }

@@ -355,13 +355,22 @@ namespace Modules.HitModule.ViewModels.Fitting {
             // side, settings, dataset, RECD and REUG follow the current state.
             if (calculator != null)
             {
-                calculator.Earside = earside;
-                calculator.Settings = m_fittingSidePanelViewModel.FittingSettings;
-                calculator.DataSet = m_hitModuleViewModel.AudDataSet;
-                // A null RECD or REUG means no correction. This applies both when the toggle is
-                // off and when no data exists for this ear.
-                calculator.Recd = UseRecd ? GetRecd(earside)?.CalcRecd() : null;
-                calculator.Reug = UseReug ? GetReug(earside)?.Points?.Select(p => new GainPoint(p.Frequency, p.Gain)).ToArray() : null;
+                try
+                {
+                    calculator.Earside = earside;
+                    calculator.Settings = m_fittingSidePanelViewModel.FittingSettings;
+                    calculator.DataSet = m_hitModuleViewModel.AudDataSet;
+                    // A null RECD or REUG means no correction. This applies both when the toggle is
+                    // off and when no data exists for this ear.
+                    calculator.Recd = UseRecd ? GetRecd(earside)?.CalcRecd() : null;
+                    calculator.Reug = UseReug ? GetReug(earside)?.Points?.Select(p => new GainPoint(p.Frequency, p.Gain)).ToArray() : null;
+                }
+                catch (DllNotFoundException)
+                {
+                    // The prescription's native library is not installed: the ear has no target.
+                    calculator.Dispose();
+                    calculator = null;
+                }
             }
 
             // Unsubscribe the outgoing calculator before replacing it. Otherwise a discarded
