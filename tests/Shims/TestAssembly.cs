@@ -106,7 +106,15 @@ namespace Tests.Shims
             foreach (var name in colorNames)
                 Returns(colors.DefineMethod("get_" + name, Static | MethodAttributes.SpecialName, color, Type.EmptyTypes), empty);
             colors.CreateType();
-            Class(module, "System.Windows.Media.DoubleCollection", typeof(List<double>));
+            // A curve's dash pattern, made from its values.
+            var doubles = module.DefineType("System.Windows.Media.DoubleCollection", TypeAttributes.Public, typeof(List<double>));
+            doubles.DefineDefaultConstructor(MethodAttributes.Public);
+            var doublesIl = doubles.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { typeof(IEnumerable<double>) }).GetILGenerator();
+            doublesIl.Emit(OpCodes.Ldarg_0);
+            doublesIl.Emit(OpCodes.Ldarg_1);
+            doublesIl.Emit(OpCodes.Call, typeof(List<double>).GetConstructor(new[] { typeof(IEnumerable<double>) }));
+            doublesIl.Emit(OpCodes.Ret);
+            doubles.CreateType();
             Enum(module, "System.Windows.Visibility", "Visible", "Hidden", "Collapsed");
             var solidBrush = module.DefineType("System.Windows.Media.SolidColorBrush", TypeAttributes.Public, Freezable(module, "System.Windows.Media.Brush"));
             solidBrush.DefineDefaultConstructor(MethodAttributes.Public);
@@ -228,7 +236,13 @@ namespace Tests.Shims
             })
             {
                 var names = pair.Split(':');
-                types[names[0]] = Class(module, "System.Windows.Controls." + names[0], types[names[1]]);
+                var element = module.DefineType("System.Windows.Controls." + names[0], TypeAttributes.Public, types[names[1]]);
+                // What code sets on the elements it makes: the legend's text symbol.
+                if (names[0] == "TextBlock")
+                    foreach (var (name, type) in new[] { ("Text", typeof(string)), ("FontSize", typeof(double)),
+                        ("Foreground", Type.GetType("System.Windows.Media.Brush, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true)) })
+                        Method(element, "set_" + name, typeof(void), type);
+                types[names[0]] = element.CreateType();
             }
             var shape = Class(module, "System.Windows.Shapes.Shape", frameworkElement);
             foreach (var name in new[] { "Path", "Line", "Ellipse", "Polygon", "Rectangle" })

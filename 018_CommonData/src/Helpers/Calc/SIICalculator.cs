@@ -65,7 +65,7 @@ namespace Common.Data.Helpers.Calc
         /// <returns>SII if calculation is possible, null else</returns>
         public static double? CalculateSII(AudiometryCurveData curveData)
         {
-            if (curveData.TransducerData.Type.IsBC() || !curveData.AudioMode.IsHL()) return null;
+            if (curveData.TransducerData?.Type.IsBC() == true || !curveData.AudioMode.IsHL()) return null;
 
             IList<AudiometryDataPoint> points = GetSiiPoints(curveData);
             if (points == null) return null;
