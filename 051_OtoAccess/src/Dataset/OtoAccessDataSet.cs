@@ -156,7 +156,7 @@ namespace OtoAccess.Dataset
 
         internal static ModuleId GetModuleIdFromGUID(Guid moduleGuid)
         {
-            var modId = ModuleId.Unknown;
+            var modId = ModuleId.Undefined;
 
             // An unlisted GUID gives a null name, so the parse below fails.
             string moduleName = ModuleList.FirstOrDefault(x => x.Value == moduleGuid).Key;

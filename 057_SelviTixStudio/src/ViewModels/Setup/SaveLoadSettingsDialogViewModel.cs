@@ -34,7 +34,7 @@ namespace SelviTix.Studio.ViewModels.Setup
 
     public ModuleId ModuleId { get; set; }
 
-    public string Text => ModuleId == ModuleId.General
+    public string Text => ModuleId == ModuleId.Undefined
       ? Resources.General
       : EnumLocalizationConverter.Convert(ModuleId, "short");
 
@@ -96,7 +96,7 @@ namespace SelviTix.Studio.ViewModels.Setup
         SuiteProps.StartWaitCursor();
         // General is always listed first; modules that store their settings in the same place are
         // shown once, under that target.
-        m_modules.Add(new SelectedModuleIdViewModel(this) { ModuleId = ModuleId.General });
+        m_modules.Add(new SelectedModuleIdViewModel(this) { ModuleId = ModuleId.Undefined });
 
         foreach (var moduleId in m_moduleController.SettingsManager.GetExportModules())
           if (!m_modules.Any(m => m.ModuleId == moduleId.StoreSettingsIn()))
