@@ -350,22 +350,12 @@ namespace Common.Interfaces.Enums
         FilteredVoice = 70,
         ParkingLot = 71,
         Camera = 72,
-        User = 73,
-        SpeechMaterial = 74,
-        Female = 75,
-        Mono = 76,
         OpenOrCustom = 77,
         Stable = 78,
         Custom1 = 79,
         Custom2 = 80,
         BinauralTone = 81,
         Audio = 82,
-        FreewayEq = 83,
-        Numbers = 84,
-        LowPassNoise = 85,
-        InputBasedInverse = 86,
-        UnWeightedLowPassNoiseWithPromote = 87,
-        FpSpectrum = 88,
         NoSignalApplied = 89,
         WhiteNoiseUnMasked = 90,
         SpeechNoiseUnMasked = 91,
@@ -424,12 +414,9 @@ namespace Common.Interfaces.Enums
         MediaFile = 144,
         NotAvailable = 145,
         VAD = 146,
-        SpeechShapedDynamic = 147,
-        SpeechShapedNoiseFs = 148,
         NarrowBandNoiseCenter500 = 149,
         FmNbn = 150,
         StationaryNoise = 151,
-        Invalid = 152,
         AuxiliarySignalTinnitusMatching = 153,
         SSpeech = 154,
         MidnoiseQs = 155,
@@ -439,11 +426,7 @@ namespace Common.Interfaces.Enums
         LevelString = 159,
         Noise = 160,
         Tones = 161,
-        CustomSignal = 162,
-        RightHeadphones = 163,
-        LeftHeadphones = 164,
-        Boneosciliator = 165,
-        Soundfield = 166
+        CustomSignal = 162
     }
 
     [Flags]
@@ -457,9 +440,7 @@ namespace Common.Interfaces.Enums
         None = 0,
         Noise = 16,
         Modulated = 32,
-        VROA = 64,
-        Rmsn = 128,
-        Maybts = 256
+        VROA = 64
     }
 
     /// <summary>
