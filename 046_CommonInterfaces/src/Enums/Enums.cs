@@ -256,7 +256,7 @@ namespace Common.Interfaces.Enums
         TypeC = 1 << 27
     }
 
-    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, Technical, Measure, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
+    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
 
     /// <summary>
     /// The numeric values are shared with the audio layer, so entries cannot be renumbered or
@@ -1098,11 +1098,8 @@ namespace Common.Interfaces.Enums
         NearHighLevelClippingFrequency = 113,
         DataPointsXml = 114,
         NrrOldRecd = 115,
-        Live = 116,
         TargetGain = 117,
         TargetGainLevelProcedure = 118,
-        FittingWizard = 119,
-        HearingAidTesting = 120,
         AutoHearingTesting = 121,
         RefGain = 122,
         InputOutput85 = 123,
