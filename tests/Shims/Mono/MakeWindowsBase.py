@@ -4,7 +4,8 @@
 Mono's WindowsBase (WPF's base assembly, in the GAC) lacks members that the suite calls
 (WeakEventManager<,>, Dispatcher.Invoke(Action) and Invoke<T>(Func<T>)) and leaves others
 unwritten (Dispatcher.BeginInvoke and Invoke with a delegate throw, DependencyObject.Equals and
-GetHashCode throw). This copies it through monodis and ilasm with those bodies written and the
+GetHashCode throw), and its DispatcherTimer raises a tick already queued after Stop, which WPF's
+drops. This copies it through monodis and ilasm with those bodies written and the
 members of WindowsBase.cs added; Mono loads a WindowsBase beside the tests before the GAC's.
 """
 import os
@@ -77,6 +78,12 @@ def main(output):
         methods += ('.method public hidebysig instance default !!TResult Invoke<TResult> (class [mscorlib]System.Func`1<!!TResult> callback%s) cil managed\n'
                     '{ .maxstack 8\n ldarg.1\n callvirt instance !0 class [mscorlib]System.Func`1<!!TResult>::Invoke()\n ret\n}\n' % extra)
     il = add_methods(il, cls, methods)
+
+    # A queued tick of a stopped timer (its Threading.Timer gone) is dropped.
+    start, end = class_block(il, 'System.Windows.Threading.DispatcherTimer')
+    first = il.index('IL_0000:', il.index("'<timer_tick>m__0' ()", start, end))
+    il = il[:first] + ('ldarg.0\n\tldfld class [mscorlib]System.Threading.Timer System.Windows.Threading.DispatcherTimer::timer'
+                       '\n\tbrtrue IL_0000\n\tret\n\t') + il[first:]
 
     with tempfile.TemporaryDirectory() as folder:
         additions = os.path.join(folder, 'Additions.dll')
