@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
@@ -11,7 +10,6 @@ using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.SuiteTools;
 using Cores.Core.Aud;
-using Newtonsoft.Json;
 using Seldavex.MvvmTools.Services;
 using Tests.CommonConfig;
 using Xunit;
@@ -19,38 +17,6 @@ using HardwareManager = Hardware.HardwareManager.HardwareManager;
 
 namespace Tests.HardwareSimulatedHardware
 {
-    /// <summary>
-    /// One entry of the shipped Simulated.hw, read and turned into its device the way the hardware
-    /// manager does it (assembly by DllName, type by ClassName, constructor taking the IHardware).
-    /// </summary>
-    internal class DescribedHardware : IHardware
-    {
-        private IHardwareDevice m_device;
-
-        public static List<DescribedHardware> LoadShipped()
-        {
-            var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Simulated.hw");
-            return JsonConvert.DeserializeObject<List<DescribedHardware>>(File.ReadAllText(path));
-        }
-
-        public string Id { get; set; }
-        public string Name { get; set; }
-        public Guid? DeviceClass { get; set; }
-        public string HardwareId { get; set; }
-        public string[] HardwareIds { get; set; }
-        public string AudioDevice { get; set; }
-        public string[] AudioDevices { get; set; }
-        public string DllName { get; set; }
-        public string ClassName { get; set; }
-        public IList<ModuleId> SupportedModules { get; } = new List<ModuleId>();
-        public IDictionary<string, string> Options { get; set; }
-
-        public IHardwareDevice Device =>
-            m_device ??= (IHardwareDevice)Activator.CreateInstance(Assembly.Load(DllName).GetType(ClassName, true), this);
-
-        public void Dispose() { }
-    }
-
     /// <summary>
     /// The simulated device as the Studio gets it: 042's hardware manager on the shipped
     /// descriptors of the configuration's protected data folder (the program folder).

@@ -24,7 +24,6 @@ using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Services;
 using Tests.CommonPlaylists;
 using Tests.CommonSuiteTools;
-using Tests.HardwareSimulatedHardware;
 using Xunit;
 
 namespace Tests.AudBaseModule
@@ -248,7 +247,7 @@ namespace Tests.AudBaseModule
             var configuration = new FakeConfiguration(s_root);
             SeldavexServiceProvider.Register<IConfiguration>(configuration);
             SuiteProps.Configuration = configuration;
-            m_hardware = DescribedHardware.LoadShipped().Single();
+            m_hardware = new global::Hardware.HardwareManager.HardwareManager(AppDomain.CurrentDomain.BaseDirectory).Devices.Single(d => d.Id == "Simulated");
             Assert.True(m_hardware.Device.Open(false));
         }
 

@@ -9,7 +9,6 @@ using Common.SuiteTools;
 using Cores.Core.Aud;
 using Seldavex.MvvmTools.Services;
 using Tests.CommonSuiteTools;
-using Tests.HardwareSimulatedHardware;
 using Xunit;
 
 namespace Tests.CoresCore
@@ -22,7 +21,7 @@ namespace Tests.CoresCore
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), "Transducers_" + Guid.NewGuid().ToString("N"));
         private readonly FakeConfiguration m_configuration;
         private readonly IAudCore m_core = global::Cores.Core.Aud.AudCore.Register();
-        private readonly IHardware m_hardware = DescribedHardware.LoadShipped().Single();
+        private readonly IHardware m_hardware = new global::Hardware.HardwareManager.HardwareManager(AppDomain.CurrentDomain.BaseDirectory).Devices.Single(d => d.Id == "Simulated");
 
         public TransducerManagerTests()
         {
