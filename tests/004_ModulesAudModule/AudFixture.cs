@@ -31,21 +31,7 @@ namespace Tests.AudModule
             tracks.CompanyDataPath = Studio.Root;
             WriteMaterials(tracks.AudioTracksPath);
             Start();
-            Studio.Dialogs.Answer = dialog =>
-            {
-                switch (dialog)
-                {
-                    case ClientSelectorViewModel selector:
-                        selector.CreateClientCommand.Execute(null);
-                        return ButtonType.OK;
-                    case EditClientViewModel edit:
-                        edit.Client.FirstName = "Jane";
-                        edit.Client.LastName = "Doe";
-                        return ButtonType.OK;
-                }
-                return ButtonType.Cancel;
-            };
-            Main.SelectNewPatientCommand.Execute(null);
+            Studio.NewClient();
             Open();
         }
 

@@ -23,20 +23,7 @@ namespace Tests.HlsMhaModule
         {
             using var studio = new StudioStart();
             var main = studio.Start("Demo");
-            studio.Dialogs.Answer = dialog =>
-            {
-                switch (dialog)
-                {
-                    case ClientSelectorViewModel selector:
-                        selector.CreateClientCommand.Execute(null);
-                        return ButtonType.OK;
-                    case EditClientViewModel edit:
-                        edit.Client.LastName = "Doe";
-                        return ButtonType.OK;
-                }
-                return ButtonType.Cancel;
-            };
-            main.SelectNewPatientCommand.Execute(null);
+            studio.NewClient();
 
             // The audiometry module has read the device's transducers.
             studio.SelectModule(ModuleId.Aud);

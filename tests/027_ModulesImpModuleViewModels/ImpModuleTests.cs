@@ -54,20 +54,7 @@ namespace Tests.ImpModule
         internal static MainViewModel NewClient(StudioStart studio)
         {
             var main = studio.Start();
-            studio.Dialogs.Answer = dialog =>
-            {
-                switch (dialog)
-                {
-                    case ClientSelectorViewModel selector:
-                        selector.CreateClientCommand.Execute(null);
-                        return ButtonType.OK;
-                    case EditClientViewModel edit:
-                        edit.Client.LastName = "Doe";
-                        return ButtonType.OK;
-                }
-                return ButtonType.Cancel;
-            };
-            main.SelectNewPatientCommand.Execute(null);
+            studio.NewClient();
             studio.Dialogs.Answer = dialog => ButtonType.Cancel;
             return main;
         }

@@ -27,23 +27,8 @@ namespace Tests.HitModule
         {
             using var studio = new StudioStart();
             var main = studio.Start("Demo");
-            studio.Dialogs.Answer = dialog =>
-            {
-                switch (dialog)
-                {
-                    case ClientSelectorViewModel selector:
-                        selector.CreateClientCommand.Execute(null);
-                        return ButtonType.OK;
-                    case EditClientViewModel edit:
-                        edit.Client.FirstName = "Jane";
-                        edit.Client.LastName = "Doe";
-                        return ButtonType.OK;
-                    case SaveSessionDialogViewModel _:
-                        return ButtonType.Yes;
-                }
-                return ButtonType.Cancel;
-            };
-            main.SelectNewPatientCommand.Execute(null);
+            studio.NewClient();
+            studio.Dialogs.Answer = dialog => dialog is SaveSessionDialogViewModel ? ButtonType.Yes : ButtonType.Cancel;
 
             var hit = OpenHit(studio);
             Assert.Equal("Demo", hit.Hardware.Id);

@@ -92,20 +92,7 @@ namespace Tests.SelviTixStudio
         public void TheJournalEditorsTextBoxTakesTheClientsJournalAndATypedChangeCanBeSaved()
         {
             var main = m_studio.Start();
-            m_studio.Dialogs.Answer = dialog =>
-            {
-                switch (dialog)
-                {
-                    case ClientSelectorViewModel selector:
-                        selector.CreateClientCommand.Execute(null);
-                        return ButtonType.OK;
-                    case EditClientViewModel edit:
-                        edit.Client.LastName = "Doe";
-                        return ButtonType.OK;
-                }
-                return ButtonType.Cancel;
-            };
-            main.SelectNewPatientCommand.Execute(null);
+            m_studio.NewClient();
             main.ShowJournalEditorCommand.Execute(null);
             var editor = (JournalEditorViewModel)SeldavexServiceProvider.Resolve<IJournalEditor>();
             // The editor's window opens (WPF's).

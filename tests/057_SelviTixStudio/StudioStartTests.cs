@@ -49,21 +49,7 @@ namespace Tests.SelviTixStudio
             main = studio.Restart();
             Assert.True(main.Database.IsConnected);
             Assert.True(File.Exists(Path.Combine(studio.Configuration.DataPath, "Database", "Clients.sqlite")));
-            studio.Dialogs.Answer = dialog =>
-            {
-                switch (dialog)
-                {
-                    case ClientSelectorViewModel selector:
-                        selector.CreateClientCommand.Execute(null);
-                        return ButtonType.OK;
-                    case EditClientViewModel edit:
-                        edit.Client.FirstName = "Jane";
-                        edit.Client.LastName = "Doe";
-                        return ButtonType.OK;
-                }
-                return ButtonType.Cancel;
-            };
-            main.SelectNewPatientCommand.Execute(null);
+            studio.NewClient();
             Assert.Equal("Doe", main.Database.SelectedClient?.LastName);
 
             main = studio.Restart();

@@ -190,6 +190,28 @@ namespace Tests.Shims
             return Main;
         }
 
+        /// <summary>A new client, Jane Doe, made in the client selector that the main window's new-patient command shows.</summary>
+        internal void NewClient()
+        {
+            var answer = Dialogs.Answer;
+            Dialogs.Answer = dialog =>
+            {
+                switch (dialog)
+                {
+                    case ClientSelectorViewModel selector:
+                        selector.CreateClientCommand.Execute(null);
+                        return ButtonType.OK;
+                    case EditClientViewModel edit:
+                        edit.Client.FirstName = "Jane";
+                        edit.Client.LastName = "Doe";
+                        return ButtonType.OK;
+                }
+                return answer(dialog);
+            };
+            Main.SelectNewPatientCommand.Execute(null);
+            Dialogs.Answer = answer;
+        }
+
         /// <summary>
         /// Runs the work queued on this thread's dispatcher (the program's BeginInvoke, a worker's
         /// handover) until the condition holds, five seconds at most.
