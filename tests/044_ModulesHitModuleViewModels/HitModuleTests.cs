@@ -49,15 +49,7 @@ namespace Tests.HitModule
             main.SaveSessionCommand.Execute(null);
 
             main = studio.Restart("Demo");
-            studio.Dialogs.Answer = dialog =>
-            {
-                var selector = (ClientSelectorViewModel)dialog;
-                selector.FilterText = "jane";
-                StudioStart.WaitFor(() => selector.Clients.Count == 1);
-                selector.SelectedClient = selector.Clients.Single();
-                return ButtonType.OK;
-            };
-            main.SelectNewPatientCommand.Execute(null);
+            studio.FindClient("jane");
             var read = (FrequencyResponseCurveData)OpenHit(studio).Session[earside.Index()].OfType<HitDataSet<IHitCurveData>>().Single(d => d.TestId == TestId.FrequencyResponse).Single();
             Assert.Equal(measured.Points.Select(p => (p.Frequency, Math.Round(p.Output, 1))), read.Points.Select(p => (p.Frequency, Math.Round(p.Output, 1))));
             Assert.Equal(60, read.Conditions.Level);

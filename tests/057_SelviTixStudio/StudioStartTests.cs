@@ -53,15 +53,7 @@ namespace Tests.SelviTixStudio
             Assert.Equal("Doe", main.Database.SelectedClient?.LastName);
 
             main = studio.Restart();
-            studio.Dialogs.Answer = dialog =>
-            {
-                var selector = (ClientSelectorViewModel)dialog;
-                selector.FilterText = "jane";
-                StudioStart.WaitFor(() => selector.Clients.Count == 1);
-                selector.SelectedClient = selector.Clients.Single();
-                return ButtonType.OK;
-            };
-            main.SelectNewPatientCommand.Execute(null);
+            studio.FindClient("jane");
             Assert.Equal("Doe", main.Database.SelectedClient?.LastName);
         }
     }

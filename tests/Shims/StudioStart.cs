@@ -212,6 +212,22 @@ namespace Tests.Shims
             Dialogs.Answer = answer;
         }
 
+        /// <summary>The client that the search finds, chosen in the client selector that the new-patient command shows.</summary>
+        internal void FindClient(string search)
+        {
+            var answer = Dialogs.Answer;
+            Dialogs.Answer = dialog =>
+            {
+                var selector = (ClientSelectorViewModel)dialog;
+                selector.FilterText = search;
+                WaitFor(() => selector.Clients.Count == 1);
+                selector.SelectedClient = selector.Clients.Single();
+                return ButtonType.OK;
+            };
+            Main.SelectNewPatientCommand.Execute(null);
+            Dialogs.Answer = answer;
+        }
+
         /// <summary>
         /// Runs the work queued on this thread's dispatcher (the program's BeginInvoke, a worker's
         /// handover) until the condition holds, five seconds at most.
