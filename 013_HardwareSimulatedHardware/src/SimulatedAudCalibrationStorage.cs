@@ -13,7 +13,7 @@ namespace Hardware.SimulatedHardware
   /// Calibration storage that serves fixed simulated transducers; the calibrations added to it are
   /// saved to and loaded from one file.
   /// </summary>
-  internal class SimulatedAudCalibrationStorage : IAudiometerCalibrationStorage
+  public class SimulatedAudCalibrationStorage : IAudiometerCalibrationStorage
   {
     private const string CalibrationCache = @"Calibration\Cache";
     private readonly List<ITransducerCalibration> m_calibrations = new List<ITransducerCalibration>();
@@ -59,7 +59,7 @@ namespace Hardware.SimulatedHardware
       return JsonTools.Load(m_calibrations, Path.Combine(SuiteProps.Configuration.DataPath, CalibrationCache, m_file), JsonTools.Flags.NoBackup);
     }
 
-    public List<ITransducerCalibration> GetLegacyCalibrationDatasFromEprom(ITransducerManager transducerManager)
+    public virtual List<ITransducerCalibration> GetLegacyCalibrationDatasFromEprom(ITransducerManager transducerManager)
     {
       // Creates new instances on every call, so the caller receives fresh objects each time.
       return new List<ITransducerCalibration>

@@ -13,47 +13,22 @@ using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.SuiteTools;
+using Hardware.SimulatedHardware;
 using Cores.Core.Common;
 using Newtonsoft.Json;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
 namespace Hardware.DemoHardware
 {
-  internal class DemoCalibrationStorage : IAudiometerCalibrationStorage
+  // The simulated device's storage (013), in the device's own file, of transducers that keep their levels.
+  internal class DemoCalibrationStorage : SimulatedAudCalibrationStorage
   {
-    private const string CalibrationCache = @"Calibration\Cache";
-    private readonly List<ITransducerCalibration> m_calibrations = new List<ITransducerCalibration>();
-    private readonly string m_file;
-
-    public DemoCalibrationStorage(string deviceId)
+    public DemoCalibrationStorage(string deviceId) : base(deviceId)
     {
-      m_file = deviceId + ".cal";
     }
-
-    private string FilePath => Path.Combine(SuiteProps.Configuration.DataPath, CalibrationCache, m_file);
-
-    public bool IsReadOnly => false;
-
-    public ITransducerOutputMap OutputMap { get; set; }
-
-    public IEnumerable<ITransducerCalibration> Calibrations => m_calibrations;
-
-    public void Add(ITransducerCalibration calibration) => m_calibrations.Add(calibration);
-
-    public void Remove(string transducerId) => m_calibrations.RemoveAll(c => c.TransducerId == transducerId);
-
-    public bool Save() => JsonTools.Save(m_calibrations, FilePath, JsonTools.Flags.NoBackup);
-
-    public bool Load()
-    {
-      m_calibrations.Clear();
-      return JsonTools.Load(m_calibrations, FilePath, JsonTools.Flags.NoBackup);
-    }
-
-    public void Clear() => m_calibrations.Clear();
 
     // The transducers of a device whose memory holds no calibration yet (read by the transducer manager).
-    public List<ITransducerCalibration> GetLegacyCalibrationDatasFromEprom(ITransducerManager transducerManager)
+    public override List<ITransducerCalibration> GetLegacyCalibrationDatasFromEprom(ITransducerManager transducerManager)
     {
       return new List<ITransducerCalibration>
       {
