@@ -96,7 +96,8 @@ namespace Tests.LsmModule
         {
             using var studio = new StudioStart();
             studio.Start("Demo");
-            RemModuleTests.SelectClient(studio);
+            studio.NewClient();
+            Assert.Equal("Doe", studio.Main.Database.SelectedClient?.LastName);
             RemModuleTests.AddAudiogram(studio, (500, 40), (1000, 50), (2000, 60));
 
             var lsm = (LsmViewModel)((Module)studio.SelectModule(ModuleId.Lsm)).ViewModel;

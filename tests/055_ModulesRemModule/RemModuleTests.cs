@@ -31,32 +31,6 @@ namespace Tests.RemModule
     [Collection(StudioStart.Collection)]
     public class RemModuleTests
     {
-        /// <summary>The client Jane Doe, created (or found) in the client selector.</summary>
-        internal static void SelectClient(StudioStart studio)
-        {
-            studio.Dialogs.Answer = dialog =>
-            {
-                switch (dialog)
-                {
-                    case ClientSelectorViewModel selector:
-                        selector.FilterText = "jane";
-                        StudioStart.WaitFor(() => selector.Clients.Count <= 1);
-                        if (selector.Clients.Count == 1)
-                            selector.SelectedClient = selector.Clients.Single();
-                        else
-                            selector.CreateClientCommand.Execute(null);
-                        return ButtonType.OK;
-                    case EditClientViewModel edit:
-                        edit.Client.FirstName = "Jane";
-                        edit.Client.LastName = "Doe";
-                        return ButtonType.OK;
-                }
-                return ButtonType.Cancel;
-            };
-            studio.Main.SelectNewPatientCommand.Execute(null);
-            Assert.Equal("Doe", studio.Main.Database.SelectedClient?.LastName);
-        }
-
         /// <summary>
         /// Air-conduction thresholds of both ears in the client's audiometry session, in its tone
         /// audiometry data set (a module open on the session may have made it already).
@@ -101,7 +75,8 @@ namespace Tests.RemModule
         {
             using var studio = new StudioStart();
             studio.Start("Demo");
-            SelectClient(studio);
+            studio.NewClient();
+            Assert.Equal("Doe", studio.Main.Database.SelectedClient?.LastName);
             AddAudiogram(studio, (250, 30), (500, 40), (1000, 50), (2000, 60), (4000, 70));
 
             var rem = (RemViewModel)((Module)studio.SelectModule(ModuleId.Rem)).ViewModel;
@@ -147,7 +122,8 @@ namespace Tests.RemModule
             studio.Dialogs.Answer = dialog => dialog is Common.Data.Common.SaveSessionDialogViewModel ? ButtonType.Yes : ButtonType.Cancel;
             studio.Main.SaveSessionCommand.Execute(null);
             studio.Restart("Demo");
-            SelectClient(studio);
+            studio.FindClient("jane");
+            Assert.Equal("Doe", studio.Main.Database.SelectedClient?.LastName);
             rem = (RemViewModel)((Module)studio.SelectModule(ModuleId.Rem)).ViewModel;
             var kept = rem.Session[Earside.Right.Index()].OfType<ReXrDataSet>().ToDictionary(d => d.TestId);
             Assert.All(kept[TestId.REUR].Single().Points, p => Assert.Equal(perBand, p.Output, 2));

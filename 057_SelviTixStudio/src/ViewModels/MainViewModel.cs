@@ -868,7 +868,7 @@ namespace SelviTix.Studio.ViewModels
             if (App.IsLocalImc)
                 m_databaseType = DatabaseType.Imc;
 
-            if (m_databaseType == DatabaseType.Undefined) // None from the command line: use the setting
+            if (m_databaseType == DatabaseType.Undefined) // The start named no database: use the setting
                 m_databaseType = m_databaseSettings.DatabaseToUse;
 
             if (m_databaseType == DatabaseType.None)
