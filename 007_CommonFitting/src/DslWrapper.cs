@@ -289,45 +289,45 @@ namespace Common.Fitting
         }
 
         /// <summary>
-        /// CH_15 to CH_24 return one less than the number in their name, for example CH_18 gives
-        /// 17. All other listed values return their own number.
+        /// Months13To15 to Months22To24 return one less than their top month, for example Months16To18
+        /// gives 17. All other listed values return their own number.
         /// </summary>
         private ushort GetDSLAge(FittingAge age)
         {
             switch (age)
             {
-                case FittingAge.CH_01: return 1;
-                case FittingAge.CH_02: return 2;
-                case FittingAge.CH_03: return 3;
-                case FittingAge.CH_04: return 4;
-                case FittingAge.CH_05: return 5;
-                case FittingAge.CH_06: return 6;
-                case FittingAge.CH_07: return 7;
-                case FittingAge.CH_08: return 8;
-                case FittingAge.CH_09: return 9;
-                case FittingAge.CH_10: return 10;
-                case FittingAge.CH_11: return 11;
-                case FittingAge.CH_12: return 12;
-                case FittingAge.CH_15: return 14;
-                case FittingAge.CH_18: return 17;
-                case FittingAge.CH_21: return 20;
-                case FittingAge.CH_24: return 23;
-                case FittingAge.CH_36: return 36;
-                case FittingAge.CH_48: return 48;
-                case FittingAge.CH_60: return 60;
-                case FittingAge.CH_72: return 72;
-                case FittingAge.CH_84: return 84;
-                case FittingAge.CH_96: return 96;
-                case FittingAge.CH_108: return 108;
-                case FittingAge.CH_120: return 120;
-                case FittingAge.CH_132: return 132;
-                case FittingAge.CH_144: return 144;
-                case FittingAge.CH_156: return 156;
-                case FittingAge.CH_168: return 168;
-                case FittingAge.CH_180: return 180;
-                case FittingAge.CH_192: return 192;
-                case FittingAge.CH_204: return 204;
-                case FittingAge.CH_216: return 216;
+                case FittingAge.Month1: return 1;
+                case FittingAge.Months2: return 2;
+                case FittingAge.Months3: return 3;
+                case FittingAge.Months4: return 4;
+                case FittingAge.Months5: return 5;
+                case FittingAge.Months6: return 6;
+                case FittingAge.Months7: return 7;
+                case FittingAge.Months8: return 8;
+                case FittingAge.Months9: return 9;
+                case FittingAge.Months10: return 10;
+                case FittingAge.Months11: return 11;
+                case FittingAge.Months12: return 12;
+                case FittingAge.Months13To15: return 14;
+                case FittingAge.Months16To18: return 17;
+                case FittingAge.Months19To21: return 20;
+                case FittingAge.Months22To24: return 23;
+                case FittingAge.Years3: return 36;
+                case FittingAge.Years4: return 48;
+                case FittingAge.Years5: return 60;
+                case FittingAge.Years6: return 72;
+                case FittingAge.Years7: return 84;
+                case FittingAge.Years8: return 96;
+                case FittingAge.Years9: return 108;
+                case FittingAge.Years10: return 120;
+                case FittingAge.Years11: return 132;
+                case FittingAge.Years12: return 144;
+                case FittingAge.Years13: return 156;
+                case FittingAge.Years14: return 168;
+                case FittingAge.Years15: return 180;
+                case FittingAge.Years16: return 192;
+                case FittingAge.Years17: return 204;
+                case FittingAge.Years18: return 216;
             }
             return 300; // if it is not above, then the age is adult
         }

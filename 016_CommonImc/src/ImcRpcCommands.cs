@@ -213,7 +213,7 @@ namespace Common.Imc
                 if (db.SelectedClient.DateOfBirth != null)
                     fittingSettings.FittingClientSettings.DateOfBirth = (DateTime)db.SelectedClient.DateOfBirth;
                 else
-                    fittingSettings.FittingClientSettings.FittingAge = FittingAge.Unknown;
+                    fittingSettings.FittingClientSettings.FittingAge = FittingAge.Undefined;
 
                 fittingSettings.FittingClientSettings.Gender = db.SelectedClient.Gender;
                 // Every value other than the named one falls to the alternative. For example, any

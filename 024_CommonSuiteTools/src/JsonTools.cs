@@ -29,9 +29,6 @@ namespace Common.SuiteTools
             HideFile = 512,
             AllowInvalid = 1024,
             ThrowException = 2048,
-            // Saves are indented unless NoFormatting is given.
-            WriteFormatted = None,
-            Indented = None,
             Compact = NoFormatting | IgnoreNull,
             Minimal = NoFormatting | NoTypenames | IgnoreNull | NoUTF8BOM,
             Configuration = 4096,

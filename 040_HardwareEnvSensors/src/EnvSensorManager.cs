@@ -159,7 +159,7 @@ namespace Hardware.EnvSensors
             /// null, which disables the setup button.
             /// </summary>
             public string                               Name                => "(none)";
-            public EnvSensorType                        Flags               => EnvSensorType.None;
+            public EnvSensorType                        Flags               => EnvSensorType.Default;
             public string                               Serial              => null;
             public DateTime?                            CalibrationTime     => null;
             public double?                              Humidity            => null;
@@ -196,7 +196,7 @@ namespace Hardware.EnvSensors
             // Local copy, so the background read and its results stay tied to this sensor even if
             // the selection changes meanwhile.
             var envSensor   = EnvSensor;
-            if((envSensor?.Flags ?? EnvSensorType.None) == EnvSensorType.None)
+            if((envSensor?.Flags ?? EnvSensorType.Default) == EnvSensorType.Default)
                 return;
 
             // Only one read runs at a time. Further calls are ignored until the continuation

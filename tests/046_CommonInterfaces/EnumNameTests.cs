@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using Common.Config.TestSettings.Rem.Fitting.Enum;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Modules.VROA.VROAWrapper;
@@ -27,7 +28,9 @@ namespace Tests.CommonInterfaces
                 typeof(ModuleId), typeof(AccessLevel), typeof(AudStatus), typeof(OutputType), typeof(OutputPinType), typeof(VROAEventType),
                 typeof(SignalType), typeof(CustomSignalType), typeof(TestId), typeof(TransducerType),
                 typeof(Common.Interfaces.Playlists.SpeechMaterialType), typeof(Common.Interfaces.Targets.FittingCurveType),
-                typeof(global::Noah.NoahHelper).Assembly.GetType("Noah.Enums.NoahDataTypeCode", true)
+                typeof(global::Noah.NoahHelper).Assembly.GetType("Noah.Enums.NoahDataTypeCode", true),
+                typeof(FittingAge), typeof(RecdType), typeof(FittingVerificationSignal), typeof(ScreenSide), typeof(SymbolKey),
+                typeof(EnvSensorType), typeof(Common.SuiteTools.JsonTools.Flags)
             };
             var wrong = from type in types
                         from first in type.GetFields(BindingFlags.Public | BindingFlags.Static)

@@ -41,7 +41,6 @@ namespace Common.Interfaces.Enums
         [EnumMember] Center = 4,
         [EnumMember] Primary = 16,
         [EnumMember] All = 255,
-        [EnumMember] None = 0,
         [EnumMember] Top = 8,
         [EnumMember] Patient = 32,
         [EnumMember] LeftToRight = 64,
@@ -244,8 +243,6 @@ namespace Common.Interfaces.Enums
         /// </summary>
         IsOverlap = 1u << 30, // For graph plotting - plotted above value showing hatched area
         IsOverlay = 1u << 31, // Value shown as picket fence
-        None = Undefined,
-        SymbolDefault = Undefined,
         AirthresholdKind = Threshold | TransducerAC,
         BonethresholdKind = Threshold | TransducerBC,
         Noise = 1 << 9,

@@ -12,8 +12,7 @@ namespace Common.Interfaces.Hardware
         Default = 0,
         Temperature = 1,
         Humidity = 2,
-        Pressure = 4,
-        None = Default
+        Pressure = 4
     }
     public interface IEnvSensor : IDisposable
     {

@@ -38,7 +38,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud
           result += SuiteProps.ResourceEnumString(SymbolKey.ToTransducerType(), UseShortNames);
         else if (SymbolKey.IsThreshold())
           result += SuiteProps.ResourceEnumString(SymbolKey.ToThresholdType(), UseShortNames);
-        else if (SymbolKey.SymbolType() != global::Common.Interfaces.Enums.SymbolKey.None)
+        else if (SymbolKey.SymbolType() != global::Common.Interfaces.Enums.SymbolKey.Undefined)
           result += SuiteProps.ResourceEnumString(SymbolKey.SymbolType(), UseShortNames);
         else if (SymbolKey.ToStatus() != AudStatus.Undefined)
           result += SuiteProps.ResourceEnumString(SymbolKey.ToStatus(), UseShortNames);
@@ -126,7 +126,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud
     /// </summary>
     private bool Validate(SymbolKey key)
     {
-      if (ExcludeMask.HasValue && (key & ExcludeMask.Value) != SymbolKey.None)
+      if (ExcludeMask.HasValue && (key & ExcludeMask.Value) != SymbolKey.Undefined)
         return false;
 
       if (IncludeMask.HasValue && (key & IncludeMask.Value) != IncludeMask.Value)
@@ -198,7 +198,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud
       _Add(SymbolKey.MCL);
 
       foreach (var kind in new[] { SymbolKey.IsAided, SymbolKey.Noise, SymbolKey.SpeechBanana})
-        _Add(kind | SymbolKey.SymbolDefault);
+        _Add(kind | SymbolKey.Undefined);
 
       m_audioSymbols = audioSymbols;
       return m_audioSymbols;

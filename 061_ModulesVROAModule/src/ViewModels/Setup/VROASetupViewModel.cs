@@ -36,7 +36,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         private readonly IObservableCollection<string> m_cameras = new ObservableCollection<string>();
         public Dictionary<ScreenSide, string> ScreenSides { get; } = new Dictionary<ScreenSide, string>
         {
-            {ScreenSide.None, Resources.Unused},
+            {ScreenSide.Undefined, Resources.Unused},
             {ScreenSide.Center, Resources.Center},
             {ScreenSide.Left, Resources.Left},
             {ScreenSide.Right, Resources.Right},
@@ -147,7 +147,7 @@ namespace Modules.VROAModule.ViewModels.Setup
             // Every screen is cleared first. Holding Ctrl skips the automatic reassignment and
             // leaves all screens unused.
             foreach (var screeImage in ScreenSettings.Screens)
-                screeImage.ScreenSide = ScreenSide.None;
+                screeImage.ScreenSide = ScreenSide.Undefined;
             if (!KeyboardHelper.IsCtrlDown)
                 ScreenSettings.AutoAssign();
         }

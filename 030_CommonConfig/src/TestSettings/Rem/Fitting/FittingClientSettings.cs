@@ -29,7 +29,7 @@ namespace Common.Config.TestSettings.Rem.Fitting
         /// </summary>
         [Group(STR.Client_Group)]
         [View(ViewType.ComboBox)]
-        [ExcludedValues(FittingAge.Invalid, FittingAge.Unknown)]
+        [ExcludedValues(FittingAge.Invalid, FittingAge.Undefined)]
         [Label(STR.Age_Desc)]
         public FittingAge FittingAge
         {

@@ -33,7 +33,7 @@ namespace Common.Config.TestSettings.Rem.Fitting
         /// The verification signal.
         /// </value>
         [Group("Advanced_Group")]
-        [ExcludedValues(FittingVerificationSignal.Unknown)]
+        [ExcludedValues(FittingVerificationSignal.Undefined)]
         [Label("VerificationSignal_Desc")]
         public FittingVerificationSignal VerificationSignal
         {

@@ -87,7 +87,7 @@ namespace Common.Config.TestSettings.Rem.Fitting
         /// Recd Transform Type
         /// </summary>
         [Group("Setup_Group")]
-        [ExcludedValues(RecdType.Unknown)]
+        [ExcludedValues(RecdType.Undefined)]
         [Label("Recd_Transform_Type")]
         public RecdType RecdType
         {

@@ -14,6 +14,5 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     Patient,
     MaleSpeech,
     SpeechTheeCorrection,
-    Unknown = Undefined,
   }
 }

@@ -25,6 +25,5 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     NalNl1Coupler_fitting_2cc,
     NalNl2Coupler,
     NalNl2Coupler_fitting_2cc,
-    Unknown = Undefined,
   }
 }
