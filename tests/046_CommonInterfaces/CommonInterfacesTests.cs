@@ -75,7 +75,7 @@ namespace Tests.CommonInterfaces
             Assert.True(SignalType.CustomNoise10.IsCustomNoise());
             Assert.False(SignalType.CustomSpeech1.IsCustomNoise());
             Assert.Equal(SignalType.SpeechNoise, SignalType.CustomNoise10.ToCalibrationSignal());
-            Assert.Equal(SignalType.Tone, SignalType.CustomSpeech2.ToCalibrationSignal());
+            Assert.Equal(SignalType.Tone, SignalType.CustomSpeech.ToCalibrationSignal());
             Assert.Equal(SignalType.Speech, SignalType.Microphone.ToCalibrationSignal());
         }
 

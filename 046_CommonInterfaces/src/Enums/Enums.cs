@@ -313,7 +313,7 @@ namespace Common.Interfaces.Enums
         CustomNoiseLast = CustomNoise10,
 
         CustomSpeech1 = 42,
-        CustomSpeech2 = 43,
+        CustomSpeech = 43,
         CustomSpeech3 = 44,
         CustomSpeech4 = 45,
         CustomSpeech5 = 46,

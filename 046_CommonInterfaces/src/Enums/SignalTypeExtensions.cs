@@ -233,7 +233,7 @@ namespace Common.Interfaces.Enums
         case SignalType.Warble:
         case SignalType.PedN:
         case SignalType.CustomSpeech1:
-        case SignalType.CustomSpeech2:
+        case SignalType.CustomSpeech:
         case SignalType.CustomSpeech3:
         case SignalType.CustomSpeech4:
         case SignalType.CustomSpeech5:
