@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Remoting.Channels;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
@@ -125,6 +126,8 @@ namespace Tests.Shims
         public string Root { get; }
         public DatabaseType Database { get; set; } = DatabaseType.SQLite;
         public AnsweringDialogs Dialogs { get; } = new AnsweringDialogs();
+        /// <summary>The command line's -IMCLOCAL: the Studio starts hidden, as the REM server of the local IMC host.</summary>
+        public bool LocalImc { get; set; }
         internal ConfigurationNS.Configuration Configuration { get; private set; }
         internal MainViewModel Main { get; private set; }
 
@@ -147,6 +150,8 @@ namespace Tests.Shims
             SeldavexServiceProvider.Register<ISingleAplicationArgumentProvider>(m_singleInstance = new SingleInstance(Configuration.GlobalUniqueId));
             NoahControl.Configuration = Configuration;
             OtoAccessControl.Configuration = Configuration;
+            typeof(SelviTix.Studio.App).GetProperty(nameof(SelviTix.Studio.App.IsLocalImc)).SetValue(null, LocalImc);
+            Configuration.IsUiHidden = LocalImc;
             if (Database != DatabaseType.None)
                 Configuration.SettingsManager.GetSetting<DatabaseSettings>().DatabaseToUse = Database;
 
@@ -260,6 +265,19 @@ namespace Tests.Shims
             if (Main == null)
                 return;
             Main.SelectedModule = null;
+            if (LocalImc)
+            {
+                // The local IMC link (NoahControl's, on 045's remoting channel) is made once a process: the next start makes its own.
+                typeof(NoahControl).GetField("m_localImcServerWrapper", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                if (ChannelServices.GetChannel("tcp") is IChannel channel)
+                    ChannelServices.UnregisterChannel(channel);
+                // The program's end leaves its window's dispatcher shut down, as the link's control finds it
+                // when it closes the application (its sender's thread ending, or finalized).
+                var ended = new Thread(() => Dispatcher.CurrentDispatcher.InvokeShutdown());
+                ended.Start();
+                ended.Join();
+                s_thread.SetValue(Main.View, ended);
+            }
             Configuration.SettingsManager.Save();
             DatabaseManager.Disconnect();
             foreach (var hardware in Main.HardwareManager.Devices)

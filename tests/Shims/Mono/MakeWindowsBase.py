@@ -18,7 +18,7 @@ MONO = '/usr/lib/mono/4.5/WindowsBase.dll'
 HERE = os.path.dirname(os.path.abspath(__file__))
 DISPATCHER = 'class System.Windows.Threading.Dispatcher'
 MEMBERS = 'System.Windows.Threading.DispatcherMembers'
-INVOKE = 'object ' + MEMBERS + '::Invoke(class [mscorlib]System.Delegate, '
+INVOKE = 'object ' + MEMBERS + '::Invoke(' + DISPATCHER + ', class [mscorlib]System.Delegate, '
 
 
 def arg(index):
@@ -58,11 +58,11 @@ def main(output):
                       ['ldarg.0', 'ldc.i4.s 9', 'ldarg.1', 'ldarg.2', begin, 'ret'])
     il = replace_body(il, cls, "BeginInvoke (class [mscorlib]System.Delegate 'method', valuetype System.Windows.Threading.DispatcherPriority priority, object[] args)",
                       ['ldarg.0', 'ldarg.2', 'ldarg.1', 'ldarg.3', begin, 'ret'])
-    # Each Invoke: the delegate's argument, and the argument with the other arguments.
+    # Each Invoke: the dispatcher, the delegate's argument, and the argument with the other arguments.
     start, end = class_block(il, cls)
     for header in re.findall(r'instance default object Invoke \((.*)\)  cil managed', il[start:end]):
         params = [p.strip() for p in header.split(',')]
-        code = [arg(1 + next(i for i, p in enumerate(params) if 'Delegate' in p))]
+        code = ['ldarg.0', arg(1 + next(i for i, p in enumerate(params) if 'Delegate' in p))]
         single = [i for i, p in enumerate(params) if p == 'object arg']
         rest = [i for i, p in enumerate(params) if p.startswith('object[]')]
         if single:

@@ -1,9 +1,10 @@
 // Stands in for the members of WPF's WindowsBase that Mono's WindowsBase lacks or leaves unwritten
 // (see MakeWindowsBase.py, which builds them into the tests' copy of Mono's WindowsBase). Under the
-// tests every dispatcher is the test's own thread: Invoke runs the call at once, BeginInvoke queues
-// it until the test pushes a frame.
+// tests every dispatcher is the test's own thread: Invoke runs the call at once (from another thread
+// it waits until the test's thread has run it), BeginInvoke queues it until the test pushes a frame.
 using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 
 namespace System.Windows.Threading
 {
@@ -12,14 +13,35 @@ namespace System.Windows.Threading
         public static DispatcherOperation BeginInvoke(Dispatcher dispatcher, DispatcherPriority priority, Delegate method, object[] args) =>
             dispatcher.BeginInvoke(priority, (Action)(() => method.DynamicInvoke(args)));
 
-        public static object Invoke(Delegate method, object[] args) => method.DynamicInvoke(args);
+        /// <summary>
+        /// On the dispatcher's thread at once; from another thread (an IMC host's call) queued to the
+        /// dispatcher, the caller waiting until the dispatcher's thread has run it, as WPF's Invoke.
+        /// </summary>
+        public static object Invoke(Dispatcher dispatcher, Delegate method, object[] args)
+        {
+            if (dispatcher.CheckAccess())
+                return method.DynamicInvoke(args);
+            object result = null;
+            Exception error = null;
+            var done = new ManualResetEvent(false);
+            dispatcher.BeginInvoke(DispatcherPriority.Send, (Action)(() =>
+            {
+                try { result = method.DynamicInvoke(args); }
+                catch (Exception e) { error = e; }
+                done.Set();
+            }));
+            done.WaitOne();
+            if (error != null)
+                throw error;
+            return result;
+        }
 
-        public static object Invoke(Delegate method, object arg, object[] args)
+        public static object Invoke(Dispatcher dispatcher, Delegate method, object arg, object[] args)
         {
             var all = new object[1 + (args?.Length ?? 0)];
             all[0] = arg;
             args?.CopyTo(all, 1);
-            return method.DynamicInvoke(all);
+            return Invoke(dispatcher, method, all);
         }
     }
 }
