@@ -44,7 +44,7 @@ namespace ToolsClr.Players
             {
                 m_files = value;
                 m_index = 0;
-                m_updateProducer = true;
+                CreateProducer();
                 OnPropertyChanged("Tracks");
             }
         }
@@ -57,7 +57,7 @@ namespace ToolsClr.Players
                 if (m_index == value)
                     return;
                 m_index = value;
-                m_updateProducer = true;
+                CreateProducer();
                 OnPropertyChanged("Index");
                 // A new track while playing starts at once.
                 if (m_isPlaying)

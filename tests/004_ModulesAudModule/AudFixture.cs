@@ -108,7 +108,7 @@ namespace Tests.AudModule
             Directory.CreateDirectory(Path.Combine(folder, "Words"));
             Directory.CreateDirectory(Path.Combine(folder, "QuickSin"));
             foreach (var file in new[] { "Words/cal.wav", "Words/words.wav", "QuickSin/cal.wav", "QuickSin/list1.wav" })
-                WriteSilence(Path.Combine(folder, file), 1000);
+                WriteSilence(Path.Combine(folder, file), file.EndsWith("cal.wav") ? 200 : 1000);
             File.WriteAllText(Path.Combine(folder, "Words", "Words.m3u"), "cal.wav\nwords.wav\n");
             File.WriteAllText(Path.Combine(folder, "QuickSin", "QuickSin.m3u"), "cal.wav\nlist1.wav\n");
             File.WriteAllText(Path.Combine(folder, "Words.cdf"), @"cd{
