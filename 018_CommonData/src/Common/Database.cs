@@ -154,14 +154,14 @@ namespace Common.Data.Common
             if (m_sqlDb == null || client.SqlId == null)
                 return false;
             client.Sessions.Clear();
-            foreach (DataRow row in m_sqlDb.GetDataTable("select * from sessions where clientid = " + client.SqlId).Rows)
+            foreach (DataRow row in m_sqlDb.GetDataTable("select * from sessions where clientid = @0", client.SqlId).Rows)
             {
                 Enum.TryParse((string)row["moduleid"], out ModuleId moduleId);
                 Enum.TryParse((string)row["earside"], out Earside earside);
                 client.Sessions.Add(new Session(moduleId, earside, client, row));
             }
             client.Journals.Clear();
-            foreach (DataRow row in m_sqlDb.GetDataTable("select * from journals where clientid = " + client.SqlId).Rows)
+            foreach (DataRow row in m_sqlDb.GetDataTable("select * from journals where clientid = @0", client.SqlId).Rows)
                 client.Journals.Add(new Journal(client, row));
             return true;
         }
@@ -172,7 +172,7 @@ namespace Common.Data.Common
                 return;
             foreach (var session in client.Sessions.OfType<Session>().ToList())
                 session.RemoveFromDatabase();
-            m_sqlDb.Delete("journals", "clientid = " + client.SqlId);
+            m_sqlDb.Delete("journals", "clientid = @0", client.SqlId);
             m_sqlDb.Delete("clients", "id = " + client.SqlId);
             client.SqlId = null;
         }

@@ -143,11 +143,13 @@ namespace Common.Data.Sql
                 SuiteProps.ErrorMessageBox( e.Message );
         }
 
+        public DataTable GetDataTable( string sql ) => GetDataTable( sql, new object[0] );
+
         /// <summary>
         /// Returns null when closed. On a query error it returns an empty or partly filled table
-        /// after showing a message.
+        /// after showing a message. The values are bound to @0, @1, ... in the sql.
         /// </summary>
-        public DataTable GetDataTable( string sql )
+        public DataTable GetDataTable( string sql, params object[] values )
         {
             if ( !IsOpen ) return null;
 
@@ -156,6 +158,8 @@ namespace Common.Data.Sql
             {
                 using ( var cmd = new SQLiteCommand( sql, m_cnn ) )
                 {
+                    for ( int i = 0; i < values.Length; i++ )
+                        cmd.Parameters.Add( new SQLiteParameter( "@" + i, m_typeMap[values[i].GetType()] ) { Value = values[i] } );
                     using ( var dataReader = cmd.ExecuteReader() )
                     {
                         dt.Load( dataReader );
@@ -177,7 +181,7 @@ namespace Common.Data.Sql
         /// <summary>
         /// rowsUpdated stays 0 when the database is closed or the command fails.
         /// </summary>
-        public bool ExecuteNonQuery( string sql, out int rowsUpdated )
+        public bool ExecuteNonQuery( string sql, out int rowsUpdated, params object[] values )
         {
             rowsUpdated = 0;
             if ( !IsOpen ) return false;
@@ -185,6 +189,8 @@ namespace Common.Data.Sql
             {
                 using ( var cmd = new SQLiteCommand( sql, m_cnn ) )
                 {
+                    for ( int i = 0; i < values.Length; i++ )
+                        cmd.Parameters.Add( new SQLiteParameter( "@" + i, m_typeMap[values[i].GetType()] ) { Value = values[i] } );
                     rowsUpdated = cmd.ExecuteNonQuery();
                 }
                 return true;
@@ -366,10 +372,15 @@ namespace Common.Data.Sql
             return false;
         }
 
-        public bool Delete( string tableName, string where )
+        public bool Delete( string tableName, string where ) => Delete( tableName, where, new object[0] );
+
+        /// <summary>
+        /// The values are bound to @0, @1, ... in where.
+        /// </summary>
+        public bool Delete( string tableName, string where, params object[] values )
         {
             const string query = "DELETE FROM {0} WHERE {1};";
-            return ExecuteNonQuery( string.Format( query, tableName, where ) );
+            return ExecuteNonQuery( string.Format( query, tableName, where ), out _, values );
          }
 
         /// <summary>
