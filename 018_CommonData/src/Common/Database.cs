@@ -141,7 +141,7 @@ namespace Common.Data.Common
             };
             if (client.SqlId == null)
                 client.SqlId = m_sqlDb.Insert("clients", data);
-            else if (!m_sqlDb.Update("clients", data, "id=" + client.SqlId))
+            else if (!m_sqlDb.ExecuteNonQuery("update clients set guid = @0, data = @1 where id = @2", out _, data["guid"], data["data"], client.SqlId))
                 return false;
             return client.SqlId != null;
         }
@@ -173,7 +173,7 @@ namespace Common.Data.Common
             foreach (var session in client.Sessions.OfType<Session>().ToList())
                 session.RemoveFromDatabase();
             m_sqlDb.Delete("journals", "clientid = @0", client.SqlId);
-            m_sqlDb.Delete("clients", "id = " + client.SqlId);
+            m_sqlDb.Delete("clients", "id = @0", client.SqlId);
             client.SqlId = null;
         }
 
