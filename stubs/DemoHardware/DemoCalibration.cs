@@ -4,7 +4,8 @@
 // conditions, impedance, standard and serials. They are kept in the file Calibration\Cache\Demo.cal
 // under the configuration's data path, so they are read back when the device is opened again. A
 // level never calibrated is not there to try (null); the audiometer, as on the simulated device,
-// plays it as 0, and every transducer counts as calibrated.
+// plays it as 0. A transducer counts as calibrated where it holds levels, and its calibration as
+// valid while its calibration time is within the period asked for.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -92,10 +93,14 @@ namespace Hardware.DemoHardware
     public bool HasBeenWarnedInSession => m_hasBeenWarned;
     public DateTime? LastWarningTime => null;
 
-    public bool IsCalibrated() => true;
-    public bool IsCalibrated(Earside earside, SignalType signal = SignalType.Tone) => true;
-    public bool IsCalibrated(Earside earside, SignalType signal, int frequency) => true;
-    public bool IsCalibrationValid(int calibrationPeriodInMonths, int gracePeriodInDays) => true;
+    // Calibrated where a level is stored (for the transducer, any; for an ear and signal, one of its
+    // frequencies); valid until the period's months and the grace days after the oldest
+    // calibration time have passed.
+    public bool IsCalibrated() => m_levels.Count > 0;
+    public bool IsCalibrated(Earside earside, SignalType signal = SignalType.Tone) => m_levels.Keys.Any(k => k.StartsWith($"{earside}/{(int)signal}/"));
+    public bool IsCalibrated(Earside earside, SignalType signal, int frequency) => TryGetLevel(earside, signal, frequency) != null;
+    public bool IsCalibrationValid(int calibrationPeriodInMonths, int gracePeriodInDays) =>
+      DateTime.Now.Date < GetTime().Date.AddMonths(calibrationPeriodInMonths).AddDays(gracePeriodInDays);
 
     public IEnvironmentalConditions GetEnvironment(Earside earside, bool autoCreate = false)
     {
