@@ -1,6 +1,8 @@
 // Stand-in for the FFT capture of a measuring device (the part of DemoHardware that listens): while
 // it runs, it delivers TransformsPerSecond blocks a second, per channel (0 left, 1 right), of the band
-// levels that the demo output control plays, the same on the reference and the probe microphone.
+// levels that the demo output control's speaker gives, on the reference and the probe microphone
+// (the probe with the probe gain of its channel); on the Dispatcher's thread when one is set. Its
+// latency is one block.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -40,7 +42,7 @@ namespace Hardware.DemoHardware
     public ISampleStreamControl SampleStreamControl => null;
     public MicrophoneSystem MicrophoneSystem => MicrophoneSystem.RemProbe;
     public IHardware Hardware { get; }
-    public double Latency => 0;
+    public double Latency => Period;
     public int MinFrequency { get; set; } = 100;
     public int MaxFrequency { get; set; } = 10000;
     public int OctaveDivider { get; set; } = 3;
@@ -116,16 +118,34 @@ namespace Hardware.DemoHardware
       {
         if (!m_earside.Includes(side))
           continue;
-        var heard = m_output?.Hear(side, bands) ?? bands.Select(b => DemoOutputControl.NoiseFloor).ToArray();
-        var points = bands.Select((f, i) => new ProbePoint(f, heard[i], heard[i])).ToArray();
+        var heard = m_output?.Hear(bands) ?? bands.Select(b => DemoOutputControl.NoiseFloor).ToArray();
+        var gain = m_probeGain[side];
+        var points = bands.Select((f, i) => new ProbePoint(f, heard[i], heard[i] + gain)).ToArray();
         var rms = 10 * Math.Log10(heard.Sum(l => Math.Pow(10, l / 10)));
-        m_channels[side].Raise(side.ToEarside(), points);
+        var earside = side.ToEarside();
+        var channel = m_channels[side];
+        Deliver(() => channel.Raise(earside, points));
         if (side == 0)
-          m_rmsStreams[0].Raise(side.ToEarside(), new[] { new StreamRmsPoint((int)m_clock.ElapsedMilliseconds, rms, rms) });
+        {
+          var stream = new[] { new StreamRmsPoint((int)m_clock.ElapsedMilliseconds, rms, rms + gain) };
+          Deliver(() => m_rmsStreams[0].Raise(earside, stream));
+        }
       }
       lock (m_lock)
         if (IsRunning && ReferenceEquals(timer, m_timer))
           timer.Change(Period, Timeout.Infinite);
+    }
+
+    private void Deliver(Action raise)
+    {
+      if (Dispatcher == null)
+        raise();
+      else
+        Dispatcher.BeginInvoke((Action)(() =>
+        {
+          if (IsRunning)
+            raise();
+        }));
     }
 
     private class ChannelMeasurement : IMeasurement

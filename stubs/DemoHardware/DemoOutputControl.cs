@@ -1,6 +1,8 @@
 // Stand-in for the output stage of a measuring device (the part of DemoHardware that plays): it
-// keeps the signal, level, frequency and output gains it is given and tells the demo FFT control
-// what is heard in each band.
+// keeps the signal, level, frequency, input and output gains it is given and tells the demo FFT
+// control what is heard in each band. The device's speaker (in the test box, or in the room) is
+// the right side of the output, whose gain the HIT tests step; every microphone hears it. Its
+// latency is one analysis block of the FFT control.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,7 +38,7 @@ namespace Hardware.DemoHardware
     public IMediaPlayer WavePlayer => null;
     public IMediaPlayer CdPlayer => null;
     public bool IsActive { get; private set; }
-    public double PlaybackLatency => 0;
+    public double PlaybackLatency => m_device.GetInterface<IFftControl>().Latency;
     public double LevelLatency => 0;
     public IFftMeasurement SignalFftMeasurement => null;
 
@@ -75,17 +77,17 @@ namespace Hardware.DemoHardware
     public void Beep(int frequency, int number = 2, int period = 125, double gain = -12.0) { }
 
     /// <summary>
-    /// The level [dB SPL] heard on the side (0 left, 1 right) in each band: a tone or narrow band
-    /// puts the played level into the band nearest its frequency, any other signal spreads it
-    /// evenly over all bands; the bands it leaves out, and all of them while nothing plays, hear
-    /// the noise floor.
+    /// The level [dB SPL] the speaker gives in each band: the played level with the input and
+    /// output gains of the right side; a tone or narrow band puts it into the band nearest its
+    /// frequency, any other signal spreads it evenly over all bands; the bands it leaves out, and
+    /// all of them while the speaker is silent, hear the noise floor.
     /// </summary>
-    public double[] Hear(int side, IList<int> bands)
+    public double[] Hear(IList<int> bands)
     {
       var heard = bands.Select(b => NoiseFloor).ToArray();
-      if (!IsActive || !IsPlaying || SignalType.IsSilent() || bands.Count == 0)
+      if (!IsActive || !IsPlaying || !EnableOutput.Includes(Earside.Right) || SignalType.IsSilent() || bands.Count == 0)
         return heard;
-      var level = Level + m_outputGain[side];
+      var level = Level + m_inputGain[1] + m_outputGain[1];
       if (SignalType.IsFrequencyDependent())
       {
         var nearest = bands.Select((b, i) => (i, d: Math.Abs(Math.Log((double)b / Frequency)))).OrderBy(p => p.d).First().i;

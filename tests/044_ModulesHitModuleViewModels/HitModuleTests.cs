@@ -3,6 +3,7 @@ using System.Linq;
 using Common.Data.Common;
 using Common.Data.Hit.Common;
 using Common.Data.Hit.FrequencyResponse;
+using Common.Data.Hit.InputOutput;
 using Common.Interfaces.Enums;
 using Modules.HitModule.ViewModels;
 using Modules.HitModule.ViewModels.Tests;
@@ -22,8 +23,19 @@ namespace Tests.HitModule
         private static HitModuleViewModel OpenHit(StudioStart studio) =>
             (HitModuleViewModel)((Modules.BaseModule.Module)studio.SelectModule(ModuleId.Hit)).ViewModel;
 
+        private static T Curve<T>(HitModuleViewModel hit, Earside earside, TestId testId) =>
+            (T)hit.Session[earside.Index()].OfType<HitDataSet<IHitCurveData>>().Single(d => d.TestId == testId).Single();
+
+        private static void Run(HitTestWrapperViewModel wrapper, BaseHitTestViewModel test)
+        {
+            wrapper.SelectedTest = test;
+            wrapper.StartCommand.Execute(null);
+            Assert.True(test.IsRunning);
+            StudioStart.WaitFor(() => !test.IsRunning);
+        }
+
         [Fact]
-        public void AFrequencyResponseRunsOnTheDemoDeviceAndIsSavedToTheClientsHitSessionAndReadBack()
+        public void AFrequencyResponseAndAnInputOutputCurveRunOnTheDemoDeviceAndAreSavedToTheClientsHitSessionAndReadBack()
         {
             using var studio = new StudioStart();
             var main = studio.Start("Demo");
@@ -35,24 +47,27 @@ namespace Tests.HitModule
             Assert.Equal(new[] { TestId.Hit, TestId.HitFitting, TestId.HitMPO }, hit.VisibleTests.Select(t => t.TestId).ToArray());
             var wrapper = hit.VisibleTests.OfType<HitTestWrapperViewModel>().Single();
             hit.SelectedTest = wrapper;
-            var test = wrapper.Tests.OfType<FrequencyTestViewModel>().Single(t => t.TestId == TestId.FrequencyResponse);
-            wrapper.SelectedTest = test;
-            wrapper.StartCommand.Execute(null);
-            Assert.True(test.IsRunning);
-            StudioStart.WaitFor(() => !test.IsRunning);
+            Run(wrapper, wrapper.Tests.OfType<FrequencyTestViewModel>().Single(t => t.TestId == TestId.FrequencyResponse));
 
             // The box's microphone heard the 60 dB that the device played, spread over the bands.
             var earside = hit.Earside;
-            var measured = (FrequencyResponseCurveData)hit.Session[earside.Index()].OfType<HitDataSet<IHitCurveData>>().Single(d => d.TestId == TestId.FrequencyResponse).Single();
+            var measured = Curve<FrequencyResponseCurveData>(hit, earside, TestId.FrequencyResponse);
             Assert.Equal(60, measured.Conditions.Level);
             Assert.Equal(60, 10 * Math.Log10(measured.Points.Sum(p => Math.Pow(10, p.Output / 10))), 0);
+
+            // The input stepped from 50 to 90 dB by the speaker's gain reached the coupler as it was played.
+            Run(wrapper, wrapper.Tests.OfType<InputOutputTestViewModel>().Single());
+            var steps = Enumerable.Range(0, 9).Select(i => (50.0 + 5 * i, 50.0 + 5 * i)).ToArray();
+            Assert.Equal(steps, Curve<InputOutputCurveData>(hit, earside, TestId.InputOutput).Points.Select(p => (p.Input, Math.Round(p.Output))));
             main.SaveSessionCommand.Execute(null);
 
             main = studio.Restart("Demo");
             studio.FindClient("jane");
-            var read = (FrequencyResponseCurveData)OpenHit(studio).Session[earside.Index()].OfType<HitDataSet<IHitCurveData>>().Single(d => d.TestId == TestId.FrequencyResponse).Single();
+            hit = OpenHit(studio);
+            var read = Curve<FrequencyResponseCurveData>(hit, earside, TestId.FrequencyResponse);
             Assert.Equal(measured.Points.Select(p => (p.Frequency, Math.Round(p.Output, 1))), read.Points.Select(p => (p.Frequency, Math.Round(p.Output, 1))));
             Assert.Equal(60, read.Conditions.Level);
+            Assert.Equal(steps, Curve<InputOutputCurveData>(hit, earside, TestId.InputOutput).Points.Select(p => (p.Input, Math.Round(p.Output))));
         }
     }
 }

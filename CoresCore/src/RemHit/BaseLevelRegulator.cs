@@ -234,6 +234,14 @@ namespace Cores.Core.RemHit
             m_testSignal.Level = newLevel;
             // The reading that follows still holds the old level.
             SkipCycle();
+            OnLevelChanged();
+        }
+
+        /// <summary>
+        /// The signal level was changed: readings averaged over the old level are of no use.
+        /// </summary>
+        protected virtual void OnLevelChanged()
+        {
         }
 
         public virtual void Dispose()

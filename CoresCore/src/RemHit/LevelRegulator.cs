@@ -47,6 +47,14 @@ namespace Cores.Core.RemHit
                 m_rmsMeasurement.NewRmsValuesAvailable -= OnNewRmsValues;
         }
 
+        /// <summary>
+        /// The averaging of the RMS starts anew at the new level.
+        /// </summary>
+        protected override void OnLevelChanged()
+        {
+            (m_rmsMeasurement as RmsMeasurement)?.Reset();
+        }
+
         private void OnNewRmsValues(Earside earside, double referenceRms, double probeRms)
         {
             if (ProbeLimit.HasValue && probeRms > ProbeLimit.Value)

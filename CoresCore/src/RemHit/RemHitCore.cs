@@ -160,6 +160,8 @@ namespace Cores.Core.RemHit
                 m_fftControl = null;
                 return;
             }
+            // The device hands its measured data to the core's dispatcher, when it has one.
+            m_fftControl.Dispatcher = Dispatcher;
 
             m_calibratorMeasurement.Clear();
             foreach (var measurement in m_fftControl.Measurement ?? new IMeasurement[0])
