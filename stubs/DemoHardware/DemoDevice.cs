@@ -1,9 +1,10 @@
 // Stand-in for a measuring device (audiometer, REM and HIT unit); no device is rebuilt. The demo
 // device is no simulated device and runs in demo mode: for Aud it offers what the simulated device
-// (013) offers, the audiometer and its transducers, whose calibrations it keeps (DemoCalibration.cs:
-// in the file Calibration\Cache\Demo.cal under the configuration's data path), and for REM, LSM and HIT an
-// output control and an FFT control. What the output control plays is what the device's
-// microphones hear: its level spread over the analysis bands, nothing else.
+// (013) offers, the audiometer, here with the tinnitus capability, and its transducers, whose
+// calibrations it keeps (DemoCalibration.cs: in the file Calibration\Cache\Demo.cal under the
+// configuration's data path), and for REM, LSM and HIT an output control and an FFT control. What
+// the output control's speaker plays is what the device's microphones hear: its level spread over
+// the analysis bands, nothing else.
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
@@ -23,6 +24,9 @@ namespace Hardware.DemoHardware
     public override bool IsSimulated => false;
 
     public override bool IsDemoMode => true;
+
+    // The audiometer of the measuring device plays tinnitus signals.
+    public override HardwareCaps Capabilities => base.Capabilities | HardwareCaps.AudiometerTinnitus;
 
     public override void Close()
     {

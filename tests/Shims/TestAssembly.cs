@@ -36,7 +36,8 @@ namespace Tests.Shims
     /// whose ResourceAssembly is the tests' assembly (it lies in bin/, where the managers look for
     /// plug-ins); the Studio's main window (a dependency object, like every element) and its
     /// interop handle; the elements that views name; brushes and geometries (freezables that are not
-    /// frozen), bindings that keep their source and path; MessageBox.Show (also with title, buttons
+    /// frozen), bindings that keep their source and path (an element's SetBinding binds nothing), the
+    /// visibility property and layout setters that a graph canvas sets; MessageBox.Show (also with title, buttons
     /// and icon), which shows nothing; Keyboard.IsKeyDown; the document types of 018's JournalData (an
     /// empty document).
     /// It is called by MonoTestFramework, before any test type is loaded. WindowsBase is Mono's own,
@@ -77,8 +78,28 @@ namespace Tests.Shims
         private static void DefineCore(ModuleBuilder module)
         {
             // The Studio's main window is a dependency object: its styles register properties on it.
-            Class(module, "System.Windows.UIElement", typeof(DependencyObject));
+            var uiElement = module.DefineType("System.Windows.UIElement", TypeAttributes.Public, typeof(DependencyObject));
+            // The tinnitus graph's overlay (a graph canvas) overrides the visibility's metadata and sets its rendering.
+            var visibility = Enum(module, "System.Windows.Visibility", "Visible", "Hidden", "Collapsed");
+            var visibilityProperty = uiElement.DefineField("VisibilityProperty", typeof(DependencyProperty), FieldAttributes.Public | FieldAttributes.Static | FieldAttributes.InitOnly);
+            var cctor = uiElement.DefineTypeInitializer().GetILGenerator();
+            cctor.Emit(OpCodes.Ldstr, "Visibility");
+            cctor.Emit(OpCodes.Ldtoken, visibility);
+            cctor.Emit(OpCodes.Call, typeof(Type).GetMethod(nameof(Type.GetTypeFromHandle)));
+            cctor.Emit(OpCodes.Ldtoken, uiElement);
+            cctor.Emit(OpCodes.Call, typeof(Type).GetMethod(nameof(Type.GetTypeFromHandle)));
+            cctor.Emit(OpCodes.Call, typeof(DependencyProperty).GetMethod(nameof(DependencyProperty.Register), new[] { typeof(string), typeof(Type), typeof(Type) }));
+            cctor.Emit(OpCodes.Stsfld, visibilityProperty);
+            cctor.Emit(OpCodes.Ret);
+            Method(uiElement, "set_SnapsToDevicePixels", typeof(void), typeof(bool));
+            Class(module, "System.Windows.SizeChangedInfo");
+            uiElement.DefineDefaultConstructor(MethodAttributes.Public);
+            uiElement.CreateType();
             Class(module, "System.Windows.Input.Cursor");
+            // A tinnitus result is restored unless a right click asks to delete it.
+            var mouseButtonArgs = module.DefineType("System.Windows.Input.MouseButtonEventArgs", TypeAttributes.Public);
+            Method(mouseButtonArgs, "get_ChangedButton", Enum(module, "System.Windows.Input.MouseButton", "Left", "Middle", "Right", "XButton1", "XButton2"));
+            mouseButtonArgs.CreateType();
             Delegate(module, "System.Windows.RoutedEventHandler", typeof(object), Class(module, "System.Windows.RoutedEventArgs", typeof(EventArgs)));
             // The application icon as an image (there is none: the icon is null).
             var bitmapSource = Class(module, "System.Windows.Media.Imaging.BitmapSource", Class(module, "System.Windows.Media.ImageSource"));
@@ -115,7 +136,6 @@ namespace Tests.Shims
             doublesIl.Emit(OpCodes.Call, typeof(List<double>).GetConstructor(new[] { typeof(IEnumerable<double>) }));
             doublesIl.Emit(OpCodes.Ret);
             doubles.CreateType();
-            Enum(module, "System.Windows.Visibility", "Visible", "Hidden", "Collapsed");
             var solidBrush = module.DefineType("System.Windows.Media.SolidColorBrush", TypeAttributes.Public, Freezable(module, "System.Windows.Media.Brush"));
             solidBrush.DefineDefaultConstructor(MethodAttributes.Public);
             Returns(solidBrush.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { color }));
@@ -194,6 +214,11 @@ namespace Tests.Shims
             Method(frameworkElementBuilder, "set_Width", typeof(void), typeof(double));
             Method(frameworkElementBuilder, "set_Height", typeof(void), typeof(double));
             Method(frameworkElementBuilder, "remove_Loaded", typeof(void), routedHandler);
+            Method(frameworkElementBuilder, "set_HorizontalAlignment", typeof(void), Enum(module, "System.Windows.HorizontalAlignment", "Left", "Center", "Right", "Stretch"));
+            Method(frameworkElementBuilder, "set_VerticalAlignment", typeof(void), Enum(module, "System.Windows.VerticalAlignment", "Top", "Center", "Bottom", "Stretch"));
+            Method(frameworkElementBuilder, "set_UseLayoutRounding", typeof(void), typeof(bool));
+            var bindingBase = Class(module, "System.Windows.Data.BindingBase");
+            Method(frameworkElementBuilder, "SetBinding", Class(module, "System.Windows.Data.BindingExpressionBase"), typeof(DependencyProperty), bindingBase);
             // A styled control overrides the metadata of DefaultStyleKeyProperty in its static constructor.
             var styleKey = frameworkElementBuilder.DefineField("DefaultStyleKeyProperty", typeof(DependencyProperty), FieldAttributes.Public | FieldAttributes.Static | FieldAttributes.InitOnly);
             il = frameworkElementBuilder.DefineTypeInitializer().GetILGenerator();
@@ -260,11 +285,11 @@ namespace Tests.Shims
             var pathBuilder = module.DefineType("System.Windows.PropertyPath", TypeAttributes.Public);
             var pathConstructor = Constructor(pathBuilder, AutoProperty(pathBuilder, "Path", typeof(string)), typeof(string));
             var path = pathBuilder.CreateType();
-            var binding = module.DefineType("System.Windows.Data.Binding", TypeAttributes.Public);
+            var binding = module.DefineType("System.Windows.Data.Binding", TypeAttributes.Public, bindingBase);
             AutoProperty(binding, "Source", typeof(object));
             il = binding.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { typeof(string) }).GetILGenerator();
             il.Emit(OpCodes.Ldarg_0);
-            il.Emit(OpCodes.Call, typeof(object).GetConstructor(Type.EmptyTypes));
+            il.Emit(OpCodes.Call, bindingBase.GetConstructor(Type.EmptyTypes));
             il.Emit(OpCodes.Ldarg_0);
             il.Emit(OpCodes.Ldarg_1);
             il.Emit(OpCodes.Newobj, pathConstructor);
@@ -298,7 +323,6 @@ namespace Tests.Shims
             Method(interop, "EnsureHandle", typeof(IntPtr));
             Method(interop, "get_Handle", typeof(IntPtr));
             interop.CreateType();
-            Enum(module, "System.Windows.HorizontalAlignment", "Left", "Center", "Right", "Stretch");
             var thickness = module.DefineType("System.Windows.Thickness", TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout, typeof(ValueType));
             thickness.DefineField("Left", typeof(double), FieldAttributes.Public);
             Returns(thickness.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { typeof(double) }));

@@ -502,6 +502,8 @@ namespace SelviTix.Studio.ViewModels
                 DatabaseManager.ModuleIds = ModuleIds;
                 if (!DatabaseManager.ModuleIds.Contains(ModuleId.Aud))
                     DatabaseManager.ModuleIds.Add(ModuleId.Aud);
+                // The Aud module's tinnitus test keeps its results in tinnitus sessions.
+                DatabaseManager.ModuleIds = new List<ModuleId>(DatabaseManager.ModuleIds) { ModuleId.Tinnitus };
                 DatabaseManager.LoadDataPolicy = DatabaseManager.LoadDataPolicyType.LoadAll;
                 Database.SelectedClient?.Load();
                 DatabaseManager.LoadSessions();
@@ -681,6 +683,8 @@ namespace SelviTix.Studio.ViewModels
                 DatabaseManager.ModuleIds = ModuleIds;
                 if (!DatabaseManager.ModuleIds.Contains(ModuleId.Aud))
                     DatabaseManager.ModuleIds.Add(ModuleId.Aud);
+                // The Aud module's tinnitus test keeps its results in tinnitus sessions.
+                DatabaseManager.ModuleIds = new List<ModuleId>(DatabaseManager.ModuleIds) { ModuleId.Tinnitus };
             }
             DatabaseManager.DatabaseManagerPropertyChanged += OnDatabaseManagerPropertyChanged;
             DatabaseManager.SessionPropertyChanged += OnSessionPropertyChanged;

@@ -7,7 +7,8 @@ namespace Cores.AudCore
     /// The native entry points of the audio engine that the tinnitus signal and the equalization
     /// call under these names. Where Module1 imports the same entry point, the call goes through
     /// Module1; the others live, like Module1's, in the assembly's native part, which is not
-    /// rebuilt.
+    /// rebuilt. A gain filter or noise producer that was never made (demo mode runs no engine) is
+    /// skipped here, as the tinnitus signal's own checks skip it before the other calls.
     /// </summary>
     internal static unsafe class NativeMethods
     {
@@ -15,9 +16,13 @@ namespace Cores.AudCore
 
         internal static void SetProducerLevel(CPixSoundProducer* producer, double level) => Module1.SetSoundIntensity(producer, level);
 
-        internal static CBiQuadIIR* GetProducerIIR(CPixSoundProducer* producer) => Module1.GetSoundFilter(producer);
+        internal static CBiQuadIIR* GetProducerIIR(CPixSoundProducer* producer) => producer != null ? Module1.GetSoundFilter(producer) : null;
 
-        internal static void SetGainFilterGain(CPixGainFilter* filter, double gain, int channel) => Module1.MakeGain(filter, gain, channel);
+        internal static void SetGainFilterGain(CPixGainFilter* filter, double gain, int channel)
+        {
+            if (filter != null)
+                Module1.MakeGain(filter, gain, channel);
+        }
 
         [DllImport("AudCore.dll", EntryPoint = "ASC__GainFilter_Mute", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
         [SuppressUnmanagedCodeSecurity]
