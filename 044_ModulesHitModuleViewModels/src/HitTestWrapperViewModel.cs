@@ -8,9 +8,9 @@ namespace Modules.HitModule.ViewModels
 {
     /// <summary>
     /// The standard hearing instrument tests of the test box, one entry of the module: the
-    /// frequency tests (OSPL90, full-on gain, reference test gain, frequency response, induction
-    /// coil), the reference gain setting, equivalent input noise, harmonic distortion, battery
-    /// current, input/output and attack/release.
+    /// frequency tests (OSPL90, full-on gain, frequency response, induction coil), the reference
+    /// test gain, equivalent input noise, harmonic distortion, battery current, input/output and
+    /// attack/release.
     /// </summary>
     internal class HitTestWrapperViewModel : BaseHitTestWrapperViewModel
     {
@@ -19,7 +19,6 @@ namespace Modules.HitModule.ViewModels
         {
             m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.Ospl90));
             m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.FullOnGain));
-            m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.ReferenceTestGain));
             m_tests.Add(new RefGainTestViewModel(hitModuleViewModel, this));
             m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.FrequencyResponse));
             m_tests.Add(new EquivInputNoiseTestViewModel(hitModuleViewModel, this));

@@ -18,7 +18,7 @@ namespace Modules.HitModule.ViewModels.Tests
         private double? m_refLevel;
         public RefGainDialogViewModel(bool autoRun)
         {
-            m_title = EnumLocalizationConverter.Convert(TestId.RefGain);
+            m_title = EnumLocalizationConverter.Convert(TestId.ReferenceTestGain);
             // When run automatically the default buttons are replaced, and OK is enabled only once
             // a reference level has been entered.
             if (autoRun)

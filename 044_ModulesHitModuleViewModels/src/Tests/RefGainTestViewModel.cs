@@ -16,7 +16,7 @@ using System.Windows;
 namespace Modules.HitModule.ViewModels.Tests
 {
 	/// <summary>
-	/// Reference gain check. Its curves are built from the TargetGain data set, and OSPL90 and FOG
+	/// Reference gain check. Its curves are built from the OSPL90 data set, and OSPL90 and FOG
 	/// high-frequency averages are taken from earlier measurements.
 	/// </summary>
 	class RefGainTestViewModel : FrequencyTestViewModel
@@ -25,9 +25,9 @@ namespace Modules.HitModule.ViewModels.Tests
 		private RefGainDialogViewModel m_refGainDialogViewModel;
 
 		public RefGainTestViewModel(HitModuleViewModel hitModuleViewModel, HitTestWrapperViewModel hitTestViewModel)
-			: base(hitModuleViewModel, hitTestViewModel, TestId.TargetGainLevelProcedure)
+			: base(hitModuleViewModel, hitTestViewModel, TestId.ReferenceTestGain)
 		{
-			m_name = EnumLocalizationConverter.Convert(TestId.TargetGainLevelProcedure) as string;
+			m_name = EnumLocalizationConverter.Convert(TestId.ReferenceTestGain) as string;
 		}
 
 		/// <summary>
@@ -49,27 +49,27 @@ namespace Modules.HitModule.ViewModels.Tests
 		private void UpdateHfa()
 		{
 			// Get OSPL90 HFA
-			var data = (HitProbeCurveData)GetDataSet(TestId.TargetGain)?.FirstOrDefault();
+			var data = (HitProbeCurveData)GetDataSet(TestId.Ospl90)?.FirstOrDefault();
 			HitControl.Ospl90Hfa = HitCurveViewModel.CalculateHfa(data, HitCurveType.Actual, HitControl.HearingAid?.HfaFrequencies);
 
 			// Get FOG HFA
-			data = (HitProbeCurveData)GetDataSet(TestId.InputOutput85)?.FirstOrDefault();
+			data = (HitProbeCurveData)GetDataSet(TestId.FullOnGain)?.FirstOrDefault();
 			HitControl.FogHfa = HitCurveViewModel.CalculateHfa(data, HitCurveType.Actual, HitControl.HearingAid?.HfaFrequencies);
 
 			OnPropertyChanged(nameof(CanStart));
 		}
 
 		/// <summary>
-		/// Always shows the TargetGain data set, whatever id is passed in.
+		/// Always shows the OSPL90 data set, whatever id is passed in.
 		/// </summary>
 		protected override void UpdateDataSet(TestId? testId = null)
 		{
-			base.UpdateDataSet(TestId.TargetGain);
+			base.UpdateDataSet(TestId.Ospl90);
 		}
 
 		protected override IHitCurveViewModel CreateCurveViewModel(Earside earside, IHitCurveData dataCurve)
 		{
-			return CreateCurveViewModel(dataCurve, CurveType, earside, TestId.TargetGain);
+			return CreateCurveViewModel(dataCurve, CurveType, earside, TestId.Ospl90);
 		}
 
 		public override void Activate(bool loadDefaults)
