@@ -50,8 +50,8 @@ namespace Common.Config.TestSettings.Common
 
     public HearingAidSettings()
     {
-      m_hfaFrequencies = new ObservableCollection<int>();
-      m_agcTestFrequencies = new ObservableCollection<int>();
+      m_hfaFrequencies = new ObservableCollection<int> { 1000, 1600, 2500 };
+      m_agcTestFrequencies = new ObservableCollection<int> { 1000 };
       m_crossoverFrequencies = new ObservableCollection<int>();
       m_hfaFrequencies.CollectionChanged += OnCollectionChanged;
       m_agcTestFrequencies.CollectionChanged += OnCollectionChanged;
