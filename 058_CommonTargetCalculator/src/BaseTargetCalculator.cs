@@ -301,10 +301,11 @@ namespace Common.TargetCalculator
         }
 
 		/// <summary>
-		/// The hearing-aid settings subscription made by ReplaceProperty is not removed here.
+		/// The hearing-aid settings subscription made by ReplaceProperty is removed here too.
 		/// </summary>
 		public virtual void Dispose()
 		{
+			ReplaceProperty(null, ref m_hearingAidSettings, OnFittingHearingAidSettingsPropertyChanged);
 			if (m_settings != null)
 			{
 				m_settings.PropertyChanged -= OnSettingsPropertyChanged;
