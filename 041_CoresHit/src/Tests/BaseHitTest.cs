@@ -156,6 +156,8 @@ namespace Cores.Hit.Tests
             HitCore.PropertyChanged -= OnCorePropertyChanged;
             HitCore.LevelRegulator.PropertyChanged -= OnLevelRegulatorPropertyChanged;
             HitCore.Stop();
+            // A test that switched the regulator off while it measured leaves it on for the next.
+            HitCore.IsLevelRegulatorDisabled = null;
             if (saveResult && ProcessResult())
             {
                 TestState = HitTestState.Finished;
