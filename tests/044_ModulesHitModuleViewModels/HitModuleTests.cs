@@ -2,8 +2,10 @@ using System;
 using System.Linq;
 using Common.Data.Common;
 using Common.Data.Hit.Common;
+using Common.Data.Hit.EquivInputNoise;
 using Common.Data.Hit.FrequencyResponse;
 using Common.Data.Hit.InputOutput;
+using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Modules.HitModule.ViewModels;
 using Modules.HitModule.ViewModels.Tests;
@@ -35,12 +37,22 @@ namespace Tests.HitModule
         }
 
         [Fact]
-        public void AFrequencyResponseAndAnInputOutputCurveRunOnTheDemoDeviceAndAreSavedToTheClientsHitSessionAndReadBack()
+        public void TheHitTestsRunOnTheDemoDeviceToTheirResultsAndTheCurvesAreSavedToTheClientsHitSessionAndReadBack()
         {
             using var studio = new StudioStart();
             var main = studio.Start("Demo");
             studio.NewClient();
-            studio.Dialogs.Answer = dialog => dialog is SaveSessionDialogViewModel ? ButtonType.Yes : ButtonType.Cancel;
+            RefGainDialogViewModel refGain = null;
+            studio.Dialogs.Answer = dialog =>
+            {
+                if (!(dialog is RefGainDialogViewModel shown))
+                    return dialog is SaveSessionDialogViewModel ? ButtonType.Yes : ButtonType.Cancel;
+                // The user watches the gain at the reference level settle (the meter still averages the louder
+                // test before), then closes the dialog: the demo box adds no gain.
+                StudioStart.WaitFor(() => (refGain = shown).RefLevel != null);
+                StudioStart.WaitFor(() => Math.Abs(shown.RefLevel.Value) < 1);
+                return ButtonType.OK;
+            };
 
             var hit = OpenHit(studio);
             Assert.Equal("Demo", hit.Hardware.Id);
@@ -59,6 +71,17 @@ namespace Tests.HitModule
             Run(wrapper, wrapper.Tests.OfType<InputOutputTestViewModel>().Single());
             var steps = Enumerable.Range(0, 9).Select(i => (50.0 + 5 * i, 50.0 + 5 * i)).ToArray();
             Assert.Equal(steps, Curve<InputOutputCurveData>(hit, earside, TestId.InputOutput).Points.Select(p => (p.Input, Math.Round(p.Output))));
+
+            // The reference test gain aims at the OSPL90 HFA less 77 dB.
+            Run(wrapper, wrapper.Tests.Single(t => t.TestId == TestId.Ospl90));
+            var ospl90 = Curve<HitProbeCurveData>(hit, earside, TestId.Ospl90).CalculateHfa(hit.SelectedHearingAid.HfaFrequencies, ProbePoint.Type.Output);
+            wrapper.SelectedTest = wrapper.Tests.OfType<RefGainTestViewModel>().Single();
+            wrapper.StartCommand.Execute(null);
+            Assert.Equal(ospl90.Value - 77, refGain.Target, 1);
+
+            // Equivalent input noise: no gain at 50 dB over the HFA frequencies, so the noise is the box's own.
+            Run(wrapper, wrapper.Tests.OfType<EquivInputNoiseTestViewModel>().Single());
+            Assert.Equal(0, Curve<EquivInputNoiseCurveData>(hit, earside, TestId.EquivalentInputNoise).Hfa50, 1);
             main.SaveSessionCommand.Execute(null);
 
             main = studio.Restart("Demo");
