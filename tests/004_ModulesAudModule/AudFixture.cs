@@ -21,12 +21,13 @@ namespace Tests.AudModule
     /// button. Its audio tracks folder holds a speech material (Words.cdf: a calibration track and a
     /// track of two word lists) and a QuickSIN material (QuickSin.qscdf: one list of six
     /// sentences), their tracks silent WAV files of one second. The session's save question is
-    /// answered Save.
+    /// answered Save. The data folder is a fresh one unless given.
     /// </summary>
     internal sealed class AudStudio : IDisposable
     {
-        public AudStudio()
+        public AudStudio(string root = null)
         {
+            Studio = new StudioStart(root);
             var tracks = ConfigurationNS.Configuration.CreateConfiguration(null, "Studio");
             tracks.CompanyDataPath = Studio.Root;
             WriteMaterials(tracks.AudioTracksPath);
@@ -35,7 +36,7 @@ namespace Tests.AudModule
             Open();
         }
 
-        public StudioStart Studio { get; } = new StudioStart();
+        public StudioStart Studio { get; }
         public MainViewModel Main { get; private set; }
         public AudViewModel Aud { get; private set; }
 

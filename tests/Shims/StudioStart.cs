@@ -266,6 +266,9 @@ namespace Tests.Shims
                 ((IDisposable)hardware).Dispose();
             // The data API's server that the start opened (closing stops it).
             ((global::StudioDataApi.StudioDataServer)typeof(MainViewModel).GetField("m_studioDataServer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Main)).Stop();
+            // The process's end gives up its single-instance name (Mono keeps a held one past Dispose).
+            if (m_singleInstance.IsFirstInstance)
+                ((Mutex)typeof(SingleInstance).GetField("m_mutex", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_singleInstance))?.ReleaseMutex();
             // Its listener takes a moment to wait for the next connection again: the throwaway connect
             // that ends it (50 ms) is tried again until it gets through.
             for (var attempt = 0; ; attempt++)
