@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
 using Common.Data.Common;
@@ -14,8 +15,8 @@ namespace Tests.StudioDataApi
 {
     /// <summary>
     /// The data API of the running Studio, whose start opens the server: the service reads the
-    /// client selected in the Studio and the audiogram of its sessions. The service is asked as the
-    /// server hosts it, on the Studio's module controller: Mono's named-pipe client can't connect.
+    /// client selected in the Studio and the audiogram of its sessions. The service is the instance
+    /// that the started Studio's server hosts, asked directly: Mono's WCF makes no net.pipe client channel.
     /// </summary>
     [Collection(StudioStart.Collection)]
     public class StudioDataServiceTests : IDisposable
@@ -28,7 +29,8 @@ namespace Tests.StudioDataApi
         public void TheSelectedClientAndItsAudiogramAreRead()
         {
             var main = m_studio.Start();
-            var service = new Api.StudioDataService(new Api.StudioDataServer(), main);
+            var server = typeof(MainViewModel).GetField("m_studioDataServer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
+            var service = (Api.IStudioDataService)typeof(Api.StudioDataServer).GetField("m_dataService", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
             Assert.True(service.HaveDatabase);
             Assert.Null(service.Client);
 
