@@ -1,4 +1,3 @@
-using Common.Data.Common;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity.Core.EntityClient;
@@ -8,21 +7,25 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using Common.Config.Suite;
+using Common.Data.Aud.Audiometry;
+using Common.Data.Aud.Common;
+using Common.Data.Common;
 using Common.Data.SQLExpress;
 using Common.Data.SQLExpress.EF;
-using Common.Data.Tinnitus;
-using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.SuiteTools;
+using Seldavex.MvvmTools.Helpers.Interfaces;
 using Tests.CommonConfig;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.SQLExpress
 {
     /// <summary>
-    /// The SQL Express back end on a real database: the SqlProvider setting names Entity Framework's
-    /// SQLite provider and SqlConnectAddress a database file, laid out as the model's tables.
+    /// The Studio on the SQL Express back end, as the program opens it when its database setting
+    /// says SQL Express: the SqlProvider setting names Entity Framework's SQLite provider and
+    /// SqlConnectAddress a database file whose tables an installer's script made.
     /// </summary>
+    [Collection(StudioStart.Collection)]
     public class SQLExpressTests : IDisposable
     {
         private const string Schema = @"
@@ -48,118 +51,59 @@ CREATE TABLE Journals (JournalId INTEGER PRIMARY KEY AUTOINCREMENT, PatientId in
   ModuleId nvarchar, JournalData blob, Active bit NOT NULL, CreatedDate datetime NOT NULL, UpdatedDate datetime);
 CREATE TABLE Users (id INTEGER PRIMARY KEY AUTOINCREMENT, guid uniqueidentifier, createddate datetime, updateddate datetime,
   username nvarchar, password nvarchar, HighestAccessLevel int, DefaultAccessLevel int, active bit);
-CREATE TABLE Examiners (Id INTEGER PRIMARY KEY AUTOINCREMENT, UserId int NOT NULL REFERENCES Users(id) ON DELETE CASCADE, CreatedDate datetime);";
+CREATE TABLE Examiners (Id INTEGER PRIMARY KEY AUTOINCREMENT, UserId int NOT NULL REFERENCES Users(id) ON DELETE CASCADE, CreatedDate datetime);
+INSERT INTO TestEars VALUES (0, 'Left'), (1, 'Right'), (2, 'Both');";
 
-        private readonly DatabaseSettings m_settings;
-        private readonly string m_root = Path.Combine(Path.GetTempPath(), "SQLExpressTests_" + Guid.NewGuid().ToString("N"));
-
-        public SQLExpressTests()
-        {
-            Directory.CreateDirectory(m_root);
-            // xunit runs shadow copies of the assemblies, and Mono looks for SQLite's native library
-            // beside System.Data.SQLite.dll: put the one of the output folder there.
-            string shadow = Path.Combine(Path.GetDirectoryName(typeof(SQLiteConnection).Assembly.Location), "SQLite.Interop.dll");
-            if (!File.Exists(shadow))
-            {
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SQLite.Interop.dll"), shadow);
-            }
-            var settings = m_settings = new TestConfiguration(m_root).SettingsManager.GetSetting<DatabaseSettings>();
-            settings.SqlProvider = SelviTixDBConfiguration.SQLiteProvider;
-            settings.SqlConnectAddress = Path.Combine(m_root, "SelviTixDB.sqlite");
-
-            SQLiteConnection.CreateFile(settings.SqlConnectAddress);
-            using (var connection = new SQLiteConnection("Data Source=" + settings.SqlConnectAddress))
-            {
-                connection.Open();
-                using (var command = new SQLiteCommand(Schema, connection))
-                {
-                    command.ExecuteNonQuery();
-                }
-            }
-            // The ear sides that test rows refer to.
-            using (var db = new SelviTixDBEntities())
-            {
-                foreach (Earside earside in new[] { Earside.Left, Earside.Right, Earside.Both })
-                {
-                    db.TestEars.Add(new TestEar { Id = (int)earside, EarSide = earside.ToString() });
-                }
-                db.SaveChanges();
-            }
-        }
+        private readonly StudioStart m_studio = new StudioStart { Database = DatabaseType.SQLExpress };
 
         public void Dispose()
         {
-            // Connect makes this the suite's database; the next tests start without one.
-            DatabaseManager.Close();
+            m_studio.Dispose();
             SQLiteConnection.ClearAllPools();
-            Directory.Delete(m_root, true);
-        }
-
-        private static SQLExpressDB Connect()
-        {
-            var database = new SQLExpressDB();
-            Assert.Equal(ConnectionResult.Ok, database.Connect());
-            return database;
         }
 
         [Fact]
-        public void ClientIsSavedFoundEditedAndKeepsItsSessionAndJournal()
+        public void TheStudioKeepsAClientAndItsAudiogramInTheDatabase()
         {
-            Assert.True(SQLExpressDB.Exists);
-            var database = Connect();
-            Assert.Empty(database);
+            // The installer: the database file with its tables, and the settings that name it.
+            var file = Path.Combine(Directory.CreateDirectory(m_studio.Root).FullName, "SelviTixDB.sqlite");
+            SQLiteConnection.CreateFile(file);
+            using (var connection = new SQLiteConnection("Data Source=" + file))
+            using (var command = new SQLiteCommand(Schema, connection))
+            {
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
+            var configuration = new TestConfiguration(m_studio.Root);
+            var settings = configuration.SettingsManager.GetSetting<DatabaseSettings>();
+            (settings.SqlProvider, settings.SqlConnectAddress) = (SelviTixDBConfiguration.SQLiteProvider, file);
+            configuration.SettingsManager.Save();
 
-            IClient client = database.CreateClient();
-            client.FirstName = "Ada";
-            client.LastName = "Byron";
-            client.Gender = Gender.Female;
-            client.DateOfBirth = new DateTime(1990, 12, 10);
-            Assert.True(client.Save());
-            Assert.NotNull(client.ClientId);
+            var main = m_studio.Start();
+            Assert.IsType<SQLExpressDB>(main.Database);
+            m_studio.NewClient();
+            var dataSet = new AudiometryDataSet();
+            var curve = dataSet.CreateCurve();
+            (curve.Earside, curve.ThresholdType, curve.AudioMode, curve.TransducerData) = (Earside.Left, ThresholdType.Threshold, AudioMode.HL, new TransducerData { Type = TransducerType.AC });
+            curve.Add(new AudiometryDataPoint(1000, 35));
+            dataSet.Add(curve);
+            main.Sessions.Single(s => s.ModuleId == ModuleId.Aud).Add(dataSet);
+            m_studio.Dialogs.Answer = dialog => dialog is SaveSessionDialogViewModel ? ButtonType.Yes : ButtonType.Cancel;
+            main.SaveSessionCommand.Execute(null);
 
-            IClient found = Connect().Single();
-            Assert.Equal(client.Guid, found.Guid);
-            Assert.Equal(client.ClientId, found.ClientId);
-            Assert.Equal("Ada", found.FirstName);
-            Assert.Equal(Gender.Female, found.Gender);
-            Assert.Equal(new DateTime(1990, 12, 10), found.DateOfBirth);
-
-            found.LastName = "King";
-            Assert.True(found.Save());
-
-            database = Connect();
-            IClient edited = database.Single();
-            Assert.Equal("King", edited.LastName);
-            Assert.Equal(client.ClientId, edited.ClientId);
-
-            // SelectClient would also tell DatabaseManager, which switches clients on the WPF dispatcher.
-            database.SelectedClient = edited;
-            ISession session = database.CreateSession(ModuleId.Tinnitus, Earside.Right);
-            session.Add(new TinnitusDataSet { LegacyData = new byte[] { 1, 2, 3 } });
-            session.Save();
-            Assert.True(session.IsInDatabase);
-
-            IJournal journal = database.CreateJournal();
-            journal.TextData = new byte[] { 4, 5, 6 };
-            journal.Save();
-            Assert.True(journal.IsInDatabase);
-
-            IClient loaded = Connect().Single();
-            ISession loadedSession = Assert.Single(loaded.Sessions);
-            Assert.Equal(ModuleId.Tinnitus, loadedSession.ModuleId);
-            Assert.Equal(Earside.Right, loadedSession.Earside);
-            var dataSet = Assert.IsType<TinnitusDataSet>(Assert.Single(loadedSession));
-            Assert.Equal(new byte[] { 1, 2, 3 }, dataSet.LegacyData);
-            IJournal loadedJournal = Assert.Single(loaded.Journals);
-            Assert.Equal(new byte[] { 4, 5, 6 }, loadedJournal.TextData);
+            main = m_studio.Restart();
+            m_studio.FindClient("jane");
+            Assert.Equal("Doe", main.Database.SelectedClient.LastName);
+            var point = main.Sessions.Single(s => s.ModuleId == ModuleId.Aud).OfType<AudiometryDataSet>().Single().Single().Single();
+            Assert.Equal((1000, 35.0), (point.Frequency, point.Level));
         }
 
         [Fact]
         public void WithoutAProviderSettingTheModelMapsOnSqlServer()
         {
-            m_settings.SqlProvider = null;
-            m_settings.SqlConnectAddress = null;
-
+            new TestConfiguration(m_studio.Root);
+            // Entity Framework takes the model's configuration (SelviTixDBConfiguration) when the program's context is first made.
+            new SelviTixDBEntities().Dispose();
             using (var connection = new EntityConnection(ConnectionStringBuilder.Construct()))
             {
                 var store = (StoreItemCollection)connection.GetMetadataWorkspace().GetItemCollection(DataSpace.SSpace);
