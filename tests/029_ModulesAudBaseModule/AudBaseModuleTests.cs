@@ -411,4 +411,26 @@ namespace Tests.AudBaseModule
             Assert.Equal(new[] { m_insert }, settings.SelectedTransducers[OutputType.AC1]);
         }
     }
+
+    /// <summary>The calibration warnings of the audiometry module that the Studio opens on the demo device.</summary>
+    [Collection(Tests.Shims.StudioStart.Collection)]
+    public class CalibrationMessageTests
+    {
+        [Fact]
+        public void AnOutputExpiredWithinTheGraceDaysIsNamedWithTheDaysLeftWhenChosen()
+        {
+            using var aud = new Tests.AudModule.AudStudio();
+            aud.Studio.Configuration.SettingsManager.GetSetting<CalibrationSettings>().DenyExpired = true;
+            var outputs = aud.Select<Modules.AudModule.ViewModels.Tone.AudiometryTestViewModel>().OutputsViewModel;
+            var output = outputs.AvailableOutputs.First(o => o != outputs.SelectedOutputViewModel && o.Transducer != null);
+            // Due two days ago: five of the default seven grace days are left.
+            output.Transducer.Calibration.SetLevel(Earside.Right, SignalType.Tone, 1000, 90);
+            output.Transducer.Calibration.SetTime(Earside.Right, DateTime.Today.AddDays(-2).AddMonths(-12));
+            CalibrationMessageDialogViewModel shown = null;
+            aud.Studio.Dialogs.Answer = dialog => { shown = dialog as CalibrationMessageDialogViewModel; return Seldavex.MvvmTools.Helpers.Interfaces.ButtonType.OK; };
+
+            outputs.SelectedOutputViewModel = output;
+            Assert.Equal($"The calibration of {output.Transducer.LongLocalName} has expired: it will be denied in 5 days.", shown.Message);
+        }
+    }
 }

@@ -82,7 +82,7 @@ namespace Modules.VROAModule.ViewModels
         private void DeleteVideo(RewardVideoDTO reward)
         {
             // Nothing is removed unless the user confirms, and the prompt shows the video name.
-            if (SuiteProps.QuestionMessageBox($"{VRAResources.VRARemoveRewardVideoMessage}\n\n{reward.RewardVideoName}\n\n{Resources.Continue_Question}"))
+            if (SuiteProps.QuestionMessageBox($"{string.Format(VRAResources.VRARemoveRewardVideoMessage, reward.RewardVideoName)}\n\n{Resources.Continue_Question}"))
             {
                 var deleted = VRAPlaylistManager.DeleteReward(reward);
                 // The list changes only when the manager reports that the delete worked, so a
