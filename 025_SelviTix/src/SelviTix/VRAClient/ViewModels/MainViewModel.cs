@@ -205,7 +205,7 @@ namespace SelviTix.VRAClient.ViewModels
 
             OpenSupportPageCommand = new ManualCommand(() =>
             {
-                Process.Start(m_configuration.ManufacturerUrl);
+                Process.Start(Properties.Resources.ManufacturerURL);
             });
             if (notify) OnPropertyChanged("OpenSupportPageCommand");
         }
