@@ -313,6 +313,9 @@ namespace Tests.AudModule
             aud.Studio.Dialogs.Answer = Calibrate(Earside.Left, 2000, -1, transducers);
             StudioStart.WaitFor(() => transducers.Count == 2);
             var left = Calibration(transducers[1]).TryGetLevel(Earside.Left, SignalType.Tone, 2000);
+            // The restart keeps the calibrated transducer on the output in use: the command line calibrates it again.
+            var ac1 = SeldavexServiceProvider.Resolve<IAudCore>().TransducerManager.GetTransducer(OutputType.AC1);
+            Assert.Equal((transducers[0], true), (ac1.Id, ac1.Calibration.IsCalibrated(Earside.Right)));
 
             aud.Reopen();
             var stored = Calibration(transducers[0]);

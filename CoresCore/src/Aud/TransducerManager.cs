@@ -137,8 +137,11 @@ namespace Cores.Core.Aud
         {
             if (m_storage == null || m_storage.IsReadOnly || !calibration.PrepareSave(m_storage))
                 return;
-            m_storage.Remove(calibration.TransducerId);
-            m_storage.Add(calibration);
+            // At the former one's place: a storage without an output map maps the outputs in its order.
+            var calibrations = m_storage.Calibrations.Select(c => c.TransducerId == calibration.TransducerId ? calibration : c).ToList();
+            m_storage.Clear();
+            foreach (var stored in calibrations.Contains(calibration) ? calibrations : calibrations.Append(calibration))
+                m_storage.Add(stored);
             if (calibration.Save(m_storage))
                 m_storage.Save();
             var transducer = FindTransducer(calibration.TransducerId);
