@@ -45,6 +45,8 @@ namespace ToolsClr.Players
                 m_files = value;
                 m_index = 0;
                 CreateProducer();
+                // The deleted producer reports no stop (a stop asked just before included): it is reported for it.
+                OnProducerIsPlayingCallback(false);
                 OnPropertyChanged("Tracks");
             }
         }

@@ -133,6 +133,14 @@ namespace Tests.AudModule
             StudioStart.WaitFor(() => player.MediaPlayer.IsPlaying);
             StudioStart.WaitFor(() => !player.MediaPlayer.IsPlaying);
             Assert.Equal(1000, player.MediaPlayer.Position);
+
+            // Played again, and another playlist chosen while it plays (its setter stops the player, then hands it the tracks).
+            player.SelectedTrack = player.Playlist.AudioTracks[0];
+            player.SelectedTrack = player.Playlist.AudioTracks[1];
+            player.PlayCommand.Execute(null);
+            StudioStart.WaitFor(() => player.MediaPlayer.IsPlaying);
+            player.Playlist = aud.Aud.PlaylistManager.Playlists.Single(p => p.Name == "QuickSin");
+            Assert.True(player.PlayCommand.CanExecute(null));
         }
 
         [Fact]
