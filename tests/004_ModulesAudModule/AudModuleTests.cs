@@ -133,6 +133,14 @@ namespace Tests.AudModule
             StudioStart.WaitFor(() => player.MediaPlayer.IsPlaying);
             StudioStart.WaitFor(() => !player.MediaPlayer.IsPlaying);
             Assert.Equal(1000, player.MediaPlayer.Position);
+
+            // Played again, and another playlist chosen while it plays (its setter stops the player, then hands it the tracks).
+            player.SelectedTrack = player.Playlist.AudioTracks[0];
+            player.SelectedTrack = player.Playlist.AudioTracks[1];
+            player.PlayCommand.Execute(null);
+            StudioStart.WaitFor(() => player.MediaPlayer.IsPlaying);
+            player.Playlist = aud.Aud.PlaylistManager.Playlists.Single(p => p.Name == "QuickSin");
+            Assert.True(player.PlayCommand.CanExecute(null));
         }
 
         [Fact]
@@ -313,6 +321,9 @@ namespace Tests.AudModule
             aud.Studio.Dialogs.Answer = Calibrate(Earside.Left, 2000, -1, transducers);
             StudioStart.WaitFor(() => transducers.Count == 2);
             var left = Calibration(transducers[1]).TryGetLevel(Earside.Left, SignalType.Tone, 2000);
+            // The restart keeps the calibrated transducer on the output in use: the command line calibrates it again.
+            var ac1 = SeldavexServiceProvider.Resolve<IAudCore>().TransducerManager.GetTransducer(OutputType.AC1);
+            Assert.Equal((transducers[0], true), (ac1.Id, ac1.Calibration.IsCalibrated(Earside.Right)));
 
             aud.Reopen();
             var stored = Calibration(transducers[0]);
