@@ -11,6 +11,7 @@ using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.Targets;
 using Common.Localization.Properties;
+using Common.Print.ViewModels.Rem;
 using Cores.Core.RemHit.SpeakerCalibrator;
 using Modules.BaseModule;
 using Modules.RemModule.ViewModels;
@@ -110,6 +111,18 @@ namespace Tests.RemModule
             Assert.Equal(new double[] { 15, 20, 25, 30, 35 }, halfGain.TargetData.Targets[65].Select(p => p.Gain));
             // Aided and unaided alike, the demo ear gives no insertion gain.
             Assert.All(reig.VisibleRemCurves.Single(c => c.Earside == Earside.Right).Levels, l => Assert.Equal(0, l, 6));
+
+            // A print template's REM graph, given the sessions and loaded as the print does
+            // (PrintingViewModel.InitializeTemplate): its first test draws the kept REUR, the REIG
+            // draws its curves against it, and the REIG targets take it as their REUG.
+            var print = new RemPrintElementViewModel { Earside = Earside.Right };
+            print.TestId = print.TestIds.First();
+            print.Sessions = studio.Main.Sessions;
+            print.Load(true);
+            Assert.Same(reur, print.VisibleRemCurves.Single().BaseRemCurveData);
+            print.TestId = TestId.REIG;
+            Assert.Same(halfGain, print.VisibleRemCurves.Single().BaseRemCurveData);
+            Assert.Equal(reur.Points.Select(p => p.Gain), print.RightTargetCalculator.Reug.Select(p => p.Gain));
 
             // The DSL stand-in's target for the same ear: its insertion gain for 65 dB speech.
             panel.FittingPrescription = nameof(FittingPrescriptionType.Dsl);

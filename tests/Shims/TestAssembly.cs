@@ -37,9 +37,9 @@ namespace Tests.Shims
     /// plug-ins); the Studio's main window (a dependency object, like every element) and its
     /// interop handle; the elements that views name; brushes and geometries (freezables that are not
     /// frozen), bindings that keep their source and path (an element's SetBinding binds nothing), the
-    /// visibility property and layout setters that a graph canvas sets; MessageBox.Show (also with title, buttons
-    /// and icon), which shows nothing; Keyboard.IsKeyDown; the document types of 018's JournalData (an
-    /// empty document).
+    /// visibility property and layout setters that a graph canvas sets, the minimum size that a print
+    /// element reads; MessageBox.Show (also with title, buttons and icon), which shows nothing;
+    /// Keyboard.IsKeyDown; the document types of 018's JournalData (an empty document).
     /// It is called by MonoTestFramework, before any test type is loaded. WindowsBase is Mono's own,
     /// completed by Shims/Mono.
     /// </summary>
@@ -213,6 +213,9 @@ namespace Tests.Shims
             Method(frameworkElementBuilder, "set_Style", typeof(void), Class(module, "System.Windows.Style"));
             Method(frameworkElementBuilder, "set_Width", typeof(void), typeof(double));
             Method(frameworkElementBuilder, "set_Height", typeof(void), typeof(double));
+            // A print element takes its content's minimum size.
+            foreach (var name in new[] { "get_MinWidth", "get_MinHeight" })
+                Method(frameworkElementBuilder, name, typeof(double));
             Method(frameworkElementBuilder, "remove_Loaded", typeof(void), routedHandler);
             Method(frameworkElementBuilder, "set_HorizontalAlignment", typeof(void), Enum(module, "System.Windows.HorizontalAlignment", "Left", "Center", "Right", "Stretch"));
             Method(frameworkElementBuilder, "set_VerticalAlignment", typeof(void), Enum(module, "System.Windows.VerticalAlignment", "Top", "Center", "Bottom", "Stretch"));

@@ -1073,7 +1073,6 @@ namespace Common.Interfaces.Enums
         HL = 77,
         AudThreshold = 78,
         VoiceRange = 79,
-        Reur_Unaided = 80,
         Reur_Aided = 81,
         Re_Both = 82,
         Re_Unaided = 83,

@@ -50,7 +50,7 @@ namespace Common.Print.ViewModels.Rem
         protected TestId m_testId;
         private readonly List<TestId> m_remTestIds = new List<TestId>(10)
         {
-            TestId.Reur_Unaided,
+            TestId.REUR,
             TestId.Reur_Aided,
             TestId.REIG,
             TestId.Re_Both,
@@ -378,9 +378,9 @@ namespace Common.Print.ViewModels.Rem
                     targetCalculator.DataSet = AudDataSet;
 
                     // REUG for the target calculator comes from the first curve of this ear's
-                    // Reur_Unaided data set; with no REM session, no such data set or no curve,
+                    // REUR data set; with no REM session, no such data set or no curve,
                     // Reug is null.
-                    targetCalculator.Reug = ((ReXrDataSet)m_remSession[i]?.FirstOrDefault(n => n.TestId == TestId.Reur_Unaided))?.FirstOrDefault()?.Points.Select(p => new GainPoint(p.Frequency, p.Gain)).ToList();
+                    targetCalculator.Reug = ((ReXrDataSet)m_remSession[i]?.FirstOrDefault(n => n.TestId == TestId.REUR))?.FirstOrDefault()?.Points.Select(p => new GainPoint(p.Frequency, p.Gain)).ToList();
                 }
                 // Stored even when null, clearing an old calculator when the prescription type
                 // yields none.
@@ -425,7 +425,7 @@ namespace Common.Print.ViewModels.Rem
 
             switch (TestId)
             {
-                case TestId.Reur_Unaided:
+                case TestId.REUR:
                 case TestId.Re_Both:
                 case TestId.Re_Unaided:
                 case TestId.Rear_Both:
@@ -590,7 +590,7 @@ namespace Common.Print.ViewModels.Rem
                 Earside curEarside = i.ToEarside();
 
                 // load REUR
-                var reurCurveData = (ShowReur || m_testId.RequireReur()) ? (m_remSession[i]?.FirstOrDefault(n => n.TestId == TestId.Reur_Unaided) as ReXrDataSet)?.FirstOrDefault() : null;
+                var reurCurveData = (ShowReur || m_testId.RequireReur()) ? (m_remSession[i]?.FirstOrDefault(n => n.TestId == TestId.REUR) as ReXrDataSet)?.FirstOrDefault() : null;
                 // Assigning the target levels as base collection turns each level into a target
                 // curve for this ear.
                 m_targets[i].BaseCollection = TargetOverlaySettings.TargetLevels;
@@ -598,7 +598,7 @@ namespace Common.Print.ViewModels.Rem
                 // add REUR
                 if (ShowReur && reurCurveData != null)
                 {
-                    m_visibleRemCurves.Add(CreateRemCurveViewModel(TestId.Reur_Unaided, reurCurveData, curEarside));
+                    m_visibleRemCurves.Add(CreateRemCurveViewModel(TestId.REUR, reurCurveData, curEarside));
                 }
 
                 // Tests that require REUR show nothing for an ear without REUR data, since their
@@ -738,11 +738,11 @@ namespace Common.Print.ViewModels.Rem
             if (IsRem)
             {
                 var remCurveData = curveData as RemCurveData;
-                if (testId == TestId.Reur_Unaided || testId == TestId.Reur_Aided)
+                if (testId == TestId.REUR || testId == TestId.Reur_Aided)
                 {
                     // REUR curves use the REUG form of the current curve type; a gain type is
-                    // labeled Reur_Aided, otherwise Reur_Unaided.
-                    result = new ReXrCurveViewModel(remCurveData, RemCurveType.ToREUG(), earside, RemCurveType.ToREUG().IsGain() ? TestId.Reur_Aided : TestId.Reur_Unaided, GeneralRemSettings.InterpolationMethod, RemSettings.GeneralRemSettings.SmoothIndex, null);
+                    // labeled Reur_Aided, otherwise REUR.
+                    result = new ReXrCurveViewModel(remCurveData, RemCurveType.ToREUG(), earside, RemCurveType.ToREUG().IsGain() ? TestId.Reur_Aided : TestId.REUR, GeneralRemSettings.InterpolationMethod, RemSettings.GeneralRemSettings.SmoothIndex, null);
                     if (!result.Color.HasValue)
                         result.Color = m_colorPool.GetColor(curveData.CreateTime);
                 }
