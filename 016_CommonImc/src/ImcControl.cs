@@ -1048,25 +1048,16 @@ namespace Common.Imc
         }
 
         /// <summary>
-        /// This maps client curve codes to the data-set ids that ImcData stores. Codes not listed
-        /// map to Undefined, and ClearCurve skips them.
+        /// This maps client curve codes to the data-set ids that ImcData stores: the measured REUR
+        /// is kept under its measurement's id (RealEarUnaidedResponse.ToTestId). No other code's
+        /// curve is stored; codes not listed map to Undefined, and ClearCurve skips them.
         /// </summary>
         private TestId CurveTypeCodeToTestId(TCurveTypeCode code)
         {
             switch (code)
             {
                 case TCurveTypeCode.ctMeasuredREUR:
-                    return TestId.IMC.ToDataSetId();
-                case TCurveTypeCode.ctMeasuredReferenceSPL:
-                    return TestId.ReferenceMic.ToDataSetId();
-                case TCurveTypeCode.ctReferenceREUG:
-                    return TestId.MarchOfDimes.ToDataSetId();
-                case TCurveTypeCode.ctMeasuredMPO2:
-                    return TestId.TestBox.ToDataSetId();
-                case TCurveTypeCode.ctMeasuredMPO1:
-                    return TestId.TestBoxStandard.ToDataSetId();
-                case TCurveTypeCode.ctMeasuredOCER:
-                    return TestId.EvaidTestGUI.ToDataSetId();
+                    return TestId.RECD.ToDataSetId();
                 default:
                     return TestId.Undefined;
             }

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Common.Config.Suite;
+using Common.Data.Rem.ReXr;
 using Common.Interfaces.Enums;
 using Himsa.IMC2.DataDefinitions;
 using Tests.Shims;
@@ -17,7 +19,7 @@ namespace Tests.CommonImc
     public class ImcLinkTests
     {
         [Fact]
-        public void AMeasurementTheHostStartsOnTheDemoDeviceComesBackToItAsTheEarsCurve()
+        public void AMeasurementTheHostStartsOnTheDemoDeviceComesBackToItAsTheEarsCurveWhichItClearsFromTheClientsSession()
         {
             using var host = new FakeImcHost();
             using var studio = new StudioStart();
@@ -27,6 +29,10 @@ namespace Tests.CommonImc
             studio.LocalImc = true;
             studio.Restart();
             StudioStart.WaitFor(() => host.Server != null);
+            // The host's client, chosen in the local start's unconnected database (a start through
+            // Noah has Noah's): the measured curve is kept in its REM session.
+            var client = studio.Main.Database.CreateClient();
+            studio.Main.Database.SelectClient(client);
 
             Assert.Equal(0, host.Command(IMCCommandEnum.oc_SetProtocolNo, (int)IMC2CmdParamProtocolNo.V2200));
             Assert.Equal(0, host.Command(IMCCommandEnum.ic_SetMeasurement, 0, new MeasurementConditions
@@ -46,7 +52,13 @@ namespace Tests.CommonImc
             Assert.Equal(TSide.Left, curve.Side);
             Assert.Single(curve.Data.Select(p => p.Output).Distinct());
             Assert.Equal(65, 10 * Math.Log10(curve.Data.Sum(p => Math.Pow(10, (double)p.Output / 10))), 0);
-            // The local start's database is the unconnected one, without a client: the host keeps the curve.
+            // The host clears the measured REUR: the data set it was kept in is empty again.
+            Func<ReXrDataSet> kept = () => client.Sessions.SingleOrDefault(s => s.ModuleId == ModuleId.Rem && s.Earside == Earside.Left)?.OfType<ReXrDataSet>().SingleOrDefault();
+            StudioStart.WaitFor(() => kept()?.Count == 1);
+            var clear = new ClearCurves { Curves = new List<Tuple<int, TCurveTypeCode>> { Tuple.Create(0, TCurveTypeCode.ctMeasuredREUR) } };
+            Assert.Equal(0, host.Command(IMCCommandEnum.ic_ClrCurve, 0, clear));
+            Assert.Empty(kept());
+            // The local start's database is the unconnected one, which stores nothing: the host keeps the curve.
             Assert.Equal((int)IMC2RetParam.Busy, host.Command(IMCCommandEnum.ic_StoreData));
         }
     }
