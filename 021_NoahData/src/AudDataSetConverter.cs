@@ -695,7 +695,7 @@ namespace NoahData
                 masking = default(ITransducer);
             }
             // An unknown stimulus signal is written as warble.
-            root.Add(new NoahAudXElement("StimulusSignalType", curveData.Signal == SignalType.Unknown ? SignalType.Warble.ToXml() : curveData.Signal.ToXml()));
+            root.Add(new NoahAudXElement("StimulusSignalType", curveData.Signal == SignalType.Undefined ? SignalType.Warble.ToXml() : curveData.Signal.ToXml()));
             root.Add(new NoahAudXElement("MaskingSignalType", masked ? curveData.MaskingSignal.ToXml() : @"NoSignalApplied"));
 
             root.Add(new NoahAudXElement("StimulusSignalOutput", stim != null ? stim.ToXml(curveData.Earside, m_useACforIP.GetValueOrDefault()) : s_Unknown));

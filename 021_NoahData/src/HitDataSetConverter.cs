@@ -72,7 +72,7 @@ namespace NoahData
                         {
                             var data = ConvertToHitCurveData(xNode);
                             if ((data?.Points?.Length ?? 0) > 0)
-                                _AddData(TestId.SaturationResponse80, data);
+                                _AddData(TestId.Ospl90, data);
                             break;
                         }
 
@@ -463,7 +463,7 @@ namespace NoahData
             }
 
             // This call order sets the order of the elements inside HearingInstrumentTest.
-            _GenerateXml<HitProbeCurveData>(TestId.SaturationResponse80, (d, t) => GenerateXml(d, t));
+            _GenerateXml<HitProbeCurveData>(TestId.Ospl90, (d, t) => GenerateXml(d, t));
             _GenerateXml<HitProbeCurveData>(TestId.FullOnGain, (d, t) => GenerateXml(d, t));
             _GenerateXml<HitProbeCurveData>(TestId.FrequencyResponse, (d, t) => GenerateXml(d, t));
             _GenerateXml<BatteryCurrentCurveData>(TestId.BatteryCurrent, (d, t) => GenerateXml(d, t));

@@ -171,9 +171,7 @@ namespace NoahData
         case SignalType.Tone: return "PureTone";
         case SignalType.Warble: return "Warble";
         case SignalType.Narrowband:
-        case SignalType.NarrowBandNoiseUnMasked: return "NarrowBandNoise";
-        case SignalType.WhiteNoiseUnMasked: return "WhiteNoise";
-        case SignalType.SpeechNoiseUnMasked: return "SpeechNoise";
+        case SignalType.NarrowbandMasking: return "NarrowBandNoise";
         case SignalType.Microphone: return "Microphone";
 
         case SignalType.AuxiliarySignalLevelMatch:
@@ -300,11 +298,11 @@ namespace NoahData
 
         case TestId.User1: return "User1";
 
-        case TestId.XSpl90: return "XSPL90";
+        case TestId.Ospl90: return "XSPL90";
         case TestId.FullOnGain: return "FullOnGain"; 
         case TestId.FrequencyResponse: return "FrequencyResponse";
         case TestId.BatteryCurrent: return "BatteryCurrent";
-        case TestId.IntermodulationDistortion: return "IntermodulationDistortion";
+        case TestId.HarmonicDistortion: return "IntermodulationDistortion";
         case TestId.EquivalentInputNoise: return "EquivalentInputNoise";
         case TestId.AttackRelease: return "AttackRecovery";
         case TestId.InductionCoil: return "InductionCoil";
@@ -328,11 +326,11 @@ namespace NoahData
         case TestId.REOE: return "OcclusionMeasurement";
         case TestId.RECD: return "RealEarCoupler";
 
-        case TestId.XSpl90: return "SaturationResponse";
+        case TestId.Ospl90: return "SaturationResponse";
         case TestId.FullOnGain: return "FullOnGain";
         case TestId.FrequencyResponse: return "FrequencyResponse";
         case TestId.BatteryCurrent: return "BatteryMeasurement";
-        case TestId.IntermodulationDistortion: return "SecondThirdHarmonicDistortion";
+        case TestId.HarmonicDistortion: return "SecondThirdHarmonicDistortion";
         case TestId.EquivalentInputNoise: return "EquivalentInputNoiseMeasurement";
         case TestId.AttackRelease: return "AttackRecoverCurve";
         case TestId.InputOutput: return "InputOutput";
@@ -454,8 +452,8 @@ namespace NoahData
     }
 
     /// <summary>
-    /// Only narrow-band noise depends on isMasking. The other noise codes always give the UnMasked
-    /// values. All three User codes collapse to User1.
+    /// Only narrow-band noise depends on isMasking: masking or stimulus. The other noise codes give
+    /// the same signal either way. All three User codes collapse to User1.
     /// </summary>
     public static SignalType ToSignalAud(this XElement element, bool isMasking = false)
     {
@@ -466,14 +464,14 @@ namespace NoahData
       {
         case "PureTone": return SignalType.Tone;
         case "Warble": return SignalType.Warble;
-        case "NarrowBandNoise": return isMasking ? SignalType.Narrowband : SignalType.NarrowBandNoiseUnMasked;
-        case "SpeechNoise": return SignalType.SpeechNoiseUnMasked;
-        case "WhiteNoise": return SignalType.WhiteNoiseUnMasked;
+        case "NarrowBandNoise": return isMasking ? SignalType.NarrowbandMasking : SignalType.Narrowband;
+        case "SpeechNoise": return SignalType.SpeechNoise;
+        case "WhiteNoise": return SignalType.WhiteNoise;
 
         case "Microphone": return SignalType.Microphone;
         case "AuxiliarySignal": return SignalType.Aux;
 
-        case "PinkNoise": return SignalType.PinkNoiseUnMasked;
+        case "PinkNoise": return SignalType.PinkNoise;
 
         case "User1":
         case "User2":
@@ -511,7 +509,7 @@ namespace NoahData
         case s_Undefined: return SignalType.Microphone;
         case "Tone": return SignalType.Tone;
         case "Warble": return SignalType.Warble;
-        case "NarrNoise": return SignalType.NarrowBandNoiseUnMasked;
+        case "NarrNoise": return SignalType.Narrowband;
         case "WhiteNoise": return SignalType.WhiteNoise;
         case "PinkNoise": return SignalType.PinkNoise;
         case "SpeechNoise": return SignalType.SpeechNoise;

@@ -15,7 +15,7 @@ namespace Tests.CommonInterfaces
         private static readonly string[][] FirstCommitSynonyms =
         {
             new[] { "Both", "Side" }, new[] { "Restricted", "Lowest" }, new[] { "Developer", "Highest" },
-            new[] { "CustomSpeech10", "CustomSpeechLast" }
+            new[] { "CustomNoise10", "CustomNoiseLast" }, new[] { "CustomSpeech10", "CustomSpeechLast" }
         };
 
         [Fact]

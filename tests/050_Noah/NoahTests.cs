@@ -3,9 +3,13 @@ using System.IO;
 using System.Linq;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Common;
+using Common.Data.Hit.Common;
+using Common.Data.Hit.HarmonicDistortion;
 using Common.Data.Impedance.Tympanometry;
+using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
+using Common.SuiteTools;
 using Himsa.Noah.Modules;
 using Noah;
 using Xunit;
@@ -30,6 +34,7 @@ namespace Tests.Noah
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("NOAH_HOST", null);
+            SuiteProps.Configuration = null;
             Directory.Delete(m_host, true);
         }
 
@@ -92,7 +97,7 @@ namespace Tests.Noah
         }
 
         [Fact]
-        public void AnAudiometrySessionSavedThroughNoahIsReadBackFromThePatientsRecords()
+        public void AudiometryAndHitSessionsSavedThroughNoahAreReadBackFromThePatientsRecords()
         {
             // The host's user picks a patient (here through another vendor's module).
             Install(12, 2);
@@ -106,11 +111,19 @@ namespace Tests.Noah
             var database = helper.CreateDatabase();
             Assert.Equal(ConnectionResult.Ok, database.Connect());
             var session = database.CreateSession(ModuleId.Aud, Earside.Both);
-            var curve = new AudiometryCurveData { Earside = Earside.Right, AudioMode = AudioMode.HL, ThresholdType = ThresholdType.Threshold };
+            // A narrow-band noise stimulus, masked by the tone test's default narrow-band masking at 2 kHz.
+            var curve = new AudiometryCurveData { Earside = Earside.Right, AudioMode = AudioMode.HL, ThresholdType = ThresholdType.Threshold, Signal = SignalType.Narrowband, MaskingSignal = SignalType.NarrowbandMasking };
             curve.Add(new AudiometryDataPoint(1000, 35));
-            curve.Add(new AudiometryDataPoint(2000, 50));
+            curve.Add(new AudiometryDataPoint(2000, 50) { MaskingLevel = 70 });
             session.Add(new AudiometryDataSet { curve });
             Assert.True(DatabaseManager.SaveSession(session));
+            // A HIT session with OSPL90 and a harmonic distortion curve, under the ids the HIT module stores
+            // (its conditions name the configuration's Noah vendor).
+            new Tests.CommonConfig.TestConfiguration(Path.Combine(m_host, "data"));
+            var hit = database.CreateSession(ModuleId.Hit, Earside.Right);
+            hit.Add(new HitDataSet<IHitCurveData>(TestId.Ospl90) { new HitProbeCurveData(new[] { new ProbePoint(1000, 90, 110), new ProbePoint(2000, 90, 115) }) });
+            hit.Add(new HitDataSet<IHitCurveData>(TestId.HarmonicDistortion) { new HarmonicDistortionCurveData(500, 70, new[] { new ProbePoint(500, 0, 95), new ProbePoint(1000, 0, 60), new ProbePoint(1500, 0, 50) }, 2.5) });
+            Assert.True(DatabaseManager.SaveSession(hit));
             DatabaseManager.Close();
             helper.Dispose();
 
@@ -118,11 +131,25 @@ namespace Tests.Noah
             helper = new NoahHelper { VendorId = VendorId, ModuleId = 3, ModuleName = "Suite" };
             database = helper.CreateDatabase();
             Assert.Equal(ConnectionResult.Ok, database.Connect());
-            var read = Assert.Single(database.SelectedClient.Sessions);
+            var read = database.SelectedClient.Sessions.First();
             Assert.Equal((ModuleId.Aud, Earside.Both, false), (read.ModuleId, read.Earside, read.IsReadOnly));
             var readCurve = Assert.Single(Assert.IsType<AudiometryDataSet>(Assert.Single(read)));
             Assert.Equal((Earside.Right, ThresholdType.Threshold), (readCurve.Earside, readCurve.ThresholdType));
             Assert.Equal(new[] { (1000, 35.0), (2000, 50.0) }, readCurve.Select(p => (p.Frequency, p.Level)));
+            DatabaseManager.Close();
+            helper.Dispose();
+
+            // Another of the vendor's modules reads the records' public data, the Noah format, and finds the same ids and
+            // signals (the audiogram's transducers through the audiometry core, as the program registers it).
+            global::Cores.Core.Aud.AudCore.Register();
+            Install(VendorId, 4);
+            helper = new NoahHelper { VendorId = VendorId, ModuleId = 4, ModuleName = "Suite" };
+            database = helper.CreateDatabase();
+            Assert.Equal(ConnectionResult.Ok, database.Connect());
+            var sessions = database.SelectedClient.Sessions;
+            readCurve = Assert.Single(Assert.IsType<AudiometryDataSet>(Assert.Single(sessions.Single(s => s.ModuleId == ModuleId.Aud))));
+            Assert.Equal((SignalType.Narrowband, SignalType.NarrowbandMasking, 70.0), (readCurve.Signal, readCurve.MaskingSignal, readCurve[1].MaskingLevel));
+            Assert.Equal(new[] { TestId.Ospl90, TestId.HarmonicDistortion }, sessions.Single(s => s.ModuleId == ModuleId.Hit).Select(d => d.TestId).ToArray());
             DatabaseManager.Close();
             helper.Dispose();
         }
