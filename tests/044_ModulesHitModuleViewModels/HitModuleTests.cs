@@ -5,9 +5,13 @@ using Common.Data.Hit.Common;
 using Common.Data.Hit.EquivInputNoise;
 using Common.Data.Hit.FrequencyResponse;
 using Common.Data.Hit.InputOutput;
+using Common.ElvaNia.Module.ViewModels.Rem;
 using Common.Interfaces.Core.Common;
+using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
+using Common.Interfaces.Targets;
 using Modules.HitModule.ViewModels;
+using Modules.HitModule.ViewModels.Fitting;
 using Modules.HitModule.ViewModels.Tests;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using SelviTix.Studio.ViewModels;
@@ -28,7 +32,7 @@ namespace Tests.HitModule
         private static T Curve<T>(HitModuleViewModel hit, Earside earside, TestId testId) =>
             (T)hit.Session[earside.Index()].OfType<HitDataSet<IHitCurveData>>().Single(d => d.TestId == testId).Single();
 
-        private static void Run(HitTestWrapperViewModel wrapper, BaseHitTestViewModel test)
+        private static void Run(BaseHitTestWrapperViewModel wrapper, BaseHitTestViewModel test)
         {
             wrapper.SelectedTest = test;
             wrapper.StartCommand.Execute(null);
@@ -48,9 +52,9 @@ namespace Tests.HitModule
                 if (!(dialog is RefGainDialogViewModel shown))
                     return dialog is SaveSessionDialogViewModel ? ButtonType.Yes : ButtonType.Cancel;
                 // The user watches the gain at the reference level settle (the meter still averages the louder
-                // test before), then closes the dialog: the demo box adds no gain.
+                // test before) at the aid's 20 dB, then closes the dialog.
                 StudioStart.WaitFor(() => (refGain = shown).RefLevel != null);
-                StudioStart.WaitFor(() => Math.Abs(shown.RefLevel.Value) < 1);
+                StudioStart.WaitFor(() => Math.Abs(shown.RefLevel.Value - 20) < 1);
                 return ButtonType.OK;
             };
 
@@ -72,12 +76,27 @@ namespace Tests.HitModule
             var steps = Enumerable.Range(0, 9).Select(i => (50.0 + 5 * i, 50.0 + 5 * i)).ToArray();
             Assert.Equal(steps, Curve<InputOutputCurveData>(hit, earside, TestId.InputOutput).Points.Select(p => (p.Input, Math.Round(p.Output))));
 
-            // The reference test gain aims at the OSPL90 HFA less 77 dB.
+            // An aid of 20 dB gain (the box's probe gain): the reference test gain aims at its OSPL90 HFA less 77 dB.
+            Action<double> aid = gain => Array.ForEach(new[] { 0, 1 }, channel => hit.Hardware.Device.GetInterface<IFftControl>().SetProbeGain(channel, gain));
+            aid(20);
             Run(wrapper, wrapper.Tests.Single(t => t.TestId == TestId.Ospl90));
             var ospl90 = Curve<HitProbeCurveData>(hit, earside, TestId.Ospl90).CalculateHfa(hit.SelectedHearingAid.HfaFrequencies, ProbePoint.Type.Output);
             wrapper.SelectedTest = wrapper.Tests.OfType<RefGainTestViewModel>().Single();
             wrapper.StartCommand.Execute(null);
             Assert.Equal(ospl90.Value - 77, refGain.Target, 1);
+
+            // The fitting test shows the aid's gain or, toggled, its output against the coupler SPL target.
+            var fitting = hit.VisibleTests.OfType<HitFittingTestWrapperViewModel>().Single(t => t.TestId == TestId.HitFitting);
+            hit.SelectedTest = fitting;
+            var test = fitting.FittingTestViewModel;
+            Assert.Equal(new[] { HitCurveType.Gain, HitCurveType.Spl }, test.CurveTypes);
+            test.ToggleCurveType();
+            Assert.Equal(FittingCurveType.CouplerSpl, test.Targets.Cast<TargetCurveViewModel>().Select(t => t.FittingCurveType).Distinct().Single());
+            Run(fitting, test);
+            var output = test.VisibleHitCurves.Single();
+            Assert.Equal(((HitProbeCurveData)output.HitCurveData).Points.Select(p => Math.Round(p.Input + 20, 1)), output.Y.Select(y => Math.Round(y, 1)));
+            hit.SelectedTest = wrapper;
+            aid(0);
 
             // Equivalent input noise: no gain at 50 dB over the HFA frequencies, so the noise is the box's own.
             Run(wrapper, wrapper.Tests.OfType<EquivInputNoiseTestViewModel>().Single());

@@ -105,6 +105,9 @@ namespace Tests.LsmModule
             Assert.Equal(new[] { TestId.LiveSpeechMap, TestId.Percentiles }, lsm.VisibleTests.Select(t => t.TestId).ToArray());
             var test = (BaseRemTargetTestViewModel)lsm.VisibleTests.Single(t => t.TestId == TestId.Percentiles);
             lsm.SelectedTest = test;
+            // The percentiles have no target: asked for the current level's target, the test draws none.
+            test.TestSettings.TargetOverlaySettings.ShowTargetForCurrentLevel = true;
+            Assert.DoesNotContain(test.Targets, t => t.IsCurrentLevel);
 
             // The default LSM prescription, MSS, puts the ear's thresholds in SPL under the speech.
             Assert.Equal(FittingPrescriptionType.MSS, lsm.FittingPrescriptionType);

@@ -217,15 +217,14 @@ namespace Modules.HitModule.ViewModels.Fitting {
                     m_level = 65;
                     return new List<HitCurveType>(2)
                     {
-                        HitCurveType.Avg,
-                        HitCurveType.LmmRaw
+                        HitCurveType.Gain,
+                        HitCurveType.Spl
                     };
                 case TestId.HitMPO:
                     m_level = 90;
                     return new List<HitCurveType>(2)
                     {
-                        HitCurveType.FixedF3,
-                        HitCurveType.LmmRaw
+                        HitCurveType.Spl
                     };
             }
 
@@ -237,8 +236,8 @@ namespace Modules.HitModule.ViewModels.Fitting {
         {
             base.OnCurveTypeUpdated();
 
-            // A curve type change can alter the fitting curve type, and with it the LmmRaw flag,
-            // so both ears are rebuilt.
+            // A curve type change can alter the fitting curve type, and with it the output (Spl)
+            // flag, so both ears are rebuilt.
             UpdateTargets(Earside.Undefined);
         }
         #endregion
@@ -409,9 +408,9 @@ namespace Modules.HitModule.ViewModels.Fitting {
             foreach (var level in m_targetLevels)
             {
                 // One curve is created per configured target level, and each keeps that level's
-                // visibility. The LmmRaw flag is passed only for the normal fitting test, never
-                // for MPO.
-                var targetVM = new TargetCurveViewModel(FittingCurveType, m_targetCalculator[index], level.Level, earside, false, CurveType == HitCurveType.LmmRaw && m_testId != TestId.HitMPO)
+                // visibility. The output (Spl) flag is passed only for the normal fitting test,
+                // never for MPO.
+                var targetVM = new TargetCurveViewModel(FittingCurveType, m_targetCalculator[index], level.Level, earside, false, CurveType == HitCurveType.Spl && m_testId != TestId.HitMPO)
                 {
                     IsShown = level.IsShown
                 };
@@ -461,7 +460,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
                 {
                     // The current-level curve follows m_level, so it moves with the Level setter
                     // rather than with the configured target levels.
-                    m_currentLevelTarget[index] = new TargetCurveViewModel(FittingCurveType.TargetCurrentLevel, m_targetCalculator[index], m_level, index.ToEarside(), true, CurveType == HitCurveType.LmmRaw);
+                    m_currentLevelTarget[index] = new TargetCurveViewModel(FittingCurveType.TargetCurrentLevel, m_targetCalculator[index], m_level, index.ToEarside(), true, CurveType == HitCurveType.Spl);
                 }
 
                 collection.Add(m_currentLevelTarget[index]);
@@ -472,7 +471,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
         {
             // When target colours are on, the live curve takes the colour of the target at the
             // current level. This applies to the normal fitting test only.
-            if (TestId == TestId.HitFitting && HitFittingSettings.UseTargetColors && FittingCurveType != FittingCurveType.None)
+            if (TestId == TestId.HitFitting && HitFittingSettings.UseTargetColors && FittingCurveType != FittingCurveType.Undefined)
                 return TargetCurveViewModel.GetColor(Level);
             return base.GetLiveCurveColor();
         }
@@ -481,7 +480,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
         {
             // Already running live curves are recoloured only during a measurement. New curves
             // take their colour from GetLiveCurveColor.
-            if (IsRunning && TestId == TestId.HitFitting && HitFittingSettings.UseTargetColors && FittingCurveType != FittingCurveType.None)
+            if (IsRunning && TestId == TestId.HitFitting && HitFittingSettings.UseTargetColors && FittingCurveType != FittingCurveType.Undefined)
             {
                 foreach (var t in LiveHitCurves)
                 {

@@ -50,11 +50,11 @@ namespace Modules.HitModule.ViewModels.Tests
 		{
 			// Get OSPL90 HFA
 			var data = (HitProbeCurveData)GetDataSet(TestId.Ospl90)?.FirstOrDefault();
-			HitControl.Ospl90Hfa = HitCurveViewModel.CalculateHfa(data, HitCurveType.Actual, HitControl.HearingAid?.HfaFrequencies);
+			HitControl.Ospl90Hfa = HitCurveViewModel.CalculateHfa(data, HitCurveType.Output, HitControl.HearingAid?.HfaFrequencies);
 
 			// Get FOG HFA
 			data = (HitProbeCurveData)GetDataSet(TestId.FullOnGain)?.FirstOrDefault();
-			HitControl.FogHfa = HitCurveViewModel.CalculateHfa(data, HitCurveType.Actual, HitControl.HearingAid?.HfaFrequencies);
+			HitControl.FogHfa = HitCurveViewModel.CalculateHfa(data, HitCurveType.Gain, HitControl.HearingAid?.HfaFrequencies);
 
 			OnPropertyChanged(nameof(CanStart));
 		}

@@ -806,7 +806,7 @@ namespace Common.Interfaces.Enums
     }
 
     [EnumName("CurveType")]
-    public enum HitCurveType { Undefined, Output, Input, Gain, Spl, EqSpl, Io, Current, Ogs, Ig, Mpo, Actual, Avg, Coupler, Default, Distortion, FixedF3, FrequencyResponse, FrequencyResponseEinInterpolated, HarmonicDistortion, InputLevel, Levels, LmmRaw, OutputDistortion, Speaker, Unknown, MP, Thd }
+    public enum HitCurveType { Undefined, Output, Input, Gain, Spl, EqSpl, Io, Current, Coupler, Default, Distortion, FrequencyResponse, FrequencyResponseEinInterpolated, HarmonicDistortion, InputLevel, Levels, OutputDistortion, Speaker, Unknown, MP, Thd }
 
     [EnumName("CurveType")]
     public enum RemCurveType { Undefined, Output, Input, Gain, Spl, EqSpl, GainDiff, Ogram, ReAr, SplIg, ReUr, FlatOutput, UnprocessedInsertionResponse, GainFittingTarget, None, SplCanal, Eq, BaseRemtarget, RawInsertionGain, RemMeasure, OcclusionEffect, ReIg, Peaks, RailedAid, EbGain, Target, RIC, Unknown, RemReXr, SplFittingTarget }

@@ -35,8 +35,8 @@ namespace Common.Config.TestSettings.Hit
             // The dual plot is on by default; the other view flags start off.
             m_useDualPlot = true;
 
-            m_defaultCurveType = HitCurveType.Ig;
-            m_defaultMpoCurveType = HitCurveType.Ogs;
+            m_defaultCurveType = HitCurveType.Gain;
+            m_defaultMpoCurveType = HitCurveType.Spl;
 
             // Default target levels. Json.NET normally adds loaded items to an existing collection
             // instead of replacing it, so a saved file may repeat these values.
@@ -74,7 +74,7 @@ namespace Common.Config.TestSettings.Hit
             set => SetProperty(value, ref m_useTargetColors);
         }
 
-        [AvailableValuesList(HitCurveType.Ig, HitCurveType.Ogs)]
+        [AvailableValuesList(HitCurveType.Gain, HitCurveType.Spl)]
         [Group("View_Group")]
         [Label("DefaultUnit_Desc")]
         public HitCurveType DefaultCurveType
@@ -83,7 +83,7 @@ namespace Common.Config.TestSettings.Hit
             set => SetProperty(value, ref m_defaultCurveType);
         }
 
-        [AvailableValuesList(HitCurveType.Mpo, HitCurveType.Ogs)]
+        [AvailableValuesList(HitCurveType.Spl)]
         [Group("View_Group")]
         [AccessLevel(AccessLevel.Technician)]
         public HitCurveType DefaultMpoCurveType

@@ -74,7 +74,7 @@ namespace Modules.RemModule.ViewModels.ReXr
                 case TestId.REIG:
                     return FittingCurveType.REIG;
                 default:
-                    return FittingCurveType.None;
+                    return FittingCurveType.Undefined;
             }
         }
 
@@ -102,7 +102,7 @@ namespace Modules.RemModule.ViewModels.ReXr
         /// </summary>
         public static RemTargetData CreateTargetData(ITargetCalculator calculator, FittingCurveType fittingCurveType, IEnumerable<int> levels)
         {
-            if (calculator == null || fittingCurveType == FittingCurveType.None || levels == null)
+            if (calculator == null || fittingCurveType == FittingCurveType.Undefined || levels == null)
             {
                 return null;
             }

@@ -107,7 +107,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 base.Level = value;
                 // A level change during a run recolours the live curves so they match the new
                 // target level.
-                if (IsRunning && GeneralRemSettings.UseTargetColors && FittingCurveType!= FittingCurveType.None)
+                if (IsRunning && GeneralRemSettings.UseTargetColors && FittingCurveType!= FittingCurveType.Undefined)
                 {
                     foreach (var curveVm in LiveRemCurves)
                     {
@@ -135,13 +135,13 @@ namespace Modules.RemModule.ViewModels.RemCommon
         {
             // Target colouring applies only to LSM curves and to ReXr curves of the listed test
             // ids, and only when target colours are on and a curve type exists.
-            return GeneralRemSettings.UseTargetColors && FittingCurveType!= FittingCurveType.None
+            return GeneralRemSettings.UseTargetColors && FittingCurveType!= FittingCurveType.Undefined
                                          &&(curveVm is ReXrCurveViewModel curve && (curve.TestId == TestId.AggregateReXr || curve.TestId == TestId.OeReXr || curve.TestId == TestId.OeReOrOer ||curve.TestId == TestId.TBSpan)||curveVm is LsmCurveViewModel);
         }
 
         private Color? GetColorByTarget(BaseRemCurveData curveData)
         {
-            if (FittingCurveType == FittingCurveType.None)
+            if (FittingCurveType == FittingCurveType.Undefined)
                 return null;
             // When the level is disabled or given in percent, the colour comes from the signal
             // level recorded with the curve. A curve without that value gets no target colour.
@@ -570,7 +570,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             // leave the old instances behind.
             m_currentLevelTargets.ForEach(t => t?.Dispose());
             m_currentLevelTargets.Clear();
-            if (FittingCurveType == FittingCurveType.None)
+            if (FittingCurveType == FittingCurveType.Undefined)
                 return;
 
             // Current-level targets appear only when the setting is on, the level is enabled in dB
