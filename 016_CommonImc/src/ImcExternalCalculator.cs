@@ -187,7 +187,7 @@ namespace Common.Imc
                         // requested.
                         prescribedTarget = FindCachedTarget(Earside, fittingCurveType, 0);
                         break;
-                    case FittingCurveType.None:
+                    case FittingCurveType.Undefined:
                         break;
                 }
 
@@ -255,12 +255,12 @@ namespace Common.Imc
 
         internal static FittingCurveType CurveTypeFromImc(string type)
         {
-            if (string.IsNullOrEmpty(type)) return FittingCurveType.None;
+            if (string.IsNullOrEmpty(type)) return FittingCurveType.Undefined;
             if (type.Equals("InsertionGain", StringComparison.InvariantCultureIgnoreCase))
                 return FittingCurveType.PrescribedTarget;
             if (type.Equals("REAR", StringComparison.InvariantCultureIgnoreCase))
                 return FittingCurveType.DefaultRealEarUnaidedGain;
-            return FittingCurveType.None;
+            return FittingCurveType.Undefined;
         }
 
         internal static string CurveTypeToImc(FittingCurveType fittingCurveType)
@@ -317,7 +317,7 @@ namespace Common.Imc
                 // re-entrant, so nesting them here is allowed.
                 lock (TargetCache) // double lock due to caching
                 {
-                    if (CurveTypeFromImc(targets.targetType) == FittingCurveType.None)
+                    if (CurveTypeFromImc(targets.targetType) == FittingCurveType.Undefined)
                     {
                         throw new ImcRpcException(ImcRpcErrorCode.InvalidParams, "Invalid targetType: " + targets.targetType);
                     }

@@ -154,7 +154,7 @@ namespace Common.TargetCalculator
                         return m_dslWrapper.GetTargetCurve(FittingCurveType.DslTarget_LKO_MPO, 90);
                     // Curve types that are not computed by the wrapper fall through to the null
                     // return below rather than throwing.
-                    case FittingCurveType.None:
+                    case FittingCurveType.Undefined:
                     case FittingCurveType.PredictedRecd:
                     case FittingCurveType.PredictedReug:
                     case FittingCurveType.AcInSpl:
@@ -393,12 +393,12 @@ namespace Common.TargetCalculator
                     // Like GetTarget, this ignores the caller's input level for the MPO curve.
                     return GetTarget(90, fittingCurveType);
                 case FittingCurveType.GainFromInputConvertIIAdv:
-                    // This curve type is accepted but yields null, unlike None, which yields an
+                    // This curve type is accepted but yields null, unlike Undefined, which yields an
                     // empty list.
                     return null;
                 default:
                     throw new ArgumentOutOfRangeException("fittingCurveType");
-                case FittingCurveType.None:
+                case FittingCurveType.Undefined:
                     return new List<FittingPoint>();
             }
         }

@@ -381,7 +381,7 @@ namespace Common.TargetCalculator
           case FittingCurveType.MPO_CHART:
             NalNl2Imports.getMPO_NL2(redd, 1, reddIn, reug, noOfBandwidthCompressors, limit);
             break;
-          case FittingCurveType.None:
+          case FittingCurveType.Undefined:
           case FittingCurveType.PredictedRecd:
           case FittingCurveType.PREDICTED_REUR:
           case FittingCurveType.UclInSpl:
@@ -1063,7 +1063,7 @@ namespace Common.TargetCalculator
           return result?.ToList();
         default:
           throw new ArgumentOutOfRangeException("fittingCurveType");
-        case FittingCurveType.None:
+        case FittingCurveType.Undefined:
         case FittingCurveType.FREQ_RESPONSE:
           return null;
       }

@@ -81,7 +81,6 @@ public enum FittingCurveType {
 	/// Real ear to dial difference
 	/// </summary>
 	Redd,
-	None,
 	Recd,
 	DefaultRealEarUnaidedGain,
 	SpeechBananaCurves,
