@@ -67,7 +67,7 @@ namespace Common.Imc
 		{
 			try
 			{
-				if (testId == TestId.Unknown)
+				if (testId == TestId.Undefined)
 				{
 					return false;
 				}
@@ -134,7 +134,7 @@ namespace Common.Imc
 		public bool Add(TestId testId, Earside earside, int index = -1)
 		{
 			SuiteProps.LogWindow?.WriteLineEx(null, "Add");
-			if (testId == TestId.Unknown)
+			if (testId == TestId.Undefined)
 			{
 				return false;
 			}
@@ -178,8 +178,8 @@ namespace Common.Imc
 					var session = GetSession(headside);
 					if (session != null)
 					{
-						// An unknown test id clears every data set of that ear's session.
-						if (testId == TestId.Unknown)
+						// An Undefined test id clears every data set of that ear's session.
+						if (testId == TestId.Undefined)
 						{
 							session.Clear();
 						}

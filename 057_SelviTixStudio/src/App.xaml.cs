@@ -368,7 +368,7 @@ namespace SelviTix.Studio
                         break;
                     case "testid":
                     case "test":
-                        if (Enum.TryParse(param, true, out TestId testId) && testId != TestId.Unknown)
+                        if (Enum.TryParse(param, true, out TestId testId) && testId != TestId.Undefined)
                         {
                             m_defaultModuleId = testId.ToModuleId();
                             m_moduleParameters = testId;

@@ -60,6 +60,9 @@ namespace Tests.CommonImc
             Assert.Empty(kept());
             // The local start's database is the unconnected one, which stores nothing: the host keeps the curve.
             Assert.Equal((int)IMC2RetParam.Busy, host.Command(IMCCommandEnum.ic_StoreData));
+            // A clear with no list clears every test: the ear's REM session is left empty.
+            Assert.Equal(0, host.Command(IMCCommandEnum.ic_ClrCurve));
+            Assert.Empty(client.Sessions.Single(s => s.ModuleId == ModuleId.Rem && s.Earside == Earside.Left));
         }
     }
 }

@@ -37,14 +37,14 @@ namespace Common.Data.Common
         protected bool m_isModified;
         protected bool m_isReadOnly;
 
-        public BaseDataSet(TestId testId = TestId.Unknown)
+        public BaseDataSet(TestId testId = TestId.Undefined)
         {
             this.TestId = testId;
             this.m_guid = Guid.NewGuid();
         }
 
         public BaseDataSet(ISession session, DataRow dataRow)
-            : this(TestId.Unknown)
+            : this(TestId.Undefined)
         {
             this.Session = session;
             if (dataRow != null)

@@ -27,7 +27,7 @@ namespace Common.Data.Common
     {
         protected T m_data;
 
-        public DataSet(TestId testId = TestId.Unknown)
+        public DataSet(TestId testId = TestId.Undefined)
             : base(testId)
         {
         }

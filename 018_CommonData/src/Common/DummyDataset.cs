@@ -24,7 +24,7 @@ namespace Common.Data.Common
 
         public int? Version { get => null; set { } }
 
-        public TestId TestId => TestId.Unknown;
+        public TestId TestId => TestId.Undefined;
 
         public DateTime? CalibrationDate => null;
 

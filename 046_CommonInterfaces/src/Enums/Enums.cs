@@ -1064,7 +1064,6 @@ namespace Common.Interfaces.Enums
 
         Sampling,
         None = 74,
-        Unknown = 75,
         Unassigned = 76,
         HL = 77,
         AudThreshold = 78,

@@ -414,7 +414,7 @@ namespace Common.Print.ViewModels.Rem
         {
             RemCurveTypes.Clear();
 
-            if (!IsRem || TestId == TestId.Unknown)
+            if (!IsRem || TestId == TestId.Undefined)
             {
                 return;
             }
