@@ -5,6 +5,7 @@ using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
 using Common.Data.Rem.Common;
 using Common.Data.Rem.ReXr;
+using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
@@ -130,6 +131,13 @@ namespace Tests.RemModule
             Assert.Equal(FittingPrescriptionType.Dsl, dsl.TargetData.PrescriptionType);
             Assert.Equal(new[] { 250, 500, 1000, 2000, 4000 }, dsl.TargetData.Targets[65].Select(p => p.Frequency));
             Assert.NotEqual(halfGain.TargetData.Targets[65].Select(p => p.Gain), dsl.TargetData.Targets[65].Select(p => p.Gain));
+            // With DSL chosen for the REAR too, the print's REAR and REIG graph draws the ear's
+            // threshold in SPL from the DSL calculator, as the module's REAR test draws it.
+            var rear = Select(rem, TestId.REAR);
+            panel.FittingPrescription = nameof(FittingPrescriptionType.Dsl);
+            print.TestId = TestId.Re_Both;
+            Func<IEnumerable<AudiogramCurveViewModel>, IEnumerable<double>> threshold = a => a.Single(c => c.AudiometryCurveData.Earside == Earside.Right && c.AudiometryCurveData.ThresholdType == ThresholdType.Threshold).AudiometryCurveData.Select(p => p.Level);
+            Assert.Equal(threshold(rear.Audiograms), threshold(print.Audiograms), (m, p) => Math.Abs(m - p) <= 0.5);
 
             // Saved as the Save button saves, then found again for the client after a restart.
             studio.Dialogs.Answer = dialog => dialog is Common.Data.Common.SaveSessionDialogViewModel ? ButtonType.Yes : ButtonType.Cancel;

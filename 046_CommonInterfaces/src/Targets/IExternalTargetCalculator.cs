@@ -145,8 +145,6 @@ public enum FittingCurveType {
 	PrescriptivePressUCLPlusInputLevelInSpl,
 	ThresholdOnly,
 	Uncomfortable,
-	DBHL_Threshold,
-	DBHL_UCL,
 	GainFromInputConvertIIAdv,
 	APD60,
 	Conversational,

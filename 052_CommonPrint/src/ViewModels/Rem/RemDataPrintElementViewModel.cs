@@ -780,7 +780,7 @@ namespace Common.Print.ViewModels.Rem
                     {
                         Earside earside = earsideIdx.ToEarside();
                         // For SPL prescriptions the HL audiogram is converted to SPL; for other
-                        // types thresholds and UCL come from the target calculator in dB HL.
+                        // types thresholds and UCL come from the target calculator in dB SPL.
                         if (FittingSettings.GetPrescriptionType(PrescriptionTestId) == FittingPrescriptionType.Spl)
                         {
                             audiometryCurveData = audiometryDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.Au);
@@ -800,8 +800,8 @@ namespace Common.Print.ViewModels.Rem
                             var targetCalculator = GetTargetCalculator(earsideIdx);
                             FittingCurveType curveType = thresholdType ==
                                                          ThresholdType.Threshold
-                                ? FittingCurveType.DBHL_Threshold
-                                : FittingCurveType.DBHL_UCL;
+                                ? FittingCurveType.AcInSpl
+                                : FittingCurveType.UclInSpl;
                             IList<FittingPoint> targetCurve = targetCalculator?.CalculateTarget(curveType);
 
                             if (targetCurve?.Count > 0)
