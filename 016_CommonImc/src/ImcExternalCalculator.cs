@@ -72,7 +72,7 @@ namespace Common.Imc
             foreach (var target in request.supportedTargetTypes)
             {
                 var testId = TestIdFromImc(target);
-                if (testId != TestId.None)
+                if (testId != TestId.Undefined)
                 {
                     m_supportedTests.Add(testId);
                 }
@@ -287,12 +287,12 @@ namespace Common.Imc
 
         internal static TestId TestIdFromImc(string type)
         {
-            if (string.IsNullOrEmpty(type)) return TestId.None;
+            if (string.IsNullOrEmpty(type)) return TestId.Undefined;
             if (type.Equals("InsertionGain", StringComparison.InvariantCultureIgnoreCase))
                 return TestId.InsertionGainHL;
             if (type.Equals("REAR", StringComparison.InvariantCultureIgnoreCase))
                 return TestId.REAR;
-            return TestId.None;
+            return TestId.Undefined;
         }
 
         public static void ProcessImcTargets(ImcRpcExternalTarget targets)

@@ -995,7 +995,7 @@ namespace Modules.BaseModule.ViewModels
                     // parameter is then cleared. If no such test exists, the first shown test is
                     // selected.
                     if (ModuleController.SelectedModule.Parameters is TestId defaultTestId &&
-                        defaultTestId != TestId.None)
+                        defaultTestId != TestId.Undefined)
                     {
                         SelectedTest = m_tests.FirstOrDefault(t => t.TestId == defaultTestId);
                         ModuleController.SelectedModule.Parameters = null;

@@ -1063,7 +1063,6 @@ namespace Common.Interfaces.Enums
         VngSaccade,
 
         Sampling,
-        None = 74,
         Unknown = 75,
         Unassigned = 76,
         HL = 77,

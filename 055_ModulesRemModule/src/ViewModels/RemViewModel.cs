@@ -90,8 +90,8 @@ namespace Modules.RemModule.ViewModels
         m_remCompactViewModel=new RemCompactViewModel(m_reXrTestViewModel, this);
 
       // The test id is refreshed on every opening; with no selected test the compact window gets
-      // TestId.None.
-      m_remCompactViewModel.TestId=SelectedTest==null ? TestId.None : SelectedTest.TestId;
+      // TestId.Undefined.
+      m_remCompactViewModel.TestId=SelectedTest==null ? TestId.Undefined : SelectedTest.TestId;
 
       // The callback runs with opened true when the window appears and false when it closes, so
       // position is restored on show and saved on close.

@@ -13,10 +13,10 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
         private TestId m_testId;
 
         /// <summary>
-        /// TestId.None gives a null name; any other id uses its short string as the name.
+        /// TestId.Undefined gives a null name; any other id uses its short string as the name.
         /// </summary>
         public ReXrCurveViewModel(RemCurveData remCurveData, RemCurveType curveType, Earside earside, TestId testId, InterpolationMethod interpolate = InterpolationMethod.Loglinear, int smoothIndex = 0, RemCurveData baseGainData = null)
-            : this(remCurveData, curveType, earside, testId == TestId.None ? null : testId.ToShortString(), interpolate, smoothIndex, baseGainData)
+            : this(remCurveData, curveType, earside, testId == TestId.Undefined ? null : testId.ToShortString(), interpolate, smoothIndex, baseGainData)
             {
                 m_testId = testId;
             }

@@ -234,7 +234,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
         private readonly SortedObservableCollection<TargetLevelViewModel> m_sortedTargetViewModels;
 
-        public FittingSidePanelViewModel([NotNull] BaseModuleViewModel moduleViewModel, [NotNull] TargetCalculatorManager targetManager, [NotNull] ITargetLevelControl targetLevelControl, TestId testId = TestId.None)
+        public FittingSidePanelViewModel([NotNull] BaseModuleViewModel moduleViewModel, [NotNull] TargetCalculatorManager targetManager, [NotNull] ITargetLevelControl targetLevelControl, TestId testId = TestId.Undefined)
         {
             m_moduleViewModel = moduleViewModel;
             TargetManager = targetManager;
@@ -243,8 +243,8 @@ namespace Modules.RemModule.ViewModels.RemCommon
             m_hearingAidViewModel = new HearingAidViewModel();
             m_hearingAidViewModel.PropertyChanged += OnHearingAidViewModelPropertyChanged;
             m_targetLevelControl = targetLevelControl;
-            // TestId.None means no test was given, and the REIG default stays.
-            if (testId != TestId.None)
+            // TestId.Undefined means no test was given, and the REIG default stays.
+            if (testId != TestId.Undefined)
                 m_testId = testId;
 
             m_icon = new TargetIcon();

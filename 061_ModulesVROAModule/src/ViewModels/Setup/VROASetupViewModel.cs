@@ -245,11 +245,11 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         public void FilterSetups()
         {
-            // Tabs with TestId.None, such as the shown-tests tab, are never removed. Test tabs
+            // Tabs with TestId.Undefined, such as the shown-tests tab, are never removed. Test tabs
             // that are no longer shown are dropped, and any tabs that are now enabled are
             // recreated.
             SetupTabs.RemoveAll(t =>
-                t.TestId != TestId.None && !m_vroaSettings.ShownTestSettings.TestsToShow.Contains(t.TestId));
+                t.TestId != TestId.Undefined && !m_vroaSettings.ShownTestSettings.TestsToShow.Contains(t.TestId));
             CreateTestSetupTabs();
         }
         #endregion

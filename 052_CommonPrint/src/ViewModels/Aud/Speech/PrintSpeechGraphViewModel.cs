@@ -62,7 +62,7 @@ namespace Common.Print.ViewModels.Aud.Speech
         #region ISpeechDataViewModel Members
 
         /*--------------------------------------------------------------------*/
-        public TestId DataTestId { get { return TestId.None; } }
+        public TestId DataTestId { get { return TestId.Undefined; } }
         #endregion
 
         /*--------------------------------------------------------------------*/
