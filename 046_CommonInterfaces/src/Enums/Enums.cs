@@ -1098,8 +1098,6 @@ namespace Common.Interfaces.Enums
         Automated = 133,
         IMC = 134,
         VRA_OUTCOME_MEASURES = 135,
-        VRASoundVowel = 136,
-        VRASoundLip = 137,
         FoundationRecd = 138,
         Occlusion = 139,
         TwoChannel = 140,

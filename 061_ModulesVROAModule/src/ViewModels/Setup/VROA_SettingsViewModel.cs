@@ -245,8 +245,8 @@ public class VROASettings : RootSettings
     {
         // Created lazily with the two VRA tests, so the getter never returns null, even when a
         // loaded file sets it to null.
-        get => m_shownTestSettings ?? (m_shownTestSettings = new ShownTestSettings(TestId.VRASoundVowel,
-                                      TestId.VRASoundLip));
+        get => m_shownTestSettings ?? (m_shownTestSettings = new ShownTestSettings(TestId.VROA,
+                                      TestId.TraditionalVRA));
         set => m_shownTestSettings = value;
     }
 
@@ -260,7 +260,7 @@ public class VROASettings : RootSettings
         // Add default test ID list for VRA - attempt for the old config files
         if (ShownTestSettings.TestsToShow.Count == 0)
         {
-            ShownTestSettings.TestsToShow.AddRange([TestId.VRASoundVowel, TestId.VRASoundLip]);
+            ShownTestSettings.TestsToShow.AddRange([TestId.VROA, TestId.TraditionalVRA]);
         }
     }
 
