@@ -121,6 +121,10 @@ namespace Tests.RemModule
             print.Sessions = studio.Main.Sessions;
             print.Load(true);
             Assert.Same(reur, print.VisibleRemCurves.Single().BaseRemCurveData);
+            // Its second test, the REUG, draws the same REUR as a gain.
+            print.TestId = print.TestIds[1];
+            Assert.Same(reur, print.VisibleRemCurves.Single().BaseRemCurveData);
+            Assert.Equal((TestId.REUG, RemCurveType.Gain), (print.TestId, print.RemCurveType));
             print.TestId = TestId.REIG;
             Assert.Same(halfGain, print.VisibleRemCurves.Single().BaseRemCurveData);
             Assert.Equal(reur.Points.Select(p => p.Gain), print.RightTargetCalculator.Reug.Select(p => p.Gain));

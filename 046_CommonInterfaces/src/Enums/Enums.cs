@@ -1067,7 +1067,6 @@ namespace Common.Interfaces.Enums
         HL = 77,
         AudThreshold = 78,
         VoiceRange = 79,
-        Reur_Aided = 81,
         Re_Both = 82,
         Re_Unaided = 83,
         Re_Aided = 84,

@@ -51,7 +51,7 @@ namespace Common.Print.ViewModels.Rem
         private readonly List<TestId> m_remTestIds = new List<TestId>(10)
         {
             TestId.REUR,
-            TestId.Reur_Aided,
+            TestId.REUG,
             TestId.REIG,
             TestId.Re_Both,
             TestId.REAR,
@@ -439,7 +439,7 @@ namespace Common.Print.ViewModels.Rem
                     RemCurveType = RemCurveType.Gain;
                     break;
 
-                case TestId.Reur_Aided:
+                case TestId.REUG:
                     RemCurveTypes.Add(RemCurveType.Gain);
                     RemCurveType = RemCurveType.Gain;
                     break;
@@ -738,11 +738,11 @@ namespace Common.Print.ViewModels.Rem
             if (IsRem)
             {
                 var remCurveData = curveData as RemCurveData;
-                if (testId == TestId.REUR || testId == TestId.Reur_Aided)
+                if (testId == TestId.REUR || testId == TestId.REUG)
                 {
                     // REUR curves use the REUG form of the current curve type; a gain type is
-                    // labeled Reur_Aided, otherwise REUR.
-                    result = new ReXrCurveViewModel(remCurveData, RemCurveType.ToREUG(), earside, RemCurveType.ToREUG().IsGain() ? TestId.Reur_Aided : TestId.REUR, GeneralRemSettings.InterpolationMethod, RemSettings.GeneralRemSettings.SmoothIndex, null);
+                    // labeled REUG, otherwise REUR.
+                    result = new ReXrCurveViewModel(remCurveData, RemCurveType.ToREUG(), earside, RemCurveType.ToREUG().IsGain() ? TestId.REUG : TestId.REUR, GeneralRemSettings.InterpolationMethod, RemSettings.GeneralRemSettings.SmoothIndex, null);
                     if (!result.Color.HasValue)
                         result.Color = m_colorPool.GetColor(curveData.CreateTime);
                 }
