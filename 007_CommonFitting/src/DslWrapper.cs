@@ -165,6 +165,8 @@ namespace Common.Fitting
             {
                 case HiType.BTE:
                     return DSL.Hearing_Aid_Style.BTE;
+                case HiType.CIC_Deep:
+                case HiType.CIC_Shallow:
                 case HiType.CIC: 
                     return DSL.Hearing_Aid_Style.CIC;
                 case HiType.RIC:
@@ -253,8 +255,9 @@ namespace Common.Fitting
         {
             switch (type)
             {
-                case FittingTransducer.Earphone: return DSL.Transducer_Type.Phone_Earphone;
-                case FittingTransducer.Insert: return DSL.Transducer_Type.Insert_Plastic;
+                case FittingTransducer.Tdh: return DSL.Transducer_Type.Phone_Earphone;
+                case FittingTransducer.InsertTip:
+                case FittingTransducer.InsertEarMold: return DSL.Transducer_Type.Insert_Plastic;
                 case FittingTransducer.InsertFoam: return DSL.Transducer_Type.Insert_Foam;
                 case FittingTransducer.Ric10Headphone: return DSL.Transducer_Type.Rded_10;
                 case FittingTransducer.FIO: return DSL.Transducer_Type.FIO;

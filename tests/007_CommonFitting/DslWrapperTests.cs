@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Common.Config.TestSettings.Rem.Fitting;
+using Common.Config.TestSettings.Rem.Fitting.Enum;
 using Common.Fitting;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
@@ -65,6 +66,38 @@ namespace Tests.CommonFitting
                 // UCL curves carry a band of 15 dB each side.
                 var ucl = wrapper.GetTargetCurve(FittingCurveType.PrescriptivePressUCLInDb, 65);
                 Assert.All(ucl, p => Assert.Equal(p.Gain + 15, p.Max));
+            }
+        }
+
+        [Fact]
+        public void TdhAndCicDeepSettingsGiveTheEarphoneAndCicTargets()
+        {
+            var settings = new FittingSettings();
+            settings.FittingOutputSettings.FittingTransducer = FittingTransducer.Tdh;
+            var aid = settings.RightHearingAidSettings;
+            var style = aid.HearingAidType;
+            using (var wrapper = Wrapper(new GainPoint(500, 30), new GainPoint(1000, 40), new GainPoint(2000, 50), new GainPoint(4000, 60)))
+            {
+                try
+                {
+                    aid.HearingAidType = HiType.BTE;
+                    wrapper.PrescriptionSetting = settings;
+                    var bte = wrapper.GetTargetCurve(FittingCurveType.PrecriptivePressInDb, 65);
+
+                    // The stand-in's earphone threshold at 4 kHz: 60 dB HL + free-field reference (-5.4) + REUG (14); inserts give 80.5.
+                    Assert.Equal(68.6, wrapper.ACAudiogramInSPL.Last().Gain, 6);
+                    Assert.Equal(90.9, wrapper.GetTargetCurve(FittingCurveType.PrescriptivePressPredictedInSpl, 65).Last().Gain, 1);
+
+                    // A CIC's coupler target is 3 dB lower from 2 kHz up than a BTE's.
+                    aid.HearingAidType = HiType.CIC_Deep;
+                    wrapper.PrescriptionSetting = settings;
+                    var cic = wrapper.GetTargetCurve(FittingCurveType.PrecriptivePressInDb, 65);
+                    Assert.Equal(bte.Select(p => p.Frequency < 2000 ? p.Gain : p.Gain - 3), cic.Select(p => p.Gain));
+                }
+                finally
+                {
+                    aid.HearingAidType = style;
+                }
             }
         }
 

@@ -17,7 +17,6 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     Insert0,
     Insert45,
     InsertFoam,
-    Earphone,
     FIO,
     Ric10Headphone,
     Ric13Headphone,
