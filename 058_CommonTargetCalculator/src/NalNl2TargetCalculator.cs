@@ -16,7 +16,7 @@ namespace Common.TargetCalculator
   internal class NalNl2TargetCalculator : BaseTargetCalculator
   {
     /// <summary>
-    /// GetTarget needs usable masked air thresholds at all four of these frequencies.
+    /// GetTarget needs usable air thresholds at all four of these frequencies.
     /// </summary>
     private static readonly int[] c_RequiredFrequencies = {500, 1000, 2000, 4000};
     /// <summary>
@@ -465,8 +465,8 @@ namespace Common.TargetCalculator
       var dateOfBirth = ConvertDateOfBirth(FittingSettings.FittingClientSettings.DateOfBirth);
       switch (FittingSettings.FittingOutputSettings.FittingTransducer)
       {
-        case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.TDH39zeroHL:
-        case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.TDH39zeroHLlinear:
+        case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.InsertTip:
+        case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.InsertEarMold:
           {
             var reddClient = new double[9];
             var reddNal = new double[9];
@@ -524,9 +524,8 @@ namespace Common.TargetCalculator
             break;
           }
 
-        // Thresholds from these transducers are passed on unchanged.
-        case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.TDH39p0dBHL:
-        case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.TDH39p0dBHLlinear:
+        // Thresholds from this transducer are passed on unchanged.
+        case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.Tdh:
           break;
         default:
           // A new FittingTransducer value throws here until a conversion is added above.
@@ -600,8 +599,8 @@ namespace Common.TargetCalculator
     {
       switch (type)
       {
-        case RecdType.Foam:
-        case RecdType.MoldAndTube:
+        case RecdType.HA1_Tip:
+        case RecdType.HA1_Mold:
           return NAL2_COUPLER_HA1;
         case RecdType.RIEwithDome:
         case RecdType.TransducerAndEarPiece:
@@ -617,11 +616,11 @@ namespace Common.TargetCalculator
     {
       switch (type)
       {
-        case RecdType.Foam:
+        case RecdType.HA1_Tip:
         case RecdType.TransducerAndEarPiece:
           return NAL2_EARPIECE_TIP;
         case RecdType.RIEwithDome:
-        case RecdType.MoldAndTube:
+        case RecdType.HA1_Mold:
           return NAL2_EARPIECE_MOLD;
       }
       return NAL2_EARPIECE_TIP;
@@ -874,7 +873,7 @@ namespace Common.TargetCalculator
         return false;
 
       AudiometryCurveData tmpEarSide = EnsureRequiredThresholds(
-        m_dataSet.GetCommonAudiogram(Earside, Transducer, ThresholdType.Masked, AudioMode.OverPhones),
+        m_dataSet.GetCommonAudiogram(Earside, Transducer, ThresholdType.Threshold, AudioMode.HL),
         c_RequiredFrequencies);
 
       // A null result means the required frequencies 500, 1000, 2000 and 4000 are not all usable.
@@ -901,7 +900,7 @@ namespace Common.TargetCalculator
         // The opposite ear is read with the same transducer as this ear, so the two audiograms are
         // comparable. A missing opposite audiogram leaves its array at 999.0 and does not fail.
         AudiometryCurveData tmpOtherEarSide = m_dataSet.GetCommonAudiogram(Earside.Opposite(), tmpEarSide.TransducerData?.Transducer,
-          ThresholdType.Masked, AudioMode.OverPhones);
+          ThresholdType.Threshold, AudioMode.HL);
 
         if (tmpOtherEarSide != null)
         {
@@ -971,12 +970,12 @@ namespace Common.TargetCalculator
 
     private IList<FittingPoint> ACAudiogramInSpl()
     {
-      return MakeSplAudiogram(m_dataSet?.GetCommonAudiogram(Earside, Transducer, ThresholdType.Masked, AudioMode.OverPhones));
+      return MakeSplAudiogram(m_dataSet?.GetCommonAudiogram(Earside, Transducer, ThresholdType.Threshold, AudioMode.HL));
     }
 
     private IList<FittingPoint> UclAudiogramInSpl()
     {
-      return MakeSplAudiogram(m_dataSet?.FirstOrDefault(n => n.Earside == this.Earside && n.ThresholdType == ThresholdType.Discomfort));
+      return MakeSplAudiogram(m_dataSet?.FirstOrDefault(n => n.Earside == this.Earside && n.ThresholdType == ThresholdType.UCL));
     }
     #endregion
 

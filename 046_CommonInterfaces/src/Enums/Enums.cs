@@ -832,7 +832,7 @@ namespace Common.Interfaces.Enums
         InductionCoil = TestId.InductionCoil,
     }
 
-    public enum AudioMode { Undefined, HL, SPL, Absolute, Unaided, None, NormalHearing, PURETONE, Au, OverPhones, Audiometry, SpeechOnly, STD_AudioMode, A40mVpa, NCL, Speaker, Free, Diotic, eAC_Earphone, RecordMode, SL, External, Aided, SoundInNoise, Listen, AudioModeHi }
+    public enum AudioMode { Undefined, HL, SPL, Absolute, Unaided, None, NormalHearing, PURETONE, Au, Audiometry, SpeechOnly, STD_AudioMode, A40mVpa, NCL, Speaker, Free, Diotic, eAC_Earphone, RecordMode, SL, External, Aided, SoundInNoise, Listen, AudioModeHi }
 
     public enum FrequencyRange { Undefined, Normal, Full, Mid, High, Below8k, Above8k, SpeechToneRange, Narrow, Default, Expanded, Low, Tin, Extended, Standard }
 

@@ -23,9 +23,5 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     ReceiverInCanal,
     RealEar,
     InterAural,
-    TDH39zeroHL,
-    TDH39zeroHLlinear,
-    TDH39p0dBHL,
-    TDH39p0dBHLlinear,
   }
 }

@@ -17,8 +17,6 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     REDD,
     REAR,
     AlwaysGainRef60,
-    Foam,
-    MoldAndTube,
     RIEwithDome,
     TransducerAndEarPiece,
     NalNl1Coupler,
