@@ -95,6 +95,14 @@ namespace Tests.HitModule
             Run(fitting, test);
             var output = test.VisibleHitCurves.Single();
             Assert.Equal(((HitProbeCurveData)output.HitCurveData).Points.Select(p => Math.Round(p.Input + 20, 1)), output.Y.Select(y => Math.Round(y, 1)));
+            // DSL gives no coupler gain, SPL or MPO target: the Gain and Spl curves and the MPO test show none.
+            test.FittingSidePanelViewModel.FittingPrescription = nameof(FittingPrescriptionType.Dsl);
+            test.ToggleCurveType();
+            test.ToggleCurveType();
+            Assert.Equal(new[] { false }, test.Targets.Select(t => t.IsCalculated).Distinct());
+            var mpo = hit.VisibleTests.OfType<HitFittingTestWrapperViewModel>().Single(t => t.TestId == TestId.HitMPO);
+            hit.SelectedTest = mpo;
+            Assert.Equal(new[] { false }, mpo.FittingTestViewModel.Targets.Select(t => t.IsCalculated).Distinct());
             hit.SelectedTest = wrapper;
             aid(0);
 

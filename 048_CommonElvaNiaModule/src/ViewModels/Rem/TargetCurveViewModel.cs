@@ -144,7 +144,16 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
             if (IsSuppressed)
                 return;
 
-            IList<FittingPoint> points = m_targetCalculator?.CalculateTarget(m_fittingCurveType, m_inputLevel);
+            IList<FittingPoint> points;
+            try
+            {
+                points = m_targetCalculator?.CalculateTarget(m_fittingCurveType, m_inputLevel);
+            }
+            catch (ArgumentOutOfRangeException e) when (e.ParamName == "fittingCurveType")
+            {
+                // A curve type that the calculator does not give (its switch's default) is no target.
+                points = null;
+            }
             var valid = points?.Where(p => p != null).OrderBy(p => p.Frequency).ToArray();
             if (valid == null || valid.Length == 0)
             {
