@@ -161,7 +161,7 @@ namespace Cores.Hit
             m_hitCore.MaxFrequency = m_maxFrequency;
             m_hitCore.OctaveBands = 24;
             m_defaultTolerance = LevelRegulator.Tolerance;
-            LevelRegulator.Mode = LevelRegulatorMode.RMSAverageLevel;
+            LevelRegulator.Mode = LevelRegulatorMode.Regulate;
             LevelRegulator.TargetLevel = c_CalibrationLevel;
             TestSignal.SetSpeakerCalibration(null);
             TestSignal.Frequency = PlayFrequency;
@@ -217,7 +217,7 @@ namespace Cores.Hit
             {
                 if (!m_calibrating)
                 {
-                    LevelRegulator.Mode = LevelRegulatorMode.RMSPeakLevel;
+                    LevelRegulator.Mode = LevelRegulatorMode.Regulate;
                     // A probe RMS above 100 lets gain control act on all inputs. A missing probe
                     // RMS makes the comparison false, which gives probe-level control.
                     m_hitCore.ProbeGainControlMode = probeRms > 100 ? GainControlMode.All : GainControlMode.ProbeLevel;

@@ -15,8 +15,6 @@ namespace Common.Interfaces.Core.RemHit
 		Passive = 4,
 		Idle = 5,
 		RegulateBasedOnRmsAndCalibratedSignal = 6,
-		RMSAverageLevel = 7,
-		RMSPeakLevel = 8,
 		MenuSwitch = 9,
 		FixedGain = 10,
 		FixedVoltage = 11,
