@@ -1234,10 +1234,10 @@ namespace NoahData
         /// <returns></returns>
         private static TympResultType ToTympResultType(Admittance.TympanogramResult_Type? t)
         {
-            // A missing result, or an unlisted one, maps to None.
+            // A missing result, or an unlisted one, maps to Undefined.
             if (t == null)
             {
-                return TympResultType.None;
+                return TympResultType.Undefined;
             }
 
             if (t != null)
@@ -1261,7 +1261,7 @@ namespace NoahData
                 }
             }
 
-            return TympResultType.None;
+            return TympResultType.Undefined;
         }
 
         /// <summary>

@@ -174,7 +174,7 @@ namespace NoahData
 				tympXElement.Add(new NoahImpXElement("Pressure",
 					TypeConverter.ToFractionString(maxCompliance.Pressure, fractionDigits: 0)));
 			}
-			if (tympCurveData.TympResultType != TympResultType.None)
+			if (tympCurveData.TympResultType != TympResultType.Undefined)
 			{
 				tympXElement.Add(new NoahImpXElement("Result", TypeConverter.ToXml(tympCurveData.TympResultType)));
 			}

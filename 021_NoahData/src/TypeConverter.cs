@@ -913,7 +913,7 @@ namespace NoahData
     public static TympResultType ToImpTympResultType(this XElement value)
     {
       if (value == null)
-        return TympResultType.None;
+        return TympResultType.Undefined;
 
       switch (value.Value)
       {
@@ -924,7 +924,7 @@ namespace NoahData
         case "C": return TympResultType.C;
         case "D": return TympResultType.D;
         case "E": return TympResultType.E;
-        default: return TympResultType.None;
+        default: return TympResultType.Undefined;
       }
     }
 

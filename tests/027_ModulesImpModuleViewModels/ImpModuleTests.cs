@@ -95,8 +95,9 @@ namespace Tests.ImpModule
             Assert.Same(curve, tymp.RightTympCurveViewModels.Single().TympCurveData);
             Assert.Empty(tymp.LeftTympCurveViewModels);
             var shown = tymp.RightGraphViewModel.TympCurveViewModels.Single();
-            Assert.StartsWith($"{Resources.Volume}:\u2009{1.2:F2}\u2009{Resources.CC}, {Resources.Tymp_Compliance}:\u2009{0.8:F2}\u2009{Resources.CC}, " +
-                $"{Resources.Pressure}:\u2009{-20.0:F1}\u2009{Resources.daPa}", shown.Description);
+            // A curve that the device hands in without a type shows no type.
+            Assert.Equal($"{Resources.Volume}:\u2009{1.2:F2}\u2009{Resources.CC}, {Resources.Tymp_Compliance}:\u2009{0.8:F2}\u2009{Resources.CC}, " +
+                $"{Resources.Pressure}:\u2009{-20.0:F1}\u2009{Resources.daPa}, {Resources.Tymp_Gradient}:\u2009{0.0:F1}\u2009{Resources.daPa}", shown.Description);
             Assert.Same(line, imp.ReflexTestViewModel.LeftDataSet.Single());
             Assert.Null(imp.ReflexTestViewModel.RightDataSet?.SingleOrDefault());
 

@@ -874,7 +874,7 @@ namespace Common.Interfaces.Enums
         [Description("Custom")]Custom
     }
 
-    public enum TympResultType { Undefined, A, Ad, As, B, [Description("B (High)")]Bhigh, [Description("B (Low)")]Blow, C, D, E, None, Normal, Bd, Bs, Invalid, Empty }
+    public enum TympResultType { Undefined, A, Ad, As, B, [Description("B (High)")]Bhigh, [Description("B (Low)")]Blow, C, D, E, Normal, Bd, Bs, Invalid, Empty }
 
     public enum MaskingStatus
     {

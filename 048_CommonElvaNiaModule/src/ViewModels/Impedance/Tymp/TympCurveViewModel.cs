@@ -81,7 +81,7 @@ namespace Common.ElvaNia.Module.ViewModels.Impedance.Tymp
 				if (TympCurveData?.Gradient != null)
 					_add( $", {Resources.Tymp_Gradient}", TympCurveData?.Gradient.HasValue == true ? $"{TympCurveData.Gradient:F1}" : "--", Resources.daPa );
 
-				if (TympCurveData != null && TympCurveData.TympResultType != TympResultType.None)
+				if (TympCurveData != null && TympCurveData.TympResultType != TympResultType.Undefined)
 				{
 					_add($", {Resources.Type}", TympCurveData.TympResultType.ToString(), null);
 				}
