@@ -6,6 +6,8 @@ using System.Linq;
 using System.Reflection.Emit;
 using Common.Config;
 using Common.Config.Attributes;
+using Common.Config.TestSettings.Aud;
+using Common.Config.TestSettings.Aud.ToneAudiometry;
 using Common.Interfaces.Access;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
@@ -233,6 +235,14 @@ namespace Tests.CommonSettingsUi
         [Fact]
         public void RequiredCheckboxCannotBeUncheckedAndTheLastOneStaysWhenTheListMayNotBeEmpty()
         {
+            // The Studio's automatic audiometry page shows a checkbox for each test frequency, 1000 Hz required.
+            var auto = new TestConfiguration(m_root).SettingsManager.GetSetting<AudSettings>().AudiometryGeneralSettings.AutoAudiometrySettings;
+            var frequencies = ((ListCheckboxSettingViewModel)Row(new SetupPageViewModel(auto), nameof(AutoAudiometrySettings.TestFrequencies)))
+                .Values.Cast<ListCheckboxViewModel<AsyncOrderedObservableCollection<int>, int>>().ToList();
+            Assert.Equal(new[] { 125, 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000 }, frequencies.Select(f => (int)f.Value));
+            frequencies.Single(f => (int)f.Value == 1000).IsChecked = false;
+            Assert.Contains(1000, auto.TestFrequencies);
+
             var transducers = new ObservableCollection<int> { 1 };
             var required = new ListCheckboxViewModel<ObservableCollection<int>, int>(transducers, 2, true);
             required.IsChecked = false;

@@ -86,13 +86,10 @@ namespace Common.Config.Attributes
         /// </summary>
         FilePath,
 
-        ComplexList,
         DoubleWithBar,
         ListBox,
         NumericRange,
         Password,
-        PlainList,
-        SimploldersList,
         SplMeterName,
         Standard
 

@@ -43,9 +43,7 @@ namespace Common.SettingsUi.ViewModels
 
             switch (viewType)
             {
-                case ViewType.ComplexList:
-                // Both list styles share the checkbox editor.
-                case ViewType.PlainList:
+                case ViewType.ListCheckbox:
                     return new ListCheckboxSettingViewModel(propertyInfo, source, canShowLevels, s_resourceManagers);
 
                 case ViewType.IntText:
@@ -69,7 +67,7 @@ namespace Common.SettingsUi.ViewModels
                 case ViewType.FilePath:
                     return new FilePathSettingViewModel(propertyInfo, source, canShowLevels, s_resourceManagers);
 
-                case ViewType.SimploldersList:
+                case ViewType.ComboBox:
                     return new ComboBoxSettingViewModel(propertyInfo, source, canShowLevels, s_resourceManagers);
 
                 default:
