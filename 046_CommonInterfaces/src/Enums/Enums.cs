@@ -253,7 +253,7 @@ namespace Common.Interfaces.Enums
         TypeC = 1 << 27
     }
 
-    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, AdaptiveAudiometryEcho, CurrentModule, Invalid, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
+    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, AdaptiveAudiometryEcho, CurrentModule, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
 
     /// <summary>
     /// The numeric values are shared with the audio layer, so entries cannot be renumbered or
@@ -678,7 +678,7 @@ namespace Common.Interfaces.Enums
     public enum WrCalculationMethod { Undefined, FirstAbove, Aproximate, BestScore, PresentationPoint, Product, FivePointSrt, Upper, Interpolation, Closest }
     public enum AutoAudiometryTestMethod { Undefined, Ascending, Bracketing, ThreeMinuteTest, ContinuousTest }
 
-    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, Tested, Reviewed, Invalid, Good, Present, Responded, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, OverMax, Cleared, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable, Valid = Heard, Normal = Heard }
+    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, Tested, Reviewed, Invalid, Present, Responded, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, OverMax, Cleared, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable, Valid = Heard, Normal = Heard }
 
     /// <summary>
     /// Left and Right are 0 and 1, so they can be used directly as array indices; Undefined is -1
@@ -1073,7 +1073,6 @@ namespace Common.Interfaces.Enums
         Rear_Both = 85,
         InsertedResponseCompensated = 86,
         User1 = 90,
-        VocalReinforcementAudiometry = 91,
         EvaidTestGUI = 106,
         HitGraph = 107,
         SpecialDistortion = 108,
@@ -1096,7 +1095,6 @@ namespace Common.Interfaces.Enums
         Adaptive = 132,
         Automated = 133,
         IMC = 134,
-        VRA_OUTCOME_MEASURES = 135,
         FoundationRecd = 138,
         Occlusion = 139,
         TwoChannel = 140,
@@ -1111,7 +1109,6 @@ namespace Common.Interfaces.Enums
         OpenEarKemarMatch = 149,
         ClosedEarKemarMatch = 150,
         InsertionGainHL = 155,
-        Logging = 156,
         MetzFull = 157,
         MetzQuick = 158,
         MetzSisEx = 159,

@@ -590,12 +590,12 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
         switch (agrs.PropertyName)
         {
             case nameof(ISignalChannel.IsSignalPresented):
-                // Auto-record without logging stores a Good point each time the tone turns on or
+                // Auto-record without logging stores a Heard point each time the tone turns on or
                 // its level changes. With logging on, IsAutoRecordEnabled is false and LogPoint
                 // scores the point instead.
                 if (SignalChannel.IsSignalPresented && IsAutoRecordEnabled)
                 {
-                    StorePoint(AudStatus.Good);
+                    StorePoint(AudStatus.Heard);
                 }
                 LogTest(SignalChannel.IsSignalPresented);
                 // Any real change in the channel state ends the simulated no-sound presentation.
@@ -605,7 +605,7 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
             case nameof(ISignalChannel.Level):
                 if (SignalChannel.IsSignalPresented && IsAutoRecordEnabled)
                 {
-                    StorePoint(AudStatus.Good);
+                    StorePoint(AudStatus.Heard);
                 }
                 break;            
             case nameof(ISignalChannel.OutputChannel):
@@ -1227,7 +1227,7 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
         StorePoint(earside, frequency, level);
     }
 
-    private AudiometryDataPoint StorePoint(Earside earside, int frequency, int level, AudStatus status = AudStatus.Good)
+    private AudiometryDataPoint StorePoint(Earside earside, int frequency, int level, AudStatus status = AudStatus.Heard)
     {
         var curveData = GetCurrentAudiogram(earside, true);
         if (curveData.IsReadOnly)
@@ -1341,7 +1341,7 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
                 DeleteCurve(curveData);
                 return true;
             case Commands.StoreHeard:
-                StorePointCommand.Execute(AudStatus.Good);
+                StorePointCommand.Execute(AudStatus.Heard);
                 return true;
             case Commands.StorePointNo:
                 StorePointCommand.Execute(AudStatus.NotTested);

@@ -47,9 +47,9 @@ namespace Modules.VROAModule.ViewModels
                 }
             }
 
-            // Only the outcome-measures test gets a log command. For others ViewLogCommand stays
+            // Only the VROA test gets a log command. For others ViewLogCommand stays
             // null.
-            if (testId == TestId.VRA_OUTCOME_MEASURES && viewLog != null)
+            if (testId == TestId.VROA && viewLog != null)
             {
                 ViewLogCommand = new ManualCommand(() => viewLog(m_session));
             }
@@ -66,9 +66,9 @@ namespace Modules.VROAModule.ViewModels
             if (agrs.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
             {
                 m_curves.Clear();
-                // This uses the outcome-measures test, not the constructor's testId, and First
+                // This uses the VROA test, not the constructor's testId, and First
                 // throws if that test is missing after the reset.
-                var audiogramCurves = (IEnumerable<AudiometryCurveData>)m_session.First(n => n.TestId == TestId.VRA_OUTCOME_MEASURES);
+                var audiogramCurves = (IEnumerable<AudiometryCurveData>)m_session.First(n => n.TestId == TestId.VROA);
                 foreach (var curve in audiogramCurves)
                 {
                     // Rebuilt curves are grey again, even when OverrideColor was set before the

@@ -22,16 +22,16 @@ namespace Common.Config.TestSettings.Common
         private static IHardwareManager m_hwManager;
         private static readonly Dictionary<ModuleId, IHardware> m_hardware = new Dictionary<ModuleId, IHardware>();
 
-        private static IHardware GetHardware(ModuleId moduleId = ModuleId.Invalid)
+        private static IHardware GetHardware(ModuleId moduleId = ModuleId.Undefined)
         {
-            // The requested module is mapped to the module whose hardware it needs; Invalid means
+            // The requested module is mapped to the module whose hardware it needs; Undefined means
             // the active hardware.
             moduleId = moduleId.HardwareNeeded();
 
             if (m_hwManager == null)
                 m_hwManager = SuiteProps.Resolve<IHardwareManager>();
 
-            if (moduleId == ModuleId.Invalid)
+            if (moduleId == ModuleId.Undefined)
             {
                 // The active hardware is not cached, so a change of active device is seen on the
                 // next call.

@@ -59,11 +59,11 @@ namespace Common.Print.ViewModels.VROA
 		private VROADataSet GetDataSet()
 		{
 			// Picks the first data set of either VRA test type that holds data; the "and" binds
-			// tighter than "or", so HasData is checked only for the traditional type, and a vocal
+			// tighter than "or", so HasData is checked only for the traditional type, and a VROA
 			// set without data can still be returned.
 			var dataSet = m_vroaSession
 				?.FirstOrDefault(d => d.TestId is
-					TestId.VocalReinforcementAudiometry or
+					TestId.VROA or
 					TestId.TraditionalVRA &&
 					d.HasData);
 			// Any other data set type yields null, so callers bail out rather than cast-fail.

@@ -159,7 +159,7 @@ namespace Common.Print.ViewModels.VROA
 		{
 			var dataSet = m_vroaSession
 				?.FirstOrDefault(d => d.TestId is
-					TestId.VocalReinforcementAudiometry or
+					TestId.VROA or
 					TestId.TraditionalVRA &&
 					d.HasData);
 			return dataSet as VROADataSet;

@@ -99,9 +99,9 @@ namespace Common.Print.ViewModels.VROA
 				return;
 			}
 
-			// Only the vocal test type is searched here, unlike the audiogram elements, which also
+			// Only the VROA test type is searched here, unlike the audiogram elements, which also
 			// accept the traditional test.
-			var vroaDataSet = m_vroaSession.FirstOrDefault(n => n.TestId == TestId.VocalReinforcementAudiometry) as VROADataSet; ;
+			var vroaDataSet = m_vroaSession.FirstOrDefault(n => n.TestId == TestId.VROA) as VROADataSet; ;
 			if (vroaDataSet == null)
 			{
 				return;

@@ -104,7 +104,7 @@ namespace Modules.VROAModule.Print.ViewModels
 
         private void LoadData()
         {
-            var vroaDataSet = m_vroaSession?.FirstOrDefault(n => n.TestId == TestId.Logging) as VROADataSet;
+            var vroaDataSet = m_vroaSession?.FirstOrDefault(n => n.TestId == TestId.VROA) as VROADataSet;
             if (vroaDataSet == null || !vroaDataSet.Any())
             {
                 return;
