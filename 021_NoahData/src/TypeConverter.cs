@@ -369,12 +369,12 @@ namespace NoahData
         case SignalType.Aux: return "User3";
 
       }
-      // This covers 32 to 51 as one span. Any other value not listed throws, which differs from
-      // the audiometry mapping.
+      // This covers 32 to 51 as one span. Any other value not listed has no Noah name and is
+      // written as undefined, as the microphone is.
       if ((int)signal >= 32 && (int)signal <= 41 || (int)signal >= 42 && (int)signal <= 51)
         return "User3";
 
-      throw new ArgumentOutOfRangeException(nameof(signal), signal, null);
+      return s_Undefined;
     }
 
     public static string ToXml(this RemOutputType output)

@@ -40,7 +40,7 @@ namespace Tests.Noah
 
         /// <summary>The module's installation registers it with the host (NoahHelper.RegisterModule
         /// needs the program's entry assembly, which the test host has not).</summary>
-        private static void Install(short manufacturer, short module)
+        internal static void Install(short manufacturer, short module)
         {
             using (var registration = new Registration())
                 registration.RegisterModule(new RegistrationData { ManufacturerId = manufacturer, ManufacturerModuleId = module });

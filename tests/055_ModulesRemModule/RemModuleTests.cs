@@ -1,19 +1,23 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
+using Common.Data.Common;
 using Common.Data.Rem.Common;
 using Common.Data.Rem.ReXr;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
+using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.Targets;
 using Common.Localization.Properties;
 using Common.Print.ViewModels.Rem;
 using Cores.Core.RemHit.SpeakerCalibrator;
+using Himsa.Noah.Modules;
 using Modules.BaseModule;
 using Modules.RemModule.ViewModels;
 using Modules.RemModule.ViewModels.ReXr;
@@ -21,6 +25,7 @@ using Modules.RemModule.ViewModels.RemCommon;
 using Modules.RemModule.ViewModels.Sampling;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using SelviTix.Studio.ViewModels;
+using Tests.Noah;
 using Tests.Shims;
 using Xunit;
 
@@ -85,6 +90,8 @@ namespace Tests.RemModule
             Assert.Empty(studio.Dialogs.Messages);
             Assert.Equal(new[] { "REUR", "REAR", "REIG", "REOR" },
                 rem.VisibleTests.OfType<ReXrTestWrapper>().Select(t => t.Name));
+            // The serial of the right probe microphone, as the device's REM calibration holds it.
+            rem.RemCalibration.SetSerial(Earside.Right, RemHitCalibrationType.Probe, "PM-7");
 
             // An insertion gain is the aided less the unaided response: without a REUR it can't start.
             var reig = Select(rem, TestId.REIG);
@@ -154,6 +161,41 @@ namespace Tests.RemModule
             Assert.All(kept[TestId.REUR].Single().Points, p => Assert.Equal(perBand, p.Output, 2));
             Assert.Equal(new[] { FittingPrescriptionType.HalfGain, FittingPrescriptionType.Dsl }, kept[TestId.REIG].Select(c => c.TargetData.PrescriptionType).ToArray());
             Assert.Equal(halfGain.TargetData.Targets[65].Select(p => p.Gain), kept[TestId.REIG].First().TargetData.Targets[65].Select(p => p.Gain));
+            // In HL mode, opened again, the REAR draws the ear's audiogram as it is kept, in HL.
+            Select(rem, TestId.REAR).IsHlMode = true;
+            Select(rem, TestId.REIG);
+            Assert.Equal(new double[] { 30, 40, 50, 60, 70 }, threshold(Select(rem, TestId.REAR).Audiograms));
+
+            // Saved to Noah (installed, and the client picked by the host's user, as in 050's Noah test),
+            // the REUR keeps its speaker output and probe microphone: this module reads both back from
+            // its record, another of the vendor's modules the output from the public Noah format.
+            studio.Stop();
+            Environment.SetEnvironmentVariable("NOAH_HOST", Directory.CreateDirectory(Path.Combine(studio.Root, "noah")).FullName);
+            NoahTests.Install(12, 2);
+            using (var other = new ModuleAPI())
+            {
+                other.Connect(12 << 16 | 2, null, false, true);
+                other.SetPatientByInfo(new Patient { FirstName = "Jane", LastName = "Doe" }, out _);
+            }
+            Func<short, IDatabase> connect = module =>
+            {
+                NoahTests.Install(31, module);
+                var noah = new global::Noah.NoahHelper { VendorId = 31, ModuleId = module, ModuleName = "Suite" }.CreateDatabase();
+                Assert.Equal(ConnectionResult.Ok, noah.Connect());
+                return noah;
+            };
+            var session = connect(3).CreateSession(ModuleId.Rem, Earside.Right);
+            session.Add(kept[TestId.REUR]);
+            Assert.True(DatabaseManager.SaveSession(session, true));
+            DatabaseManager.Close();
+            foreach (var module in new short[] { 3, 4 })
+            {
+                var saved = connect(module).SelectedClient.Sessions.Single(s => s.ModuleId == ModuleId.Rem).OfType<ReXrDataSet>().Single().Single();
+                DatabaseManager.Close();
+                Assert.Equal(RemOutputType.Speakers, saved.Conditions.OutputType);
+                Assert.Equal(module == 3 ? "PM-7" : null, saved.CalConditions?.MicrophoneSerial);
+            }
+            Environment.SetEnvironmentVariable("NOAH_HOST", null);
         }
     }
 

@@ -807,7 +807,7 @@ namespace Common.Interfaces.Enums
     [EnumName("CurveType")]
     public enum RemCurveType { Undefined, Output, Input, Gain, Spl, EqSpl, GainDiff, Ogram, ReAr, SplIg, ReUr, FlatOutput, UnprocessedInsertionResponse, GainFittingTarget, None, SplCanal, Eq, BaseRemtarget, RawInsertionGain, RemMeasure, OcclusionEffect, ReIg, Peaks, RailedAid, EbGain, Target, RIC, Unknown, RemReXr, SplFittingTarget }
 
-    public enum RemOutputType { Undefined, Speakers, Box, InductionCoil, AirConduction, InternalBoxCoil, Spl, Voltage, Microphone, Built_In }
+    public enum RemOutputType { Undefined, Speakers, Box, InductionCoil, AirConduction, InternalBoxCoil, Spl, Voltage, Microphone }
 
     public enum InterpolationMethod { Undefined, None, Cosine, Cubic, Linear, Loglinear, Spline, UpwardsAveraged, Polynomial, Monotone, Ansi, Quadratic, Log }
 
@@ -832,7 +832,7 @@ namespace Common.Interfaces.Enums
         InductionCoil = TestId.InductionCoil,
     }
 
-    public enum AudioMode { Undefined, HL, SPL, Absolute, Unaided, None, NormalHearing, PURETONE, Au, OverPhones, Audiometry, SpeechOnly, STD_AudioMode, A40mVpa, NCL, Speaker, Free, Diotic, eAC_Earphone, RecordMode, SL, External, Aided, SoundInNoise, Listen, AudioModeHi }
+    public enum AudioMode { Undefined, HL, SPL, Absolute, Unaided, None, PURETONE, Au, OverPhones, Audiometry, SpeechOnly, STD_AudioMode, A40mVpa, NCL, Speaker, Free, Diotic, eAC_Earphone, RecordMode, SL, External, Aided, SoundInNoise, Listen, AudioModeHi }
 
     public enum FrequencyRange { Undefined, Normal, Full, Mid, High, Below8k, Above8k, SpeechToneRange, Narrow, Default, Expanded, Low, Tin, Extended, Standard }
 

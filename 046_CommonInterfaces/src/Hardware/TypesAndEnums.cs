@@ -572,7 +572,6 @@ public enum RemHitCalibrationType {
 	NormalFq,
 	Coupler125Hz,
 	Microphone,
-	PostCalibration
 }
 
 /// <summary>

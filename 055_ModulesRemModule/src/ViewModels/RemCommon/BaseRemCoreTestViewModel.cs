@@ -697,7 +697,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             curveData.Conditions.SignalType = SignalType;
             // Microphone signals have no generated level, so SignalLevel is set only for other
             // signal types.
-            curveData.Conditions.OutputType = SignalType.IsMicrophone() ? RemOutputType.Microphone : RemOutputType.Built_In;
+            curveData.Conditions.OutputType = SignalType.IsMicrophone() ? RemOutputType.Microphone : RemOutputType.Speakers;
             if (!SignalType.IsMicrophone())
             {
                 curveData.Conditions.SignalLevel = Level;
@@ -711,8 +711,8 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 var conditions = curveData.CalConditions ?? new RemCalibrationConditions();
                 conditions.DeviceName = m_iRemViewModel.Hardware.Name;
                 conditions.DeviceSerial = hwCalibration.GetDeviceSerial(earside);
-                conditions.MicrophoneSerial = hwCalibration.GetSerial(earside, RemHitCalibrationType.PostCalibration);
-                conditions.CalibrationTime = hwCalibration.GetCalibrationTime(earside, RemHitCalibrationType.PostCalibration);
+                conditions.MicrophoneSerial = hwCalibration.GetSerial(earside, RemHitCalibrationType.Probe);
+                conditions.CalibrationTime = hwCalibration.GetCalibrationTime(earside, RemHitCalibrationType.Probe);
                 curveData.CalConditions = conditions;
             }
             else

@@ -646,18 +646,18 @@ namespace Modules.RemModule.ViewModels.RemCommon
             AudiometryCurveData curveData = null;
             if (IsHlMode)
             {
-                curveData = AudDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.NormalHearing);
+                curveData = AudDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.HL);
             }
             else if (FittingPrescriptionType == FittingPrescriptionType.NalNl2)
             {
-                curveData = AudDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.NormalHearing);
+                curveData = AudDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.HL);
                 if (curveData != null)
                 {
                     curveData = HL2SPLCalculator.HL2SPL(curveData);
                 }
                 else if (thresholdType == ThresholdType.UCL)
                 {
-                    curveData = PredictedUCL.CalcPredictedUCL(AudDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.NormalHearing));
+                    curveData = PredictedUCL.CalcPredictedUCL(AudDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.HL));
                 }
             }
             else
@@ -687,7 +687,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 }
                 else if (thresholdType == ThresholdType.UCL)
                 {
-                    curveData = PredictedUCL.CalcPredictedUCL(AudDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.NormalHearing));
+                    curveData = PredictedUCL.CalcPredictedUCL(AudDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.HL));
                 }
             }
 
