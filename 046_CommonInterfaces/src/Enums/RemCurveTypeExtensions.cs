@@ -114,6 +114,34 @@ namespace Common.Interfaces.Enums
             return RemCurveType.Gain;
         }
 
+        /// <summary>
+        /// The curve type the REM curve processor draws a test curve type as: responses (the
+        /// SPL-o-gram) as the probe SPL, gains (the flat output) as the probe gain, and insertion
+        /// gain as the aided gain less the unaided gain (the REUR given as base).
+        /// </summary>
+        public static RemCurveType ToDrawnCurveType(this RemCurveType curveType)
+        {
+            switch (curveType)
+            {
+                case RemCurveType.ReIg:
+                case RemCurveType.GainDiff:
+                    return RemCurveType.BaseRemtarget;
+                case RemCurveType.GainFittingTarget:
+                case RemCurveType.FlatOutput:
+                case RemCurveType.Gain:
+                    return RemCurveType.Gain;
+                case RemCurveType.SplFittingTarget:
+                case RemCurveType.Ogram:
+                case RemCurveType.ReUr:
+                case RemCurveType.ReAr:
+                case RemCurveType.SplCanal:
+                case RemCurveType.Spl:
+                    return RemCurveType.Output;
+                default:
+                    return curveType;
+            }
+        }
+
         /// <summary>Converts the current type to text by localization.</summary>
         public static string ToText(this RemCurveType type)
         {

@@ -34,34 +34,6 @@ namespace Modules.RemModule.ViewModels.ReXr
         #region Curve types
 
         /// <summary>
-        /// The curve type the REM curve processor draws a test curve type as: responses (the
-        /// SPL-o-gram) as the probe SPL, gains (the flat output) as the probe gain, and insertion
-        /// gain as the aided gain less the unaided gain (the REUR given as base).
-        /// </summary>
-        public static RemCurveType ToDrawnCurveType(RemCurveType curveType)
-        {
-            switch (curveType)
-            {
-                case RemCurveType.ReIg:
-                case RemCurveType.GainDiff:
-                    return RemCurveType.BaseRemtarget;
-                case RemCurveType.GainFittingTarget:
-                case RemCurveType.FlatOutput:
-                case RemCurveType.Gain:
-                    return RemCurveType.Gain;
-                case RemCurveType.SplFittingTarget:
-                case RemCurveType.Ogram:
-                case RemCurveType.ReUr:
-                case RemCurveType.ReAr:
-                case RemCurveType.SplCanal:
-                case RemCurveType.Spl:
-                    return RemCurveType.Output;
-                default:
-                    return curveType;
-            }
-        }
-
-        /// <summary>
         /// The target a curve of the test is measured against: the REAR in SPL or as gain, the REIG
         /// as insertion gain; the other tests have none.
         /// </summary>
@@ -70,7 +42,7 @@ namespace Modules.RemModule.ViewModels.ReXr
             switch (testId)
             {
                 case TestId.REAR:
-                    return ToDrawnCurveType(curveType) == RemCurveType.Gain ? FittingCurveType.REAG : FittingCurveType.REARSpl;
+                    return curveType.ToDrawnCurveType() == RemCurveType.Gain ? FittingCurveType.REAG : FittingCurveType.REARSpl;
                 case TestId.REIG:
                     return FittingCurveType.REIG;
                 default:
@@ -222,7 +194,7 @@ namespace Modules.RemModule.ViewModels.ReXr
         /// </summary>
         private ReXrCurveViewModel CreateCurveViewModel(RemCurveData curveData, Earside earside, string name = null)
         {
-            var drawnType = ToDrawnCurveType(CurveType);
+            var drawnType = CurveType.ToDrawnCurveType();
             var baseGain = drawnType == RemCurveType.BaseRemtarget ? m_reurCurve[earside.Index()] : null;
             return name == null
                 ? new ReXrCurveViewModel(curveData, drawnType, earside, TestId, InterpolationMethod, GeneralRemSettings.SmoothIndex, baseGain)
