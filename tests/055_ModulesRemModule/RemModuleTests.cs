@@ -6,6 +6,7 @@ using Common.Data.Aud.Common;
 using Common.Data.Rem.Common;
 using Common.Data.Rem.ReXr;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
+using Common.ElvaNia.Module.ViewModels.Rem;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
@@ -72,6 +73,14 @@ namespace Tests.RemModule
             return curves().Last();
         }
 
+        /// <summary>The demo aid's gain (the box's probe gain) on both ears.</summary>
+        private static void Aid(BaseRemViewModel module, double gain) =>
+            Array.ForEach(new[] { 0, 1 }, channel => module.Hardware.Device.GetInterface<IFftControl>().SetProbeGain(channel, gain));
+
+        /// <summary>The levels of each right-ear curve drawn.</summary>
+        private static double[][] Drawn(IEnumerable<IRemCurveViewModel> curves) =>
+            curves.Where(c => c.Earside == Earside.Right).Select(c => c.Levels).ToArray();
+
         [Fact]
         public void AReurThenAReigAreMeasuredOnTheDemoDeviceAgainstTheTargetsOfTwoPrescriptionsAndKeptInTheClientsSessions()
         {
@@ -113,13 +122,14 @@ namespace Tests.RemModule
             // Aided and unaided alike, the demo ear gives no insertion gain.
             Assert.All(reig.VisibleRemCurves.Single(c => c.Earside == Earside.Right).Levels, l => Assert.Equal(0, l, 6));
 
-            // A print template's REM graph, given the sessions and loaded as the print does
-            // (PrintingViewModel.InitializeTemplate): its first test draws the kept REUR, the REIG
-            // draws its curves against it, and the REIG targets take it as their REUG.
+            // A print template's REM graph as the print editor makes it, given the sessions and
+            // loaded as the print does (PrintingViewModel.InitializeTemplate): its first test draws
+            // the kept REUR, the REIG draws its curves against it, and the REIG targets take it as
+            // their REUG.
             var print = new RemPrintElementViewModel { Earside = Earside.Right };
-            print.TestId = print.TestIds.First();
             print.Sessions = studio.Main.Sessions;
             print.Load(true);
+            print.TestId = print.TestIds.First();
             Assert.Same(reur, print.VisibleRemCurves.Single().BaseRemCurveData);
             // Its second test, the REUG, draws the same REUR as a gain.
             print.TestId = print.TestIds[1];
@@ -131,6 +141,7 @@ namespace Tests.RemModule
 
             // The DSL stand-in's target for the same ear: its insertion gain for 65 dB speech.
             panel.FittingPrescription = nameof(FittingPrescriptionType.Dsl);
+            Aid(rem, 26);
             var dsl = Measure(rem, reig, TestId.REIG, 2);
             Assert.Equal(FittingPrescriptionType.Dsl, dsl.TargetData.PrescriptionType);
             Assert.Equal(new[] { 250, 500, 1000, 2000, 4000 }, dsl.TargetData.Targets[65].Select(p => p.Frequency));
@@ -139,9 +150,52 @@ namespace Tests.RemModule
             // threshold in SPL from the DSL calculator, as the module's REAR test draws it.
             var rear = Select(rem, TestId.REAR);
             panel.FittingPrescription = nameof(FittingPrescriptionType.Dsl);
-            print.TestId = TestId.Re_Both;
+            print.TestId = TestId.REAR;
             Func<IEnumerable<AudiogramCurveViewModel>, IEnumerable<double>> threshold = a => a.Single(c => c.AudiometryCurveData.Earside == Earside.Right && c.AudiometryCurveData.ThresholdType == ThresholdType.Threshold).AudiometryCurveData.Select(p => p.Level);
             Assert.Equal(threshold(rear.Audiograms), threshold(print.Audiograms), (m, p) => Math.Abs(m - p) <= 0.5);
+
+            // The REAR with the aid's 26 dB, the REOR at 3 dB: each response entry of the print
+            // draws its curve as gain and, toggled, as SPL as the module's test draws it, its gain
+            // entry the gain, and the REIG the insertion gain against the REUR. (The module draws
+            // the REOR's REUR overlay in SPL in either view: the gain views compare the REOR's own
+            // curve, the last.)
+            Measure(rem, rear, TestId.REAR, 1);
+            Aid(rem, 3);
+            Measure(rem, Select(rem, TestId.REOR), TestId.REOR, 1);
+            foreach (var (response, gain) in new[] { (TestId.REUR, TestId.REUG), (TestId.REAR, TestId.REAG), (TestId.REOR, TestId.REOG) })
+            {
+                var test = Select(rem, response);
+                test.CurveType = RemCurveType.GainFittingTarget;
+                print.TestId = gain;
+                Assert.Equal(Drawn(test.VisibleRemCurves).Last(), Drawn(print.VisibleRemCurves).Last());
+                print.TestId = response;
+                Assert.Equal(Drawn(test.VisibleRemCurves).Last(), Drawn(print.VisibleRemCurves).Last());
+                test.CurveType = RemCurveType.ReUr;
+                print.ToggleCurveTypeCommand.Execute(null);
+                Assert.Equal(Drawn(test.VisibleRemCurves), Drawn(print.VisibleRemCurves));
+            }
+            print.TestId = TestId.REIG;
+            Assert.Equal(Drawn(Select(rem, TestId.REIG).VisibleRemCurves), Drawn(print.VisibleRemCurves));
+            Assert.Equal(new[] { 0.0, 26 }, Drawn(print.VisibleRemCurves).Select(l => Math.Round(l.Average(), 6)));
+            // The REM table as the editor makes it loads and lists the REAR's threshold overlay.
+            var table = new RemTablePrintElementViewModel { Earside = Earside.Right };
+            table.Sessions = studio.Main.Sessions;
+            table.Load(true);
+            Assert.Contains(table.RemDataContainers.Single().RemDataTableRows, r => r.Points.Where(p => p.Level != null).Select(p => p.Level.Value).SequenceEqual(threshold(table.Audiograms)));
+
+            // The LSM print element draws the LTAS of the LSM module's test, with its LTAS targets.
+            var lsm = (Modules.LsmModule.ViewModels.LsmViewModel)((Module)studio.SelectModule(ModuleId.Lsm)).ViewModel;
+            var lsmTest = (BaseRemTargetTestViewModel)lsm.VisibleTests.Single(t => t.TestId == TestId.LiveSpeechMap);
+            lsm.SelectedTest = lsmTest;
+            lsm.FittingSidePanelViewModel.FittingPrescription = nameof(FittingPrescriptionType.Dsl);
+            lsmTest.StartCommand.Execute(null);
+            StudioStart.WaitFor(() => !lsmTest.IsRunning && Drawn(lsmTest.VisibleRemCurves).Any());
+            var lsmPrint = new LsmPrintElementViewModel { Earside = Earside.Right };
+            lsmPrint.Sessions = studio.Main.Sessions;
+            lsmPrint.Load(true);
+            Assert.Equal(Assert.Single(Drawn(lsmTest.VisibleRemCurves)), Assert.Single(Drawn(lsmPrint.VisibleRemCurves)));
+            Assert.Equal(Drawn(lsmTest.Targets.Where(t => !t.IsCurrentLevel)), Drawn(lsmPrint.Targets));
+            Assert.NotEmpty(Drawn(lsmPrint.Targets).SelectMany(l => l));
 
             // Saved as the Save button saves, then found again for the client after a restart.
             studio.Dialogs.Answer = dialog => dialog is Common.Data.Common.SaveSessionDialogViewModel ? ButtonType.Yes : ButtonType.Cancel;

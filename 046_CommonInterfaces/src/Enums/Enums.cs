@@ -795,9 +795,7 @@ namespace Common.Interfaces.Enums
         Peaks = 1,
         Ltas = 2,
         FallingPeaks = 3,
-        SpeechCurve = 4,
         Lsm = 5,
-        DirectionalFittingCurve = 6,
         Result = 7
     }
 
@@ -805,7 +803,7 @@ namespace Common.Interfaces.Enums
     public enum HitCurveType { Undefined, Output, Input, Gain, Spl, EqSpl, Io, Current, Coupler, Default, Distortion, FrequencyResponse, FrequencyResponseEinInterpolated, HarmonicDistortion, InputLevel, Levels, OutputDistortion, Speaker, Unknown, MP, Thd }
 
     [EnumName("CurveType")]
-    public enum RemCurveType { Undefined, Output, Input, Gain, Spl, EqSpl, GainDiff, Ogram, ReAr, SplIg, ReUr, FlatOutput, UnprocessedInsertionResponse, GainFittingTarget, None, SplCanal, Eq, BaseRemtarget, RawInsertionGain, RemMeasure, OcclusionEffect, ReIg, Peaks, RailedAid, EbGain, Target, RIC, Unknown, RemReXr, SplFittingTarget }
+    public enum RemCurveType { Undefined, Output, Input, Gain, Spl, EqSpl, GainDiff, Ogram, ReAr, ReUr, FlatOutput, GainFittingTarget, None, SplCanal, Eq, BaseRemtarget, RemMeasure, OcclusionEffect, ReIg, Peaks, RailedAid, EbGain, Target, RIC, RemReXr, SplFittingTarget }
 
     public enum RemOutputType { Undefined, Speakers, Box, InductionCoil, AirConduction, InternalBoxCoil, Spl, Voltage, Microphone, Built_In }
 
@@ -1067,9 +1065,6 @@ namespace Common.Interfaces.Enums
         HL = 77,
         AudThreshold = 78,
         VoiceRange = 79,
-        Re_Both = 82,
-        Re_Unaided = 83,
-        Re_Aided = 84,
         Rear_Both = 85,
         InsertedResponseCompensated = 86,
         User1 = 90,
@@ -1082,8 +1077,6 @@ namespace Common.Interfaces.Enums
         NearEquivalentInputNoise = 111,
         NearHarmonicDistortion = 112,
         NearHighLevelClippingFrequency = 113,
-        DataPointsXml = 114,
-        NrrOldRecd = 115,
         AutoHearingTesting = 121,
         PreOpMPORef = 124,
         BekesyTracking = 125,

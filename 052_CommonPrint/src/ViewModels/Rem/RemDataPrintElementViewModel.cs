@@ -33,6 +33,7 @@ using Common.Print.Data.Enums;
 using Common.Print.ViewModels.Standard;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
+using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Extensions;
 using Common.TargetCalculator;
@@ -53,10 +54,10 @@ namespace Common.Print.ViewModels.Rem
             TestId.REUR,
             TestId.REUG,
             TestId.REIG,
-            TestId.Re_Both,
             TestId.REAR,
-            TestId.Re_Unaided,
-            TestId.Re_Aided,
+            TestId.REAG,
+            TestId.REOR,
+            TestId.REOG,
             TestId.Rear_Both,
             TestId.RECD,
             TestId.MPO,
@@ -64,8 +65,8 @@ namespace Common.Print.ViewModels.Rem
 
         private readonly List<TestId> m_testIds;
 
-        protected RemCurveType m_remCurveType = RemCurveType.UnprocessedInsertionResponse;
-        protected LsmCurveType m_lsmCurveType = LsmCurveType.SpeechCurve;
+        protected RemCurveType m_remCurveType = RemCurveType.Gain;
+        protected LsmCurveType m_lsmCurveType = LsmCurveType.Ltas;
 
         protected ISession m_audSession;
         protected ISession[] m_remSession = new ISession[2];
@@ -95,8 +96,8 @@ namespace Common.Print.ViewModels.Rem
 
             LsmCurveTypes = new ObservableCollection<LsmCurveType>
             {
-                LsmCurveType.DirectionalFittingCurve,
-                LsmCurveType.SpeechCurve
+                LsmCurveType.Peaks,
+                LsmCurveType.Ltas
             };
 
             DefaultLevelStart = 20;
@@ -106,7 +107,7 @@ namespace Common.Print.ViewModels.Rem
 
             if (m_supportLsm == false)
             {
-                m_testId = TestId.Re_Both;
+                m_testId = TestId.REAR;
                 m_testIds = m_remTestIds;
             }
             if (m_supportLsm == true)
@@ -123,7 +124,7 @@ namespace Common.Print.ViewModels.Rem
                 // place; with no LSM preference the list offers every REM test plus Lsm.
                 m_testIds = m_remTestIds;
                 m_testIds.Add(TestId.LiveSpeechMap);
-                m_testId = TestId.Re_Both;
+                m_testId = TestId.REAR;
             }
 
             m_earside = Earside.Left;
@@ -143,6 +144,7 @@ namespace Common.Print.ViewModels.Rem
             m_speechBananaTransform = new SpeechBananaTransform();
             // Keeps each ear's target curves in step with its calculator; see the handler below.
             PropertyChanged += OnRemPrintElementViewModelPropertyChanged;
+            ToggleCurveTypeCommand = new ManualCommand(ToggleCurveType);
         }
 
         /// <summary>
@@ -187,7 +189,7 @@ namespace Common.Print.ViewModels.Rem
                     if (remCurveViewModel is ReXrCurveViewModel reXrCurveViewModel)
                     {
                         if (reXrCurveViewModel.TestId != TestId.MPO)
-                            reXrCurveViewModel.CurveType = m_remCurveType;
+                            reXrCurveViewModel.CurveType = m_remCurveType.ToDrawnCurveType();
                     }
                 }
 
@@ -232,7 +234,7 @@ namespace Common.Print.ViewModels.Rem
         /// The test id argument is only used on the REM path; the LSM mapping depends on the LSM
         /// curve type alone.
         /// </summary>
-        protected FittingCurveType ToFittingCurveType(TestId testId) => IsLsm ? LsmCurveType.ToFittingCurveType() : RemCurveType.ToFittingCurveType(testId);
+        protected FittingCurveType ToFittingCurveType(TestId testId) => IsLsm ? LsmCurveType.ToFittingCurveType() : RemCurveType.ToFittingCurveType(testId.ToDataSetId());
 
         protected virtual int DefaultLevelStart { get; }
 
@@ -400,11 +402,11 @@ namespace Common.Print.ViewModels.Rem
             }
             else
             {
-                LsmCurveTypes.Add(LsmCurveType.DirectionalFittingCurve);
-                LsmCurveTypes.Add(LsmCurveType.SpeechCurve);
+                LsmCurveTypes.Add(LsmCurveType.Peaks);
+                LsmCurveTypes.Add(LsmCurveType.Ltas);
 
                 if (!LsmCurveTypes.Contains(LsmCurveType))
-                    LsmCurveType = LsmCurveType.SpeechCurve;
+                    LsmCurveType = LsmCurveType.Ltas;
 
                 OnPropertyChanged(nameof(LsmCurveType));
             }
@@ -419,22 +421,22 @@ namespace Common.Print.ViewModels.Rem
                 return;
             }
 
-            // Resetting to Unknown first forces the setter to run again below even if the old type
+            // Resetting to Undefined first forces the setter to run again below even if the old type
             // is picked back, so curves are rebuilt with the new test.
-            RemCurveType = RemCurveType.Unknown;
+            RemCurveType = RemCurveType.Undefined;
 
             switch (TestId)
             {
                 case TestId.REUR:
-                case TestId.Re_Both:
-                case TestId.Re_Unaided:
+                case TestId.REAR:
+                case TestId.REOR:
                 case TestId.Rear_Both:
-                    RemCurveTypes.Add(RemCurveType.UnprocessedInsertionResponse);
-                    RemCurveTypes.Add(RemCurveType.SplIg);
-                    RemCurveType = RemCurveType.UnprocessedInsertionResponse;
+                    RemCurveTypes.Add(RemCurveType.Gain);
+                    RemCurveTypes.Add(RemCurveType.Spl);
+                    RemCurveType = RemCurveType.Gain;
                     break;
 
-                case TestId.Re_Aided:
+                case TestId.REOG:
                     RemCurveTypes.Add(RemCurveType.Gain);
                     RemCurveType = RemCurveType.Gain;
                     break;
@@ -444,20 +446,20 @@ namespace Common.Print.ViewModels.Rem
                     RemCurveType = RemCurveType.Gain;
                     break;
 
-                case TestId.REAR:
+                case TestId.REAG:
                     RemCurveTypes.Add(RemCurveType.Gain);
                     RemCurveType = RemCurveType.Gain;
                     break;
 
                 case TestId.REIG:
                 case TestId.RECD:
-                    RemCurveTypes.Add(RemCurveType.RawInsertionGain);
-                    RemCurveType = RemCurveType.RawInsertionGain;
+                    RemCurveTypes.Add(RemCurveType.GainDiff);
+                    RemCurveType = RemCurveType.GainDiff;
                     break;
 
                 case TestId.MPO:
-                    RemCurveTypes.Add(RemCurveType.SplIg);
-                    RemCurveType = RemCurveType.SplIg;
+                    RemCurveTypes.Add(RemCurveType.Spl);
+                    RemCurveType = RemCurveType.Spl;
                     break;
 
                 default:
@@ -471,9 +473,9 @@ namespace Common.Print.ViewModels.Rem
             if (!RemCurveTypes.Contains(RemCurveType))
                 RemCurveType = RemCurveTypes.FirstOrDefault();
 
-            // The MPO toggle is offered only for Re_Both with an SPL-like curve, where MPO curves
+            // The MPO toggle is offered only for the REAR with an SPL-like curve, where MPO curves
             // share the SPL axis.
-            UseShowMpo = TestId == TestId.Re_Both && RemCurveType.IsLikeSpl();
+            UseShowMpo = TestId == TestId.REAR && RemCurveType.IsLikeSpl();
         }
 
         protected bool ShowReur
@@ -482,8 +484,8 @@ namespace Common.Print.ViewModels.Rem
             {
                 switch (TestId)
                 {
-                    case TestId.Re_Unaided:
-                    case TestId.Re_Aided:
+                    case TestId.REOR:
+                    case TestId.REOG:
                         return RemSettings.ReorSettings.ShowReur;
 
                     case TestId.REIG:
@@ -606,7 +608,7 @@ namespace Common.Print.ViewModels.Rem
                 if (!m_testId.RequireReur() || reurCurveData != null)
                 {
                     // add Other REM
-                    IDataSet dataSet = m_remSession[i]?.FirstOrDefault(n => n.TestId == m_testId.BaseRemTestId());
+                    IDataSet dataSet = m_remSession[i]?.FirstOrDefault(n => n.TestId == m_testId.ToDataSetId());
 
                     if (dataSet is IEnumerable<BaseRemCurveData> dataSetAsList)
                     {
@@ -619,10 +621,10 @@ namespace Common.Print.ViewModels.Rem
                         }
                     }
 
-                    // MPO curves are only added for Re_Both and Lsm, once per shown ear.
+                    // MPO curves are only added for the REAR and Lsm, once per shown ear.
                     switch (m_testId)
                     {
-                        case TestId.Re_Both:
+                        case TestId.REAR:
                         case TestId.LiveSpeechMap:
                             UpdateMpoCurves(curEarside);
                             break;
@@ -722,7 +724,7 @@ namespace Common.Print.ViewModels.Rem
             {
                 result = new ReXrCurveViewModel(
                     (curveData as RemCurveData),
-                    RemCurveType.SplIg,
+                    RemCurveType.Spl.ToDrawnCurveType(),
                     earside,
                     TestId.MPO.ToShortString(),
                     InterpolationMethod.Log,
@@ -742,13 +744,13 @@ namespace Common.Print.ViewModels.Rem
                 {
                     // REUR curves use the REUG form of the current curve type; a gain type is
                     // labeled REUG, otherwise REUR.
-                    result = new ReXrCurveViewModel(remCurveData, RemCurveType.ToREUG(), earside, RemCurveType.ToREUG().IsGain() ? TestId.REUG : TestId.REUR, GeneralRemSettings.InterpolationMethod, RemSettings.GeneralRemSettings.SmoothIndex, null);
+                    result = new ReXrCurveViewModel(remCurveData, RemCurveType.ToREUG().ToDrawnCurveType(), earside, RemCurveType.ToREUG().IsGain() ? TestId.REUG : TestId.REUR, GeneralRemSettings.InterpolationMethod, RemSettings.GeneralRemSettings.SmoothIndex, null);
                     if (!result.Color.HasValue)
                         result.Color = m_colorPool.GetColor(curveData.CreateTime);
                 }
                 else
                 {
-                    result = new ReXrCurveViewModel(remCurveData, RemCurveType, earside, testId, GeneralRemSettings.InterpolationMethod, GeneralRemSettings.SmoothIndex, baseGain);
+                    result = new ReXrCurveViewModel(remCurveData, RemCurveType.ToDrawnCurveType(), earside, testId, GeneralRemSettings.InterpolationMethod, GeneralRemSettings.SmoothIndex, baseGain);
                     if (!result.Color.HasValue)
                         result.Color = m_colorPool.GetColor(curveData.CreateTime);
                 }
@@ -817,7 +819,7 @@ namespace Common.Print.ViewModels.Rem
                                     {
                                         Frequency = item.Frequency,
                                         Level = (int)Math.Round(item.Gain, MidpointRounding.AwayFromZero),
-                                        Status = AudStatus.Ok
+                                        Status = AudStatus.Heard
                                     });
                                 }
                             }
@@ -827,9 +829,9 @@ namespace Common.Print.ViewModels.Rem
                             }
                         }
 
-                        // The audiogram overlay is shown only for Re_Both and Lsm, though the old
+                        // The audiogram overlay is shown only for the REAR and Lsm, though the old
                         // curves above are removed for every test.
-                        if (m_testId == TestId.Re_Both || m_testId == TestId.LiveSpeechMap)
+                        if (m_testId == TestId.REAR || m_testId == TestId.LiveSpeechMap)
                         {
                             if (audiometryCurveData != null)
                             {
@@ -923,11 +925,11 @@ namespace Common.Print.ViewModels.Rem
         private TestId PrescriptionTestId => IsLsm ? TestId.HeadphoneLsmConfiguration : m_testId == TestId.REIG ? TestId.ReigConfiguration : TestId.RearConfiguration;
 
         /// <summary>
-        /// The speech-curve LSM view shifts the banana down by 10 dB; every other view uses no
+        /// The LTAS LSM view shifts the banana down by 10 dB; every other view uses no
         /// offset.
         /// </summary>
         [CloneIgnore]
-        protected int SpeechBananaOffset => IsLsm && LsmCurveType == LsmCurveType.SpeechCurve ? -10 : 0;
+        protected int SpeechBananaOffset => IsLsm && LsmCurveType == LsmCurveType.Ltas ? -10 : 0;
 
         protected virtual void UpdateGraphView()
         {
@@ -941,9 +943,9 @@ namespace Common.Print.ViewModels.Rem
         {
             bool isSpeechBananaCurveType = false;
 
-            // The banana is shown only for Re_Both or Lsm with an SPL prescription and a non-gain
+            // The banana is shown only for the REAR or Lsm with an SPL prescription and a non-gain
             // curve type; otherwise it is removed from the graph.
-            if (TestId == TestId.Re_Both || TestId == TestId.LiveSpeechMap)
+            if (TestId == TestId.REAR || TestId == TestId.LiveSpeechMap)
             {
                 if (FittingSettings.GetPrescriptionType(PrescriptionTestId) == FittingPrescriptionType.Spl)
                 {
@@ -1007,6 +1009,34 @@ namespace Common.Print.ViewModels.Rem
                     remClone.LsmCurveType = m_lsmCurveType;
                     remClone.LsmCurveTypes.AddRange(LsmCurveTypes);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Steps to the next curve type of the element's list (the REM or the LSM one) and wraps to
+        /// the first after the last, as the REM module's tests do.
+        /// </summary>
+        private void ToggleCurveType()
+        {
+            if (IsRem)
+            {
+                int index = RemCurveTypes.IndexOf(RemCurveType) + 1;
+                if (index >= RemCurveTypes.Count)
+                {
+                    index = 0;
+                }
+
+                RemCurveType = RemCurveTypes[index];
+            }
+            else
+            {
+                int index = LsmCurveTypes.IndexOf(LsmCurveType) + 1;
+                if (index >= LsmCurveTypes.Count)
+                {
+                    index = 0;
+                }
+
+                LsmCurveType = LsmCurveTypes[index];
             }
         }
 

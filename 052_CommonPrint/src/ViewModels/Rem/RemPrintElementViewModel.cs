@@ -21,7 +21,6 @@ namespace Common.Print.ViewModels.Rem
       : base(false)
     {
       this.Name = Localization.Properties.PrintModuleResources.REMGraphAndLegendHeader;
-      this.m_testId = TestId.DataPointsXml;
     }
 
     public override double? DefaultWidth => new double?(DefaultHalfPageWidth);

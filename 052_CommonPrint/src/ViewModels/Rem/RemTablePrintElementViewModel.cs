@@ -34,7 +34,6 @@ namespace Common.Print.ViewModels.Rem
       : base()
     {
       this.Name = PrintModuleResources.REMDataTableHeader;
-      this.m_testId = TestId.DataPointsXml;
     }
 
     public override double? DefaultHeight => new double?(205.0);
@@ -57,14 +56,14 @@ namespace Common.Print.ViewModels.Rem
     /// <summary>
     /// Called when the table is dropped on a page. If any REM graph on the same page is a live
     /// speech element, the table switches to live speech data; otherwise, and with no cell, it uses
-    /// the standard data points.
+    /// the REAR, the default of its list.
     /// </summary>
     public override void OnDropped(PrintCellVM cellVm)
     {
       if (cellVm != null && cellVm.ParentPage.Cells.Any<PrintCellVM>((Func<PrintCellVM, bool>) (c => c.PrintElementVM is BaseRemPrintElementViewModel printElementVm && printElementVm.IsLsm)))
         this.TestId = TestId.LiveSpeechMap;
       else
-        this.TestId = TestId.DataPointsXml;
+        this.TestId = TestId.REAR;
     }
 
     public override bool Load(bool printing) => base.Load(printing);
@@ -110,7 +109,7 @@ namespace Common.Print.ViewModels.Rem
       }
       // Correction curves are left out when the table itself shows the correction test. Otherwise
       // they may still come back null when no session holds them.
-      IList<IRemCurveViewModel> remCurveViewModels = this.TestId != TestId.NrrOldRecd ? this.CreateRecdCurves() : (IList<IRemCurveViewModel>) null;
+      IList<IRemCurveViewModel> remCurveViewModels = this.TestId != TestId.RECD ? this.CreateRecdCurves() : (IList<IRemCurveViewModel>) null;
       // MPO rows for both ears are added only when the table is not already the MPO test and
       // ShowMpo is set. A null ShowMpo counts as off.
       if (this.TestId != TestId.MPO && this.ShowMpo.GetValueOrDefault())
@@ -146,7 +145,7 @@ namespace Common.Print.ViewModels.Rem
       for (int index = 0; index < 2; ++index)
       {
         Earside earside = index.ToEarside();
-        IDataSet dataSet1 = this.m_remSession[index]?.FirstOrDefault<IDataSet>((Func<IDataSet, bool>) (n => n.TestId == TestId.NrrOldRecd));
+        IDataSet dataSet1 = this.m_remSession[index]?.FirstOrDefault<IDataSet>((Func<IDataSet, bool>) (n => n.TestId == TestId.RECD));
         if (dataSet1 is IEnumerable enumerable1)
         {
           foreach (BaseRemCurveData baseRemCurveData in enumerable1)
@@ -154,7 +153,7 @@ namespace Common.Print.ViewModels.Rem
             // Entries without a measured correction are skipped.
             if (baseRemCurveData is RecdCurveData recdCurveData && recdCurveData.HaveRecd)
             {
-              RemCurveViewModel curveViewModel = this.CreateRemCurveViewModel(TestId.NrrOldRecd, (BaseRemCurveData) recdCurveData, earside, null);
+              RemCurveViewModel curveViewModel = this.CreateRemCurveViewModel(TestId.RECD, (BaseRemCurveData) recdCurveData, earside, null);
               if (curveViewModel != null)
               {
                 if (remCurveViewModelList == null)

@@ -681,7 +681,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                         {
                             Frequency = point.Frequency,
                             Level = point.Gain,
-                            Status = AudStatus.Ok
+                            Status = AudStatus.Heard
                         });
                     }
                 }
