@@ -99,7 +99,20 @@ namespace Tests.AudModule
         public void WordRecognitionAndSpeechRecognitionScoreTheWordsPlayedOneAfterTheOther()
         {
             using var aud = new AudStudio();
+            // Thresholds at the PTA frequencies, a PTA of 40 dB: WR starts at its default, the PTA + 40 dB.
+            var tone = aud.Select<AudiometryTestViewModel>();
+            foreach (var (frequency, level) in new[] { (500, 30), (1000, 40), (2000, 50) })
+            {
+                while (tone.Frequency != frequency)
+                    tone.FrequencyUpCommand.Execute(null);
+                tone.Level = level;
+                tone.IsSignalPresented = true;
+                aud.Respond();
+                tone.IsSignalPresented = false;
+                tone.StorePointCommand.Execute(AudStatus.Heard);
+            }
             var wordRecognition = aud.Select<WordRecognitionTestViewModel>();
+            Assert.Equal(80, wordRecognition.Level);
             var material = aud.Aud.SpeechMaterialViewModel;
             material.SelectedSpeechMaterial = material.SpeechMaterials.Single(m => m.Name == "Words");
             wordRecognition.Level = 50;
@@ -107,6 +120,9 @@ namespace Tests.AudModule
             Assert.Equal((50.0, 50.0), (words.Level, words.Score.Value));
             Assert.Equal(new[] { ("house", 1.0), ("tree", 0.0) }, words.Words);
             Assert.Contains(wordRecognition.CurrentDataPoint, aud.Session.OfType<WordRecognitionDataSet>().Single().SelectMany(c => c));
+            // The curve's score by the default method, the best score: its point, valid.
+            var wr = aud.Session.OfType<WordRecognitionDataSet>().Single().Single().WrScore;
+            Assert.Equal<(double?, double?, AudStatus?)>((50, 50, AudStatus.Heard), (wr?.Level, wr?.Score, wr?.Status));
 
             var speechRecognition = aud.Select<SpeechRecognitionTestViewModel>();
             speechRecognition.Level = 40;
@@ -115,6 +131,8 @@ namespace Tests.AudModule
             Assert.Equal((40.0, 50.0), (point.Level, point.Score.Value));
             Assert.Equal(new[] { ("boat", 1.0), ("car", 0.0) }, point.Words);
             Assert.Contains(speechRecognition.CurrentDataPoint, aud.Session.OfType<SpeechRecognitionDataSet>().Single().SelectMany(c => c));
+            // Its SRT by the default method: the last point scored.
+            Assert.Equal(40.0, aud.Session.OfType<SpeechRecognitionDataSet>().Single().Single().SrtScore?.Level);
         }
 
         [Fact]

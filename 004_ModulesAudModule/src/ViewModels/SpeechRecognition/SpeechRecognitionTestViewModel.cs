@@ -376,14 +376,14 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
 
             if (m_thresholdType == ThresholdType.Threshold)
             {
-                CurrentDataPoint.Status = AudStatus.Responded;
+                CurrentDataPoint.Status = AudStatus.Heard;
                 // The clicked score is rounded and clamped to 0 to 100. For example, 104.6 becomes
                 // 100 and -3 becomes 0.
                 CurrentDataPoint.FixedScore = (int)Math.Max(Math.Min(Math.Round(point.Y), 100), 0);
             }
             else
             {
-                CurrentDataPoint.Status = AudStatus.Responded;
+                CurrentDataPoint.Status = AudStatus.Heard;
                 // Detection-type points carry a fixed score of zero, because only the level
                 // matters.
                 CurrentDataPoint.FixedScore = 0;

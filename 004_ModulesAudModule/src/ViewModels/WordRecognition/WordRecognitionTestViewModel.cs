@@ -616,7 +616,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
             else
                 CurrentDataPoint.FixedScore = 0;
             CurrentDataPoint.FixedWordCount = null;
-            CurrentDataPoint.Status = AudStatus.Tested;
+            CurrentDataPoint.Status = AudStatus.Heard;
             CurrentDataPoint.MaskingLevel = (IsLevelBinaural || IsMaskingPresented) ? (double?)m_level2 : null;
             UpdateCurveData();
             CurrentCurveData.WordListType = GetDefaultWordListType(m_thresholdType);
@@ -698,7 +698,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
             else if (m_thresholdType.IsMclUcl())
                 CurrentDataPoint.FixedScore = null;
             
-            CurrentDataPoint.Status = AudStatus.Tested;
+            CurrentDataPoint.Status = AudStatus.Heard;
             CurrentDataPoint.MaskingLevel = (IsLevelBinaural || IsMaskingPresented) ? (double?)m_level2 : null;
             UpdateCurveData();
             // A word list's own type is used unless the settings ignore file types or the type is
@@ -947,11 +947,16 @@ namespace Modules.AudModule.ViewModels.WordRecognition
             var defaultMethod = WordRecognitionSettings.DefaultLevelMethod;
             switch (defaultMethod)
             {
-                case DefaultSpeechLevelMethod.Value:
+                case DefaultSpeechLevelMethod.Default:
                     return WordRecognitionSettings.DefaultLevel;
 
                 case DefaultSpeechLevelMethod.Srt:
-                case DefaultSpeechLevelMethod.SrtPta:
+                case DefaultSpeechLevelMethod.SrtPlus20:
+                case DefaultSpeechLevelMethod.SrtPlus25:
+                case DefaultSpeechLevelMethod.SrtPlus30:
+                case DefaultSpeechLevelMethod.SrtPlus40:
+                case DefaultSpeechLevelMethod.SrtPlus50:
+                case DefaultSpeechLevelMethod.SrtDiv2Plus50:
                     {
                         var level = GetDefaultLevelBySrt(earside, defaultMethod);
                         if (level != null)
@@ -964,13 +969,12 @@ namespace Modules.AudModule.ViewModels.WordRecognition
                     break;
 
                 case DefaultSpeechLevelMethod.Pta:
-                case DefaultSpeechLevelMethod.PtaalAdjusted:
-                case DefaultSpeechLevelMethod.PtaPta:
-                case DefaultSpeechLevelMethod.PtaLdl:
-                case DefaultSpeechLevelMethod.PtaUcl:
-                case DefaultSpeechLevelMethod.Pta3:
-                case DefaultSpeechLevelMethod.Pta4:
-                case DefaultSpeechLevelMethod.Speech3Pta:
+                case DefaultSpeechLevelMethod.PtaPlus20:
+                case DefaultSpeechLevelMethod.PtaPlus25:
+                case DefaultSpeechLevelMethod.PtaPlus30:
+                case DefaultSpeechLevelMethod.PtaPlus40:
+                case DefaultSpeechLevelMethod.PtaPlus50:
+                case DefaultSpeechLevelMethod.PtaDiv2Plus50:
                     {
                         var level = GetDefaultLevelByPta(earside, defaultMethod);
                         if (level != null)

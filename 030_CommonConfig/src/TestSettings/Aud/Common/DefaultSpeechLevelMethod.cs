@@ -72,15 +72,6 @@ namespace Common.Config.TestSettings.Aud.Common
         /// </summary>
         SrtDiv2Plus50,
         ItomlB,
-        Value,
-        SrtPta,
-        PtaalAdjusted,
-        PtaPta,
-        PtaLdl,
-        PtaUcl,
-        Pta3,
-        Pta4,
-        Speech3Pta,
 
     }
 }

@@ -13,14 +13,14 @@ using Newtonsoft.Json;
 namespace Common.Config.TestSettings.Aud.SpeechRecognition
 {
   /// <summary>
-  /// Speech recognition settings whose SRT method list grows to include ZThreshold only while a
+  /// Speech recognition settings whose SRT method list grows to include NormCurve only while a
   /// non-empty speech norm curve is selected.
   /// </summary>
   public class SpeechRecognitionSettings : BaseSpeechSettings
   {
     private ObservableCollection<object> m_srtCalculationMethods;
     private bool m_resetAtRetestLevel = true;
-    private SrtCalculationMethod m_srtCalcualtionMethod = SrtCalculationMethod.Perveirve;
+    private SrtCalculationMethod m_srtCalcualtionMethod = SrtCalculationMethod.LastScored;
     private bool m_showOnlyCurrentScore = true;
     private DefaultSpeechLevelMethod m_defaultLevelMethod = DefaultSpeechLevelMethod.Pta;
     private int m_levelUnits = 5;
@@ -34,7 +34,7 @@ namespace Common.Config.TestSettings.Aud.SpeechRecognition
     }
 
     /// <summary>
-    /// Not serialized; it is assigned from outside and must be set before ZThreshold can be
+    /// Not serialized; it is assigned from outside and must be set before NormCurve can be
     /// offered.
     /// </summary>
     [DoNotShow]
@@ -60,7 +60,7 @@ namespace Common.Config.TestSettings.Aud.SpeechRecognition
           {
             m_speechNormSettings.PropertyChanged += OnSpeechNormSettingsPropChanged;
           }
-          // Rebuilds the choices immediately, so clearing the settings drops ZThreshold and can
+          // Rebuilds the choices immediately, so clearing the settings drops NormCurve and can
           // reset the selected method.
           UpdateSrtCalculationMethods();
         } 
@@ -117,31 +117,31 @@ namespace Common.Config.TestSettings.Aud.SpeechRecognition
     {
       if (m_srtCalculationMethods == null)
       {
-        m_srtCalculationMethods = new ObservableCollection<object> { SrtCalculationMethod.Perveirve, 
-          SrtCalculationMethod.TopThreeProduct, SrtCalculationMethod.FourPointOffset };
+        m_srtCalculationMethods = new ObservableCollection<object> { SrtCalculationMethod.LastScored, 
+          SrtCalculationMethod.BestScored, SrtCalculationMethod.Aproximate };
       }
-      // ZThreshold is offered only with a selected curve holding points; the Contains check keeps
+      // NormCurve is offered only with a selected curve holding points; the Contains check keeps
       // it from being added twice.
       if (m_speechNormSettings != null && !m_speechNormSettings.IsEmpty)
       {
-        if (!m_srtCalculationMethods.Contains(SrtCalculationMethod.ZThreshold))
+        if (!m_srtCalculationMethods.Contains(SrtCalculationMethod.NormCurve))
         {
-          m_srtCalculationMethods.Add(SrtCalculationMethod.ZThreshold);
+          m_srtCalculationMethods.Add(SrtCalculationMethod.NormCurve);
         }
       }
       else
       {
-        // Remove is a no-op when ZThreshold is absent.
-        m_srtCalculationMethods.Remove(SrtCalculationMethod.ZThreshold);
+        // Remove is a no-op when NormCurve is absent.
+        m_srtCalculationMethods.Remove(SrtCalculationMethod.NormCurve);
       }
       // The collection is reused, so the property change is raised explicitly for bindings that
       // watch the property.
       OnPropertyChanged(nameof(AvailableSrtCalculationMethods));
-      // A method no longer on offer, such as ZThreshold after its curve is cleared, falls back to
-      // Perveirve, which is always in the list.
+      // A method no longer on offer, such as NormCurve after its curve is cleared, falls back to
+      // LastScored, which is always in the list.
       if (!m_srtCalculationMethods.Contains(SrtCalcualtionMethod))
       {
-        SrtCalcualtionMethod = SrtCalculationMethod.Perveirve;
+        SrtCalcualtionMethod = SrtCalculationMethod.LastScored;
       }
     }
 

@@ -19,7 +19,7 @@ namespace Common.Config.TestSettings.Aud.WordRecognition
     private bool m_autoAdvanceGroup;
     private bool m_reverseArrows;
     private bool m_showPatientResponse;
-    private WrCalculationMethod m_wrCalculationMethod = WrCalculationMethod.PresentationPoint;
+    private WrCalculationMethod m_wrCalculationMethod = WrCalculationMethod.BestScore;
     private bool m_showSrtOnGraph = true;
     private int m_autoAdvanceLimit = 25;
     private DefaultSpeechLevelMethod m_defaultLevelMethod = DefaultSpeechLevelMethod.PtaPlus40;
@@ -54,7 +54,7 @@ namespace Common.Config.TestSettings.Aud.WordRecognition
     /// </summary>
     [Group(CommonGroups.ScoringGroup)]
     [Label("WrCalculationMethod_Desc")]
-    [AvailableValuesList(WrCalculationMethod.Product, WrCalculationMethod.FivePointSrt, WrCalculationMethod.PresentationPoint)]
+    [AvailableValuesList(WrCalculationMethod.FirstAbove, WrCalculationMethod.Aproximate, WrCalculationMethod.BestScore)]
     [AccessLevel(AccessLevel.User)]
     public WrCalculationMethod WrCalcualtionMethod
     {
@@ -70,13 +70,13 @@ namespace Common.Config.TestSettings.Aud.WordRecognition
     }
 
     /// <summary>
-    /// Derived from the method, so it is neither saved nor cloned; only FivePointSrt and Product
+    /// Derived from the method, so it is neither saved nor cloned; only Aproximate and FirstAbove
     /// use the score.
     /// </summary>
     [DoNotShow]
     [JsonIgnore]
     [CloneIgnore]
-    public bool IsCalculationScoreVisible => WrCalcualtionMethod == WrCalculationMethod.FivePointSrt || WrCalcualtionMethod == WrCalculationMethod.Product;
+    public bool IsCalculationScoreVisible => WrCalcualtionMethod == WrCalculationMethod.Aproximate || WrCalcualtionMethod == WrCalculationMethod.FirstAbove;
 
     [Group(CommonGroups.ScoringGroup)]
     [Label("CalculationScore_Desc")]
