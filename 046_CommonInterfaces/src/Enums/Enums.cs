@@ -26,7 +26,7 @@ namespace Common.Interfaces.Enums
 
     public enum DatabaseType { Undefined, None, SQLite, SQLExpress, OtoAccess, Noah, Atlas, Imc, Local = SQLite }
 
-    public enum PulseType { Undefined, Continuous, Pulse, Interrupted, Fast, Slow, Default, ContPulse, Pedestal, tone, toneplusmute }
+    public enum PulseType { Undefined, Continuous, Pulse, Fast, Slow, Default, ContPulse, tone, toneplusmute }
 
     /// <summary>
     /// All = 255 sets every bit, so it also covers Primary and any flag added later below 256.

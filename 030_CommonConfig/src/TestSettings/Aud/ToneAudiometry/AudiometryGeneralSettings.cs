@@ -23,7 +23,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         private int m_levelUnitUpStep = 1;
         private int m_levelUnitDownStep = 2;
         private OutputType m_defaultOutputType = OutputType.Unknown;
-        private PulseType m_defaultPulseType = PulseType.Interrupted;
+        private PulseType m_defaultPulseType = PulseType.Pulse;
         private bool m_autoRecord = true;
         private bool m_autoDeactivateSilentKeys = true;
         private SilentKeyArrowMode m_silentKeyArrowMode = SilentKeyArrowMode.Normal;
@@ -105,7 +105,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
 
         [Group(Resex.Signal_Group)]
         [Label(Resex.DefaultPulseType_Desc)]
-        [AvailableValuesList(PulseType.Interrupted, PulseType.Pedestal)]
+        [AvailableValuesList(PulseType.Pulse, PulseType.Continuous)]
         public PulseType DefaultPulseType
         {
             get => m_defaultPulseType;
