@@ -376,7 +376,7 @@ namespace NoahData
                             AddXml(GenerateSrtXml(curveData, format), ref speechRecognitionCount, 12, ref xReturn);
                         }
                         break;
-                    case TestId.Speech:
+                    case TestId.WordRecognition:
                         if (!(dataSet is WordRecognitionDataSet wrDataSet))
                             break;
 

@@ -27,7 +27,7 @@ namespace NoahData
 			{
 				switch (dataSet.TestId)
 				{
-					case TestId.HmfTymp:
+					case TestId.Tymp:
 					{
 						if (dataSet is TympDataSet tympDataSet)
 							foreach (TympCurveData curveData in tympDataSet)
@@ -40,7 +40,7 @@ namespace NoahData
 							}
 					}
 						break;
-					case TestId.HmfRefl:
+					case TestId.Reflex:
 						if (dataSet is ReflexDataSet reflexDataSet)
 							foreach (ReflexDataLine dataLine in reflexDataSet)
 							{

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using Common.Data.Aud.Audiometry;
+using Common.Data.Aud.Speech;
+using Common.Data.Aud.WordRecognition;
 using Common.Data.Common;
 using Common.Data.Hit.Common;
 using Common.Data.Hit.HarmonicDistortion;
@@ -116,6 +118,10 @@ namespace Tests.Noah
             curve.Add(new AudiometryDataPoint(1000, 35));
             curve.Add(new AudiometryDataPoint(2000, 50) { MaskingLevel = 70 });
             session.Add(new AudiometryDataSet { curve });
+            // A word recognition MCL, its point stored as the WR test stores it.
+            var mcl = new WordRecognitionCurveData { Earside = Earside.Right, AudioMode = AudioMode.HL, ThresholdType = ThresholdType.MCL };
+            mcl.Add(new SpeechDataPoint { Level = 55, Status = AudStatus.Heard });
+            session.Add(new WordRecognitionDataSet { mcl });
             Assert.True(DatabaseManager.SaveSession(session));
             // A HIT session with OSPL90 and a harmonic distortion curve, under the ids the HIT module stores
             // (its conditions name the configuration's Noah vendor).
@@ -133,7 +139,7 @@ namespace Tests.Noah
             Assert.Equal(ConnectionResult.Ok, database.Connect());
             var read = database.SelectedClient.Sessions.First();
             Assert.Equal((ModuleId.Aud, Earside.Both, false), (read.ModuleId, read.Earside, read.IsReadOnly));
-            var readCurve = Assert.Single(Assert.IsType<AudiometryDataSet>(Assert.Single(read)));
+            var readCurve = Assert.Single(read.OfType<AudiometryDataSet>().Single());
             Assert.Equal((Earside.Right, ThresholdType.Threshold), (readCurve.Earside, readCurve.ThresholdType));
             Assert.Equal(new[] { (1000, 35.0), (2000, 50.0) }, readCurve.Select(p => (p.Frequency, p.Level)));
             DatabaseManager.Close();
@@ -147,8 +153,11 @@ namespace Tests.Noah
             database = helper.CreateDatabase();
             Assert.Equal(ConnectionResult.Ok, database.Connect());
             var sessions = database.SelectedClient.Sessions;
-            readCurve = Assert.Single(Assert.IsType<AudiometryDataSet>(Assert.Single(sessions.Single(s => s.ModuleId == ModuleId.Aud))));
+            var aud = sessions.Single(s => s.ModuleId == ModuleId.Aud);
+            readCurve = Assert.Single(aud.OfType<AudiometryDataSet>().Single());
             Assert.Equal((SignalType.Narrowband, SignalType.NarrowbandMasking, 70.0), (readCurve.Signal, readCurve.MaskingSignal, readCurve[1].MaskingLevel));
+            var readMcl = Assert.Single(aud.OfType<WordRecognitionDataSet>().Single());
+            Assert.Equal((ThresholdType.MCL, 55.0, AudStatus.Heard), (readMcl.ThresholdType, readMcl.Single().Level, readMcl.Single().Status));
             Assert.Equal(new[] { TestId.Ospl90, TestId.HarmonicDistortion }, sessions.Single(s => s.ModuleId == ModuleId.Hit).Select(d => d.TestId).ToArray());
             DatabaseManager.Close();
             helper.Dispose();
