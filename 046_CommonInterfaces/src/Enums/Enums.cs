@@ -26,7 +26,7 @@ namespace Common.Interfaces.Enums
 
     public enum DatabaseType { Undefined, None, SQLite, SQLExpress, OtoAccess, Noah, Atlas, Imc, Local = SQLite }
 
-    public enum PulseType { Undefined, Continuous, Pulse, Interrupted, Fast, Slow, Default, ContPulse, Pedestal, tone, toneplusmute }
+    public enum PulseType { Undefined, Continuous, Pulse, Fast, Slow, Default, ContPulse, tone, toneplusmute }
 
     /// <summary>
     /// All = 255 sets every bit, so it also covers Primary and any flag added later below 256.
@@ -674,11 +674,11 @@ namespace Common.Interfaces.Enums
         C1_O = 216
     }
 
-    public enum SrtCalculationMethod { Undefined, LastScored, BestScored, Aproximate, NormCurve, Perveirve, ZThreshold, None, Invalid, TopThreeProduct, FourPointOffset, Norms50 }
-    public enum WrCalculationMethod { Undefined, FirstAbove, Aproximate, BestScore, PresentationPoint, Product, FivePointSrt, Upper, Interpolation, Closest }
+    public enum SrtCalculationMethod { Undefined, LastScored, BestScored, Aproximate, NormCurve, None, Invalid, Norms50 }
+    public enum WrCalculationMethod { Undefined, FirstAbove, Aproximate, BestScore, Upper, Interpolation, Closest }
     public enum AutoAudiometryTestMethod { Undefined, Ascending, Bracketing, ThreeMinuteTest, ContinuousTest }
 
-    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, Tested, Reviewed, Invalid, Present, Responded, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, OverMax, Cleared, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable, Valid = Heard, Normal = Heard }
+    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, Tested, Reviewed, Invalid, Present, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, OverMax, Cleared, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable, Valid = Heard, Normal = Heard }
 
     /// <summary>
     /// Left and Right are 0 and 1, so they can be used directly as array indices; Undefined is -1
@@ -1126,9 +1126,6 @@ namespace Common.Interfaces.Enums
         VroaLeft = 178,
         VroaRight = 179,
         Irm = 180,
-        Speech = 181,
-        HmfTymp = 182,
-        HmfRefl = 183,
         ReigFitting = 184,
         RearFitting = 185,
         LsmFitting = 186,
