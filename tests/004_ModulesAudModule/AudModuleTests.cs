@@ -48,13 +48,7 @@ namespace Tests.AudModule
             {
                 if (tone.Earside != ear)
                     tone.SwitchEarsideCommand.Execute(null);
-                while (tone.Frequency != frequency)
-                    tone.FrequencyUpCommand.Execute(null);
-                tone.Level = level;
-                tone.IsSignalPresented = true;
-                aud.Respond();
-                tone.IsSignalPresented = false;
-                tone.StorePointCommand.Execute(AudStatus.Heard);
+                StoreHeard(aud, tone, frequency, level);
             }
             aud.Save();
 
@@ -95,6 +89,18 @@ namespace Tests.AudModule
             public (string, double)[] Words { get; }
         }
 
+        /// <summary>A tone presented at the frequency and level, answered, and stored as heard.</summary>
+        private static void StoreHeard(AudStudio aud, AudiometryTestViewModel tone, int frequency, int level)
+        {
+            while (tone.Frequency != frequency)
+                tone.FrequencyUpCommand.Execute(null);
+            tone.Level = level;
+            tone.IsSignalPresented = true;
+            aud.Respond();
+            tone.IsSignalPresented = false;
+            tone.StorePointCommand.Execute(AudStatus.Heard);
+        }
+
         [Fact]
         public void WordRecognitionAndSpeechRecognitionScoreTheWordsPlayedOneAfterTheOther()
         {
@@ -102,15 +108,7 @@ namespace Tests.AudModule
             // Thresholds at the PTA frequencies, a PTA of 40 dB: WR starts at its default, the PTA + 40 dB.
             var tone = aud.Select<AudiometryTestViewModel>();
             foreach (var (frequency, level) in new[] { (500, 30), (1000, 40), (2000, 50) })
-            {
-                while (tone.Frequency != frequency)
-                    tone.FrequencyUpCommand.Execute(null);
-                tone.Level = level;
-                tone.IsSignalPresented = true;
-                aud.Respond();
-                tone.IsSignalPresented = false;
-                tone.StorePointCommand.Execute(AudStatus.Heard);
-            }
+                StoreHeard(aud, tone, frequency, level);
             var wordRecognition = aud.Select<WordRecognitionTestViewModel>();
             Assert.Equal(80, wordRecognition.Level);
             var material = aud.Aud.SpeechMaterialViewModel;
