@@ -24,7 +24,7 @@ namespace Tests.HitModule
     /// The HIT module opened from the Studio's start, measuring on the demo device (Demo.hw).
     /// </summary>
     [Collection(StudioStart.Collection)]
-    public class HitModuleTests
+    public partial class HitModuleTests
     {
         private static HitModuleViewModel OpenHit(StudioStart studio) =>
             (HitModuleViewModel)((Modules.BaseModule.Module)studio.SelectModule(ModuleId.Hit)).ViewModel;

@@ -37,7 +37,7 @@ namespace Tests.RemModule
     /// demo device), for a client whose audiometry session holds an audiogram.
     /// </summary>
     [Collection(StudioStart.Collection)]
-    public class RemModuleTests
+    public partial class RemModuleTests
     {
         /// <summary>
         /// Air-conduction thresholds of both ears in the client's audiometry session, in its tone
