@@ -6,6 +6,7 @@ using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
 using Common.Data.Common;
 using Common.Data.Rem.Common;
+using Common.Data.Rem.Recd;
 using Common.Data.Rem.ReXr;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.ElvaNia.Module.ViewModels.Rem;
@@ -184,11 +185,20 @@ namespace Tests.RemModule
             print.TestId = TestId.REIG;
             Assert.Equal(Drawn(Select(rem, TestId.REIG).VisibleRemCurves), Drawn(print.VisibleRemCurves));
             Assert.Equal(new[] { 0.0, 26 }, Drawn(print.VisibleRemCurves).Select(l => Math.Round(l.Average(), 6)));
-            // The REM table as the editor makes it loads and lists the REAR's threshold overlay.
+            // A measured RECD (ear less coupler: 8 and 12 dB), kept in the ear's session as the RECD test keeps it.
+            rem.Session[Earside.Right.Index()].Add(new RecdDataSet { new RecdCurveData
+            {
+                EarPoints = new[] { new ProbePoint(1000, 0, 95), new ProbePoint(2000, 0, 100) },
+                CouplerPoints = new[] { new ProbePoint(1000, 0, 87), new ProbePoint(2000, 0, 88) }
+            } });
+            // The REM table as the editor makes it, given the sessions and loaded in the print's order,
+            // lists the REAR's threshold overlay and the RECD.
             var table = new RemTablePrintElementViewModel { Earside = Earside.Right };
             table.Sessions = studio.Main.Sessions;
             table.Load(true);
-            Assert.Contains(table.RemDataContainers.Single().RemDataTableRows, r => r.Points.Where(p => p.Level != null).Select(p => p.Level.Value).SequenceEqual(threshold(table.Audiograms)));
+            var rows = table.RemDataContainers.Single().RemDataTableRows;
+            Assert.Contains(rows, r => r.Points.Where(p => p.Level != null).Select(p => p.Level.Value).SequenceEqual(threshold(table.Audiograms)));
+            Assert.Contains(rows, r => r.Points.Where(p => p.Frequency == 1000 || p.Frequency == 2000).Select(p => p.Level).SequenceEqual(new double?[] { 8, 12 }));
 
             // The LSM print element draws the LTAS of the LSM module's test, with its LTAS targets.
             var lsm = (Modules.LsmModule.ViewModels.LsmViewModel)((Module)studio.SelectModule(ModuleId.Lsm)).ViewModel;

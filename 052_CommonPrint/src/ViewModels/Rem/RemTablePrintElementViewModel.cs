@@ -92,6 +92,9 @@ namespace Common.Print.ViewModels.Rem
     protected override void UpdateCurves()
     {
       base.UpdateCurves();
+      // As in the base, the curves are built once Load has set the content and the settings.
+      if (this.Content == null || this.RemSettings == null)
+        return;
       IList<IRemCurveViewModel> source1 = (IList<IRemCurveViewModel>) new List<IRemCurveViewModel>();
       IList<ITargetCurveViewModel> source2 = (IList<ITargetCurveViewModel>) new List<ITargetCurveViewModel>();
       Earside earside = this.Earside;
