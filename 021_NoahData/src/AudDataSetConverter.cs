@@ -384,7 +384,7 @@ namespace NoahData
                         // are appended after the loop, so they follow all other tests in the
                         // output.
                         wordRecognitionDataSet = wrDataSet;
-                        foreach (var curveData in wrDataSet.Where((n) => n.ThresholdType == ThresholdType.SDT))
+                        foreach (var curveData in wrDataSet.Where((n) => n.ThresholdType.IsThreshold() || n.ThresholdType.IsSDT()))
                         {
                             AddXml(GenerateWrXml(curveData, format), ref wordRecognitionCount, 12, ref xReturn);
                         }

@@ -121,7 +121,12 @@ namespace Tests.Noah
             // A word recognition MCL, its point stored as the WR test stores it.
             var mcl = new WordRecognitionCurveData { Earside = Earside.Right, AudioMode = AudioMode.HL, ThresholdType = ThresholdType.MCL };
             mcl.Add(new SpeechDataPoint { Level = 55, Status = AudStatus.Heard });
-            session.Add(new WordRecognitionDataSet { mcl });
+            // The WR test's scored curve, of its threshold type (Threshold): two words at 80 dB, one repeated.
+            var scored = new WordRecognitionCurveData { Earside = Earside.Right, AudioMode = AudioMode.HL, ThresholdType = ThresholdType.Threshold, Signal = SignalType.Speech };
+            scored.Add(new SpeechDataPoint { Level = 80 });
+            scored[0].Add(new SpeechWord("house", 1));
+            scored[0].Add(new SpeechWord("tree", 0));
+            session.Add(new WordRecognitionDataSet { mcl, scored });
             Assert.True(DatabaseManager.SaveSession(session));
             // A HIT session with OSPL90 and a harmonic distortion curve, under the ids the HIT module stores
             // (its conditions name the configuration's Noah vendor).
@@ -156,8 +161,11 @@ namespace Tests.Noah
             var aud = sessions.Single(s => s.ModuleId == ModuleId.Aud);
             readCurve = Assert.Single(aud.OfType<AudiometryDataSet>().Single());
             Assert.Equal((SignalType.Narrowband, SignalType.NarrowbandMasking, 70.0), (readCurve.Signal, readCurve.MaskingSignal, readCurve[1].MaskingLevel));
-            var readMcl = Assert.Single(aud.OfType<WordRecognitionDataSet>().Single());
-            Assert.Equal((ThresholdType.MCL, 55.0, AudStatus.Heard), (readMcl.ThresholdType, readMcl.Single().Level, readMcl.Single().Status));
+            var readWr = aud.OfType<WordRecognitionDataSet>().Single();
+            var readMcl = Assert.Single(readWr, c => c.ThresholdType == ThresholdType.MCL);
+            Assert.Equal((55.0, AudStatus.Heard), (readMcl.Single().Level, readMcl.Single().Status));
+            var readScored = Assert.Single(readWr, c => c.ThresholdType == ThresholdType.Threshold);
+            Assert.Equal((80.0, 50.0), (readScored.Single().Level, readScored.Single().Score));
             Assert.Equal(new[] { TestId.Ospl90, TestId.HarmonicDistortion }, sessions.Single(s => s.ModuleId == ModuleId.Hit).Select(d => d.TestId).ToArray());
             DatabaseManager.Close();
             helper.Dispose();

@@ -93,7 +93,7 @@ namespace Common.Interfaces.Enums
         Yellow = Red | Green
     }
 
-    public enum ThresholdType { Undefined, Threshold, UCL, MCL, SDT, Discomfort, Srt, BoneConduction, HL, Masked, Apct, Tolerance, Loudness, Acceleration, UnmaskedBone, Aided, SD50, NonInvasive, Recorded, Test, Retest, UnMasked, Behavioral, NotThreshold }
+    public enum ThresholdType { Undefined, Threshold, UCL, MCL, SDT, Discomfort, Srt, BoneConduction, HL, Masked, Apct, Tolerance, Loudness, Acceleration, UnmaskedBone, Aided, NonInvasive, Recorded, Test, Retest, UnMasked, Behavioral, NotThreshold }
 
     [DataContract]
     public enum TransducerType

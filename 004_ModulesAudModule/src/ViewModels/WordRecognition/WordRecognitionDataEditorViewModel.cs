@@ -130,7 +130,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
             // Single-ear curves start without masking.
             data.MaskingSignal = m_selectedEarside.IsBinaural() ? data.Signal : SignalType.Undefined;
             data.TransducerData = new Common.Data.Aud.Common.TransducerData(m_selectedTransducer, m_selectedEarside);
-            data.ThresholdType = ThresholdType.SD50;
+            data.ThresholdType = ThresholdType.Threshold;
             m_wrDataSet.Add(data);
             // The new curve now fills the selected ear and transducer pair. Update turns off the
             // add command until the selection changes.
