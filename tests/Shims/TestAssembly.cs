@@ -39,7 +39,8 @@ namespace Tests.Shims
     /// frozen), bindings that keep their source and path (an element's SetBinding binds nothing), the
     /// visibility property and layout setters that a graph canvas sets, the minimum size that a print
     /// element reads; MessageBox.Show (also with title, buttons and icon), which shows nothing;
-    /// Keyboard.IsKeyDown; the document types of 018's JournalData (an empty document).
+    /// Keyboard.IsKeyDown; the arrow and pen cursors and UI property metadata, which the mouse cursor
+    /// helper registers and sets; the document types of 018's JournalData (an empty document).
     /// It is called by MonoTestFramework, before any test type is loaded. WindowsBase is Mono's own,
     /// completed by Shims/Mono.
     /// </summary>
@@ -95,7 +96,29 @@ namespace Tests.Shims
             Class(module, "System.Windows.SizeChangedInfo");
             uiElement.DefineDefaultConstructor(MethodAttributes.Public);
             uiElement.CreateType();
-            Class(module, "System.Windows.Input.Cursor");
+            // The RECD test's edit mode sets the mouse cursor (MouseCursorHelper: a dependency
+            // property with UI metadata, the arrow its default): a cursor of each name it sets.
+            var cursor = Class(module, "System.Windows.Input.Cursor");
+            var cursors = StaticClass(module, "System.Windows.Input.Cursors");
+            var cursorsIl = cursors.DefineTypeInitializer().GetILGenerator();
+            foreach (var name in new[] { "Arrow", "Pen" })
+            {
+                var field = cursors.DefineField("s_" + name, cursor, FieldAttributes.Private | FieldAttributes.Static | FieldAttributes.InitOnly);
+                cursorsIl.Emit(OpCodes.Newobj, cursor.GetConstructor(Type.EmptyTypes));
+                cursorsIl.Emit(OpCodes.Stsfld, field);
+                var getter = cursors.DefineMethod("get_" + name, Static | MethodAttributes.SpecialName, cursor, Type.EmptyTypes);
+                Returns(getter, field);
+                cursors.DefineProperty(name, PropertyAttributes.None, cursor, null).SetGetMethod(getter);
+            }
+            cursorsIl.Emit(OpCodes.Ret);
+            cursors.CreateType();
+            var uiMetadata = module.DefineType("System.Windows.UIPropertyMetadata", TypeAttributes.Public, typeof(PropertyMetadata));
+            var uiMetadataIl = uiMetadata.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { typeof(object) }).GetILGenerator();
+            uiMetadataIl.Emit(OpCodes.Ldarg_0);
+            uiMetadataIl.Emit(OpCodes.Ldarg_1);
+            uiMetadataIl.Emit(OpCodes.Call, typeof(PropertyMetadata).GetConstructor(new[] { typeof(object) }));
+            uiMetadataIl.Emit(OpCodes.Ret);
+            uiMetadata.CreateType();
             // A tinnitus result is restored unless a right click asks to delete it.
             var mouseButtonArgs = module.DefineType("System.Windows.Input.MouseButtonEventArgs", TypeAttributes.Public);
             Method(mouseButtonArgs, "get_ChangedButton", Enum(module, "System.Windows.Input.MouseButton", "Left", "Middle", "Right", "XButton1", "XButton2"));

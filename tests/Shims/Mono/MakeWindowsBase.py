@@ -4,7 +4,7 @@
 Mono's WindowsBase (WPF's base assembly, in the GAC) lacks members that the suite calls
 (WeakEventManager<,>, Dispatcher.Invoke(Action) and Invoke<T>(Func<T>)) and leaves others
 unwritten (Dispatcher.BeginInvoke and Invoke with a delegate throw, DependencyObject.Equals and
-GetHashCode throw), and its DispatcherTimer raises a tick already queued after Stop, which WPF's
+GetHashCode throw, DependencyProperty.IsValidType refuses null), and its DispatcherTimer raises a tick already queued after Stop, which WPF's
 drops. This copies it through monodis and ilasm with those bodies written and the
 members of WindowsBase.cs added; Mono loads a WindowsBase beside the tests before the GAC's.
 """
@@ -50,6 +50,13 @@ def main(output):
     il = replace_body(il, cls, 'default bool Equals (object obj)', ['ldarg.0', 'ldarg.1', 'ceq', 'ret'])
     il = replace_body(il, cls, 'default int32 GetHashCode ()',
                       ['ldarg.0', 'call int32 class [mscorlib]System.Runtime.CompilerServices.RuntimeHelpers::GetHashCode(object)', 'ret'])
+
+    # As WPF's, a property of a reference type takes null (a cleared cursor); Mono's IsValidType refused it.
+    il = replace_body(il, 'System.Windows.DependencyProperty', "default bool IsValidType (object 'value')",
+                      ['ldarg.1', 'brtrue NOTNULL', 'ldarg.0', 'call instance class [mscorlib]System.Type class System.Windows.DependencyProperty::get_PropertyType()',
+                       'callvirt instance bool class [mscorlib]System.Type::get_IsValueType()', 'ldc.i4.0', 'ceq', 'ret',
+                       'NOTNULL: ldarg.0', 'call instance class [mscorlib]System.Type class System.Windows.DependencyProperty::get_PropertyType()',
+                       'ldarg.1', 'callvirt instance bool class [mscorlib]System.Type::IsInstanceOfType(object)', 'ret'])
 
     cls = 'System.Windows.Threading.Dispatcher'
     begin = 'call class System.Windows.Threading.DispatcherOperation ' + MEMBERS + '::BeginInvoke(' + DISPATCHER + \

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Linq;
 using Common.Data.Rem.Recd;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
@@ -30,8 +31,8 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
         private static bool IsResponse(RecdCurveType type) => type == RecdCurveType.Coupler || type == RecdCurveType.Ear;
 
         /// <summary>
-        /// The RECD kinds take the points of CalcRecdPoints: coupler output as input and ear output
-        /// as output, so their gain is the RECD.
+        /// The RECD kinds take the RECD that CalcRecd gives (a measured one less its coupler, an
+        /// edited or predicted one as it is) as output over an input of 0, so their gain is the RECD.
         /// </summary>
         private static ProbePoint[] GetPoints(RecdCurveData data, RecdCurveType type)
         {
@@ -44,7 +45,7 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
                 case RecdCurveType.Ear:
                     return data.EarPoints;
                 default:
-                    return data.CalcRecdPoints();
+                    return data.CalcRecd()?.Select(p => new ProbePoint(p.Frequency, 0, p.Gain)).ToArray();
             }
         }
 

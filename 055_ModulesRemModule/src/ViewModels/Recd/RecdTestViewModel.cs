@@ -637,9 +637,10 @@ namespace Modules.RemModule.ViewModels.Recd
             // If an Insert Measurement, copy the coupler curve to the opposite earside and calibrate
             if (MeasurementType.IsInsert() && type == RecdCurveType.Coupler)
             {
-                SaveCurve(earside.Opposite(), type, points);
-                // The coupler is measured once for both ears: the same points go to the opposite
-                // side and become the stored calibration.
+                SaveCurve(earside.Opposite(), type, (ProbePoint[])points.Clone());
+                // The coupler is measured once for both ears: a copy of its points goes to the
+                // opposite side (an edit of one ear's RECD clears that ear's coupler in place), and
+                // they become the stored calibration.
                 SaveCalibration(earside);
             }
 

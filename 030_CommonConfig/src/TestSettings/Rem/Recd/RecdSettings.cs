@@ -1,4 +1,5 @@
 using Common.Config.Attributes;
+using Common.Config.TestSettings.Common;
 using Common.Interfaces.Enums;
 
 namespace Common.Config.TestSettings.Rem.Recd
@@ -10,7 +11,7 @@ namespace Common.Config.TestSettings.Rem.Recd
     public class RecdSettings : Settings
     {
         private RecdMeasurementType m_measurementType = RecdMeasurementType.Insert;
-        private OutputType m_insertOutputType;
+        private OutputType m_insertOutputType = OutputType.AC1;
         private bool m_storeCouplerData = true;
 
         [Group("Setup_Group")]
@@ -20,6 +21,7 @@ namespace Common.Config.TestSettings.Rem.Recd
 
         [Group("Setup_Group")]
         [Label("InsertOutputType")]
+        [AvailableValuesResolver("RecdOutputs", typeof(AvailableOutputsHelper), false)]
         public OutputType InsertOutputType { get => m_insertOutputType; set => SetProperty(value, ref m_insertOutputType); }
 
         [Group("Setup_Group")]
