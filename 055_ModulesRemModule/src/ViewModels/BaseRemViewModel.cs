@@ -716,9 +716,8 @@ namespace Modules.RemModule.ViewModels
       {
          if (!HaveRecd(earside))
             return null;
-         // StimToProbe is the curve type used for RECD display. It is interpolated and smoothed
-         // according to the general REM settings.
-         return new RecdCurveViewModel(GetRecdCurveData(earside), RecdCurveType.StimToProbe, earside, GeneralRemSettings.InterpolationMethod, GeneralRemSettings.SmoothIndex);
+         // The RECD curve, interpolated and smoothed according to the general REM settings.
+         return new RecdCurveViewModel(GetRecdCurveData(earside), RecdCurveType.RECD, earside, GeneralRemSettings.InterpolationMethod, GeneralRemSettings.SmoothIndex);
       }
 
       public bool UseCoupler

@@ -8,7 +8,5 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
         Coupler = 0x0,
         Ear = 0x1,
         RECD = 0x2,
-        Combined = 0x3,
-        StimToProbe = 0x4,
     }
 }

@@ -41,8 +41,6 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
                     m_color = Colors.DarkGray;
                     break;
                 case RecdCurveType.RECD:
-                case RecdCurveType.Combined:
-                case RecdCurveType.StimToProbe:
                     // Only the RECD curve itself is coloured by ear side; ear and coupler curves
                     // use grey for both ears.
                     m_color = m_earside == Earside.Left ? Colors.DarkBlue : Colors.DarkRed;

@@ -712,7 +712,7 @@ namespace Common.Print.ViewModels.Rem
                 {
                     result = new RecdCurveViewModel(
                        recdCurveData,
-                       RecdCurveType.Combined,
+                       RecdCurveType.RECD,
                        earside,
                        GeneralRemSettings.InterpolationMethod,
                        GeneralRemSettings.SmoothIndex);
