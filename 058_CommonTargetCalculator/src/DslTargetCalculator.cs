@@ -346,7 +346,13 @@ namespace Common.TargetCalculator
                     FittingCurveType.DslTarget_IIF_45_65_75_95_OutputLimited,
                     FittingCurveType.DslTarget_LTASS_60_95,
                     FittingCurveType.DslTarget_HTL_45_65_75_95_OutputLimited,
-                    FittingCurveType.DslTarget_LTASS_45_65_75_95_OutputLimited
+                    FittingCurveType.DslTarget_LTASS_45_65_75_95_OutputLimited,
+                    FittingCurveType.REIG,
+                    FittingCurveType.REAG,
+                    FittingCurveType.REARSpl,
+                    FittingCurveType.REAREqSpl,
+                    FittingCurveType.LtasSpl,
+                    FittingCurveType.PeakSpl
                 };
             }
             InvokeTargetsUpdated(Earside, changedCurves);

@@ -36,18 +36,18 @@ namespace Common.TargetCalculator
       #region Constructor
 
       public NalNl1TargetCalculator() : base(new List<FittingCurveType> {
-         FittingCurveType.PreLoudnessGain,
          FittingCurveType.REIG,
+         FittingCurveType.REAG,
          FittingCurveType.AidedGainForClientFitting,
-         FittingCurveType.AidedGainReferenceFitting,
-         FittingCurveType.SpeechBananaCurves,
-         FittingCurveType.SpeechBananaCurvesAtInput,
-         FittingCurveType.PredictedREIR,
+         FittingCurveType.REARSpl,
+         FittingCurveType.PeakSpl,
+         FittingCurveType.LtasSpl,
+         FittingCurveType.PredictedRecd,
          FittingCurveType.PredictedReug,
-         FittingCurveType.PredictedREAR,
+         FittingCurveType.AcInSpl,
          FittingCurveType.UclInSpl,
-         FittingCurveType.AllGainsCouplerTransducerComb,
-         FittingCurveType.MPO,
+         FittingCurveType.CouplerGain,
+         FittingCurveType.CouplerOSPL90,
          FittingCurveType.Redd
       })
       { }
@@ -273,15 +273,15 @@ namespace Common.TargetCalculator
 
             switch (fittingCurveType)
             {
-               case FittingCurveType.PreLoudnessGain:
+               case FittingCurveType.REIG:
                   NalNl1Imports.RealEarInsertionGain(gain, frequency, level, inputLevel, limiting, nChannels, refOrd, ReferencePosition, levelOther, haNumber);
                   break;
 
-               case FittingCurveType.REIG:
+               case FittingCurveType.REAG:
                   NalNl1Imports.RealEarAidedGain(gain, frequency, level, inputLevel, refOrd, ReferencePosition, limiting, nChannels, levelOther, haNumber, false, NAL1_TARGET_TYPE_REAR);
                   break;
 
-               case FittingCurveType.AidedGainReferenceFitting:
+               case FittingCurveType.REARSpl:
                   NalNl1Imports.RealEarAidedGain(gain, frequency, level, inputLevel, refOrd, ReferencePosition, limiting, nChannels, levelOther, haNumber, false, NAL1_TARGET_TYPE_REAR);
                   // The reference-fitting target is returned on an absolute scale: the input level
                   // is added to every gain point. For example, 7 dB of gain at a 65 dB input is
@@ -290,8 +290,8 @@ namespace Common.TargetCalculator
                   break;
 
                case FittingCurveType.AidedGainForClientFitting:
-               case FittingCurveType.SpeechBananaCurves:
-               case FittingCurveType.SpeechBananaCurvesAtInput:
+               case FittingCurveType.PeakSpl:
+               case FittingCurveType.LtasSpl:
                {
                   min = new double[19];
                   max = new double[19];
@@ -299,12 +299,12 @@ namespace Common.TargetCalculator
 
                   NalNl1Imports.Speech_o_Gram(gain, max, min, dim, frequency, level, inputLevel, refOrd, ReferencePosition, levelOther, haNumber);
 
-                  if (fittingCurveType == FittingCurveType.SpeechBananaCurves)
+                  if (fittingCurveType == FittingCurveType.PeakSpl)
                      realear_speechBananaCurvesConversion = 10;
                   break;
                }
 
-               case FittingCurveType.PredictedREAR:
+               case FittingCurveType.AcInSpl:
                   var dummy = new double[19]; // Dummy for no 'min' and 'max' output value
                   // Only the last output of Speech_o_Gram is wanted here, so that value is written
                   // into gain. The other three outputs go to one scratch array that they overwrite
@@ -313,7 +313,7 @@ namespace Common.TargetCalculator
 
                   break;
 
-               case FittingCurveType.AllGainsCouplerTransducerComb:
+               case FittingCurveType.CouplerGain:
                   var tube = ConvertTubingEnum(HearingAidSettings.Tubing);
                   var vent = ConvertVentoutEnum(HearingAidSettings.VentSize);
                   // Without a measured REUG the output type is 0. The coupler type from the
@@ -325,7 +325,7 @@ namespace Common.TargetCalculator
                      PREDICTED_DATA, tube, vent, outType, isIec);
                   break;
 
-               case FittingCurveType.MPO:
+               case FittingCurveType.CouplerOSPL90:
                   // The coupler argument has no effect on the output limit, so it is passed a
                   // fixed value.
                   NalNl1Imports.getMPO(gain, NAL1_COUPLER_HA1, frequency, level, nChannels, limiting); //couplerN irrelevant for output
@@ -335,8 +335,7 @@ namespace Common.TargetCalculator
                // returned on the 19-frequency grid; they reach here only if a caller bypasses
                // CalculateTarget.
                case FittingCurveType.JustNoticeableDifference:
-               case FittingCurveType.CouplerGain:
-               case FittingCurveType.PredictedREIR:
+               case FittingCurveType.PredictedRecd:
                case FittingCurveType.PredictedReug:
                case FittingCurveType.UclInSpl:
                   break;
@@ -561,17 +560,17 @@ namespace Common.TargetCalculator
       {
          switch (fittingCurveType)
          {
-            case FittingCurveType.PreLoudnessGain:
-               return NalNl1Imports.TARGET_TYPE.REIG;
             case FittingCurveType.REIG:
-            case FittingCurveType.AidedGainReferenceFitting:
+               return NalNl1Imports.TARGET_TYPE.REIG;
+            case FittingCurveType.REAG:
+            case FittingCurveType.REARSpl:
             case FittingCurveType.AidedGainForClientFitting:
-            case FittingCurveType.SpeechBananaCurves:
-            case FittingCurveType.SpeechBananaCurvesAtInput:
-            case FittingCurveType.PredictedREAR:
+            case FittingCurveType.PeakSpl:
+            case FittingCurveType.LtasSpl:
+            case FittingCurveType.AcInSpl:
                return NalNl1Imports.TARGET_TYPE.REAG;
-            case FittingCurveType.AllGainsCouplerTransducerComb:
-            case FittingCurveType.MPO:
+            case FittingCurveType.CouplerGain:
+            case FittingCurveType.CouplerOSPL90:
                return NalNl1Imports.TARGET_TYPE.TWOCCGAIN;
             default:
                throw new ArgumentOutOfRangeException("fittingCurveType");
@@ -589,15 +588,15 @@ namespace Common.TargetCalculator
       {
          switch (type)
          {
-            case RecdType.NalNl1Coupler:
-            case RecdType.NalNl1Coupler_fitting_2cc:
+            case RecdType.HA1_Tip:
+            case RecdType.HA1_Mold:
                return NAL1_COUPLER_HA1;
-            case RecdType.NalNl2Coupler:
-            case RecdType.NalNl2Coupler_fitting_2cc:
+            case RecdType.HA2_Tip:
+            case RecdType.HA2_Mold:
                return NAL1_COUPLER_HA2;
          }
 
-         // Coupler types not listed here are treated the same as the NL2 coupler.
+         // Coupler types not listed here are treated the same as the HA2 coupler.
          return NAL1_COUPLER_HA2;
       }
 
@@ -605,7 +604,7 @@ namespace Common.TargetCalculator
       {
          switch (type)
          {
-            case HiType.RITE:
+            case HiType.OPEN:
                return 0;
             case HiType.BTE:
                return 0;
@@ -619,7 +618,7 @@ namespace Common.TargetCalculator
                return 3;
          }
 
-         // Aid types not listed here are given code 0, the same as BTE and RITE.
+         // Aid types not listed here are given code 0, the same as BTE and OPEN.
          return 0;
       }
 
@@ -654,21 +653,21 @@ namespace Common.TargetCalculator
       {
          switch (ventout)
          {
-            case HiVentTypes.SIZE_1:
+            case HiVentTypes.Occluded:
                return 0;
-            case HiVentTypes.SIZE_2:
+            case HiVentTypes.Mm1:
                return 1;
-            case HiVentTypes.SIZE_3:
+            case HiVentTypes.Mm2:
                return 2;
-            case HiVentTypes.SIZE_4:
+            case HiVentTypes.Mm3:
                return 3;
-            case HiVentTypes.SIZE_5:
+            case HiVentTypes.Mm35:
                return 4;
-            case HiVentTypes.SIZE_7:
+            case HiVentTypes.Open:
                return 5;
          }
 
-         // Vent sizes not listed here, including SIZE_6, are given code 0, the same as SIZE_1.
+         // Vents not listed here (Tight, Custom) are given code 0, the same as Occluded.
          return 0;
       }
 
@@ -676,11 +675,11 @@ namespace Common.TargetCalculator
       {
          switch(FittingSettings.FittingNalSettings.CouplerTargetType)
          {
-            case NalCouplerTargetType.HighPlusFat:
+            case NalCouplerTargetType.REIR:
                return 0;
 
             default:
-               // Every coupler target type other than HighPlusFat is given code 1.
+               // Every coupler target type other than REIR is given code 1.
                return 1;
          }
       }
@@ -719,11 +718,11 @@ namespace Common.TargetCalculator
       {
          switch (limit)
          {
-            case NalLimiting.MPOAudiometric:
+            case NalLimiting.None:
                return 0;
-            case NalLimiting.MPOAcoustic:
+            case NalLimiting.WideBand:
                return 1;
-            case NalLimiting.MPOAcousticAndAudiometric:
+            case NalLimiting.MultiChannel:
                return 2;
             default:
                return 0;
@@ -751,22 +750,22 @@ namespace Common.TargetCalculator
       {
          switch (fittingCurveType)
          {
-            case FittingCurveType.PreLoudnessGain:
             case FittingCurveType.REIG:
-            case FittingCurveType.AidedGainReferenceFitting:
+            case FittingCurveType.REAG:
+            case FittingCurveType.REARSpl:
             case FittingCurveType.AidedGainForClientFitting:
-            case FittingCurveType.SpeechBananaCurves:
-            case FittingCurveType.SpeechBananaCurvesAtInput:
-            case FittingCurveType.AllGainsCouplerTransducerComb:
-            case FittingCurveType.MPO:
+            case FittingCurveType.PeakSpl:
+            case FittingCurveType.LtasSpl:
+            case FittingCurveType.CouplerGain:
+            case FittingCurveType.CouplerOSPL90:
                return GetTarget(inputLevel, fittingCurveType);
-            case FittingCurveType.PredictedREIR:
-               // PredictedREIR returns the predicted RECD curve, and PredictedREAR returns the
+            case FittingCurveType.PredictedRecd:
+               // PredictedRecd returns the predicted RECD curve, and AcInSpl returns the
                // air-conduction audiogram converted to SPL.
                return GetPredictedRecd();
             case FittingCurveType.PredictedReug:
                return GetPredictedReug();
-            case FittingCurveType.PredictedREAR:
+            case FittingCurveType.AcInSpl:
                return ACAudiogramInSpl();
             case FittingCurveType.UclInSpl:
                return UclAudiogramInSpl();
@@ -784,7 +783,6 @@ namespace Common.TargetCalculator
                }
                return convertedToFittingPoint.ToList();
             case FittingCurveType.JustNoticeableDifference:
-            case FittingCurveType.CouplerGain:
                return null;
             default:
                throw new ArgumentOutOfRangeException("fittingCurveType");
@@ -801,16 +799,16 @@ namespace Common.TargetCalculator
          {
             changedCurves = new List<FittingCurveType>
             {
-               FittingCurveType.PredictedREIR,
+               FittingCurveType.PredictedRecd,
                FittingCurveType.PredictedReug,
-               FittingCurveType.PreLoudnessGain,
                FittingCurveType.REIG,
-               FittingCurveType.AllGainsCouplerTransducerComb,
-               FittingCurveType.MPO,
-               FittingCurveType.AidedGainReferenceFitting,
+               FittingCurveType.REAG,
+               FittingCurveType.CouplerGain,
+               FittingCurveType.CouplerOSPL90,
+               FittingCurveType.REARSpl,
                FittingCurveType.AidedGainForClientFitting,
-               FittingCurveType.SpeechBananaCurves,
-               FittingCurveType.SpeechBananaCurvesAtInput
+               FittingCurveType.PeakSpl,
+               FittingCurveType.LtasSpl
             };
          }
          InvokeTargetsUpdated(Earside, changedCurves);

@@ -52,19 +52,19 @@ namespace Common.TargetCalculator
     public NalNl2TargetCalculator()
       : base(new List<FittingCurveType>(13)
         {
-          FittingCurveType.REIG50,
-          FittingCurveType.REAG50,
-          FittingCurveType.SPECTRUM_SPEECH,
+          FittingCurveType.REIG,
+          FittingCurveType.REAG,
+          FittingCurveType.LtasSpl,
           FittingCurveType.SPECTRUM_NOISE,
-          FittingCurveType.SPECTRUM_SOUND,
-          FittingCurveType.SPECTRUM_SPEECH_MAX, 
+          FittingCurveType.REARSpl,
+          FittingCurveType.PeakSpl, 
           FittingCurveType.PredictedRecd,
-          FittingCurveType.PREDICTED_REUR,
+          FittingCurveType.PredictedReug,
           FittingCurveType.AcInSpl,
           FittingCurveType.UclInSpl,
-          FittingCurveType.TCC_COUPLER_GAIN, 
-          FittingCurveType.MPO_CHART,
-          FittingCurveType.CouplerGain
+          FittingCurveType.CouplerGain, 
+          FittingCurveType.CouplerOSPL90,
+          FittingCurveType.Redd
         })
     {
     }
@@ -287,12 +287,12 @@ namespace Common.TargetCalculator
         SetClient();
 
         // One slot for the leading 0.0 plus one per crossover. With three crossovers the array has
-        // length 4 and noOfBandwidthCompressors ends at 4. For NoFilter the length is 1 and the
+        // length 4 and noOfBandwidthCompressors ends at 4. For Linear the length is 1 and the
         // count stays 1, which gives a single-channel, linear device.
-        var crossoverFrequencies = new double[HearingAidSettings.CircuitType == HiCircuitType.NoFilter ? 1 :
+        var crossoverFrequencies = new double[HearingAidSettings.CircuitType == HiCircuitType.Linear ? 1 :
           HearingAidSettings.CrossoverFrequencies.Count + 1];
         crossoverFrequencies[0] = 0.0;     //  Default for linear gain device
-        if (HearingAidSettings.CircuitType != HiCircuitType.NoFilter)
+        if (HearingAidSettings.CircuitType != HiCircuitType.Linear)
         {
           foreach (var crossover in HearingAidSettings.CrossoverFrequencies)
             crossoverFrequencies[noOfBandwidthCompressors++] = crossover;
@@ -337,33 +337,33 @@ namespace Common.TargetCalculator
 
         switch (fittingCurveType)
         {
-          case FittingCurveType.REIG50:
+          case FittingCurveType.REIG:
             NalNl2Imports.RealEarInsertionGain_NL2(redd, reddIn, reug, inputLevel, limit,
               noOfBandwidthCompressors, orientation, position, recd, numberOfHa);
             break;
-          case FittingCurveType.REAG50:
+          case FittingCurveType.REAG:
             NalNl2Imports.RealEarAidedGain_NL2(redd, reddIn, reug, inputLevel, limit,
               noOfBandwidthCompressors, orientation, position, recd, numberOfHa);
             break;
-          case FittingCurveType.SPECTRUM_SOUND:
+          case FittingCurveType.REARSpl:
             NalNl2Imports.RealEarAidedGain_NL2(redd, reddIn, reug, inputLevel, limit,
               noOfBandwidthCompressors, orientation, position, recd, numberOfHa);
-            // SPECTRUM_SOUND returns the aided gain plus the input level, so the points are output
+            // REARSpl returns the aided gain plus the input level, so the points are output
             // levels. With a 65 dB input and 20 dB gain the point is 85.
             poutTarget = inputLevel;
             break;
-          case FittingCurveType.SPECTRUM_SPEECH:
+          case FittingCurveType.LtasSpl:
           case FittingCurveType.SPECTRUM_NOISE:
-          case FittingCurveType.SPECTRUM_SPEECH_MAX:
+          case FittingCurveType.PeakSpl:
 
             lowerTarget = new double[19];
             upperTarget = new double[19];
 
             NalNl2Imports.Speech_o_Gram_NL2(redd, upperTarget, lowerTarget, new double[19], reddIn, reug,
               inputLevel, limit, noOfBandwidthCompressors, position, orientation, recd, numberOfHa);
-            // Only SPECTRUM_SPEECH_MAX is raised by a fixed 10 dB. The same offset is applied to
+            // Only PeakSpl is raised by a fixed 10 dB. The same offset is applied to
             // the Min and Max bands below.
-            if (fittingCurveType == FittingCurveType.SPECTRUM_SPEECH_MAX)
+            if (fittingCurveType == FittingCurveType.PeakSpl)
               poutTarget = 10.0;
             break;
           case FittingCurveType.AcInSpl:
@@ -372,18 +372,18 @@ namespace Common.TargetCalculator
             NalNl2Imports.Speech_o_Gram_NL2(new double[19], new double[19], new double[19], redd, reddIn, reug, 
               inputLevel, limit, noOfBandwidthCompressors, position, orientation, recd, numberOfHa);
             break;
-          case FittingCurveType.TCC_COUPLER_GAIN:
+          case FittingCurveType.CouplerGain:
             NalNl2Imports.TccCouplerGain_NL2(
               redd, reddIn, reug, inputLevel, limit, noOfBandwidthCompressors, orientation, position,
               ConvertNALTargetType(), hearingInstrumentType, recd, numberOfHa,
               tubing, ventOut, PREDICTED_DATA, new int[19]);
             break;
-          case FittingCurveType.MPO_CHART:
+          case FittingCurveType.CouplerOSPL90:
             NalNl2Imports.getMPO_NL2(redd, 1, reddIn, reug, noOfBandwidthCompressors, limit);
             break;
           case FittingCurveType.Undefined:
           case FittingCurveType.PredictedRecd:
-          case FittingCurveType.PREDICTED_REUR:
+          case FittingCurveType.PredictedReug:
           case FittingCurveType.UclInSpl:
           case FittingCurveType.FREQ_RESPONSE:
             break;
@@ -413,16 +413,16 @@ namespace Common.TargetCalculator
 
 
     /// <summary>
-    /// Only English and Swedish are accepted. Any other language throws, which stops every
+    /// Only NonTonal and Tonal are accepted. Any other language throws, which stops every
     /// GetTarget call.
     /// </summary>
     private int ConvertToLanguage(FittingLanguage languageType)
     {
       switch (languageType)
       {
-        case FittingLanguage.English:
+        case FittingLanguage.NonTonal:
           return 0;
-        case FittingLanguage.Swedish:
+        case FittingLanguage.Tonal:
           return 1;
         default:
           throw new ArgumentException("Cannot be undefined: " + languageType);
@@ -465,6 +465,8 @@ namespace Common.TargetCalculator
       var dateOfBirth = ConvertDateOfBirth(FittingSettings.FittingClientSettings.DateOfBirth);
       switch (FittingSettings.FittingOutputSettings.FittingTransducer)
       {
+        // Undefined (a first start's settings) is an insert, as the DSL wrapper takes it.
+        case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.Undefined:
         case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.InsertTip:
         case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.InsertEarMold:
           {
@@ -499,9 +501,9 @@ namespace Common.TargetCalculator
             break;
           }
 
-        case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.RealEar:
-        case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.InterAural:
-        case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.ReceiverInCanal:
+        case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.Loudspeaker0:
+        case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.Loudspeaker45:
+        case Common.Config.TestSettings.Rem.Fitting.Enum.FittingTransducer.Loudspeaker90:
           {
             var reddClient = new double[9];
             var reddNal = new double[9];
@@ -542,16 +544,16 @@ namespace Common.TargetCalculator
     {
       switch (fittingCurveType)
       {
-        case FittingCurveType.REIG50:
+        case FittingCurveType.REIG:
           return NalNl2Imports.TARGET_TYPE.REIG;
-        case FittingCurveType.REAG50:
-        case  FittingCurveType.SPECTRUM_SOUND:
-        case  FittingCurveType.SPECTRUM_SPEECH:
+        case FittingCurveType.REAG:
+        case  FittingCurveType.REARSpl:
+        case  FittingCurveType.LtasSpl:
         case  FittingCurveType.SPECTRUM_NOISE:
-        case  FittingCurveType.SPECTRUM_SPEECH_MAX:
+        case  FittingCurveType.PeakSpl:
           return NalNl2Imports.TARGET_TYPE.REAG;
-        case  FittingCurveType.TCC_COUPLER_GAIN:
-        case FittingCurveType.MPO_CHART:
+        case  FittingCurveType.CouplerGain:
+        case FittingCurveType.CouplerOSPL90:
           return NalNl2Imports.TARGET_TYPE.TWOCCGAIN;
         default:
           throw new ArgumentOutOfRangeException("fittingCurveType");
@@ -602,8 +604,8 @@ namespace Common.TargetCalculator
         case RecdType.HA1_Tip:
         case RecdType.HA1_Mold:
           return NAL2_COUPLER_HA1;
-        case RecdType.RIEwithDome:
-        case RecdType.TransducerAndEarPiece:
+        case RecdType.HA2_Tip:
+        case RecdType.HA2_Mold:
           return NAL2_COUPLER_HA2;
       }
       return NAL2_COUPLER_HA2;
@@ -617,9 +619,9 @@ namespace Common.TargetCalculator
       switch (type)
       {
         case RecdType.HA1_Tip:
-        case RecdType.TransducerAndEarPiece:
+        case RecdType.HA2_Tip:
           return NAL2_EARPIECE_TIP;
-        case RecdType.RIEwithDome:
+        case RecdType.HA2_Mold:
         case RecdType.HA1_Mold:
           return NAL2_EARPIECE_MOLD;
       }
@@ -633,10 +635,10 @@ namespace Common.TargetCalculator
     {
       switch (type)
       {
-        case HiType.RIE:
+        case HiType.CIC:
           return 0;
-        case HiType.RIE35:
-        case HiType.RIT:
+        case HiType.CIC_Deep:
+        case HiType.CIC_Shallow:
           return 0;
         case HiType.ITC:
           return 1;
@@ -644,7 +646,7 @@ namespace Common.TargetCalculator
           return 2;
         case HiType.BTE:
           return 3;
-        case HiType.Unknown:
+        case HiType.Undefined:
           return 0;
       }
       return 0;
@@ -654,41 +656,41 @@ namespace Common.TargetCalculator
     {
       switch (depth)
       {
-        case HiDepth.Uxb:
+        case HiDepth.Standard:
           return 0;
-        case HiDepth.OneThird:
+        case HiDepth.Shallow:
           return 1;
-        case HiDepth.TwoThird:
+        case HiDepth.Deep:
           return 2;
       }
       return 0;
     }
 
     /// <summary>
-    /// The library codes are not in enum order. For example, Fourth maps to 6 and Sixth maps to 2.
+    /// The library codes are not in enum order. For example, Cfa2 maps to 6 and No13 maps to 2.
     /// Keep this mapping in step with the library's tubing table.
     /// </summary>
     private int ConvertTubingEnum(HiTubing tubing)
     {
       switch (tubing)
       {
-        case HiTubing.Second:
+        case HiTubing.Libby4:
           return 0;
-        case HiTubing.Third:
+        case HiTubing.Libby3:
           return 1;
-        case HiTubing.Fourth:
+        case HiTubing.Cfa2:
           return 6;
-        case HiTubing.Fifth:
+        case HiTubing.Cfa3:
           return 7;
-        case HiTubing.Sixth:
+        case HiTubing.No13:
           return 2;
-        case HiTubing.Seventh:
+        case HiTubing.SixC5:
           return 8;
-        case HiTubing.Eighth:
+        case HiTubing.SixC10:
           return 9;
-        case HiTubing.Nineth:
+        case HiTubing.ThinTube:
           return 3;
-        case HiTubing.Tenth:
+        case HiTubing.RITC:
           return 4;
         case HiTubing.None:
           return 5;
@@ -697,23 +699,23 @@ namespace Common.TargetCalculator
     }
 
     /// <summary>
-    /// No HiVentTypes value maps to 2, and vents not listed become closed (0).
+    /// No HiVentTypes value maps to 5, and vents not listed become closed (0).
     /// </summary>
     private int ConvertVentoutEnum(HiVentTypes ventout)
     {
       switch (ventout)
       {
-        case HiVentTypes.ClosedMold:
+        case HiVentTypes.Occluded:
           return 0;
-        case HiVentTypes.SmallOpenEnded:
+        case HiVentTypes.Mm1:
           return 1;
-        case HiVentTypes.Open3mm:
+        case HiVentTypes.Mm2:
+          return 2;
+        case HiVentTypes.Mm3:
           return 3;
-        case HiVentTypes.Open4mm:
+        case HiVentTypes.Mm35:
           return 4;
-        case HiVentTypes.Open5mm:
-          return 5;
-        case HiVentTypes.Open7mm:
+        case HiVentTypes.Open:
           return 6;
       }
       return 0;
@@ -723,7 +725,7 @@ namespace Common.TargetCalculator
     {
       switch (FittingSettings.FittingNalSettings.CouplerTargetType)
       {
-        case NalCouplerTargetType.Real_Ear_target:
+        case NalCouplerTargetType.REIR:
           return 0;
         default:
           return 1;
@@ -774,11 +776,11 @@ namespace Common.TargetCalculator
     {
       switch (limit)
       {
-        case NalLimiting.Live:
+        case NalLimiting.None:
           return 0;
-        case NalLimiting.OneCC:
+        case NalLimiting.WideBand:
           return 1;
-        case NalLimiting.ThreeCC:
+        case NalLimiting.MultiChannel:
           return 2;
         default:
           return 0;
@@ -812,11 +814,10 @@ namespace Common.TargetCalculator
     {
       switch (age)
       {
-        case FittingAge._0_15 :
-        case FittingAge._0_16 :
-        case FittingAge._0_17 :
-        case FittingAge._0_18 :
-        case FittingAge._0_25 :
+        case FittingAge.Years15 :
+        case FittingAge.Years16 :
+        case FittingAge.Years17 :
+        case FittingAge.Years18 :
           return 0;
       }
       return 1;
@@ -827,7 +828,7 @@ namespace Common.TargetCalculator
     {
       switch (hearingAidExperience)
       {
-        case HearingAidExperience.None:
+        case HearingAidExperience.NewUser:
           return 0;
         case HearingAidExperience.Experienced:
           return 1;
@@ -842,7 +843,7 @@ namespace Common.TargetCalculator
       {
         case HiCompressionSpeed.Fast:
           return 0;
-        case HiCompressionSpeed.Medium:
+        case HiCompressionSpeed.Dual:
           return 1;
         case HiCompressionSpeed.Slow:
           return 2;
@@ -1033,27 +1034,27 @@ namespace Common.TargetCalculator
     {
       switch (fittingCurveType)
       {
-        case FittingCurveType.REIG50:
-        case FittingCurveType.REAG50 :
-        case FittingCurveType.SPECTRUM_SOUND : 
-        case FittingCurveType.SPECTRUM_SPEECH : 
+        case FittingCurveType.REIG:
+        case FittingCurveType.REAG :
+        case FittingCurveType.REARSpl : 
+        case FittingCurveType.LtasSpl : 
         case FittingCurveType.SPECTRUM_NOISE : 
-        case FittingCurveType.SPECTRUM_SPEECH_MAX :
+        case FittingCurveType.PeakSpl :
           return GetTarget(inputLevel, fittingCurveType);
         case FittingCurveType.PredictedRecd:
           return GetPredictedRecd();
-        case FittingCurveType.PREDICTED_REUR:
+        case FittingCurveType.PredictedReug:
           return GetPredictedReur();
         case FittingCurveType.AcInSpl:
           return ACAudiogramInSpl();
         case FittingCurveType.UclInSpl:
           return UclAudiogramInSpl();
-        case FittingCurveType.TCC_COUPLER_GAIN:
-          return GetTarget(inputLevel, fittingCurveType);
-        case FittingCurveType.MPO_CHART:
-          return GetTarget(inputLevel, fittingCurveType);
         case FittingCurveType.CouplerGain:
-          // The predicted REDD is returned as the coupler gain curve.
+          return GetTarget(inputLevel, fittingCurveType);
+        case FittingCurveType.CouplerOSPL90:
+          return GetTarget(inputLevel, fittingCurveType);
+        case FittingCurveType.Redd:
+          // The predicted REDD.
           var tmpRedd = GetRedd19();
           if (tmpRedd == null)
             return null;
@@ -1076,19 +1077,19 @@ namespace Common.TargetCalculator
       if (!CanInvokeTargetsUpdated)
         return;
       // This default list covers only the curves that depend on fitting settings. The SPL
-      // audiograms and COUPLER_GAIN are not in it.
+      // audiograms and the REDD are not in it.
       if (changedCurves == null)
         changedCurves = new List<FittingCurveType>(10)
         {
           FittingCurveType.PredictedRecd,
-          FittingCurveType.PREDICTED_REUR,
-          FittingCurveType.REIG50,
-          FittingCurveType.REAG50,
-          FittingCurveType.TCC_COUPLER_GAIN,
-          FittingCurveType.MPO_CHART,
-          FittingCurveType.SPECTRUM_SOUND,
-          FittingCurveType.SPECTRUM_SPEECH,
-          FittingCurveType.SPECTRUM_SPEECH_MAX,
+          FittingCurveType.PredictedReug,
+          FittingCurveType.REIG,
+          FittingCurveType.REAG,
+          FittingCurveType.CouplerGain,
+          FittingCurveType.CouplerOSPL90,
+          FittingCurveType.REARSpl,
+          FittingCurveType.LtasSpl,
+          FittingCurveType.PeakSpl,
           FittingCurveType.SPECTRUM_NOISE
         };
       InvokeTargetsUpdated(Earside, changedCurves);

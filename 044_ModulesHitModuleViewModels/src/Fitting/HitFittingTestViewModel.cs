@@ -354,22 +354,13 @@ namespace Modules.HitModule.ViewModels.Fitting {
             // side, settings, dataset, RECD and REUG follow the current state.
             if (calculator != null)
             {
-                try
-                {
-                    calculator.Earside = earside;
-                    calculator.Settings = m_fittingSidePanelViewModel.FittingSettings;
-                    calculator.DataSet = m_hitModuleViewModel.AudDataSet;
-                    // A null RECD or REUG means no correction. This applies both when the toggle is
-                    // off and when no data exists for this ear.
-                    calculator.Recd = UseRecd ? GetRecd(earside)?.CalcRecd() : null;
-                    calculator.Reug = UseReug ? GetReug(earside)?.Points?.Select(p => new GainPoint(p.Frequency, p.Gain)).ToArray() : null;
-                }
-                catch (DllNotFoundException)
-                {
-                    // The prescription's native library is not installed: the ear has no target.
-                    calculator.Dispose();
-                    calculator = null;
-                }
+                calculator.Earside = earside;
+                calculator.Settings = m_fittingSidePanelViewModel.FittingSettings;
+                calculator.DataSet = m_hitModuleViewModel.AudDataSet;
+                // A null RECD or REUG means no correction. This applies both when the toggle is
+                // off and when no data exists for this ear.
+                calculator.Recd = UseRecd ? GetRecd(earside)?.CalcRecd() : null;
+                calculator.Reug = UseReug ? GetReug(earside)?.Points?.Select(p => new GainPoint(p.Frequency, p.Gain)).ToArray() : null;
             }
 
             // Unsubscribe the outgoing calculator before replacing it. Otherwise a discarded
@@ -431,7 +422,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
                     case TestId.HitFitting:
                         return m_curveType.FittingCurveType();
                     case TestId.HitMPO:
-                        return FittingCurveType.TargetMpo;
+                        return FittingCurveType.CouplerOSPL90;
                     default:
                         // Only the two fitting test ids map to a curve type. Any other id throws.
                         throw new ArgumentException("FittingCurveType");

@@ -708,21 +708,21 @@ namespace Common.Interfaces.Enums
     public enum Gender { Unknown, Male, Female, Other }
 
     // public enum HiCircuitType/HiTubing/HiVentType/HiType - HIT Module defines of Hearing Aid
-    public enum HiCircuitType { Undefined, WDRC, Linear, NonLinear, NoFilter, Unknown, Analog }
+    public enum HiCircuitType { Undefined, WDRC, Linear, NonLinear, Unknown, Analog }
 
-    public enum HiTubing { Undefined, None, Libby4, Libby3, Cfa2, Cfa3, No13, SixC5, SixC10, ThinTube, RITC, Unknown, LENGTH_20_MM, LENGTH_25_MM, LENGTH_30_MM, LENGTH_35_MM, LENGTH_40_MM, LENGTH_50_MM, LENGTH_60_MM, Second, Third, Fourth, Fifth, Sixth, Seventh, Eighth, Nineth, Tenth }
+    public enum HiTubing { Undefined, None, Libby4, Libby3, Cfa2, Cfa3, No13, SixC5, SixC10, ThinTube, RITC, Unknown, LENGTH_20_MM, LENGTH_25_MM, LENGTH_30_MM, LENGTH_35_MM, LENGTH_40_MM, LENGTH_50_MM, LENGTH_60_MM }
 
     /// <summary>
     /// Occluded is fixed at 2 so that Mm1 and the following members continue from 3; None shares
     /// Occluded's value, so the two names cannot be told apart by value.
     /// </summary>
-    public enum HiVentTypes { Undefined, Tight, Occluded = 2, Mm1, Mm2, Mm3, Mm35, Open, Custom, None = Occluded, Acry = 9, Close = 10, Power = 11, Tele = 12, Cros = 13, RIES = 14, Small = 15, Medium = 16, Large = 17, OpenFit = 18, Double = 19, SIZE_1 = 20, SIZE_2 = 21, SIZE_3 = 22, SIZE_4 = 23, SIZE_5 = 24, SIZE_7 = 25, ClosedMold = 26, SmallOpenEnded = 27, Open3mm = 28, Open4mm = 29, Open5mm = 30, Open7mm = 31 }
+    public enum HiVentTypes { Undefined, Tight, Occluded = 2, Mm1, Mm2, Mm3, Mm35, Open, Custom, None = Occluded, Acry = 9, Close = 10, Power = 11, Tele = 12, Cros = 13, RIES = 14, Small = 15, Medium = 16, Large = 17, OpenFit = 18, Double = 19 }
 
-    public enum HiType { Undefined, BTE, ITC, ITE, BODY, CIC_Deep, CIC_Shallow, CIC, OPEN, Unknown, RiteITERite, RiteCTE, User, RITE, RIC, OverRITE, CUSTOMIZED, RIE, RIE35, RIT }
+    public enum HiType { Undefined, BTE, ITC, ITE, BODY, CIC_Deep, CIC_Shallow, CIC, OPEN, Unknown, RiteITERite, RiteCTE, User, RITE, RIC, OverRITE, CUSTOMIZED }
     public enum HiLimiting { Undefined, None, WideBand, MultiChannel }
     public enum HiCompressionSpeed { Undefined, Slow, Fast, Dual, Unknown, Medium }
 
-    public enum HiDepth { Undefined, Standard, Deep, Shallow, Unknown, Over, Uxb, OneThird, TwoThird }
+    public enum HiDepth { Undefined, Standard, Deep, Shallow, Unknown, Over }
 
     // Reference Test and Transducer Types
     public enum InputType

@@ -344,8 +344,8 @@ namespace Modules.RemModule.ViewModels
       }
 
       /// <summary>
-      /// Returns null for the user-fit prescription, for names the manager cannot create and for a
-      /// prescription whose native library is absent. The ear's slot then holds no calculator.
+      /// Returns null for the user-fit prescription and for names the manager cannot create. The
+      /// ear's slot then holds no calculator.
       /// </summary>
       private ITargetCalculator CreateTargetCalculator(string name, Earside earside)
       {
@@ -356,16 +356,7 @@ namespace Modules.RemModule.ViewModels
          var calc = TargetCalculatorManager.CreateCalculator(name, earside);
          if (calc == null)
             return null;
-         try
-         {
-            UpdateTargetCalculator(calc, earside);
-         }
-         catch (DllNotFoundException)
-         {
-            // The prescription's native library is not installed: the ear has no target.
-            calc.Dispose();
-            return null;
-         }
+         UpdateTargetCalculator(calc, earside);
          return calc;
       }
 

@@ -20,7 +20,7 @@ namespace Common.Config.TestSettings.Rem.Fitting
         private DateTime? m_dateOfBirth;
         private ClientType m_clientType = ClientType.Infant;
         private HearingAidExperience m_hearingAudExperience = HearingAidExperience.Experienced;
-        private FittingLanguage m_fittingLanguage = FittingLanguage.English;
+        private FittingLanguage m_fittingLanguage = FittingLanguage.NonTonal;
 
         #endregion
 

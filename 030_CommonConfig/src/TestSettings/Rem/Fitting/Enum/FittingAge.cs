@@ -50,11 +50,6 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     Adult = 300,
 
     Invalid = -2,
-    _0_15 = 303,
-    _0_16 = 304,
-    _0_17 = 305,
-    _0_18 = 306,
-    _0_25 = 307,
   }
 
   public static class FittingAgeExstensions

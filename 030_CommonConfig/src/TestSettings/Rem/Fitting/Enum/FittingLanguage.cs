@@ -8,8 +8,6 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     Undefined,
     NonTonal, // e.g. English
     Tonal, // e.g. Vietnamese, Chinese
-    English,
-    Swedish,
     Invalid = -1,
   }
 }

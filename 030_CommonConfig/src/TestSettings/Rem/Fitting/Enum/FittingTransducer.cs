@@ -20,8 +20,5 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     FIO,
     Ric10Headphone,
     Ric13Headphone,
-    ReceiverInCanal,
-    RealEar,
-    InterAural,
   }
 }

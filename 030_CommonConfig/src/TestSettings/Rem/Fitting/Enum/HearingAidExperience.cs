@@ -8,7 +8,6 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     Undefined,
     Experienced,
     NewUser,
-    None,
     New,
     Invalid = -1,
   }

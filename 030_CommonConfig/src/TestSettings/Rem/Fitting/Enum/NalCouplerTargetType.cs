@@ -9,8 +9,6 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     REIR,
     REAR,
     Adult,
-    HighPlusFat,
-    Real_Ear_target,
     Invalid = -1,
   }
 }

@@ -11,12 +11,6 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     MultiChannel,
     Off,
     SSPL90,
-    Live,
-    OneCC,
-    ThreeCC,
-    MPOAudiometric,
-    MPOAcoustic,
-    MPOAcousticAndAudiometric,
     Invalid = -1,
     Wideband = WideBand,
   }

@@ -17,11 +17,5 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     REDD,
     REAR,
     AlwaysGainRef60,
-    RIEwithDome,
-    TransducerAndEarPiece,
-    NalNl1Coupler,
-    NalNl1Coupler_fitting_2cc,
-    NalNl2Coupler,
-    NalNl2Coupler_fitting_2cc,
   }
 }
