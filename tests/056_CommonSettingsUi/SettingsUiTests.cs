@@ -11,12 +11,15 @@ using Common.Config.TestSettings.Aud.ToneAudiometry;
 using Common.Interfaces.Access;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
+using Common.Localization.Properties;
 using Common.SettingsUi;
 using Common.SettingsUi.ViewModels;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Services;
+using Tests.AudModule;
 using Tests.CommonConfig;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.CommonSettingsUi
@@ -252,6 +255,31 @@ namespace Tests.CommonSettingsUi
             var last = new ListCheckboxViewModel<ObservableCollection<int>, int>(outputs, 1) { CanBeEmpty = false };
             last.IsChecked = false;
             Assert.True(last.IsChecked);
+        }
+    }
+
+    /// <summary>The setup pages of a module that the Studio opens.</summary>
+    [Collection(StudioStart.Collection)]
+    public class ModuleSettingsPagesTests
+    {
+        [Fact]
+        public void TheAudModulesSettingsButtonOpensItsPagesAndTheToneSignalsRowOffersTheSignalsOfItsOwnAttribute()
+        {
+            using var aud = new AudStudio();
+            aud.Aud.CommonActions.Single(a => a.Description == Resources.Show_settings).Command.Execute(null);
+
+            Assert.True(aud.Aud.IsShowingSetup);
+            var rows = aud.Aud.Setups.SelectMany(s => s.SetupTabs ?? new List<ISetupTab>()).OfType<GenericSetupTabViewModel>()
+                .SelectMany(t => t.SetupPage.ViewModels).OfType<BaseSettingViewModel>().ToList();
+            var tone = rows.Where(r => r.PropertyInfo.DeclaringType == typeof(ToneSignalSettings)).ToList();
+            var signals = (ListCheckboxSettingViewModel)tone.Single(r => r.PropertyInfo.Name == nameof(ToneSignalSettings.Signals));
+            Assert.Equal(new[] { (SignalType.PedN, true), (SignalType.Narrowband, true) },
+                signals.Values.Cast<ListCheckboxViewModel<AsyncObservableCollection<SignalType>, SignalType>>().Select(v => ((SignalType)v.Value, v.IsChecked)));
+            Assert.Equal(new object[] { SignalType.Tone, SignalType.Warble, SignalType.PedN, SignalType.Narrowband }, tone.Single(r => r != signals).AvailableValues);
+            // The other checkbox and combo rows (the automatic test's frequencies, levels, steps, methods) offer their choices.
+            var others = rows.Where(r => r != signals && (r is ListCheckboxSettingViewModel || r is ComboBoxSettingViewModel)).ToList();
+            Assert.Equal(22, others.Count);
+            Assert.All(others, r => Assert.NotEmpty(r.AvailableValues));
         }
     }
 }

@@ -86,8 +86,9 @@ namespace Common.SettingsUi.ViewModels
 
 
             // Sources of choices are tried in a fixed order: a named property, then a resolver, a
-            // list, a range, and last the enum members; only the first one present is used.
-            var availableValuesPropertyAttr = GetAttribute<AvailableValuesPropertyAttribute>();
+            // list, a range, and last the enum members; only the first one present is used. A list
+            // declared on an overriding property comes before the named property it inherits.
+            var availableValuesPropertyAttr = m_propertyInfo.IsDefined(typeof(AvailableValuesListAttribute), false) ? null : GetAttribute<AvailableValuesPropertyAttribute>();
             if (availableValuesPropertyAttr != null)
             {
                 m_availableValuesPropertyName = availableValuesPropertyAttr.PropertyName;
