@@ -291,9 +291,10 @@ namespace Cores.Hit
             TestSignal.OutputType = OutputType.SlmOut1;
             OpenFitControl.IsActive = false;
             // A calibration sweep always spans 125 Hz up to maxFrequency and ignores the
-            // configured start frequency.
+            // configured start frequency; its tones are measured from there.
             m_sweep.MinFrequency = 125;
             m_sweep.MaxFrequency = maxFrequency;
+            m_rmsMeasurement[0].MinFrequency = m_rmsRegulatorMeasurement[0].MinFrequency = m_sweep.MinFrequency;
             foreach (var measurement in CalibratorMeasurement)
             {
                 measurement.Mode = Cores.Core.RemHit.CalibratorMeasurement.CalibratorMode.Generate;

@@ -10,7 +10,9 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Targets;
+using Common.Localization.Properties;
 using Modules.HitModule.ViewModels;
+using Modules.HitModule.ViewModels.Common;
 using Modules.HitModule.ViewModels.Fitting;
 using Modules.HitModule.ViewModels.Tests;
 using Seldavex.MvvmTools.Helpers.Interfaces;
@@ -118,6 +120,36 @@ namespace Tests.HitModule
             Assert.Equal(measured.Points.Select(p => (p.Frequency, Math.Round(p.Output, 1))), read.Points.Select(p => (p.Frequency, Math.Round(p.Output, 1))));
             Assert.Equal(60, read.Conditions.Level);
             Assert.Equal(steps, Curve<InputOutputCurveData>(hit, earside, TestId.InputOutput).Points.Select(p => (p.Input, Math.Round(p.Output))));
+        }
+
+        [Fact]
+        public void TheToneSweepCalibrationFromTheModulesActionAfterAnOspl90TestTakesItsPointsAndEnds()
+        {
+            using var studio = new StudioStart();
+            studio.Start("Demo");
+            studio.NewClient();
+            var hit = OpenHit(studio);
+            var wrapper = hit.VisibleTests.OfType<HitTestWrapperViewModel>().Single();
+            hit.SelectedTest = wrapper;
+            Run(wrapper, wrapper.Tests.Single(t => t.TestId == TestId.Ospl90));
+
+            // The user starts the calibration in its dialog and closes it when it has ended: each tone,
+            // regulated to the calibration level, gives its point within the harness's wait.
+            var core = hit.HitControl.HitCore;
+            studio.Dialogs.Answer = dialog =>
+            {
+                ((ToneSweepCalibrationViewModel)dialog).StartCommand.Execute(null);
+                for (var taken = 0; core.IsRunning; taken = core.SweepCalibration?.Count ?? 0)
+                    StudioStart.WaitFor(() => !core.IsRunning || core.SweepCalibration?.Count > taken);
+                return ButtonType.Close;
+            };
+            hit.ExtraActions.Single(a => a.Description == Resources.HitModuleViewModel_HitModuleViewModel_Open_Tone_Sweep_calibration).Command.Execute(null);
+
+            // Its 161 tones from 125 Hz to the 12500 Hz of the settings, kept as the device's calibration.
+            Assert.False(core.IsRunning);
+            var points = core.HitCalibration.ToneSweepCalibration;
+            Assert.Equal(161, points.Length);
+            Assert.Equal((125, 12500), (points.First().Frequency, points.Last().Frequency));
         }
     }
 }
