@@ -8,27 +8,16 @@ public partial class VROAWrapper
 	/// <summary>
 	/// Opens the VROA engine on the given port, with a hidden host window owned by the main window
 	/// for its messages; the engine's callbacks then go to this wrapper. Returns false when the
-	/// engine cannot be opened (or is not installed).
+	/// engine refuses to open.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	public bool Open(IntPtr hWndParent, int port)
 	{
 		Close();
-		try
-		{
-			NativeMethods.Current = this;
-			RegisterCallbacks();
-			m_hWnd = NativeMethods.CreateWindowExW(0, "STATIC", "VROA", 0, 0, 0, 0, 0, hWndParent, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
-			m_isOpen = NativeMethods.OpenVROA(m_hWnd.ToInt32(), port) != 0;
-		}
-		catch (DllNotFoundException)
-		{
-			m_isOpen = false;
-		}
-		catch (EntryPointNotFoundException)
-		{
-			m_isOpen = false;
-		}
+		NativeMethods.Current = this;
+		RegisterCallbacks();
+		m_hWnd = NativeMethods.CreateWindowExW(0, "STATIC", "VROA", 0, 0, 0, 0, 0, hWndParent, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+		m_isOpen = NativeMethods.OpenVROA(m_hWnd.ToInt32(), port) != 0;
 
 		if (!m_isOpen)
 		{

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
@@ -24,6 +25,13 @@ namespace Tests.Shims
         public MonoTestFramework(IMessageSink messageSink) : base(messageSink)
         {
             PresentationCoreTypeName.Ensure();
+            // xunit runs shadow copies, and Mono looks for a DllImport's library beside the declaring
+            // assembly, keeping a failed lookup for the process: before any test, the VROA engine's
+            // stand-in goes beside the wrapper's copy, as it lies beside it in bin/.
+            var engine = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "svroa.dll");
+            var copy = Path.Combine(Path.GetDirectoryName(typeof(Modules.VROA.VROAWrapper.VROAWrapper).Assembly.Location), "svroa.dll");
+            if (File.Exists(engine) && !File.Exists(copy))
+                File.Copy(engine, copy);
         }
     }
 
@@ -38,7 +46,8 @@ namespace Tests.Shims
     /// interop handle; the elements that views name; brushes and geometries (freezables that are not
     /// frozen), bindings that keep their source and path (an element's SetBinding binds nothing), the
     /// visibility property and layout setters that a graph canvas sets, the minimum size that a print
-    /// element reads; MessageBox.Show (also with title, buttons and icon), which shows nothing;
+    /// element reads; the VRA reward window (its video element, Escape key and close); MessageBox.Show
+    /// (also with title, buttons and icon), which shows nothing;
     /// Keyboard.IsKeyDown; the document types of 018's JournalData (an empty document).
     /// It is called by MonoTestFramework, before any test type is loaded. WindowsBase is Mono's own,
     /// completed by Shims/Mono.
@@ -92,6 +101,10 @@ namespace Tests.Shims
             cctor.Emit(OpCodes.Stsfld, visibilityProperty);
             cctor.Emit(OpCodes.Ret);
             Method(uiElement, "set_SnapsToDevicePixels", typeof(void), typeof(bool));
+            // The VRA reward window's Escape key.
+            var keyArgs = module.DefineType("System.Windows.Input.KeyEventArgs", TypeAttributes.Public);
+            Method(keyArgs, "get_Key", typeof(System.Windows.Input.Key));
+            Method(uiElement, "add_PreviewKeyDown", typeof(void), Delegate(module, "System.Windows.Input.KeyEventHandler", typeof(object), keyArgs.CreateType()));
             Class(module, "System.Windows.SizeChangedInfo");
             uiElement.DefineDefaultConstructor(MethodAttributes.Public);
             uiElement.CreateType();
@@ -265,7 +278,7 @@ namespace Tests.Shims
                 "Primitives.RangeBase:Control", "Slider:Primitives.RangeBase", "ProgressBar:Primitives.RangeBase",
                 "Panel:FrameworkElement", "Canvas:Panel", "Grid:Panel", "StackPanel:Panel", "DockPanel:Panel", "WrapPanel:Panel",
                 "Decorator:FrameworkElement", "Border:Decorator", "Viewbox:Decorator", "TextBlock:FrameworkElement", "Image:FrameworkElement",
-                "ContentPresenter:FrameworkElement", "Primitives.Popup:FrameworkElement",
+                "ContentPresenter:FrameworkElement", "Primitives.Popup:FrameworkElement", "MediaElement:FrameworkElement",
             })
             {
                 var names = pair.Split(':');
@@ -316,6 +329,8 @@ namespace Tests.Shims
             Method(windowBuilder, "set_Icon", typeof(void), imageSource);
             Method(windowBuilder, "Show", typeof(void));
             Method(windowBuilder, "Hide", typeof(void));
+            Method(windowBuilder, "Close", typeof(void));
+            Method(windowBuilder, "add_Closed", typeof(void), typeof(EventHandler));
             Method(windowBuilder, "OnSourceInitialized", MethodAttributes.Family | MethodAttributes.Virtual, typeof(void), typeof(EventArgs));
             var window = windowBuilder.CreateType();
             // The main window, which the audiometer API asks the application for (there is none).

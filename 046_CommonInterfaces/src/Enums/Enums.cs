@@ -678,7 +678,7 @@ namespace Common.Interfaces.Enums
     public enum WrCalculationMethod { Undefined, FirstAbove, Aproximate, BestScore, Upper, Interpolation, Closest }
     public enum AutoAudiometryTestMethod { Undefined, Ascending, Bracketing, ThreeMinuteTest, ContinuousTest }
 
-    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, Tested, Reviewed, Invalid, Present, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, OverMax, Cleared, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable, Valid = Heard, Normal = Heard }
+    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, Tested, Reviewed, Invalid, Present, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable, Valid = Heard, Normal = Heard }
 
     /// <summary>
     /// Left and Right are 0 and 1, so they can be used directly as array indices; Undefined is -1

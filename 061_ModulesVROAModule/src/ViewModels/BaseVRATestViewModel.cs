@@ -154,6 +154,11 @@ namespace Modules.VROAModule.ViewModels
                     return;
                 }
                 m_dataSet = value;
+                // The run's log is kept with the test's data, where the session list's log command reads it.
+                if (m_dataSet?.TestLogData != null)
+                {
+                    TestLog = m_dataSet.TestLogData;
+                }
                 m_audiogramCurveViewModels.BaseCollection = m_dataSet;
                 OnPropertyChanged();
                 UpdateSessionList();

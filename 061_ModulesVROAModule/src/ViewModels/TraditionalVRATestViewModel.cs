@@ -1344,13 +1344,13 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
                 StorePointCommand.Execute(AudStatus.Heard);
                 return true;
             case Commands.StorePointNo:
-                StorePointCommand.Execute(AudStatus.NotTested);
+                StorePointCommand.Execute(AudStatus.DidNotTest);
                 return true;
             case Commands.StorePointNR:
                 StorePointCommand.Execute(AudStatus.NoResponse);
                 return true;
             case Commands.StorePointOther:
-                StorePointCommand.Execute(AudStatus.OverMax);
+                StorePointCommand.Execute(AudStatus.CouldNotTest);
                 return true;
             // Reward commands fall through to the base handler instead of returning, so the base
             // can act on them as well. PresentRewardForNone also shows on all screens.

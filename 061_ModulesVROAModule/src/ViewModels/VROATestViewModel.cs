@@ -472,7 +472,7 @@ namespace Modules.VROAModule.ViewModels
             return audiogram;
         }
         
-        private void StorePoint(Earside earside, int frequency, int level, AudStatus status = AudStatus.Cleared)
+        private void StorePoint(Earside earside, int frequency, int level, AudStatus status = AudStatus.Heard)
         {
             // For a binaural request the current Earside property picks the curve rather than the
             // BINAURAL argument. The curve is created when it does not exist yet, so the lookup

@@ -140,6 +140,9 @@ namespace Modules.VROAModule.ViewModels
         protected override void ActivateHardware(bool suspended)
         {
             base.ActivateHardware(suspended);
+            // The first activation makes the outputs here, before BaseAudViewModel.Activate would.
+            if (this.m_outputsViewModel == null)
+                this.m_outputsViewModel = new OutputsViewModel(m_audSettings.GeneralAudSettings.TransducerSettings, this);
 
             // select the output that matches the default out of the available options
             this.m_outputsViewModel.SelectedOutputViewModel = this.m_outputsViewModel.AvailableOutputs.FirstOrDefault(n => n.OutputType == this.VRACommonSettings.DefaultOutputType) ??

@@ -104,7 +104,7 @@ namespace Modules.VROAModule.Print.ViewModels
 
         private void LoadData()
         {
-            var vroaDataSet = m_vroaSession?.FirstOrDefault(n => n.TestId == TestId.VROA) as VROADataSet;
+            var vroaDataSet = m_vroaSession?.FirstOrDefault(n => n.TestId == TestId.TraditionalVRA) as VROADataSet;
             if (vroaDataSet == null || !vroaDataSet.Any())
             {
                 return;
@@ -118,7 +118,7 @@ namespace Modules.VROAModule.Print.ViewModels
             m_loggingViewModel.DataSet = vroaDataSet;
             m_loggingViewModel.HideExtraData = m_hideExtraData;
             m_loggingViewModel.FrequenciesFilter = SelectedFrequencies.Where(s => s.IsSelected).Select(f => f.Frequency).ToList();
-            m_loggingViewModel.TransducersFilter = SelectedTransducers.Where(s => s.IsSelected).Select(f => f.TransducerType).ToList();
+            m_loggingViewModel.TransducersFilter = SelectedTransducers?.Where(s => s.IsSelected).Select(f => f.TransducerType).ToList();
             m_loggingViewModel.EarsFilter = new List<Earside>(1){m_selectedEarside};
         }
 
