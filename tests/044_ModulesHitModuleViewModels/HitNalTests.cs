@@ -15,7 +15,6 @@ namespace Tests.HitModule
         public void NalNl2DrawsTheCouplerGainAndOspl90TargetsOfTheFittingAndMpoTests()
         {
             using var studio = new StudioStart();
-            RemModuleTests.CopyNalLibraries();
             studio.Start("Demo");
             studio.NewClient();
             RemModuleTests.AddAudiogram(studio, (250, 30), (500, 40), (1000, 50), (2000, 60), (4000, 70));

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Common.Config.TestSettings.Rem.Fitting.Enum;
 using Common.ElvaNia.Module.ViewModels.Rem;
@@ -17,19 +16,9 @@ namespace Tests.RemModule
     /// <summary>The NAL prescriptions on the stand-ins of their native libraries (stubs/NAL), and the DSL target's redraw.</summary>
     public partial class RemModuleTests
     {
-        /// <summary>xunit runs shadow copies, and Mono looks for the NAL libraries beside CommonTargetCalculator.dll.</summary>
-        internal static void CopyNalLibraries()
-        {
-            var shadow = Path.GetDirectoryName(typeof(TargetCalculatorManager).Assembly.Location);
-            foreach (var library in new[] { "NAL-NL2.dll", "NALNL1v150.dll" })
-                if (!File.Exists(Path.Combine(shadow, library)))
-                    File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, library), Path.Combine(shadow, library));
-        }
-
         /// <summary>The Studio with the demo device, a client with an audiogram, REM open.</summary>
         private static RemViewModel OpenRem(StudioStart studio)
         {
-            CopyNalLibraries();
             studio.Start("Demo");
             studio.NewClient();
             AddAudiogram(studio, (250, 30), (500, 40), (1000, 50), (2000, 60), (4000, 70));
