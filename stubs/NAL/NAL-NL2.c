@@ -5,24 +5,6 @@
  * DllImport name) when not building on Windows (058's project). */
 #include "nal_rule.h"
 
-int GetREDDindiv(double *redd, int defValues)
-{
-    int i;
-    for (i = 0; i < NAL_BANDS; i++)
-        redd[i] = nal_redd(i);
-    return 0;
-}
-
-int GetREDDindiv9(double *redd, int defValues)
-{
-    double r[NAL_BANDS];
-    GetREDDindiv(r, defValues);
-    nal_to9(redd, r);
-    return 0;
-}
-
-int SetREDDindiv(double *redd, int defValues) { nal_store(nal.redd, &nal.haveRedd, redd); return 0; }
-
 int setBWC(int channels, double *crossOver) { nal.channels = channels; return 0; }
 
 int SetRECDindiv(double *recd) { nal_store(nal.recdT, &nal.haveRecdT, recd); return 0; }

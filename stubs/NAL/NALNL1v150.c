@@ -83,24 +83,6 @@ int getMPO(double *mpo, int type, int *ac, int *bc, int channels, int limiting)
     return 0;
 }
 
-int GetREDDindiv(double *redd, int defValues)
-{
-    int i;
-    for (i = 0; i < NAL_BANDS; i++)
-        redd[i] = nal_redd(i);
-    return 0;
-}
-
-int GetREDDindiv9(double *redd, int defValues)
-{
-    double r[NAL_BANDS];
-    GetREDDindiv(r, defValues);
-    nal_to9(redd, r);
-    return 0;
-}
-
-int SetREDDindiv(double *redd, int defValues) { nal_store(nal.redd, &nal.haveRedd, redd); return 0; }
-
 /* calcCh (bool[]) is not read: its element size is the marshaller's choice. */
 int CompressionThreshold(double *ct, int bandWidth, int selection, int wbct, int aidType, int direction, int mic, void *calcCh)
 {

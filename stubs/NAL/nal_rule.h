@@ -162,3 +162,22 @@ static void nal_store(double *dest, int *have, const double *src)
     if (src)
         memcpy(dest, src, sizeof(double) * NAL_BANDS);
 }
+
+/* The REDD entry points, which both libraries export alike. */
+int GetREDDindiv(double *redd, int defValues)
+{
+    int i;
+    for (i = 0; i < NAL_BANDS; i++)
+        redd[i] = nal_redd(i);
+    return 0;
+}
+
+int GetREDDindiv9(double *redd, int defValues)
+{
+    double r[NAL_BANDS];
+    GetREDDindiv(r, defValues);
+    nal_to9(redd, r);
+    return 0;
+}
+
+int SetREDDindiv(double *redd, int defValues) { nal_store(nal.redd, &nal.haveRedd, redd); return 0; }
