@@ -29,7 +29,7 @@ namespace Common.TargetCalculator
 				case FittingCurveType.REIG:
 				case FittingCurveType.CouplerOSPL90:
 				case FittingCurveType.APD60:
-				case FittingCurveType.Recd:
+				case FittingCurveType.PredictedRecd:
 				case FittingCurveType.Conversational:
 				case FittingCurveType.FullOn:
 				case FittingCurveType.Loud:

@@ -3,6 +3,8 @@ using System.Linq;
 using Common.ElvaNia.Module.ViewModels.Rem;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
+using Common.Interfaces.Targets;
+using Common.TargetCalculator;
 using Modules.BaseModule;
 using Modules.RemModule.ViewModels;
 using Seldavex.MvvmTools.Commands;
@@ -67,6 +69,14 @@ namespace Tests.RemModule
             rem.SelectedTest = rem.RecdTestViewModel;
             Assert.Equal(edited, Recd(rem, Earside.Right));
             Assert.All(Recd(rem, Earside.Left), r => Assert.Equal(3, r));
+
+            // The right ear's RECD predicted by its prescription (NAL-NL2), drawn as the module gives it.
+            Target(rem, TestId.REIG, FittingPrescriptionType.NalNl2);
+            rem.SelectedTest = rem.RecdTestViewModel;
+            studio.Dialogs.AnswerMessage = text => ButtonType.Right;
+            rem.RecdTestViewModel.PredictCommand.Execute(null);
+            var predicted = rem.GetTargetCalculator(Earside.Right.Index()).CalculateTarget(FittingCurveType.PredictedRecd);
+            Assert.Equal(predicted.Select(p => Math.Round(p.Gain, 6)), Recd(rem, Earside.Right));
         }
     }
 }

@@ -33,6 +33,8 @@ namespace Tests.Shims
     public class AnsweringDialogs : IDialogHelper
     {
         public Func<IDialogViewModel, ButtonType> Answer = d => ButtonType.Cancel;
+        /// <summary>The button pressed in a message dialog of several buttons, given its text.</summary>
+        public Func<string, ButtonType> AnswerMessage = text => ButtonType.Cancel;
         public List<string> Messages { get; } = new List<string>();
 
         public ButtonType ShowDialog(IDialogViewModel viewModel)
@@ -60,7 +62,7 @@ namespace Tests.Shims
         public MessageBoxResult ShowMessageBoxWithTimeout(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null, TimeSpan? timeout = null) => ShowMessageBox(title, text);
         public MessageBoxResult ShowMessageBoxWindow(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null) => ShowMessageBox(title, text);
         public MessageBoxResult ShowMessageBoxFromNonUiThread(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null) => ShowMessageBox(title, text);
-        public ButtonType ShowMessageDialog(string title, string text, IList<DialogButton> buttons, UIElement icon = null) => ButtonType.Cancel;
+        public ButtonType ShowMessageDialog(string title, string text, IList<DialogButton> buttons, UIElement icon = null) => AnswerMessage(text);
         public bool ShowInputBox(ref string text, string title = null, string textTitle = null, Func<string, bool> validator = null, UIElement icon = null) => false;
         public event WindowShownDelegate WindowShown;
         public void ShowWindow(IWindowViewModel viewModel = null, Rect? rect = null) { }

@@ -81,7 +81,6 @@ public enum FittingCurveType {
 	/// Real ear to dial difference
 	/// </summary>
 	Redd,
-	Recd,
 	DefaultRealEarUnaidedGain,
 	OriginalTargetFirstUnitMeasurement,
 	OriginalTargetAllUnitMeasurement,

@@ -130,12 +130,12 @@ namespace Modules.RemModule.ViewModels.Recd
             {
                 if (earside.Includes(i))
                 {
-                    var curve = m_remViewModel.GetTargetCalculator(i)?.CalculateTarget(FittingCurveType.Recd);
+                    var curve = m_remViewModel.GetTargetCalculator(i)?.CalculateTarget(FittingCurveType.PredictedRecd);
                     if (curve == null)
                     {
                         // With no calculator for this ear, a half-gain calculator is made so a
                         // predicted curve can still be produced.
-                        curve = m_remViewModel.CreateTargetCalculator(FittingPrescriptionType.HalfGain, i.ToEarside())?.CalculateTarget(FittingCurveType.Recd);
+                        curve = m_remViewModel.CreateTargetCalculator(FittingPrescriptionType.HalfGain, i.ToEarside())?.CalculateTarget(FittingCurveType.PredictedRecd);
                     }
                     var recdCurveData = GetStoredRecdCurveData(i.ToEarside());
                     // A null curve is passed through as null when neither calculator gives a
