@@ -4,7 +4,6 @@ using Common.ElvaNia.Module.ViewModels.Rem;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Targets;
-using Common.TargetCalculator;
 using Modules.BaseModule;
 using Modules.RemModule.ViewModels;
 using Seldavex.MvvmTools.Commands;
