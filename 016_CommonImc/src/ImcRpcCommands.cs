@@ -245,8 +245,8 @@ namespace Common.Imc
             switch (request.limiting.ToLower())
             {
                 case "off":
-                default: { fittingSettings.FittingNalSettings.Limiting = NalLimiting.Off; break; }
-                case "wideband": { fittingSettings.FittingNalSettings.Limiting = NalLimiting.Wideband; break; }
+                default: { fittingSettings.FittingNalSettings.Limiting = NalLimiting.None; break; }
+                case "wideband": { fittingSettings.FittingNalSettings.Limiting = NalLimiting.WideBand; break; }
                 case "multichannel": { fittingSettings.FittingNalSettings.Limiting = NalLimiting.MultiChannel; break; }
             }
 

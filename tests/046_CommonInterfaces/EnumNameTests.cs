@@ -29,7 +29,7 @@ namespace Tests.CommonInterfaces
                 typeof(SignalType), typeof(CustomSignalType), typeof(TestId), typeof(TransducerType),
                 typeof(Common.Interfaces.Playlists.SpeechMaterialType), typeof(Common.Interfaces.Targets.FittingCurveType),
                 typeof(global::Noah.NoahHelper).Assembly.GetType("Noah.Enums.NoahDataTypeCode", true),
-                typeof(FittingAge), typeof(RecdType), typeof(FittingVerificationSignal), typeof(ScreenSide), typeof(SymbolKey),
+                typeof(FittingAge), typeof(RecdType), typeof(NalLimiting), typeof(FittingVerificationSignal), typeof(ScreenSide), typeof(SymbolKey),
                 typeof(EnvSensorType), typeof(Common.SuiteTools.JsonTools.Flags)
             };
             var wrong = from type in types

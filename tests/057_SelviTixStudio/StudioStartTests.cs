@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
+using Common.Data.Common;
 using Common.Interfaces.Enums;
+using Common.Interfaces.ModuleInterface;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using SelviTix.Studio.ViewModels;
 using SelviTix.Studio.ViewModels.Setup;
@@ -55,6 +57,22 @@ namespace Tests.SelviTixStudio
             main = studio.Restart();
             studio.FindClient("jane");
             Assert.Equal("Doe", main.Database.SelectedClient?.LastName);
+        }
+
+        [Fact]
+        public void ANewSessionGivesEachModuleOfTheClientFreshEmptySessions()
+        {
+            using var studio = new StudioStart();
+            IModuleController main = studio.Start();
+            studio.NewClient();
+            var open = DatabaseManager.Sessions.ToList();
+            Assert.NotEmpty(open);
+
+            main.NewSession();
+
+            var fresh = DatabaseManager.Sessions.ToList();
+            Assert.Equal(open.Select(s => (s.ModuleId, s.Earside)).OrderBy(p => p), fresh.Select(s => (s.ModuleId, s.Earside)).OrderBy(p => p));
+            Assert.All(fresh, s => Assert.False(open.Contains(s) || s.HasData));
         }
     }
 }

@@ -236,7 +236,7 @@ namespace Common.Data.Common
         {
             // The module and ear pairs come from the sessions shown now. Each one gets a fresh
             // empty session after the save question.
-            var modules = Sessions.Select(s => s.ModuleId);
+            var modules = Sessions.Select(s => s.ModuleId).Distinct().ToList();
 
             // only when everything saved, or user decide not saved
             if (!SaveUnsavedSessions())

@@ -9,9 +9,7 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     None,
     WideBand,
     MultiChannel,
-    Off,
     SSPL90,
     Invalid = -1,
-    Wideband = WideBand,
   }
 }
