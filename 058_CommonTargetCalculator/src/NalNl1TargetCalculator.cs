@@ -47,6 +47,7 @@ namespace Common.TargetCalculator
          FittingCurveType.AcInSpl,
          FittingCurveType.UclInSpl,
          FittingCurveType.CouplerGain,
+         FittingCurveType.CouplerSpl,
          FittingCurveType.CouplerOSPL90,
          FittingCurveType.Redd
       })
@@ -313,6 +314,8 @@ namespace Common.TargetCalculator
 
                   break;
 
+               // CouplerSpl is the coupler gain too: its caller (HIT's Spl view) adds the input level.
+               case FittingCurveType.CouplerSpl:
                case FittingCurveType.CouplerGain:
                   var tube = ConvertTubingEnum(HearingAidSettings.Tubing);
                   var vent = ConvertVentoutEnum(HearingAidSettings.VentSize);
@@ -570,6 +573,7 @@ namespace Common.TargetCalculator
             case FittingCurveType.AcInSpl:
                return NalNl1Imports.TARGET_TYPE.REAG;
             case FittingCurveType.CouplerGain:
+            case FittingCurveType.CouplerSpl:
             case FittingCurveType.CouplerOSPL90:
                return NalNl1Imports.TARGET_TYPE.TWOCCGAIN;
             default:
@@ -757,6 +761,7 @@ namespace Common.TargetCalculator
             case FittingCurveType.PeakSpl:
             case FittingCurveType.LtasSpl:
             case FittingCurveType.CouplerGain:
+            case FittingCurveType.CouplerSpl:
             case FittingCurveType.CouplerOSPL90:
                return GetTarget(inputLevel, fittingCurveType);
             case FittingCurveType.PredictedRecd:
@@ -804,6 +809,7 @@ namespace Common.TargetCalculator
                FittingCurveType.REIG,
                FittingCurveType.REAG,
                FittingCurveType.CouplerGain,
+               FittingCurveType.CouplerSpl,
                FittingCurveType.CouplerOSPL90,
                FittingCurveType.REARSpl,
                FittingCurveType.AidedGainForClientFitting,

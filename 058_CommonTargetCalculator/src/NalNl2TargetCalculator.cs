@@ -63,6 +63,7 @@ namespace Common.TargetCalculator
           FittingCurveType.AcInSpl,
           FittingCurveType.UclInSpl,
           FittingCurveType.CouplerGain, 
+          FittingCurveType.CouplerSpl,
           FittingCurveType.CouplerOSPL90,
           FittingCurveType.Redd
         })
@@ -372,6 +373,8 @@ namespace Common.TargetCalculator
             NalNl2Imports.Speech_o_Gram_NL2(new double[19], new double[19], new double[19], redd, reddIn, reug, 
               inputLevel, limit, noOfBandwidthCompressors, position, orientation, recd, numberOfHa);
             break;
+          // CouplerSpl is the coupler gain too: its caller (HIT's Spl view) adds the input level.
+          case FittingCurveType.CouplerSpl:
           case FittingCurveType.CouplerGain:
             NalNl2Imports.TccCouplerGain_NL2(
               redd, reddIn, reug, inputLevel, limit, noOfBandwidthCompressors, orientation, position,
@@ -553,6 +556,7 @@ namespace Common.TargetCalculator
         case  FittingCurveType.PeakSpl:
           return NalNl2Imports.TARGET_TYPE.REAG;
         case  FittingCurveType.CouplerGain:
+        case FittingCurveType.CouplerSpl:
         case FittingCurveType.CouplerOSPL90:
           return NalNl2Imports.TARGET_TYPE.TWOCCGAIN;
         default:
@@ -1050,6 +1054,7 @@ namespace Common.TargetCalculator
         case FittingCurveType.UclInSpl:
           return UclAudiogramInSpl();
         case FittingCurveType.CouplerGain:
+        case FittingCurveType.CouplerSpl:
           return GetTarget(inputLevel, fittingCurveType);
         case FittingCurveType.CouplerOSPL90:
           return GetTarget(inputLevel, fittingCurveType);
@@ -1086,6 +1091,7 @@ namespace Common.TargetCalculator
           FittingCurveType.REIG,
           FittingCurveType.REAG,
           FittingCurveType.CouplerGain,
+          FittingCurveType.CouplerSpl,
           FittingCurveType.CouplerOSPL90,
           FittingCurveType.REARSpl,
           FittingCurveType.LtasSpl,

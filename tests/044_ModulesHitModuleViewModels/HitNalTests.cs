@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Common.ElvaNia.Module.ViewModels.Rem;
 using Common.Interfaces.Enums;
@@ -12,7 +13,7 @@ namespace Tests.HitModule
     public partial class HitModuleTests
     {
         [Fact]
-        public void NalNl2DrawsTheCouplerGainAndOspl90TargetsOfTheFittingAndMpoTests()
+        public void NalNl2DrawsTheCouplerGainSplAndOspl90TargetsOfTheFittingAndMpoTests()
         {
             using var studio = new StudioStart();
             studio.Start("Demo");
@@ -30,6 +31,20 @@ namespace Tests.HitModule
                 // The gain an aid needs depends on the input level (the predicted REDD does not).
                 Assert.Equal(targets.Length, targets.Select(t => (t.Earside, t.Levels.Sum())).Distinct().Count());
             }
+            // The Spl view's targets, the current level's too, are the coupler gains plus their input level, after a change of the aid as well.
+            var fitting = hit.VisibleTests.OfType<HitFittingTestWrapperViewModel>().Single(t => t.TestId == TestId.HitFitting);
+            hit.SelectedTest = fitting;
+            var vm = fitting.FittingTestViewModel;
+            hit.HitSettings.HitFittingSettings.ShowTargetForCurrentLevel = true;
+            Func<double[][]> at65 = () => vm.Targets.Cast<TargetCurveViewModel>().Where(t => t.InputLevel == 65 && t.Earside == vm.Earside).Select(t => t.Levels).ToArray();
+            var gain = at65();
+            vm.ToggleCurveType();
+            Assert.Equal(new[] { gain[0].Select(l => l + 65), gain[0].Select(l => l + 65) }, at65());
+            hit.FittingSettings.GetHearingAidSettings(vm.Earside).IsBinaural = true;
+            var spl = at65();
+            vm.ToggleCurveType();
+            Assert.NotEqual(gain, at65());
+            Assert.Equal(spl, at65().Select(g => g.Select(l => l + 65)));
         }
     }
 }

@@ -451,7 +451,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
                 {
                     // The current-level curve follows m_level, so it moves with the Level setter
                     // rather than with the configured target levels.
-                    m_currentLevelTarget[index] = new TargetCurveViewModel(FittingCurveType.TargetCurrentLevel, m_targetCalculator[index], m_level, index.ToEarside(), true, CurveType == HitCurveType.Spl);
+                    m_currentLevelTarget[index] = new TargetCurveViewModel(FittingCurveType, m_targetCalculator[index], m_level, index.ToEarside(), true, CurveType == HitCurveType.Spl);
                 }
 
                 collection.Add(m_currentLevelTarget[index]);
@@ -483,9 +483,9 @@ namespace Modules.HitModule.ViewModels.Fitting {
 
         private void OnTargetCalculatorTargetsUpdated(Earside earside, IList<FittingCurveType> fittingCurveTypes)
         {
-            // Only updates that touch the current-level target trigger a rebuild of that ear.
-            // Other curve-type updates are ignored here.
-            if (fittingCurveTypes.Contains(FittingCurveType.TargetCurrentLevel))
+            // Only updates that touch the view's curve type (the current-level target's too)
+            // trigger a rebuild of that ear. Other curve-type updates are ignored here.
+            if (fittingCurveTypes.Contains(FittingCurveType))
                 UpdateTargets(earside);
         }
 

@@ -98,7 +98,6 @@ public enum FittingCurveType {
 	DefaultRealEarUnaidedGainPresentation,
 	PrescriptivePressCorrectedAddedGain,
 	DslTarget_LKO_MPO,
-	TargetCurrentLevel,
 	Output,
 	DefaultRealEarUnaidedGainReceiver,
 	PrescriptivePressUCLInDb,
