@@ -25,14 +25,16 @@ namespace Tests.AudModule
     /// </summary>
     internal sealed class AudStudio : IDisposable
     {
-        public AudStudio(string root = null)
+        public AudStudio(string root = null, DatabaseType database = DatabaseType.SQLite)
         {
-            Studio = new StudioStart(root);
+            Studio = new StudioStart(root) { Database = database };
             var tracks = ConfigurationNS.Configuration.CreateConfiguration(null, "Studio");
             tracks.CompanyDataPath = Studio.Root;
             WriteMaterials(tracks.AudioTracksPath);
             Start();
-            Studio.NewClient();
+            // On Noah the client is the patient that the host's user picked.
+            if (database != DatabaseType.Noah)
+                Studio.NewClient();
             Open();
         }
 
@@ -92,7 +94,8 @@ namespace Tests.AudModule
                 selector.SelectedClient = selector.Clients.Single();
                 return ButtonType.OK;
             };
-            Main.SelectNewPatientCommand.Execute(null);
+            if (Studio.Database != DatabaseType.Noah)
+                Main.SelectNewPatientCommand.Execute(null);
             if (parameters == null)
                 Open();
             else

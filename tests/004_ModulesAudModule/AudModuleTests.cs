@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Common.Data.Aud.ACT;
 using Common.Data.Aud.Ablb;
@@ -14,6 +15,7 @@ using Common.Config.Suite;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Cores.AudCalibration.ViewModels;
+using Himsa.Noah.Modules;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Services;
 using Modules.AudBaseModule.ViewModels;
@@ -26,6 +28,7 @@ using Modules.AudModule.ViewModels.Stenger;
 using Modules.AudModule.ViewModels.ToneDecay;
 using Modules.AudModule.ViewModels.Tone;
 using Modules.AudModule.ViewModels.WordRecognition;
+using Tests.Noah;
 using Tests.Shims;
 using Xunit;
 
@@ -131,6 +134,47 @@ namespace Tests.AudModule
             Assert.Contains(speechRecognition.CurrentDataPoint, aud.Session.OfType<SpeechRecognitionDataSet>().Single().SelectMany(c => c));
             // Its SRT by the default method: the last point scored.
             Assert.Equal(40.0, aud.Session.OfType<SpeechRecognitionDataSet>().Single().Single().SrtScore?.Level);
+        }
+
+        [Fact]
+        public void ScoresTypedInTheWordRecognitionDataEditorAreSavedToNoahAndReadBack()
+        {
+            // Noah is installed with the suite registered (the configuration's ids), and its user has picked Jane Doe.
+            var host = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "NoahHost_" + Guid.NewGuid().ToString("N"))).FullName;
+            Environment.SetEnvironmentVariable("NOAH_HOST", host);
+            NoahTests.Install(0, 0);
+            NoahTests.Install(12, 2);
+            using (var other = new ModuleAPI())
+            {
+                other.Connect(12 << 16 | 2, null, false, true);
+                other.SetPatientByInfo(new Patient { FirstName = "Jane", LastName = "Doe" }, out _);
+            }
+            try
+            {
+                using var aud = new AudStudio(database: DatabaseType.Noah);
+                var wordRecognition = aud.Select<WordRecognitionTestViewModel>();
+                aud.Studio.Dialogs.Answer = dialog =>
+                {
+                    var editor = (WordRecognitionDataEditorViewModel)dialog;
+                    editor.SelectedEarside = Earside.Left;
+                    editor.AddCurveCommand.Execute(null);
+                    foreach (var (level, score) in new[] { (50, 40.0), (70, 80.0) })
+                        editor.SelectedCurveEditorViewModel.Points.Single(p => p.Level == level).Score = score;
+                    return ButtonType.OK;
+                };
+                wordRecognition.Actions.Single(a => a.Description == Common.Localization.Properties.Resources.DataEditor).Command.Execute(null);
+                aud.Save();
+                Assert.Empty(aud.Studio.Dialogs.Messages);
+
+                aud.Reopen();
+                var curve = aud.Session.OfType<WordRecognitionDataSet>().Single().Single(c => c.Earside == Earside.Left);
+                Assert.Equal(new[] { (50.0, 40.0, AudStatus.Heard), (70.0, 80.0, AudStatus.Heard) }, curve.Select(p => (p.Level, p.Score, p.Status)));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("NOAH_HOST", null);
+                Directory.Delete(host, true);
+            }
         }
 
         [Fact]

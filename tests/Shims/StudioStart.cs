@@ -151,6 +151,8 @@ namespace Tests.Shims
             Configuration.ReleaseChannel = ReleaseChannel.Release;
             SeldavexServiceProvider.Register<ISingleAplicationArgumentProvider>(m_singleInstance = new SingleInstance(Configuration.GlobalUniqueId));
             NoahControl.Configuration = Configuration;
+            // Whether Noah is there is probed once a process.
+            typeof(NoahControl).GetField("m_noahAvailable", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             OtoAccessControl.Configuration = Configuration;
             typeof(SelviTix.Studio.App).GetProperty(nameof(SelviTix.Studio.App.IsLocalImc)).SetValue(null, LocalImc);
             Configuration.IsUiHidden = LocalImc;
@@ -282,6 +284,7 @@ namespace Tests.Shims
             }
             Configuration.SettingsManager.Save();
             DatabaseManager.Disconnect();
+            NoahControl.DisconnectFromNoah();
             foreach (var hardware in Main.HardwareManager.Devices)
                 ((IDisposable)hardware).Dispose();
             // The data API's server that the start opened (closing stops it).

@@ -46,7 +46,7 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
                 }
                 else if (point == null)
                 {
-                    Curve.Add(new SpeechDataPoint { Level = Level, FixedScore = Math.Max(0, Math.Min(100, value.Value)), Status = AudStatus.Reviewed });
+                    Curve.Add(new SpeechDataPoint { Level = Level, FixedScore = Math.Max(0, Math.Min(100, value.Value)), Status = AudStatus.Heard });
                 }
                 else
                 {

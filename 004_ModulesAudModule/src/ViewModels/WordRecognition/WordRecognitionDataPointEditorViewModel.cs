@@ -184,7 +184,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
                                 ? Math.Max(-10, Math.Min(120, m_level2.Value))
                                 : m_wrCurveData.Earside.IsBinaural() ? m_level : m_level2,
                             FixedScore = Math.Max(0, Math.Min(100, m_score.Value)),
-                            Status = AudStatus.Reviewed
+                            Status = AudStatus.Heard
                         };
                         // WrPoint is set before Add, so the collection handler sees this point as
                         // already tracked.
@@ -211,11 +211,11 @@ namespace Modules.AudModule.ViewModels.WordRecognition
                     return;
                 }
 
-                // Editing the level of an unset or invalid row marks it Reviewed. This happens
+                // Editing the level of an unset or invalid row marks it Heard. This happens
                 // before the new level is stored.
                 if (Status == null || Status == AudStatus.Invalid)
                 {
-                    Status = AudStatus.Reviewed;
+                    Status = AudStatus.Heard;
                 }
 
                 m_level = value;
@@ -258,10 +258,10 @@ namespace Modules.AudModule.ViewModels.WordRecognition
 
         public AudStatus? Status
         {
-            // Invalid is shown as Reviewed, because Invalid is not among the offered Statuses.
+            // Invalid is shown as Heard, because Invalid is not among the offered Statuses.
             get => WrPoint != null
                 ? WrPoint.Status == AudStatus.Invalid
-                    ? AudStatus.Reviewed //for mclucl only 
+                    ? AudStatus.Heard //for mclucl only 
                     : WrPoint.Status
                 : (AudStatus?) null;
             set
@@ -310,10 +310,9 @@ namespace Modules.AudModule.ViewModels.WordRecognition
 
         private readonly List<AudStatus> m_statuses = new List<AudStatus>
         {
-            AudStatus.Reviewed,
-            AudStatus.Suprathreshold,
-            AudStatus.OffScale,
-            AudStatus.InsufficientLouder
+            AudStatus.Heard,
+            AudStatus.NoResponse,
+            AudStatus.CouldNotTest
         };
 
         public List<AudStatus> Statuses => m_statuses;
