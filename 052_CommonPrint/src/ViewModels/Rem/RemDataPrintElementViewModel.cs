@@ -1019,25 +1019,9 @@ namespace Common.Print.ViewModels.Rem
         private void ToggleCurveType()
         {
             if (IsRem)
-            {
-                int index = RemCurveTypes.IndexOf(RemCurveType) + 1;
-                if (index >= RemCurveTypes.Count)
-                {
-                    index = 0;
-                }
-
-                RemCurveType = RemCurveTypes[index];
-            }
+                RemCurveType = RemCurveTypes[(RemCurveTypes.IndexOf(RemCurveType) + 1) % RemCurveTypes.Count];
             else
-            {
-                int index = LsmCurveTypes.IndexOf(LsmCurveType) + 1;
-                if (index >= LsmCurveTypes.Count)
-                {
-                    index = 0;
-                }
-
-                LsmCurveType = LsmCurveTypes[index];
-            }
+                LsmCurveType = LsmCurveTypes[(LsmCurveTypes.IndexOf(LsmCurveType) + 1) % LsmCurveTypes.Count];
         }
 
         public ICommand ToggleCurveTypeCommand { get; }
