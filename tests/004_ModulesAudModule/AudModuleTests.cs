@@ -15,7 +15,6 @@ using Common.Config.Suite;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Cores.AudCalibration.ViewModels;
-using Himsa.Noah.Modules;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Services;
 using Modules.AudBaseModule.ViewModels;
@@ -143,12 +142,7 @@ namespace Tests.AudModule
             var host = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "NoahHost_" + Guid.NewGuid().ToString("N"))).FullName;
             Environment.SetEnvironmentVariable("NOAH_HOST", host);
             NoahTests.Install(0, 0);
-            NoahTests.Install(12, 2);
-            using (var other = new ModuleAPI())
-            {
-                other.Connect(12 << 16 | 2, null, false, true);
-                other.SetPatientByInfo(new Patient { FirstName = "Jane", LastName = "Doe" }, out _);
-            }
+            NoahTests.PickPatient("Jane", "Doe");
             try
             {
                 using var aud = new AudStudio(database: DatabaseType.Noah);

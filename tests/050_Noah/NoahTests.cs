@@ -48,6 +48,17 @@ namespace Tests.Noah
                 registration.RegisterModule(new RegistrationData { ManufacturerId = manufacturer, ManufacturerModuleId = module });
         }
 
+        /// <summary>The host's user picks a patient (here through another vendor's module).</summary>
+        internal static void PickPatient(string firstName, string lastName)
+        {
+            Install(12, 2);
+            using (var other = new ModuleAPI())
+            {
+                other.Connect(12 << 16 | 2, null, false, true);
+                other.SetPatientByInfo(new Patient { FirstName = firstName, LastName = lastName }, out _);
+            }
+        }
+
         /// <summary>Another vendor's module, as the host holds it, stores a record for a patient.</summary>
         private static Patient StoreForeignRecord(short foreignModule, Action action)
         {
@@ -101,13 +112,7 @@ namespace Tests.Noah
         [Fact]
         public void AudiometryAndHitSessionsSavedThroughNoahAreReadBackFromThePatientsRecords()
         {
-            // The host's user picks a patient (here through another vendor's module).
-            Install(12, 2);
-            using (var other = new ModuleAPI())
-            {
-                other.Connect(12 << 16 | 2, null, false, true);
-                other.SetPatientByInfo(new Patient { FirstName = "Eva", LastName = "Lind" }, out _);
-            }
+            PickPatient("Eva", "Lind");
             Install(VendorId, 3);
             INoahHelper helper = new NoahHelper { VendorId = VendorId, ModuleId = 3, ModuleName = "Suite" };
             var database = helper.CreateDatabase();

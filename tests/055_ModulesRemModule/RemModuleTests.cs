@@ -19,7 +19,6 @@ using Common.Interfaces.Targets;
 using Common.Localization.Properties;
 using Common.Print.ViewModels.Rem;
 using Cores.Core.RemHit.SpeakerCalibrator;
-using Himsa.Noah.Modules;
 using Modules.BaseModule;
 using Modules.RemModule.ViewModels;
 using Modules.RemModule.ViewModels.ReXr;
@@ -235,12 +234,7 @@ namespace Tests.RemModule
             // its record, another of the vendor's modules the output from the public Noah format.
             studio.Stop();
             Environment.SetEnvironmentVariable("NOAH_HOST", Directory.CreateDirectory(Path.Combine(studio.Root, "noah")).FullName);
-            NoahTests.Install(12, 2);
-            using (var other = new ModuleAPI())
-            {
-                other.Connect(12 << 16 | 2, null, false, true);
-                other.SetPatientByInfo(new Patient { FirstName = "Jane", LastName = "Doe" }, out _);
-            }
+            NoahTests.PickPatient("Jane", "Doe");
             Func<short, IDatabase> connect = module =>
             {
                 NoahTests.Install(31, module);
