@@ -35,10 +35,6 @@ namespace Tests.SelviTixStudio
         public StudioTests()
         {
             m_configuration = new TestConfiguration(m_root);
-            // xunit runs shadow copies, and Mono looks for SQLite's native library beside System.Data.SQLite.dll.
-            var shadow = Path.Combine(Path.GetDirectoryName(typeof(System.Data.SQLite.SQLiteConnection).Assembly.Location), "SQLite.Interop.dll");
-            if (!File.Exists(shadow))
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SQLite.Interop.dll"), shadow);
             SuiteProps.Register<IConfiguration>(m_configuration);
             SeldavexServiceProvider.Register<IDialogHelper>(m_dialogs);
         }

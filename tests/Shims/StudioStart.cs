@@ -119,10 +119,6 @@ namespace Tests.Shims
         {
             m_ownsRoot = root == null;
             Root = root ?? Path.Combine(Path.GetTempPath(), "Studio_" + Guid.NewGuid().ToString("N"));
-            // xunit runs shadow copies, and Mono looks for SQLite's native library beside System.Data.SQLite.dll.
-            var shadow = Path.Combine(Path.GetDirectoryName(typeof(System.Data.SQLite.SQLiteConnection).Assembly.Location), "SQLite.Interop.dll");
-            if (!File.Exists(shadow))
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SQLite.Interop.dll"), shadow);
         }
 
         public string Root { get; }

@@ -27,8 +27,8 @@ namespace Tests.Shims
             PresentationCoreTypeName.Ensure();
             // xunit runs shadow copies, and Mono looks for a DllImport's library beside the declaring
             // assembly, keeping a failed lookup for the process: before any test, the native stand-ins
-            // (the VROA engine, the NAL libraries) go beside their callers' copies, as they lie beside them in bin/.
-            foreach (var (library, caller) in new[] { ("svroa.dll", typeof(Modules.VROA.VROAWrapper.VROAWrapper)),
+            // (the VROA engine, the NAL libraries) and SQLite's go beside their callers' copies, as they lie beside them in bin/.
+            foreach (var (library, caller) in new[] { ("svroa.dll", typeof(Modules.VROA.VROAWrapper.VROAWrapper)), ("SQLite.Interop.dll", typeof(System.Data.SQLite.SQLiteConnection)),
                 ("NAL-NL2.dll", typeof(Common.TargetCalculator.TargetCalculatorManager)), ("NALNL1v150.dll", typeof(Common.TargetCalculator.TargetCalculatorManager)) })
             {
                 var built = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, library);
