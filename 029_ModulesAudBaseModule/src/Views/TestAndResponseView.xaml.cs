@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using Modules.AudBaseModule.ViewModels;
 
 namespace Modules.AudBaseModule.Views
 {
@@ -37,6 +39,18 @@ namespace Modules.AudBaseModule.Views
 		public TestAndResponseView()
 		{
 			InitializeComponent();
+		}
+
+		/// <summary>
+		/// A click is a press of the start/stop key: the test's StartStop starts a stopped test and
+		/// stops a running one on a press (true), and ignores a release. The toggle then shows
+		/// whether the test runs, also where StartStop refused.
+		/// </summary>
+		private void StartStopClick(object sender, RoutedEventArgs e)
+		{
+			var test = (BaseAudiometryTestViewModel)DataContext;
+			test.StartStopAction(true, null);
+			((ToggleButton)sender).SetCurrentValue(ToggleButton.IsCheckedProperty, test.IsRunning);
 		}
 
 		public bool StartStopButton
