@@ -47,10 +47,10 @@ namespace Modules.RemModule.Views.RemCommon
 
         private IRemLegendViewModel RemLegendVm => DataContext as IRemLegendViewModel;
         /// <summary>
-        /// Null when DataContext is not an IRemLegendViewModel, and LegendViewModels is then null
-        /// too.
+        /// The test of an IRemLegendViewModel (the on-top windows) or the REM test itself (the test
+        /// views); null for any other DataContext, and LegendViewModels is then null too.
         /// </summary>
-        private BaseRemTestViewModel RemTestVm => RemLegendVm?.RemTestViewModel;
+        private BaseRemTestViewModel RemTestVm => RemLegendVm?.RemTestViewModel ?? DataContext as BaseRemTestViewModel;
 
         /// <summary>
         /// Only Earside.Right picks the right-ear list; every other value, including the default,
