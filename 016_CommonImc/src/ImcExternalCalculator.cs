@@ -161,22 +161,18 @@ namespace Common.Imc
 
                 switch (fittingCurveType)
                 {
-                    case FittingCurveType.PrescribedTarget:
+                    case FittingCurveType.REIG:
+                    case FittingCurveType.REARSpl:
                         prescribedTarget = FindCachedTarget(Earside, fittingCurveType, inputLevel);
                         break;
-                    case FittingCurveType.DefaultRealEarUnaidedGain:
-                    case FittingCurveType.DefaultRealEarUnaidedGainPresentation:
-                    case FittingCurveType.DefaultRealEarUnaidedGainReceiver:
-                        prescribedTarget = FindCachedTarget(Earside, FittingCurveType.DefaultRealEarUnaidedGain, inputLevel);
-                        break;
-                    // MCL/UCL curves are never returned from here. The call only makes sure a REUG
+                    // MCL/UCL curves are never returned from here. The call only makes sure a REAR
                     // request is sent when none is cached yet.
                     case FittingCurveType.OriginalTargetMcl:
                     case FittingCurveType.OriginalTargetUcl:
-                        prescribedTarget = FindCachedTarget(Earside, FittingCurveType.DefaultRealEarUnaidedGain, inputLevel);
-                        if (prescribedTarget == null) // the reug did not exist, request it
+                        prescribedTarget = FindCachedTarget(Earside, FittingCurveType.REARSpl, inputLevel);
+                        if (prescribedTarget == null) // the rear did not exist, request it
                         {
-                            RequestTargetFromImc(CurveTypeToImc(FittingCurveType.DefaultRealEarUnaidedGain), inputLevel);
+                            RequestTargetFromImc(CurveTypeToImc(FittingCurveType.REARSpl), inputLevel);
                         }
                         // Returns before the generic request below, which would get no type from
                         // CurveTypeToImc for these curve types anyway.
@@ -199,13 +195,6 @@ namespace Common.Imc
                         RequestTargetFromImc(imcType, inputLevel);
                     }
                     return null;
-                }
-
-                if (fittingCurveType == FittingCurveType.DefaultRealEarUnaidedGainPresentation)
-                {
-                    // The presentation variant is the cached REUG raised by 10 dB at each
-                    // frequency, e.g. 12 dB becomes 22 dB. The cached list itself is not changed.
-                    return prescribedTarget.Select(p => new FittingPoint(p.Frequency, p.Gain + 10)).ToList();
                 }
                 return prescribedTarget;
             }
@@ -242,7 +231,7 @@ namespace Common.Imc
                     // for this rationale and side existed.
                     if (RecalculateReig(Name, Earside))
                     { 
-                        NotifyTargetChange(new List<FittingCurveType> { FittingCurveType.PrescribedTarget });
+                        NotifyTargetChange(new List<FittingCurveType> { FittingCurveType.REIG });
                     }
                 }
             }
@@ -257,9 +246,9 @@ namespace Common.Imc
         {
             if (string.IsNullOrEmpty(type)) return FittingCurveType.Undefined;
             if (type.Equals("InsertionGain", StringComparison.InvariantCultureIgnoreCase))
-                return FittingCurveType.PrescribedTarget;
+                return FittingCurveType.REIG;
             if (type.Equals("REAR", StringComparison.InvariantCultureIgnoreCase))
-                return FittingCurveType.DefaultRealEarUnaidedGain;
+                return FittingCurveType.REARSpl;
             return FittingCurveType.Undefined;
         }
 
@@ -267,11 +256,9 @@ namespace Common.Imc
         {
             switch (fittingCurveType)
             {
-                case FittingCurveType.PrescribedTarget:
+                case FittingCurveType.REIG:
                     return "InsertionGain";
-                case FittingCurveType.DefaultRealEarUnaidedGain:
-                case FittingCurveType.DefaultRealEarUnaidedGainPresentation:
-                case FittingCurveType.DefaultRealEarUnaidedGainReceiver:
+                case FittingCurveType.REARSpl:
                     return "REAR";
                 default:
                     return null;
@@ -289,7 +276,7 @@ namespace Common.Imc
         {
             if (string.IsNullOrEmpty(type)) return TestId.Undefined;
             if (type.Equals("InsertionGain", StringComparison.InvariantCultureIgnoreCase))
-                return TestId.InsertionGainHL;
+                return TestId.REIG;
             if (type.Equals("REAR", StringComparison.InvariantCultureIgnoreCase))
                 return TestId.REAR;
             return TestId.Undefined;
@@ -531,7 +518,7 @@ namespace Common.Imc
             {
                 if (TargetCache.TryGetValue(rationaleName, out var targetsCache) && targetsCache.TryGetValue(earside, out var earsideCache))
                 {
-                    earsideCache.Remove(FittingCurveType.PrescribedTarget);
+                    earsideCache.Remove(FittingCurveType.REIG);
                     return true;
                 }
             }

@@ -195,7 +195,7 @@ namespace Common.Imc
                 throw new ImcRpcException(ImcRpcErrorCode.InvalidRequest, "Target rationale not supported");
 
             // set targetcalculator data
-            targetCalculator.DataSet = DatabaseManager.Sessions?.FirstOrDefault(s => s.ModuleId == ModuleId.Rem)?.FirstOrDefault(d => d.TestId == TestId.ToneAudiometry);
+            targetCalculator.DataSet = ImcControl.ImcData.GetAudiometryDataSet();
 
             switch (request.side.ToLower())
             {
@@ -220,11 +220,11 @@ namespace Common.Imc
                 // clientType except "Pediatric" yields Adult.
                 fittingSettings.FittingClientSettings.ClientType = request.clientType.EqualsNoCase("Pediatric") ? ClientType.Child : ClientType.Adult;
                 fittingSettings.FittingClientSettings.LanguageType = request.languageTonality.EqualsNoCase("Tonal") ? FittingLanguage.Tonal : FittingLanguage.NonTonal;
-                fittingSettings.FittingClientSettings.HearingAidExperience = request.hearingAidExperience.EqualsNoCase("NewUser") ? HearingAidExperience.New : HearingAidExperience.Experienced;
+                fittingSettings.FittingClientSettings.HearingAidExperience = request.hearingAidExperience.EqualsNoCase("NewUser") ? HearingAidExperience.NewUser : HearingAidExperience.Experienced;
                 fittingSettings.FittingOutputSettings.UseBone = request.useBC;
-                // Only an orientation of exactly 45 selects Insert45; every other value, including
-                // 0, uses Insert0.
-                fittingSettings.FittingOutputSettings.FittingTransducer = request.referenceOrientation == 45 ? FittingTransducer.Insert45 : FittingTransducer.Insert0;
+                // Only an orientation of exactly 45 selects Degree45; every other value, including
+                // 0, uses Degree0. The transducer stays Undefined, which NAL-NL2 takes as an insert.
+                fittingSettings.FittingNalSettings.ReferenceOrientation = request.referenceOrientation == 45 ? NalReferenceOrientation.Degree45 : NalReferenceOrientation.Degree0;
             }
             #endregion
             // apply FittingSettings to targetCalculator
@@ -279,7 +279,7 @@ namespace Common.Imc
             // Settings are assigned only after every field is filled, so the calculation below
             // sees the complete configuration.
             targetCalculator.Settings = fittingSettings;
-            var targets = targetCalculator.CalculateTarget(FittingCurveType.Target, request.level);
+            var targets = targetCalculator.CalculateTarget(FittingCurveType.REIG, request.level);
 
             // format return
             {

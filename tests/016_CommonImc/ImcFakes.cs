@@ -8,6 +8,8 @@ using System.Runtime.Serialization.Formatters;
 using System.Threading.Tasks;
 using Himsa.IMC2.DataDefinitions;
 using Himsa.Noah.IMC;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Tests.Shims;
 
 namespace Tests.CommonImc
@@ -48,6 +50,14 @@ namespace Tests.CommonImc
         }
 
         public int Command(IMCCommandEnum command, int info = 0, object data = null) => Command(command, info, ref data);
+
+        /// <summary>A JSON-RPC method sent as the host sends it (a custom command), with the server's reply.</summary>
+        public JObject Call(string method, object data)
+        {
+            object json = JsonConvert.SerializeObject(new { jsonrpc = "2.0", id = "1", method, @params = new { version = "1.0.0", data } });
+            Command(IMCCommandEnum.oc_CustomCommand, 0, ref json);
+            return JObject.Parse((string)json);
+        }
 
         /// <summary>The next message of this kind that matches, skipping the others (heartbeats).</summary>
         public T Next<T>(Func<T, bool> match) where T : class

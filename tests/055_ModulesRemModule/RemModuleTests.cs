@@ -62,7 +62,7 @@ namespace Tests.RemModule
             }
         }
 
-        private static ReXrTestViewModel Select(RemViewModel rem, TestId testId)
+        internal static ReXrTestViewModel Select(RemViewModel rem, TestId testId)
         {
             var test = (ReXrTestWrapper)rem.VisibleTests.Single(t => t.TestId == testId);
             rem.SelectedTest = test;

@@ -25,7 +25,7 @@ namespace Tests.RemModule
         }
 
         /// <summary>The test chosen with the prescription and a target added on the fitting panel.</summary>
-        private static ReXrTestViewModel Target(RemViewModel rem, TestId testId, FittingPrescriptionType prescription)
+        internal static ReXrTestViewModel Target(RemViewModel rem, TestId testId, FittingPrescriptionType prescription)
         {
             var test = Select(rem, testId);
             rem.FittingSidePanelViewModel.FittingPrescription = prescription.ToString();
@@ -33,7 +33,7 @@ namespace Tests.RemModule
             return test;
         }
 
-        private static TargetCurveViewModel RightTarget(ReXrTestViewModel test) =>
+        internal static TargetCurveViewModel RightTarget(ReXrTestViewModel test) =>
             test.Targets.OfType<TargetCurveViewModel>().First(t => t.Earside == Earside.Right);
 
         [Fact]

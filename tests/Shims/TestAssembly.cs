@@ -53,7 +53,7 @@ namespace Tests.Shims
     /// element reads; the VRA reward window (its video element, Escape key and close); MessageBox.Show
     /// (also with title, buttons and icon), which shows nothing;
     /// Keyboard.IsKeyDown; the arrow and pen cursors and UI property metadata, which the mouse cursor
-    /// helper registers and sets; the document types of 018's JournalData (an empty document).
+    /// helper registers and sets, and the wait cursor that the busy cursor service sets; the document types of 018's JournalData (an empty document).
     /// It is called by MonoTestFramework, before any test type is loaded. WindowsBase is Mono's own,
     /// completed by Shims/Mono.
     /// </summary>
@@ -118,7 +118,7 @@ namespace Tests.Shims
             var cursor = Class(module, "System.Windows.Input.Cursor");
             var cursors = StaticClass(module, "System.Windows.Input.Cursors");
             var cursorsIl = cursors.DefineTypeInitializer().GetILGenerator();
-            foreach (var name in new[] { "Arrow", "Pen" })
+            foreach (var name in new[] { "Arrow", "Pen", "Wait" })
             {
                 var field = cursors.DefineField("s_" + name, cursor, FieldAttributes.Private | FieldAttributes.Static | FieldAttributes.InitOnly);
                 cursorsIl.Emit(OpCodes.Newobj, cursor.GetConstructor(Type.EmptyTypes));
@@ -129,6 +129,11 @@ namespace Tests.Shims
             }
             cursorsIl.Emit(OpCodes.Ret);
             cursors.CreateType();
+            // The busy cursor service, which the Studio's UI registers when it is shown (the IMC host's show), sets the wait cursor over it: there is none.
+            var mouse = StaticClass(module, "System.Windows.Input.Mouse");
+            Method(mouse, "get_OverrideCursor", Static, cursor);
+            Method(mouse, "set_OverrideCursor", Static, typeof(void), cursor);
+            mouse.CreateType();
             var uiMetadata = module.DefineType("System.Windows.UIPropertyMetadata", TypeAttributes.Public, typeof(PropertyMetadata));
             var uiMetadataIl = uiMetadata.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { typeof(object) }).GetILGenerator();
             uiMetadataIl.Emit(OpCodes.Ldarg_0);

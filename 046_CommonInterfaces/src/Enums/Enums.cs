@@ -1101,7 +1101,6 @@ namespace Common.Interfaces.Enums
         AggregateReXr = 148,
         OpenEarKemarMatch = 149,
         ClosedEarKemarMatch = 150,
-        InsertionGainHL = 155,
         MetzFull = 157,
         MetzQuick = 158,
         MetzSisEx = 159,
