@@ -14,8 +14,6 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     Loudspeaker90,
     Automatic,
     Insert,
-    Insert0,
-    Insert45,
     InsertFoam,
     FIO,
     Ric10Headphone,

@@ -8,7 +8,6 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
     Undefined,
     Experienced,
     NewUser,
-    New,
     Invalid = -1,
   }
 }
