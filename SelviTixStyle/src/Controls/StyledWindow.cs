@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
@@ -9,7 +10,11 @@ namespace Common.SelviTixStyle.Controls
     /// <summary>
     /// The suite's window. Its default style (Themes/Generic.xaml) takes the theme brushes and shows
     /// XamlIcon and a help button for HelpCommand above the content; both are dependency properties
-    /// here so the views can bind them. Subclasses see the window messages through WinProc.
+    /// here so the views can bind them. Subclasses see the window messages through WinProc. The
+    /// window's keys and its closing go to the members of its DataContext that the programs' main
+    /// view models hold (KeyPreviewDownFunction, KeyDownFunction, KeyPreviewUpFunction,
+    /// KeyUpFunction, Closing): a key that one handles stops there, and Closing returning false
+    /// keeps the window open.
     /// </summary>
     public class StyledWindow : BaseStyledWindow
     {
@@ -34,6 +39,42 @@ namespace Common.SelviTixStyle.Controls
         {
             get => (ICommand)GetValue(HelpCommandProperty);
             set => SetValue(HelpCommandProperty, value);
+        }
+
+        T Function<T>(string name) where T : class => DataContext?.GetType().GetProperty(name)?.GetValue(DataContext) as T;
+
+        protected override void OnPreviewKeyDown(KeyEventArgs e)
+        {
+            base.OnPreviewKeyDown(e);
+            e.Handled = e.Handled || Function<Func<Key, bool, bool>>("KeyPreviewDownFunction")?.Invoke(e.Key, e.IsRepeat) == true;
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            base.OnKeyDown(e);
+            e.Handled = e.Handled || Function<Func<Key, bool, bool>>("KeyDownFunction")?.Invoke(e.Key, e.IsRepeat) == true;
+        }
+
+        protected override void OnPreviewKeyUp(KeyEventArgs e)
+        {
+            base.OnPreviewKeyUp(e);
+            e.Handled = e.Handled || Function<Func<Key, bool>>("KeyPreviewUpFunction")?.Invoke(e.Key) == true;
+        }
+
+        protected override void OnKeyUp(KeyEventArgs e)
+        {
+            base.OnKeyUp(e);
+            e.Handled = e.Handled || Function<Func<Key, bool>>("KeyUpFunction")?.Invoke(e.Key) == true;
+        }
+
+        /// <summary>
+        /// A hidden window has been closed by its view model already (the Studio's own close hides
+        /// it before Application.Shutdown closes it), so only a shown one asks.
+        /// </summary>
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            e.Cancel = e.Cancel || IsVisible && Function<Func<bool>>("Closing")?.Invoke() == false;
         }
 
         /// <summary>
