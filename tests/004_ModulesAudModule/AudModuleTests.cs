@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Input;
 using Common.Data.Aud.ACT;
 using Common.Data.Aud.Ablb;
 using Common.Data.Aud.Audiometry;
@@ -101,6 +102,27 @@ namespace Tests.AudModule
             aud.Respond();
             tone.IsSignalPresented = false;
             tone.StorePointCommand.Execute(AudStatus.Heard);
+        }
+
+        /// <summary>
+        /// The key map that ships beside the program: in tone audiometry the main window's up arrow
+        /// raises the level a step, and the tone sounds while Space is held. The keys go to the main
+        /// view model as the window hands them on, the preview first.
+        /// </summary>
+        [Fact]
+        public void TheShippedKeyMapRaisesTheToneLevelAndPresentsTheToneWhileSpaceIsHeld()
+        {
+            using var aud = new AudStudio();
+            var tone = aud.Select<AudiometryTestViewModel>();
+            var level = tone.Level;
+            bool Down(Key key) => aud.Main.KeyPreviewDownFunction(key, false) || aud.Main.KeyDownFunction(key, false);
+
+            Assert.True(Down(Key.Up));
+            Assert.Equal(level + tone.LevelUnits, tone.Level);
+            Assert.True(Down(Key.Space));
+            Assert.True(tone.IsSignalPresented);
+            Assert.True(aud.Main.KeyPreviewUpFunction(Key.Space) || aud.Main.KeyUpFunction(Key.Space));
+            Assert.False(tone.IsSignalPresented);
         }
 
         [Fact]

@@ -52,8 +52,8 @@ namespace Tests.Shims
     /// visibility property and layout setters that a graph canvas sets, the minimum size that a print
     /// element reads; the VRA reward window (its video element, Escape key and close); MessageBox.Show
     /// (also with title, buttons and icon), which shows nothing;
-    /// Keyboard.IsKeyDown; the arrow and pen cursors and UI property metadata, which the mouse cursor
-    /// helper registers and sets; the document types of 018's JournalData (an empty document).
+    /// Keyboard.IsKeyDown and Keyboard.Modifiers; the arrow and pen cursors and UI property metadata,
+    /// which the mouse cursor helper registers and sets; the document types of 018's JournalData (an empty document).
     /// It is called by MonoTestFramework, before any test type is loaded. WindowsBase is Mono's own,
     /// completed by Shims/Mono.
     /// </summary>
@@ -202,6 +202,8 @@ namespace Tests.Shims
             fontWeights.CreateType();
             var keyboard = StaticClass(module, "System.Windows.Input.Keyboard");
             Returns(keyboard.DefineMethod("IsKeyDown", Static, typeof(bool), new[] { typeof(System.Windows.Input.Key) }), OpCodes.Ldc_I4_0);
+            // The main window's key handlers read the modifiers held with a key: none.
+            Property(keyboard, "Modifiers", typeof(System.Windows.Input.ModifierKeys), OpCodes.Ldc_I4_0);
             keyboard.CreateType();
             // Seldavex's Command has WPF query the commands again: there is nothing to query.
             var commandManager = StaticClass(module, "System.Windows.Input.CommandManager");

@@ -7,9 +7,10 @@ using Common.SuiteTools;
 namespace Common.Config.Suite {
     /// <summary>
     /// The keyboard maps of the suite: the general map of the main window, one map a module and one
-    /// a test. Loaded from KeyMaps.json in the default settings folder; a missing file leaves every
-    /// map empty. A map whose BasedOn names another map ("General", a module id or a test id) is
-    /// laid over that map once loaded.
+    /// a test. Loaded from KeyMaps.json in the default settings folder, else from the one that ships
+    /// in the program's protected settings folder; a missing file leaves every map empty. A map
+    /// whose BasedOn names another map ("General", a module id or a test id) is laid over that map
+    /// once loaded.
     /// </summary>
     public class KeyMapSettings {
         public const string FileName = "KeyMaps.json";
@@ -19,7 +20,10 @@ namespace Common.Config.Suite {
         public Dictionary<TestId, KeyMap> TestKeyMaps { get; set; } = new Dictionary<TestId, KeyMap>();
 
         public static Task<KeyMapSettings> CreateAsync() {
-            return Task.Run(() => Load(Path.Combine(SuiteProps.Configuration.DefaultSettingsPath, FileName)));
+            var path = Path.Combine(SuiteProps.Configuration.DefaultSettingsPath, FileName);
+            if (!File.Exists(path))
+                path = Path.Combine(SuiteProps.Configuration.ProtectedSettingsPath, FileName);
+            return Task.Run(() => Load(path));
         }
 
         static KeyMapSettings Load(string path) {
