@@ -193,6 +193,31 @@ namespace Tests.AudModule
             }
         }
 
+        /// <summary>
+        /// A WR curve of the right ear is copied to the left ear by the Copy of the right legend
+        /// (its command, with its curve as WordRecognitionLegendView passes it).
+        /// </summary>
+        [Fact]
+        public void TheWordRecognitionLegendsCopyPutsTheCurveOnTheOppositeEar()
+        {
+            using var aud = new AudStudio();
+            var wordRecognition = aud.Select<WordRecognitionTestViewModel>();
+            if (wordRecognition.Earside != Earside.Right)
+                wordRecognition.SwitchEarsideCommand.Execute(null);
+            wordRecognition.Level = 50;
+            wordRecognition.StoreScoreCommand.Execute(1.0);
+            var legend = wordRecognition.RightLegends.Single();
+            legend.CopyToOppositeEarCommand.Execute(legend.WordRecognitionCurveData);
+
+            var left = aud.Session.OfType<WordRecognitionDataSet>().Single().Single(c => c.Earside == Earside.Left);
+            Assert.Equal(new[] { (50.0, 100.0) }, left.Select(p => (p.Level, p.Score)));
+            Assert.Equal(legend.WordRecognitionCurveData.Select(p => (p.Level, p.Score)), left.Select(p => (p.Level, p.Score)));
+            // Copied again, it asks first (answered OK) and replaces the left curve.
+            legend.CopyToOppositeEarCommand.Execute(legend.WordRecognitionCurveData);
+            Assert.Contains(Common.Localization.Properties.Resources.DataAlreadyExists, aud.Studio.Dialogs.Messages);
+            Assert.NotSame(left, aud.Session.OfType<WordRecognitionDataSet>().Single().Single(c => c.Earside == Earside.Left));
+        }
+
         [Fact]
         public void ThePlaylistPlayerOfASpeechTestPlaysTheChosenTrackToItsEnd()
         {

@@ -669,6 +669,7 @@ namespace Modules.AudBaseModule.ViewModels
             // transducer is uncalibrated. The check is made only at activation.
             m_isTestActionEnabledOverride = KeyboardHelper.IsCtrlAltDown || Hardware.Device.IsDemoMode;
             OnPropertyChanged("IsTestActionEnabled");
+            OnPropertyChanged("StartStopActionEnabled");
 
             m_audSettings.GeneralAudSettings.PropertyChanged += OnGeneralAudSettingsPropertyChanged;
             m_audSettings.GeneralSpeechSettings.PropertyChanged += OnGeneralSpeechSettingsPropertyChanged;
@@ -2034,6 +2035,7 @@ namespace Modules.AudBaseModule.ViewModels
                 }
             }
             OnPropertyChanged("IsTestActionEnabled");
+            OnPropertyChanged("StartStopActionEnabled");
             OnPropertyChanged("IsMaskingActionEnabled");
         }
 

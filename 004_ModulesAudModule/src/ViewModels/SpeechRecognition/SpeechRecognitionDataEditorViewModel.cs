@@ -70,41 +70,15 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
 
     private void CopyCurve( SpeechRecognitionCurveData curveData )
     {
-      // A curve is a clash only when it is on the opposite ear and has the same transducer. Two
-      // curves whose TransducerData is null both give a null transducer, so they also count as a
-      // match.
-      var existingCurve = m_curves.FirstOrDefault( n =>
-        n.SpeechRecognitionCurveData.Earside == curveData.Earside.Opposite() &&
-        n.SpeechRecognitionCurveData.TransducerData?.Transducer == curveData.TransducerData?.Transducer );
-      if ( existingCurve != null )
-      {
-        SeldavexServiceProvider.Resolve<IDialogHelper>();
-        // The existing curve is overwritten only if the user confirms. Declining leaves both ears
-        // unchanged.
-        if ( SuiteProps.QuestionMessageBox( Resources.DataAlreadyExists,
-          Resources.OverrideQuestion ) )
-        {
-          // The old curve is removed before the copy is added, so the opposite ear keeps at most
-          // one curve per transducer.
-          m_speechRecognitionDataSet.Remove( existingCurve.SpeechRecognitionCurveData );
-          // The copy is a clone, so flipping its ear leaves the source curve on its original side.
-          var data = ( SpeechRecognitionCurveData ) curveData.Clone();
-          data.Earside = data.Earside.Opposite();
-          m_speechRecognitionDataSet.Add( data );
-        }
-      }
-      else
-      {
-        var data = ( SpeechRecognitionCurveData ) curveData.Clone();
-        data.Earside = data.Earside.Opposite();
-        m_speechRecognitionDataSet.Add( data );
-      }
+      SpeechCurveCopy.CopyToOppositeEar( m_speechRecognitionDataSet, curveData, Resources.OverrideQuestion );
+      AddCurveCommand.Update();
     }
 
 
     private void DeleteCurve( SpeechRecognitionCurveData curveData )
     {
       m_speechRecognitionDataSet.Remove( curveData );
+      AddCurveCommand.Update();
     }
 
 

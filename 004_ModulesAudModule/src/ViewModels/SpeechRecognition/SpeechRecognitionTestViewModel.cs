@@ -358,6 +358,11 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
             return CanDeleteCurve(curve) && m_dataSet.Remove((SpeechRecognitionCurveData)curve);
         }
 
+        protected override void CopyToOppositeEar(object curveData)
+        {
+            SpeechCurveCopy.CopyToOppositeEar(m_dataSet, (SpeechRecognitionCurveData)curveData, Resources.OverrideQuestion);
+        }
+
         /// <summary>
         /// Stores a point clicked on the graph. This happens only with Ctrl held and a positive
         /// score axis value. Clicks at or below zero are level changes, which ChangeLevel handles.

@@ -76,43 +76,14 @@ namespace Modules.AudModule.ViewModels.WordRecognition
 
         private void CopyCurve(WordRecognitionCurveData cureveData)
         {
-            // Matches the target by the opposite ear and the same transducer. Two curves with a
-            // null transducer also count as a match.
-            var otherCurve =
-                m_curves.FirstOrDefault(n =>
-                    n.WordRecognitionCurveData.Earside == cureveData.Earside.Opposite() &&
-                    n.WordRecognitionCurveData.TransducerData?.Transducer == cureveData.TransducerData?.Transducer);
-            if (otherCurve != null)
-            {
-                var dataManager = SeldavexServiceProvider.Resolve<IDialogHelper>();
-                // Copying over an existing curve needs the user's confirmation. If the user
-                // declines, both curves stay unchanged.
-                var result = SuiteProps.QuestionMessageBox(Resources.DataAlreadyExists);
-                if (!result)
-                {
-                    return;
-                }
-
-                // The old target curve is removed before the clone is added. This keeps the rule
-                // of one curve per ear and transducer.
-                m_wrDataSet.Remove(otherCurve.WordRecognitionCurveData);
-                // The curve is cloned rather than moved, so the source keeps its own ear. Only the
-                // copy's ear is flipped.
-                var newCurve = (WordRecognitionCurveData) cureveData.Clone();
-                newCurve.Earside = newCurve.Earside.Opposite();
-                m_wrDataSet.Add(newCurve);
-            }
-            else
-            {
-                var newCurve = (WordRecognitionCurveData) cureveData.Clone();
-                newCurve.Earside = newCurve.Earside.Opposite();
-                m_wrDataSet.Add(newCurve);
-            }
+            SpeechCurveCopy.CopyToOppositeEar(m_wrDataSet, cureveData);
+            AddCurveCommand.Update();
         }
 
         private void DeleteCurve(WordRecognitionCurveData curveData)
         {
             m_wrDataSet.Remove(curveData);
+            AddCurveCommand.Update();
         }
 
         private bool OnCanExecute()

@@ -587,6 +587,11 @@ namespace Modules.AudModule.ViewModels.WordRecognition
                 m_dataSet.Remove((WordRecognitionCurveData)curve);
         }
 
+        protected override void CopyToOppositeEar(object curveData)
+        {
+            SpeechCurveCopy.CopyToOppositeEar(m_dataSet, (WordRecognitionCurveData)curveData);
+        }
+
         /// <summary>
         /// A click on the graph. X is clamped to 0..120 and rounded to the level step. A click at
         /// or below the level axis only sets a level, and Ctrl chooses the second level. A higher
