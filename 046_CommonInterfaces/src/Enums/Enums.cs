@@ -253,7 +253,7 @@ namespace Common.Interfaces.Enums
         TypeC = 1 << 27
     }
 
-    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, AdaptiveAudiometryEcho, CurrentModule, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
+    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, AdaptiveAudiometryEcho, CurrentModule, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm }
 
     /// <summary>
     /// The numeric values are shared with the audio layer, so entries cannot be renumbered or
@@ -1098,7 +1098,6 @@ namespace Common.Interfaces.Enums
         ReAr_SpeechOgram = 145,
         OeReXr = 146,
         TBSpan = 147,
-        AggregateReXr = 148,
         OpenEarKemarMatch = 149,
         ClosedEarKemarMatch = 150,
         MetzFull = 157,

@@ -286,6 +286,24 @@ namespace Modules.RemModule.ViewModels.ReXr
     public FrameworkElement View => m_reXrTestViewModel.View;
 
     /// <summary>
+    ///   Gets the side panels of the test, which the module frame shows beside its view.
+    /// </summary>
+    public IList<ISidePanel> SidePanels => m_reXrTestViewModel.SidePanels;
+
+    /// <summary>
+    ///   Gets or sets the active side panel of the test.
+    /// </summary>
+    public ISidePanel ActiveSidePanel
+    {
+      get => m_reXrTestViewModel.ActiveSidePanel;
+      set
+      {
+        m_reXrTestViewModel.ActiveSidePanel = value;
+        OnPropertyChanged();
+      }
+    }
+
+    /// <summary>
     ///   Gets setup.
     /// </summary>
     /// <value>

@@ -136,7 +136,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             // Target colouring applies only to LSM curves and to ReXr curves of the listed test
             // ids, and only when target colours are on and a curve type exists.
             return GeneralRemSettings.UseTargetColors && FittingCurveType!= FittingCurveType.Undefined
-                                         &&(curveVm is ReXrCurveViewModel curve && (curve.TestId == TestId.AggregateReXr || curve.TestId == TestId.OeReXr || curve.TestId == TestId.OeReOrOer ||curve.TestId == TestId.TBSpan)||curveVm is LsmCurveViewModel);
+                                         &&(curveVm is ReXrCurveViewModel curve && (curve.TestId == TestId.REUR || curve.TestId == TestId.REAR || curve.TestId == TestId.REIG || curve.TestId == TestId.REOR || curve.TestId == TestId.OeReXr || curve.TestId == TestId.OeReOrOer ||curve.TestId == TestId.TBSpan)||curveVm is LsmCurveViewModel);
         }
 
         private Color? GetColorByTarget(BaseRemCurveData curveData)
@@ -382,7 +382,10 @@ namespace Modules.RemModule.ViewModels.RemCommon
             m_sidePanels.Remove(m_remViewModel.OverlaySidePanelViewModel);
             switch (TestId)
             {
-                case TestId.AggregateReXr:
+                case TestId.REUR:
+                case TestId.REAR:
+                case TestId.REIG:
+                case TestId.REOR:
                 case TestId.OeReXr:
                     m_sidePanels.Add(m_remViewModel.FittingSidePanelViewModel);
                     m_sidePanels.Add(m_remViewModel.OverlaySidePanelViewModel);
@@ -644,7 +647,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             }
         }
 
-        protected virtual bool CanShowMSSTarget => TestId == TestId.AggregateReXr || TestId==TestId.TBSpan;
+        protected virtual bool CanShowMSSTarget => TestId == TestId.REUR || TestId == TestId.REAR || TestId == TestId.REIG || TestId == TestId.REOR || TestId==TestId.TBSpan;
         protected virtual void UpdateSpeechBanana(bool recalculate = false)
         {
             bool showSpeechBanana = false;

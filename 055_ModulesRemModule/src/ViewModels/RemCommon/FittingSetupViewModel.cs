@@ -35,9 +35,9 @@ namespace Modules.RemModule.ViewModels.RemCommon
                     Common.SettingsUi.ViewModels.SettingsViewModelFactory.Resources,
                     true);
             }
-            else if (moduleController.SelectedModule.ModuleId == Common.Interfaces.Enums.ModuleId.AdvancedVerificationReig)
+            else if (moduleController.SelectedModule.ModuleId == Common.Interfaces.Enums.ModuleId.Rem)
             {
-                // The REIG module gets two pickers, one for REIG and one for REAR, each bound by
+                // The REM module gets two pickers, one for REIG and one for REAR, each bound by
                 // property name through reflection.
                 REIGFittingTypeViewModel = new Common.SettingsUi.ViewModels.SettingViewModel(
                     m_fittingSettings.GetType().GetProperty("ReigFittingPrescriptionType"),
@@ -50,7 +50,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                     Common.SettingsUi.ViewModels.SettingsViewModelFactory.Resources,
                     true);
             }
-            else if (moduleController.SelectedModule.ModuleId == Common.Interfaces.Enums.ModuleId.MultiSpeechTest)
+            else if (moduleController.SelectedModule.ModuleId == Common.Interfaces.Enums.ModuleId.Lsm)
             {
                 LsmFittingTypeViewModel = new Common.SettingsUi.ViewModels.SettingViewModel(
                     m_fittingSettings.GetType().GetProperty("LsmFittingPrescriptionType"),
