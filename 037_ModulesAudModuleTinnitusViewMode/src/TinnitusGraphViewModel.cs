@@ -31,7 +31,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             m_graphXMax = 12500;
 
             StopFrequency = m_graphXMax;
-            FrequencyRange = FrequencyRange.Tin;
+            FrequencyRange = FrequencyRange.Standard;
 
             ExtensionOverlay = new TinnitusGraphExtension(tinTestVm);
             ClickCommand = new GenericManualCommand<Point>(OnClick);

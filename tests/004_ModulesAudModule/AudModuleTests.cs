@@ -157,6 +157,28 @@ namespace Tests.AudModule
             Assert.Equal(40.0, aud.Session.OfType<SpeechRecognitionDataSet>().Single().Single().SrtScore?.Level);
         }
 
+        /// <summary>
+        /// Right-ear thresholds at the PTA frequencies give that curve's legend its PTA; with the
+        /// tone test on AC2, WR set to "Same as tone" starts on AC2.
+        /// </summary>
+        [Fact]
+        public void TheToneLegendShowsThePtaAndWordRecognitionSameAsToneStartsOnTheTonesOutput()
+        {
+            using var aud = new AudStudio();
+            var tone = aud.Select<AudiometryTestViewModel>();
+            if (tone.Earside != Earside.Right)
+                tone.SwitchEarsideCommand.Execute(null);
+            foreach (var (frequency, level) in new[] { (500, 30), (1000, 40), (2000, 50) })
+                StoreHeard(aud, tone, frequency, level);
+            Assert.Contains($"{Common.Localization.Properties.Resources.PTA}:\u200940", tone.RightAudiogramLegends.Single().AudiogramLegendItem.Description);
+
+            tone.OutputsViewModel.SelectedOutputViewModel = tone.OutputsViewModel.AvailableOutputs.Single(o => o.OutputType == OutputType.AC2);
+            var wordRecognition = aud.Aud.Tests.OfType<WordRecognitionTestViewModel>().Single();
+            wordRecognition.SpeechSettings.DefaultOutputType = OutputType.Undefined;
+            aud.Select<WordRecognitionTestViewModel>();
+            Assert.Equal(OutputType.AC2, wordRecognition.OutputsViewModel.OutputType);
+        }
+
         [Fact]
         public void ScoresTypedInTheWordRecognitionDataEditorAreSavedToNoahAndReadBack()
         {

@@ -2248,12 +2248,12 @@ namespace Modules.AudBaseModule.ViewModels
                     CancelDelayedSignal();
                     switch (TestId)
                     {
-                        case TestId.BekesyTracking:
-                            // Bekesy tracking reads ReverseArrows from the word recognition
+                        case TestId.WordRecognition:
+                            // Word recognition reads ReverseArrows from the word recognition
                             // settings.
                             MoveLevel(AudSettings.WordRecognitionSettings.ReverseArrows ? -1 : 1, 0);
                             break;
-                        case TestId.SpeechTesting:
+                        case TestId.SpeechRecognition:
                             MoveLevel(AudSettings.SpeechRecognitionSettings.ReverseArrows ? -1 : 1, 0);
                             break;
                         default:
@@ -2266,10 +2266,10 @@ namespace Modules.AudBaseModule.ViewModels
                     CancelDelayedSignal();
                     switch (TestId)
                     {
-                        case TestId.BekesyTracking:
+                        case TestId.WordRecognition:
                             MoveLevel(AudSettings.WordRecognitionSettings.ReverseArrows ? 1 : -1, 0);
                             break;
-                        case TestId.SpeechTesting:
+                        case TestId.SpeechRecognition:
                             MoveLevel(AudSettings.SpeechRecognitionSettings.ReverseArrows ? 1 : -1, 0);
                             break;
                         default:
@@ -2289,10 +2289,10 @@ namespace Modules.AudBaseModule.ViewModels
                 case Commands.Speaker2On:
                     switch (TestId)
                     {
-                        case TestId.BekesyTracking:
+                        case TestId.WordRecognition:
                             MoveLevel(AudSettings.WordRecognitionSettings.ReverseArrows ? -1 : 1, 1);
                             break;
-                        case TestId.SpeechTesting:
+                        case TestId.SpeechRecognition:
                             MoveLevel(AudSettings.SpeechRecognitionSettings.ReverseArrows ? -1 : 1, 1);
                             break;
                         default:
@@ -2304,10 +2304,10 @@ namespace Modules.AudBaseModule.ViewModels
                 case Commands.Speaker2Off:
                     switch (TestId)
                     {
-                        case TestId.BekesyTracking:
+                        case TestId.WordRecognition:
                             MoveLevel(AudSettings.WordRecognitionSettings.ReverseArrows ? 1 : -1, 1);
                             break;
-                        case TestId.SpeechTesting:
+                        case TestId.SpeechRecognition:
                             MoveLevel(AudSettings.SpeechRecognitionSettings.ReverseArrows ? 1 : -1, 1);
                             break;
                         default:

@@ -1003,7 +1003,7 @@ namespace Modules.AudBaseModule.ViewModels
 
             // Bug 63002: Set output type use from module settings
             if (OutputsViewModel == null || 
-                SpeechSettings.DefaultOutputType == OutputType.Invalid || 
+                SpeechSettings.DefaultOutputType == OutputType.Undefined || 
                 SpeechSettings.ResetOutputOnActivate == false)
                 return;
 
@@ -1157,7 +1157,7 @@ namespace Modules.AudBaseModule.ViewModels
             if (OutputsViewModel != null)
                 return;
 
-            if (SpeechSettings.DefaultOutputType == OutputType.Invalid)
+            if (SpeechSettings.DefaultOutputType == OutputType.Undefined)
             {
                 base.SetOutputsViewModel();
                 return;

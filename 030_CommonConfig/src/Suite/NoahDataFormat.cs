@@ -23,10 +23,6 @@ namespace Common.Config.Suite
         /// Noah 3 format
         /// </summary>
         [Label("Legacy (200)")]
-        Legacy = 2,
-
-        Mixed = 3,
-
-        V6 = 4
+        Legacy = 2
     }
 }

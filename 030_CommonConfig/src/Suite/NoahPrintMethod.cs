@@ -28,12 +28,6 @@ namespace Common.Config.Suite
         /// <summary>
         /// Open print preview.
         /// </summary>
-        OpenPrintPreview = 4,
-
-        PrintDirect = 5,
-
-        PrintDialog = 6,
-
-        PrintPreview = 7
+        OpenPrintPreview = 4
     }
 }

@@ -623,7 +623,7 @@ namespace Modules.HitModule.ViewModels.Tests
                 // A manual (non-auto-stop) tone run draws unsmoothed, upward-averaged data as
                 // frequency bars. Ctrl+Shift+T or the full-tone setting draws a full curve
                 // instead.
-                if (!autoStop && m_hitTestViewModel.HitSignalType == HitSignalType.MscTone)
+                if (!autoStop && m_hitTestViewModel.HitSignalType == HitSignalType.Tone)
                 {
                     // Assumes the live input curve exists whenever the output curve does.
                     m_liveOutputCurve.SmoothIndex = m_liveInputCurve.SmoothIndex = 0;
@@ -651,14 +651,14 @@ namespace Modules.HitModule.ViewModels.Tests
                 return false;
 
             // Manual mode with an MSC-capable test starts only the MSC path, and m_test.Start is
-            // not called. Tone-frequency editing is enabled for MSC tone signals, or for frequency
+            // not called. Tone-frequency editing is enabled for tone signals, or for frequency
             // tests that have no signal type.
             if (!autoStop && m_test is IHitTestMsc)
             {
                 ((IHitTestMsc)m_test).StartMsc();
 
                 var signalTest = m_test as IHitTestSignal;
-                if ((signalTest != null && signalTest.SignalType == HitSignalType.MscTone) ||
+                if ((signalTest != null && signalTest.SignalType == HitSignalType.Tone) ||
                     (!(m_test is IHitTestSignal) && (m_test is IHitTestFrequency)))
                     foreach (var graphViewModel in GraphViewModels)
                         if (graphViewModel is IHitFrequencyGraphViewModel)

@@ -93,7 +93,7 @@ namespace Common.Interfaces.Enums
         Yellow = Red | Green
     }
 
-    public enum ThresholdType { Undefined, Threshold, UCL, MCL, SDT, Discomfort, Srt, BoneConduction, HL, Masked, Apct, Tolerance, Loudness, Acceleration, UnmaskedBone, Aided, NonInvasive, Recorded, Test, Retest, UnMasked, Behavioral, NotThreshold }
+    public enum ThresholdType { Undefined, Threshold, UCL, MCL, SDT, Discomfort, Srt, BoneConduction, HL, Masked, Apct, Tolerance, Loudness, Acceleration, UnmaskedBone, NonInvasive, UnMasked, NotThreshold }
 
     [DataContract]
     public enum TransducerType
@@ -173,7 +173,6 @@ namespace Common.Interfaces.Enums
         SlmOut1 = 6 << 24,
         CanalCL = 7 << 24,
         SameAsSignal = 8 << 24,
-        Invalid = 9 << 24,
         AudioOut = 12 << 24,
         RemOut = 13 << 24,
         Unknown = 14 << 24,
@@ -253,7 +252,7 @@ namespace Common.Interfaces.Enums
         TypeC = 1 << 27
     }
 
-    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, AdaptiveAudiometryEcho, CurrentModule, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
+    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, AdaptiveAudiometryEcho, CurrentModule, Rem7, Test, Remote, FittingModule, Recd, Common, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
 
     /// <summary>
     /// The numeric values are shared with the audio layer, so entries cannot be renumbered or
@@ -405,7 +404,6 @@ namespace Common.Interfaces.Enums
         MultiSignal = 142,
         MpoTestNoise = 143,
         MediaFile = 144,
-        NotAvailable = 145,
         VAD = 146,
         NarrowBandNoiseCenter500 = 149,
         FmNbn = 150,
@@ -674,7 +672,7 @@ namespace Common.Interfaces.Enums
         C1_O = 216
     }
 
-    public enum SrtCalculationMethod { Undefined, LastScored, BestScored, Aproximate, NormCurve, None, Invalid, Norms50 }
+    public enum SrtCalculationMethod { Undefined, LastScored, BestScored, Aproximate, NormCurve, None, Invalid }
     public enum WrCalculationMethod { Undefined, FirstAbove, Aproximate, BestScore, Upper, Interpolation, Closest }
     public enum AutoAudiometryTestMethod { Undefined, Ascending, Bracketing, ThreeMinuteTest, ContinuousTest }
 
@@ -832,7 +830,7 @@ namespace Common.Interfaces.Enums
 
     public enum AudioMode { Undefined, HL, SPL, Absolute, Unaided, None, PURETONE, Au, Audiometry, SpeechOnly, STD_AudioMode, A40mVpa, NCL, Speaker, Free, Diotic, eAC_Earphone, RecordMode, SL, External, Aided, SoundInNoise, Listen, AudioModeHi }
 
-    public enum FrequencyRange { Undefined, Normal, Full, Mid, High, Below8k, Above8k, SpeechToneRange, Narrow, Default, Expanded, Low, Tin, Extended, Standard }
+    public enum FrequencyRange { Undefined, Normal, Full, Mid, High, Narrow, Low, Extended, Standard }
 
     public enum TinnitusType { Undefined, Ringing, Whistling, Hissing, Roaring, Humming, CarrierNoise, None, Analysis }
 
@@ -1078,8 +1076,6 @@ namespace Common.Interfaces.Enums
         NearHighLevelClippingFrequency = 113,
         AutoHearingTesting = 121,
         PreOpMPORef = 124,
-        BekesyTracking = 125,
-        SpeechTesting = 126,
         ReigConfiguration = 127,
         RearConfiguration = 128,
         HeadphoneLsmConfiguration = 129,

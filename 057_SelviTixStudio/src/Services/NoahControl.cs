@@ -178,7 +178,7 @@ public static class NoahControl
                 System.Collections.Generic.Dictionary<ModuleId, short> mixed = null;
                 switch (m_databaseSettings.NoahDataFormat)
                 {
-                    case NoahDataFormat.Mixed:
+                    case NoahDataFormat.Compatible:
                         mixed = new System.Collections.Generic.Dictionary<ModuleId, short>();
                         foreach (var module in modules)
                         {
@@ -194,7 +194,7 @@ public static class NoahControl
                             }
                         }
 
-                        // Mixed and Legacy share the assignment in default; V6 and unknown values
+                        // Compatible and Legacy share the assignment in default; Latest and unknown values
                         // reach it with mixed still null, which clears the override.
                         goto default;
                     case NoahDataFormat.Legacy:
@@ -211,7 +211,7 @@ public static class NoahControl
                         }
 
                         goto default;
-                    case NoahDataFormat.V6:
+                    case NoahDataFormat.Latest:
                     default:
                         m_noahHelper.PreferredDataFormats = mixed;
                         break;

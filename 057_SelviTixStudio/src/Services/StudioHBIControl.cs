@@ -198,13 +198,13 @@ namespace SelviTix.Studio.Services
                 switch (session.ModuleId)
                 {
                     case ModuleId.Aud:
-                    case ModuleId.Fit:
+                    case ModuleId.Rem:
                     case ModuleId.NbAud:
                     case ModuleId.BiAud:
                     case ModuleId.Dual:
-                    case ModuleId.Trial:
-                    case ModuleId.Tin9:
-                    case ModuleId.Tym:
+                    case ModuleId.Hit:
+                    case ModuleId.Tinnitus:
+                    case ModuleId.Imp:
                         // Works on a clone so filtering never alters the caller's session.
                         var test = (ISession)session.Clone();
                         // Drops empty data sets and those rejected by FilterDataSet, such as
@@ -268,8 +268,8 @@ namespace SelviTix.Studio.Services
                 case ModuleId.Aud:
                     CacheHardware(moduleId, hardware, Cores.Core.Aud.AudCore.Current.TransducerManager.Transducers);
                     break;
-                case ModuleId.Fit:
-                case ModuleId.Trial:
+                case ModuleId.Rem:
+                case ModuleId.Hit:
                     CacheHardware(moduleId, hardware, hardware.Device?.GetInterface<IRemHitCalibration>());
                     break;
                 case ModuleId.Oae:

@@ -2168,13 +2168,13 @@ namespace SelviTix.Studio.ViewModels
                     Print(true);
                     CloseApplication();
                     break;
-                case NoahPrintMethod.PrintDirect:
+                case NoahPrintMethod.PrintAndKeepOpen:
                     Print(true);
                     break;
-                case NoahPrintMethod.PrintDialog:
+                case NoahPrintMethod.OpenTemplateSelector:
                     Print(false);
                     break;
-                case NoahPrintMethod.PrintPreview:
+                case NoahPrintMethod.OpenPrintPreview:
                     Print(true);
                     PrintingViewModel.ShowPreviewCommand?.Execute(null);
                     break;

@@ -282,9 +282,9 @@ namespace Modules.AudModule.ViewModels.Sisi
       bool create = true)
     {
       SisiCurveData curve;
-      // Aided curves are also matched on transducer and aided flag; other threshold types only on
+      // Threshold curves are also matched on transducer and aided flag; other threshold types only on
       // ear and threshold type.
-      if (m_thresholdType == ThresholdType.Aided)
+      if (m_thresholdType == ThresholdType.Threshold)
       {
         curve = m_dataSet.FirstOrDefault(
           n =>

@@ -74,7 +74,7 @@ namespace Common.ElvaNia.Module.ViewModels.Rem {
       string extra = string.Empty;
       var conditions = BaseRemCurveData.Conditions;
       if ( conditions != null ) {
-        if ( conditions.SignalType != SignalType.NotAvailable )
+        if ( conditions.SignalType != SignalType.Undefined )
           extra += EnumLocalizationConverter.Convert( conditions.SignalType, shortFormat ? "short" : null );
 
         if ( conditions.SignalLevel.HasValue ) {

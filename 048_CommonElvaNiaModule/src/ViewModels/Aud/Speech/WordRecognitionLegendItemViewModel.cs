@@ -252,7 +252,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 
             switch (SpeechCurveData.ThresholdType)
             {
-                case ThresholdType.Recorded:
+                case ThresholdType.Threshold:
                     {
                         if (SpeechCurveData.IsAided)
                             description = description + ", " + Resources.Aided_String;
@@ -306,8 +306,8 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
                     }
                     break;
 
-                case ThresholdType.Test:
-                case ThresholdType.Retest:
+                case ThresholdType.MCL:
+                case ThresholdType.UCL:
                     {
                         // During testing the description follows the current data point, falling
                         // back to the first point so a curve without a selected point still shows
@@ -337,7 +337,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
                     break;
             }
 
-            // Threshold types other than Recorded, Test and Retest leave only the transducer name.
+            // Threshold types other than Threshold, MCL and UCL leave only the transducer name.
             Description = description;
 
         }

@@ -200,15 +200,15 @@ namespace Common.Print.ViewModels.Aud.Audiometry
             }
             else
             {
-                // Default means the range is detected from the recorded data rather than taken
+                // Undefined means the range is detected from the recorded data rather than taken
                 // from the user's choice.
-                var frequencyRange = SelectedFrequencyRange == Interfaces.Enums.FrequencyRange.Default
+                var frequencyRange = SelectedFrequencyRange == Interfaces.Enums.FrequencyRange.Undefined
                     ? PrintAudiogramViewModel.DetectFrequencyRange(audiometryDataSet)
                     : SelectedFrequencyRange;
 
                 switch (frequencyRange)
                 {
-                    case Interfaces.Enums.FrequencyRange.Default:
+                    case Interfaces.Enums.FrequencyRange.Undefined:
                     case Interfaces.Enums.FrequencyRange.Standard:
                         Frequencies = m_allFrequencies.Where(n => n <= 8000).ToList();
                         break;
@@ -230,7 +230,7 @@ namespace Common.Print.ViewModels.Aud.Audiometry
                                     // With a detected range, an extra frequency is added only if
                                     // some curve has a point there; an explicit choice adds them
                                     // all.
-                                    if (SelectedFrequencyRange == Interfaces.Enums.FrequencyRange.Default)
+                                    if (SelectedFrequencyRange == Interfaces.Enums.FrequencyRange.Undefined)
                                     {
                                         if (audiometryDataSet.Any(n => n.Any(m => m.Frequency == f)))
                                             frequencies.Add(f);
@@ -252,7 +252,7 @@ namespace Common.Print.ViewModels.Aud.Audiometry
                             {
                                 foreach (var f in newFrequencies)
                                 {
-                                    if (SelectedFrequencyRange == Interfaces.Enums.FrequencyRange.Default)
+                                    if (SelectedFrequencyRange == Interfaces.Enums.FrequencyRange.Undefined)
                                     {
                                         if (audiometryDataSet.Any(n => n.Any(m => m.Frequency == f)))
                                             frequencies.Add(f);

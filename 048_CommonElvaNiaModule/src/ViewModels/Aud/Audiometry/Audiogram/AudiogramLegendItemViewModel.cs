@@ -250,9 +250,9 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram
             }
             string description;
             var audiometryCurveData = AudiometryCurveData;
-            // Behavioural curves describe the transducer and scores; other threshold types name
+            // Threshold curves describe the transducer and scores; other threshold types name
             // the threshold type and append the transducer name only when one is set.
-            if (audiometryCurveData.ThresholdType == ThresholdType.Behavioral)
+            if (audiometryCurveData.ThresholdType == ThresholdType.Threshold)
             {
                 description = audiometryCurveData.TransducerShortName;
                 // Falls back from the stored short name to the transducer type name, then to

@@ -54,7 +54,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
     protected Int32 m_graphYMax = -10;
     protected readonly IObservableCollection<Int32> m_labelFrequencies = new ObservableCollection<Int32>();
     protected Double m_ratio = Math.Log10(2) / 20.0;
-    protected FrequencyRange m_frequencyRange = FrequencyRange.Below8k;
+    protected FrequencyRange m_frequencyRange = FrequencyRange.Normal;
     protected Point m_mousePosition;
     protected Int32 m_mouseHoverFrequency;
     protected Int32 m_mouseHoverLevel;
@@ -316,15 +316,15 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
     }
 
     /// <summary>
-    /// An explicitly chosen range wins. With Default it looks at the highest measured frequency
-    /// across the filtered curves: above 12500 gives Above8k, above 8000 gives SpeechToneRange, and
-    /// anything else, including no curves, gives Below8k.
+    /// An explicitly chosen range wins. With Undefined it looks at the highest measured frequency
+    /// across the filtered curves: above 12500 gives Full, above 8000 gives Standard, and
+    /// anything else, including no curves, gives Normal.
     /// </summary>
     private FrequencyRange DetectFrequencyRange() {
-      if(m_frequencyRange is not FrequencyRange.Default)
+      if(m_frequencyRange is not FrequencyRange.Undefined)
         return m_frequencyRange;
       if(m_filteredAudiogramCurves?.Any() != true)
-        return FrequencyRange.Below8k;
+        return FrequencyRange.Normal;
 
       Int32 maxFrequency = 0;
 
@@ -337,11 +337,11 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
       }
 
       if(maxFrequency > 12500)
-        return FrequencyRange.Above8k;
+        return FrequencyRange.Full;
       if(maxFrequency > 8000)
-        return FrequencyRange.SpeechToneRange;
+        return FrequencyRange.Standard;
 
-      return FrequencyRange.Below8k;
+      return FrequencyRange.Normal;
     }
 
     protected void UpdateFrequencyLabels() {
@@ -352,9 +352,9 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
       FrequencyRange realFrequencyRange = DetectFrequencyRange();
 
       switch(realFrequencyRange) {
-      case FrequencyRange.Below8k:
-      case FrequencyRange.Above8k:
-      case FrequencyRange.SpeechToneRange:
+      case FrequencyRange.Normal:
+      case FrequencyRange.Full:
+      case FrequencyRange.Standard:
         foreach(Int32 number in m_frequencies.Where(n => n >= m_startFrequency && n <= StopFrequency)) {
           if(number > 8000) {
             // Above 8000 only 16000 is labelled, plus 11200 when there is room.
@@ -365,7 +365,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
           m_labelFrequencies.Add(number);
         }
         break;
-      case FrequencyRange.Expanded:
+      case FrequencyRange.Extended:
         foreach(Int32 number in m_frequencies.Where(n => n >= m_startFrequency && n <= StopFrequency)) {
           if(MaxSupportedFrequency <= 12500) {
             if(number > 8000) {
@@ -528,7 +528,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
 
     public Brush Stroke => Brushes.Black;
 
-    protected virtual Boolean IsSizeXLimited => m_actualWidth < (m_frequencyRange == FrequencyRange.Above8k ? 350 : m_hideLabelXSizeLimit);
+    protected virtual Boolean IsSizeXLimited => m_actualWidth < (m_frequencyRange == FrequencyRange.Full ? 350 : m_hideLabelXSizeLimit);
 
     /// <summary>
     /// IsSizeXLimited is read before and after the width update, and labels are rebuilt only when
@@ -605,19 +605,19 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
       switch(m_frequencyRange) {
       default:
         return;
-      case FrequencyRange.Default:
-      case FrequencyRange.Below8k:
-      case FrequencyRange.SpeechToneRange:
+      case FrequencyRange.Undefined:
+      case FrequencyRange.Normal:
+      case FrequencyRange.Standard:
         StartFrequency = m_frequencies.First();
-        StopFrequency = m_frequencyRange == FrequencyRange.SpeechToneRange ? 12500 : 8000;
+        StopFrequency = m_frequencyRange == FrequencyRange.Standard ? 12500 : 8000;
         Ratio = Math.Log10(2) / 20.0;
         return;
-      case FrequencyRange.Above8k:
+      case FrequencyRange.Full:
         StartFrequency = m_frequencies.First();
         StopFrequency = Math.Min(MaxSupportedFrequency, m_frequencies.Last());
         Ratio = Math.Log10(2) / 20.0;
         return;
-      case FrequencyRange.Expanded:
+      case FrequencyRange.Extended:
         // StopFrequency is set first because the start choice depends on it. Above 12500 the view
         // zooms to 8000 and up; otherwise it starts at 1000.
         StopFrequency = Math.Min(MaxSupportedFrequency, m_frequencies.Last());

@@ -438,7 +438,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 					m_srtTextContainer.X = SrtCalculator.Srt.Level;
 					MakeSrtText();
 
-					if (!SimpleSrt && SrtCalculator.SrtCalculationMethod == Common.Interfaces.Enums.SrtCalculationMethod.Norms50)
+					if (!SimpleSrt && SrtCalculator.SrtCalculationMethod == Common.Interfaces.Enums.SrtCalculationMethod.NormCurve)
 					{
 						// Add the norm curve
 						if (SrtCalculator.NormCurve50.HasValue)
