@@ -449,8 +449,8 @@ namespace Modules.AudModule.Tinnitus.ViewModels
         #region Signals 
 
         /// <summary>
-        /// Copies the selected signal's ear, frequency and band shape into a new signal. This
-        /// throws if nothing is selected.
+        /// Copies the selected signal's ear, frequency and band shape into a new signal. TinControls
+        /// offers it only with a signal selected.
         /// </summary>
         private void CopySignal()
         {

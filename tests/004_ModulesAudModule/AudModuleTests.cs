@@ -435,5 +435,72 @@ namespace Tests.AudModule
             Assert.Equal(left, Calibration(transducers[1]).TryGetLevel(Earside.Left, SignalType.Tone, 2000));
             Assert.NotEqual(right, left);
         }
+    
+
+        [Fact]
+        public void ACommentTypedIntoAToneCurvesLegendIsStoredWithTheCurve()
+        {
+            using var aud = new AudStudio();
+            var tone = aud.Select<AudiometryTestViewModel>();
+            if (tone.Earside != Earside.Right)
+                tone.SwitchEarsideCommand.Execute(null);
+            StoreHeard(aud, tone, 1000, 20);
+            // As the legend popup's TextBox writes it.
+            tone.RightAudiogramLegends.Single().CurveViewModel.Comment = "masked";
+            aud.Save();
+
+            aud.Reopen();
+            Assert.Equal("masked", aud.Session.OfType<AudiometryDataSet>().Single().Single(c => c.Earside == Earside.Right).Comment);
+        }
+
+        [Fact]
+        public void WithASecondClientChosenTheSrtDataEditorsAddPutsTheCurveIntoThatClientsDataSet()
+        {
+            using var aud = new AudStudio();
+            var editor = aud.Select<SpeechRecognitionTestViewModel>().Actions.Single(a => a.Description == Common.Localization.Properties.Resources.DataEditor).Command;
+            editor.Execute(null);
+            var first = aud.Session;
+
+            aud.Studio.NewClient();
+            aud.Studio.Dialogs.Answer = dialog =>
+            {
+                ((SpeechRecognitionDataEditorViewModel)dialog).AddCurveCommand.Execute(null);
+                return ButtonType.OK;
+            };
+            editor.Execute(null);
+
+            Assert.NotSame(first, aud.Session);
+            Assert.Single(aud.Session.OfType<SpeechRecognitionDataSet>().Single());
+            Assert.Empty(first.OfType<SpeechRecognitionDataSet>().SelectMany(c => c));
+        }
+
+        [Fact]
+        public void DD45ChosenInTheMaintenanceTabOfTheModulesSettingsIsWhatTheMaintenanceTestingChecks()
+        {
+            using var aud = new AudStudio();
+            // DD45, the earphone on AC1, calibrated by the calibrating technician.
+            aud.Main.AccessManager.CreateUser("Cal", null, "", AccessLevel.Calibrator, AccessLevel.Calibrator);
+            Assert.True(aud.Main.AccessManager.ChangeUser("Cal", ""));
+            var transducers = new List<string>();
+            aud.Studio.Dialogs.Answer = Calibrate(Earside.Right, 1000, 0, transducers);
+            aud.Aud.ExtraActions.Single(a => a.Description == Common.Localization.Properties.Resources.OpenCalibration).Command.Execute(null);
+            Assert.Equal(new[] { "DD45" }, transducers);
+
+            var settings = aud.Aud.CommonActions.Single(a => a.Description == Common.Localization.Properties.Resources.Show_settings).Command;
+            settings.Execute(null);
+            var tab = aud.Aud.Setups.SelectMany(s => s.SetupTabs).OfType<MaintenanceSetupTabViewModel>().Single();
+            tab.Outputs.Single(o => o.OutputType == OutputType.AC1).Values.Single(v => ((ITransducer)v.Value).Id == "DD45").IsChecked = true;
+            settings.Execute(null);
+
+            MaintenanceViewModel check = null;
+            aud.Studio.Dialogs.Answer = dialog =>
+            {
+                check = (MaintenanceViewModel)dialog;
+                return ButtonType.Cancel;
+            };
+            aud.Aud.ExtraActions.Single(a => a.Description == Common.Localization.Properties.Resources.MaintenanceTesting_Title).Command.Execute(null);
+            Assert.NotEmpty(check.TableLines);
+            Assert.All(check.TableLines, line => Assert.Equal("DD45", line.TransducerId));
+        }
     }
 }

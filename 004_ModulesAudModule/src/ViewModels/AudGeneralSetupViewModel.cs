@@ -3,6 +3,7 @@ using Common.Icons;
 using Common.Interfaces.Setup;
 using Common.Localization.Properties;
 using Common.SettingsUi;
+using Modules.AudBaseModule.ViewModels;
 using Modules.BaseModule.ViewModels.Setup;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,8 +11,8 @@ using System.Linq;
 namespace Modules.AudModule.ViewModels
 {
     /// <summary>
-    /// General setup of the audiometry module: the settings shared by its tests, then the tests
-    /// shown.
+    /// General setup of the audiometry module: the settings shared by its tests, the maintenance
+    /// check's transducers, then the tests shown.
     /// </summary>
     internal class AudGeneralSetupViewModel : GeneralModuleSetup
     {
@@ -23,6 +24,7 @@ namespace Modules.AudModule.ViewModels
                 audViewModel.AudSettings.GeneralAudSettings,
                 audViewModel.AudSettings.GeneralSpeechSettings
             }));
+            m_setupTabs.Insert(1, new MaintenanceSetupTabViewModel(audViewModel.MaintenanceSettings, audViewModel.Audiometer));
             SelectedSetupTab = m_setupTabs.FirstOrDefault();
         }
     }

@@ -240,8 +240,8 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
         }
 
         /// <summary>
-        /// Ctrl held on open exports the data instead of showing the editor. The editor is created
-        /// once and reused, and each time it opens on the current ear and transducer.
+        /// Ctrl held on open exports the data instead of showing the editor. The editor is made on
+        /// each open, on the current client's data set, ear and transducer.
         /// </summary>
         protected override void ShowDataEditor(ICurveData curveData = null)
         {
@@ -251,11 +251,8 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
                 return;
             }
 
-            if (m_speechRecognitionDataEditorViewModel == null)
-            {
-                m_speechRecognitionDataEditorViewModel =
-                    new SpeechRecognitionDataEditorViewModel(SpeechRecognitionCurveViewModels, m_dataSet);
-            }
+            m_speechRecognitionDataEditorViewModel =
+                new SpeechRecognitionDataEditorViewModel(SpeechRecognitionCurveViewModels, m_dataSet);
 
             m_speechRecognitionDataEditorViewModel.SelectedEarside = Earside;
             m_speechRecognitionDataEditorViewModel.SelectedTransducer =

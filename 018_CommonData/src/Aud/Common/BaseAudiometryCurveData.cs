@@ -22,7 +22,7 @@ namespace Common.Data.Aud.Common
 	/// is made read-only.
 	/// </summary>
 	[JsonObject()]
-	public class BaseAudiometryCurveData<T> : AsyncObservableDataCollection<T>, IBaseAudiometryCurveData
+	public class BaseAudiometryCurveData<T> : AsyncObservableDataCollection<T>, IBaseAudiometryCurveData, ICurveDataComment
 			where T : class, IData
 	{
 		public BaseAudiometryCurveData()

@@ -9,7 +9,9 @@ namespace Modules.HitModule.Views.Test
     {
         public RefGainDialogView(object context = null)
         {
-            DataContext = context;
+            // Without a context the dialog window's DataContext is inherited.
+            if (context != null)
+                DataContext = context;
             InitializeComponent();
         }
     }

@@ -3,7 +3,8 @@ using System.Windows.Controls;
 namespace Common.Print.Views.Standard
 {
     /// <summary>
-    /// The journal text of an element; the element view model comes as the inherited DataContext.
+    /// The journal text of an element; the cell (PrintCellVM) comes as the inherited DataContext,
+    /// and the view reads its element (PrintElementVM).
     /// </summary>
     public partial class PrintJournalElementView : UserControl
     {
