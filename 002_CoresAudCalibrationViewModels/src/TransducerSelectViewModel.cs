@@ -121,7 +121,7 @@ namespace Cores.AudCalibration.ViewModels
                           new Command(ImportCalibration))
                     .HorizontalAlignment = HorizontalAlignment.Left;
             }
-            AddButton(ButtonType.Download,
+            AddButton(ButtonType.Export,
                       new Command(ExportCalibration))
                 .HorizontalAlignment = HorizontalAlignment.Left;
 

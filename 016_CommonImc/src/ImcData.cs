@@ -278,7 +278,7 @@ namespace Common.Imc
 			curveData.Conditions = new RemCurveConditions
 			{
 				SignalType = RemCore.TestSignal.SignalType,
-				OutputType = RemCore.TestSignal.SignalType.IsMicrophone() ? RemOutputType.Spl : RemOutputType.Voltage,
+				OutputType = RemCore.TestSignal.SignalType.IsMicrophone() ? RemOutputType.Spl : RemOutputType.Speakers,
 				SignalLevel = refLevel ?? result.TargetLevel ?? result.ReferenceLevel
 			};
 
@@ -298,8 +298,8 @@ namespace Common.Imc
 				var calConditions = curve.CalConditions ?? new RemCalibrationConditions();
 				calConditions.DeviceName = RemCore.Hardware.Name;
 				calConditions.DeviceSerial = cal.GetDeviceSerial(earside);
-				calConditions.MicrophoneSerial = cal.GetSerial(earside, RemHitCalibrationType.Microphone);
-				calConditions.CalibrationTime = cal.GetCalibrationTime(earside, RemHitCalibrationType.Microphone);
+				calConditions.MicrophoneSerial = cal.GetSerial(earside, RemHitCalibrationType.Probe);
+				calConditions.CalibrationTime = cal.GetCalibrationTime(earside, RemHitCalibrationType.Probe);
 				curve.CalConditions = calConditions;
 			}
 			else

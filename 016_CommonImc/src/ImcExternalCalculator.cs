@@ -384,7 +384,7 @@ namespace Common.Imc
                 if (points?.Any() == true && 
                     FindCachedTarget(calc.Name, earside, FittingCurveType.OriginalTargetFirstUnitMeasurement, 0) == null)
                 {
-                    AddHLAudiogram(earside, ThresholdType.BoneConduction, TransducerType.Earphone, points);
+                    AddHLAudiogram(earside, ThresholdType.Threshold, TransducerType.AC, points);
                     if (audiogram.HLSPLConversion?.points?.Any() == true)
                     {
                         // Converts the curve in place, adding the conversion output from the
@@ -403,7 +403,7 @@ namespace Common.Imc
                     if (points?.Any() == true &&
                         FindCachedTarget(calc.Name, earside, FittingCurveType.OriginalTargetAllUnitMeasurement, 0) == null)
                     {
-                        AddHLAudiogram(earside, ThresholdType.Loudness, TransducerType.Earphone, points);
+                        AddHLAudiogram(earside, ThresholdType.UCL, TransducerType.AC, points);
                         if (audiogram.HLSPLConversion?.points?.Any() == true)
                         {
                             MakeSpl(points, audiogram.HLSPLConversion.points);
@@ -430,8 +430,8 @@ namespace Common.Imc
             foreach (var point in points)
             {
                 // Gains are rounded half away from zero, e.g. 12.5 becomes 13, and every point is
-                // stored as masked.
-                ad.Add(new Common.Data.Aud.Audiometry.AudiometryDataPoint(point.Frequency, (int)Math.Round(point.Gain, MidpointRounding.AwayFromZero), AudStatus.Masked));
+                // stored as heard.
+                ad.Add(new Common.Data.Aud.Audiometry.AudiometryDataPoint(point.Frequency, (int)Math.Round(point.Gain, MidpointRounding.AwayFromZero), AudStatus.Heard));
             }
             ad.IsReadOnly = true;
             var ads = ImcControl.ImcData.GetAudiometryDataSet();

@@ -380,9 +380,9 @@ namespace SelviTix.Studio
                         break;
                     case "calibrate":
                         // "calibrate" with no parameter keeps the current module id. A parameter
-                        // that is not a module name selects Probe.
+                        // that is not a module name selects Rem.
                         if (param != null && !Enum.TryParse(param, true, out m_defaultModuleId))
-                        { m_defaultModuleId = ModuleId.Probe; }
+                        { m_defaultModuleId = ModuleId.Rem; }
                         m_moduleParameters = cmd + (param != null ? " " + param : string.Empty);
                         break;
                     case "machineinfo":

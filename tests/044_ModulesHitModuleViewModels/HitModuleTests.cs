@@ -31,6 +31,17 @@ namespace Tests.HitModule
         private static HitModuleViewModel OpenHit(StudioStart studio) =>
             (HitModuleViewModel)((Modules.BaseModule.Module)studio.SelectModule(ModuleId.Hit)).ViewModel;
 
+        /// <summary>The HIT module opened for a new client on the demo device, its test list shown.</summary>
+        private static (HitModuleViewModel, HitTestWrapperViewModel) OpenHitTests(StudioStart studio)
+        {
+            studio.Start("Demo");
+            studio.NewClient();
+            var hit = OpenHit(studio);
+            var wrapper = hit.VisibleTests.OfType<HitTestWrapperViewModel>().Single();
+            hit.SelectedTest = wrapper;
+            return (hit, wrapper);
+        }
+
         private static T Curve<T>(HitModuleViewModel hit, Earside earside, TestId testId) =>
             (T)hit.Session[earside.Index()].OfType<HitDataSet<IHitCurveData>>().Single(d => d.TestId == testId).Single();
 
@@ -126,11 +137,7 @@ namespace Tests.HitModule
         public void TheToneSweepCalibrationFromTheModulesActionAfterAnOspl90TestTakesItsPointsAndEnds()
         {
             using var studio = new StudioStart();
-            studio.Start("Demo");
-            studio.NewClient();
-            var hit = OpenHit(studio);
-            var wrapper = hit.VisibleTests.OfType<HitTestWrapperViewModel>().Single();
-            hit.SelectedTest = wrapper;
+            var (hit, wrapper) = OpenHitTests(studio);
             Run(wrapper, wrapper.Tests.Single(t => t.TestId == TestId.Ospl90));
 
             // The user starts the calibration in its dialog and closes it when it has ended: each tone,

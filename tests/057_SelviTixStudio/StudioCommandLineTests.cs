@@ -180,7 +180,7 @@ namespace Tests.SelviTixStudio
             Assert.Equal(testId.ToString(), test.State["parameters"]);
             Assert.Equal("HearingInSitu", Start("-activeaud", "-client:ActiveAudTest").State["module"]);
             var probe = Start("-calibrate:box");
-            Assert.Equal("Probe", probe.State["module"]);
+            Assert.Equal("Rem", probe.State["module"]);
             Assert.Equal("calibrate box", probe.State["parameters"]);
             Assert.Equal("Hit", Start("-calibrate:hit").State["module"]);
         }

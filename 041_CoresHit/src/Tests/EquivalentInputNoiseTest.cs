@@ -39,7 +39,7 @@ namespace Cores.Hit.Tests
             HitCore.OnResultData -= OnData;
             HitCore.OnRms -= OnRms;
             HitCore.OnRms += OnRms;
-            HitCore.TestSignal.SignalType = Common.Interfaces.Enums.SignalType.Stable;
+            HitCore.TestSignal.SignalType = Common.Interfaces.Enums.SignalType.Tone;
             HitCore.TestSignal.Frequency = m_freqs[0];
             HitCore.Level = c_RefLevel;
             HitCore.MeasurementTime = 1;

@@ -73,7 +73,7 @@ namespace Cores.Hit.Tests
             m_fIndex = 0;
             m_result?.Clear();
             HitCore.OctaveBands = 48;
-            HitCore.TestSignal.SignalType = SignalType.Stable;
+            HitCore.TestSignal.SignalType = SignalType.Tone;
             HitCore.FftControl.AddFilter(FilterType.OneThird,
                 60, 0);
             HitCore.OnStableData -= OnStableData;

@@ -68,7 +68,7 @@ namespace Modules.HitModule.ViewModels.Common
 
 			m_couplerCurve = new HitCurveViewModel(
 				new HitProbeCurveData(),
-				HitCurveType.Coupler,
+				HitCurveType.Output,
 				Earside.Undefined,
 				InterpolationMethod.Linear)
 			{

@@ -801,7 +801,7 @@ namespace Modules.HitModule.ViewModels.Tests
             return new FrequencyResponseView(this);
         }
 
-        protected static HitCurveType m_globalCurveType = HitCurveType.Distortion;
+        protected static HitCurveType m_globalCurveType = HitCurveType.Spl;
 
         protected bool m_showReference = false;
         protected HitCurveType m_curveType;

@@ -93,7 +93,7 @@ namespace Common.Interfaces.Enums
         Yellow = Red | Green
     }
 
-    public enum ThresholdType { Undefined, Threshold, UCL, MCL, SDT, Discomfort, Srt, BoneConduction, HL, Masked, Apct, Tolerance, Loudness, Acceleration, UnmaskedBone, Aided, NonInvasive, Recorded, Test, Retest, UnMasked, Behavioral, NotThreshold }
+    public enum ThresholdType { Undefined, Threshold, UCL, MCL, SDT, Discomfort, Srt, BoneConduction, HL, Masked, Apct, Tolerance, Acceleration, UnmaskedBone, Aided, NonInvasive, Recorded, Test, Retest, UnMasked, Behavioral, NotThreshold }
 
     [DataContract]
     public enum TransducerType
@@ -253,7 +253,7 @@ namespace Common.Interfaces.Enums
         TypeC = 1 << 27
     }
 
-    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, AdaptiveAudiometryEcho, CurrentModule, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
+    public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, AdaptiveAudiometryEcho, CurrentModule, Rem7, Fit, Trial, FittingModule, Recd, Common, TestSystem, Suite, Coordinator, UI, HearingInSitu, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
 
     /// <summary>
     /// The numeric values are shared with the audio layer, so entries cannot be renumbered or
@@ -346,7 +346,6 @@ namespace Common.Interfaces.Enums
         ParkingLot = 71,
         Camera = 72,
         OpenOrCustom = 77,
-        Stable = 78,
         Custom1 = 79,
         Custom2 = 80,
         BinauralTone = 81,
@@ -678,7 +677,7 @@ namespace Common.Interfaces.Enums
     public enum WrCalculationMethod { Undefined, FirstAbove, Aproximate, BestScore, Upper, Interpolation, Closest }
     public enum AutoAudiometryTestMethod { Undefined, Ascending, Bracketing, ThreeMinuteTest, ContinuousTest }
 
-    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, Tested, Reviewed, Invalid, Present, Ok, AlwaysResponse, Masked, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable, Valid = Heard, Normal = Heard }
+    public enum AudStatus { Undefined, Heard, NotHeard, NoResponse, DidNotTest, CouldNotTest, BetterThan, NotTested, Tested, Reviewed, Invalid, Present, Ok, AlwaysResponse, Absent, Right, Left, Bilateral, MismatchedResponse, TooLoudResponse, Suprathreshold, OffScale, InsufficientLouder, Unknown, NotSet, Calculated, Symbol, Threshold, Uncomfortable, NoReport, NotMeasurable, Valid = Heard, Normal = Heard }
 
     /// <summary>
     /// Left and Right are 0 and 1, so they can be used directly as array indices; Undefined is -1
@@ -800,12 +799,12 @@ namespace Common.Interfaces.Enums
     }
 
     [EnumName("CurveType")]
-    public enum HitCurveType { Undefined, Output, Input, Gain, Spl, EqSpl, Io, Current, Coupler, Default, Distortion, FrequencyResponse, FrequencyResponseEinInterpolated, HarmonicDistortion, InputLevel, Levels, OutputDistortion, Speaker, Unknown, MP, Thd }
+    public enum HitCurveType { Undefined, Output, Input, Gain, Spl, EqSpl, Io, Current, Default, Distortion, FrequencyResponse, FrequencyResponseEinInterpolated, HarmonicDistortion, InputLevel, Levels, OutputDistortion, Speaker, Unknown, MP, Thd }
 
     [EnumName("CurveType")]
-    public enum RemCurveType { Undefined, Output, Input, Gain, Spl, EqSpl, GainDiff, Ogram, ReAr, ReUr, FlatOutput, GainFittingTarget, None, SplCanal, Eq, BaseRemtarget, RemMeasure, OcclusionEffect, ReIg, Peaks, RailedAid, EbGain, Target, RIC, RemReXr, SplFittingTarget }
+    public enum RemCurveType { Undefined, Output, Input, Gain, Spl, EqSpl, GainDiff, Ogram, ReAr, ReUr, FlatOutput, GainFittingTarget, None, SplCanal, Eq, BaseRemtarget, RemMeasure, OcclusionEffect, ReIg, Peaks, RailedAid, EbGain, Target, RIC, SplFittingTarget }
 
-    public enum RemOutputType { Undefined, Speakers, Box, InductionCoil, AirConduction, InternalBoxCoil, Spl, Voltage, Microphone }
+    public enum RemOutputType { Undefined, Speakers, Box, InductionCoil, AirConduction, InternalBoxCoil, Spl, Microphone }
 
     public enum InterpolationMethod { Undefined, None, Cosine, Cubic, Linear, Loglinear, Spline, UpwardsAveraged, Polynomial, Monotone, Ansi, Quadratic, Log }
 
@@ -830,7 +829,7 @@ namespace Common.Interfaces.Enums
         InductionCoil = TestId.InductionCoil,
     }
 
-    public enum AudioMode { Undefined, HL, SPL, Absolute, Unaided, None, PURETONE, Au, Audiometry, SpeechOnly, STD_AudioMode, A40mVpa, NCL, Speaker, Free, Diotic, eAC_Earphone, RecordMode, SL, External, Aided, SoundInNoise, Listen, AudioModeHi }
+    public enum AudioMode { Undefined, HL, SPL, Absolute, Unaided, None, PURETONE, Audiometry, SpeechOnly, STD_AudioMode, A40mVpa, NCL, Speaker, Free, Diotic, eAC_Earphone, RecordMode, SL, External, Aided, SoundInNoise, Listen, AudioModeHi }
 
     public enum FrequencyRange { Undefined, Normal, Full, Mid, High, Below8k, Above8k, SpeechToneRange, Narrow, Default, Expanded, Low, Tin, Extended, Standard }
 

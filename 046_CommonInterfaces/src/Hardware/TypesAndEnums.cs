@@ -571,7 +571,6 @@ public enum RemHitCalibrationType {
 	Coupler,
 	NormalFq,
 	Coupler125Hz,
-	Microphone,
 }
 
 /// <summary>

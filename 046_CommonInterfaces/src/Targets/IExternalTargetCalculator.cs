@@ -119,8 +119,6 @@ public enum FittingCurveType {
 	InputLevelLinear,
 	PrescriptivePressUCLInSpl,
 	PrescriptivePressUCLPlusInputLevelInSpl,
-	ThresholdOnly,
-	Uncomfortable,
 	GainFromInputConvertIIAdv,
 	APD60,
 	Conversational,

@@ -59,14 +59,12 @@ namespace Seldavex.MvvmTools.Helpers.Interfaces
         None,
         Other,
         OKCancel,
-        ApplyOKCancel,
         OKReject,
         YesNo,
         Execute,
         SelectAll,
         SelectNone,
         All,
-        Download,
         YesToAll,
         Back
     }

@@ -19,8 +19,6 @@ namespace Common.Interfaces.Core.RemHit
 		FixedGain = 10,
 		FixedVoltage = 11,
 		TargetAndSignalConstant = 12,
-		TargetLevelConstant = 13,
-		TargetRms = 14,
 		Bypass = 15,
 		Calibrated = 16,
 		Auto = 17

@@ -371,8 +371,8 @@ namespace Common.Print.ViewModels.Hit
                     // calculator.
                     var calculator = this.GetTargetCalculator(earside.Index());
                     var curveType = thresholdType == ThresholdType.Threshold
-                                        ? FittingCurveType.ThresholdOnly
-                                        : FittingCurveType.Uncomfortable;
+                                        ? FittingCurveType.AcInSpl
+                                        : FittingCurveType.UclInSpl;
 
                     var fittingPoints = calculator?.CalculateTarget(curveType);
 

@@ -785,7 +785,7 @@ namespace Common.Print.ViewModels.Rem
                         // types thresholds and UCL come from the target calculator in dB SPL.
                         if (FittingSettings.GetPrescriptionType(PrescriptionTestId) == FittingPrescriptionType.Spl)
                         {
-                            audiometryCurveData = audiometryDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.Au);
+                            audiometryCurveData = audiometryDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.HL);
                             if (audiometryCurveData != null)
                             {
                                 audiometryCurveData = HL2SPLCalculator.HL2SPL(audiometryCurveData);
@@ -794,7 +794,7 @@ namespace Common.Print.ViewModels.Rem
                             {
                                 // With no measured UCL, a predicted UCL is derived from the
                                 // threshold audiogram.
-                                audiometryCurveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Au));
+                                audiometryCurveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.HL));
                             }
                         }
                         else
@@ -825,7 +825,7 @@ namespace Common.Print.ViewModels.Rem
                             }
                             else if (thresholdType == ThresholdType.UCL)
                             {
-                                audiometryCurveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.Au));
+                                audiometryCurveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.HL));
                             }
                         }
 

@@ -435,7 +435,7 @@ public class OETestViewModel : BaseRemTestViewModel
         // The regulator target and mode are set after the start call and are applied even when the
         // start call threw.
         LevelRegulator.TargetLevel = m_level;
-        LevelRegulator.Mode = LevelRegulatorMode.TargetRms;
+        LevelRegulator.Mode = LevelRegulatorMode.Regulate;
     }
 
     public override int Level

@@ -505,7 +505,7 @@ namespace Modules.RemModule.ViewModels.Recd
 
         private ReXrCurveViewModel CreateLiveRemCurveViewModel(RemCurveData dataCurve, Earside earside, RecdCurveType curveType)
         {
-            var result = new ReXrCurveViewModel(dataCurve, RemCurveType.RemReXr, earside, null, InterpolationMethod,
+            var result = new ReXrCurveViewModel(dataCurve, RemCurveType.Output, earside, null, InterpolationMethod,
                 GeneralRemSettings.SmoothIndex, null);
 
             if (curveType == RecdCurveType.Coupler || curveType == RecdCurveType.Ear)
@@ -779,17 +779,16 @@ namespace Modules.RemModule.ViewModels.Recd
             base.OnStarted(autoStop);
             LevelRegulator.UseProbeReference = MeasurementType.IsInsert();
             LevelRegulator.TargetLevel = Level;
-            // With a recorded signal level the regulator holds both the target and that signal
-            // level, so the second curve of a pair matches the first; otherwise only the target
-            // level is held.
+            // With a recorded signal level the signal plays at that level, so the second curve of
+            // a pair matches the first; otherwise the regulator brings it to the target level.
             if (m_signalLevel != null)
             {
                 LevelRegulator.Mode = LevelRegulatorMode.TargetAndSignalConstant;
-                LevelRegulator.SignalLevel = m_signalLevel.Value;
+                TestSignal.Level = m_signalLevel.Value;
             }
             else
             {
-                LevelRegulator.Mode = LevelRegulatorMode.TargetLevelConstant;
+                LevelRegulator.Mode = LevelRegulatorMode.Regulate;
             }
         }
 

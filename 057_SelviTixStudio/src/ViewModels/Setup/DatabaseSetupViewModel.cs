@@ -252,18 +252,18 @@ namespace SelviTix.Studio.ViewModels.Setup
 
                 // A default-hardware choice is offered only for modules that are available,
                 // listing only devices that support that module.
-                if (IsModuleAvailable(Common.Interfaces.Enums.ModuleId.Test))
+                if (IsModuleAvailable(Common.Interfaces.Enums.ModuleId.Aud))
                 {
                     settingsViewModels.Add(new StaticSettingViewModel<Common.Interfaces.Hardware.IHardware>(
                         "DefaultAudHardware", m_hardwareSettings, true, SettingsViewModelFactory.Resources,
-                        m_hardwareManager.Devices.Where(hardware => hardware.SupportedModules.Contains(Common.Interfaces.Enums.ModuleId.Test))));
+                        m_hardwareManager.Devices.Where(hardware => hardware.SupportedModules.Contains(Common.Interfaces.Enums.ModuleId.Aud))));
                 }
 
-                if (IsModuleAvailable(Common.Interfaces.Enums.ModuleId.Remote))
+                if (IsModuleAvailable(Common.Interfaces.Enums.ModuleId.Rem))
                 {
                     settingsViewModels.Add(new StaticSettingViewModel<Common.Interfaces.Hardware.IHardware>(
                         "DefaultRemHardware", m_hardwareSettings, true, SettingsViewModelFactory.Resources,
-                        m_hardwareManager.Devices.Where(hardware => hardware.SupportedModules.Contains(Common.Interfaces.Enums.ModuleId.Remote))));
+                        m_hardwareManager.Devices.Where(hardware => hardware.SupportedModules.Contains(Common.Interfaces.Enums.ModuleId.Rem))));
                 }
 
                 if (IsModuleAvailable(Common.Interfaces.Enums.ModuleId.Hit))

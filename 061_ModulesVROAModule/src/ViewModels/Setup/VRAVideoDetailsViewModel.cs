@@ -46,10 +46,10 @@ namespace Modules.VROAModule.ViewModels.Setup
 
             Title = VRAResources.VRAAddNewVideo;
             Icon = new VoVideoIcon();
-            // A new video gets OK and Cancel. An existing one also gets Apply.
+            // A new video and an existing one get OK and Cancel.
             Buttons = new List<DialogButton>
             {
-                new DialogButton(IsNew ? ButtonType.OKCancel : ButtonType.ApplyOKCancel),
+                new DialogButton(IsNew ? ButtonType.OKCancel : ButtonType.OK),
                 new DialogButton(ButtonType.Cancel)
             };
         } 
