@@ -51,7 +51,6 @@ namespace Common.TargetCalculator
             Current = this;
             SeldavexServiceProvider.Register<TargetCalculatorManager>(this);
             FittingSettings = SeldavexServiceProvider.Resolve<ISettingsManager>().GetSetting<FittingSettings>();
-            FittingSettings.PropertyChanged += OnFittingSettingsPropertyChanged;
             // Selections are held as display names, not enum values, because plug-in rules have
             // only a name.
             m_reigPrescription = FittingSettings.ReigFittingPrescriptionType.ToLocalString();

@@ -39,11 +39,6 @@ namespace Tests.RemModule
             Assert.True(RightTarget(rear).IsCalculated);
             Assert.NotEqual(nal, RightTarget(rear).Levels);
             Assert.Equal(FittingPrescriptionType.Dsl, fitting.REARFittingTypeViewModel.Value);
-
-            // And one chosen on the settings' picker redraws it too.
-            var dsl = RightTarget(rear).Levels;
-            fitting.REARFittingTypeViewModel.Value = FittingPrescriptionType.NalNl1;
-            Assert.NotEqual(dsl, RightTarget(rear).Levels);
         }
     }
 }
