@@ -221,7 +221,7 @@ namespace NoahData
             {
                 case @"SRT":
                 default:
-                    curveData.ThresholdType = ThresholdType.Srt;
+                    curveData.ThresholdType = ThresholdType.Threshold;
                     break;
                 case @"SDT":
                 case @"SAT":

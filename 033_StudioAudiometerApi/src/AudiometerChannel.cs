@@ -158,13 +158,12 @@ namespace StudioAudiometerApi
 
       public bool IsPulsed
       {
-         // Only the tone-plus-mute pulse type counts as pulsed; any other pulse type reads as not
-         // pulsed.
-         get => Channel.PulseType == PulseType.toneplusmute;
+         // Only the Pulse type counts as pulsed; any other pulse type reads as not pulsed.
+         get => Channel.PulseType == PulseType.Pulse;
          set
          {
             SetProperty(value, IsPulsed, () => { Channel.PulseType = value
-               ? PulseType.toneplusmute
+               ? PulseType.Pulse
                : PulseType.tone;
             });
          }

@@ -262,9 +262,8 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             if (IsActive)
                 return;
 
-            // The tinnitus signals are generated externally, so the audiometer is put in external
-            // audio mode before the channels are set up.
-            AudioMode = AudioMode.External;
+            // The audiometer is put in HL audio mode before the channels are set up.
+            AudioMode = AudioMode.HL;
 
             // Setup monitors for tinnitus.
             if (loadDefaults && m_audViewModel.HaveMonitors)
@@ -651,7 +650,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             // Only these two transducer types are offered for this test.
             var availableOutputs = new ObservableCollection<OutputType>
             {
-                OutputType.Ad,
+                OutputType.AC1,
                 OutputType.AC2
             };
             OutputsViewModel = new OutputsViewModel(availableOutputs, m_audViewModel, m_audSettings.GeneralAudSettings.TransducerSettings, null);

@@ -12,6 +12,7 @@ using Common.Data.Aud.ToneDecay;
 using Common.Data.Aud.QuickSin;
 using Common.Data.Aud.SpeechRecognition;
 using Common.Data.Aud.WordRecognition;
+using Common.Data.Helpers.Calc;
 using Common.Config.Suite;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
@@ -28,6 +29,7 @@ using Modules.AudModule.ViewModels.Stenger;
 using Modules.AudModule.ViewModels.ToneDecay;
 using Modules.AudModule.ViewModels.Tone;
 using Modules.AudModule.ViewModels.WordRecognition;
+using Modules.BaseModule.ViewModels.Aud;
 using Tests.Noah;
 using Tests.Shims;
 using Xunit;
@@ -157,10 +159,12 @@ namespace Tests.AudModule
             Assert.Equal(40.0, aud.Session.OfType<SpeechRecognitionDataSet>().Single().Single().SrtScore?.Level);
         }
 
-        [Fact]
-        public void ScoresTypedInTheWordRecognitionDataEditorAreSavedToNoahAndReadBack()
+        /// <summary>
+        /// Noah is installed with the suite registered (the configuration's ids), and its user has picked
+        /// Jane Doe; the module is opened on a Studio started on Noah.
+        /// </summary>
+        private static void OnNoah(Action<AudStudio> run)
         {
-            // Noah is installed with the suite registered (the configuration's ids), and its user has picked Jane Doe.
             var host = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "NoahHost_" + Guid.NewGuid().ToString("N"))).FullName;
             Environment.SetEnvironmentVariable("NOAH_HOST", host);
             NoahTests.Install(0, 0);
@@ -168,23 +172,7 @@ namespace Tests.AudModule
             try
             {
                 using var aud = new AudStudio(database: DatabaseType.Noah);
-                var wordRecognition = aud.Select<WordRecognitionTestViewModel>();
-                aud.Studio.Dialogs.Answer = dialog =>
-                {
-                    var editor = (WordRecognitionDataEditorViewModel)dialog;
-                    editor.SelectedEarside = Earside.Left;
-                    editor.AddCurveCommand.Execute(null);
-                    foreach (var (level, score) in new[] { (50, 40.0), (70, 80.0) })
-                        editor.SelectedCurveEditorViewModel.Points.Single(p => p.Level == level).Score = score;
-                    return ButtonType.OK;
-                };
-                wordRecognition.Actions.Single(a => a.Description == Common.Localization.Properties.Resources.DataEditor).Command.Execute(null);
-                aud.Save();
-                Assert.Empty(aud.Studio.Dialogs.Messages);
-
-                aud.Reopen();
-                var curve = aud.Session.OfType<WordRecognitionDataSet>().Single().Single(c => c.Earside == Earside.Left);
-                Assert.Equal(new[] { (50.0, 40.0, AudStatus.Heard), (70.0, 80.0, AudStatus.Heard) }, curve.Select(p => (p.Level, p.Score, p.Status)));
+                run(aud);
             }
             finally
             {
@@ -192,6 +180,58 @@ namespace Tests.AudModule
                 Directory.Delete(host, true);
             }
         }
+
+        [Fact]
+        public void ScoresTypedInTheWordRecognitionDataEditorAreSavedToNoahAndReadBack() => OnNoah(aud =>
+        {
+            var wordRecognition = aud.Select<WordRecognitionTestViewModel>();
+            aud.Studio.Dialogs.Answer = dialog =>
+            {
+                var editor = (WordRecognitionDataEditorViewModel)dialog;
+                editor.SelectedEarside = Earside.Left;
+                editor.AddCurveCommand.Execute(null);
+                foreach (var (level, score) in new[] { (50, 40.0), (70, 80.0) })
+                    editor.SelectedCurveEditorViewModel.Points.Single(p => p.Level == level).Score = score;
+                return ButtonType.OK;
+            };
+            wordRecognition.Actions.Single(a => a.Description == Common.Localization.Properties.Resources.DataEditor).Command.Execute(null);
+            aud.Save();
+            Assert.Empty(aud.Studio.Dialogs.Messages);
+
+            aud.Reopen();
+            var curve = aud.Session.OfType<WordRecognitionDataSet>().Single().Single(c => c.Earside == Earside.Left);
+            Assert.Equal(new[] { (50.0, 40.0, AudStatus.Heard), (70.0, 80.0, AudStatus.Heard) }, curve.Select(p => (p.Level, p.Score, p.Status)));
+        });
+
+        /// <summary>
+        /// Thresholds typed in the tone test's data editor (right ear, 40 dB at 500, 1000 and 2000 Hz)
+        /// give the curve a PTA, and are saved to Noah and read back.
+        /// </summary>
+        [Fact]
+        public void ThresholdsTypedInTheToneDataEditorHaveAPtaAndAreSavedToNoahAndReadBack() => OnNoah(aud =>
+        {
+            var tone = aud.Select<AudiometryTestViewModel>();
+            aud.Studio.Dialogs.Answer = dialog =>
+            {
+                var editor = (AudiometryDataEditorViewModel)dialog;
+                editor.SelectedEarside = Earside.Right;
+                editor.AddCurveCommand.Execute(null);
+                foreach (var frequency in new[] { 500, 1000, 2000 })
+                    editor.SelectedCurveEditorViewModel.AllPoints.Single(p => p.Frequency == frequency).Level = 40;
+                return ButtonType.OK;
+            };
+            tone.Actions.Single(a => a.Description == Common.Localization.Properties.Resources.DataEditor).Command.Execute(null);
+            var pta = aud.Aud.AudSettings.AudiometryGeneralSettings.PTAFrequencies;
+            Assert.Equal(40, PTACalculator.Calculate(pta, tone.DataSet.Single(c => c.Earside == Earside.Right)));
+            aud.Save();
+            Assert.Empty(aud.Studio.Dialogs.Messages);
+
+            aud.Reopen();
+            var curve = aud.Session.OfType<AudiometryDataSet>().Single().Single(c => c.Earside == Earside.Right);
+            Assert.Equal(new[] { (500, 40.0, AudStatus.Heard), (1000, 40.0, AudStatus.Heard), (2000, 40.0, AudStatus.Heard) },
+                         curve.Select(p => (p.Frequency, p.Level, p.Status)));
+            Assert.Equal(40, PTACalculator.Calculate(pta, curve));
+        });
 
         /// <summary>
         /// A WR curve of the right ear is copied to the left ear by the Copy of the right legend

@@ -185,7 +185,7 @@ namespace Tests.VROAModule
             {
                 Points = new List<TraditionalVRATestViewModel.VRAPoint>
                 {
-                    new TraditionalVRATestViewModel.VRAPoint { Earside = Earside.Right, Frequency = 1000, Level = 40, Result = VRAResult.HeadResponse, CreatedTime = 3 },
+                    new TraditionalVRATestViewModel.VRAPoint { Earside = Earside.Right, Frequency = 1000, Level = 40, Result = VRAResult.Response, CreatedTime = 3 },
                     new TraditionalVRATestViewModel.VRAPoint { Earside = Earside.Left, Frequency = 500, Level = 30, Result = VRAResult.NoResponse, CreatedTime = 1 },
                     new TraditionalVRATestViewModel.VRAPoint { Earside = Earside.Right, Frequency = 500, Level = 35, Result = VRAResult.RewardResponse, CreatedTime = 2 },
                 },
@@ -194,7 +194,7 @@ namespace Tests.VROAModule
 
             var log = new VRALoggingViewModel(null, true) { HideExtraData = true, DataSet = dataSet };
             Assert.Equal(new[] { "Left", "Right" }, log.Groups.Select(g => g.Title));
-            Assert.Equal(new[] { "RewardResponse", "HeadResponse" }, log.Groups[1].Points.Select(p => p.Text));
+            Assert.Equal(new[] { "RewardResponse", "Response" }, log.Groups[1].Points.Select(p => p.Text));
 
             log.IsSplitByFrequency = true;
             log.EarsFilter = new List<Earside> { Earside.Right };

@@ -26,7 +26,7 @@ namespace Common.Interfaces.Enums
 
     public enum DatabaseType { Undefined, None, SQLite, SQLExpress, OtoAccess, Noah, Atlas, Imc, Local = SQLite }
 
-    public enum PulseType { Undefined, Continuous, Pulse, Fast, Slow, Default, ContPulse, tone, toneplusmute }
+    public enum PulseType { Undefined, Continuous, Pulse, Fast, Slow, Default, ContPulse, tone }
 
     /// <summary>
     /// All = 255 sets every bit, so it also covers Primary and any flag added later below 256.
@@ -41,10 +41,7 @@ namespace Common.Interfaces.Enums
         [EnumMember] Center = 4,
         [EnumMember] Primary = 16,
         [EnumMember] All = 255,
-        [EnumMember] Top = 8,
-        [EnumMember] Patient = 32,
-        [EnumMember] LeftToRight = 64,
-        [EnumMember] Any = 128
+        [EnumMember] Patient = 32
     }
 
     /// <summary>
@@ -93,7 +90,7 @@ namespace Common.Interfaces.Enums
         Yellow = Red | Green
     }
 
-    public enum ThresholdType { Undefined, Threshold, UCL, MCL, SDT, Discomfort, Srt, BoneConduction, HL, Masked, Apct, Tolerance, Loudness, Acceleration, UnmaskedBone, Aided, NonInvasive, Recorded, Test, Retest, UnMasked, Behavioral, NotThreshold }
+    public enum ThresholdType { Undefined, Threshold, UCL, MCL, SDT, Discomfort, BoneConduction, HL, Masked, Tolerance, Loudness, Acceleration, Aided, NonInvasive, Recorded, Test, Retest, UnMasked, Behavioral, NotThreshold }
 
     [DataContract]
     public enum TransducerType
@@ -110,8 +107,6 @@ namespace Common.Interfaces.Enums
         [EnumMember] Insert = 9,
         [EnumMember] ER3A = 10,
         [EnumMember] Ear = AC,
-        [EnumMember] Sound = 12,
-        [EnumMember] Vibration = 13,
         [EnumMember] Receiver = 14,
         [EnumMember] MultiChild = 15,
         [EnumMember] DriveUnit = 16
@@ -180,12 +175,9 @@ namespace Common.Interfaces.Enums
         Audiometer = 15 << 24,
         CanalOP = 16 << 24,
         Guide = 17 << 24,
-        Phone = 18 << 24,
         Manual = 19 << 24,
         Sub = 21 << 24,
-        NrDiffuseField = 23 << 24,
         SlmOut3 = 24 << 24,
-        Ad = 25 << 24,
         LdDiffuseField = 26 << 24,
         DpoAe = 27 << 24,
         SubPort = 28 << 24,
@@ -247,10 +239,7 @@ namespace Common.Interfaces.Enums
         BonethresholdKind = Threshold | TransducerBC,
         Noise = 1 << 9,
         SpeechBanana = 1 << 10,
-        UnmaskableKind = 1 << 21,
-        TypeA = 1 << 22,
-        TypeB = 1 << 23,
-        TypeC = 1 << 27
+        UnmaskableKind = 1 << 21
     }
 
     public enum ModuleId { Undefined, Aud, Rem, Lsm, Imp, Hit, Vo, HlsMha, Tinnitus, VROA, VNG, AdaptiveAudiometryEcho, CurrentModule, Rem7, Test, Remote, Fit, Trial, FittingModule, Recd, Common, TestSystem, Suite, Coordinator, UI, HearingInSitu, Probe, NbAud, BiAud, Dual, Tin9, Tym, Oae, Calibration, Verification80Lsm, AdvancedVerificationReig, MultiSpeechTest }
@@ -830,7 +819,7 @@ namespace Common.Interfaces.Enums
         InductionCoil = TestId.InductionCoil,
     }
 
-    public enum AudioMode { Undefined, HL, SPL, Absolute, Unaided, None, PURETONE, Au, Audiometry, SpeechOnly, STD_AudioMode, A40mVpa, NCL, Speaker, Free, Diotic, eAC_Earphone, RecordMode, SL, External, Aided, SoundInNoise, Listen, AudioModeHi }
+    public enum AudioMode { Undefined, HL, SPL, Absolute, Unaided, None, PURETONE, Au, Audiometry, SpeechOnly, A40mVpa, Speaker, Diotic, eAC_Earphone, SL, Aided, Listen }
 
     public enum FrequencyRange { Undefined, Normal, Full, Mid, High, Below8k, Above8k, SpeechToneRange, Narrow, Default, Expanded, Low, Tin, Extended, Standard }
 
@@ -1160,7 +1149,6 @@ namespace Common.Interfaces.Enums
         Fail = 11,
         Attention = 12,
         Inconclusive = 13,
-        HeadResponse = 14,
         RewardResponse = 15,
         PerformanceResponse = 16
 

@@ -184,7 +184,7 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
 
                 // The audiometer mode is set before the channels are configured, because the
                 // channel values below belong to audiometry mode.
-                m_audiometer.AudioMode = AudioMode.Audiometry;
+                m_audiometer.AudioMode = AudioMode.HL;
 
                 AudioMode = VRACommonSettings.TestAudioMode.ToAudioMode(OutputType);
                 SignalChannel.PropertyChanged += OnMainChannelPropertyChanged;                
@@ -759,10 +759,10 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
             }
 
             // During an open response window the reward lasts only as long as that window.
-            // Presenting it logs a HeadResponse.
+            // Presenting it logs a Response.
             PlayVideo(screenSide, TimeSpan.FromSeconds(IsAutoRecording ? VROASettings.RewardResponseTimer : VROASettings.RewardLength));
             IsVideoPlaying = true;
-            StopRewardResponseTimer(IsAutoRecording ? VRAResult.HeadResponse : (VRAResult?)null);
+            StopRewardResponseTimer(IsAutoRecording ? VRAResult.Response : (VRAResult?)null);
         }
         else
         {
@@ -1361,7 +1361,7 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
                 PresentReward(ScreenSide.Left);
                 break;
             case Commands.PresentRewardForTop:
-                PresentReward(ScreenSide.Top);
+                PresentReward(ScreenSide.Center);
                 break;
             case Commands.PresentRewardForRight:
                 PresentReward(ScreenSide.Right);
@@ -1379,7 +1379,7 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
                 StartStop();
                 break;
             case Commands.RewardResult_Head:
-                LogPoint(VRAResult.HeadResponse);
+                LogPoint(VRAResult.Response);
                 break;
             case Commands.RewardResult_Reward:
                 LogPoint(VRAResult.RewardResponse);

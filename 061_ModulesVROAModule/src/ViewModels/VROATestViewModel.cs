@@ -161,9 +161,9 @@ namespace Modules.VROAModule.ViewModels
                         PulseType = VRACommonSettings.DefaultPulseType;
                     }
 
-                    // The device is set to free mode before the screen's own audio mode is
+                    // The device is set to HL mode before the screen's own audio mode is
                     // applied.
-                    m_audiometer.AudioMode = AudioMode.Free;
+                    m_audiometer.AudioMode = AudioMode.HL;
                     AudioMode = VRACommonSettings.TestAudioMode.ToAudioMode(OutputType);
 
                     SignalChannel.PropertyChanged += OnMainChannelPropertyChanged;
@@ -453,7 +453,7 @@ namespace Modules.VROAModule.ViewModels
 
         public AudiometryCurveData GetCurrentAudiogram(Earside earside, bool create = false)
         {
-            var audiogram = DataSet.GetAudiogram(earside, OutputsViewModel.SelectedOutputViewModel.Transducer, AudioMode, ThresholdType.Apct, m_isAided);
+            var audiogram = DataSet.GetAudiogram(earside, OutputsViewModel.SelectedOutputViewModel.Transducer, AudioMode, ThresholdType.Threshold, m_isAided);
 
             if (audiogram == null && create)
             {
@@ -461,7 +461,7 @@ namespace Modules.VROAModule.ViewModels
                 audiogram.AudioMode = m_audioMode;
                 audiogram.Signal = SignalChannel.SignalType;
                 audiogram.IsPulsed = SignalChannel.PulseType.IsPulsed();
-                audiogram.ThresholdType = ThresholdType.Apct;
+                audiogram.ThresholdType = ThresholdType.Threshold;
                 audiogram.TransducerData = new TransducerData(OutputsViewModel.SelectedOutputViewModel.Transducer, earside);
                 audiogram.Earside = earside;
                 audiogram.IsAided = m_isAided;

@@ -402,7 +402,7 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
             CurrentCurveData.WordListType = GetDefaultWordListType(ThresholdType.Threshold);
             CurrentCurveData.ListName = ListName;
 
-            ListNameTelemetry(ThresholdType.Srt);
+            ListNameTelemetry(ThresholdType.Threshold);
 
             // The presentation level follows the stored point, so the next presentation starts
             // where the user clicked.
@@ -468,7 +468,7 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
                                                 : type;
             CurrentCurveData.ListName = ListName;
 
-            ListNameTelemetry(ThresholdType.Srt);
+            ListNameTelemetry(ThresholdType.Threshold);
         }
 
         private void UpdateCurveData()

@@ -43,9 +43,7 @@ namespace Modules.BaseModule.ViewModels.Aud
 
         private readonly IObservableCollection<ThresholdType> m_thresholdTypes = new ObservableCollection<ThresholdType>
         {
-            ThresholdType.Threshold,
-            ThresholdType.BoneConduction,
-            ThresholdType.UnmaskedBone
+            ThresholdType.Threshold
         };
 
         private readonly AudiometryCurveData m_currentCurveData;

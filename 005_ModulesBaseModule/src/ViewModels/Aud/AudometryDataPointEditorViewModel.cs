@@ -19,8 +19,8 @@ namespace Modules.BaseModule.ViewModels.Aud
         private readonly AudiometryCurveData m_audiometryCurveData;
         private AudStatus m_status;
 
-        private readonly List<AudStatus> m_statuses = new List<AudStatus>(5)
-                                                      {AudStatus.Present, AudStatus.Absent, AudStatus.Right, AudStatus.Left, AudStatus.Bilateral};
+        private readonly List<AudStatus> m_statuses = new List<AudStatus>(2)
+                                                      {AudStatus.Heard, AudStatus.NoResponse};
 
         private int? m_level;
         private int? m_unmaskedLevel;
@@ -105,10 +105,10 @@ namespace Modules.BaseModule.ViewModels.Aud
             set
             {
                 if (value == m_level) return;
-                // Entering a level with no status yet marks the response as present so the new
+                // Entering a level with no status yet marks the response as heard so the new
                 // point has a status.
                 if (value.HasValue && m_status == AudStatus.Undefined)
-                    Status = AudStatus.Present;
+                    Status = AudStatus.Heard;
                 m_level = value;
 
                 if (!m_level.HasValue)

@@ -184,7 +184,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud
       }
 
       // The order of these calls sets the row order of the legend.
-      foreach (var type in new[] { SymbolKey.TypeA, SymbolKey.TypeB, SymbolKey.TypeC })
+      foreach (var type in new[] { SymbolKey.Undefined })
       {
         _Add(type | SymbolKey.AirthresholdKind);
         _Add(type | SymbolKey.AirthresholdKind | SymbolKey.IsMasked);

@@ -42,7 +42,7 @@ namespace Common.Print.ViewModels.VROA
 		private readonly IObservableCollection<AudiogramCurveViewModel> m_audiogramCurveViewModels = new AsyncObservableCollection<AudiogramCurveViewModel>();
 		private readonly IObservableCollection<AudiogramCurveViewModel> m_overlayAudiogramCurveViewModels =	new AsyncObservableCollection<AudiogramCurveViewModel>();
 
-		protected AudioMode m_audioMode = AudioMode.AudioModeHi;
+		protected AudioMode m_audioMode = AudioMode.HL;
 		#endregion
 
 		#region Constructor

@@ -35,7 +35,7 @@ namespace Modules.VROAModule.Print.ViewModels
         #endregion
 
         #region Private Variables
-        private readonly TransducerType[] allTransducers = { TransducerType.None, TransducerType.Sound, TransducerType.Vibration };
+        private readonly TransducerType[] allTransducers = { TransducerType.None, TransducerType.AC, TransducerType.BC };
         private bool m_hideExtraData;
         private bool m_isSplitByFrequency;
         private bool m_isSplitByTransducer;

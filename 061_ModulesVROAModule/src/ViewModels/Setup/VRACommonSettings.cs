@@ -17,7 +17,7 @@ namespace Modules.VROAModule.ViewModels.Setup
     [Common.Config.Attributes.SettingFlags(ModuleId.VROA)]
     public class VRACommonSettings : RootSettings
     {
-        private OutputType m_defaultOutputType = OutputType.NrDiffuseField;
+        private OutputType m_defaultOutputType = OutputType.FF;
         private SignalType m_defaultSignalType = SignalType.SpeechNoise;
         private PulseType m_defaultPulseType = PulseType.Continuous;
         private TestAudioMode m_testAudioMode;

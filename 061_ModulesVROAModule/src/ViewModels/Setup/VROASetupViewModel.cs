@@ -40,8 +40,8 @@ namespace Modules.VROAModule.ViewModels.Setup
             {ScreenSide.Center, Resources.Center},
             {ScreenSide.Left, Resources.Left},
             {ScreenSide.Right, Resources.Right},
-            {ScreenSide.LeftToRight, $"{Resources.Left}/{Resources.Right}"},
-            {ScreenSide.Any, Resources.Any}
+            {ScreenSide.Left | ScreenSide.Right, $"{Resources.Left}/{Resources.Right}"},
+            {ScreenSide.All, Resources.Any}
         };
 
         public VROASetupViewModel(VROAViewModel vroaViewModel) : base(TestId.VROA)

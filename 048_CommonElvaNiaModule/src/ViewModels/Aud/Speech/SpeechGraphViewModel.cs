@@ -49,7 +49,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 		// Reflects the current visual earside.
 		private IEarsideController m_earsideController;
 
-		private AudioMode m_audioMode = AudioMode.RecordMode;
+		private AudioMode m_audioMode = AudioMode.HL;
 
 		private bool m_showSrt = true;
 

@@ -33,7 +33,7 @@ namespace Common.Print.ViewModels.Aud.Audiometry
 
         private ObservableCollection<AudiogramLegendItemViewModel> m_lines;
         private ISession m_audSession;
-        protected AudioMode m_AudioMode = AudioMode.STD_AudioMode;
+        protected AudioMode m_AudioMode = AudioMode.HL;
 
         #endregion Fields
 

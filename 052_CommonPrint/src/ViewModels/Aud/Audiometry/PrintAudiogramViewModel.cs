@@ -46,7 +46,7 @@ namespace Common.Print.ViewModels.Aud.Audiometry
         public const double AudDefaultWidth = 400;
         public const double AudDefaultHeight = 430;
 
-        protected AudioMode m_AudioMode = AudioMode.STD_AudioMode;
+        protected AudioMode m_AudioMode = AudioMode.HL;
 
         #endregion
 

@@ -44,7 +44,7 @@ namespace Common.Print.ViewModels.Aud.Speech
         /// Indices: 0 right, 1 left, 2 bilateral. They match the three Checked properties below.
         /// </summary>
         private readonly bool[] m_isVisible = {true, true, true};
-        protected AudioMode m_audioMode = AudioMode.SoundInNoise;
+        protected AudioMode m_audioMode = AudioMode.HL;
 
         #endregion
 

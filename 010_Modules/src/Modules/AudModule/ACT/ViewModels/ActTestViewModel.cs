@@ -153,7 +153,7 @@ namespace Modules.AudModule.ACT.ViewModels
             }
 
             m_audViewModel.EarsideController.Earside = Earside.Both;
-            AudioMode = AudioMode.NCL;
+            AudioMode = AudioMode.HL;
 
             if (m_audiometer == null || m_audiometer.Hardware != m_audViewModel.Hardware)
             {
@@ -286,7 +286,7 @@ namespace Modules.AudModule.ACT.ViewModels
             if (OutputsViewModel == null)
             {
                 var outputTypes = new ObservableCollection<OutputType>();
-                outputTypes.Add(OutputType.Phone);
+                outputTypes.Add(OutputType.AC1);
                 outputTypes.Add(OutputType.FF);
 
                 OutputsViewModel = new OutputsViewModel(outputTypes, m_audViewModel, m_audSettings.GeneralAudSettings.TransducerSettings);
