@@ -90,7 +90,7 @@ namespace Common.Interfaces.Enums
         Yellow = Red | Green
     }
 
-    public enum ThresholdType { Undefined, Threshold, UCL, MCL, SDT, Discomfort, BoneConduction, HL, Masked, Tolerance, Acceleration, NonInvasive, UnMasked, NotThreshold }
+    public enum ThresholdType { Undefined, Threshold, UCL, MCL, SDT, Discomfort, HL, Masked, Tolerance, Acceleration, NonInvasive, UnMasked, NotThreshold }
 
     [DataContract]
     public enum TransducerType
