@@ -184,14 +184,11 @@ namespace Common.ElvaNia.Module.ViewModels.Aud
       }
 
       // The order of these calls sets the row order of the legend.
-      foreach (var type in new[] { SymbolKey.Undefined })
-      {
-        _Add(type | SymbolKey.AirthresholdKind);
-        _Add(type | SymbolKey.AirthresholdKind | SymbolKey.IsMasked);
-        _Add(type | SymbolKey.AirthresholdKind | SymbolKey.StatusNotHeard);
-        _Add(type | SymbolKey.AirthresholdKind | SymbolKey.StatusNotHeard | SymbolKey.IsMasked);
-        _Add(type | SymbolKey.AirthresholdKind | SymbolKey.UnmaskableKind);
-      }
+      _Add(SymbolKey.AirthresholdKind);
+      _Add(SymbolKey.AirthresholdKind | SymbolKey.IsMasked);
+      _Add(SymbolKey.AirthresholdKind | SymbolKey.StatusNotHeard);
+      _Add(SymbolKey.AirthresholdKind | SymbolKey.StatusNotHeard | SymbolKey.IsMasked);
+      _Add(SymbolKey.AirthresholdKind | SymbolKey.UnmaskableKind);
       foreach (var kind in new[] { SymbolKey.BonethresholdKind, SymbolKey.UCL })
         _Add(kind);
 
