@@ -736,9 +736,9 @@ namespace Cores.Core.RemHit
                     OnStableData?.Invoke(earside, average);
                 return;
             }
+            IsResultReady = true;
             if (ProcessStableData != false)
                 OnStableData?.Invoke(earside, average);
-            IsResultReady = true;
             if (m_isAutoStop)
                 Stop();
         }
