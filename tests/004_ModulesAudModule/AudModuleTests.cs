@@ -16,6 +16,9 @@ using Common.Data.Helpers.Calc;
 using Common.Config.Suite;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
+using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
+using Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram;
+using Common.Print.ViewModels.Aud.Audiometry;
 using Cores.AudCalibration.ViewModels;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Services;
@@ -254,6 +257,40 @@ namespace Tests.AudModule
                          curve.Select(p => (p.Frequency, p.Level, p.Status)));
             Assert.Equal(40, PTACalculator.Calculate(pta, curve));
         });
+
+        /// <summary>
+        /// A tone threshold of the right ear (40 dB at 1000 Hz) with two more typed in the tone test's
+        /// data editor, which shows the high frequencies (60 dB at 10 kHz, 70 at 12.5 kHz), is printed:
+        /// the audiometry table has their columns, and a template's audiogram, given the sessions and
+        /// loaded as the print does (PrintingViewModel.InitializeTemplate), draws its axis up to 12.5 kHz.
+        /// </summary>
+        [Fact]
+        public void ThresholdsAt10And12500HzArePrintedInTheAudiometryTableAndOnATemplatesAudiogram()
+        {
+            using var aud = new AudStudio();
+            var tone = aud.Select<AudiometryTestViewModel>();
+            if (tone.Earside != Earside.Right)
+                tone.SwitchEarsideCommand.Execute(null);
+            StoreHeard(aud, tone, 1000, 40);
+            aud.Studio.Dialogs.Answer = dialog =>
+            {
+                var editor = (AudiometryDataEditorViewModel)dialog;
+                foreach (var (frequency, level) in new[] { (10000, 60), (12500, 70) })
+                    editor.SelectedCurveEditorViewModel.AllPoints.Single(p => p.Frequency == frequency).Level = level;
+                return ButtonType.OK;
+            };
+            tone.Actions.Single(a => a.Description == Common.Localization.Properties.Resources.DataEditor).Command.Execute(null);
+
+            var table = new PrintAudiometryTableViewModel { Earside = Earside.Right };
+            table.Sessions = aud.Main.Sessions;
+            table.Load(true);
+            Assert.Equal(new[] { (1000, (int?)40), (10000, 60), (12500, 70) }, table.Frequencies.Zip(table.TableLines.Single().Points, (f, p) => (f, p?.Level)).Where(c => c.Item2 != null));
+
+            var audiogram = new PrintAudiogramViewModel { Earside = Earside.Right };
+            audiogram.Sessions = aud.Main.Sessions;
+            audiogram.Load(true);
+            Assert.Equal(12500, ((AudiogramGraphViewModel)((AudiogramGraphView)audiogram.Content).DataContext).StopFrequency);
+        }
 
         /// <summary>
         /// A WR curve of the right ear is copied to the left ear by the Copy of the right legend

@@ -252,10 +252,10 @@ namespace Tests.Shims
             Method(application, "Shutdown", typeof(void));
 
             var uiElement = Type.GetType("System.Windows.UIElement, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
-            // A test screen's side panel view is made with its view model as data context.
+            // A test screen's side panel view is made with its view model as data context, which it keeps
+            // (a print element's graph view is read for its graph).
             var frameworkElementBuilder = module.DefineType("System.Windows.FrameworkElement", TypeAttributes.Public, uiElement);
-            Property(frameworkElementBuilder, "DataContext", typeof(object), OpCodes.Ldnull, false);
-            Returns(frameworkElementBuilder.DefineMethod("set_DataContext", MethodAttributes.Public | MethodAttributes.SpecialName, typeof(void), new[] { typeof(object) }));
+            AutoProperty(frameworkElementBuilder, "DataContext", typeof(object));
             var routedHandler = Type.GetType("System.Windows.RoutedEventHandler, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
             Method(frameworkElementBuilder, "add_Loaded", typeof(void), routedHandler);
             Method(frameworkElementBuilder, "set_Style", typeof(void), Class(module, "System.Windows.Style"));

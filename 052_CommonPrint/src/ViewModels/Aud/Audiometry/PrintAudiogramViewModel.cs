@@ -103,8 +103,9 @@ namespace Common.Print.ViewModels.Aud.Audiometry
             m_audSettings = SettingsManager.GetSetting<AudSettings>();
             UpdateGraphView();
             // Runs after the graph view so Content is set; UpdateAudogramCurves returns early
-            // while Content is null.
+            // while Content is null. The graph view is then built again with the range it detected.
             UpdateAudogramCurves();
+            UpdateGraphView();
             if (!printing && SettingsView == null)
             {
                 SettingsView = new PrintAudiogramGraphSettingsView(this);

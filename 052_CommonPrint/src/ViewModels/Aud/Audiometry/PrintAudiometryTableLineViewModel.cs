@@ -209,7 +209,7 @@ namespace Common.Print.ViewModels.Aud.Audiometry
                 switch (frequencyRange)
                 {
                     case Interfaces.Enums.FrequencyRange.Undefined:
-                    case Interfaces.Enums.FrequencyRange.Standard:
+                    case Interfaces.Enums.FrequencyRange.Normal:
                         Frequencies = m_allFrequencies.Where(n => n <= 8000).ToList();
                         break;
                     case Interfaces.Enums.FrequencyRange.Extended:
@@ -218,6 +218,7 @@ namespace Common.Print.ViewModels.Aud.Audiometry
                         Frequencies = m_allFrequencies.Where(n => n >= 8000).ToList();
                         break;
                     case Interfaces.Enums.FrequencyRange.Mid:
+                    case Interfaces.Enums.FrequencyRange.Standard:
                         {
                             // Mid and High keep the standard columns and append extra frequencies
                             // after them.
@@ -245,6 +246,7 @@ namespace Common.Print.ViewModels.Aud.Audiometry
                             break;
                         }
                     case Interfaces.Enums.FrequencyRange.High:
+                    case Interfaces.Enums.FrequencyRange.Full:
                         {
                             var frequencies = m_allFrequencies.Where(n => n <= 8000).ToList();
 
