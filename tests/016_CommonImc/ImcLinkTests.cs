@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common.Config.Suite;
+using Common.Data.Aud.Audiometry;
 using Common.Data.Rem.ReXr;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
@@ -109,6 +110,27 @@ namespace Tests.CommonImc
             RemModuleTests.Target(rem, TestId.REIG, FittingPrescriptionType.NalNl2);
             Assert.NotEmpty(points);
             Assert.Equal(RemModuleTests.RightTarget(reig).Levels.Select(l => Math.Round(l, 1, MidpointRounding.AwayFromZero)), points);
+        }
+
+        [Fact]
+        public void AnAudiogramTheHostSetsWithRemShownGivesTheReigItsNalNl2TargetThoughTheAudModuleWasNeverOpened()
+        {
+            using var host = new FakeImcHost();
+            using var studio = new StudioStart();
+            StartLocalImc(studio, host);
+            host.Call("SetPrescription", new { supportedRationales = new[] { "HostFit" }, supportedLevels = new[] { 65 }, supportedTargetTypes = new[] { "InsertionGain" } });
+            var reig = ShowReig(studio, host, out var rem);
+
+            // The host's right and left air-conduction thresholds and UCLs, with its target.
+            var frequencies = new[] { 250, 500, 1000, 2000, 4000 };
+            object Curve(params double[] levels) => new { points = frequencies.Select((f, i) => new { Frequency = f, Output = levels[i] }) };
+            var audiograms = new[] { "Right", "Left" }.Select(side => new { side, ac = Curve(30, 40, 50, 60, 70), ucl = Curve(100, 100, 100, 100, 100) });
+            host.Call("SetTarget", new { rationale = "HostFit", targetType = "InsertionGain", targets = new[] { new { level = 65, side = "Right", curve = Curve(10, 15, 20, 25, 30) } }, audiograms });
+            StudioStart.WaitFor(() => studio.Main.Sessions.Single(s => s.ModuleId == ModuleId.Aud).OfType<AudiometryDataSet>().SingleOrDefault()?.Count == 4);
+
+            RemModuleTests.Target(rem, TestId.REIG, FittingPrescriptionType.NalNl2);
+            Assert.True(RemModuleTests.RightTarget(reig).IsCalculated);
+            Assert.NotEmpty(RemModuleTests.RightTarget(reig).Levels);
         }
 
         [Fact]

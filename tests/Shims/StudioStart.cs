@@ -192,6 +192,10 @@ namespace Tests.Shims
                 Configuration.SettingsManager.GetSetting<HardwareSettings>().AlwaysShowHardwareSelector = true;
             Main.Activate();
             Dialogs.Answer = answer;
+            // The host's target rules (016's statics) take the target manager they find once a process:
+            // as in a process of its own, this start's host finds this start's.
+            if (LocalImc)
+                typeof(Common.Imc.ImcExternalTargetCalculator).TypeInitializer.Invoke(null, null);
             return Main;
         }
 

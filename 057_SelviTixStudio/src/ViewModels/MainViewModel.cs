@@ -690,6 +690,10 @@ namespace SelviTix.Studio.ViewModels
             DatabaseManager.SessionPropertyChanged += OnSessionPropertyChanged;
             DatabaseManager.JournalPropertyChanged += OnJournalPropertyChanged;
             AudCore.Register();
+            // The Aud device's transducers, read by more than the Aud module (IMC, HBI, converters): read
+            // now and kept, as when the Aud module closes, which reads them anew from its open device.
+            AudCore.Current.TransducerManager.Hardware = GetHardware(ModuleId.Aud);
+            AudCore.Current.TransducerManager.Hardware = null;
 
             CreateAccessManager();
             // If the user declines to continue without a database, the rest of the setup is
