@@ -158,5 +158,29 @@ namespace Tests.HitModule
             Assert.Equal(161, points.Length);
             Assert.Equal((125, 12500), (points.First().Frequency, points.Last().Frequency));
         }
+
+        [Fact]
+        public void TheBoxVerificationWithTheAidAt5DbShowsTheCouplerCurvesFailVerdict()
+        {
+            using var studio = new StudioStart();
+            var (hit, _) = OpenHitTests(studio);
+            Array.ForEach(new[] { 0, 1 }, channel => hit.Hardware.Device.GetInterface<IFftControl>().SetProbeGain(channel, 5));
+
+            // The user starts the verification in its dialog and closes it when the run has stopped; the
+            // coupler curve is drawn anew while it runs.
+            HitBoxVerificationViewModel box = null;
+            studio.Dialogs.Answer = dialog =>
+            {
+                box = (HitBoxVerificationViewModel)dialog;
+                box.StartCommand.Execute(null);
+                for (var shown = box.CouplerCurve.HitProbeCurveData.Points; box.IsRunning; shown = box.CouplerCurve.HitProbeCurveData.Points)
+                    StudioStart.WaitFor(() => !box.IsRunning || box.CouplerCurve.HitProbeCurveData.Points != shown);
+                return ButtonType.Close;
+            };
+            hit.ExtraActions.Single(a => a.Description == Resources.HitModuleViewModel_HitModuleViewModel_Open_HitBox_Verification).Command.Execute(null);
+
+            // The coupler's gain of 3.5 dB (the aid's 5 dB scaled by 0.7) is over the 3 dB allowed.
+            Assert.Equal($"{Resources.Fail}, {Resources.Deviation}: {3.5:N1} {Resources.dB}", box.CouplerCurve.Comment);
+        }
     }
 }

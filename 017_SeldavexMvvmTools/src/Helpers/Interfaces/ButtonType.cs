@@ -58,7 +58,6 @@ namespace Seldavex.MvvmTools.Helpers.Interfaces
         Help,
         None,
         Other,
-        OKCancel,
         OKReject,
         YesNo,
         Execute,

@@ -12,7 +12,7 @@ namespace Common.Data.Hit.Common
 {
     /// <inheritdoc cref="IHitCurveData" />
     [JsonObject]
-    public class BaseHitCurveData : ObservableData, IHitCurveData
+    public class BaseHitCurveData : ObservableData, IHitCurveData, ICurveDataComment
     {
         #region Public
 

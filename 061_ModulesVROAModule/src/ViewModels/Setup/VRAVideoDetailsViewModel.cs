@@ -49,7 +49,7 @@ namespace Modules.VROAModule.ViewModels.Setup
             // A new video and an existing one get OK and Cancel.
             Buttons = new List<DialogButton>
             {
-                new DialogButton(IsNew ? ButtonType.OKCancel : ButtonType.OK),
+                new DialogButton(ButtonType.OK),
                 new DialogButton(ButtonType.Cancel)
             };
         } 

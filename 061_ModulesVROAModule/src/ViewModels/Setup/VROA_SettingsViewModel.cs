@@ -305,7 +305,7 @@ public class VRAPlaylistSetupViewModel : BaseDialogViewModel
 
         Buttons =
         [
-            new DialogButton(ButtonType.OKCancel),
+            new DialogButton(ButtonType.OK),
             new DialogButton(ButtonType.Cancel),
         ];
     }
@@ -412,7 +412,7 @@ public class VRAPlaylistSetupViewModel : BaseDialogViewModel
         if (SuiteProps.Dialog.ShowDialog(viewModel).IsOK())
         {
             // The new video is added to the playlist in memory only; it is written when the dialog
-            // is closed with OKCancel.
+            // is closed with OK.
             SelectedPlaylist.RewardVideos.Add(viewModel.VideoReward);
             SelectedReward = viewModel.VideoReward;
         }
@@ -432,7 +432,7 @@ public class VRAPlaylistSetupViewModel : BaseDialogViewModel
     {
         // Only the OK path persists; cancelling leaves edits in memory unsaved, and only playlists
         // flagged dirty are written.
-        if (buttonType == ButtonType.OKCancel)
+        if (buttonType == ButtonType.OK)
         {
             // Write dirty playlists immediately in case something was edited or added.
             foreach (var playlist in VRAPlaylistManager.Playlists)
