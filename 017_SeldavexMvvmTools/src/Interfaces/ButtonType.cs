@@ -58,7 +58,6 @@ public enum ButtonType
     Help,
     None,
     Back,
-    OKCancel,
     SelectNone,
     YesToAll,
     OKReject,
