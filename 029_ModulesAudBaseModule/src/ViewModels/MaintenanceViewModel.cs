@@ -138,8 +138,8 @@ namespace Modules.AudBaseModule.ViewModels
 
             Buttons.Clear();
             Buttons.Add(new DialogButton(ButtonType.Help, null, () => !ShowInstructions)
-                {HorizontalAlignment = HorizontalAlignment.Left});
-            Buttons.Add(new DialogButton(ButtonType.Back, null, () => ShowInstructions));
+                {Label = Resources.Help, HorizontalAlignment = HorizontalAlignment.Left});
+            Buttons.Add(new DialogButton(ButtonType.Back, null, () => ShowInstructions) {Label = Resources.Ok});
             Buttons.Add(new DialogButton(ButtonType.Cancel) {HorizontalAlignment = HorizontalAlignment.Right});
             HelpCommand = new Command(() => { module.ModuleController.ShowHelp("Aud.DailyCheck"); });
         }

@@ -38,9 +38,9 @@ namespace Modules.HitModule.ViewModels.Common
 			// Replaces the base dialog's buttons so only View, Start, Stop and Close appear, in
 			// that order.
 			Buttons.Clear();
-			Buttons.Add(new DialogButton(ButtonType.Custom1, ViewCommand) { HorizontalAlignment = HorizontalAlignment.Left });
-			Buttons.Add(new DialogButton(ButtonType.Custom2, StartCommand) { HorizontalAlignment = HorizontalAlignment.Center });
-			Buttons.Add(new DialogButton(ButtonType.Custom3, StopCommand) { HorizontalAlignment = HorizontalAlignment.Center });
+			Buttons.Add(new DialogButton(ButtonType.Custom1, ViewCommand) { Label = Resources.View, HorizontalAlignment = HorizontalAlignment.Left });
+			Buttons.Add(new DialogButton(ButtonType.Custom2, StartCommand) { Label = Resources.Start, HorizontalAlignment = HorizontalAlignment.Center });
+			Buttons.Add(new DialogButton(ButtonType.Custom3, StopCommand) { Label = Resources.Stop, HorizontalAlignment = HorizontalAlignment.Center });
 			Buttons.Add(new DialogButton(ButtonType.Close) { HorizontalAlignment = HorizontalAlignment.Right });
 			Title = Resources.HitModuleViewModel_HitModuleViewModel_Coupler_calibration;
 

@@ -44,8 +44,8 @@ namespace Modules.HitModule.ViewModels.Common
 			m_title = Resources.ToneSweepCalibration;
 			m_icon = new SignalToneSweepIcon();
 			Buttons.Clear();
-			Buttons.Add(new DialogButton(ButtonType.Custom2, StartCommand) {HorizontalAlignment = HorizontalAlignment.Center});
-			Buttons.Add(new DialogButton(ButtonType.Custom3, StopCommand) {HorizontalAlignment = HorizontalAlignment.Center});
+			Buttons.Add(new DialogButton(ButtonType.Custom2, StartCommand) {Label = Resources.Start, HorizontalAlignment = HorizontalAlignment.Center});
+			Buttons.Add(new DialogButton(ButtonType.Custom3, StopCommand) {Label = Resources.Stop, HorizontalAlignment = HorizontalAlignment.Center});
 			Buttons.Add(new DialogButton(ButtonType.Close) {HorizontalAlignment = HorizontalAlignment.Right});
 		}
 

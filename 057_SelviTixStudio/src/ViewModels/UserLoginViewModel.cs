@@ -145,7 +145,7 @@ namespace SelviTix.Studio.ViewModels
             m_buttons.Add(new DialogButton(button, () => IsOkEnabled));
 
             if (m_mode == LoginViewMode.Login)
-                m_buttons.Add(new DialogButton(ButtonType.Help));
+                m_buttons.Add(new DialogButton(ButtonType.Help, Resources.Help));
             else
                 m_buttons.Add(new DialogButton(ButtonType.Cancel));
 

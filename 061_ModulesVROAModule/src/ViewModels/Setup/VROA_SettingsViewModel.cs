@@ -347,7 +347,7 @@ public class VRAPlaylistSetupViewModel : BaseDialogViewModel
             Icon = new LogIcon(),
             Buttons =
             [
-                new DialogButton(ButtonType.OKReject),
+                new DialogButton(ButtonType.OKReject, Resources.Add),
                 new DialogButton(ButtonType.Close),
             ],
         };
@@ -368,7 +368,7 @@ public class VRAPlaylistSetupViewModel : BaseDialogViewModel
             Icon = new LogIcon(),
             Buttons =
             [
-                new DialogButton(ButtonType.YesNo),
+                new DialogButton(ButtonType.YesNo, Resources.Rename),
                 new DialogButton(ButtonType.Close),
             ],
             PlaylistName = SelectedPlaylist.PlaylistName,
