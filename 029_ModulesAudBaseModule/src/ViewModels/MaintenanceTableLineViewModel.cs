@@ -111,6 +111,10 @@ namespace Modules.AudBaseModule.ViewModels
 			{
 				m_parent.SkipTableLine(this);
 			});
+			ClearCurrentTest = new ManualCommand(() =>
+			{
+				m_parent.ClearLine(this);
+			});
 		}
 
 		/// <summary>
@@ -168,6 +172,10 @@ namespace Modules.AudBaseModule.ViewModels
 			SkipCurrentTest = new ManualCommand(() =>
 			{
 				m_parent.SkipTableLine(this);
+			});
+			ClearCurrentTest = new ManualCommand(() =>
+			{
+				m_parent.ClearLine(this);
 			});
 		}
 

@@ -988,7 +988,7 @@ namespace Modules.AudBaseModule.ViewModels
             UpdateActiveTransducer();
         }
 
-        private void ClearLine(MaintenanceTableLineViewModel line)
+        internal void ClearLine(MaintenanceTableLineViewModel line)
         {
             line.SkipEnabled = true;
             line.SkipBtnState = true;
