@@ -97,8 +97,8 @@ namespace Cores.AudCalibration.ViewModels
 
         public new double Q
         {
-            // Falls back to the stored bandwidth, then to 0.7071, when no Q has been stored.
-            get => base.Q ?? base.Bandwidth ?? 0.7071;
+            // Falls back to a Q derived from the stored bandwidth, then to 0.7071, when no Q has been stored.
+            get => base.Q ?? (base.Bandwidth.HasValue ? CalcQ(base.Bandwidth.Value) : 0.7071);
             set
             {
                 // In order mode the value is normalised first and always written, even when
