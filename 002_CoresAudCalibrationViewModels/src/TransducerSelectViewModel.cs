@@ -88,7 +88,7 @@ namespace Cores.AudCalibration.ViewModels
             // serial for the current Earside, then the first one left after filtering. The result
             // is null only when the filter leaves nothing.
             Transducer = selectedTransducer ?? // if transducer is selected than prefer it or first transducer with serial number of first selected output
-                         m_transducers.FirstOrDefault(t => !String.IsNullOrEmpty(t.Calibration.GetSerial(Earside))) ??
+                         m_transducers.FirstOrDefault(t => !String.IsNullOrEmpty(t.Calibration?.GetSerial(Earside))) ??
                          m_transducers.FirstOrDefault();
 
             // This runs only when the Transducer setter did not pick an output, for example when
@@ -134,8 +134,8 @@ namespace Cores.AudCalibration.ViewModels
             setupButton.HorizontalAlignment = HorizontalAlignment.Center;
             setupButton.Icon = new SettingsIcon();
 
-            // Calibration needs a chosen output. OutputType.Undefined is assumed to be zero here.
-            var calibrateButton = AddButton(ButtonType.Refresh, new Command(Calibrate, () => OutputType != 0));
+            // Calibration needs a chosen transducer and output. OutputType.Undefined is assumed to be zero here.
+            var calibrateButton = AddButton(ButtonType.Refresh, new Command(Calibrate, () => OutputType != 0 && m_transducer != null));
             calibrateButton.Label = SuiteProps.ResourceString("Calibrate");
             calibrateButton.Icon = new CalibrationIcon();
 
