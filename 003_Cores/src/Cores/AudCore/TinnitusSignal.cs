@@ -184,9 +184,8 @@ namespace Cores.AudCore
         public virtual double GetLevel(Earside earside)
         {
             double result;
-            // Above Both, the louder of the two ears is returned. Both itself is not handled here
-            // and indexes m_levels directly.
-            if (earside > Earside.Both)
+            // For Both and above, the louder of the two ears is returned.
+            if (earside >= Earside.Both)
             {
                 double left = m_levels[0];
                 double right = m_levels[1];
@@ -492,11 +491,11 @@ namespace Cores.AudCore
             double[] offsets = m_externalLevelOffsets;
             if (offsets[index] != offset)
             {
-                // The store uses the raw earside, not the clamped index.
-                offsets[(int)earside] = offset;
+                // The store uses the clamped index.
+                offsets[index] = offset;
                 CPixGainFilter* gainFilter = m_gainFilter;
-                double gain = this.GetTotalGain(earside);
-                NativeMethods.SetGainFilterGain(gainFilter, gain, (int)earside);
+                double gain = this.GetTotalGain((Earside)index);
+                NativeMethods.SetGainFilterGain(gainFilter, gain, index);
                 GC.KeepAlive(this);
             }
         }
