@@ -1628,7 +1628,7 @@ internal unsafe partial class Module1
                             if (512u >= oldSize) growSize = oldSize;
                             *__pexit_list_size = oldSize + growSize;
                         } catch (OutOfMemoryException) {
-                            var grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4 + 8)));
+                            var grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4 + 16)));
                             end = (delegate*<void>*)((nint)grown.ToPointer() - (nint)begin + (nint)end);
                             begin = (delegate*<void>*)grown.ToPointer();
                             *__pexit_list_size = *__pexit_list_size + 4;
