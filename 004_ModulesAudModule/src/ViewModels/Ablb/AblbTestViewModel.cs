@@ -168,7 +168,7 @@ namespace Modules.AudModule.ViewModels.Ablb
 
         protected override void Stop()
         {
-            m_timer.Stop();
+            m_timer?.Stop();
             // The timer is stopped even when the test is not running, so a leftover tick cannot
             // toggle the channels.
             if (!m_isStarted) { return; }
@@ -412,7 +412,7 @@ namespace Modules.AudModule.ViewModels.Ablb
 
             // Stop has already stopped the timer. Setting it to null makes the next activation
             // build a fresh timer from the current pulse period.
-            m_timer.Stop();
+            m_timer?.Stop();
             m_timer = null;
 
             base.Deactivate(resetTest);
