@@ -135,12 +135,12 @@ namespace Modules.AudModule.ViewModels
             {
                 // The command is created only once, so repeated AddActionButtons calls reuse it
                 // and Hardware updates keep reaching the same instance.
-                m_calibrateCommand = new ManualCommand(Calibrate, () => !m_hardware.Device.IsSimulated);
+                m_calibrateCommand = new ManualCommand(Calibrate, () => m_hardware != null && !m_hardware.Device.IsSimulated);
             }
             
             if (m_dailyCheckCommand == null)
             {
-                m_dailyCheckCommand = new ManualCommand(ShowMaintenance, () => !m_hardware.Device.IsSimulated);
+                m_dailyCheckCommand = new ManualCommand(ShowMaintenance, () => m_hardware != null && !m_hardware.Device.IsSimulated);
             }
 
             m_extraActions.Add(new BaseAction(Resources.OpenCalibration, m_calibrateCommand, new CalibrationIcon()));
