@@ -473,6 +473,7 @@ namespace Modules.AudModule.ViewModels.QuickSin
             var sessions = client?.Sessions.Where(s => s.ModuleId == ModuleId.Aud && DateTime.Now.Subtract(s.CreationDate).TotalDays < 3);
             if (sessions == null) return;
 
+            bool isFirstSession = true;
             foreach (var session in sessions)
             {
                 var dataSet = session.Where(s => s.TestId == TestId.QuickSin).FirstOrDefault() as QuickSinDataSet;
@@ -481,13 +482,15 @@ namespace Modules.AudModule.ViewModels.QuickSin
                 {
                     if (listVm.ListType != QuickSinListType.Practice)
                     {
-                        // IsUsed is reassigned on every session pass. It is true when the current
-                        // data set or that session's QuickSIN data holds a point with the same set
+                        // IsUsed accumulates over the session passes. It is true when the current
+                        // data set or any session's QuickSIN data holds a point with the same set
                         // number. Practice lists never get the flag.
-                        listVm.IsUsed = (m_dataSet != null && m_dataSet.Any(point => point.SetNumber == listVm.SetNumber))
+                        listVm.IsUsed = (!isFirstSession && listVm.IsUsed)
+                                        || (m_dataSet != null && m_dataSet.Any(point => point.SetNumber == listVm.SetNumber))
                                         || (dataSet != null && dataSet.Any(point => point.SetNumber == listVm.SetNumber));
                     }
                 }
+                isFirstSession = false;
             }
         }
 
@@ -860,7 +863,10 @@ namespace Modules.AudModule.ViewModels.QuickSin
 
             // Marking the list used makes the next play of it ask for confirmation.
             m_selectedList.IsUsed = true;
-            m_dataSet.Add(dataPoint);
+            if (!m_dataSet.Contains(dataPoint))
+            {
+                m_dataSet.Add(dataPoint);
+            }
 
             // Update Average SNR LOSS and Comment
             if (DataSet.Where(x => x.Earside == Earside).Count() > 0)
