@@ -32,13 +32,13 @@ namespace Modules.AudModule.ViewModels.QuickSin
 
     public QuickSinWordViewModel(string text, int index, bool isScoreable, QuickSinSentenceData sentenceData)
     {
-      // Assigned to the field directly, so the constructor leaves IsScored false until the setter
-      // runs with a new value.
+      // Assigned to the field directly; IsScored is read from it once Index has been set.
       m_sentenceData = sentenceData;
 
       Text = text;
       Index = index;
       IsScoreable = isScoreable;
+      IsScored = m_sentenceData != null && m_sentenceData.GetScore(Index);
     }
 
     void OnSentenceDataPropertyChanged(object sender, PropertyChangedEventArgs args)
