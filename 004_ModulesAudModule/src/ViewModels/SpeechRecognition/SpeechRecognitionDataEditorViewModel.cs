@@ -161,7 +161,8 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
 
 
     public SpeechRecognitionDataCurveEditorViewModel SelectedCurveEditorViewModel =>
-      m_curveEditorViewModels.FirstOrDefault( n => n.SpeechRecognitionDataCurve.Earside == SelectedEarside );
+      m_curveEditorViewModels.FirstOrDefault( n => n.SpeechRecognitionDataCurve.Earside == SelectedEarside &&
+                                                   n.SpeechRecognitionDataCurve.TransducerData?.Transducer == SelectedTransducer );
 
 
     public Earside SelectedEarside

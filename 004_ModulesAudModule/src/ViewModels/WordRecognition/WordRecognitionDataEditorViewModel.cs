@@ -121,9 +121,9 @@ namespace Modules.AudModule.ViewModels.WordRecognition
                 }
                 else
                 {
-                    // In multi-curve mode this filters by ear only, so with several transducers it
-                    // returns the first curve for that ear.
-                    return m_curveEditorViewModels.FirstOrDefault(n => n.WordRecognitionCurveData.Earside == SelectedEarside);
+                    // In multi-curve mode the curve of the selected ear and transducer.
+                    return m_curveEditorViewModels.FirstOrDefault(n => n.WordRecognitionCurveData.Earside == SelectedEarside &&
+                                                                       n.WordRecognitionCurveData.TransducerData?.Transducer == SelectedTransducer);
                 }
             }
         }
