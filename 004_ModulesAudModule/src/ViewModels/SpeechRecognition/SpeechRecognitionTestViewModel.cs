@@ -671,7 +671,7 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
         /// Auto-advance applies only to threshold tests. In detection mode the same word stays
         /// selected.
         /// </summary>
-        protected bool CanAdvanceWordlist => SpeechRecognitionSettings.AutoPlayNextWord && !m_thresholdType.IsSDT();
+        protected bool CanAdvanceWordlist => !m_thresholdType.IsSDT();
 
         public bool IsPTACalculated => PTAValue is not null;
 

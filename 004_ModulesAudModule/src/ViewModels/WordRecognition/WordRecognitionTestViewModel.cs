@@ -640,7 +640,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
 
         protected bool CanAdvanceWordlist
         {
-            get { return WordRecognitionSettings.AutoPlayNextWord && !m_thresholdType.IsMclUcl(); }
+            get { return !m_thresholdType.IsMclUcl(); }
         }
 
         /// <summary>
@@ -677,7 +677,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
                     m_moduleController.DialogHelper.ShowMessageBox("Limit", "Auto-advance limit reached", MessageBoxButton.OK, null);
                 }
 
-                else if (proceed)
+                else if (proceed && WordRecognitionSettings.AutoPlayNextWord)
                 {
                     WordPlayerViewModel.PlayWordCommand.Execute(null);
                     m_autoAdvanceLimitCount++;
