@@ -246,7 +246,7 @@ namespace Modules.AudModule.ViewModels.Tone
 
         /// <summary>
         /// This is the single place thresholds are written. Results: false while the conformance
-        /// test runs or the curve is read-only, otherwise true. An existing point at the same
+        /// test runs, when no data set is loaded or the curve is read-only, otherwise true. An existing point at the same
         /// frequency is updated, not duplicated.
         /// </summary>
         private bool StorePoint(Earside earside, int frequency, int level, AudStatus status = AudStatus.Undefined)
@@ -264,7 +264,7 @@ namespace Modules.AudModule.ViewModels.Tone
             // curve is made if none exists.
             var curveData = GetCurrentAudiogram(earside == Earside.Current ? Earside : earside, true);
 
-            if (curveData.IsReadOnly)
+            if (curveData == null || curveData.IsReadOnly)
                 return false;
 
             // Re-stamps the transducer when the output changed since the curve was made, so the
