@@ -102,6 +102,9 @@ namespace Modules.AudModule.ViewModels.Tone.Setup
             // Re-pointing the base collection rebuilds the row view models for the newly selected
             // setting; Regions may be null when nothing is selected.
             m_parts.BaseCollection = Regions;
+            OnPropertyChanged(nameof(SelectedHearingLossRegionSetting));
+            OnPropertyChanged(nameof(IsSelectedReadOnly));
+            OnPropertyChanged(nameof(CanEdit));
          }
       }
 
@@ -112,7 +115,12 @@ namespace Modules.AudModule.ViewModels.Tone.Setup
          m_hearingLossSettings.ShowDescriptions = true;
 
          // Replaces the selected setting's regions in place, so the row collection follows through
-         // its collection-change notifications. This throws when no setting is selected.
+         // its collection-change notifications. Nothing is replaced when no setting is selected.
+         if (Regions == null)
+         {
+            return;
+         }
+
          Regions.Clear();
          // The defaults tile -10 to 120 dB with no gaps, each band starting where the previous one
          // stops. The row view model treats a stop of 120 as the last band.
