@@ -253,7 +253,8 @@ namespace Modules.AudModule.ViewModels.Tone.Setup
 		//----------------------------------------------------------------------------------------------------------------------------------
 		private TPoint FindClosest<TPoint>(TPoint point, IEnumerable<TPoint> points) where TPoint : TonePoint {
 			// Returns the point with the smallest distance, the first one on ties, or null for an
-			// empty sequence.
+			// empty or null sequence.
+			if ( points == null ) return default(TPoint);
 			double closestDistSquared = double.MaxValue;
 			TPoint closestPoint = default(TPoint);
 			foreach ( var currPoint in points ) {
