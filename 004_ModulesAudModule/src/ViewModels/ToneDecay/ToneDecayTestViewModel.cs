@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using System.Windows;
+using System.Windows.Threading;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
 using Common.Data.Aud.ToneDecay;
@@ -59,7 +60,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
 
     private bool m_hasFailed;
 
-    private Timer m_controlTimer;
+    private DispatcherTimer m_controlTimer;
 
     private DateTime m_startTime;
     private DateTime m_waitStartTimer;
@@ -334,8 +335,10 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
 
         if (m_controlTimer == null)
         {
-            // Created disarmed (due time -1); Start arms it.
-            m_controlTimer = new Timer(ControlTimerHandler, null, -1, -1);
+            // Created stopped; Start starts it. It ticks on the thread that made it, the UI
+            // thread, so a tick never runs alongside Stop.
+            m_controlTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
+            m_controlTimer.Tick += ControlTimerHandler;
         }
 
         m_audViewModel.CheckCalibration(m_outputsViewModel.SelectedOutputViewModel.Transducer);
@@ -541,9 +544,8 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
 
         SetLevel(m_level);
 
-        // Arm the first one-shot tick 100 ms ahead; ControlTimerHandler re-arms itself from then
-        // on.
-        m_controlTimer.Change(100, -1);
+        // Ticks every 100 ms until Stop.
+        m_controlTimer.Start();
 
         // This clears the data point chosen for the earside before the run, then the point for the
         // tested ear and current frequency is selected; First throws if that frequency has no
@@ -589,7 +591,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
 
         SignalChannel.IsSignalPresented = false;
 
-        m_controlTimer.Change(-1, -1);
+        m_controlTimer.Stop();
 
         m_patientResponse.PropertyChanged -= this.OnPatientResponsePropertyChanged;
 
@@ -632,7 +634,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
         }
     }
 
-    private void ControlTimerHandler(object state)
+    private void ControlTimerHandler(object sender, EventArgs args)
     {
         ToneDecayTimePoint lastDataPoint = this.m_currentToneDecayDataPoint.LastOrDefault();
 
@@ -784,13 +786,6 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
             default:
                 // Any other state is not expected while the timer runs.
                 throw new ArgumentOutOfRangeException();
-        }
-
-        // The timer is one-shot (period -1) and re-armed only while running, so ticks never
-        // overlap and stop once Stop runs from inside this handler.
-        if (m_isRunning)
-        {
-            m_controlTimer.Change(100, -1);
         }
     }
 
