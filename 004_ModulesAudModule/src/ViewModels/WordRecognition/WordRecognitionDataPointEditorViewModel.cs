@@ -275,6 +275,8 @@ namespace Modules.AudModule.ViewModels.WordRecognition
                 {
                     // MCL/UCL curves hold a single point. The curve is cleared and rebuilt at the
                     // current level, so the FirstOrDefault just below always finds nothing.
+                    var maskingLevel = MaskingLevel;
+                    var score = Score;
                     m_wrCurveData.Clear();
                     if (value != null)
                     {
@@ -285,16 +287,17 @@ namespace Modules.AudModule.ViewModels.WordRecognition
                             {
                                 Level = m_level,
                                 Status = value.Value,
-                                MaskingLevel = MaskingLevel
+                                MaskingLevel = maskingLevel
                             };
                             m_wrCurveData.Add(point);
                             SetPoint();
+                            Score = score;
                         }
                         else
                         {
                             point.Level = m_level;
                             point.Status = value.Value;
-                            point.MaskingLevel = MaskingLevel;
+                            point.MaskingLevel = maskingLevel;
                         }
                     }
                 }
