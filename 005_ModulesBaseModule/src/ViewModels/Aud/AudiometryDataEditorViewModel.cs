@@ -122,9 +122,11 @@ namespace Modules.BaseModule.ViewModels.Aud
             // Holding Shift skips the confirmation and deletes at once.
             if (KeyboardHelper.IsShiftDown
                 || SuiteProps.QuestionMessageBox(string.Format(Resources.DeleteCurve) + ": " + curveData.Earside + " " +
-                                                 curveData.TransducerData?.Transducer.Type + "\n\n" + Resources.Continue_Question))
+                                                 curveData.TransducerData?.Transducer?.Type + "\n\n" + Resources.Continue_Question))
             {
                 m_audiometryDataSet.Remove(curveData);
+                AddCurveCommand.Update();
+                OnPropertyChanged(nameof(SelectedCurveEditorViewModel));
             }
         }
 
