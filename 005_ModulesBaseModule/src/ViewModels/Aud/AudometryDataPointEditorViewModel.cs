@@ -117,8 +117,9 @@ namespace Modules.BaseModule.ViewModels.Aud
                     {
                         // Clearing the level removes the point from the curve; the Remove
                         // notification then finds it is no longer current and does nothing more.
-                        m_audiometryCurveData.Remove(m_audiometryDataPoint);
+                        var removedPoint = m_audiometryDataPoint;
                         AudiometryDataPoint = null;
+                        m_audiometryCurveData.Remove(removedPoint);
                     }
                 }
                 else
