@@ -375,8 +375,8 @@ namespace Modules.BaseModule.ViewModels.Aud
             var deleteFrequncy = RoundFrequency(point.X);
             var deleteLevel    = RoundLevel(point.Y);
 
-            // Unlike StorePoint and CanDeletePoint, Earside.Both is passed through unchanged here.
-            var audiometryCurveData = GetCurrentAudiometryCurve(earside);
+            // As in StorePoint and CanDeletePoint, Earside.Both maps to the currently selected ear.
+            var audiometryCurveData = GetCurrentAudiometryCurve(earside == Earside.Both ? Earside : earside);
 
             var audiometryDataPoint = audiometryCurveData?.FirstOrDefault(n => n.Frequency == deleteFrequncy && n.Level == deleteLevel);
 
