@@ -598,6 +598,7 @@ namespace Modules.BaseModule.ViewModels
                     {
                         // ReSharper disable once PossibleUnintendedReferenceComparison
                         session.PropertyChanged -= OnCurrentSessionPropertyChanged;
+                        SetSession(session.Earside, null);
                     }
 
                     m_sessions = ModuleController.Sessions.Where(n =>
