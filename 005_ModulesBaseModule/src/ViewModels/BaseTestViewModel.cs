@@ -205,8 +205,8 @@ namespace Modules.BaseModule.ViewModels
         }
 
         /// <summary>
-        /// Only a change to true is pushed to an existing setup; hiding the test leaves
-        /// Setup.IsShown as it was.
+        /// Every change is pushed to the setup, so Setup.IsShown follows the test when it is
+        /// shown or hidden.
         /// </summary>
         public bool IsShown
         {
@@ -219,7 +219,7 @@ namespace Modules.BaseModule.ViewModels
                 }
 
                 m_isShown = value;
-                if (Setup != null && m_isShown)
+                if (Setup != null)
                 {
                     Setup.IsShown = m_isShown;
                 }
