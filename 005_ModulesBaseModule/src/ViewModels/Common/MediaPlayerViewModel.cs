@@ -88,7 +88,7 @@ namespace Modules.BaseModule.ViewModels.Common
 
     private void OnSpeechMaterialSettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
     {
-      if (args.PropertyName == nameof(SpeechMaterialSettings.LastPlaylistName))
+      if (args.PropertyName == nameof(SpeechMaterialSettings.LastPlaylistName) && m_playlist?.Name != m_speechMaterialSettings.LastPlaylistName)
       {
         Playlist = m_playlistManager.Playlists.FirstOrDefault(n => n.Name == m_speechMaterialSettings.LastPlaylistName);
       }
@@ -249,7 +249,7 @@ namespace Modules.BaseModule.ViewModels.Common
             if (Playlist?.AudioTracks != null)
             {
               // Any index at or beyond the track count clears the selection instead of throwing.
-              SelectedTrack = m_mediaPlayer.Index < m_playlist.AudioTracks.Count ? m_playlist.AudioTracks[m_mediaPlayer.Index] : null;
+              SelectedTrack = m_mediaPlayer.Index >= 0 && m_mediaPlayer.Index < m_playlist.AudioTracks.Count ? m_playlist.AudioTracks[m_mediaPlayer.Index] : null;
             }
           }
           break;
@@ -270,7 +270,7 @@ namespace Modules.BaseModule.ViewModels.Common
         case nameof(MediaPlayer.Index):
           if (m_playlist?.AudioTracks != null)
           {
-            SelectedTrack = m_mediaPlayer.Index < m_playlist.AudioTracks.Count ? m_playlist.AudioTracks[m_mediaPlayer.Index] : null;
+            SelectedTrack = m_mediaPlayer.Index >= 0 && m_mediaPlayer.Index < m_playlist.AudioTracks.Count ? m_playlist.AudioTracks[m_mediaPlayer.Index] : null;
           }
           break;
       }
@@ -308,9 +308,8 @@ namespace Modules.BaseModule.ViewModels.Common
           else if (m_playlist != null)
           {
             m_mediaPlayer.PlaylistName = m_playlist.Name;
-            // Unlike Playlist and Activate, this passes bare file names without the playlist
-            // folder.
-            m_mediaPlayer.Tracks = m_playlist.AudioTracks.Select(n => n.FileName).ToList();
+            // Like Playlist and Activate, this joins file names to the playlist folder.
+            m_mediaPlayer.Tracks = m_playlist.AudioTracks.Select(n => Path.Combine(Path.GetDirectoryName(m_playlist.FilePath), n.FileName)).ToList();
             m_mediaPlayer.Index = m_playlist.AudioTracks.IndexOf(m_selectedTrack);
           }
         }
@@ -353,9 +352,8 @@ namespace Modules.BaseModule.ViewModels.Common
 
         if (m_playlist != null && m_speechMaterialSettings != null)
         {
-          // Storing the name raises the settings change handler, which looks the same name up
-          // again; the equality check in this setter ends that loop when the lookup returns this
-          // same instance.
+          // Storing the name raises the settings change handler, which skips the lookup when the
+          // name matches the current playlist.
           m_speechMaterialSettings.LastPlaylistName = m_playlist.Name;
         }
 
