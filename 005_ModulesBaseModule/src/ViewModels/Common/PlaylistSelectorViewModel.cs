@@ -340,11 +340,12 @@ namespace Modules.BaseModule.ViewModels.Common
         {
             get
             {
-                // A new command is created on every read; it assumes a focused playlist and throws
-                // when nothing is focused.
+                // A new command is created on every read; it does nothing when no playlist is
+                // focused.
                 return new ManualCommand(() =>
                 {
-                    SelectedPlaylist = FocusedPlaylist.Playlist;
+                    if (FocusedPlaylist != null)
+                        SelectedPlaylist = FocusedPlaylist.Playlist;
                 });
             }
         }
