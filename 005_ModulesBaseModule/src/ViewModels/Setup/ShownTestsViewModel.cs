@@ -90,6 +90,11 @@ namespace Modules.BaseModule.ViewModels.Setup
                     {
                         Application.Current?.Dispatcher?.BeginInvoke(new Action(() =>
                         {
+                            // Rows are first brought in line with the emptied list, so none keeps a stale tick.
+                            foreach (var test in TestViewModels)
+                            {
+                                test.IsShown = m_settings.TestsToShow.Contains(test.TestId);
+                            }
                             var first = TestViewModels.FirstOrDefault();
                             if (first != null)
                             {
