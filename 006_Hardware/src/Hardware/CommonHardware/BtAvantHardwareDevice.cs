@@ -162,8 +162,8 @@ namespace Hardware.CommonHardware
         {
             get
             {
-                // This is true when UpdatePower succeeds and entry 2 is below 1.0.
-                return (UpdatePower(null) && m_power[2] < 1.0) ? true : false;
+                // This is true when UpdatePower succeeds and entry 2 exceeds 1.0.
+                return (UpdatePower(null) && m_power[2] > 1.0) ? true : false;
             }
         }
 
