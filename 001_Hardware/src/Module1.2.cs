@@ -546,10 +546,9 @@ internal partial class Module1
                         }
                         catch (OutOfMemoryException)
                         {
-                            // If the large growth fails, try a minimal one of 8 bytes. The
-                            // capacity is still raised by 4, which is more than the 2 entries that
-                            // 8 bytes hold.
-                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr(*__pexit_list_size * 4 + 8));
+                            // If the large growth fails, try a minimal one of 4 entries (16
+                            // bytes), the 4 by which the capacity is raised.
+                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr(*__pexit_list_size * 4 + 16));
                             end = (delegate*<void>*)((nint)grown.ToPointer() - (nint)begin + (nint)end);
                             begin = (delegate*<void>*)grown.ToPointer();
                             *__pexit_list_size = *__pexit_list_size + 4;

@@ -1976,7 +1976,7 @@ internal partial class Module1
 
 	internal unsafe static HINSTANCE__* GetResourceInstance(ATL.CAtlBaseModule* h)
 	{
-		return (HINSTANCE__*)(*(int*)((nint)h + 4));
+		return (HINSTANCE__*)(*(int*)((nint)h + 8));
 	}
 
 	internal unsafe static void* HeapAllocate(ATL.CWin32Heap* h, uint nBytes)
@@ -2802,7 +2802,7 @@ internal partial class Module1
 						{
 							// As a fallback after an out-of-memory failure, the list grows by just
 							// 4 entries.
-							IntPtr intPtr4 = new IntPtr((int)(*__pexit_list_size * 4 + 8));
+							IntPtr intPtr4 = new IntPtr((int)(*__pexit_list_size * 4 + 16));
 							IntPtr intPtr5 = new IntPtr((void*)ptr);
 							IntPtr intPtr6 = Marshal.ReAllocHGlobal(intPtr5, intPtr4);
 							// The end pointer is shifted by the distance the block moved, so it

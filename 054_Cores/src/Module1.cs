@@ -1845,7 +1845,7 @@ internal partial class Module1
 						{
 							// If the larger growth fails, a second, smaller reallocation is tried
 							// before giving up.
-							IntPtr size = new IntPtr((int)(*__pexit_list_size * 4 + 8));
+							IntPtr size = new IntPtr((int)(*__pexit_list_size * 4 + 16));
 							IntPtr hglobal = new IntPtr((void*)ptr);
 							IntPtr reallocResult = Marshal.ReAllocHGlobal(hglobal, size);
 							ptr2 = (delegate*<void>*)((nint)reallocResult.ToPointer() - (nint)ptr + (nint)ptr2);
