@@ -59,7 +59,11 @@ namespace Common.Data.SQLExpress
             {
                 if (DateOfBirth == null)
                     return null;
-                return DateTime.Now.Year - DateOfBirth.Value.Year;
+                DateTime today = DateTime.Today;
+                int age = today.Year - DateOfBirth.Value.Year;
+                if (DateOfBirth.Value.Date > today.AddYears(-age))
+                    age--;
+                return age;
             }
         }
         private string m_SSN = null;
@@ -106,7 +110,8 @@ namespace Common.Data.SQLExpress
                 if (m_sessions == null)
                 {
                     m_sessions = new AsyncObservableCollection<ISession>();
-                    SQLExpressSession.LoadSessions(this, ClientId.Value, m_sessions);
+                    if (ClientId != null)
+                        SQLExpressSession.LoadSessions(this, ClientId.Value, m_sessions);
                 }
                 return m_sessions;
             }
@@ -197,6 +202,8 @@ namespace Common.Data.SQLExpress
         public void Add(ISession session)
         {
             session.Client = this;
+            if (m_sessions == null)
+                _ = Sessions;
             m_sessions.Add(session);
         }
         public void Add(IJournal journal)
