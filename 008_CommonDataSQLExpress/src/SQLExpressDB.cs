@@ -50,7 +50,7 @@ namespace Common.Data.SQLExpress
         public void AddClient(IClient client)
         {
             m_clients.Add(client);
-            CollectionChanged.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, client, m_clients.Count - 1));
+            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, client, m_clients.Count - 1));
         }
         public ConnectionResult Connect()
         {
@@ -123,7 +123,7 @@ namespace Common.Data.SQLExpress
                 SelectedClient = null;
                 OnPropertyChanged(nameof(SelectedClient));
             }
-            CollectionChanged.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, client, index));
+            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, client, index));
         }
         public bool SelectClient(IClient client)
         {
