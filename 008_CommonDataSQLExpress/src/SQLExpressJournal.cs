@@ -28,7 +28,7 @@ namespace Common.Data.SQLExpress
             get => m_journalID;
             set => SetProperty(value, ref m_journalID);
         }
-        public Guid Guid => Guid.NewGuid();
+        public Guid Guid { get; } = Guid.NewGuid();
         public bool IsInDatabase => m_journalID != null;
         [JsonIgnore]
         [CloneIgnore]
