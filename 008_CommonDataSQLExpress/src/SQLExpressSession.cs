@@ -214,6 +214,7 @@ namespace Common.Data.SQLExpress
                     }
                     // Set only when no exception occurred.
                     IsModified = false;
+                    return true;
                 }
             }
             catch (Exception exc)
@@ -224,8 +225,7 @@ namespace Common.Data.SQLExpress
                 SuiteProps.ErrorMessageBox(exc.Message);
             }
 
-            // Every path returns false, including a successful save, so the return value cannot
-            // signal success.
+            // Reached only when the save failed.
             return false;
         }
 
