@@ -167,16 +167,21 @@ namespace Modules.AudModule.ACT.ViewModels
                     PatientResponse = m_audiometer.PatientResponse;
                 }
 
+                m_responseControl = null;
+
                 Level2DownCommand.Update();
                 Level2UpCommand.Update();
             }
 
-            // The ActControl and its response control are built once and kept across activations;
-            // the response handler is attached on every activation because Deactivate detaches it
-            // each time.
+            // The ActControl is built once and kept across activations, and the response control is
+            // rebuilt whenever the hardware changes; the response handler is attached on every
+            // activation because Deactivate detaches it each time.
             if (m_actControl == null)
             {
                 ActControl = new ActControl(this);
+            }
+            if (m_responseControl == null)
+            {
                 m_responseControl   = new ActResponseControl(ActControl, PatientResponse);
             }
             m_responseControl.PropertyChanged += OnResponseControlPropertyChanged;
