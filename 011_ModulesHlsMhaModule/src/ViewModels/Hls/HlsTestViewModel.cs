@@ -453,6 +453,7 @@ internal class HlsTestViewModel : BaseTestViewModel, IAudiometryDataViewModel, I
         this.DataSet.Remove(this.m_hlsCurves[earsideOpposite.Index()]);
         this.m_hlsCurves[earsideOpposite.Index()] = newCurve;
         this.DataSet.Add(newCurve);
+        this.OnEarsideChanged();
 
     }
 
@@ -464,12 +465,11 @@ internal class HlsTestViewModel : BaseTestViewModel, IAudiometryDataViewModel, I
         if (this.m_hlsCurves[earside.Index()] != null)
         {
             this.m_hlsCurves[earside.Index()].Clear();
-            // With Ctrl held, the call recurses once for the opposite ear. It stops there because
-            // the second call sees the same key state but clears a different curve each time, so
-            // holding Ctrl clears both ears.
+            // With Ctrl held, the opposite ear's curve is cleared as well, so holding Ctrl clears
+            // both ears.
             if (KeyboardHelper.IsCtrlDown)
             {
-                this.DeleteCurveCommand(earside.Opposite());
+                this.m_hlsCurves[earside.Opposite().Index()]?.Clear();
             }
         }
     }
@@ -705,7 +705,8 @@ internal class HlsTestViewModel : BaseTestViewModel, IAudiometryDataViewModel, I
         {
             // This needs m_eqCalculator to be filled, which only happens above when the playback
             // control was found.
-            this.m_eqCalculator[index].AudiometryCurveData = this.m_hlsCurves[Earside.Index()];
+            if (this.m_eqCalculator[index] != null)
+                this.m_eqCalculator[index].AudiometryCurveData = this.m_hlsCurves[Earside.Index()];
         }
 
         // Handle property changes.
