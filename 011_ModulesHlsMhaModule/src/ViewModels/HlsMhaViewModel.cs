@@ -73,12 +73,13 @@ namespace Modules.HlsMhaModule.ViewModels
 				if (m_hardware != null)
 				{
                     var playbackControl = m_hardware.Device.GetInterface<IPlaybackControl>();
-					// Players are only attached when the device has a CD player; otherwise the
-					// file player also stays without a media player.
+					// The CD player is only attached when the device has one; the file player
+					// gets the wave player whenever playback control is present.
+					if (playbackControl != null)
+						FilePlayerViewModel.MediaPlayer = playbackControl.WavePlayer;
 					if (playbackControl?.CdPlayer != null)
 					{
 						playbackControl.CdPlayer.Path = m_moduleController.SettingsManager.GetSetting<HardwareSettings>().CdDriveName;
-						FilePlayerViewModel.MediaPlayer = playbackControl.WavePlayer;
 						if (CdPlayerViewModel != null)
 						{
 							CdPlayerViewModel.MediaPlayer = playbackControl.CdPlayer;
