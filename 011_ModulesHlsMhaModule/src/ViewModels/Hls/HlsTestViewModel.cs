@@ -215,7 +215,7 @@ internal class HlsTestViewModel : BaseTestViewModel, IAudiometryDataViewModel, I
         {
             // Only MediaPlayerViewModel senders are mirrored. The playback control follows the
             // player's IsPlaying state.
-            if (sender is MediaPlayerViewModel mediaPlayerViewModel)
+            if (sender is MediaPlayerViewModel mediaPlayerViewModel && this.m_playbackControl != null)
             {
                 this.m_playbackControl.IsPlaying = mediaPlayerViewModel.IsPlaying;
             }
@@ -535,8 +535,10 @@ internal class HlsTestViewModel : BaseTestViewModel, IAudiometryDataViewModel, I
             // Output Calculator.
             using (new SuspendUpdate(this.m_playbackControl))
             {
-                this.m_eqCalculator[0].IsSimulating = this.m_isSimulating;
-                this.m_eqCalculator[1].IsSimulating = this.m_isSimulating;
+                if (this.m_eqCalculator?[0] != null)
+                    this.m_eqCalculator[0].IsSimulating = this.m_isSimulating;
+                if (this.m_eqCalculator?[1] != null)
+                    this.m_eqCalculator[1].IsSimulating = this.m_isSimulating;
             }
 
             this.OnPropertyChanged();

@@ -272,8 +272,10 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
         // The eq calculators exist only after Activate found a playback device.
         using (new SuspendUpdate(m_playbackControl))
         {
-          m_eqCalculator[0].IsSimulating = m_isSimulating;
-          m_eqCalculator[1].IsSimulating = m_isSimulating;
+          if (m_eqCalculator?[0] != null)
+            m_eqCalculator[0].IsSimulating = m_isSimulating;
+          if (m_eqCalculator?[1] != null)
+            m_eqCalculator[1].IsSimulating = m_isSimulating;
         }
         OnPropertyChanged();
       }
@@ -403,8 +405,10 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
         m_mhaGraphViewModel.RightGainCurveViewModel = new MhaGainCurveViewModel(Earside.Right, m_targetCalculator.CalculateTarget(FittingCurveType.Output));
       }
       // The equaliser always follows what the graph shows, manual or target.
-      m_eqCalculator[0].GainCurveViewModel = m_mhaGraphViewModel.LeftGainCurveViewModel;
-      m_eqCalculator[1].GainCurveViewModel = m_mhaGraphViewModel.RightGainCurveViewModel;
+      if (m_eqCalculator?[0] != null)
+        m_eqCalculator[0].GainCurveViewModel = m_mhaGraphViewModel.LeftGainCurveViewModel;
+      if (m_eqCalculator?[1] != null)
+        m_eqCalculator[1].GainCurveViewModel = m_mhaGraphViewModel.RightGainCurveViewModel;
     }
 
     public List<FittingPrescriptionType> FittingPrescripTypes => m_fittingPrescripTypes;
@@ -495,8 +499,8 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
       object sender,
       PropertyChangedEventArgs e)
     {
-      // Mirrors the player's play state to the device; m_playbackControl is used unchecked here.
-      if (!(e.PropertyName == "IsPlaying") || !(sender is MediaPlayerViewModel playerViewModel))
+      // Mirrors the player's play state to the device, when one is present.
+      if (!(e.PropertyName == "IsPlaying") || !(sender is MediaPlayerViewModel playerViewModel) || m_playbackControl == null)
         return;
       m_playbackControl.IsPlaying = playerViewModel.IsPlaying;
     }
