@@ -20,7 +20,7 @@ namespace Common.Icons
 
       // Otherwise the name is taken as an application Style resource key and wrapped in a
       // ContentControl.
-      var style = (Style)Application.Current.FindResource(name);
+      var style = (Style)Application.Current.TryFindResource(name);
       if (style != null)
         return new ContentControl { Style = style };
 
