@@ -291,12 +291,12 @@ internal partial class Module1
 		{
 			return null;
 		}
-		int num3 = *(ushort*)subs + 32;
+		int num3 = char.ToLowerInvariant(*subs);
 		char* ptr2 = mains;
 		while (true)
 		{
 			int num4 = 0;
-			if (num2 + 32 == num3)
+			if (char.ToLowerInvariant((char)num2) == num3)
 			{
 				char* ptr3 = subs;
 				char* ptr = ptr2;
@@ -310,7 +310,7 @@ internal partial class Module1
 					num4 = num4 + 1;
 					ptr3 = (char*)(num4 * 2 + (nint)subs);
 				}
-				while (*(ushort*)ptr + 32 == *(ushort*)ptr3 + 32);
+				while (char.ToLowerInvariant(*ptr) == char.ToLowerInvariant(*ptr3));
 			}
 			num = num + 1;
 			ptr2 = (char*)(num * 2 + (nint)mains);
