@@ -49,6 +49,7 @@ namespace Common.Playlists
             }
 
             m_lineNumber = 0;
+            using (reader)
             while (!reader.EndOfStream)
             {
                 string line = ReadLine(reader);
