@@ -149,7 +149,7 @@ namespace Common.Playlists.Helpers
 					if (text.EndsWith("ms"))
 						return Convert.ToInt32(text.Substring(0, text.Length - 2));
 
-					if (text.Contains("s")) text = text.Substring(0, text.Length - 2);
+					if (text.Contains("s")) text = text.Substring(0, text.Length - 1);
 					return Convert.ToInt32(text) * 1000;
 			}
 		}
