@@ -97,41 +97,43 @@ namespace Common.Playlists
         {
             try
             {
-                var reader = FileHelper.OpenText(path);
-                string description = null;
-                int index = 0;
-
-                string fileName = reader.ReadLine();
-                while (fileName != null)
+                using (var reader = FileHelper.OpenText(path))
                 {
-                    fileName = fileName.Trim();
+                    string description = null;
+                    int index = 0;
 
-                    if (string.IsNullOrEmpty(fileName) || fileName.StartsWith(";"))
+                    string fileName = reader.ReadLine();
+                    while (fileName != null)
                     {
-                        fileName = reader.ReadLine();
-                        continue;
-                    }
+                        fileName = fileName.Trim();
 
-                    if (fileName.StartsWith("#"))
-                    {
-                        if (fileName.StartsWith("#EXTINF", StringComparison.OrdinalIgnoreCase))
+                        if (string.IsNullOrEmpty(fileName) || fileName.StartsWith(";"))
                         {
-                            var split = fileName.Split(new char[] { ',' }, 2);
-                            if (split.Length > 1)
-                            {
-                                description = split[1].Trim();
-                            }
+                            fileName = reader.ReadLine();
+                            continue;
                         }
 
-                        fileName = reader.ReadLine();
-                        continue;
-                    }
+                        if (fileName.StartsWith("#"))
+                        {
+                            if (fileName.StartsWith("#EXTINF", StringComparison.OrdinalIgnoreCase))
+                            {
+                                var split = fileName.Split(new char[] { ',' }, 2);
+                                if (split.Length > 1)
+                                {
+                                    description = split[1].Trim();
+                                }
+                            }
 
-                    AudioTracks.Add(new AudioTrack(description, fileName, index++));
-                    description = null;
-                    fileName = reader.ReadLine();
+                            fileName = reader.ReadLine();
+                            continue;
+                        }
+
+                        AudioTracks.Add(new AudioTrack(description, fileName, index++));
+                        description = null;
+                        fileName = reader.ReadLine();
+                    }
+                    return true;
                 }
-                return true;
             }
             catch (Exception ex)
             {
@@ -151,7 +153,7 @@ namespace Common.Playlists
             s = iniSection.ReadString("Version");
             if (!string.IsNullOrEmpty(s))
             {
-                var version = int.Parse(s);
+                int.TryParse(s, out int version);
             }
 
             s = iniSection.ReadString("Calibration");
