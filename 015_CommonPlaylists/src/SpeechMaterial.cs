@@ -87,6 +87,7 @@ namespace Common.Playlists
                 if (m_playlistPath == value)
                     return;
                 m_playlistPath = value;
+                m_playlist = null;
                 ReplacePlaylistName();
             }
         }
