@@ -48,11 +48,14 @@ namespace Common.Playlists
         }
 
         /// <summary>
-        /// Reloads on the calling thread; it does not wait for a background load that may still be
+        /// Reloads on the calling thread, after waiting for any background load that may still be
         /// running and filling the same list.
         /// </summary>
         public void Refresh()
         {
+            var loadTask = m_loadTask;
+            if (loadTask != null)
+                loadTask.Wait();
             m_speechMaterials.Clear();
             Load();
         }
