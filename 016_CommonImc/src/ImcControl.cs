@@ -777,6 +777,7 @@ namespace Common.Imc
                 m_measurementConditions.Side = TSide.Both;
             }
 
+            m_earside = m_measurementConditions.Side.ToEarside();
             bSet(mc.Side);
             bReady("CouplerAdapter", mc.CouplerAdapter);
             if (mc.CouplerAdapter != TCouplerAdapter.caNone)
@@ -1178,8 +1179,7 @@ namespace Common.Imc
             }
 
             Log(LogFmt("Start Open Fit calibration", enabled));
-            // This checks m_earside, while the run itself starts on the side from the stored
-            // measurement conditions.
+            // m_earside is the side of the stored measurement conditions, where the run starts.
             if (IsReady(m_earside, text => InSituCalibrationEnded?.Invoke(text)) == false)
             {
                 return IMC2RetParam.OK;
