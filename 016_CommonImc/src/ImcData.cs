@@ -161,9 +161,9 @@ namespace Common.Imc
 		/// <summary>Clears the current session</summary>
 		public void ClearAll()
 		{
-			// Only the first REM session is cleared, whatever its ear.
-			var session = Sessions?.FirstOrDefault(s => s.ModuleId == ModuleId.Rem);
-			session?.Clear();
+			// Every REM session is cleared, whatever its ear.
+			var sessions = Sessions?.Where(s => s.ModuleId == ModuleId.Rem).ToList();
+			sessions?.ForEach(s => s.Clear());
 		}
 
 		/// <summary>Clears the current session</summary>
@@ -185,7 +185,8 @@ namespace Common.Imc
 						}
 						else
 						{
-							var ds = session.FirstOrDefault(n => n.TestId == testId) as ReXrDataSet;
+							var dataSetId = testId.ToDataSetId();
+							var ds = session.FirstOrDefault(n => n.TestId == dataSetId) as ReXrDataSet;
 							if (ds != null)
 							{
 								// A negative index clears all curves of the set; an index beyond
@@ -279,7 +280,7 @@ namespace Common.Imc
 			{
 				SignalType = RemCore.TestSignal.SignalType,
 				OutputType = RemCore.TestSignal.SignalType.IsMicrophone() ? RemOutputType.Spl : RemOutputType.Speakers,
-				SignalLevel = refLevel ?? result.TargetLevel ?? result.ReferenceLevel
+				SignalLevel = refLevel ?? result?.TargetLevel ?? result?.ReferenceLevel
 			};
 
 			SetCalConditions(curveData, earside);
