@@ -432,9 +432,9 @@ namespace Common.Imc
             var ear = (ImcControl.ProbeGuide?.Earside ?? Interfaces.Enums.Earside.Left);
             // When the guide is not running, the result is null. The side is captured before Stop,
             // which may reset the guide state.
-            ImcRpcResult<ImcRpcStopProbeGuideResult> result = new(requestHeader.id, (!ImcControl.ProbeGuide.IsRunning) ? null : new ImcRpcStopProbeGuideResult { side = ear.ToString() });
+            ImcRpcResult<ImcRpcStopProbeGuideResult> result = new(requestHeader.id, (ImcControl.ProbeGuide?.IsRunning != true) ? null : new ImcRpcStopProbeGuideResult { side = ear.ToString() });
 
-            ImcControl.ProbeGuide.Stop();
+            ImcControl.ProbeGuide?.Stop();
             data = JsonTools.SaveText(result);
             return IMC2RetParam.Data;
         }
