@@ -46,7 +46,7 @@ namespace Seldavex.MvvmTools
                 {
                     foreach (var viewModel in parameters)
                     {
-                        if (window.DataContext.GetType() == viewModel.GetType())
+                        if (window.DataContext?.GetType() == viewModel.GetType())
                         {
                             // Setting null first forces bindings to refresh even when the same
                             // view model is set again.
