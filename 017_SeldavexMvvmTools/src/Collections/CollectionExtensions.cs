@@ -104,10 +104,10 @@ namespace Seldavex.MvvmTools.Collections
         public static void Sort<T>(this ObservableCollection<T> collection) where T : IComparable
         {
             // Each Move puts the next sorted element at position i, so after step i the first i+1
-            // slots are final; IndexOf finds the first equal element.
+            // slots are final; the search for the next element starts at position i.
             var sorted = collection.OrderBy(x => x).ToList();
             for (var i = 0; i < sorted.Count; i++)
-                collection.Move(collection.IndexOf(sorted[i]), i);
+                collection.Move(collection.Skip(i).ToList().IndexOf(sorted[i]) + i, i);
         }
 
         public static void AddSorted<T>(this IList<T> list, T item)
