@@ -89,7 +89,7 @@ namespace Seldavex.MvvmTools.Collections
 				case NotifyCollectionChangedAction.Remove: {
 
 					// Intersect keeps only keys currently listed, so unknown keys raise nothing.
-					var removed = Filter( args.OldItems.Cast< T >( ) )?.Intersect( m_filteredList )?.ToList( );
+					var removed = Filter( args.OldItems.Cast< T >( ) )?.Intersect( m_filteredList )?.Where( key => !m_baseEnumerable.Any( i => EqualityComparer< TKey >.Default.Equals( m_filter( i ), key ) ) )?.ToList( );
 					if (removed == null || !removed.Any( )) break;
 
 					int oldIndex = m_filteredList.IndexOf( removed.First( ) );
@@ -123,8 +123,7 @@ namespace Seldavex.MvvmTools.Collections
 
 		public void Update( )
 		{
-			// With no source, an existing list becomes empty; on the first call with no source the
-			// list stays unset and nothing is raised.
+			// With no source, the list becomes empty.
 			if (m_filteredList == null && m_baseEnumerable == null) return;
 			m_filteredList = Filter( m_baseEnumerable ) ?? new List< TKey >( );
 			CollectionChanged( this, new NotifyCollectionChangedEventArgs( NotifyCollectionChangedAction.Reset ) );
@@ -168,7 +167,7 @@ namespace Seldavex.MvvmTools.Collections
 
 		public int Count => m_filteredList.Count;
 
-		public bool IsReadOnly => m_baseCollection?.IsReadOnly ?? true;
+		public bool IsReadOnly => true;
 		public int IndexOf( TKey item ) => m_filteredList.IndexOf( item );
 
 
@@ -211,7 +210,7 @@ namespace Seldavex.MvvmTools.Collections
 
 
 		private readonly Func< T, TKey > m_filter;
-		private          List< TKey >    m_filteredList;
+		private          List< TKey >    m_filteredList = new List< TKey >( );
 
 
 
