@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Linq;
 using Seldavex.MvvmTools.Collections.Interfaces;
 
@@ -142,13 +143,15 @@ namespace Seldavex.MvvmTools.Collections
             // Writing to Items directly skips InsertItem, so no per-item events are raised.
             if (Items is List<T> listItems)
             {
-                listItems.InsertRange(index, collection);
+                listItems.InsertRange(index, arrItems.Cast<T>());
             }
             else
             {
                 foreach (var item in arrItems)
                     Items.Insert(index++, (T)item);
             }
+            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
 
             // Notifiations
             SuppressNotifications(false, false);
