@@ -108,9 +108,10 @@ namespace Seldavex.MvvmTools.Commands
         {
             // Requeries are raised on the dispatcher thread so bound controls re-evaluate there.
             // Invoke blocks until that is done.
-            if (Application.Current?.Dispatcher?.Thread != Thread.CurrentThread)
+            var dispatcher = Application.Current?.Dispatcher;
+            if (dispatcher != null && dispatcher.Thread != Thread.CurrentThread)
             {
-                Application.Current.Dispatcher.Invoke(Update);
+                dispatcher.Invoke(Update);
                 return;
             }
             
