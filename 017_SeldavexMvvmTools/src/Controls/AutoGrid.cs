@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 namespace Seldavex.MvvmTools.Controls
@@ -150,16 +151,15 @@ namespace Seldavex.MvvmTools.Controls
             grid.RowDefinitions.Clear();
             // The spec in the doc comment lists three parts, but GetLengths also reads a fourth
             // part as the SharedSizeGroup name.
-            var list = GetLengths(args.NewValue.ToString());
+            var list = GetLengths(args.NewValue?.ToString());
             if (list == null)
                 return;
-            // The RowDefinitions were just cleared, so this usually appends. With a roll or span,
-            // several spec entries share a row index.
+            // The RowDefinitions were just cleared, so this usually appends. Each spec entry
+            // defines the row at its own index.
             for (var i = 0; i < list.Count; i++)
             {
-                // When roll or span gives an index below i, list[rowIndex] reads an earlier spec
-                // entry, not the entry at i.
-                var rowIndex = GetRowIndex(grid, i);
+                // Roll and span only place children; they do not remap spec entries.
+                var rowIndex = i;
 
                 if (rowIndex >= grid.RowDefinitions.Count)
                 {
@@ -191,12 +191,12 @@ namespace Seldavex.MvvmTools.Controls
             grid.ColumnDefinitions.Clear();
 
             // Same mapping as for rows, applied to the column definitions.
-            var list = GetLengths(args.NewValue.ToString());
+            var list = GetLengths(args.NewValue?.ToString());
             if (list == null)
                 return;
             for (var i = 0; i < list.Count; i++)
             {
-                var columnIndex = GetColumnIndex(grid, i);
+                var columnIndex = i;
                 if (columnIndex >= grid.ColumnDefinitions.Count)
                 {
                     grid.ColumnDefinitions.Add(new ColumnDefinition()
@@ -264,12 +264,12 @@ namespace Seldavex.MvvmTools.Controls
 
                 var min = 0d;
                 // A missing or unparsable min becomes 0, and a missing or unparsable max becomes
-                // Infinity. Parsing uses the current culture.
-                if (spl.Length < 2 || !double.TryParse(spl[1], out min))
+                // Infinity. Parsing uses the invariant culture.
+                if (spl.Length < 2 || !double.TryParse(spl[1], NumberStyles.Float, CultureInfo.InvariantCulture, out min))
                     min = 0;
 
                 var max = double.PositiveInfinity;
-                if (spl.Length < 3 || !double.TryParse(spl[2], out max))
+                if (spl.Length < 3 || !double.TryParse(spl[2], NumberStyles.Float, CultureInfo.InvariantCulture, out max))
                     max = double.PositiveInfinity;
 
                 var sharedGroup = spl.Length > 3 && !string.IsNullOrEmpty(spl[3]) ? spl[3] : null;
@@ -281,11 +281,11 @@ namespace Seldavex.MvvmTools.Controls
                 else if (item.EndsWith("*"))
                 {
                     var size = item.Replace("*", "");
-                    list.Add((new GridLength(string.IsNullOrEmpty(size) ? 1 : double.Parse(size), GridUnitType.Star),
+                    list.Add((new GridLength(string.IsNullOrEmpty(size) ? 1 : double.Parse(size, CultureInfo.InvariantCulture), GridUnitType.Star),
                         min, max, sharedGroup));
                 }
                 else
-                    list.Add((new GridLength(double.Parse(item), GridUnitType.Pixel), min, max, sharedGroup));
+                    list.Add((new GridLength(double.Parse(item, CultureInfo.InvariantCulture), GridUnitType.Pixel), min, max, sharedGroup));
             }
 
             return list;
