@@ -214,7 +214,7 @@ namespace Seldavex.MvvmTools.Controls
         if (m_buttons is ObservableCollection<DialogButton> newCollection)
           newCollection.CollectionChanged += OnButtonsCollectionChanged;
 
-        OnPropertyChanged(nameof(Buttons));
+        ButtonsUpdated();
       }
     }
 

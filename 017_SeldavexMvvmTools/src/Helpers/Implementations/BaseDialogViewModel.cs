@@ -211,7 +211,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
                     value1.CollectionChanged += OnButtonsCollectionChanged;
                 }
 
-                OnPropertyChanged(nameof(Buttons));
+                ButtonsUpdated();
             }
         }
 
