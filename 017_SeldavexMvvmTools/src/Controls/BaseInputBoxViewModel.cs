@@ -21,6 +21,7 @@ namespace Seldavex.MvvmTools.Controls
       // disable it.
       Buttons.Add(m_okButton = new DialogButton(ButtonType.OK));
       Buttons.Add(new DialogButton(ButtonType.Cancel));
+      m_okButton.IsEnabled = m_validator == null || m_validator(m_text);
     }
 
     #region Public properties
