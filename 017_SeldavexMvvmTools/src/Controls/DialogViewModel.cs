@@ -66,6 +66,7 @@ namespace Seldavex.MvvmTools.Controls
       viewModel.PropertyChanged -= OnViewModelPropertyChanged;
       viewModel.IsShown = false;
 
+      OnPropertyChanged(nameof(NoClose));
       if (ViewModels.Count == 0)
         IsShown = false;
     }

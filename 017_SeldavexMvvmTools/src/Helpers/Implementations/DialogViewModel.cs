@@ -63,6 +63,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             // Unsubscribe before setting IsShown=false so the change does not call Close again.
             viewModel.PropertyChanged -= OnViewModelPropertyChanged;
             viewModel.IsShown = false;
+            OnPropertyChanged(nameof(NoClose));
             // The owner stays shown while any dialog remains open.
             if (ViewModels.Count == 0)
                 IsShown = false;
