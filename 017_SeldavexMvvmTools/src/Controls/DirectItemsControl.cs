@@ -29,7 +29,7 @@ namespace Seldavex.MvvmTools.Controls
             if (args.OldValue is INotifyCollectionChanged oldItems)
                 oldItems.CollectionChanged -= control.OnCollectionChanged;
 
-            if (args.NewValue is INotifyCollectionChanged newItems)
+            if (args.NewValue is INotifyCollectionChanged newItems && control.VisualParent != null)
                 newItems.CollectionChanged += control.OnCollectionChanged;
             
             // Init rebuilds from scratch, so a new source never keeps elements from the old one.
@@ -204,6 +204,12 @@ namespace Seldavex.MvvmTools.Controls
             Clear();
             base.OnVisualParentChanged(oldParent);
             m_parentPanel = VisualParent as Panel;
+            if (ItemsSource is INotifyCollectionChanged items)
+            {
+                items.CollectionChanged -= OnCollectionChanged;
+                if (VisualParent != null)
+                    items.CollectionChanged += OnCollectionChanged;
+            }
             Init();
         }
     }
