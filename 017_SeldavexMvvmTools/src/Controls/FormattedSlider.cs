@@ -53,7 +53,11 @@ namespace Seldavex.MvvmTools.Controls
         protected override void OnValueChanged(double oldValue, double newValue)
         {
             base.OnValueChanged(oldValue, newValue);
-            if (m_isHovering) FormatAutoToolTipContent();
+            if (m_isHovering && AutoToolTip != null)
+            {
+                AutoToolTip.Content = Value.ToString("N" + AutoToolTipPrecision);
+                FormatAutoToolTipContent();
+            }
         }
 
         private void FormatAutoToolTipContent()
