@@ -50,8 +50,8 @@ namespace Seldavex.MvvmTools.Converters
                 // ignored
             }
             // A parse failure or any other target type returns the default instance of that target
-            // type.
-            return Activator.CreateInstance(targetType);
+            // type, or an empty RectangleGeometry for Geometry.
+            return targetType == typeof(Geometry) ? new RectangleGeometry(EmptyRect) : Activator.CreateInstance(targetType);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
