@@ -24,7 +24,7 @@ namespace Seldavex.MvvmTools.Converters
             if(String.IsNullOrEmpty(stringValue))
             {
                 // Empty text gives null for a nullable target and 0 for other targets.
-                return Nullable.GetUnderlyingType(targetType) != null ? (object)null : 0;
+                return Nullable.GetUnderlyingType(targetType) != null ? (object)null : (targetType.IsValueType ? Activator.CreateInstance(targetType) : 0);
             }
 
             // A trailing separator or "-0" is partial input. DoNothing leaves the source as it is
