@@ -61,8 +61,14 @@ namespace Seldavex.MvvmTools.Converters
 
             // IndexOf finds the first equal instance, so the same converter added twice gets the
             // first converter's parameter.
-            var i = IndexOf(converter);
+            var i = IndexOfInListOrder(converter);
             return i < 0 || i >= TargetTypes.Length ? null : TargetTypes[i];
+        }
+
+        private int IndexOfInListOrder(IValueConverter converter)
+        {
+            var i = IndexOf(converter);
+            return m_reverse && i >= 0 ? Count - 1 - i : i;
         }
 
         private string GetParameter(IValueConverter converter)
@@ -70,7 +76,7 @@ namespace Seldavex.MvvmTools.Converters
             if (Parameters == null)
                 return null;
 
-            var i = IndexOf(converter);
+            var i = IndexOfInListOrder(converter);
             string parameter = null;
             if (i >= 0 && i < Parameters.Length)
             {
