@@ -21,14 +21,7 @@ namespace Seldavex.MvvmTools.Converters
 
             try
             {
-                if(parameter is FilePathConverterType parameterType)
-                {
-                    // The parameter is stored permanently in Type. Later conversions without a
-                    // parameter keep using it, even on a shared instance.
-                    Type = parameterType;
-                }
-
-                switch(Type)
+                switch(parameter is FilePathConverterType parameterType ? parameterType : Type)
                 {
                     // The default case sits with FileName, so an undefined enum value also gives
                     // the name without its extension.

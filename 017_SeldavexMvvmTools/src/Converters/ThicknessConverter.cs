@@ -25,9 +25,11 @@ namespace Seldavex.MvvmTools.Converters
 
         /// <summary>
         /// Bit flags: Left 1, Top 2, Right 4, Bottom 8. For example, 5 sets Left and Right. A
-        /// parameter overwrites this property permanently.
+        /// parameter overrides this property for that conversion only.
         /// </summary>
         public int ThicknessMask { get; set; }
+
+        private int activeMask;
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -35,13 +37,14 @@ namespace Seldavex.MvvmTools.Converters
             // Null becomes a zero Thickness.
             if(value == null) return new Thickness();
 
+            activeMask = ThicknessMask;
             if(parameter is int parameterMask)
             {
-                ThicknessMask = parameterMask;
+                activeMask = parameterMask;
             }
             else if(parameter is string parameterString && int.TryParse(parameterString, out parameterMask))
             {
-                ThicknessMask = parameterMask;
+                activeMask = parameterMask;
             }
 
             // GetType on a boxed nullable returns the underlying type, so this branch also covers
@@ -68,7 +71,7 @@ namespace Seldavex.MvvmTools.Converters
 
         private Thickness GetThickness(double v)
         {
-            int mask = this.ThicknessMask;
+            int mask = this.activeMask;
             // 0 means every side. 0x1111 is hexadecimal and is not equal to 15. A mask of 15 still
             // sets all four sides through the bit tests below.
             if(mask == 0 || mask == 0x1111)
@@ -77,10 +80,10 @@ namespace Seldavex.MvvmTools.Converters
             }
 
             var retVal = new Thickness();
-            if((ThicknessMask & (int)ThicknessMaskType.Left) != 0) retVal.Left = v;
-            if((ThicknessMask & (int)ThicknessMaskType.Top) != 0) retVal.Top = v;
-            if((ThicknessMask & (int)ThicknessMaskType.Right) != 0) retVal.Right = v;
-            if((ThicknessMask & (int)ThicknessMaskType.Bottom) != 0) retVal.Bottom = v;
+            if((mask & (int)ThicknessMaskType.Left) != 0) retVal.Left = v;
+            if((mask & (int)ThicknessMaskType.Top) != 0) retVal.Top = v;
+            if((mask & (int)ThicknessMaskType.Right) != 0) retVal.Right = v;
+            if((mask & (int)ThicknessMaskType.Bottom) != 0) retVal.Bottom = v;
             return retVal;
         }
 
