@@ -159,7 +159,7 @@ namespace Seldavex.MvvmTools.Extensions
         /// </summary>
         public static bool TryParseEx(this string s, out double result)
         {
-            return double.TryParse(s?.Replace(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, "."), NumberStyles.Any, CultureInfo.InvariantCulture, out result);
+            return double.TryParse(s?.Replace(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, ".").Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out result);
         }
     }
 }
