@@ -22,6 +22,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             Buttons.Clear();
             Buttons.Add(m_okButton = new DialogButton(ButtonType.OK));
             Buttons.Add(new DialogButton(ButtonType.Cancel));
+            m_okButton.IsEnabled = m_validator == null || m_validator(m_text);
         }
 
         public string Text
