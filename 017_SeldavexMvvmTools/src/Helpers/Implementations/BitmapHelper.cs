@@ -25,6 +25,9 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
         [DllImport("gdi32.dll")]
         public static extern bool DeleteObject(IntPtr hObject);
 
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
         public static BitmapSource BitmapToBitmapSource(Bitmap bitmap)
         {
             if (bitmap == null)
@@ -432,7 +435,17 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             var hIcon = NativeWindowsHelper.ExtractAssociatedIcon(IntPtr.Zero, sb, out ushort index);
             if (hIcon != IntPtr.Zero)
             {
-                return Icon.FromHandle(hIcon);
+                try
+                {
+                    using (var icon = Icon.FromHandle(hIcon))
+                    {
+                        return (Icon)icon.Clone();
+                    }
+                }
+                finally
+                {
+                    DestroyIcon(hIcon);
+                }
             }
             return null;
         }
