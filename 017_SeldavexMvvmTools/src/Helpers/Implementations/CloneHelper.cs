@@ -22,6 +22,8 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
 
     public static class CloneHelper
     {
+        [ThreadStatic]
+        private static List<KeyValuePair<object, object>> _cloning;
         /// <summary>
         /// Returns default for a null source or for a type that cannot be constructed, so callers
         /// must handle a null result.
@@ -97,7 +99,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
                     continue;
 
                 // Reference types that are neither cloneable nor simple are cloned recursively; a
-                // cycle between objects recurses without end.
+                // reference back to an object still being cloned reuses that object's clone.
                 object sourceValue = destProperty.GetValue(source, null);
                 if (sourceValue == null)
                 {
@@ -111,7 +113,18 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
                     continue;
 
                 //Otherwise, clone it
-                destProperty.SetValue(target, CloneObject(sourceValue), null);
+                if (_cloning == null)
+                    _cloning = new List<KeyValuePair<object, object>>();
+                _cloning.Add(new KeyValuePair<object, object>(source, target));
+                try
+                {
+                    var visited = _cloning.FirstOrDefault(item => ReferenceEquals(item.Key, sourceValue));
+                    destProperty.SetValue(target, visited.Key != null ? visited.Value : CloneObject(sourceValue), null);
+                }
+                finally
+                {
+                    _cloning.RemoveAt(_cloning.Count - 1);
+                }
             }
 
             return target;
