@@ -217,10 +217,10 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             // find the argument having the specified name as next entry ("/name", "name")
             for (var i = 0; i < args.Length; i++)
             {
-                // The second form compares the whole entry to the bare name, so "name value"
-                // matches but "/name value" does not. The following entry is returned as the
-                // value, or null when the name is the last entry.
-                if (name.Equals(args[i], StringComparison.OrdinalIgnoreCase))
+                // The second form compares the entry, with or without one leading separator, to
+                // the name, so "name value" and "/name value" both match. The following entry is
+                // returned as the value, or null when the name is the last entry.
+                if (name.Equals(args[i], StringComparison.OrdinalIgnoreCase) || (args[i].IndexOfAny(Separators) == 0 && name.Equals(args[i].Substring(1), StringComparison.OrdinalIgnoreCase)))
                 {
                     return i + 1 < args.Length ? args[i + 1] : null;
                 }
