@@ -9,8 +9,8 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
     public class DragDropHelper
     {
         /// <summary>
-        /// Setting DragData on an element subscribes its MouseMove and GiveFeedback handlers; a
-        /// second change subscribes them again, so one move can queue more than one drag.
+        /// Setting DragData on an element subscribes its MouseMove and GiveFeedback handlers once
+        /// per element.
         /// </summary>
         public static readonly DependencyProperty DragDataProperty =
             DependencyProperty.RegisterAttached("DragData", typeof(object),
@@ -156,6 +156,8 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
         {
             var uiElement = dependency as UIElement;
             if (uiElement == null) return;
+            uiElement.MouseMove -= OnUiElementOnMouseMove;
+            uiElement.GiveFeedback -= OnUiElementGiveFeedback;
             uiElement.MouseMove += OnUiElementOnMouseMove;
             uiElement.GiveFeedback += OnUiElementGiveFeedback;
         }
@@ -203,7 +205,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
         /// </summary>
         /// <param name="element">UIElement, в котором происходит drop</param>
         /// <param name="value">Действие, выполняемое при drop</param>
-        public static void SetMouseDropAction(UIElement element, Action<object, DragDropEffects> value)
+        public static void SetMouseDropAction(UIElement element, Action<object, DragDropEffects, Point> value)
         {
             element.SetValue(MouseDropActionProperty, value);
         }
@@ -218,13 +220,13 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
         }
 
         /// <summary>
-        /// Setting either drop action adds a Drop handler, and setting both, or changing one, adds
-        /// another, so one drop can run the action more than once.
+        /// Setting either drop action adds a single Drop handler to the element.
         /// </summary>
         private static void OnDropCommandPropertyChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
             var uiElement = dependencyObject as UIElement;
             if (uiElement == null) return;
+            uiElement.Drop -= OnUiElementDrop;
             uiElement.Drop += OnUiElementDrop;
         }
 
@@ -243,6 +245,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             }
 
             var mouseDropAction = GetMouseDropAction(uiElement);
+            if (mouseDropAction == null) return;
             // The drop position is taken relative to the element the drop landed on, not to the
             // element holding the handler.
             mouseDropAction.Invoke(dragEventArgs.Data.GetData(typeof(object)), dragEventArgs.AllowedEffects,
