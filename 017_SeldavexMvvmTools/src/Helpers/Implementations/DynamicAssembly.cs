@@ -199,7 +199,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             EventInfo eventInfo = GetEvent(eventName);
             // Pass the loaded instance as target, since the handler was added to Class, not to the
             // handler's own target.
-            eventInfo?.RemoveEventHandler(target, handler);
+            eventInfo?.RemoveEventHandler(Class, handler);
         }
     }
 }
