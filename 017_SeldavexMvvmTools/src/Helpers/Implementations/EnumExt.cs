@@ -28,10 +28,10 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
         public static TEnum Parse<TEnum>(string value) where TEnum : struct => Enum.TryParse(value, out TEnum result) ? result : ParseEnumInternal<TEnum>.Values[value];
 
         /// <summary>
-        /// Only alias names are looked up here; regular member names are matched by
+        /// Regular names and numbers are tried first, then aliases, through
         /// TryParseInternal.
         /// </summary>
-        public static bool TryParse<TEnum>(string value, out TEnum result) where TEnum : struct => ParseEnumInternal<TEnum>.Values.TryGetValue(value, out result);
+        public static bool TryParse<TEnum>(string value, out TEnum result) where TEnum : struct => TryParseInternal(value, out result);
 
         private static bool TryParseInternal<TEnum>(string value, out TEnum result) where TEnum : struct => Enum.TryParse(value, out result) ? true : ParseEnumInternal<TEnum>.Values.TryGetValue(value, out result);
 
