@@ -209,9 +209,9 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             foreach (DirectoryInfo subDir in dirs)
             {
                 var destSubDirPath = Path.Combine(destDirPath, subDir.Name);
-                // The recursive call passes no canCopy, so the filter applies only to files at the
-                // top level.
-                if (CopyDirectory(subDir.FullName, destSubDirPath, copySubDirs, overwrite))
+                // The recursive call passes canCopy on, so the filter applies to files at every
+                // level.
+                if (CopyDirectory(subDir.FullName, destSubDirPath, copySubDirs, overwrite, canCopy))
                     fileCopied = true;
             }
 
@@ -347,9 +347,9 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             var uri = new Uri(relativeTo);
             var uri2 = new Uri(path);
             var uri3 = uri.MakeRelativeUri(uri2);
-            // Uri escapes characters, so a path with spaces comes back with "%20" rather than a
-            // space.
-            return uri3.ToString().Replace("/", "\\");
+            // Uri escapes characters, so the result is unescaped to give back spaces and other
+            // characters as they are.
+            return Uri.UnescapeDataString(uri3.ToString()).Replace("/", "\\");
         }
     }
 }
