@@ -49,7 +49,7 @@ public class IntervalUpdaterAsync<T>
         lock (this)
         {
             m_updateAction(m_value);
-            // The periodic timer is stopped after its first tick, so one burst yields one call.
+            // The timer is stopped after its tick, so one burst yields one call.
             m_timer.Change(Timeout.Infinite, Timeout.Infinite);
             m_running = false;
         }
@@ -81,7 +81,7 @@ public class IntervalUpdaterAsync<T>
                 return;
             }
 
-            m_timer.Change(m_interval, m_interval);
+            m_timer.Change(m_interval, Timeout.Infinite);
             m_running = true;
         }
     }
@@ -98,7 +98,7 @@ public class IntervalUpdaterAsync<T>
             {
                 m_interval = value;
                 if (m_running)
-                    m_timer.Change(m_interval, m_interval);
+                    m_timer.Change(m_interval, Timeout.Infinite);
 
             }
         }
