@@ -110,6 +110,10 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
                   animationElement.InvalidateProperty(UIElement.VisibilityProperty);
             }
          }
+         else
+         {
+            GetAnimationElement(progressBar)?.InvalidateProperty(UIElement.VisibilityProperty);
+         }
       }
 
       /// <summary>
@@ -202,7 +206,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             progressBar.SizeChanged += OnProgressBarSizeChanged;
 
          // Colours are recomputed even when the mid point becomes null. CreateBrush then returns
-         // null, so the foreground is set to null.
+         // null, so the foreground and background return to their original values.
          UpdateColors(progressBar);
       }
 
@@ -361,7 +365,13 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             {
                Color? colorAfterMid = GetBackgroundAfterMid(progressBar);
                if (colorAfterMid != null)
-                  progressBar.Background = CreateBrush(progressBar, colorBeforeMid.Value, colorAfterMid.Value);
+               {
+                  Brush brush = CreateBrush(progressBar, colorBeforeMid.Value, colorAfterMid.Value);
+                  if (brush != null)
+                     progressBar.SetCurrentValue(Control.BackgroundProperty, brush);
+                  else
+                     progressBar.InvalidateProperty(Control.BackgroundProperty);
+               }
             }
          }
          else
@@ -370,7 +380,11 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             Color colorAfterMid = GetForegroundAfterMid(progressBar);
             // Foreground colours always have defaults, so the foreground is always replaced once a
             // mid point exists.
-            progressBar.Foreground = CreateBrush(progressBar, colorBeforeMid, colorAfterMid);
+            Brush brush = CreateBrush(progressBar, colorBeforeMid, colorAfterMid);
+            if (brush != null)
+               progressBar.SetCurrentValue(Control.ForegroundProperty, brush);
+            else
+               progressBar.InvalidateProperty(Control.ForegroundProperty);
          }
       }
 
@@ -585,8 +599,8 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
          {
             OldMetadata = RangeBase.ValueProperty.GetMetadata(typeof(ProgressBar));
 
-            // The existing change callback is kept so ProgressBar still reacts to value changes.
-            NewMetadata = new FrameworkPropertyMetadata(0d, OldMetadata.PropertyChangedCallback, OnCoerceValueCallback);
+            // OverrideMetadata merges in the existing change callback, so ProgressBar still reacts to value changes.
+            NewMetadata = new FrameworkPropertyMetadata(0d, null, OnCoerceValueCallback);
 
             RangeBase.ValueProperty.OverrideMetadata(typeof(ProgressBar), NewMetadata);
          }
