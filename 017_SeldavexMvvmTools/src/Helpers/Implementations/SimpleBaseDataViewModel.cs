@@ -28,15 +28,15 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
          // ambiguous, for example with overloaded indexers.
          if (GetType().IsDefined(typeof(UnsavedDataContractAttribute), true))
          {
-            if (GetType().GetProperty(propertyName)?.IsDefined(typeof(DataMemberAttribute), true) ?? false)
+            if (propertyName != null && (GetType().GetProperty(propertyName)?.IsDefined(typeof(DataMemberAttribute), true) ?? false))
                HasUnsavedData = true;
          }
          else if (GetType().IsDefined(typeof(ExplicitUnsavedDataAttribute), true))
          {
-            if (GetType().GetProperty(propertyName)?.IsDefined(typeof(SetUnsavedDataAttribute), true) ?? false)
+            if (propertyName != null && (GetType().GetProperty(propertyName)?.IsDefined(typeof(SetUnsavedDataAttribute), true) ?? false))
                HasUnsavedData = true;
          }
-         else if (GetType().GetProperty(propertyName)?.IsDefined(typeof(IgnoreUnsavedDataAttribute), true) != true)
+         else if (propertyName == null || GetType().GetProperty(propertyName)?.IsDefined(typeof(IgnoreUnsavedDataAttribute), true) != true)
          {
             HasUnsavedData = true;
          }
