@@ -9,6 +9,8 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
     {
         private const string m_none = "";
 
+        private static bool m_writingBack;
+
         public static readonly DependencyProperty SourceProperty =
             DependencyProperty.RegisterAttached("Source", typeof (string), typeof (WebBrowserHelper), new PropertyMetadata(m_none, PropertyChangedCallback)
             );
@@ -19,6 +21,8 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             WebBrowser webBrowser = (WebBrowser) dependencyObject;
             if (webBrowser == null)
                 return;
+            if (m_writingBack)
+                return;
 
             // The handler is removed and then re-added, so each browser keeps one handler however
             // often Source changes.
@@ -26,8 +30,12 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
 
             string newValue = dependencyPropertyChangedEventArgs.NewValue as string;
             // A null or empty string clears the page. A string that is not an absolute address
-            // makes the Uri constructor throw.
-            webBrowser.Source = string.IsNullOrEmpty(newValue) ? null : new Uri(newValue);
+            // is ignored.
+            Uri uri;
+            if (string.IsNullOrEmpty(newValue))
+                webBrowser.Source = null;
+            else if (Uri.TryCreate(newValue, UriKind.Absolute, out uri))
+                webBrowser.Source = uri;
             webBrowser.LoadCompleted += WebBrowserOnLoadCompleted;
         }
 
@@ -37,9 +45,17 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             if (navigationEventArgs.Uri == null)
                 return;
 
-            // Writing the loaded address back lets the bound value follow links and redirects. An
-            // unchanged string raises no callback, so it does not navigate again.
-            SetSource((WebBrowser) sender, navigationEventArgs.Uri.ToString());
+            // Writing the loaded address back lets the bound value follow links and redirects. A
+            // written-back string does not make the callback navigate again.
+            m_writingBack = true;
+            try
+            {
+                SetSource((WebBrowser) sender, navigationEventArgs.Uri.ToString());
+            }
+            finally
+            {
+                m_writingBack = false;
+            }
         }
         
         public static void SetSource(WebBrowser element,
