@@ -268,7 +268,7 @@ namespace Seldavex.MvvmTools.Helpers.Interfaces
                     foreach (var parameter in parameters)
                     {
                         // If the window's datacontext has the parameter's type, reuse the window with the parameter
-                        if (w.DataContext.GetType() == parameter.GetType())
+                        if (w.DataContext?.GetType() == parameter.GetType())
                         {
                             // Clearing first makes bindings refresh even when the same instance is
                             // assigned again.
