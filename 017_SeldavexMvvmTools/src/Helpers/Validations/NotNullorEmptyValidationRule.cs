@@ -21,9 +21,9 @@ namespace Seldavex.MvvmTools.Helpers.Validations
         }
 
         /// <summary>
-        /// Static, so setting Message on any instance changes it for all instances.
+        /// Per instance, so setting Message on one instance does not change others.
         /// </summary>
-        protected static string m_message = "Invalid input";
+        protected string m_message = "Invalid input";
 
         #region ValidationRule Members
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
