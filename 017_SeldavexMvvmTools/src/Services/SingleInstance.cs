@@ -163,6 +163,14 @@ namespace Seldavex.MvvmTools.Services
                     catch
                     {
                         // Ignore errors
+                        try
+                        {
+                            server.Disconnect();
+                        }
+                        catch
+                        {
+                            // Pipe was not connected
+                        }
                     }
                 }
 
