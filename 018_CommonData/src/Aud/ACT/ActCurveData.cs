@@ -88,7 +88,8 @@ namespace Common.Data.Aud.ACT
     {
       ActCurveData newCurve = new ActCurveData(Dispatcher);
       SetClone(newCurve);
-      // FalseAlarms is not copied to the clone.
+      // FalseAlarms is copied to the clone.
+      newCurve.m_falseAlarms = m_falseAlarms;
       newCurve.m_nCL = m_nCL;
 
       List<ActDataPoint> pointList = this.ToList();
