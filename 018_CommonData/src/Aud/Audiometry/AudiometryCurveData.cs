@@ -200,7 +200,9 @@ namespace Common.Data.Aud.Audiometry
 
           // Masked point, unmask the point
           point.Level = (int)point.UnmaskedLevel.Value;
+          point.Status = point.UnmaskedStatus ?? point.Status;
           point.UnmaskedLevel = null;
+          point.UnmaskedStatus = null;
           point.MaskingLevel = null;
         }
         else if (level == point.UnmaskedLevel)
