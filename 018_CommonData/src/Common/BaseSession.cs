@@ -119,7 +119,7 @@ namespace Common.Data.Common
 		}
 
 		[JsonIgnore]
-		public DateTime? CalibrationDate => m_dataSets.Where(n => n.CalibrationDate.HasValue).OrderBy(n => n.CalibrationDate)?.FirstOrDefault()?.CalibrationDate;
+		public DateTime? CalibrationDate => DataSets.Where(n => n.CalibrationDate.HasValue).OrderBy(n => n.CalibrationDate)?.FirstOrDefault()?.CalibrationDate;
 
 		[JsonProperty]
 		public abstract Guid Guid { get; protected set; }
@@ -211,7 +211,7 @@ namespace Common.Data.Common
 				OnPropertyChanged(nameof(HasData));
 			if (hadNewData != HasNewData)
 				OnPropertyChanged(nameof(HasNewData));
-			IsModified = m_dataSets.Any(d => d.IsModified == true);
+			OnPropertyChanged(nameof(IsModified));
 		}
 
 		public virtual void Clear()
