@@ -247,6 +247,7 @@ namespace Common.Data.Common
             set
             {
                 m_byteCache = value;
+                if (value == null) m_items = null;
                 // Without a document the bytes stay cached; parsing waits for the first Document
                 // access.
                 if (m_flowDocument != null)
@@ -259,9 +260,9 @@ namespace Common.Data.Common
 
         public virtual void SetText(string text)
         {
-            // Clears only an existing document; AddText then creates one through Document if
-            // needed.
-            m_flowDocument?.Blocks.Clear();
+            // Loads the document through Document if needed and clears it, so AddText starts
+            // from an empty document.
+            Document.Blocks.Clear();
             AddText(text);
         }
 
@@ -324,14 +325,14 @@ namespace Common.Data.Common
         }
 
         [JsonIgnore, CloneIgnore]
-        public override bool HasNewData { get => base.HasNewData; set { if (!m_ignoreChanges && m_moduleId != null) base.HasNewData = value; } }
+        public override bool HasNewData { get => base.HasNewData; set { if (!m_ignoreChanges && (m_moduleId != null || !value)) base.HasNewData = value; } }
         [JsonIgnore, CloneIgnore]
         public override bool IsModified { 
             get => base.IsModified; 
             set {
                 // Modification is tracked per module, so the journal flag and the selected item's
                 // flag change together.
-                if (m_ignoreChanges || m_moduleId == null) return;
+                if (m_ignoreChanges || (m_moduleId == null && value)) return;
                 base.IsModified = value;
                 var item = TryGetItem();
                 if (item != null) item.IsModified = value;
