@@ -161,6 +161,11 @@ namespace Common.Data.Helpers
                     }
                     break;
                 case NotifyCollectionChangedAction.Reset:
+                    foreach (T current in m_collection)
+                    {
+                        current.PropertyChanged -= OnItemPropertyChangedEvent;
+                        current.PropertyChanged += OnItemPropertyChangedEvent;
+                    }
                     OnPropertyChanged(nameof(Count));
                     break;
                 case NotifyCollectionChangedAction.Move:
@@ -177,6 +182,11 @@ namespace Common.Data.Helpers
 
         private void OnItemPropertyChangedEvent(object sender, PropertyChangedEventArgs args)
         {
+            if (!Contains((T)sender))
+            {
+                ((T)sender).PropertyChanged -= OnItemPropertyChangedEvent;
+                return;
+            }
             switch (args.PropertyName)
             {
                 case nameof(HasData):
@@ -372,7 +382,7 @@ namespace Common.Data.Helpers
 
         protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
-            if (propertyName != nameof(HasData) && propertyName != nameof(HasNewData) && propertyName != nameof(IsModified) && propertyName != nameof(Count))
+            if (propertyName != nameof(HasData) && propertyName != nameof(HasNewData) && propertyName != nameof(IsModified) && propertyName != nameof(Count) && propertyName != nameof(IsReadOnly))
             {
                 IsModified = true;
             }
