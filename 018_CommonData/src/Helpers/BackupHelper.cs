@@ -197,7 +197,7 @@ namespace Common.Data.Helpers
                     {
                         // Each run re-arms the one-shot timer only after the write completes, so
                         // backups never overlap.
-                        m_backupTimer.Change(m_backupInterval, -1);
+                        m_backupTimer?.Change(m_backupInterval, -1);
                     }
                 }
             };
@@ -379,7 +379,7 @@ namespace Common.Data.Helpers
                     hasDataLoaded = true;
                 }
 
-                if (LoadBackup(journal, "*.Journal.bak"))
+                if (!hasDataLoaded && LoadBackup(journal, "*.Journal.bak"))
                 {
                     hasDataLoaded = true;
                 }
