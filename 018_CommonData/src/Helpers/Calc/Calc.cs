@@ -751,11 +751,9 @@ namespace Common.Data.Helpers.Calc
             {
                 if (smoothIndex <= 0)
                 {
-                    // This branch only runs when smoothIndex <= 0, so the product is never
-                    // positive. A zero input gives 0 and a negative input gives a rounded negative
-                    // value; after "|= 1" zero becomes 1, which the later halving turns into 0 and
-                    // the method returns null.
-                    smoothIndex = (int)Math.Round(smoothIndex * 2 * (double)points.Length / 145);
+                    // This branch only runs when smoothIndex <= 0, so the width is derived from
+                    // the number of points instead.
+                    smoothIndex = (int)Math.Round(2 * (double)points.Length / 145);
                 }
 
                 smoothIndex |= 1; // make odd 1,3,5,7...   
@@ -834,7 +832,7 @@ namespace Common.Data.Helpers.Calc
             {
                 if (smoothIndex <= 0)
                 {
-                    smoothIndex = (int)Math.Round(smoothIndex * 2 * (double)points.Length / 145);
+                    smoothIndex = (int)Math.Round(2 * (double)points.Length / 145);
                 }
 
                 smoothIndex |= 1; // make odd 1,3,5,7...   
