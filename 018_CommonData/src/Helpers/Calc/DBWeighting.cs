@@ -95,7 +95,7 @@ namespace Common.Data.Helpers.Calc
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void Process(ProbePoint[] points)
     {
-      // IsValid also rebuilds the cached gains when the point count changes, so it must run before
+      // IsValid also rebuilds the cached gains when the frequencies change, so it must run before
       // the gains are indexed.
       if (!IsValid(points))
         return;
@@ -130,9 +130,8 @@ namespace Common.Data.Helpers.Calc
       if (points is null || points.Length == 0)
         return false;
 
-      // The cache is matched on count only; new frequencies with the same count reuse the old
-      // gains.
-      if (m_gains is null || m_gains.Count != points.Length)
+      // The cache is matched on the full frequency list; any change rebuilds the gains.
+      if (m_gains is null || !m_gains.Select(g => g.Frequency).SequenceEqual(points.Select(p => p.Frequency)))
         Init(points.Select(p => p.Frequency));
       return true;
 
