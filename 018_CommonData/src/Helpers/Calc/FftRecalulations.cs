@@ -53,7 +53,7 @@ namespace Common.Data.Helpers.Calc
                 {
                     Bin bin = new Bin();
                     bin.Center = Index2Frequency(index, step);
-                    if (bin.Center < minFreq)
+                    if (bin.Center < minFreq || bin.Center <= 0)
                         break;
                     bin.Low = Index2Frequency(index - 1, step);
                     bin.High = Index2Frequency(index + 1, step);
