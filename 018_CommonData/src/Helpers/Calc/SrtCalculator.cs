@@ -526,9 +526,9 @@ public class SrtCalculator : PropertyChangeHelper, IDisposable
         }
         if (m_curveData is not null)
         {
-            // Only the collection handler is detached here. The property handler stays attached to
-            // the curve.
+            // Both the collection handler and the property handler are detached here.
             m_curveData.CollectionChanged -= OnCurveDataCollectionChanged;
+            m_curveData.PropertyChanged -= OnCurveDataPropertyChanged;
         }
     }
 }
