@@ -19,11 +19,12 @@ public class WrCalculator : PropertyChangeHelper, IDisposable
     }
 
     /// <summary>
-    /// calcScore is not stored, so the target score stays at its default of 50 until it is set.
+    /// calcScore is stored as the target score before the curve is attached.
     /// </summary>
     public WrCalculator(WrCalculationMethod method, double calcScore, WordRecognitionCurveData? curve = null)
     {
         m_wrCalculationMethod = method;
+        m_wrCalculationScore = calcScore;
         CurveData = curve;
     }
 
