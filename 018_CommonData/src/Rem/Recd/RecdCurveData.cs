@@ -345,18 +345,18 @@ namespace Common.Data.Rem.Recd
 
 		private void NormalizeRecd()
 		{
-			// Subtraction runs only when the arrays align by index; otherwise the ear values are
-			// left as they are.
-			if (m_earPoints == null || m_couplerPoints == null || m_earPoints.Length != m_couplerPoints.Length)
+			// The coupler is resampled onto the ear frequencies, so both arrays align by index.
+			if (m_earPoints == null || m_couplerPoints == null)
 				return;
+			var coupler = GetNormalizedCoupler();
 			for (int i = 0; i < m_earPoints.Length; i++)
 			{
 				// The ear output becomes the RECD value and the coupler is zeroed, so a later
 				// difference stays the same.
-				m_earPoints[i].Output -= m_couplerPoints[i].Output;
-				m_couplerPoints[i].Output = 0;
-				m_couplerPoints[i].Input -= m_couplerPoints[i].Input;
-				m_couplerPoints[i].Input = 0;
+				m_earPoints[i].Output -= coupler[i].Output;
+				coupler[i].Output = 0;
+				coupler[i].Input -= coupler[i].Input;
+				coupler[i].Input = 0;
 			}
 		}
 	}
