@@ -87,42 +87,42 @@ namespace Common.Data.Tinnitus
             get => Pitch?.LeftLevel;
             // Creates the pitch level on the first write, so writing null to an empty point still
             // allocates it.
-            set => SetProperty(value, LeftLevel, () => (Pitch ?? (Pitch = new TinnitusLevel())).Level[0] = value);
+            set => SetProperty(value, LeftLevel, () => { (Pitch ?? (Pitch = new TinnitusLevel())).Level[0] = value; UpdateHasData(); });
         }
 
         [Seldavex.MvvmTools.Helpers.Implementations.CloneIgnore]
         public double? RightLevel
         {
             get => Pitch?.RightLevel;
-            set => SetProperty(value, RightLevel, () => (Pitch ?? (Pitch = new TinnitusLevel())).Level[1] = value);
+            set => SetProperty(value, RightLevel, () => { (Pitch ?? (Pitch = new TinnitusLevel())).Level[1] = value; UpdateHasData(); });
         }
 
         [Seldavex.MvvmTools.Helpers.Implementations.CloneIgnore]
         public double? LeftThreshold
         {
             get => Threshold?.LeftLevel;
-            set => SetProperty(value, LeftThreshold, () => (Threshold ?? (Threshold = new TinnitusLevel())).Level[0] = value);
+            set => SetProperty(value, LeftThreshold, () => { (Threshold ?? (Threshold = new TinnitusLevel())).Level[0] = value; UpdateHasData(); });
         }
 
         [Seldavex.MvvmTools.Helpers.Implementations.CloneIgnore]
         public double? RightThreshold
         {
             get => Threshold?.RightLevel;
-            set => SetProperty(value, RightThreshold, () => (Threshold ?? (Threshold = new TinnitusLevel())).Level[1] = value);
+            set => SetProperty(value, RightThreshold, () => { (Threshold ?? (Threshold = new TinnitusLevel())).Level[1] = value; UpdateHasData(); });
         }
 
         [Seldavex.MvvmTools.Helpers.Implementations.CloneIgnore]
         public double? LeftMml
         {
             get => Mml?.LeftLevel;
-            set => SetProperty(value, LeftMml, () => (Mml ?? (Mml = new TinnitusLevel())).Level[0] = value);
+            set => SetProperty(value, LeftMml, () => { (Mml ?? (Mml = new TinnitusLevel())).Level[0] = value; UpdateHasData(); });
         }
 
         [Seldavex.MvvmTools.Helpers.Implementations.CloneIgnore]
         public double? RightMml
         {
             get => Mml?.RightLevel;
-            set => SetProperty(value, RightMml, () => (Mml ?? (Mml = new TinnitusLevel())).Level[1] = value);
+            set => SetProperty(value, RightMml, () => { (Mml ?? (Mml = new TinnitusLevel())).Level[1] = value; UpdateHasData(); });
         }
 
         /// <summary>
