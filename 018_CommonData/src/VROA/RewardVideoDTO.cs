@@ -33,7 +33,7 @@ namespace Common.Data.VROA {
     /// Two entries match when any one of name, path or URI matches and the file sizes are equal.
     /// </summary>
     public bool Equals(RewardVideoDTO r) {
-      return (Equals(m_rewardVideoName, r?.m_rewardVideoName) ||
+      return r != null && (Equals(m_rewardVideoName, r.m_rewardVideoName) ||
         Equals(m_rewardVideoPath, r?.m_rewardVideoPath) ||
         RewardVideoPathUri == r?.RewardVideoPathUri) &&
         Equals(FileSize, r.FileSize);
