@@ -65,10 +65,10 @@ namespace Common.Data.Vng {
       t.HasFlag(EyeStates.IsBlinking);
 
     /// <summary>
-    /// Valid unless all invalid bits are set together, and a blinking sample always counts as
+    /// Valid unless any invalid bit is set, and a blinking sample always counts as
     /// valid.
     /// </summary>
     public static bool IsValid(this EyeStates t) =>
-      !t.HasFlag(EyeStates.IsInvalid) || t.IsBlinking();
+      (t & EyeStates.IsInvalid) == EyeStates.None || t.IsBlinking();
   }
 }
