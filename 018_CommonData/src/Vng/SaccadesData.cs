@@ -11,7 +11,7 @@ namespace Common.Data.Vng {
   public class SaccadesData {
     
     [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
-    public IList<SaccadeData>[] Saccades { get; } = { new List<SaccadeData>(), new List<SaccadeData>() };
+    public IList<SaccadeData>[] Saccades { get; private set; } = { new List<SaccadeData>(), new List<SaccadeData>() };
 
     [JsonIgnore, CloneIgnore]
     public IList<SaccadeData> LeftEyeSaccades { get => Saccades[0]; set => Saccades[0] = value; }
