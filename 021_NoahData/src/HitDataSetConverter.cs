@@ -621,10 +621,17 @@ namespace NoahData
                 // Falls back to 70 when the curve's conditions have no level.
                 noahPoint.Add(new NoahHitXElement("Input", (c.Conditions.Level ?? defaultLevel).ToFractionString(1)));
 
-                // Expects Points to be ordered Fx1, Fx2, Fx3, as the reader builds them.
-                noahPoint.Add(new NoahHitXElement("Fx1", c.Points[0].Output.ToFractionString(1)));
-                noahPoint.Add(new NoahHitXElement("Fx2", c.Points[1].Output.ToFractionString(1)));
-                noahPoint.Add(new NoahHitXElement("Fx3", c.Points[2].Output.ToFractionString(1)));
+                // Fx1, Fx2 and Fx3 are found at one, two and three times the test frequency, as
+                // the reader builds them. A missing one is not written.
+                var fx1 = c.Points.Where(p => p.Frequency == c.Frequency).Select(p => p.Output.ToFractionString(1)).FirstOrDefault();
+                if (fx1 != null)
+                    noahPoint.Add(new NoahHitXElement("Fx1", fx1));
+                var fx2 = c.Points.Where(p => p.Frequency == c.Frequency * 2).Select(p => p.Output.ToFractionString(1)).FirstOrDefault();
+                if (fx2 != null)
+                    noahPoint.Add(new NoahHitXElement("Fx2", fx2));
+                var fx3 = c.Points.Where(p => p.Frequency == c.Frequency * 3).Select(p => p.Output.ToFractionString(1)).FirstOrDefault();
+                if (fx3 != null)
+                    noahPoint.Add(new NoahHitXElement("Fx3", fx3));
                 noahPoint.Add(new NoahHitXElement("ThirdHD", c.Thd.ToFractionString(2)));
             }
 
