@@ -457,7 +457,7 @@ namespace NoahData
             };
 
             tympType.MaximumAdmittance = GetValueFromAdmittanceType(curveData.Compliance);
-            tympType.Pressure = (int)curveData.EarPressure.Value;
+            tympType.Pressure = (int?)curveData.EarPressure;
             tympType.Gradient = GetUnitValueFromAdmittance(curveData.Gradient);
             tympType.Result = FromTympResultType(curveData.TympResultType);
             return tympType;
@@ -1130,6 +1130,11 @@ namespace NoahData
         /// <returns></returns>
         private static Admittance.Gradient_Type GetUnitValueFromAdmittance(double? gradient)
         {
+            if (!gradient.HasValue)
+            {
+                return null;
+            }
+
             return new Admittance.Gradient_Type
             {
                 GradientValue = new Admittance.AdmittanceValue_Type
