@@ -405,9 +405,10 @@ namespace NoahData
 				}
 			}
 
-			// Max throws on an empty sequence, so a ReflexCurve without ReflexPoint elements fails
-			// here.
-			curveData.MaxImpedanceLevel = curveData.Max(n => n.Impedance);
+			// Max throws on an empty sequence, so the maximum is only taken when the ReflexCurve
+			// has ReflexPoint elements.
+			if (curveData.Any())
+				curveData.MaxImpedanceLevel = curveData.Max(n => n.Impedance);
 			curveData.Level = TypeConverter.Convert(xImpCond?.NoahImpElement("SignalLevel"), 0);
 			curveData.Status = TypeConverter.Convert(xElement.NoahImpElement("ResultOfReflexTest"), 0) == 1
 				? ReflexStatus.Found
