@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Xml.Linq;
 
 namespace NoahData
@@ -41,6 +42,6 @@ namespace NoahData
     public NoahAudXElement(XName xName) : base(NS + xName.LocalName) { }
     public NoahAudXElement(XName xName, object content) : base(NS + xName.LocalName, content) { }
     public NoahAudXElement(XName xName, params object[] content) : base(NS + xName.LocalName, content) { }
-    public NoahAudXElement(XElement element) : base(NS + element.Name.LocalName, element.Value) { }
+    public NoahAudXElement(XElement element) : base(NS + element.Name.LocalName, element.Attributes().Where(a => !a.IsNamespaceDeclaration), element.Nodes()) { }
   }
 }
