@@ -289,7 +289,7 @@ namespace Common.SuiteTools
       if (cultureInfo == null)
         return;
       Thread.CurrentThread.CurrentUICulture = cultureInfo;
-      if (CultureProps.ParseRegion(culture) != null)
+      if (!cultureInfo.IsNeutralCulture)
         CultureProps.m_regionInfo = new RegionInfo(CultureProps.CultureInfo.TextInfo.CultureName);
       else
         CultureProps.m_regionInfo = (RegionInfo) null;
