@@ -41,8 +41,8 @@ namespace Common.SuiteTools
         double num1 = Math.Round(Convert.ToDouble(value), this.Precision, MidpointRounding.AwayFromZero);
         if (this.Optional && this.IsWhole(num1))
         {
-          long num2 = (long) (int) num1;
-          writer.WriteValue((int) num2);
+          long num2 = (long) num1;
+          writer.WriteValue(num2);
         }
         else
           writer.WriteValue(num1);
