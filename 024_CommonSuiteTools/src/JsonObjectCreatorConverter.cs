@@ -22,6 +22,8 @@ namespace Common.SuiteTools
     {
       // Buffering the object first lets Populate write into the factory's instance. IType can then
       // be an interface or lack a parameterless constructor.
+      if (reader.TokenType == JsonToken.Null)
+        return (object) null;
       JObject jobject = JObject.Load(reader);
       IType instance = this.m_createFunc();
       serializer.Populate(jobject.CreateReader(), (object) instance);
@@ -29,6 +31,8 @@ namespace Common.SuiteTools
     }
 
     public override bool CanConvert(Type objectType) => objectType == typeof (IType);
+
+    public override bool CanWrite => false;
 
     public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
     {
