@@ -506,7 +506,7 @@ namespace Common.SuiteTools
             var settings = DefaultSerializerSettings(Flags.NoFormatting, converters);
             settings.Context = new StreamingContext(StreamingContextStates.Clone);
 
-            return (T)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(source, settings), source.GetType(), converters);
+            return (T)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(source, settings), source.GetType(), settings);
         }
 
         public static bool Copy(object source, object target, JsonConverter[] converters) { return Copy(source, target, Flags.None, converters); }
@@ -520,7 +520,7 @@ namespace Common.SuiteTools
                 var settings = DefaultSerializerSettings(Flags.NoFormatting, converters);
                 settings.Context = new StreamingContext(StreamingContextStates.Clone);
 
-                JsonConvert.PopulateObject(JsonConvert.SerializeObject(source), target, settings);
+                JsonConvert.PopulateObject(JsonConvert.SerializeObject(source, settings), target, settings);
 
                 return true;
             }
