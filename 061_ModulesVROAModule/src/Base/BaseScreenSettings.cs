@@ -74,7 +74,7 @@ namespace Modules.VROAModule.Base
             {
                 // Screens no longer connected are dropped; stepping i back keeps the loop from
                 // skipping the element that shifts into the removed slot.
-                if (!System.Windows.Forms.Screen.AllScreens.Any(s => s == m_screens[i].Screen))
+                if (!System.Windows.Forms.Screen.AllScreens.Any(s => m_screens[i].Equals(s)))
                 {
                     m_screens.Remove(m_screens[i]);
                     i--;

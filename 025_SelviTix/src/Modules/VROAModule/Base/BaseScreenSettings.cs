@@ -85,7 +85,7 @@ namespace Modules.VROAModule.Base
 			// Stepping the index back after a removal keeps the next entry from being skipped.
 			for (int i = 0; i < m_screens.Count; i++)
 			{
-				if (!Screen.AllScreens.Any(s => s == m_screens[i].Screen))
+				if (!Screen.AllScreens.Any(s => m_screens[i].Equals(s)))
 				{
 					m_screens.Remove(m_screens[i]);
 					--i;
