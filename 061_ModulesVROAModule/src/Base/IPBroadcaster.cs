@@ -135,7 +135,7 @@ namespace Modules.VROAModule.Base
                 Stop();
             }
             catch (Exception)
-            { }
+            { Stop(); }
             return addresses;
         }
 

@@ -194,6 +194,7 @@ namespace Modules.VROAModule.Base
 			}
 			catch (Exception)
 			{
+				Stop();
 			}
 
 			return addresses;
