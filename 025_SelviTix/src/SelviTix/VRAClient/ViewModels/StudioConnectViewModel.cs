@@ -221,6 +221,8 @@ namespace SelviTix.VRAClient.ViewModels
 		{
 			if (hardStop)
 				m_disableAutoConnect = true;
+			if (m_disableAutoConnect)
+				UpdateAudoConnect();
 
 			RemoteClient?.StopClient();
 			IsConnected = false;
