@@ -122,7 +122,7 @@ namespace Common.Symbol.Parts
 			Canvas.SetTop(label, m_y);
 
 			//	Manually measure and adjust the margin to generate correct placement with a centre-based coordinate system
-			label.Measure(new Size(100, 100));
+			label.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
 			// A 40 by 20 label at (100, 50) gets a margin of (-20, -10) and its top left lands at
 			// (80, 40), centred on the point.
 			label.Margin = new Thickness(-label.DesiredSize.Width / 2, -label.DesiredSize.Height / 2, 0, 0);
