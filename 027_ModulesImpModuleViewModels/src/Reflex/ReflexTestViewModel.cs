@@ -182,7 +182,7 @@ namespace Modules.ImpModule.ViewModels.Reflex
         /// </summary>
         private void DeleteReflexLine(ReflexDataLine line)
         {
-            var earside = m_dataSet[0].Contains(line) ? Earside.Left : m_dataSet[1].Contains(line) ? Earside.Right : Earside.Min - 1;
+            var earside = m_dataSet[0]?.Contains(line) == true ? Earside.Left : m_dataSet[1]?.Contains(line) == true ? Earside.Right : Earside.Min - 1;
             if (earside == Earside.Min - 1)
             {
                 return;
