@@ -100,6 +100,7 @@ namespace Modules.AudBaseModule.ViewModels
 					// The SRT calculator is given only the first curve of the selected norm curve
 					// set. It gets null when there is no selection or the set has no curves.
 					m_srtCalculator.NormCurve = settings.SelectedCurve?.Curves?.FirstOrDefault();
+					UpdateSrt();
 				}
 			}
 		}
@@ -242,7 +243,11 @@ namespace Modules.AudBaseModule.ViewModels
 		private void UpdateQuickSin()
 		{
 			if (m_quickSinDataSet == null)
+			{
+				QuickSinAvgSNRLoss = null;
+				OnPropertyChanged(nameof(QuickSinText));
 				return;
+			}
 			var dataPoints = m_quickSinDataSet.Where(d => d.Earside == m_earside);
 			if (dataPoints != null && dataPoints.Count() != 0)
 			{
