@@ -146,8 +146,8 @@ namespace Modules.AudBaseModule.ViewModels
         public override IHardware Hardware
         {
             get { return m_hardware; }
-            // Changing hardware clears the cached audiometer so that Audiometer fetches it again
-            // from the new device. Construct must run before the players and talk-forward are
+            // Changing hardware clears the cached audiometer and headset monitor so that they are
+            // fetched again from the new device. Construct must run before the players and talk-forward are
             // rewired, because it recreates the media player view models.
             protected set
             {
@@ -156,6 +156,7 @@ namespace Modules.AudBaseModule.ViewModels
 
                 m_hardware = value;
                 m_audiometer = null;
+                m_audHeadsetStateMonitor = null;
                 if (m_hardware != null)
                 {
                     Construct(Audiometer);
