@@ -729,9 +729,12 @@ namespace Modules.AudBaseModule.ViewModels
                 PatientResponse.PropertyChanged -= OnPatientResponsePropertyChanged;
             }                        
 
-            // This assumes an audiometer is present. Activate subscribed only when one existed.
-            SignalChannel.PropertyChanged -= OnMainChannelPropertyChanged;
-            if (HaveMaskingChannel)
+            // Activate subscribed only when an audiometer existed.
+            if (m_audiometer != null)
+            {
+                SignalChannel.PropertyChanged -= OnMainChannelPropertyChanged;
+            }
+            if (m_audiometer != null && HaveMaskingChannel)
             {
                 MaskingChannel.PropertyChanged -= OnMaskingChannelPropertyChanged;
             }
@@ -747,7 +750,7 @@ namespace Modules.AudBaseModule.ViewModels
             {
                 m_maskingSignalsViewModel.PropertyChanged -= OnMaskingSignalsViewModelPropertyChanged;
             }
-            if (IsMaskingSupported)
+            if (m_audiometer != null && IsMaskingSupported)
             {
                 MaskingChannel.MaxSplLimit = null;
             }
