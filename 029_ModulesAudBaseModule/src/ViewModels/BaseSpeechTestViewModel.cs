@@ -266,9 +266,9 @@ namespace Modules.AudBaseModule.ViewModels
                 SignalChannel.IsSignalPresented = m_isSignalPresented;
 
                 // In binaural-level mode the masking channel carries the second speech channel, so
-                // it follows the testing state instead of the masking toggle.
+                // it follows the signal state instead of the masking toggle.
                 if (IsLevelBinaural)
-                    MaskingChannel.IsSignalPresented = m_isTesting;
+                    MaskingChannel.IsSignalPresented = m_isSignalPresented;
 
                 // Only the file player is started or stopped here; CD and word playback are driven
                 // by their own players.
@@ -744,7 +744,8 @@ namespace Modules.AudBaseModule.ViewModels
                     break;
 
                 case "MicrophoneIndex":
-                    m_audiometer.MicrophoneIndex = MicrophoneIndex;
+                    if (m_audiometer != null)
+                        m_audiometer.MicrophoneIndex = MicrophoneIndex;
                     OnPropertyChanged("MicrophoneIndex");
                     break;
 
