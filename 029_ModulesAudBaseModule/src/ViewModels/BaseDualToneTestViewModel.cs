@@ -55,7 +55,7 @@ namespace Modules.AudBaseModule.ViewModels
             // When the new transducer lacks the current frequency, take the next calibrated
             // frequency above it, or the highest one when none is above. For example, 10000 with a
             // list ending at 8000 becomes 8000.
-            var frequencies = OutputsViewModel?.SelectedOutputViewModel?.Transducer?.Calibration.GetCalibratedFrequencies(Earside, SignalType);
+            var frequencies = OutputsViewModel?.SelectedOutputViewModel?.Transducer?.Calibration?.GetCalibratedFrequencies(Earside, SignalType);
             if (frequencies != null && !frequencies.Contains(m_frequency))
             {
                 var newFrequency = frequencies.FirstOrDefault(f => f > m_frequency);

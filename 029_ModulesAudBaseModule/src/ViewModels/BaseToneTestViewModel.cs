@@ -427,7 +427,7 @@ namespace Modules.AudBaseModule.ViewModels
             Stop();
 
             // When Binural Control is Available The Current Frequency SHOULD be Available on All Freqeuncies
-            var frequencies = OutputsViewModel?.SelectedOutputViewModel?.Transducer?.Calibration.GetCalibratedFrequencies(Earside, SignalType);
+            var frequencies = OutputsViewModel?.SelectedOutputViewModel?.Transducer?.Calibration?.GetCalibratedFrequencies(Earside, SignalType);
             if (frequencies != null && !frequencies.Contains(m_frequency))
             {
                 var newFrequency = frequencies.FirstOrDefault(f => f > m_frequency);
