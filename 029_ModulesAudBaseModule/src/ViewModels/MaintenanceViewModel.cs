@@ -1277,16 +1277,18 @@ namespace Modules.AudBaseModule.ViewModels
         }
         
         /// <summary>
-        /// The timer is static and made once. Its Tick stays bound to the first instance's handler,
-        /// so later dialogs reuse that subscription.
+        /// The timer is static and is made again for each dialog instance, so its Tick is bound to
+        /// the current instance's handler.
         /// </summary>
         private void InitDistortionTimer()
         {
-            if (m_distortionTimer == null)
+            if (m_distortionTimer == null || !ReferenceEquals(m_distortionTimer.Tag, this))
             {
+                m_distortionTimer?.Stop();
                 m_distortionTimer = new DispatcherTimer
                 {
-                    Interval = TimeSpan.FromSeconds(2.0)
+                    Interval = TimeSpan.FromSeconds(2.0),
+                    Tag = this
                 };
                 m_distortionTimer.Tick += OnDistortionTimerTick;
             }
@@ -1623,8 +1625,8 @@ namespace Modules.AudBaseModule.ViewModels
 
         /// <summary>
         /// Always stops both timers; with presentSignal it starts the wait for a response. The
-        /// static no-response timer takes its interval from the first instance's WaitSeconds, and
-        /// that interval is never changed afterwards.
+        /// static no-response timer is made again for each dialog instance and takes its interval
+        /// from that instance's WaitSeconds.
         /// </summary>
         private void TimerResets(bool presentSignal = false)
         {
@@ -1632,11 +1634,12 @@ namespace Modules.AudBaseModule.ViewModels
 
             if (presentSignal)
             {
-                if (m_noResponseTimer == null)
+                if (m_noResponseTimer == null || !ReferenceEquals(m_noResponseTimer.Tag, this))
                 {
                     m_noResponseTimer = new DispatcherTimer
                     {
-                        Interval = TimeSpan.FromSeconds(m_settings.WaitSeconds)
+                        Interval = TimeSpan.FromSeconds(m_settings.WaitSeconds),
+                        Tag = this
                     };
                     m_noResponseTimer.Tick += ElapsedNoResponseTimer;
                 }
