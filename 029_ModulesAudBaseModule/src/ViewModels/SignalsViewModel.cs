@@ -105,10 +105,10 @@ namespace Modules.AudBaseModule.ViewModels
 
 			m_availableSignals.SuppressNotifications(false);
 
-			// If the current choice was dropped, the settings default is used instead.
+			// If the current choice was dropped, the settings default (or the first permanent signal) is used instead.
 			if(!m_availableSignals.Contains(SignalType))
 			{
-				SignalType = m_signalSettings.DefaultSignal;
+				SignalType = m_signalSettings != null ? m_signalSettings.DefaultSignal : c_permanentSignals[0];
 			}
 		}
 
