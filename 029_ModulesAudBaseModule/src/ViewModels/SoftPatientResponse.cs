@@ -28,7 +28,16 @@ namespace Modules.AudBaseModule.ViewModels
 			get => m_hwPatientResponse;
 			// The handler is attached to the hardware button's property changes so that its state
 			// is mirrored here.
-			set => SetProperty(value, ref m_hwPatientResponse, OnHwPatientResponsePropertyChanged, nameof(HwPatientResponse));
+			set
+			{
+				SetProperty(value, ref m_hwPatientResponse, OnHwPatientResponsePropertyChanged, nameof(HwPatientResponse));
+				// The current enabled state of the attached hardware button is taken over directly.
+				if(m_hwPatientResponse != null && m_isEnabled != m_hwPatientResponse.IsEnabled)
+				{
+					m_isEnabled = m_hwPatientResponse.IsEnabled;
+					OnPropertyChanged(nameof(IsEnabled));
+				}
+			}
 		}
 
 		public bool IsEnabled
