@@ -64,9 +64,27 @@ namespace Modules.AudBaseModule.ViewModels
         {
             // Falls back to the first material when the remembered name is missing or no longer
             // present.
-            SelectedSpeechMaterial = m_speechMaterialManager.SpeechMaterials
-                                         .FirstOrDefault(n => n.Name == m_speechMaterialSettings.LastSpeechMaterialName) ??
-                                     m_speechMaterialManager.SpeechMaterials.FirstOrDefault();
+            try
+            {
+                SelectedSpeechMaterial = m_speechMaterialManager.SpeechMaterials
+                                             .FirstOrDefault(n => n.Name == m_speechMaterialSettings.LastSpeechMaterialName) ??
+                                         m_speechMaterialManager.SpeechMaterials.FirstOrDefault();
+            }
+            catch (Exception)
+            {
+                // A material that cannot be selected gives way to the first one that can.
+                foreach (var material in m_speechMaterialManager.SpeechMaterials)
+                {
+                    try
+                    {
+                        SelectedSpeechMaterial = material;
+                        return;
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
         }
 
         private void OnSpeechMaterialSettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
