@@ -96,8 +96,8 @@ namespace Modules.AudBaseModule.ViewModels
             }
             else
             {
-                // Mono signals take only the left gain.
-                SignalChannel.InputGain = m_inputGain[0];
+                // Mono signals take the gain of the selected side, the left one unless right is chosen.
+                SignalChannel.InputGain = SignalChannelSide == Earside.Right ? m_inputGain[1] : m_inputGain[0];
             }
         }
 
@@ -115,7 +115,7 @@ namespace Modules.AudBaseModule.ViewModels
                     OnPropertyChanged(nameof(InputGainRight));
 
                     // Changing side selects different stored gains, so they are reloaded at once.
-                    Update();
+                    if (Audiometer != null) Update();
                 }
             }
         }
