@@ -76,7 +76,17 @@ namespace Common.Config
             var defaultSettingsDates = new Dictionary<string, DateTime>(StringComparer.InvariantCultureIgnoreCase);
             if (File.Exists(defaultSettingsDatesFile))
             {
-                LoadJson(defaultSettingsDatesFile, defaultSettingsDates, user?.DecryptorTransform);
+                if (user != null && user.DecryptorTransform == null)
+                {
+                    using (StreamReader r = CryptoFileHelper.CreateStreamReader(defaultSettingsDatesFile, null))
+                    {
+                        LoadJsonFromText(r.ReadToEnd(), defaultSettingsDates);
+                    }
+                }
+                else
+                {
+                    LoadJson(defaultSettingsDatesFile, defaultSettingsDates, user?.DecryptorTransform);
+                }
             }
 
             defaultSettings = new DefaultSettingsDates()
@@ -115,9 +125,14 @@ namespace Common.Config
                         SaveSetting(setting);
                     }
                 }
+                if (User != null && m_userDefaultSettingsDates?.Changed == true)
+                {
+                    SaveJson(Path.Combine(m_configuration.UserSettingsPath, User.Guid.ToString(), DefaultSettingsDatesFile), m_userDefaultSettingsDates.Dates, User.EncryptorTransform);
+                }
             }
 
             User = user;
+            m_userDefaultSettingsDates = null;
             if (User == null)
             {
                 return;
@@ -319,7 +334,7 @@ namespace Common.Config
                             try
                             {
                                 settings = Activator.CreateInstance<T>();
-                                var ds = ReadDefaultSettings<T>();
+                                var ds = defaultSettings ?? ReadDefaultSettings<T>();
                                 if (!string.IsNullOrEmpty(ds))
                                 {
                                     LoadJsonFromText(ds, settings, converters);
@@ -511,7 +526,7 @@ namespace Common.Config
             {
                 return;
             }
-            lock (this)
+            lock (m_settings)
             {
                 foreach (var setting in m_settings)
                 {
