@@ -35,11 +35,12 @@ namespace Common.Config.Suite.Aud
         {
             m_dataPath = SuiteProps.Configuration.DataPath;
             JsonTools.Load(this, Path.Combine(m_dataPath, CalibrationFile));
+            AppDomain.CurrentDomain.ProcessExit += (sender, args) => Save();
         }
 
         /// <summary>
-        /// Saving happens only when the finalizer runs, so changes made in a session are written at
-        /// garbage collection or process shutdown, not when they are set.
+        /// Saving happens when the process exits or the finalizer runs, so changes made in a session
+        /// are written then, not when they are set.
         /// </summary>
         ~InputCalibrationSettings()
         {
