@@ -108,8 +108,12 @@ namespace Common.Config.TestSettings.Aud.Common
                     }
                     else
                     {
-                        // Insert only lands at the wanted index when the index equals Count; e.g.
-                        // with Count 2 and index 2 the list grows to 3.
+                        // Missing entries below the index are first filled with 0, so Insert lands
+                        // at the wanted index; e.g. with Count 2 and index 3 the list grows to 4.
+                        while (m_inputGains.Count < m_microphoneIndex)
+                        {
+                            m_inputGains.Add(0);
+                        }
                         m_inputGains.Insert(m_microphoneIndex, value);
                     }
                 }))
@@ -180,7 +184,10 @@ namespace Common.Config.TestSettings.Aud.Common
                 }
                 
                 m_hardware = value;
-                Load();
+                if (m_hardware != null)
+                {
+                    Load();
+                }
             }
         }
         #endregion
