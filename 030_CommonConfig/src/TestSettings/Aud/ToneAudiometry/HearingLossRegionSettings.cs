@@ -209,6 +209,13 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
             set
             {
                 if (value == m_name) return;
+                if (m_loaded && File.Exists(MakePath(value)) && !string.Equals(MakePath(value), Path, StringComparison.OrdinalIgnoreCase))
+                {
+                    // The name belongs to another set's file, so the current name is kept.
+                    OnPropertyChanged(nameof(Name));
+                    OnPropertyChanged(nameof(LocalizedName));
+                    return;
+                }
 
                 m_name = value;
                 if (m_loaded)
