@@ -42,10 +42,11 @@ namespace Common.Config.TestSettings.Common
                 if (m_hardware.TryGetValue(moduleId, out var hardware))
                     return hardware;
 
-                // The result is cached even when null, so a module without hardware is not looked
-                // up again.
+                // Once the hardware manager is available, the result is cached even when null, so a
+                // module without hardware is not looked up again.
                 hardware = m_hwManager?.GetHardware(moduleId, true);
-                m_hardware[moduleId] = hardware;
+                if (m_hwManager != null)
+                    m_hardware[moduleId] = hardware;
                 return hardware;
             }
         }
