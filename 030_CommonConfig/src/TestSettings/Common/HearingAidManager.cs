@@ -238,6 +238,12 @@ namespace Common.Config.TestSettings.Common
       // The exact earside is tried first. Non-strict lookups, used by LeftHearingAid and
       // RightHearingAid, then fall back to the shared same-earside entry, so both ears resolve to
       // it in that mode. Only when neither exists is the base or default stored for that earside.
+      // Same is stored as the same-earside entry.
+      if (earside == Earside.Same)
+      {
+        earside = Earside.Undefined;
+      }
+
       if (m_hearingAids.TryGetValue(earside, out var settings))
       {
         return settings;
@@ -257,6 +263,11 @@ namespace Common.Config.TestSettings.Common
       if (settings != null)
       {
         SetHearingAid(earside, settings);
+        // Return the stored copy so edits to it are tracked.
+        if (!m_hearingAids.TryGetValue(earside, out settings))
+        {
+          settings = m_hearingAids[Earside.Undefined];
+        }
       }
 
       return settings;
