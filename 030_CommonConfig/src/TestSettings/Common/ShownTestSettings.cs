@@ -86,13 +86,13 @@ namespace Common.Config.TestSettings.Common
         return;
       }
 
-      // On first sight of a module every test is recorded but none is added to TestsToShow; the
-      // list passed in is stored as is when it is already an IList, so later changes to it show up
+      // On first sight of a module every test is recorded but none is added to TestsToShow; a
+      // copy of the list passed in is stored, so later changes to it do not show up
       // here.
       if (knownTestSetting.KnownTests == null || !knownTestSetting.KnownTests.Keys.Contains(moduleId))
       {
         knownTestSetting.KnownTests ??= new Dictionary<ModuleId, IList<TestId>>();
-        knownTestSetting.KnownTests[moduleId] = (knownTests as IList<TestId>) ?? knownTests.ToList();
+        knownTestSetting.KnownTests[moduleId] = knownTests.ToList();
         return;
       }
 
