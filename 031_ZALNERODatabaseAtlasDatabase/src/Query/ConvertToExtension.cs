@@ -98,9 +98,9 @@ namespace ZALNERO.Database.AtlasDatabase.Query
             }
 
             // The conditions must be built against a parameter of type T with the same name,
-            // because the lambda binds it by this new parameter expression; conditions built on
-            // another instance would leave the parameter unbound.
-            var where = Expression.Lambda(conditions, sfParameter);
+            // because every such parameter in the chain is replaced by this new parameter expression
+            // before the lambda is built.
+            var where = Expression.Lambda(new ParameterRebinder(sfParameter).Visit(conditions), sfParameter);
 
             //основной вызов "Where" из класса Queryable
             MethodCallExpression methodCall = Expression.Call(
@@ -235,6 +235,29 @@ namespace ZALNERO.Database.AtlasDatabase.Query
                     // The previous merge option is restored even if the action throws.
                     context.MergeOption = option;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Заменяет параметры того же типа и имени на заданный параметр.
+        /// </summary>
+        private sealed class ParameterRebinder : ExpressionVisitor
+        {
+            private readonly ParameterExpression parameter;
+
+            public ParameterRebinder(ParameterExpression parameter)
+            {
+                this.parameter = parameter;
+            }
+
+            protected override Expression VisitParameter(ParameterExpression node)
+            {
+                if (node.Type == this.parameter.Type && node.Name == this.parameter.Name)
+                {
+                    return this.parameter;
+                }
+
+                return base.VisitParameter(node);
             }
         }
     }
