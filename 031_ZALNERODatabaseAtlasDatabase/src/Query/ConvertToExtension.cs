@@ -199,9 +199,13 @@ namespace ZALNERO.Database.AtlasDatabase.Query
 
             MemberExpression directoryMemberAccess = Expression.Property(sfParameter, propertyName);
 
-            // If the criteria cannot be converted, GetTypeValue returns null and the filter is
-            // null when the expression is built.
-            QueryTools.HandleFieldCriteria(QueryTools.GetTypeValue(directoryMemberAccess, criteria), directoryMemberAccess, ref conditionChain);
+            // If the criteria cannot be converted, GetTypeValue returns null and the chain is left
+            // unchanged, as no filter.
+            ConstantExpression filter = QueryTools.GetTypeValue(directoryMemberAccess, criteria);
+            if (filter != null)
+            {
+                QueryTools.HandleFieldCriteria(filter, directoryMemberAccess, ref conditionChain);
+            }
 
             return conditionChain;
         }

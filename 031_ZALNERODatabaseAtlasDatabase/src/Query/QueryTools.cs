@@ -172,7 +172,14 @@ namespace ZALNERO.Database.AtlasDatabase.Query
 
             MemberExpression directoryMemberAccess = Expression.Property(sfParameter, propertyName);
 
-            QueryTools.HandleFieldCriteria(GetTypeValue(directoryMemberAccess, criteria), directoryMemberAccess, ref resultCondition);
+            ConstantExpression filter = GetTypeValue(directoryMemberAccess, criteria);
+            if (filter == null)
+            {
+                // A criterion that gives no constant means no filtering.
+                return null;
+            }
+
+            QueryTools.HandleFieldCriteria(filter, directoryMemberAccess, ref resultCondition);
             return resultCondition;
         }
     }
