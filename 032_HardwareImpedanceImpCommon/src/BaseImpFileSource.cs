@@ -195,8 +195,8 @@ namespace Hardware.Impedance.ImpCommon
 		{
 			try
 			{
-				// This deletes the parent of path, not path itself.
-				Directory.Delete(Path.GetDirectoryName(path), true);
+				// This deletes path itself together with its contents.
+				Directory.Delete(path, true);
 			}
 			catch
 			{
