@@ -151,7 +151,7 @@ namespace StudioAudiometerApi
 
         /// <summary>
         /// Unlike CreateAudiometerService, this does not call EnsureSingleInstance. If no device is
-        /// found, the previous streaming service is returned and becomes current again.
+        /// found, null is returned and no service is current.
         /// </summary>
         public IAudiometerStreamingService CreateStreamingAudiometerService(bool sharedStreaming = false)
         {
@@ -166,6 +166,10 @@ namespace StudioAudiometerApi
             if (hardware != null)
             {
                 m_streamingAudiometer = new AudiometerStreamingService(hardware, m_configuration) { SharedStreaming = sharedStreaming };
+            }
+            else
+            {
+                m_streamingAudiometer = null;
             }
             // The streaming service is also stored as the current service, so Dispose and later
             // Create calls reset it too.
