@@ -145,6 +145,7 @@ namespace StudioAudiometerApi
 			// The logger is created before the try block, so the catch can always log. Deactivate
 			// disposes it and sets it to null.
 			m_errorLogger = new LoggerService("AudiometerService", false, true, System.IO.Path.Combine(Configuration.ErrorLogPath, "AudiometerService.log"));
+			bool deviceOpened = false;
 			try
 			{
 				if (m_isDebugging)
@@ -166,6 +167,7 @@ namespace StudioAudiometerApi
 					m_errorLogger?.Log("Cannot open hardware device " + m_hardware.Name);
 					return;
 				}
+				deviceOpened = true;
 				m_audiometer = m_hardware.Device.GetInterface<IAudiometer>();
 
 				m_audiometer.Mode = m_streamingMode switch
@@ -210,8 +212,9 @@ namespace StudioAudiometerApi
 
 				m_outputs = m_hardware.Device.Outputs.Select(o => o.ToApi()).Where(o => o != OutputType.Undefined).ToList();
 				LogDebug("Outputs: " + string.Join(",", m_outputs));
-				// Outputs that map to Undefined are skipped. Add throws on a duplicate key, and
-				// m_outputMap is cleared only in Deactivate.
+				// Outputs that map to Undefined are skipped. Add throws on a duplicate key, so
+				// m_outputMap is cleared before it is filled.
+				m_outputMap.Clear();
 				foreach (var map in m_transducerManager.OutputMap.OutputMap)
 				{
 					var output = map.Key.ToApi();
@@ -263,6 +266,15 @@ namespace StudioAudiometerApi
 			catch (Exception ex)
 			{
 				m_errorLogger.Log(ex.ToString());
+				if (!m_isActive)
+				{
+					if (m_hardware != null)
+						m_hardware.Device.DeviceError -= OnDeviceError;
+					if (deviceOpened)
+						m_hardware.Device.Close();
+					m_errorLogger.Dispose();
+					m_errorLogger = null;
+				}
 				throw;
 			}
 		}
