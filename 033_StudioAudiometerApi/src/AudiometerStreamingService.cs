@@ -129,9 +129,9 @@ namespace StudioAudiometerApi
                         foreach (var frequency in transducer.Frequencies)
                         {
                             double offset = m_audiometer.CalculateTargetOffset(m_audiometer.Channels[index], earside, transducer, frequency);
-                            // The maximum level always comes from channel 0, even for the right
-                            // ear. The minimum is fixed at -10.
-                            double maxsplatfreq = m_audiometer.Channels[0].GetMaxLevel(frequency, signalType);
+                            // The maximum level comes from the ear's own channel. The minimum is
+                            // fixed at -10.
+                            double maxsplatfreq = m_audiometer.Channels[index].GetMaxLevel(frequency, signalType);
                             var point = new OffsetPoint(frequency, offset, -10, maxsplatfreq);
                             m_offsets[Converters.ToApi(earside)].Add(point);
                         }
