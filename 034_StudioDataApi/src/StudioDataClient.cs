@@ -40,6 +40,7 @@ namespace StudioDataApi
         }
       catch (Exception)
         {
+        Disconnect ();
         }
 
       return m_dataService;
