@@ -125,6 +125,7 @@ namespace StudioDataApi
     public bool SendData (byte[] data)
       {
       var session = m_moduleController.Sessions.FirstOrDefault (n => n.ModuleId == Common.Interfaces.Enums.ModuleId.Tinnitus);
+      if (session == null) return false;
       if (!(session?.FirstOrDefault () is TinnitusDataSet dataSet))
         {
         session?.Clear ();
