@@ -475,11 +475,11 @@ namespace Hardware.SoldaVo
             var result = false;
             // Each side is handled on its own by masking off the other side bit; the result is
             // true if either side reported a change.
-            if (((int)outputType & (int)OUT.Right) != 0 && GetMixerLine(GetOutputPin(outputType & ~OUT.Left)).MuteInput(pin, mute))
+            if (((int)outputType & (int)OUT.Right) != 0 && GetMixerLine(GetOutputPin(outputType & ~OUT.Left))?.MuteInput(pin, mute) == true)
             {
                 result = true;
             }
-            if (((int)outputType & (int)OUT.Left) != 0 && GetMixerLine(GetOutputPin(outputType & ~OUT.Right)).MuteInput(pin, mute))
+            if (((int)outputType & (int)OUT.Left) != 0 && GetMixerLine(GetOutputPin(outputType & ~OUT.Right))?.MuteInput(pin, mute) == true)
             {
                 result = true;
             }
