@@ -732,7 +732,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
 
         /// <inheritdoc />
         protected override bool CanMoveLevel(int dirSteps, int channel) => m_selectedSignal != null &&
-                                                                           RoundLevel(Level + dirSteps, double.MinValue, double.MaxValue, 2) <= (channel == 0 ? VirtualMaxLevel ?? MaxLevel : VirtualMaxLevel2 ?? MaxLevel2);
+                                                                           RoundLevel((channel == 0 ? Level : Level2) + dirSteps, double.MinValue, double.MaxValue, 2) <= (channel == 0 ? VirtualMaxLevel ?? MaxLevel : VirtualMaxLevel2 ?? MaxLevel2);
 
         /// <inheritdoc />
         protected override void MoveLevel(int dirSteps, int channel)
@@ -828,9 +828,9 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             // The graph's upper limit depends on what the transducer is calibrated for: 20000 Hz
             // needs calibration above 12500 Hz plus the high-frequency feature, calibration above
             // 8000 Hz gives 12500 Hz, and anything else gives 8000 Hz.
-            if (showExt && headphoneFreqs.Any(f => f > 12500))
+            if (showExt && headphoneFreqs?.Any(f => f > 12500) == true)
                 TinnitusGraphViewModel.StopFrequency = 20000;
-            else if (headphoneFreqs.Any(f => f > 8000))
+            else if (headphoneFreqs?.Any(f => f > 8000) == true)
                 TinnitusGraphViewModel.StopFrequency = 12500;
             else
                 TinnitusGraphViewModel.StopFrequency = 8000;
@@ -956,7 +956,8 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             m_legendViewModels.BaseCollection = DataSet;
             // One signal is rebuilt for each stored point before anything is selected.
             foreach (var tinPoint in DataSet)
-                AddSignal(tinPoint);
+                if (!m_signalVms.Any(s => s.Result == tinPoint))
+                    AddSignal(tinPoint);
             SelectedSignal ??= m_signalVms.FirstOrDefault();
         }
 
