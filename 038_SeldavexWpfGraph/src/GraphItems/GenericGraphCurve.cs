@@ -40,20 +40,24 @@ namespace Seldavex.WpfGraph
             switch (args.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    // Items are cast to GraphPoint here, so incremental updates only work for
-                    // GraphPoint items.
-                    foreach (GraphPoint graphPoint in args.NewItems)
+                    // Items are read through IGraphPoint, so incremental updates work for any
+                    // point type.
+                    int insertIndex = args.NewStartingIndex;
+                    foreach (IGraphPoint graphPoint in args.NewItems)
                     {
                         // Assigning the curve makes the point compute its own screen position, and
                         // the start point too if it is first.
                         graphPoint.GraphCurve = this;
-                        Figure.Segments.Add(graphPoint.LineSegment);
+                        if (insertIndex < 0)
+                            Figure.Segments.Add(graphPoint.LineSegment);
+                        else
+                            Figure.Segments.Insert(insertIndex++, graphPoint.LineSegment);
                     }
 
                     break;
 
                 case NotifyCollectionChangedAction.Remove:
-                    foreach (GraphPoint oldItem in args.OldItems)
+                    foreach (IGraphPoint oldItem in args.OldItems)
                     {
                         Figure.Segments.Remove(oldItem.LineSegment);
                         oldItem.GraphCurve = null;
@@ -66,16 +70,20 @@ namespace Seldavex.WpfGraph
                     break;
 
                 case NotifyCollectionChangedAction.Replace:
-                    foreach (GraphPoint oldItem in args.OldItems)
+                    foreach (IGraphPoint oldItem in args.OldItems)
                     {
                         Figure.Segments.Remove(oldItem.LineSegment);
                         oldItem.GraphCurve = null;
                     }
 
-                    foreach (GraphPoint newItem in args.NewItems)
+                    int replaceIndex = args.NewStartingIndex;
+                    foreach (IGraphPoint newItem in args.NewItems)
                     {
                         newItem.GraphCurve = this;
-                        Figure.Segments.Add(newItem.LineSegment);
+                        if (replaceIndex < 0)
+                            Figure.Segments.Add(newItem.LineSegment);
+                        else
+                            Figure.Segments.Insert(replaceIndex++, newItem.LineSegment);
                     }
 
                     SetStartPoint();
@@ -83,6 +91,9 @@ namespace Seldavex.WpfGraph
                     break;
 
                 case NotifyCollectionChangedAction.Move:
+                    var movedItem = (IGraphPoint)args.OldItems[0];
+                    Figure.Segments.Remove(movedItem.LineSegment);
+                    Figure.Segments.Insert(args.NewStartingIndex, movedItem.LineSegment);
                     SetStartPoint();
                     break;
 
