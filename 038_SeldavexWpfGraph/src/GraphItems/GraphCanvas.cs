@@ -258,7 +258,8 @@ namespace Seldavex.WpfGraph
                 m_offsetX = value;
                 // Same Left calculation as OnGraphScaleChanged, so the offset takes effect at
                 // once.
-                SetLeft(this, Graph.CalculateScreenX(0) - Graph.CalculateScreenX(m_offsetX));
+                if (Graph != null)
+                    SetLeft(this, Graph.CalculateScreenX(0) - Graph.CalculateScreenX(m_offsetX));
 
                 UpdateClip();
             }
@@ -272,7 +273,8 @@ namespace Seldavex.WpfGraph
                 if (value == m_offsetY) return;
 
                 m_offsetY = value;
-                SetTop(this, Graph.CalculateScreenY(0) - Graph.CalculateScreenY(m_offsetY));
+                if (Graph != null)
+                    SetTop(this, Graph.CalculateScreenY(0) - Graph.CalculateScreenY(m_offsetY));
                 UpdateClip();
             }
         }
