@@ -119,6 +119,10 @@ namespace Seldavex.WpfGraph
 
             if (Draggable != DragDirection.None)
             {
+                Child.MouseDown -= OnChildMouseDown;
+                Child.MouseMove -= OnChildMouseMove;
+                Child.MouseUp -= OnChildMouseUp;
+
                 Child.MouseDown += OnChildMouseDown;
                 Child.MouseMove += OnChildMouseMove;
                 Child.MouseUp += OnChildMouseUp;
