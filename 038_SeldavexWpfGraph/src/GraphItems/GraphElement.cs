@@ -367,9 +367,9 @@ namespace Seldavex.WpfGraph
       {
          if (Graph!=null)
          {
-            // Scale changes map X and Y straight through the graph, without OffsetX or OffsetY.
-            ScreenX=Graph.CalculateScreenX(X);
-            ScreenY=Graph.CalculateScreenY(Y);
+            // Scale changes map X and Y through the graph after subtracting OffsetX and OffsetY.
+            ScreenX=Graph.CalculateScreenX(X-m_offsetX);
+            ScreenY=Graph.CalculateScreenY(Y-m_offsetY);
          }
          UpdateClip();
       }
