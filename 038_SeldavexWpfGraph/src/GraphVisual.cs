@@ -135,9 +135,8 @@ namespace Seldavex.WpfGraph
 
         private static void OnTransparencyPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
         {
-            // This acts only on GraphElement instances; for other types the value is just stored.
             // The value goes straight to Opacity, so 1 means fully opaque.
-            if (!(dependencyObject is GraphElement content)) return;
+            if (!(dependencyObject is GraphVisual content)) return;
             content.Opacity = (double)args.NewValue;
             content.OnOpacityChanged((double)args.NewValue);
         }

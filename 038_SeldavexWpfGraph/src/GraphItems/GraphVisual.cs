@@ -164,7 +164,7 @@ namespace Seldavex.WpfGraph.GraphItems
 
       private static void OnTransparencyPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
       {
-         if (dependencyObject is GraphElement element)
+         if (dependencyObject is GraphVisual element)
          {
             element.Opacity=(double)args.NewValue;
             element.OnOpacityChanged((double)args.NewValue);
