@@ -155,7 +155,7 @@ namespace Seldavex.WpfGraph
 
         private void AddItem(object item)
         {
-            if (item == null)
+            if (item == null || DataTemplate == null)
             {
                 return;
             }
@@ -200,7 +200,7 @@ namespace Seldavex.WpfGraph
                 {
                     foreach (var element in m_map.Values)
                     {
-                        Children.Add(element);
+                        if (!Children.Contains(element)) Children.Add(element);
                     }
                 }));
             }
