@@ -140,7 +140,7 @@ namespace Seldavex.WpfGraph.Holders
                if (ButtonDirection==ButtonDirection.Down)
                {
                   if (IsPressed(args,MouseButton) && IsPressed(args,SecondMouseButton.Value))
-                     Action.Execute(CommandParameter);
+                     Action?.Execute(CommandParameter);
                }
                else
                {
@@ -148,7 +148,7 @@ namespace Seldavex.WpfGraph.Holders
                   // first of the two is let go while the other is held; releasing the remaining
                   // one finds neither pressed and fires nothing.
                   if (IsPressed(args,MouseButton) || IsPressed(args,SecondMouseButton.Value))
-                     Action.Execute(CommandParameter);
+                     Action?.Execute(CommandParameter);
                }
             }
 
