@@ -93,8 +93,8 @@ namespace Cores.Hit
 
                 base.Hardware = value;
                 // The sweep calibration is reloaded only when the hardware instance actually
-                // changes. HitCalibration is cached on first access, so it may still come from the
-                // earlier device.
+                // changes. The cached HitCalibration is cleared so it is read from the new device.
+                m_hitCalibration = null;
                 m_sweep.Calibration = HitCalibration?.ToneSweepCalibration?.ToList();
             }
         }
@@ -122,9 +122,11 @@ namespace Cores.Hit
         public override void Deactivate()
         {
             Stop();
-            // Deactivate assumes Activate ran before, because m_batteryPillControl is null until
-            // then.
-            m_batteryPillControl.IsActive = false;
+            // m_batteryPillControl is null until Activate has run.
+            if (m_batteryPillControl != null)
+            {
+                m_batteryPillControl.IsActive = false;
+            }
             base.Deactivate();
         }
 
