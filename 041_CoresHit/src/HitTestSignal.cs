@@ -27,7 +27,7 @@ namespace Cores.Hit
 
         #endregion
 
-        public HitTestSignal(RemHitCore remHitCore, IHardware hardware = null, IPlaylistManager playlistManager = null) : base(remHitCore, hardware, null)
+        public HitTestSignal(RemHitCore remHitCore, IHardware hardware = null, IPlaylistManager playlistManager = null) : base(remHitCore, hardware, playlistManager)
         {
         }
 
