@@ -311,9 +311,8 @@ namespace Cores.Hit
         private void StartProcess(ProbePoint[] points)
         {
             m_frequencies = points.Select(p => p.Frequency).ToList();
-            // Makes sure the sweep ends exactly at MaxFrequency, even if the probe points do not
-            // include it.
-            if (m_frequencies.Last() != MaxFrequency)
+            // Makes sure the sweep reaches MaxFrequency when the probe points end below it.
+            if (m_frequencies.Last() < MaxFrequency)
                 m_frequencies.Add(MaxFrequency);
             // The sweep starts at the first frequency at or above MinFrequency. FindIndex returns
             // -1 when none qualifies, and the next call then runs StartProcess again.
