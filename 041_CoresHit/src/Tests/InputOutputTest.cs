@@ -246,7 +246,7 @@ namespace Cores.Hit.Tests
                 // The measured input is rounded to the nearest 5 dB step, e.g. 62.4 gives 60, and
                 // the output keeps the measured gain: 60 + (probe - ref).
                 var x = Math.Round(rmsRef / c_LevelStep, MidpointRounding.AwayFromZero) * c_LevelStep;
-                m_points.Add(new ProbePoint(Frequency, Level, x + (rmsProbe - rmsRef)));
+                m_points.Add(new ProbePoint(Frequency, x, x + (rmsProbe - rmsRef)));
             }
 
             return true;
