@@ -59,7 +59,7 @@ namespace Cores.Hit.Tests
                     // input.
                     Gain = m_gains.Sum() / m_gains.Length - c_RefLevel;
                     // AutoStop ends the test once the gain is within 3 dB of the target.
-                    if (AutoStop && Math.Abs(Gain.Value - TargetGain.Value) <= 3) {
+                    if (AutoStop && TargetGain != null && Math.Abs(Gain.Value - TargetGain.Value) <= 3) {
                         Stop();
                         return;
                     }
