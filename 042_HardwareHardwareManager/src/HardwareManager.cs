@@ -205,12 +205,12 @@ namespace Hardware.HardwareManager
                         // A simulated choice is replaced by the first plugged-in device supporting
                         // the module when auto-assign is on.
                         var hardwareDevice = AvailableDevices.FirstOrDefault(hw => hw.SupportedModules.Contains(moduleId.HardwareNeeded()));
-                        if (hardwareDevice?.Device != null)
+                        if (hardwareDevice?.Device != null && (allowSimulated || !hardwareDevice.Device.IsSimulated))
                             return hardwareDevice;
                     }
 
                     // next look for one already connected
-                    if (AvailableDevices.Any(hw => hw == hardware))
+                    if ((allowSimulated || !hardware.Device.IsSimulated) && AvailableDevices.Any(hw => hw == hardware))
                         return hardware;
                 }
             }
@@ -264,7 +264,7 @@ namespace Hardware.HardwareManager
 
 			// usb/removable media storage blocks access to the drive
 			using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
-			using (var key = baseKey.OpenSubKey(@"Policies\Microsoft\Windows\RemovableStorageDevices\{53f56308-b6bf-11d0-94f2-00a0c91efb8b}"))
+			using (var key = baseKey.OpenSubKey(@"SOFTWARE\Policies\Microsoft\Windows\RemovableStorageDevices\{53f56308-b6bf-11d0-94f2-00a0c91efb8b}"))
 			{
 				// A Deny_Read value of 1 under the CD/DVD removable storage policy means reading
 				// is blocked.
