@@ -79,12 +79,15 @@ namespace Help
             if (string.IsNullOrEmpty(name))
                 return null;
             string page;
+            if (m_path == null)
+                return PageNotFound;
+            string dir = Path.GetDirectoryName(m_path);
             // Unlike the help file lookup, this uses the formatting culture, not the UI culture.
             // The fallback path is returned even when that file does not exist.
-            page = Path.Combine(m_path, CultureInfo.CurrentCulture.Name, name + ".html");
+            page = Path.Combine(dir, CultureInfo.CurrentCulture.Name, name + ".html");
             if (File.Exists(page))
                 return page;
-            page = Path.Combine(m_path, name + ".html");
+            page = Path.Combine(dir, name + ".html");
             return page;
         }
 
