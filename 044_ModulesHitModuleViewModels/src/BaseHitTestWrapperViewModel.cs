@@ -170,8 +170,7 @@ namespace Modules.HitModule.ViewModels
         public override void Deactivate(bool resetTest)
         {
             m_selectedTestViewModel?.Deactivate(resetTest);
-            // Precalibration is switched off on every deactivation; this setter expects a hit core
-            // to exist.
+            // Precalibration is switched off on every deactivation.
             UsePrecalibration = false;
             base.Deactivate(resetTest);
         }
@@ -210,7 +209,8 @@ namespace Modules.HitModule.ViewModels
             get { return Precalibrator?.IsActive ?? false; }
             set
             {
-                Precalibrator.IsActive = value;
+                if (Precalibrator != null)
+                    Precalibrator.IsActive = value;
                 OnPropertyChanged(nameof(UsePrecalibration));
             }
         }
@@ -268,11 +268,10 @@ namespace Modules.HitModule.ViewModels
                 }
             }
 
-            // Precalibrator is read here without a null check, unlike the block above.
-            if (Precalibrator.IsActive)
+            if (Precalibrator?.IsActive ?? false)
             {
                 // With a calibration kept from before, the level stays locked for the whole run;
-                // OnTestPropertyChanged unlocks it when IsRunning changes.
+                // OnTestPropertyChanged unlocks it when the test stops.
                 if (!(Precalibrator.Recalibrate) && Precalibrator.IsCalibrated)
                     IsLevelEnabled = false;
             }
@@ -463,10 +462,12 @@ namespace Modules.HitModule.ViewModels
             {
                 UpdateCommands();
                 if (!m_selectedTestViewModel.IsRunning)
+                {
                     m_autoStop = false;
 
-                // Any change of IsRunning, start or stop, unlocks the level again.
-                IsLevelEnabled = true;
+                    // Stopping the test unlocks the level again.
+                    IsLevelEnabled = true;
+                }
                 OnIsRunningChanged(m_selectedTestViewModel.IsRunning);
             }
             else if (name == nameof(m_selectedTestViewModel.IsAutoStop))
@@ -586,8 +587,8 @@ namespace Modules.HitModule.ViewModels
         /// MSC test.
         /// </summary>
         private bool CanMoveFrequency =>
-            m_hitCore.IsRunning && HitSignalType == HitSignalType.RefMic &&
-            m_selectedTestViewModel.HitTest is IHitTestMsc hitTestMsc && hitTestMsc.IsMsc;
+            (m_hitCore?.IsRunning ?? false) && HitSignalType == HitSignalType.RefMic &&
+            m_selectedTestViewModel?.HitTest is IHitTestMsc hitTestMsc && hitTestMsc.IsMsc;
 
         public override bool CommandExecuter(Commands command)
         {
