@@ -208,6 +208,17 @@ namespace Tests.CoresAudCalibrationViewModels
         }
 
         [Fact]
+        public void APointStoredWithABandwidthOnlyShowsTheQOfThatBandwidth()
+        {
+            // One octave, stored as a bandwidth and no Q: Q 1.414.
+            m_equalization.EqualizationPoints = new[] { new EqPoint(1000, 0, 1.0, isCoeffQ: false) };
+            var point = new CalibrateEqualizerViewModel(m_audiometer, new FakeTransducer { SpeechEqualization = m_equalization }).Points.Single();
+
+            Assert.Equal(Math.Sqrt(2), point.Q, 6);
+            Assert.Equal(1.0, point.Bandwidth, 6);
+        }
+
+        [Fact]
         public void CancelPutsBackThePointsTheDialogStartedWith()
         {
             var vm = Open();

@@ -163,6 +163,32 @@ namespace Tests.AudModule
         }
 
         /// <summary>
+        /// With auto-play of the next word off, a word scored in WR, then one in SR, moves the word
+        /// list on to the next word, which is not played.
+        /// </summary>
+        [Fact]
+        public void WithAutoPlayOffAScoredWordMovesTheWordListOnWithoutPlayingIt()
+        {
+            using var aud = new AudStudio();
+            var player = aud.Aud.WordPlayerViewModel;
+            var material = aud.Aud.SpeechMaterialViewModel;
+            foreach (var select in new Func<BaseSpeechTestViewModel>[] { aud.Select<WordRecognitionTestViewModel>, aud.Select<SpeechRecognitionTestViewModel> })
+            {
+                var test = select();
+                material.SelectedSpeechMaterial = material.SpeechMaterials.Single(m => m.Name == "Words");
+                test.SpeechSettings.AutoPlayNextWord = false;
+                test.ActiveSidePanel = test.SidePanels[1];
+                var words = material.SelectedWordList.Words;
+                var first = material.SelectedWord;
+                player.PlayWordCommand.Execute(null);
+                StudioStart.WaitFor(() => !player.IsPlaying);
+                test.StoreScoreCommand.Execute(1.0);
+                Assert.Same(words[words.IndexOf(first) + 1], material.SelectedWord);
+                Assert.False(player.IsPlaying);
+            }
+        }
+
+        /// <summary>
         /// Right-ear thresholds at the PTA frequencies give that curve's legend its PTA; with the
         /// tone test on AC2, WR set to "Same as tone" starts on AC2.
         /// </summary>
@@ -367,6 +393,31 @@ namespace Tests.AudModule
             var point = aud.Session.OfType<QuickSinDataSet>().Single().Single();
             Assert.Equal((3, 25.5 - 20), (point.SetNumber, point.SnrLoss));
             Assert.Equal(5.5, quickSin.AverageSnrLoss);
+        }
+
+        /// <summary>
+        /// A QuickSIN list finished, a word's mark then taken back and the list finished again: the
+        /// data set keeps the one point, with the new SNR loss.
+        /// </summary>
+        [Fact]
+        public void QuickSinFinishedAgainAfterACorrectionKeepsOnePoint()
+        {
+            using var aud = new AudStudio();
+            var quickSin = aud.Select<QuickSinTestViewModel>();
+            var player = aud.Aud.WordPlayerViewModel;
+            quickSin.PlayCommand.Execute(null);
+            StudioStart.WaitFor(() => !player.IsPlaying);
+            var words = quickSin.CurrentSentence.Words.Where(w => w.IsScoreable).ToList();
+            foreach (var word in words)
+                word.IsScored = true;
+            quickSin.FinishCommand.Execute(null);
+
+            words[0].IsScored = false;
+            quickSin.FinishCommand.Execute(null);
+
+            var point = aud.Session.OfType<QuickSinDataSet>().Single().Single();
+            Assert.Equal(25.5 - 4, point.SnrLoss);
+            Assert.Equal(25.5 - 4, quickSin.AverageSnrLoss);
         }
     
         private static void At2kHz(BaseToneTestViewModel test)
