@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Windows;
 using System.Windows.Input;
 using Common.Config.Suite;
 using Common.Config.TestSettings.Common;
@@ -16,7 +17,9 @@ using Modules.BaseModule.ViewModels;
 using Modules.BaseModule.ViewModels.Aud;
 using Modules.BaseModule.ViewModels.Common;
 using Modules.BaseModule.ViewModels.Setup;
+using Modules.HlsMhaModule.ViewModels;
 using Tests.CommonSuiteTools;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.BaseModule
@@ -192,6 +195,7 @@ namespace Tests.BaseModule
             public bool SingleTrack { get; set; }
             public void Eject() { }
             public bool CanEject => false;
+            public void Raise(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
 
         [Fact]
@@ -210,6 +214,45 @@ namespace Tests.BaseModule
             viewModel.NextTrackCommand.Execute(null);
             Assert.Same(playlist.AudioTracks[0], viewModel.SelectedTrack);
             Assert.Equal(0, player.Index);
+        }
+
+        [Fact]
+        public void APlayerJoinedWhileActiveGetsTheTracksInTheirFolderAndAnIndexOutsideTheListClearsTheTrack()
+        {
+            var playlist = new Playlist();
+            var viewModel = new MediaPlayerViewModel { Playlist = playlist };
+            viewModel.Activate();
+            var player = new Player();
+            viewModel.MediaPlayer = player;
+            Assert.Equal(playlist.AudioTracks.Select(t => Path.Combine(Path.GetTempPath(), t.FileName)), player.Tracks);
+
+            // The view model itself hands the player -1 for a track that is not in the list.
+            player.Index = -1;
+            player.Raise(nameof(IMediaPlayer.Index));
+            Assert.Null(viewModel.SelectedTrack);
+        }
+    }
+
+    /// <summary>
+    /// The audiogram page of the HLS/MHA module, opened from the Studio's start on the demo device.
+    /// </summary>
+    [Collection(StudioStart.Collection)]
+    public class SimpleAudTests
+    {
+        [Fact]
+        public void APointDeletedOnTheBothEarsGraphIsRemovedFromTheSelectedEar()
+        {
+            using var studio = new StudioStart();
+            studio.Start("Demo");
+            studio.NewClient();
+            studio.SelectModule(ModuleId.Aud);
+            var module = (HlsMhaViewModel)((Modules.BaseModule.Module)studio.SelectModule(ModuleId.HlsMha)).ViewModel;
+            var audiogram = (SimpleAudTestViewModel)module.SelectedTest;
+
+            audiogram.StorePoint(new Point(1000, 30), Earside.Both);
+            Assert.Single(audiogram.DataSet.Single(c => c.Earside == audiogram.Earside));
+            audiogram.DeletePoint(new Point(1000, 30), Earside.Both);
+            Assert.Empty(audiogram.DataSet.SelectMany(c => c));
         }
     }
 }
