@@ -147,5 +147,15 @@ cd{
             Assert.Equal(new[] { ("house", 2500, 4500), ("tree", 4750, 5500) },
                 list1.Words.Select(w => (w.Text, w.StartTime, w.StopTime)));
         }
+
+        [Fact]
+        public void TimesInSecondsWithAnSSuffixAreRead()
+        {
+            Write("AudioTracks/Seconds.cdf", "cd{\nname=Seconds\ntrack{\nwordduration=2s\nchannel{\nwordlist{\nhouse=1\ntree=12s\n}\n}\n}\n}\n");
+
+            var words = new SpeechMaterialManager(null, false).SpeechMaterials.Single().WordLists.Single().Words;
+
+            Assert.Equal(new[] { ("house", 1000, 3000), ("tree", 12000, 14000) }, words.Select(w => (w.Text, w.StartTime, w.StopTime)));
+        }
     }
 }

@@ -45,5 +45,12 @@ namespace Tests.SeldavexMvvmTools
             new GenericCommand<Point>(p => received = p).Execute("1,2");
             Assert.Equal(new Point(1, 2), received);
         }
+
+        [Fact]
+        public void CommandUpdateWithoutADispatcherRequeriesOnTheCallingThread()
+        {
+            // The tests' application has no dispatcher, as a host without a UI.
+            new Command(() => { }).Update();
+        }
     }
 }

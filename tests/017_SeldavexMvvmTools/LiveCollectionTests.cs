@@ -141,5 +141,13 @@ namespace Tests.SeldavexMvvmTools
             Assert.Equal(NotifyCollectionChangedAction.Add, Assert.Single(actions));
             Assert.Equal(new[] { 1, 2, 3 }, sorted);
         }
+
+        [Fact]
+        public void SortPlacesEqualElementsTogether()
+        {
+            var collection = new ObservableCollection<int> { 3, 1, 2, 1 };
+            collection.Sort();
+            Assert.Equal(new[] { 1, 1, 2, 3 }, collection);
+        }
     }
 }
