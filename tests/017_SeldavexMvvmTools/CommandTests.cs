@@ -1,5 +1,6 @@
 using System.Windows;
 using Seldavex.MvvmTools.Commands;
+using Seldavex.MvvmTools.Helpers.Implementations;
 using Xunit;
 
 namespace Tests.SeldavexMvvmTools
@@ -51,6 +52,16 @@ namespace Tests.SeldavexMvvmTools
         {
             // The tests' application has no dispatcher, as a host without a UI.
             new Command(() => { }).Update();
+        }
+
+        [Fact]
+        public void CommandLineValueFollowsItsPrefixedSwitch()
+        {
+            // The Studio's "-decrypt" reads its files as cmdHelper["in"] and cmdHelper["out"].
+            var cmdHelper = new CommandLineHelper(new[] { "SelviTix.Studio.exe", "-decrypt", "-in", "a.dat", "/out", "b.dat", "-password=pw" });
+            Assert.Equal("a.dat", cmdHelper["in"]);
+            Assert.Equal("b.dat", cmdHelper["out"]);
+            Assert.Equal("pw", cmdHelper["password"]);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Services;
 using Xunit;
 
@@ -52,6 +53,22 @@ namespace Tests.SeldavexMvvmTools
             Assert.False(File.Exists(oldLog));
             Assert.True(File.Exists(newLog));
             Assert.True(File.Exists(oldText));
+        }
+
+        [Fact]
+        public void CopyDirectoryFiltersFilesInSubfoldersToo()
+        {
+            // As the print templates are copied: ".ignore" files stay behind.
+            var source = NewFolder();
+            Directory.CreateDirectory(Path.Combine(source, "sub"));
+            foreach (var file in new[] { "a.ptpl", "a.ignore", Path.Combine("sub", "b.ptpl"), Path.Combine("sub", "b.ignore") })
+                File.WriteAllText(Path.Combine(source, file), "x");
+            var target = Path.Combine(NewFolder(), "copy");
+
+            Assert.True(FileHelper.CopyDirectory(source, target, true, false, path => Path.GetExtension(path).ToLower() != ".ignore"));
+            Assert.True(File.Exists(Path.Combine(target, "sub", "b.ptpl")));
+            Assert.False(File.Exists(Path.Combine(target, "sub", "b.ignore")));
+            Assert.False(File.Exists(Path.Combine(target, "a.ignore")));
         }
     }
 }
