@@ -88,6 +88,19 @@ namespace Tests.CommonData
         }
 
         [Fact]
+        public void VngCurveComesBackWithItsSaccades()
+        {
+            var curve = new VngCurveData { Saccades = new SaccadesData() };
+            curve.Saccades.RightEyeSaccades.Add(new SaccadeData { SPV = 12.5, Direction = 1 });
+
+            var back = RoundTrip(curve);
+
+            Assert.Empty(back.Saccades.LeftEyeSaccades);
+            var saccade = Assert.Single(back.Saccades.RightEyeSaccades);
+            Assert.Equal((12.5, 1), (saccade.SPV, saccade.Direction));
+        }
+
+        [Fact]
         public void HitConditionsComeBackEqual()
         {
             var conditions = new HitDataConditions { Standard = HitStandard.IEC, Level = 60, Frequency = 1600, RealEarCouplerUsed = true };

@@ -4,10 +4,15 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Common.Data.Common;
+using Common.Data.Hit.Common;
+using Common.Data.Hit.HarmonicDistortion;
+using Common.Data.Impedance.Tympanometry;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
+using Common.SuiteTools;
 using NoahData;
+using Tests.CommonConfig;
 using Xunit;
 
 namespace Tests.NoahData
@@ -50,6 +55,48 @@ namespace Tests.NoahData
             Assert.Equal(501, DataSetConverter.GetCompatibleFormat(ModuleId.Imp));
             DataSetConverter.PreferredDataFormats[ModuleId.Imp] = 500;
             Assert.Equal(500, DataSetConverter.GetCompatibleFormat(ModuleId.Imp));
+        }
+
+        [Fact]
+        public void TympanogramWithoutPressureIsWrittenAndReadBack()
+        {
+            // A tympanogram with no ear pressure or gradient, as one imported without them.
+            var curve = new TympCurveData { Volume = 1.1, Compliance = 0.7, EarPressure = null, Gradient = null };
+            curve.Add(new TympDataPoint(-100, 0.2));
+            curve.Add(new TympDataPoint(0, 0.7));
+            curve.Add(new TympDataPoint(100, 0.3));
+            var session = new SimpleSession(ModuleId.Imp, Earside.Right);
+            session.Add(new TympDataSet { curve });
+
+            var stream = DataSetConverter.ConvertToXML(session, null);
+            stream.Position = 0;
+
+            var back = Assert.Single(Assert.IsType<TympDataSet>(Assert.Single(DataSetConverter.LoadFromXML(stream))));
+            Assert.Null(back.EarPressure);
+            Assert.Equal(3, back.Count);
+        }
+
+        [Fact]
+        public void HarmonicDistortionWithTwoHarmonicsIsWrittenAndReadBack()
+        {
+            // The conditions name the configuration's Noah vendor.
+            new TestConfiguration(Path.Combine(Path.GetTempPath(), "NoahData_" + Guid.NewGuid().ToString("N")));
+            try
+            {
+                // Fx1 and Fx2 only, as a point read without Fx3.
+                var session = new SimpleSession(ModuleId.Hit, Earside.Right);
+                session.Add(new HitDataSet<IHitCurveData>(TestId.HarmonicDistortion) { new HarmonicDistortionCurveData(500, 70, new[] { new ProbePoint(500, 0, 95), new ProbePoint(1000, 0, 60) }, 1.5) });
+
+                var stream = DataSetConverter.ConvertToXML(session, null);
+                stream.Position = 0;
+
+                var back = Assert.IsType<HarmonicDistortionCurveData>(Assert.Single(Assert.IsType<HitDataSet<IHitCurveData>>(Assert.Single(DataSetConverter.LoadFromXML(stream)))));
+                Assert.Equal(new[] { (500, 95.0), (1000, 60.0) }, back.Points.Select(p => (p.Frequency, p.Output)));
+            }
+            finally
+            {
+                SuiteProps.Configuration = null;
+            }
         }
 
         [Fact]
