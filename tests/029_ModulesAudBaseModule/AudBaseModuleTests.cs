@@ -327,6 +327,34 @@ namespace Tests.AudBaseModule
             Assert.False(response.IsEnabled);
             response.Dispose();
         }
+
+        [Fact]
+        public void ALiveVoiceOnTheRightInputGetsTheRightSidesStoredGain()
+        {
+            s_inputGainsUnread = false;
+            var audiometer = m_hardware.Device.GetInterface<IAudiometer>();
+            var channel = audiometer.Channels[0];
+            channel.SignalType = SignalType.Microphone;
+            // The speech test routes a right-side signal from the right input.
+            channel.InputChannel = Earside.Right.Index();
+            InputCalibrationSettings.Current.SetInputGain(SignalType.Microphone, Earside.Right, audiometer.Hardware.Id, 9);
+
+            var meter = new VuMeterViewModel(new VuMeterHelper { Audiometer = audiometer }) { SignalChannelSide = Earside.Right };
+            Assert.Equal(9, channel.InputGain);
+            meter.Dispose();
+        }
+
+        [Fact]
+        public void TheSoftResponseButtonTakesOverTheStateOfAnEnabledDevicesButton()
+        {
+            var hardwareResponse = m_hardware.Device.GetInterface<IAudiometer>().PatientResponse;
+            hardwareResponse.IsEnabled = true;
+            var response = new SoftPatientResponse(hardwareResponse);
+            Assert.True(response.IsEnabled);
+            response.IsEnabled = false;
+            Assert.False(hardwareResponse.IsEnabled);
+            response.Dispose();
+        }
     }
 
     /// <summary>
