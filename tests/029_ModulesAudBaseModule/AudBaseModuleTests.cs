@@ -288,6 +288,21 @@ namespace Tests.AudBaseModule
         }
 
         [Fact]
+        public void TheInputGainOfAFurtherMicrophoneIsKept()
+        {
+            var settings = new MonitorSettings();
+            settings.SetHardware(m_hardware);
+            Assert.Equal(20, settings.InputGain);
+
+            settings.MicrophoneIndex = 3;
+            settings.InputGain = 12;
+
+            Assert.Equal(12, settings.InputGain);
+            settings.MicrophoneIndex = 0;
+            Assert.Equal(20, settings.InputGain);
+        }
+
+        [Fact]
         public void TheStoredInputGainOfASideIsRestoredAndGivenToTheSignalChannel()
         {
             s_inputGainsUnread = false;

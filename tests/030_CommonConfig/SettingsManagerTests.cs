@@ -4,6 +4,7 @@ using System.IO;
 using System.Security.Cryptography;
 using Common.Config;
 using Common.Config.Suite;
+using Common.Config.TestSettings.Hit;
 using Common.Config.TestSettings.Vo;
 using Common.Interfaces.Access;
 using Common.Interfaces.Enums;
@@ -109,6 +110,32 @@ namespace Tests.CommonConfig
             Assert.Equal(50, vo.JpeqQuality);
             manager.Load(bob);
             Assert.Equal(70, vo.JpeqQuality);
+        }
+
+        [Fact]
+        public void EachUserGetsTheDefaultsOfTheUserSettings()
+        {
+            var configuration = NewConfiguration();
+            Directory.CreateDirectory(configuration.DefaultSettingsPath);
+            File.WriteAllBytes(Path.Combine(configuration.DefaultSettingsPath, "VoSettings.cjson"),
+                SettingsExchangeTests.Encrypt(configuration, "{ \"JpeqQuality\": 40 }"));
+            var manager = configuration.SettingsManager;
+            IUser ann = new FakeUser(), bob = new FakeUser();
+            manager.Load(ann);
+            var vo = manager.GetSetting<VoSettings>();
+            Assert.Equal(40, vo.JpeqQuality);
+            vo.JpeqQuality = 70;
+
+            manager.Load(bob);
+            Assert.Equal(40, vo.JpeqQuality);
+            manager.Save();
+
+            // At the next start, settings that the user had not used yet get their defaults too.
+            File.WriteAllBytes(Path.Combine(configuration.DefaultSettingsPath, "HitSettings.cjson"),
+                SettingsExchangeTests.Encrypt(configuration, "{ \"HitFittingSettings\": { \"UseDualPlot\": false } }"));
+            var next = NewConfiguration().SettingsManager;
+            next.Load(bob);
+            Assert.False(next.GetSetting<HitSettings>().HitFittingSettings.UseDualPlot);
         }
 
         /// <summary>
