@@ -9,6 +9,7 @@ using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Cores.Hit;
+using Hardware.SimulatedHardware;
 using Tests.Shims;
 using Xunit;
 
@@ -114,6 +115,21 @@ namespace Tests.CoresHit
             Assert.InRange(result.Attack.Time.Value, 35, 45);
             Assert.InRange(result.Release.Time.Value, 140, 155);
             Assert.Equal(200, result.Attack.StartTime);
+        }
+
+        [Fact]
+        public void ADeviceChangedBetweenActivationsBringsItsOwnToneSweepCalibration()
+        {
+            // As the module does on each activation, the core is handed the device now selected,
+            // here one whose speaker needs 3 dB more at 1000 Hz.
+            var box = new FakeBox();
+            var control = box.CreateControl(new SimulatedHitCalibrations());
+            control.Deactivate();
+            var calibration = new SimulatedHitCalibrations { ToneSweepCalibration = new[] { new GainPoint(1000, 3) } };
+            control.Hardware = new FakeHardware(box.Fft, box.Output, calibration);
+            control.Activate();
+
+            Assert.Equal(3, control.HitCore.SweepCalibration.Single().Gain);
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Common.Config.Suite;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Seldavex.MvvmTools.Services;
@@ -51,6 +52,24 @@ namespace Tests.HardwareHardwareManager
             Assert.Same(hardware, manager.GetActiveHardware());
             Assert.Equal(125, ((IRoutedHardwareDevice)hardware.Device).GetMaxLevel(OutputType.Left, SignalType.Tone, 1000));
             Assert.Equal("Demo", manager.GetHardware(ModuleId.Aud, allowSimulated: false).Id);
+        }
+
+        // The user made the plugged-in simulated device the audiometry default: a caller that
+        // allows no simulated device gets the demo device, with or without auto-assign.
+        [Fact]
+        public void ASimulatedDefaultDeviceIsNotGivenWhereASimulatedOneIsNotAllowed()
+        {
+            var configuration = new TestConfiguration(m_root);
+            var manager = new Hardware.HardwareManager.HardwareManager(configuration, ModuleId.Aud);
+            var settings = configuration.SettingsManager.GetSetting<HardwareSettings>();
+            settings.SetDefaultHardware(ModuleId.Aud, manager.AvailableDevices.Single(h => h.Device.IsSimulated));
+
+            foreach (var autoAssign in new[] { true, false })
+            {
+                settings.AutoAssignHardware = autoAssign;
+                Assert.Equal("Demo", manager.GetHardware(ModuleId.Aud, allowSimulated: false).Id);
+            }
+            Assert.Equal("Simulated", manager.GetHardware(ModuleId.Aud).Id);
         }
 
         [Fact]
