@@ -1,5 +1,6 @@
 using System.Windows;
 using Seldavex.MvvmTools.Commands;
+using Seldavex.MvvmTools.Helpers.Implementations;
 using Xunit;
 
 namespace Tests.SeldavexMvvmTools
@@ -44,6 +45,23 @@ namespace Tests.SeldavexMvvmTools
             Point received = default;
             new GenericCommand<Point>(p => received = p).Execute("1,2");
             Assert.Equal(new Point(1, 2), received);
+        }
+
+        [Fact]
+        public void CommandUpdateWithoutADispatcherRequeriesOnTheCallingThread()
+        {
+            // The tests' application has no dispatcher, as a host without a UI.
+            new Command(() => { }).Update();
+        }
+
+        [Fact]
+        public void CommandLineValueFollowsItsPrefixedSwitch()
+        {
+            // The Studio's "-decrypt" reads its files as cmdHelper["in"] and cmdHelper["out"].
+            var cmdHelper = new CommandLineHelper(new[] { "SelviTix.Studio.exe", "-decrypt", "-in", "a.dat", "/out", "b.dat", "-password=pw" });
+            Assert.Equal("a.dat", cmdHelper["in"]);
+            Assert.Equal("b.dat", cmdHelper["out"]);
+            Assert.Equal("pw", cmdHelper["password"]);
         }
     }
 }
