@@ -202,9 +202,7 @@ namespace Common.Data.SQLExpress
         public void Add(ISession session)
         {
             session.Client = this;
-            if (m_sessions == null)
-                _ = Sessions;
-            m_sessions.Add(session);
+            Sessions.Add(session);
         }
         public void Add(IJournal journal)
         {

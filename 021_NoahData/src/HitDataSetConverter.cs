@@ -623,15 +623,12 @@ namespace NoahData
 
                 // Fx1, Fx2 and Fx3 are found at one, two and three times the test frequency, as
                 // the reader builds them. A missing one is not written.
-                var fx1 = c.Points.Where(p => p.Frequency == c.Frequency).Select(p => p.Output.ToFractionString(1)).FirstOrDefault();
-                if (fx1 != null)
-                    noahPoint.Add(new NoahHitXElement("Fx1", fx1));
-                var fx2 = c.Points.Where(p => p.Frequency == c.Frequency * 2).Select(p => p.Output.ToFractionString(1)).FirstOrDefault();
-                if (fx2 != null)
-                    noahPoint.Add(new NoahHitXElement("Fx2", fx2));
-                var fx3 = c.Points.Where(p => p.Frequency == c.Frequency * 3).Select(p => p.Output.ToFractionString(1)).FirstOrDefault();
-                if (fx3 != null)
-                    noahPoint.Add(new NoahHitXElement("Fx3", fx3));
+                for (int harmonic = 1; harmonic <= 3; harmonic++)
+                {
+                    var fx = c.Points.Where(p => p.Frequency == c.Frequency * harmonic).Select(p => p.Output.ToFractionString(1)).FirstOrDefault();
+                    if (fx != null)
+                        noahPoint.Add(new NoahHitXElement("Fx" + harmonic, fx));
+                }
                 noahPoint.Add(new NoahHitXElement("ThirdHD", c.Thd.ToFractionString(2)));
             }
 

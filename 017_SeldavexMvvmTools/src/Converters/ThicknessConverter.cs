@@ -29,31 +29,29 @@ namespace Seldavex.MvvmTools.Converters
         /// </summary>
         public int ThicknessMask { get; set; }
 
-        private int activeMask;
-
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if(targetType != typeof(Thickness)) return null;
             // Null becomes a zero Thickness.
             if(value == null) return new Thickness();
 
-            activeMask = ThicknessMask;
+            int mask = ThicknessMask;
             if(parameter is int parameterMask)
             {
-                activeMask = parameterMask;
+                mask = parameterMask;
             }
             else if(parameter is string parameterString && int.TryParse(parameterString, out parameterMask))
             {
-                activeMask = parameterMask;
+                mask = parameterMask;
             }
 
             // GetType on a boxed nullable returns the underlying type, so this branch also covers
             // int?, float? and double?.
             if(value.GetType() == typeof(int) || value.GetType() == typeof(float) || value.GetType() == typeof(double))
-                return GetThickness(System.Convert.ToDouble(value));
+                return GetThickness(System.Convert.ToDouble(value), mask);
 
             if(value.GetType() == typeof(int?) || value.GetType() == typeof(float?) || value.GetType() == typeof(double?))
-                return GetThickness(System.Convert.ToDouble(value));
+                return GetThickness(System.Convert.ToDouble(value), mask);
 
             // Item1 becomes left and right, and Item2 becomes top and bottom. The mask does not
             // apply to tuples.
@@ -69,9 +67,8 @@ namespace Seldavex.MvvmTools.Converters
             return null;
         }
 
-        private Thickness GetThickness(double v)
+        private Thickness GetThickness(double v, int mask)
         {
-            int mask = this.activeMask;
             // 0 means every side. 0x1111 is hexadecimal and is not equal to 15. A mask of 15 still
             // sets all four sides through the bit tests below.
             if(mask == 0 || mask == 0x1111)
