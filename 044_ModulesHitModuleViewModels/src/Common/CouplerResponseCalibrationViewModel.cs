@@ -17,10 +17,9 @@ namespace Modules.HitModule.ViewModels.Common
 		private bool m_viewShown;
 
 		/// <summary>
-		/// Static, so every instance reports the maximum frequency of the most recently constructed
-		/// dialog.
+		/// Maximum frequency given to this dialog when it was constructed.
 		/// </summary>
-		private static int m_maxFrequency;
+		private int m_maxFrequency;
 
 		public CouplerResponseCalibrationViewModel(IRemHitCore hitCore, IRemHitCalibration calibration, int maxFrequency)
 			: base(hitCore, calibration)
