@@ -49,6 +49,7 @@ namespace Modules.HitModule.ViewModels.Common
 		private TestPhase m_phase;
 		private FftRecalulations m_3oCalc;
 		private bool m_isRunning;
+		private bool m_singlePhase;
 
 		#region Construction
 
@@ -63,8 +64,8 @@ namespace Modules.HitModule.ViewModels.Common
 			// per-phase commands check only that nothing is running.
 			StartCommand = new ManualCommand(Start, () => CanStart && !IsRunning);
 			StopCommand = new ManualCommand(() => StopCmd(), () => IsRunning);
-			StartToneSweepCommand = new ManualCommand(() => StartTest(TestPhase.Sweep), () => !IsRunning);
-			StartLevelSweepCommand = new ManualCommand(() => StartTest(TestPhase.LevelSweep), () => !IsRunning);
+			StartToneSweepCommand = new ManualCommand(() => { m_singlePhase = true; StartTest(TestPhase.Sweep); }, () => !IsRunning);
+			StartLevelSweepCommand = new ManualCommand(() => { m_singlePhase = true; StartTest(TestPhase.LevelSweep); }, () => !IsRunning);
 
 			m_couplerCurve = new HitCurveViewModel(
 				new HitProbeCurveData(),
@@ -189,6 +190,7 @@ namespace Modules.HitModule.ViewModels.Common
 				return;
 
 			IsRunning = true;
+			m_singlePhase = false;
 			m_phase = TestPhase.Response;
 			StatusText = null;
 			HitTest = HitControl.GetTest<IFrequencyResponseTest>();
@@ -419,11 +421,11 @@ namespace Modules.HitModule.ViewModels.Common
 			{
 				case nameof(IHitTest.IsRunning):
 					// This reacts only to the falling edge of a test we started ourselves. When
-					// validation passes, the sequence chains into the next phase. When it fails,
-					// the whole run stops.
+					// validation passes, the sequence chains into the next phase, unless only a
+					// single phase was requested. When it fails, the whole run stops.
 					if (IsRunning && !HitTest.IsRunning)
 					{
-						if (Validate())
+						if (Validate() && !m_singlePhase)
 							NextTest();
 						else
 							Stop(true);
