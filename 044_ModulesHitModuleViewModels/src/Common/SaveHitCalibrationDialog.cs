@@ -75,11 +75,17 @@ namespace Modules.HitModule.ViewModels.Common
 			lock(this)
 			{ 
 				m_saving = true;
-				m_hitControl.HitCore.HitCalibration.Save(Earside.Right);
-				m_saving = false;
-				// Closing from the worker task sets IsShown to false, which disposes the wait
-				// cursor.
-				CloseCommand.Execute(null);
+				try
+				{
+					m_hitControl.HitCore.HitCalibration.Save(Earside.Right);
+				}
+				finally
+				{
+					m_saving = false;
+					// Closing from the worker task sets IsShown to false, which disposes the wait
+					// cursor.
+					CloseCommand.Execute(null);
+				}
 			}
 		}
 
