@@ -69,6 +69,7 @@ namespace Modules.HitModule.ViewModels.Common
 		protected override void Deactivate()
 		{
 			HitCore.PropertyChanged -= OnHitCorePropertyChanged;
+			((IRemHitCore) HitCore).OnStableData -= OnStablePoints;
 			// Restores the core state and puts every calibrator measurement back into
 			// RecThresAriCon mode so later tests do not keep sweep calibration settings.
 			HitCore.ResetState();
