@@ -311,13 +311,14 @@ namespace Modules.HitModule.ViewModels
       get => m_hardware;
       protected set
       {
-        // Assigning the same hardware again does nothing; a new instance recreates the tests.
+        // Assigning the same hardware again does nothing; a new instance is passed to the control.
         if (value == m_hardware)
           return;
         m_hardware = value;
         m_hitControl.Hardware = m_hardware;
-        // Each hardware change adds a new set of test view models to Tests.
-        CreateTests();
+        // The test view models are added to Tests on the first hardware assignment only.
+        if (m_hitTestViewModel == null)
+          CreateTests();
         // Removing the handler before adding it keeps one subscription, even when the same core is
         // returned after several hardware changes.
         m_hitControl.HitCore.PropertyChanged -= OnHitCorePropertyChanged;
