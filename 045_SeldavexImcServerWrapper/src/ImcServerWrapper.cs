@@ -144,7 +144,14 @@ namespace Seldavex.Imc.ServerWrapper
     private void SetServerReady()
     {
       object gotserverready = this;
-      _imcClient.ServerReady(ref gotserverready);
+      try
+      {
+        _imcClient.ServerReady(ref gotserverready);
+      }
+      catch (Exception ex)
+      {
+        Logger?.LogError(ex, "ServerReady could not be delivered to the IMC client.");
+      }
     }
 
     /// <summary>
@@ -438,7 +445,7 @@ namespace Seldavex.Imc.ServerWrapper
               default:
                 // and now backpedal
                 _imcControl.UnhandledByWrapperCommand(commandId, info, ref data, ref result);
-                throw new ArgumentOutOfRangeException("Argument out of range in IMC server wrapper");
+                break;
             }
             Log("End", commandId, info, ref data, ref result);
           }
