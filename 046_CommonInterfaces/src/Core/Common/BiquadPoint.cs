@@ -71,8 +71,8 @@ namespace Common.Interfaces.Core.Common
         }
         public object Clone()
         {
-            // The clone shares the same coefficient array as the source.
-            return new BiquadPoint(this.AB);
+            // The clone gets its own copy of the coefficient array.
+            return new BiquadPoint((double[])this.AB.Clone());
         }
         
  
