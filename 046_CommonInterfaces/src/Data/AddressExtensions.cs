@@ -14,7 +14,7 @@ namespace Common.Interfaces.Data
       var sb = new StringBuilder();
       var sbStreet = new StringBuilder();
       ap(sbStreet, address.Address1, ", ");
-      ap(sbStreet, address.Address2, "");
+      ap(sbStreet, address.Address2, ", ");
       ap(sb, address.City, ", ");
       ap(sb, address.State, ", ");
       ap(sb, address.ZipCode, " ");
