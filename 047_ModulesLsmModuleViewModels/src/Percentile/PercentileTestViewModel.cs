@@ -198,6 +198,8 @@ namespace Modules.LsmModule.ViewModels.Percentile
 
             var index = earside.Index();
             m_percentileProcessor.Process(earside, points);
+            if (m_dataCurve[index] == null)
+                return;
             // The current points are passed by ref so the processor can refill them; the curve is
             // updated and notified only when it reports new percentiles.
             var pctPoints = m_dataCurve[index].Points;
