@@ -98,7 +98,7 @@ namespace Common.ElvaNia
                 return GetBrush(true);
 
             // With no IConvertible value, the primary brush is returned.
-            var value = values.FirstOrDefault(v => v is IConvertible);
+            var value = values.FirstOrDefault(v => v is IConvertible && !(v is bool));
             if (value == null)
                 return GetBrush(true);
 
