@@ -55,6 +55,7 @@ namespace Common.ElvaNia.Controls
 
         private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
         {
+            Loaded -= OnLoaded;
             // The animation starts with a placeholder target and is retargeted to the current
             // margin each time Offset changes.
             m_thicknessAnimation = new ThicknessAnimation(new Thickness(0), new Duration(TimeSpan.FromMilliseconds(125)));
