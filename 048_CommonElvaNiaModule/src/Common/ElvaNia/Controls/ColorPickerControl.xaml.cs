@@ -116,8 +116,8 @@ namespace Common.ElvaNia.Controls
 
 		public bool IsPickerExpanded
 		{
-			// The getter always returns false, whatever value was set.
-			get { return false; }
+			// The getter returns the value held by the dependency property.
+			get { return (bool)GetValue(IsPickerExpandedProperty); }
 			set { SetValue(IsPickerExpandedProperty, value); }
 		}
 
