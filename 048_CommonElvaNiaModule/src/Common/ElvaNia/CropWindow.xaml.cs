@@ -151,11 +151,11 @@ namespace Common.ElvaNia
 			window.m_internalSetRect = true;
 
 			// Left and Top are set first because Right and Bottom are computed from them. A null
-			// CropRect sets all four edges to 0.
+			// CropRect sets the edges to the full area, 0 to 100.
 			window.CropLeft = window.CropRect?.Left * 100 ?? 0;
 			window.CropTop = window.CropRect?.Top * 100 ?? 0;
-			window.CropRight = window.CropLeft + window.CropRect?.Width * 100 ?? 0;
-			window.CropBottom = window.CropTop + window.CropRect?.Height * 100 ?? 0;
+			window.CropRight = window.CropLeft + window.CropRect?.Width * 100 ?? 100;
+			window.CropBottom = window.CropTop + window.CropRect?.Height * 100 ?? 100;
 
 			window.m_internalSetRect = false;
 		}
