@@ -14,8 +14,8 @@ namespace Common.ElvaNia.Helpers
             // Only the primary is checked because both fields are always set together.
             if (m_primary == null)
             {
-                m_primary = Application.Current.FindResource("AudiogramDarkLineBrush") as Brush ?? Brushes.Black;
-                m_secondary = Application.Current.FindResource("AudiogramLightLineBrush") as Brush ?? Brushes.Gray;
+                m_primary = Application.Current.TryFindResource("AudiogramDarkLineBrush") as Brush ?? Brushes.Black;
+                m_secondary = Application.Current.TryFindResource("AudiogramLightLineBrush") as Brush ?? Brushes.Gray;
             }
 
             return primary ? m_primary : m_secondary;
