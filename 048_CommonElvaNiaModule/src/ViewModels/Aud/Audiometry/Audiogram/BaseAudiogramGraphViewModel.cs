@@ -487,6 +487,8 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
       set {
         if(SetProperty(value, ref m_startLevel)) {
           GraphYMin = m_startLevel;
+          UpdatePresets();
+          UpdateLevelLabels();
         }
       }
     }
@@ -496,6 +498,8 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
       set {
         if(SetProperty(value, ref m_stopLevel)) {
           GraphYMax = m_stopLevel;
+          UpdatePresets();
+          UpdateLevelLabels();
         }
       }
     }
