@@ -52,13 +52,13 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 
 				switch ( SpeechCurveData.ThresholdType )
 				{
-					case ThresholdType.Discomfort:
+					case ThresholdType.Threshold:
 						if ( SpeechCurveData.IsAided )
 							description += ", " + Resources.Aided_String;
 						break;
 
-					case ThresholdType.Masked:
-					case ThresholdType.UnMasked:
+					case ThresholdType.Discomfort:
+					case ThresholdType.Tolerance:
 						if ( SpeechCurveData?.CurrentDataPoint != null )
 							description +=
 								string.Format( ",{0}:\u2009{1}\u2009{2}\u2009{3}",
