@@ -20,16 +20,15 @@ namespace Modules.AudBaseModule.ViewModels
         {
             m_dataPoint = dataPoint;
 
-            // A null point is tolerated here, yet the update below dereferences it without a
-            // check, so a null argument fails in the constructor.
+            // A null point is tolerated here; total, correct and score then stay at zero.
             if (m_dataPoint != null)
             {
                 m_dataPoint.PropertyChanged += OnDataPointOnPropertyChanged;
                 m_dataPoint.CollectionChanged += OnDataPointOnCollectionChanged;
-            }
 
-            // Counts are computed once up front because the handlers only fire on later changes.
-            UpdateScoreAndTotal();
+                // Counts are computed once up front because the handlers only fire on later changes.
+                UpdateScoreAndTotal();
+            }
 
             DeleteWordCommand = new GenericCommand<SpeechWord>(w => DeleteWord(w));
         }

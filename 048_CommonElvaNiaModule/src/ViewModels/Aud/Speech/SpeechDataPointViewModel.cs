@@ -35,9 +35,10 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 				m_dataPoint.CollectionChanged += OnDataPointOnCollectionChanged;
 			}
 
-			// Runs even when the data point is null, so a null data point makes construction fail
-			// here in UpdateScoreAndTotal.
-			UpdateScoreAndTotal();
+			// Runs only when there is a data point; without one, total, correct and score stay
+			// at zero.
+			if (m_dataPoint != null)
+				UpdateScoreAndTotal();
 		}
 
 		#endregion Constructors
