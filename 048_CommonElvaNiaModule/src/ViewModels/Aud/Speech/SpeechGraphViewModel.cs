@@ -328,6 +328,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 				// value.
 				m_showTransducerWatermark = AudiometryViewSettings.ShowTransducerWatermark
 					? Visibility.Visible : Visibility.Hidden;
+				AudiometryViewSettings.PropertyChanged -= OnAudiometryViewSettingsPropertyChanged;
 				AudiometryViewSettings.PropertyChanged += OnAudiometryViewSettingsPropertyChanged;
 			}
 		}
@@ -474,6 +475,14 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 
 			if ( m_speechDataViewModel != null )
 				m_speechDataViewModel.PropertyChanged -= OnSpeechDataViewModelPropertyChanged;
+
+			if ( AudiometryViewSettings != null )
+				AudiometryViewSettings.PropertyChanged -= OnAudiometryViewSettingsPropertyChanged;
+
+			if ( WordRecognitionSettings != null )
+				WordRecognitionSettings.PropertyChanged -= OnWrSettingsPropertyChanged;
+
+			EarsideController = null;
 		}
 
 		#endregion Interfaces
