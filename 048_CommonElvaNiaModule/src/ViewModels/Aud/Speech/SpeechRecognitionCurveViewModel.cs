@@ -101,8 +101,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 					break;
 
 				case nameof(SpeechRecognitionSettings.ShowOnlyCurrentScore):
-					// This path ignores IsCurrentCurve, while the IsCurrentCurve setter also
-					// requires the curve to be current.
+					// This path ignores IsCurrentCurve, as does the IsCurrentCurve setter.
 					IsShowingNotCurrent = !m_settings.ShowOnlyCurrentScore;
 					break;
 			}
@@ -148,7 +147,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 				{
 					// Runs only when the value actually changed, because SetProperty reports
 					// whether it stored a new value.
-					IsShowingNotCurrent = !m_settings.ShowOnlyCurrentScore && m_isCurrentCurve;
+					IsShowingNotCurrent = !m_settings.ShowOnlyCurrentScore;
 				}
 			}
 		}
