@@ -70,9 +70,8 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 			m_unMaskedSymbol = m_symbolManager.GetSymbolUI(key);
 			m_maskedSymbol = m_symbolManager.GetSymbolUI(key.AddIsMasked(true));
 
-			// This assignment overwrites the colour chosen just above, so the ear side's colour is
-			// what remains.
-			m_lineColor = SpeechCurveData.Earside.GetLineColor();
+			// The ear side's colour is used only when no colour was chosen just above.
+			m_lineColor = m_lineColor ?? SpeechCurveData.Earside.GetLineColor();
 
 			Comment = SpeechCurveData.Comment;
 
