@@ -213,6 +213,16 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 			switch (args.PropertyName)
 			{
 				case nameof(SpeechRecognitionCurveData.TransducerData):
+					// The symbols are keyed on the transducer type, so they are made anew.
+					// ReSharper disable once UseDeconstruction
+					SymbolKey key = SymbolKeyExtensions.Create(SpeechCurveData.Earside, false,
+						SpeechCurveData.TransducerData?.Transducer?.Type,
+						SpeechCurveData.ThresholdType,
+						AudStatus.Tested,
+						SpeechCurveData.IsAided);
+					UnMaskedSymbol = m_symbolManager.GetSymbolUI(key);
+					MaskedSymbol = m_symbolManager.GetSymbolUI(key.AddIsMasked(true));
+					OnPropertyChanged(nameof(AudioSymbol));
 					UpdateDescription();
 					break;
 			}

@@ -372,6 +372,8 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
                 // Only these data properties are handled; other curve data changes reach the
                 // description through the calculator's own notifications.
                 case nameof(SpeechCurveData.TransducerData):
+                    CreateAudioSymbols();
+                    UpdateAudioSymbols();
                     UpdateDescription();
                     break;
                 case nameof(SpeechCurveData.IsMasked):

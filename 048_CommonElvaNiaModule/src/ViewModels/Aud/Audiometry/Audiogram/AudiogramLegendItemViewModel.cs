@@ -214,6 +214,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram
                     UpdateAudioSymbols();
                     break;
                 case nameof(BaseAudiometryCurveData<AudiometryDataPoint>.TransducerData):
+                    CreateAudioSymbols();
                     UpdateDescription();
                     break;
             }
