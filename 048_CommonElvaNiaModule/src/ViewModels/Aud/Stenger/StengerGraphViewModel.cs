@@ -69,8 +69,12 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Stenger
 				// Copies the test's current state because property-changed events only report
 				// later changes.
 				CursorFrequency = m_stengerTestViewModel.Frequency;
-				LeftLevel = m_stengerTestViewModel.Level;
-				RightLevel = m_stengerTestViewModel.Level2;
+				LeftLevel = m_cursors[0].Level = m_stengerTestViewModel.Level;
+				RightLevel = m_cursors[1].Level = m_stengerTestViewModel.Level2;
+				m_cursors[0].IsTesting = m_stengerTestViewModel.IsTestingLeft;
+				m_cursors[1].IsTesting = m_stengerTestViewModel.IsTestingRight;
+				m_cursors[0].IsSoundAudible = m_stengerTestViewModel.IsSoundAudibleLeft;
+				m_cursors[1].IsSoundAudible = m_stengerTestViewModel.IsSoundAudibleRight;
 				// A null response is skipped so the setter does not overwrite the cursors with
 				// null at start-up.
 				if ( m_stengerTestViewModel.PatientResponse != null )
