@@ -86,7 +86,7 @@ namespace Common.ElvaNia.Module.ViewModels.Common
             {
                 if (SetProperty(value, ref m_smoothIndex))
                 {
-                    CalculateY();
+                    Calculate();
                 }
             }
         }
@@ -232,9 +232,10 @@ namespace Common.ElvaNia.Module.ViewModels.Common
 
         protected virtual void CalculateBaseGain()
         {
-            // When there is no base curve, an earlier m_baseGain is kept as it was.
+            // When there is no base curve, no base gain is applied.
             if (GetBaseLength() == 0)
             {
+                m_baseGain = null;
                 return;
             }
             if (m_x == null)
