@@ -30,8 +30,7 @@ namespace Common.ElvaNia.Module.ViewModels.Common {
                 var old = m_curveViewModel;
                 m_curveViewModel = value;
                 // Snapshots the curve's colour at attach time. Later colour changes on the curve
-                // do not replace this snapshot, so LineColor keeps showing it and only raises a
-                // notification.
+                // refresh this snapshot, so LineColor follows the curve.
                 if (m_curveViewModel?.Color != null) m_lineColor = m_curveViewModel.Color;
                 if (m_curveViewModel != null) m_curveViewModel.PropertyChanged += OnCurveViewModelPropertyChanged;
                 CurveViewModelUpdated(old, m_curveViewModel);
@@ -46,7 +45,9 @@ namespace Common.ElvaNia.Module.ViewModels.Common {
             // This runs for every property of the curve, not only the three forwarded below.
             UpdateDescription();
             switch (args.PropertyName) {
-                case nameof(ICurveViewModel.Color): OnPropertyChanged(nameof(LineColor));
+                case nameof(ICurveViewModel.Color):
+                    if (m_curveViewModel?.Color != null) m_lineColor = m_curveViewModel.Color;
+                    OnPropertyChanged(nameof(LineColor));
                     break;
                 case nameof(ICurveViewModel.Description): OnPropertyChanged(nameof(Description));
                     break;
