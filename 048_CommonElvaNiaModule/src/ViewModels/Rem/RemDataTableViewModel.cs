@@ -286,7 +286,18 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
             // Nothing is written if the dialog is cancelled.
             if (!string.IsNullOrWhiteSpace(saveFileLocation))
             {
-                File.WriteAllLines(saveFileLocation, remData, Encoding.UTF8);
+                try
+                {
+                    File.WriteAllLines(saveFileLocation, remData, Encoding.UTF8);
+                }
+                catch (IOException ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
+                catch (System.UnauthorizedAccessException ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
             }
         }
 
