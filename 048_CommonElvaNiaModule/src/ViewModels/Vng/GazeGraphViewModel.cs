@@ -30,8 +30,9 @@ namespace  Common.ElvaNia.Module.ViewModels.Vng
                 case GazeStatType.Usual:
                 case GazeStatType.UsualLeft:
                 case GazeStatType.UsualRight:
-                    // The usual trace types do not call UpdateGrids here, unlike Spv.
+                    // The usual trace types share the saccade axis setup.
                     SetSaccades();
+                    UpdateGrids();
                     break;
                 case GazeStatType.Spv:
                     SetSpv();
@@ -71,7 +72,8 @@ namespace  Common.ElvaNia.Module.ViewModels.Vng
             ZeroX = -0.5;
             ZeroY = -0.1;
             LabelX = "s";
-            UnitsX = "Deg/s";
+            UnitsX = "s";
+            UnitsY = "Deg/s";
             LabelY = "H";
             LabelY2 = "V";
 

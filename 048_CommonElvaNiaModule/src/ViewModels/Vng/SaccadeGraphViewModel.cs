@@ -29,8 +29,8 @@ namespace  Common.ElvaNia.Module.ViewModels.Vng
                 case SaccadeStatType.Usual:
                 case SaccadeStatType.UsualLeft:
                 case SaccadeStatType.UsualRight:
-                    // The usual trace types do not call UpdateGrids here.
                     SetSaccades();
+                    UpdateGrids();
                     break;
                 case SaccadeStatType.Latency:
                     SetLatencyChart();

@@ -31,6 +31,7 @@ namespace  Common.ElvaNia.Module.ViewModels.Vng
                 case SpontaneousStatType.UsualLeft:
                 case SpontaneousStatType.UsualRight:
                     SetSaccades();
+                    UpdateGrids();
                     break;
                 case SpontaneousStatType.Spv:
                     SetSpv();
@@ -68,7 +69,8 @@ namespace  Common.ElvaNia.Module.ViewModels.Vng
             ZeroX = -0.5;
             ZeroY = -0.1;
             LabelX = "s";
-            UnitsX = "Deg/s";
+            UnitsX = "s";
+            UnitsY = "Deg/s";
             LabelY = "H";
             LabelY2 = "V";
 
