@@ -111,8 +111,8 @@ namespace Common.ElvaNia.Module.ViewModels.Vng
 		}
 
 		/// <summary>
-		/// The event is static, so every instance that subscribes stays reachable until the process
-		/// ends. Handlers filter by group name.
+		/// The event is static, so instances subscribe through a weak reference and their handlers
+		/// remove themselves once the instance is collected. Handlers filter by group name.
 		/// </summary>
 		private static event Action<string, double?, double?, double?> GroupOffsetsUpdated;
 
@@ -578,8 +578,21 @@ namespace Common.ElvaNia.Module.ViewModels.Vng
 			UpdateGrids();
 
 			LeftDownCommand = new GenericManualCommand<Point>( LeftMouseDown );
-			// Subscribing here ties this instance's lifetime to the static event.
-			GroupOffsetsUpdated += OnGroupOffsetsUpdated;
+			// Subscribing through a weak reference keeps the static event from holding this instance.
+			var weakThis = new WeakReference<VngGraphViewModel>( this );
+			Action<string, double?, double?, double?> handler = null;
+			handler = ( groupName, offsetX, scrollX, maxX ) =>
+			{
+				if( weakThis.TryGetTarget( out var target ) )
+				{
+					target.OnGroupOffsetsUpdated( groupName, offsetX, scrollX, maxX );
+				}
+				else
+				{
+					GroupOffsetsUpdated -= handler;
+				}
+			};
+			GroupOffsetsUpdated += handler;
 		}
 	}
 }
