@@ -460,7 +460,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
 
 			// Shading applies only to non-SPL air-conduction or free-field curves that the graph
 			// view model allows to be shaded.
-			if (audiometryCurveData.AudioMode.IsSPL() ||
+			if (audiometryCurveData == null || audiometryCurveData.AudioMode.IsSPL() ||
 				(audiometryCurveData.TransducerData?.Type.IsAC() != true && audiometryCurveData.TransducerData?.Type.IsFF() != true))
 				return;
 
