@@ -121,6 +121,10 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
                 newSetting.AddWeakPropertyChangeHandler(thisControl.OnHearingLossRegionSettingsPropertyChanged);
                 thisControl.UpdateSelectedSetting();
             }
+            else
+            {
+                thisControl.UpdateSelectedSetting();
+            }
         }
 
         /// <summary>
@@ -138,9 +142,8 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
                 }
             }
 
-            // HearingLossRegionSettings is dereferenced without a check, so this runs only with
-            // settings present.
-            m_hearingLossSetting = HearingLossRegionSettings.SelectedHearingLossRegionSetting;
+            // Without settings no setting is selected, so nothing is hooked.
+            m_hearingLossSetting = HearingLossRegionSettings?.SelectedHearingLossRegionSetting;
             if (m_hearingLossSetting is not null)
             {
                 m_hearingLossSetting.Regions.CollectionChanged += OnDataPointsCollectionChanged;
