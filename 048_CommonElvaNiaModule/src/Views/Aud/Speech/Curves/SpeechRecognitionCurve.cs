@@ -69,7 +69,10 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 				case nameof(SpeechRecognitionCurveViewModel.IsShowingNotCurrent):
 				case nameof(SpeechRecognitionCurveViewModel.ShowScoresUsedForSrtCalc):
 				case nameof(SpeechRecognitionCurveViewModel.IsCurrentCurve):
+					BuildLines();
+					break;
 				case nameof(SpeechRecognitionCurveViewModel.IsShowingSimpleSrt):
+					SimpleSrt = SpeechRecognitionCurveViewModel.IsShowingSimpleSrt;
 					BuildLines();
 					break;
 			}
@@ -750,7 +753,22 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 
 		public void Dispose()
 		{
-			// Only lines are removed here; symbols and the label stay among the children.
+			// Lines, symbols, the norm curve and the label are all removed from the children.
+			SpeechRecognitionCurveViewModel viewModel = SpeechRecognitionCurveViewModel;
+			if (viewModel != null)
+			{
+				viewModel.PropertyChanged -= OnSpeechRecognitionCurveViewModelPropertyChanged;
+				viewModel.SrtCalculator.PropertyChanged -= OnSrtCalculatorValueChanged;
+				viewModel.SpeechRecognitionCurveData.PropertyChanged -= OnDataCurvePropertyChanged;
+			}
+
+			if (m_speechTestViewModel != null)
+			{
+				m_speechTestViewModel.PropertyChanged -= OnSpeechTestViewModelPropertyChanged;
+				((INotifyPropertyChanged)m_speechTestViewModel.EarsideController).PropertyChanged -= OnEarsideControllerPropertyChanged;
+				m_speechTestViewModel = null;
+			}
+
 			m_pointObserver.Dispose();
 			m_speechPointViewModels.CollectionChanged -= OnDataPointsCollectionChanged;
 			m_speechPointViewModels.BaseCollection = null;
@@ -762,6 +780,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 				}
 
 				m_lines.Clear();
+				ClearLines();
 			}
 		}
 
