@@ -77,8 +77,10 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
             if (oldVM != null)
             {
                 c.GraphPoints.Clear();
+                if (c.Graph != null) c.m_dots.ForEach(n => c.Remove(n));
+                c.m_dots.Clear();
                 oldVM.PropertyChanged -= c.OnCurveViewModelPropertyChanged;
-                oldVM.AttackPoints.CollectionChanged -= c.OnPointsCollectionChanged;
+                if (oldVM.AttackPoints != null) oldVM.AttackPoints.CollectionChanged -= c.OnPointsCollectionChanged;
                 if (oldVM.ReleasePoints != null) oldVM.ReleasePoints.CollectionChanged -= c.OnPointsCollectionChanged;
             }
 
@@ -86,16 +88,14 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
 
             if (curveVM != null)
             {
-                // This handler is attached to CurveData, while the detach step for the old view
-                // model removes it from the view model itself.
-                curveVM.CurveData.PropertyChanged += c.OnCurveViewModelPropertyChanged;
+                curveVM.PropertyChanged += c.OnCurveViewModelPropertyChanged;
                 c.Stroke = Graph.Freeze(new SolidColorBrush(curveVM.Color ?? Colors.Black));
                 c.StrokeThickness = c.m_savedStrokeThickness = curveVM.LineThickness;
                 c.UpdateHighlighting();
 
                 c.GraphPoints.Clear();
 
-                if (c.CurveType == CurveTypes.Attack && curveVM.AttackPoints != null && curveVM.AttackPoints.Count != 0)
+                if (c.CurveType == CurveTypes.Attack && curveVM.AttackPoints != null)
                 {
                     curveVM.AttackPoints.CollectionChanged += c.OnPointsCollectionChanged;
 
@@ -114,7 +114,7 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
                     if (curveVM.AttackEndPoint != null) c.m_dots.Add(c.CreateDot(curveVM.AttackEndPoint.Value, curveVM.Color));
                 }
 
-                if (c.CurveType == CurveTypes.Release && curveVM.ReleasePoints != null && curveVM.ReleasePoints.Count != 0)
+                if (c.CurveType == CurveTypes.Release && curveVM.ReleasePoints != null)
                 {
                     curveVM.ReleasePoints.CollectionChanged += c.OnPointsCollectionChanged;
 
@@ -132,10 +132,9 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
 
                     c.SuppressNotifications(false);
 
-                    // The dots use the start and end points as given, without the release offset
-                    // applied to the line points.
-                    if (curveVM.ReleaseStartPoint != null) c.m_dots.Add(c.CreateDot(curveVM.ReleaseStartPoint.Value, curveVM.Color));
-                    if (curveVM.ReleaseEndPoint != null) c.m_dots.Add(c.CreateDot(curveVM.ReleaseEndPoint.Value, curveVM.Color));
+                    // The dots are shifted by the same release offset as the line points.
+                    if (curveVM.ReleaseStartPoint != null) c.m_dots.Add(c.CreateDot(curveVM.ReleaseStartPoint.Value.X - startP, curveVM.ReleaseStartPoint.Value.Y, curveVM.Color));
+                    if (curveVM.ReleaseEndPoint != null) c.m_dots.Add(c.CreateDot(curveVM.ReleaseEndPoint.Value.X - startP, curveVM.ReleaseEndPoint.Value.Y, curveVM.Color));
                 }
             }
         }
@@ -158,17 +157,19 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
 
         /// <summary>
         /// Only Add and Reset are handled; Remove, Replace and Move leave GraphPoints unchanged.
-        /// Added points are copied as they are, without the release offset used at first load.
+        /// Release points are shifted by the same release offset used at first load.
         /// </summary>
         private void OnPointsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            var offset = CurveType == CurveTypes.Release && AttackReleaseCurveViewModel.ReleaseStartPoint != null ? AttackReleaseCurveViewModel.ReleaseStartPoint.Value.X : 0;
+
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
 
                     foreach (Point p in e.NewItems)
                     {
-                        GraphPoints.Add(new GraphPoint(p.X, p.Y));
+                        GraphPoints.Add(new GraphPoint(p.X - offset, p.Y));
                     }
 
                     break;
@@ -183,7 +184,7 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
                     // must be the point collection itself.
                     foreach (Point p in sender as IEnumerable<Point>)
                     {
-                        GraphPoints.Add(new GraphPoint(p.X, p.Y));
+                        GraphPoints.Add(new GraphPoint(p.X - offset, p.Y));
                     }
 
                     SuppressNotifications(false);
