@@ -91,6 +91,12 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
             {
                 self.GraphPoints.Clear();
 
+                if (self.Graph != null)
+                {
+                    self.m_dots?.ForEach(n => self.Remove(n));
+                    self.m_barLines?.ForEach(n => self.Remove(n));
+                }
+
                 self.m_dots?.Clear();
                 self.m_barLines?.Clear();
                 
@@ -187,9 +193,9 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
             // Create new visual elements
             if ((bool)args.NewValue)
             {
-                // The list starts empty; CreateGraphPoints fills it only when the points are
-                // rebuilt.
+                // The list starts empty and is filled by rebuilding the points.
                 self.m_dots = new List<GraphContent>();
+                self.CreateGraphPoints(self.HitCurveViewModel);
             }
 
             self.UpdateValues();
@@ -508,6 +514,7 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
             if (m_barLines != null)
             {
                 m_barLines.ForEach(n => Remove(n));
+                BarOffsetHelper.GetOffsetHelper(this.Graph)?.Unregister(m_barLines);
             }
 
             m_barLines = null;
@@ -561,6 +568,7 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
                     if (m_barLines != null)
                     {
                         m_barLines.ForEach(n => this.Remove(n));
+                        BarOffsetHelper.GetOffsetHelper(this.Graph)?.Unregister(m_barLines);
                         m_barLines = null;
                     }
                 }
