@@ -106,6 +106,7 @@ namespace Common.ElvaNia.Module.Views.Impedance.Tymp.Curves
                             // skipped when added.
                             GraphPoints.Remove(m_map[oldItem]);
                             m_map.Remove(oldItem);
+                            oldItem.PropertyChanged -= OnTympPointPropertyChanged;
                         }
                         break;
                     case NotifyCollectionChangedAction.Replace:
@@ -114,6 +115,7 @@ namespace Common.ElvaNia.Module.Views.Impedance.Tymp.Curves
                             {
                                 GraphPoints.Remove(m_map[oldItem2]);
                                 m_map.Remove(oldItem2);
+                                oldItem2.PropertyChanged -= OnTympPointPropertyChanged;
                             }
                             foreach (TympDataPoint newItem2 in args.NewItems)
                             {
@@ -131,6 +133,10 @@ namespace Common.ElvaNia.Module.Views.Impedance.Tymp.Curves
                         {
                             // After a reset the old items are unknown, so everything is rebuilt
                             // from the current collection.
+                            foreach (TympDataPoint oldKey in m_map.Keys)
+                            {
+                                oldKey.PropertyChanged -= OnTympPointPropertyChanged;
+                            }
                             GraphPoints.Clear();
                             m_map.Clear();
                             foreach (TympDataPoint item in TympCurveViewModel.TympCurveData)
@@ -182,6 +188,10 @@ namespace Common.ElvaNia.Module.Views.Impedance.Tymp.Curves
             }
             // Points from the previous view-model are always dropped, also when the new value is
             // null.
+            foreach (TympDataPoint oldKey in tympCurve.m_map.Keys)
+            {
+                oldKey.PropertyChanged -= tympCurve.OnTympPointPropertyChanged;
+            }
             tympCurve.m_map.Clear();
             tympCurve.GraphPoints.Clear();
             TympCurveViewModel tympCurveViewModel2 = args.NewValue as TympCurveViewModel;
