@@ -292,7 +292,7 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
                 {
                     // Clearing the highlight puts every curve in the group back to its own faded
                     // state, not just this one.
-                    c.Transparency = c.AttackReleaseCurveViewModel.IsFaded ? c_FadingTransparency : 1;
+                    c.Transparency = c.AttackReleaseCurveViewModel?.IsFaded == true ? c_FadingTransparency : 1;
 
                     if (c.DataContext == AttackReleaseCurveViewModel)
                         c.StrokeThickness = m_savedStrokeThickness;

@@ -737,7 +737,7 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
                 {
                     // When the highlight ends, each curve returns to its own faded state instead
                     // of full opacity.
-                    curve.Transparency = curve.HitCurveViewModel.IsFaded ? c_FadingTransparency : 1;
+                    curve.Transparency = curve.HitCurveViewModel?.IsFaded == true ? c_FadingTransparency : 1;
 
                     if (curve == this)
                     {

@@ -357,7 +357,7 @@ namespace Common.ElvaNia.Module.Views.Rem.Curves
                     else
                     {
                         // Clearing a highlight restores each curve's own faded state.
-                        remCurve.Transparency = remCurve.RemCurveViewModel.IsFaded ? c_FadingTransparency : 1.0;
+                        remCurve.Transparency = remCurve.RemCurveViewModel?.IsFaded == true ? c_FadingTransparency : 1.0;
                         if (remCurve == this && m_savedStrokeThickness.HasValue)
                         {
                             StrokeThickness = m_savedStrokeThickness.Value;
