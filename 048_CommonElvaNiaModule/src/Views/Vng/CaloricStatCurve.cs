@@ -80,10 +80,11 @@ namespace Common.ElvaNia.Module.Views.Vng
 
         private void BuildResponse()
         {
-            if (ViewModel.LW != null && ViewModel.RW != null)
+            if (ViewModel.LW != null && ViewModel.RW != null
+                && ViewModel.LW.Saccades.LeftEyeSaccades.Any() && ViewModel.RW.Saccades.LeftEyeSaccades.Any())
             {
                 // One line from the peak left-ear SPV at x = 100 to the negated peak right-ear SPV
-                // at x = -100. Max throws if either list is empty.
+                // at x = -100. Skipped if either list is empty.
                 var points = new System.Collections.Generic.List<Seldavex.WpfGraph.GraphPoint>
                 {
                     new Seldavex.WpfGraph.GraphPoint(100, ViewModel.LW.Saccades.LeftEyeSaccades.Max(x => x.SPV)),
@@ -92,7 +93,8 @@ namespace Common.ElvaNia.Module.Views.Vng
                 AddCurve(points, Colors.Red);
             }
 
-            if (ViewModel.RC != null && ViewModel.LC != null)
+            if (ViewModel.RC != null && ViewModel.LC != null
+                && ViewModel.RC.Saccades.LeftEyeSaccades.Any() && ViewModel.LC.Saccades.LeftEyeSaccades.Any())
             {
                 // Same two-point line for the other pair, with the sign swapped to the left side,
                 // so the two pairs cross the axis in opposite directions.
