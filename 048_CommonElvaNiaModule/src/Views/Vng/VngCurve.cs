@@ -277,6 +277,7 @@ namespace Common.ElvaNia.Module.Views.Vng {
 			}
 
 			if (curveVm.ShowSaccades) {
+				m_saccades.Clear();
 				if (curveVm.VngCurveData?.Saccades != null) {
 					for (int eyeIdx = 0; eyeIdx < 2; eyeIdx++) {
 						// EyeSide plus one is used as a bit mask over eye indexes 0 and 1, so a
