@@ -171,7 +171,7 @@ public class VngStatCurve : GraphCanvas
                                    : 1;
                 break;
             case "IsShown":
-                m_dots.IsShown = IsShown;
+                m_dots.IsShown = VngStatCurveViewModel.IsShown;
                 break;
             // Changes to line or dot visibility and to the data all need a full rebuild, since
             // Build decides what is added.
