@@ -124,15 +124,17 @@ internal class NoahJournal : JournalData, IJournal
 				// Clearing the action makes the retry save it as a new note.
 				m_noahAction = null;
 				Save();
+				return;
 			}
 			else
 			{
 				ErrorLogger.Log(ErrorLogger.TimedName("NoahJournal_Save"), ex);
 				SuiteProps.ErrorMessageBox(ex.Message);
+				return;
 			}
 		}
 
-		// The flags are cleared even when saving failed and an error was shown.
+		// The flags are cleared once saving succeeded.
 		HasNewData = IsModified = false;
 	}
 
