@@ -35,8 +35,8 @@ namespace Noah.Common
             if ((m_noahAction = noahAction) != null)
             {
                 CreationDate = NoahHelper.GetActionTime(m_noahAction);
-                // A default ActionGroup is treated as no group, so Save writes default back when
-                // Group is null.
+                // A default ActionGroup is treated as no group, so Save keeps the action's own
+                // group when Group is null.
                 Group = m_noahAction.ActionGroup == default ? (DateTime?) null : m_noahAction.ActionGroup;
             }
             // Load runs after CreationDate is set from the action, so the fallback below only
@@ -161,7 +161,7 @@ namespace Noah.Common
             // fields the database assigned. It yields null if the id is not found.
             Action _SaveNewAction(Action action)
             {
-                action.ActionGroup = Group ?? default;
+                action.ActionGroup = Group ?? action.ActionGroup;
                 int actionId = Database.ModuleApi.CurrentSession.Actions.Add(action);
                 return Database.ModuleApi.CurrentSession.Actions.FirstOrDefault(bf => bf.Id == actionId);
             }
@@ -302,9 +302,8 @@ namespace Noah.Common
                 if (value == Journal)
                     return;
                 base.Journal = value;
-                // A null value would throw here, because Journal.Guid is read after the
-                // assignment.
-                m_noahData.JournalGuid = Journal.Guid;
+                // A null value stores an empty journal Guid.
+                m_noahData.JournalGuid = value?.Guid ?? Guid.Empty;
                 OnPropertyChanged(nameof(Journal));
             }
         }
