@@ -313,7 +313,7 @@ namespace OtoAccess.Common
             // change already sees this client as the owner.
             asess.Client = this;
 
-            m_sessions.Add(asess);
+            ((AsyncObservableCollection<ISession>)Sessions).Add(asess);
         }
 
         public void Add(IJournal journal)
@@ -322,9 +322,8 @@ namespace OtoAccess.Common
         }
 
         /// <summary>
-        /// Nothing is read here. The loaded sessions and journals are only emptied. Journals refill
-        /// on their next read because they are empty, but Sessions keeps returning the emptied
-        /// collection. Any exception is logged and reported as false.
+        /// The loaded sessions and journals are emptied, and sessions are read again at once. Journals refill
+        /// on their next read because they are empty. Any exception is logged and reported as false.
         /// </summary>
         public bool Load()
         {
@@ -338,6 +337,8 @@ namespace OtoAccess.Common
                     m_journals.Clear();
                     m_sessions.Clear();
                 }
+
+                OtoAccessSession.LoadSessions(m_sessions, OtoAccessPatient);
             }
             catch (Exception ex)
             {
