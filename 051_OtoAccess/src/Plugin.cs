@@ -138,7 +138,8 @@ namespace OtoAccess
         public bool Disconnect()
         {
             if (IsConnected == false) return true;
-            AtlasDatabase.Disconnect();
+            Helper.Disconnect();
+            IsConnected = false;
 
             return true;
         }
