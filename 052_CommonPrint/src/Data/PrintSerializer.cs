@@ -107,6 +107,7 @@ namespace Common.Print.Data
             // numbers.
             if(JsonTools.Save(templateVM, filePath ?? templateVM.GetFullPath(), JsonTools.Flags.Independent | JsonTools.Flags.Indent, new StringEnumConverter()))
             {
+                templateVM.OriginalName = templateVM.Name;
                 templateVM.HasUnsavedData = false;
 
                 return true;
