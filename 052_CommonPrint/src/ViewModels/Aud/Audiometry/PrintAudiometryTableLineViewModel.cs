@@ -43,12 +43,12 @@ namespace Common.Print.ViewModels.Aud.Audiometry
 
             foreach (int frequency in m_frequencies)
             {
-                // When a frequency has several points, the masked one wins; First throws if none
-                // of them is masked.
+                // When a frequency has several points, the masked one wins; if none of them is
+                // masked, the first one is used.
                 List<AudiometryDataPoint> allDataPoints = curveData.Where(n => n.Frequency == frequency).ToList();
                 AudiometryDataPoint dataPoint = null;
                 if (allDataPoints.Count > 1)
-                    dataPoint = allDataPoints.First(p => p.IsMasked);
+                    dataPoint = allDataPoints.FirstOrDefault(p => p.IsMasked) ?? allDataPoints.First();
                 else if (allDataPoints.Count == 1)
                     dataPoint = allDataPoints.First();
 
