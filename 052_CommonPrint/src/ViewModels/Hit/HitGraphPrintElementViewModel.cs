@@ -861,10 +861,13 @@ namespace Common.Print.ViewModels.Hit
                                    TestId = this.m_testId
                                };
 
-            // The constructor already filled these lists, so adding the source's items can produce
-            // duplicates.
+            // The constructor already filled these lists, so they are cleared before the source's
+            // items are added.
+            instance.CurveTypes.Clear();
             instance.CurveTypes.AddRange(this.m_curveTypes);
+            instance.VisibleHitCurves.Clear();
             instance.VisibleHitCurves.AddRange(this.m_hitCurveViewModels);
+            instance.TestIds.Clear();
             instance.TestIds.AddRange(this.TestIds);
             return instance;
         }

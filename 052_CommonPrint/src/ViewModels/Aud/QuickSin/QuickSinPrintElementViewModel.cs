@@ -172,9 +172,11 @@ namespace Common.Print.ViewModels.Aud.QuickSin
                 DataSet = m_dataSet,
                 ShowSentences = m_showSentences,
             };
-            // Adds the source points on top of the ones DataSet already created, so the clone
-            // holds each point twice when a data set is present.
-            model.DataPoints.AddRange(DataPoints);
+            // Source points are copied only when no data set has filled the clone's points.
+            if (m_dataSet == null)
+            {
+                model.DataPoints.AddRange(DataPoints);
+            }
             return model;
         }
     }

@@ -233,8 +233,9 @@ namespace Common.Print.ViewModels.Aud.Speech
                 GroupId = GroupId,
                 Name = Name
             };
-            // The original's row objects are added to the clone's list, so both elements hold the
-            // same row instances.
+            // The clone's own rows are replaced by the original's row objects, so both elements
+            // hold the same row instances.
+            ret.Lines.Clear();
             ret.Lines.AddRange(Lines);
 
             return ret;
