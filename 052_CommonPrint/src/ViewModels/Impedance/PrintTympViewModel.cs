@@ -172,8 +172,9 @@ namespace Common.Print.ViewModels.Impedance
                 Earside = m_earside
             };
             // Curves are appended after the initializer has already filled the list through
-            // Sessions and Earside, so the clone can hold each curve twice.
+            // Sessions and Earside, so the list is cleared first to hold each curve once.
             clone.OverlayCurveViewModels.AddRange(OverlayCurveViewModels);
+            clone.TympCurveViewModels.Clear();
             clone.TympCurveViewModels.AddRange(TympCurveViewModels);
             return clone;
         }
