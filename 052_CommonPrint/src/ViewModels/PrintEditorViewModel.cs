@@ -249,9 +249,9 @@ namespace Common.Print.ViewModels
           if (newValue >= 25 && newValue <= 200)
           {
             // The zoom is stored as a fraction and entered in percent, e.g. "150 %" becomes 1.5.
-            // Values outside 25 to 200 or unparsable text are ignored. The notification is raised
-            // for ZoomValueDisplay, so the PageZoom setter and its persistence are bypassed.
-            SetProperty(newValue / 100, ref m_pageZoom, nameof(ZoomValueDisplay));
+            // Values outside 25 to 200 or unparsable text are ignored. The value goes through the
+            // PageZoom setter, which notifies both properties and persists the zoom.
+            PageZoom = newValue / 100;
           }
         }
       }
