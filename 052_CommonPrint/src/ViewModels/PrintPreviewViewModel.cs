@@ -92,10 +92,12 @@ namespace Common.Print.ViewModels
 					return;
 				}
 
-				// Writes straight into the current template's page data; the preview page is not
-				// refreshed here.
+				// Writes straight into the current template's page data; the preview is then
+				// reset to the first page.
 				m_documentPaginator.CurrentTemplate.PageData.PageType = value;
 				OnPropertyChanged(nameof(SelectedPaperName));
+				OnPropertyChanged(nameof(PreviewPageCount));
+				UpdatePageIndex(0);
 			}
 		}
 
