@@ -796,7 +796,7 @@ namespace Common.Print.ViewModels
                // sessions and client set above.
                m_printPreview = new PrintPreviewViewModel(paginator, m_printEditor != null)
                {
-                  PrintCommand = new Command(Print),
+                  PrintCommand = new Command(o => Print(o, sessions, client)),
                };
 
                DialogHelper.ShowDialog(m_printPreview);
