@@ -68,7 +68,7 @@ namespace Common.Print.ViewModels.Rem
     /// </summary>
     public override object Clone()
     {
-      LsmPrintElementViewModel clone = new LsmPrintElementViewModel();
+      LsmPrintElementViewModel clone = (LsmPrintElementViewModel) System.Activator.CreateInstance(this.GetType());
       this.CloneTo((PrintElementViewModel) clone);
       return (object) clone;
     }

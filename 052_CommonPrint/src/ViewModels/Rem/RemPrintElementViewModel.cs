@@ -54,7 +54,7 @@ namespace Common.Print.ViewModels.Rem
 
     public override object Clone()
     {
-      RemPrintElementViewModel clone = new RemPrintElementViewModel();
+      RemPrintElementViewModel clone = (RemPrintElementViewModel) Activator.CreateInstance(this.GetType());
       this.CloneTo((PrintElementViewModel) clone);
       return (object) clone;
     }
