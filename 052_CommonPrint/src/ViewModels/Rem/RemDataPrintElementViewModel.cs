@@ -167,7 +167,9 @@ namespace Common.Print.ViewModels.Rem
 
         [CloneIgnore] public ObservableCollection<LsmCurveType> LsmCurveTypes { get; }
 
-        [JsonProperty]
+        // Written after TestId, so a template read back sets the test, whose setter resets the
+        // type to the test's default, before the type.
+        [JsonProperty(Order = 1)]
         public RemCurveType RemCurveType
         {
             get => m_remCurveType;
@@ -268,7 +270,13 @@ namespace Common.Print.ViewModels.Rem
             }
 
             // Runs last so the offered curve types match the test id restored before Load.
+            var restoredRemCurveType = m_remCurveType;
             UpdateCurveTypes();
+            if (IsRem && restoredRemCurveType != m_remCurveType && RemCurveTypes.Contains(restoredRemCurveType))
+            {
+                RemCurveType = restoredRemCurveType;
+                UseShowMpo = TestId == TestId.REAR && RemCurveType.IsLikeSpl();
+            }
 
             return true;
         }
@@ -781,6 +789,7 @@ namespace Common.Print.ViewModels.Rem
                     if (showEarside.Includes(earsideIdx))
                     {
                         Earside earside = earsideIdx.ToEarside();
+                        audiometryCurveData = null;
                         // For SPL prescriptions the HL audiogram is converted to SPL; for other
                         // types thresholds and UCL come from the target calculator in dB SPL.
                         if (FittingSettings.GetPrescriptionType(PrescriptionTestId) == FittingPrescriptionType.Spl)
