@@ -272,7 +272,11 @@ public class PrintJournalElementViewModel : PrintElementViewModel
         SettingsView = SettingsView,
         View = View,
         GroupId = GroupId,
-        Name = Name
+        Name = Name,
+        SelectedModules = SelectedModules,
+        IsPlainText = IsPlainText,
+        FontSize = FontSize,
+        JournalHeader = JournalHeader
     };
 
     public override void Dispose()
