@@ -794,8 +794,8 @@ namespace Common.Print.ViewModels.Standard
          var range1 = new TextRange(from.ContentStart, from.ContentEnd);
          using var memoryStream = new MemoryStream();
          //Serialise in XmlPackageFormat
-         System.Windows.Markup.XamlWriter.Save(range1, memoryStream);
          range1.Save(memoryStream, DataFormats.XamlPackage);
+         memoryStream.Position = 0;
          //Get position of the end of the document
          TextRange range2 = new TextRange(to.ContentEnd, to.ContentEnd);
          //Load xaml
