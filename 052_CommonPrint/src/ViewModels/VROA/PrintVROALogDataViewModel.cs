@@ -94,6 +94,8 @@ namespace Common.Print.ViewModels.VROA
 
 		private void LoadText()
 		{
+			Document.Blocks.Clear();
+
 			if (m_vroaSession == null)
 			{
 				return;
@@ -107,7 +109,7 @@ namespace Common.Print.ViewModels.VROA
 				return;
 			}
 
-			// With no log lines the document is left as it was.
+			// With no log lines the document stays empty.
 			if (vroaDataSet.TestLogData != null && vroaDataSet.TestLogData.Count != 0)
 			{
 				var sb = new StringBuilder();
