@@ -191,8 +191,11 @@ namespace Common.Print.ViewModels.Vo
             var session = m_voSession[m_earside.SingleOrDefault(Earside.Left).Index()];
             if (session == null)
             {
-                // With no session for this ear the previous image, comments and bitmap are left in
-                // place and not cleared.
+                // With no session for this ear the previous image, comments and bitmap are cleared.
+                m_image.Source = null;
+                Comments = null;
+                AIComments = null;
+                Bitmap = null;
                 return;
             }
 
