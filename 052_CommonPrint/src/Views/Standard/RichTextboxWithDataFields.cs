@@ -131,7 +131,7 @@ namespace Common.Print.Views.Standard
                     }
                     if (Selection.Text.StartsWith(">") && TextBefore(1).EndsWith("!"))
                     {
-                        Selection.Select(Selection.End, CaretPosition.GetPositionAtOffset(-1));
+                        Selection.Select(Selection.End, CaretPosition.GetPositionAtOffset(1));
                         return;
                     }
                     int starStart = Selection.Text.Split('<').Count(n => n.StartsWith("!"));
@@ -154,7 +154,7 @@ namespace Common.Print.Views.Standard
                     // Caret between '<' and '!': step back before the '<'.
                     SetCaretPosition(CaretPosition.GetPositionAtOffset(-1), LogicalDirection.Backward);
                 }
-                if (!textBefore.Contains("!>") && textBefore.Contains("<!"))
+                if (textBefore.LastIndexOf("<!") > textBefore.LastIndexOf("!>"))
                 {
                     int starFromEnd = DeterminIndexEnd(LogicalDirection.Backward);
                     int starToEnd = DeterminIndexEnd(LogicalDirection.Forward);
@@ -298,7 +298,7 @@ namespace Common.Print.Views.Standard
             else
             {
                 string text = TextBefore(25, "<!", start);
-                int result = text.IndexOf("<!") - text.Length;
+                int result = text.LastIndexOf("<!") - text.Length;
                 return result;
             }
         }
