@@ -379,8 +379,14 @@ namespace Hardware.CommonHardware
             // Calls can nest. Update runs only when the outermost suspension resumes: with the
             // counter at 2, one resume leaves 1 and calls nothing.
             SuspendUpdate();
-            action();
-            ResumeUpdate(true);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                ResumeUpdate(true);
+            }
         }
         /// <summary>
         /// Suppresses updating monitor settings. ResumeUpdate can be called to unsuspend.

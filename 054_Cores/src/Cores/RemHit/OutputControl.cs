@@ -374,9 +374,15 @@ namespace Cores.RemHit
       }
 
       SuspendUpdate();
-      // If the action throws, ResumeUpdate is not called and updates stay suspended.
-      action();
-      ResumeUpdate(true);
+      // ResumeUpdate runs even if the action throws, so updates do not stay suspended.
+      try
+      {
+        action();
+      }
+      finally
+      {
+        ResumeUpdate(true);
+      }
     }
 
     public virtual void SuspendUpdate()
