@@ -116,6 +116,7 @@ public class OETestViewModel : BaseRemTestViewModel
             {
                 m_oeCurveData[i].Conditions.SignalLevel = m_level;
                 m_oeCurveData[i].ReurPoints = points;
+                m_oeCurveData[i].ReorPoints = null;
                 // Commands are refreshed here so the closed-ear start, which requires open-ear
                 // points for the current ear, can become enabled.
                 UpdateCommands();
@@ -544,7 +545,7 @@ public class OETestViewModel : BaseRemTestViewModel
 
             // The getter is derived from the two flags, so here IsRunning still reports the old
             // state: a true value means the run is ending.
-            if (IsRunning)
+            if (!IsRunning)
             {
                 TestState = TestState.Measuring;
             }
