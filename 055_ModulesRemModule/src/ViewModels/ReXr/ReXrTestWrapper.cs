@@ -131,8 +131,8 @@ namespace Modules.RemModule.ViewModels.ReXr
           break;
 
         case TestId.ReUrThreshold:
-          m_testSettings.CurveTypes = new List<RemCurveType> { RemCurveType.ReAr };
-          m_testSettings.CurveType = RemCurveType.ReAr;
+          m_testSettings.CurveTypes = new List<RemCurveType> { RemCurveType.ReUr };
+          m_testSettings.CurveType = RemCurveType.ReUr;
           m_baseTestId = TestId.REUR;
           break;
 
