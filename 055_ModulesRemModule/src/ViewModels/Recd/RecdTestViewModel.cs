@@ -278,7 +278,7 @@ namespace Modules.RemModule.ViewModels.Recd
                     var recdCurveData = TryGetRecdCurveData(currentEarside);
 
                     // If "Store Coupler Data" is set to true and calibration data exists for the coupler
-                    if (m_recdSettings.StoreCouplerData && m_calData != null)
+                    if (m_recdSettings.StoreCouplerData && m_calData?.CouplerPoints != null)
                     {
                         if (recdCurveData == null)
                         {
@@ -309,10 +309,9 @@ namespace Modules.RemModule.ViewModels.Recd
                 options != null && options.TryGetValue(m_recdSettings.InsertOutputType, out data))
             {
                 m_calData = data;
-                // CouplerPoints is read without a null check, and a stored entry saved while
-                // StoreCouplerData was off has CouplerPoints set to null, so that case reaches
-                // Any() on null.
-                if (m_calData != null && m_calData.CouplerPoints.Any())
+                // A stored entry saved while StoreCouplerData was off has CouplerPoints set to
+                // null, and is treated as having no coupler points.
+                if (m_calData != null && m_calData.CouplerPoints?.Any() == true)
                 {
                     m_signalLevel = m_calData.SignalLevel;
 
