@@ -1250,7 +1250,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
         /// <summary>
         /// The list is always emptied, and the KEMAR curve is added back only in a KEMAR-match test
-        /// with a gain-like curve type and the overlay shown.
+        /// with a gain-like or SplCanal curve type and the overlay shown.
         /// </summary>
         protected virtual void UpdateKemarVisibilty()
         {
@@ -1258,7 +1258,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
             if (m_testSettings?.KemarOverlaySettings?.ShowKemar == true)
             {
-                if ((TestId == TestId.ClosedEarKemarMatch || TestId == TestId.OpenEarKemarMatch) && CurveType.IsLikeGain())
+                if ((TestId == TestId.ClosedEarKemarMatch || TestId == TestId.OpenEarKemarMatch) && (CurveType.IsLikeGain() || CurveType == RemCurveType.SplCanal))
                 {
                     if (m_kemarCurve == null)
                     {
