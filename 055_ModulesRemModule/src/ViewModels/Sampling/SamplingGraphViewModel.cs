@@ -250,7 +250,7 @@ namespace Modules.RemModule.ViewModels.Sampling
     private void UpdateStatusInfo()
     {
       if (m_curveViewModel.GetMinMaxRms(out double min, out double max, out double rms))
-        StatusInfoText = $"Min: {-Calc.Amp2Db(Math.Abs(min)):F1}\u2009dB, Max: {Calc.Amp2Db(max):F1}\u2009dB, RMS: {Calc.Amp2Db(rms):F2}";
+        StatusInfoText = $"Min: {Calc.Amp2Db(Math.Abs(min)):F1}\u2009dB, Max: {Calc.Amp2Db(max):F1}\u2009dB, RMS: {Calc.Amp2Db(rms):F2}";
       else
         StatusInfoText = string.Empty;
     }
