@@ -254,8 +254,9 @@ namespace Common.SettingsUi
 
       if (m_accessManager != null)
       {
-        // Subscribed once per non-null source on every build, so handlers accumulate and Update
-        // can run several times per level change.
+        // Detached before subscribing, so at most one handler is attached however often the page
+        // is rebuilt.
+        m_accessManager.PropertyChanged -= OnAccessManagerPropertyChanged;
         m_accessManager.PropertyChanged += OnAccessManagerPropertyChanged;
       }
 
