@@ -191,8 +191,9 @@ namespace Common.SettingsUi
           OnPropertyChanged(nameof(ShowAccessLevel));
           break;
         case nameof(IAccessManager.AvailableAccessLevels):
-          // A change in the available levels re-raises AccessLevel, so selectors bound to both
-          // refresh their selection.
+          // A change in the available levels raises the list and re-raises AccessLevel, so
+          // selectors bound to both refresh their items and selection.
+          OnPropertyChanged(nameof(AccessLevels));
           OnPropertyChanged(nameof(AccessLevel));
           break;
       }

@@ -378,6 +378,7 @@ namespace Common.SettingsUi.ViewModels
             switch (args.PropertyName)
             {
                 case nameof(IAccessManager.AvailableAccessLevels):
+                    OnPropertyChanged(nameof(AccessLevels));
                     OnPropertyChanged(nameof(AccessLevel));
                     break;
                 case nameof(IAccessManager.CanEditAccessLevels):
