@@ -32,11 +32,11 @@ namespace Common.SettingsUi.ViewModels
                         step = Convert.ToDouble(attr.Parameters[2]);
 
                     m_comboValues = new List<object>();
-                    // Values are doubles built by repeated addition, so with from 0, to 1, step
-                    // 0.1 the floating error can drop the last value 1.
-                    for (double i = from; i <= to; i += step)
+                    // Values are built by repeated decimal addition and stored as doubles, so a
+                    // step such as 0.1 over from 0 to 1 keeps the last value 1.
+                    for (decimal i = (decimal)from; i <= (decimal)to; i += (decimal)step)
                     {
-                        m_comboValues.Add(i);
+                        m_comboValues.Add((double)i);
                     }
                 }
             }
