@@ -58,7 +58,7 @@ namespace Common.SettingsUi.ViewModels
             // A null or empty value reads as 0, so an empty nullable field shows zero.
             if (value == null || (value is string && string.IsNullOrEmpty((string)value)))
             {
-                return 0;
+                return Convert.ChangeType(0, m_type);
             }
             
             return Convert.ChangeType(value, m_type);
