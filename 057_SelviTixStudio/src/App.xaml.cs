@@ -440,7 +440,7 @@ namespace SelviTix.Studio
                     var ext = Path.GetExtension(inFile).Replace(".", "");
                     // The output adds a "c" to the extension. For example, "a.xml" becomes
                     // "a.cxml".
-                    outFile = Path.GetDirectoryName(inFile) + "\\"  + Path.GetFileNameWithoutExtension(inFile) + ".c" + ext;
+                    outFile = Path.Combine(Path.GetDirectoryName(inFile), Path.GetFileNameWithoutExtension(inFile) + ".c" + ext);
                 }
                 // An empty password uses the configured encryptor.
                 var transform = !string.IsNullOrEmpty(password) ? SuiteProps.CreateCryptoTransform(password, true) : m_configuration.EncryptorTransform;
