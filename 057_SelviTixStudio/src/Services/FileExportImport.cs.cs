@@ -314,7 +314,7 @@ namespace SelviTix.Studio.Services
                     }
                 }
             }
-            return false;
+            return true;
         }
         private bool SetNoahSessions(NoahXMLClass action, IEnumerable<ISession> sessions)
         {
