@@ -81,9 +81,13 @@ namespace SelviTix.Studio.Services
                     _Add(p);
                 }
             }
-            // Cached sessions are discarded once packets are built, whether or not upload later
-            // succeeds.
-            m_data = null;
+            // Cached sessions are kept until their packet is processed; only an empty cache is
+            // discarded here.
+            lock (this)
+            {
+                if (!HasData)
+                    m_data = null;
+            }
 
             return packets;
         }
