@@ -46,11 +46,10 @@ namespace SelviTix.Studio.ViewModels
             // Refreshes the device list before SelectedHardware is filtered below.
             HardwareManager.UpdateAvailableDevices();
 
-            // Simulated devices are skipped. Union(...).Any() is true whenever either sequence has
-            // an element, so a device with any supported module is kept even if none of them is
-            // shown.
+            // Simulated devices are skipped, and a device is kept only if at least one of its
+            // supported modules is shown.
             m_hardware = moduleController.SelectedHardware
-                .Where(hw => !hw.Device.IsSimulated && hw.SupportedModules.Union(shownModuleSettings.ModuleIds).Any())
+                .Where(hw => !hw.Device.IsSimulated && hw.SupportedModules.Intersect(shownModuleSettings.ModuleIds).Any())
                 .Select(hw => new HardwareItemViewModel(moduleController, hw))
                 .ToList();
 
