@@ -369,9 +369,9 @@ namespace SelviTix.Studio.ViewModels
         //======================================================================
         public void Dispose()
         {
-            // Only the task object is disposed here; the loop ends when the dialog is hidden, and
-            // the wait handle is left as is.
-            if (m_filterTask != null)
+            // Only the task object is disposed here, once it has finished; the loop ends when the
+            // dialog is hidden, and the wait handle is left as is.
+            if (m_filterTask != null && m_filterTask.IsCompleted)
             {
                 m_filterTask.Dispose();
                 m_filterTask = null;
