@@ -1798,7 +1798,7 @@ namespace SelviTix.Studio.ViewModels
         /// <summary>
         /// Closing order: pause the auto backup, save the sessions, build the cloud packets,
         /// disconnect the database, then release resources. Any false return before the disconnect
-        /// succeeds cancels the close. When the disconnect fails, the auto backup is switched back
+        /// succeeds cancels the close. When the close is cancelled, the auto backup is switched back
         /// on so the backup keeps running while the app stays open.
         /// </summary>
         bool OnClosing()
@@ -1814,7 +1814,11 @@ namespace SelviTix.Studio.ViewModels
             // false.
             bool wasConnected = Database != null && DatabaseManager.IsConnected;
             if (Database != null && !DatabaseManager.Save(true))
+            {
+                if (restoreAutoBackup)
+                    m_backupHelper.AutoBackup = true;
                 return false;
+            }
 
             // Packets are built while the database is still connected, because they read session
             // data. They are sent later, in ShutdownAsync.
@@ -1830,7 +1834,11 @@ namespace SelviTix.Studio.ViewModels
                     ErrorLogger.LogWithTime("Error", ex);
                     if (!m_configuration.IsUiHidden &&
                         !SuiteProps.QuestionMessageBox(ex.Message + "\n\n" + Resources.ContinueAnyway_Question, null, MessageBoxButton.YesNo))
+                    {
+                        if (restoreAutoBackup)
+                            m_backupHelper.AutoBackup = true;
                         return false;
+                    }
                 }
             }
 
@@ -2138,9 +2146,9 @@ namespace SelviTix.Studio.ViewModels
                 if (realHardware != null)
                     HardwareSelectionViewModel.RemHardware = realHardware;
             }
-            // Assumes RemHardware is set, either already or by the fallback above. When no real
+            // Opens RemHardware when it is set, either already or by the fallback above. When no real
             // REM hardware is found, it keeps whatever was there before.
-            if (!HardwareSelectionViewModel.RemHardware.Device.IsOpen)
+            if (HardwareSelectionViewModel.RemHardware?.Device.IsOpen == false)
                 HardwareSelectionViewModel.RemHardware.Device.Open(false);
             try
             {
