@@ -21,6 +21,7 @@ namespace SelviTix.Studio.ViewModels.Setup
 		protected AccessLevel m_accessLevel;
 		private bool m_showAccessLevel;
 		private bool m_isShown;
+		private bool m_forceAccessLevel;
 
 		#endregion Private Fields
 
@@ -80,6 +81,7 @@ namespace SelviTix.Studio.ViewModels.Setup
 			// edit access levels.
 			if (forceAccessLevel)
 			{
+				m_forceAccessLevel = true;
 				ShowAccessLevel = false;
 			}
 		}
@@ -116,9 +118,8 @@ namespace SelviTix.Studio.ViewModels.Setup
 				case "CurrentAccessLevel":
 				{
 					IsShown = AccessManager.CurrentAccessLevel >= AccessLevel;
-					// Re-reading CanEditAccessLevels here can show the editor again on a page
-					// whose level is forced.
-					ShowAccessLevel = AccessManager.CanEditAccessLevels;
+					// The editor stays hidden on a page whose level is forced.
+					ShowAccessLevel = AccessManager.CanEditAccessLevels && !m_forceAccessLevel;
 					break;
 				}
 				case "AvailableAccessLevels":
@@ -128,7 +129,7 @@ namespace SelviTix.Studio.ViewModels.Setup
 				}
 				case "CanEditAccessLevels":
 				{
-					ShowAccessLevel = AccessManager.CanEditAccessLevels;
+					ShowAccessLevel = AccessManager.CanEditAccessLevels && !m_forceAccessLevel;
 					break;
 				}
 			}
