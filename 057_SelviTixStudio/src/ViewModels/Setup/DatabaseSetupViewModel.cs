@@ -71,9 +71,9 @@ namespace SelviTix.Studio.ViewModels.Setup
 
             IsDbShown = AccessManager.CurrentAccessLevel >= m_dbAccessLevel;
             IsNoahShown = AccessManager.CurrentAccessLevel >= m_noahAccessLevel;
-            // The page is marked shown only when both sections pass, even though the constructor
-            // leaves IsShown to the base class and the lower of the two levels.
-            IsShown = IsDbShown && IsNoahShown;
+            // The page is marked shown when either section passes, matching the constructor's
+            // gate at the lower of the two levels.
+            IsShown = IsDbShown || IsNoahShown;
 
             // The derived Is*SettingsShown flags depend on the shown flags set above, so they are
             // raised after those change.
@@ -321,9 +321,16 @@ namespace SelviTix.Studio.ViewModels.Setup
 
         private void ShowDeviceManager()
         {
-            // Unlike the sound panel, a failed launch here is not caught.
-            SeldavexServiceProvider.Resolve<IBusyCursorService>().StartBusy();
-            System.Diagnostics.Process.Start("devmgmt.msc");
+            // As with the sound panel, a failed launch is reported to the user.
+            try
+            {
+                SeldavexServiceProvider.Resolve<IBusyCursorService>().StartBusy();
+                System.Diagnostics.Process.Start("devmgmt.msc");
+            }
+            catch (Exception ex)
+            {
+                SuiteProps.WarningMessageBox(ex.Message);
+            }
         }
 
         private IEnumerable<string> CdDriveLeters()
