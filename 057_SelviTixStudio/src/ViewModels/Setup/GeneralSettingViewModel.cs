@@ -72,8 +72,8 @@ namespace SelviTix.Studio.ViewModels.Setup
       m_setups.Add(new LocalizationSetupViewModel(suiteSettings.LocalizationSettings, m_mainViewModel.Configuration));
       m_setups.Add(new ColorSetupViewModel(m_mainViewModel.SettingsManager.GetSetting<ColorSettings>()));
 
-      SelectedSetup = m_shownSetups.First();
       m_shownSetups.Update();
+      SelectedSetup = m_shownSetups.FirstOrDefault();
       OnPropertyChanged(nameof(ShownSetups));
 
       // Subscribed after the pages exist, so an access level change can refilter them.
