@@ -71,11 +71,12 @@ namespace SelviTix.Studio.ViewModels.Setup
             CanChangeAutoLogin = !CurrentUser.IsNoahUser && AccessManager.HighestAccessLevel > AccessLevel.User;
             CanChangeUser = !CurrentUser.IsNoahUser;
 
-            // Only these three commands depend on the selection and on access level, so only they
+            // Only these four commands depend on the selection or on access level, so only they
             // are re-evaluated here.
             m_createUserCommand.Update();
             m_deleteUserCommand.Update();
             m_modifyUserCommand.Update();
+            m_changeNoahUserCommand.Update();
         }
 
         public void RefreshUsers()
