@@ -117,9 +117,9 @@ namespace SelviTix.Studio.ViewModels
                     m_defaultAccessLevel = AccessManager.AccessSettings.DefaultNoahAccessLevel;
                     break;
                 case LoginViewMode.EditUser:
-                    m_highestAccessLevel = m_user.HighestAccessLevel;
-                    m_defaultAccessLevel = m_user.DefaultAccessLevel;
-                    IsUserHidden         = m_user.Hidden;
+                    m_highestAccessLevel = User.HighestAccessLevel;
+                    m_defaultAccessLevel = User.DefaultAccessLevel;
+                    IsUserHidden         = User.Hidden;
                     break;
             }
             
@@ -265,7 +265,7 @@ namespace SelviTix.Studio.ViewModels
                         SuiteProps.MessageBox((string)Resources.WrongPassword_String, MessageBoxButton.OK);
                     break;
                 case LoginViewMode.EditUser:
-                    var user = m_user;
+                    var user = User;
 
                     if (user == null)
                         return;
