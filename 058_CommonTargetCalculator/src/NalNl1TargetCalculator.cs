@@ -20,6 +20,7 @@ namespace Common.TargetCalculator
       private IList<GainPoint> m_reug;
       private double[] m_internalRecd;
       private double[] m_internalReur;
+      private static readonly object s_nalLibraryLock = new object();
       private static readonly short[] m_frequencies9 = {250, 500, 1000, 1500, 2000, 3000, 4000, 6000, 8000};
 
       private static readonly short[] m_frequencies19
@@ -230,7 +231,7 @@ namespace Common.TargetCalculator
          // and the RECD, REUR and REDD tables are set first and then read by the target call. The
          // whole sequence stays under one lock so that another calculator cannot change that state
          // in between.
-         lock (this)
+         lock (s_nalLibraryLock)
          {
             // A linear circuit is treated as one band with a crossover of 0. For other circuits
             // the array gets one more slot than there are crossover frequencies, because slot 0
@@ -270,7 +271,7 @@ namespace Common.TargetCalculator
             NalNl1Imports.SetRECDindiv(m_internalRecd);
             // The REUR is flagged as client data only when a measured REUG was supplied; otherwise
             // it is flagged as predicted.
-            NalNl1Imports.SetREURindiv(m_internalReur, m_reug != null ? CLIENT_DATA : PREDICTED_DATA, ConvertDateOfBirth(FittingSettings.FittingClientSettings.DateOfBirth), refOrd, ReferencePosition);
+            NalNl1Imports.SetREURindiv(m_internalReur, m_reug != null && m_reug.Any() ? CLIENT_DATA : PREDICTED_DATA, ConvertDateOfBirth(FittingSettings.FittingClientSettings.DateOfBirth), refOrd, ReferencePosition);
 
             switch (fittingCurveType)
             {

@@ -318,9 +318,9 @@ namespace Common.TargetCalculator
         if (m_internalReur == null)
           SetInternalReur();
 
-        // CLIENT_DATA is passed only when a REUG list is set. Otherwise m_internalReur holds the
-        // predicted curve.
-        NalNl2Imports.SetREURindiv(m_internalReur, m_reug != null ? CLIENT_DATA : PREDICTED_DATA, 
+        // CLIENT_DATA is passed only when a non-empty REUG list is set. Otherwise m_internalReur
+        // holds the predicted curve.
+        NalNl2Imports.SetREURindiv(m_internalReur, m_reug != null && m_reug.Any() ? CLIENT_DATA : PREDICTED_DATA, 
           dateOfBirth, orientation, position);  // REUR just filled in (either measured or predicted)
         NalNl2Imports.SetRECDh_indiv_NL2(m_internalRecd);  // RECD just filled in (either measured or predicted)
 
