@@ -34,6 +34,7 @@ namespace Common.TargetCalculator
     private IList<GainPoint> m_recd;
     private double[] m_internalRecd;
     private double[] m_internalReur;
+    private static readonly object s_libraryLock = new object();
     #endregion
 
     #region Constants
@@ -282,7 +283,7 @@ namespace Common.TargetCalculator
       // following NalNl2Imports calls. Client, bandwidth compressors, compression threshold,
       // speed, REUR, RECD and REDD must all be set before the target call in the switch, or the
       // target call would use values left from an earlier call.
-      lock (this)
+      lock (s_libraryLock)
       {
         // Set all parameters
         SetClient();
