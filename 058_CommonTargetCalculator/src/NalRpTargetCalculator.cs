@@ -65,7 +65,7 @@ namespace Common.TargetCalculator
 					{
 						// Extra term for severe loss. Example: a sum of 240 gives 0.05*240 +
 						// 0.2*60/3 = 16.
-						dSum = dSum = 0.05 * dSum + 0.2 * (dSum - 180) / 3;
+						dSum = dSum = 0.05 * dSum + 0.2 * Math.Max(0, dSum - 180) / 3;
 					}
 					else
 					{
