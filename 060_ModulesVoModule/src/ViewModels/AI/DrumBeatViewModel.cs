@@ -178,7 +178,7 @@ public class DrumBeatViewModel : PropertyChangeHelper
                 _ = await response.Content.ReadAsStringAsync();
             }
         }
-        catch (HttpRequestException)
+        catch (Exception ex) when (ex is HttpRequestException || ex is OperationCanceledException)
         {
             //no logging for this
         }
