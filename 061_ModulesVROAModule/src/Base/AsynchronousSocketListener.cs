@@ -89,7 +89,7 @@ namespace Modules.VROAModule.Base
                     }
                 }
             }
-            catch (ObjectDisposedException)
+            catch (Exception ex) when (ex is ObjectDisposedException || ex is SocketException)
             {
                 // Signal the main thread to continue.  
                 m_doneEvent.Set();
@@ -102,7 +102,13 @@ namespace Modules.VROAModule.Base
             {
                 workSocket = handler
             };
-            handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, OnSocketRead, state);
+            try
+            {
+                handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, OnSocketRead, state);
+            }
+            catch (SocketException)
+            {
+            }
 
             // Signal the main thread to continue.  
             m_doneEvent.Set();
@@ -134,7 +140,7 @@ namespace Modules.VROAModule.Base
                         if (index > 0)
                         {
                             var (methodName, parameters) = SplitData(content.Substring(0, index));
-                            if (methodName == "StudioVideoSync")
+                            if (methodName == "StudioVideoSync" && parameters != null)
                             {
                                 StudioVideoSync(parameters);
                             }
@@ -344,6 +350,7 @@ namespace Modules.VROAModule.Base
                 return !(socket.Poll(1, SelectMode.SelectRead) && socket.Available == 0);
             }
             catch (SocketException) { return false; }
+            catch (ObjectDisposedException) { return false; }
         }
     }
 }
