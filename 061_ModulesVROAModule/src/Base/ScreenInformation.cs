@@ -178,10 +178,10 @@ namespace Modules.VROAModule.Base
 		public bool Equals(ScreenInformation info) =>
 			this == info ||
 			(info != null && (Screen == info.Screen ||
-			ScreenName.Equals(info.ScreenName, StringComparison.InvariantCultureIgnoreCase)));
+			string.Equals(ScreenName, info.ScreenName, StringComparison.InvariantCultureIgnoreCase)));
 		public bool Equals(System.Windows.Forms.Screen screen) =>
 			Screen == screen ||
 			(screen != null && (Screen == screen ||
-			ScreenName.Equals(screen.DeviceName, StringComparison.InvariantCultureIgnoreCase)));
+			string.Equals(ScreenName, screen.DeviceName, StringComparison.InvariantCultureIgnoreCase)));
 	}
 }
