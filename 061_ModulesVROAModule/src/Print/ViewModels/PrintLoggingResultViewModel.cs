@@ -119,7 +119,11 @@ namespace Modules.VROAModule.Print.ViewModels
             m_loggingViewModel.HideExtraData = m_hideExtraData;
             m_loggingViewModel.FrequenciesFilter = SelectedFrequencies.Where(s => s.IsSelected).Select(f => f.Frequency).ToList();
             m_loggingViewModel.TransducersFilter = SelectedTransducers?.Where(s => s.IsSelected).Select(f => f.TransducerType).ToList();
-            m_loggingViewModel.EarsFilter = new List<Earside>(1){m_selectedEarside};
+            m_loggingViewModel.IsSplitByFrequency = m_isSplitByFrequency;
+            m_loggingViewModel.IsSplitByTransducer = m_isSplitByTransducer;
+            m_loggingViewModel.EarsFilter = m_selectedEarside == Earside.None
+                ? new List<Earside>(3){Earside.Left, Earside.Right, Earside.Both}
+                : new List<Earside>(1){m_selectedEarside};
         }
 
         private void UpdateSelectedFrequencies()
