@@ -24,6 +24,8 @@ namespace Modules.VROAModule.ViewModels.Setup
         private readonly VRAPlaylistManager m_playlistManager;
         private RewardVideoDTO m_reward;
         private IList<RewardVideoDTO> m_allVideoRewards;
+        private Uri m_savedVideoPath;
+        private string m_savedVideoName;
         #endregion
 
         #region Constructor
@@ -40,6 +42,8 @@ namespace Modules.VROAModule.ViewModels.Setup
                 m_reward = m_allVideoRewards.First(r => r.Equals(editReward));
             else
                 m_reward = new RewardVideoDTO();
+            m_savedVideoPath = m_reward.RewardVideoPathUri;
+            m_savedVideoName = m_reward.RewardVideoName;
 
 
             BrowseFolderCommand = new ManualCommand(BrowseFolder);
@@ -89,7 +93,15 @@ namespace Modules.VROAModule.ViewModels.Setup
                     m_allVideoRewards.Add(m_reward);
                 }
                 else
+                {
                     VRAPlaylistManager.ChangeReward(m_reward);
+                    m_savedVideoPath = m_reward.RewardVideoPathUri;
+                }
+            }
+            else if (!IsNew)
+            {
+                m_reward.RewardVideoPathUri = m_savedVideoPath;
+                m_reward.RewardVideoName = m_savedVideoName;
             }
             base.Close(buttonType);
         }
