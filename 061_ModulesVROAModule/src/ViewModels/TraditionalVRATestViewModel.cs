@@ -1045,7 +1045,7 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
         bool removed = curveData.Remove(curveData.First(n =>
                                                           n.Frequency == SignalChannel.Frequency && n.Level == SignalChannel.Level));
 
-        if (curveData.Count == 0)
+        if (curveData.Count == 0 && curveData.ExtraData == null)
         {
             DataSet.Remove(curveData);
         }
@@ -1107,6 +1107,13 @@ public class TraditionalVRATestViewModel : BaseVRATestViewModel, IAudiometryStor
 
     public void StorePoint(AudStatus status)
     {
+        // LogPoint stores a scoring result itself; any other result it only logs, so it is still
+        // stored below.
+        if (IsVRAStarted && IsLoggingEnabled && status.ToVRAResult().CanScore())
+        {
+            LogPoint(status.ToVRAResult());
+            return;
+        }
         Earside earside = Earside;
         if (SignalChannel.OutputChannel?.Transducer is { } transducer && transducer.Type.IsFF() && VRACommonSettings.ScoreAlwaysAsBinaural)
         {
