@@ -88,7 +88,7 @@ namespace Modules.VROAModule.ViewModels
                 }
             }
             // to a value
-            else if (value.GetType() == typeof(VRAResult))
+            else if (value?.GetType() == typeof(VRAResult))
             {
                 if (value is VRAResult point)
                 {
