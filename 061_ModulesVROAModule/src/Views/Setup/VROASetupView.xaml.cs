@@ -23,7 +23,7 @@ namespace Modules.VROAModule.Views.Setup
         }
 
         /// <summary>
-        /// Handled = true blocks the typed text, so input containing non-digits is let through and
+        /// Handled = true blocks the typed text, so input containing non-digits is blocked and
         /// digit input is blocked only when it parses to 1025..65534.
         /// </summary>
         internal void PortValidationTextBox(object sender, TextCompositionEventArgs e)
@@ -31,7 +31,7 @@ namespace Modules.VROAModule.Views.Setup
             Regex regex = new Regex("[^0-9]+");
             if (regex.IsMatch(e.Text))
             {
-                e.Handled = false;
+                e.Handled = true;
                 return;
             }
 
