@@ -38,14 +38,16 @@ namespace WDM
 
 		private void ReleaseOnDispose()
 		{
-			// The active slot is cleared even when another instance has since taken it.
-			WdmDevice.m_self = null;
+			// The active slot is cleared only while this instance holds it.
+			if (WdmDevice.m_self == this)
+				WdmDevice.m_self = null;
 			this.Close();
 		}
 
 		private void ReleaseOnFinalize()
 		{
-			WdmDevice.m_self = null;
+			if (WdmDevice.m_self == this)
+				WdmDevice.m_self = null;
 			this.Close();
 		}
 
@@ -215,9 +217,14 @@ namespace WDM
 		public unsafe bool HaveProperties(WdmDevice.PropPages page)
 		{
 			void* pDevice = this.m_pDevice;
+			if (pDevice == null)
+			{
+				GC.KeepAlive(this);
+				return false;
+			}
 			// Each page maps to one bit of the flag word at offset 364: source is bit 0, adjust
-			// bit 1, format bit 2, setup bit 3; e.g. 0x5 means source and format. The pointer is
-			// read without a null check, so Open must have succeeded first.
+			// bit 1, format bit 2, setup bit 3; e.g. 0x5 means source and format. Without an open
+			// device every page returns false.
 			int num = *(int*)((IntPtr)pDevice + 364);
 			WdmDevice.PropPages propPages = page;
 			bool flag = propPages <= WdmDevice.PropPages.propVideoFormat;
@@ -376,12 +383,14 @@ namespace WDM
 			bool flag = A_0;
 			if (flag)
 			{
-				WdmDevice.m_self = null;
+				if (WdmDevice.m_self == this)
+					WdmDevice.m_self = null;
 				this.Close();
 			}
 			else
 			{
-				WdmDevice.m_self = null;
+				if (WdmDevice.m_self == this)
+					WdmDevice.m_self = null;
 				this.Close();
 			}
 		}
