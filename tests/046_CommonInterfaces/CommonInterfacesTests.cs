@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using Common.Data.Shared;
 using Common.Interfaces.Core.Common;
+using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.JsonConverters;
@@ -47,6 +49,14 @@ namespace Tests.CommonInterfaces
         {
             string json = JsonConvert.SerializeObject(new Precise { Level = -2.25, Whole = 23.04, Points = new[] { 1.26, 2.0 } });
             Assert.Equal("{\"Level\":-2.3,\"Whole\":23,\"Points\":[1.3,2.0]}", json);
+        }
+
+        [Fact]
+        public void TheFullAddressJoinsBothStreetLinesWithACommaAndPutsTheTownOnTheNextLine()
+        {
+            var address = new Address { Address1 = "12 Main Street", Address2 = "Flat 3", City = "Springfield", ZipCode = "12345" };
+
+            Assert.Equal("12 Main Street, Flat 3" + Environment.NewLine + "Springfield 12345", address.GetFullAddress());
         }
 
         [Fact]
