@@ -134,6 +134,23 @@ namespace Tests.HitModule
         }
 
         [Fact]
+        public void TheModuleOpenedAgainOnAnotherDeviceListsItsTestsOnce()
+        {
+            using var studio = new StudioStart();
+            OpenHitTests(studio);
+
+            // The user picks the simulated device for HIT in the hardware selection, opens another
+            // module and then HIT again.
+            var selection = studio.Main.HardwareSelectionViewModel;
+            selection.HitHardware = selection.SimulatedHardware;
+            studio.SelectModule(ModuleId.Aud);
+            var hit = OpenHit(studio);
+
+            Assert.Same(selection.SimulatedHardware, hit.Hardware);
+            Assert.Equal(new[] { TestId.Hit, TestId.HitFitting, TestId.HitMPO }, hit.VisibleTests.Select(t => t.TestId).ToArray());
+        }
+
+        [Fact]
         public void TheToneSweepCalibrationFromTheModulesActionAfterAnOspl90TestTakesItsPointsAndEnds()
         {
             using var studio = new StudioStart();
