@@ -34,5 +34,18 @@ namespace Tests.SeldavexImcServerWrapper
             Assert.Equal(4, host.Command(IMCCommandEnum.ic_ShowSide, 0, "not a side"));
             Assert.Equal(IMCErrorType.UnableToGetDataFromDFM, host.Next<ErrorInfo>(e => true).ErrorType);
         }
+
+        [Fact]
+        public void ACommandTheWrapperDoesNotDispatchIsAnsweredByTheControlInTheSwitchedProtocol()
+        {
+            using var host = new FakeImcHost();
+            using var studio = new StudioStart { LocalImc = true };
+            studio.Start();
+            StudioStart.WaitFor(() => host.Server != null);
+            Assert.Equal(0, host.Command(IMCCommandEnum.oc_SetProtocolNo, (int)IMC2CmdParamProtocolNo.V2200));
+
+            // A command number the wrapper has no case for goes to the control, whose NotSupported reaches the host.
+            Assert.Equal((int)IMC2RetParam.NotSupported, host.Command((IMCCommandEnum)99));
+        }
     }
 }
