@@ -116,5 +116,18 @@ namespace Tests.ElvaNia
             processor.Redd = new List<GainPoint> { new GainPoint(500, 3), new GainPoint(1000, 6) };
             Assert.Equal(new double[] { 57, 59 }, processor.Y);
         }
+
+        [Fact]
+        public void ClearedReddNoLongerTakesTheOutputBack()
+        {
+            var processor = new LsmCurveProcessor(InterpolationMethod.Linear, 0,
+                new[] { new ProbePoint(500, 0, 60), new ProbePoint(1000, 0, 65) });
+            processor.Calculate();
+            processor.Redd = new List<GainPoint> { new GainPoint(500, 3), new GainPoint(1000, 6) };
+
+            processor.Redd = null;
+
+            Assert.Equal(new double[] { 60, 65 }, processor.Y);
+        }
     }
 }
