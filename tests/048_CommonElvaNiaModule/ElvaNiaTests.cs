@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Common.Data.Aud.Audiometry;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
@@ -6,6 +8,9 @@ using Common.ElvaNia.Module.ViewModels.Lsm;
 using Common.ElvaNia.Module.ViewModels.Rem;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
+using Common.SuiteTools;
+using Tests.CommonConfig;
+using Tests.Shims;
 using Xunit;
 
 namespace Tests.ElvaNia
@@ -73,6 +78,32 @@ namespace Tests.ElvaNia
             // Between 500 and 1000 Hz the spline stays within the rise it follows.
             var mid = System.Array.FindIndex(processor.X, x => x > 700 && x < 720);
             Assert.InRange(processor.Y[mid], 70, 80);
+        }
+    }
+
+    public class RemDataTableTests : TempFolderTests
+    {
+        public RemDataTableTests() : base("RemDataTable_") { }
+
+        [Fact]
+        public void ExportToAFolderThatIsGoneDoesNotThrow()
+        {
+            _ = new TestConfiguration(m_root).SettingsManager;
+            // The file the user picks in the save dialog (the test shim's): its folder does not exist.
+            var answer = Type.GetType("Microsoft.Win32.CommonDialog, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true).GetField("Answer");
+            var file = Path.Combine(m_root, "Gone", "rem.csv");
+            answer.SetValue(null, file);
+            try
+            {
+                var table = new RemDataTableViewModel(TestId.REUR, new IRemCurveViewModel[0], useDualPlot: false);
+                table.ExportCommand.Execute(null);
+            }
+            finally
+            {
+                answer.SetValue(null, null);
+                SuiteProps.Configuration = null;
+            }
+            Assert.False(File.Exists(file));
         }
     }
 
