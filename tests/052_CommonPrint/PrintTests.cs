@@ -71,6 +71,21 @@ namespace Tests.Print
         }
 
         [Fact]
+        public void RowTakesTheFirstOfTwoUnmaskedPointsAtOneFrequency()
+        {
+            // A threshold measured twice at 1000 Hz, neither time masked.
+            var curve = new AudiometryCurveData { Earside = Earside.Right, AudioMode = AudioMode.HL, ThresholdType = ThresholdType.Threshold };
+            curve.Add(new AudiometryDataPoint(1000, 30));
+            curve.Add(new AudiometryDataPoint(1000, 40));
+
+            var row = new PrintAudiometryTableLineViewModel(curve, s_columns, false, false);
+
+            // The row is built, with the curve's first point at 1000 Hz in its column.
+            Assert.Equal(4, row.Points.Count);
+            Assert.Equal((int?)curve.First(p => p.Frequency == 1000).Level, row.Points[2].Level);
+        }
+
+        [Fact]
         public void LevelsRoundHalfAwayFromZero()
         {
             var curve = new AudiometryCurveData { Earside = Earside.Left, AudioMode = AudioMode.HL, ThresholdType = ThresholdType.Threshold };
