@@ -102,6 +102,27 @@ namespace Tests.OtoAccess
         }
 
         [Fact]
+        public void ReloadingTheClientReadsItsStoredSessionsAgain()
+        {
+            AtlasDatabase.CreateWithoutTerminating(ApplicationGuid);
+            var atlasSession = new Patient(new PatientRow { Id = 8 }).GetInstance<AtlasSession>();
+            atlasSession.ModuleId = new Guid("2B0A6A49-5B06-4E15-9F2D-AFC4E3F144C4");
+            var stored = new OtoAccessSession(ModuleId.Imp, Earside.Left);
+            stored.Add(new TympDataSet { new TympCurveData { ProbeFrequency = 226, Compliance = 0.5 } });
+            DataSetConverter.PopulateAction(stored, atlasSession);
+            var patient = new PatientRecord { Id = 8, UniqueId = Guid.NewGuid(), FirstName = "Eva", LastName = "Lind" };
+            patient.StoredSessions.Add(atlasSession);
+            IClient client = new OtoAccessClient(patient);
+            Assert.Single(client.Sessions);
+
+            // The client is read again, as the program does when it shows its data.
+            Assert.True(client.Load());
+
+            var session = Assert.Single(client.Sessions);
+            Assert.Equal((ModuleId.Imp, Earside.Left), (session.ModuleId, session.Earside));
+        }
+
+        [Fact]
         public void ConnectingWithoutASignedInUserLeavesTheDatabaseUnconnected()
         {
             IOtoAccessHelper helper = new OtoAccessHelper();
