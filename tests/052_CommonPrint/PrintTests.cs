@@ -12,6 +12,10 @@ using Common.Print.Resources;
 using Common.Print.ViewModels.Aud.Audiometry;
 using Common.Print.ViewModels.Aud.Speech;
 using Common.Print.ViewModels.Impedance;
+using Common.Print.ViewModels.Rem;
+using Common.SuiteTools;
+using Newtonsoft.Json.Converters;
+using Tests.Shims;
 using Xunit;
 using Resources = Common.Localization.Properties.Resources;
 
@@ -178,6 +182,32 @@ namespace Tests.Print
             Assert.False(string.IsNullOrEmpty(MacroResources.cfull));
             Assert.False(string.IsNullOrEmpty(MacroResources.audSessionDate));
             Assert.False(string.IsNullOrEmpty(MacroResources.voSessionTime));
+        }
+    }
+
+    [Collection(StudioStart.Collection)]
+    public class RemPrintTests
+    {
+        [Fact]
+        public void ARemGraphTurnedToSplIsPrintedInSplFromItsSavedTemplate()
+        {
+            using var studio = new StudioStart();
+            studio.Start("Demo");
+            studio.NewClient();
+            var graph = new RemPrintElementViewModel { Earside = Earside.Right };
+            graph.Load(false);
+            graph.TestId = TestId.REUR;
+            graph.ToggleCurveTypeCommand.Execute(null);
+            Assert.Equal(RemCurveType.Spl, graph.RemCurveType);
+
+            // Saved and read back with the template's flags, then loaded as the print loads it.
+            var path = System.IO.Path.Combine(studio.Root, "graph.json");
+            Assert.True(JsonTools.Save(graph, path, JsonTools.Flags.Independent | JsonTools.Flags.Indent, new StringEnumConverter()));
+            var printed = new RemPrintElementViewModel();
+            Assert.True(JsonTools.Load(printed, path, JsonTools.Flags.ThrowException, new StringEnumConverter()));
+            printed.Sessions = studio.Main.Sessions;
+            printed.Load(true);
+            Assert.Equal((TestId.REUR, RemCurveType.Spl), (printed.TestId, printed.RemCurveType));
         }
     }
 }
