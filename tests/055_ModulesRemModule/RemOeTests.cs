@@ -43,5 +43,25 @@ namespace Tests.RemModule
             Assert.NotEmpty(drawn.Levels);
             Assert.All(drawn.Levels, l => Assert.Equal(10, l, 1));
         }
+
+        [Fact]
+        public void AnOpenEarRunAfterAnOcclusionCurveWaitsForItsOwnClosedEarRun()
+        {
+            using var studio = new StudioStart();
+            studio.Start("Demo");
+            studio.NewClient();
+            var rem = (RemViewModel)((Module)studio.SelectModule(ModuleId.Rem)).ViewModel;
+            var oe = rem.OETestViewModel;
+            rem.SelectedTest = oe;
+            rem.Earside = Earside.Right;
+            foreach (var start in new[] { oe.StartOpenEarCommand, oe.StartCloseEarCommand, oe.StartOpenEarCommand })
+            {
+                start.Execute(null);
+                StudioStart.WaitFor(() => !oe.IsRunning);
+            }
+
+            // The second open-ear run is pending: only the first pair made a curve.
+            Assert.Single(rem.Session[Earside.Right.Index()].OfType<OcclusionDataSet>().Single());
+        }
     }
 }
