@@ -77,5 +77,21 @@ namespace Tests.RemModule
             var predicted = rem.GetTargetCalculator(Earside.Right.Index()).CalculateTarget(FittingCurveType.PredictedRecd);
             Assert.Equal(predicted.Select(p => Math.Round(p.Gain, 6)), Recd(rem, Earside.Right));
         }
+    
+        [Fact]
+        public void ARecdTestWhoseCouplerWasMeasuredWithoutStoringItsDataClearsItsData()
+        {
+            using var studio = new StudioStart();
+            studio.Start("Demo");
+            studio.NewClient();
+            var rem = (RemViewModel)((Module)studio.SelectModule(ModuleId.Rem)).ViewModel;
+            rem.RemSettings.RecdSettings.StoreCouplerData = false;
+            rem.SelectedTest = rem.RecdTestViewModel;
+            MeasureRecd(rem, rem.RecdTestViewModel.StartCouplerCommand, Earside.Right, 10);
+
+            // The coupler's calibration is kept without its points; the test's Clear reads it again.
+            rem.RecdTestViewModel.ClearData();
+            Assert.Empty(rem.RecdTestViewModel.VisibleRemCurves);
+        }
     }
 }
