@@ -351,5 +351,17 @@ namespace Tests.RemModule
             curve.Clear();
             Assert.False(curve.GetMinMaxRms(out _, out _, out _));
         }
+
+        [Fact]
+        public void StatusGivesTheNegativePeakInDecibelsBelowFullScaleLikeThePositiveOne()
+        {
+            var curve = new SamplingCurveViewModel();
+            var graph = new SamplingGraphViewModel(Earside.Right, curve);
+
+            curve.Points = new[] { new SampleStreamPoint(0, 0.5, 0.6), new SampleStreamPoint(1, -0.5, -0.8) };
+
+            // Peaks of -0.8 and 0.6 are 20 log 0.8 and 20 log 0.6 dB: both below full scale.
+            Assert.StartsWith($"Min: {-1.9:F1}\u2009dB, Max: {-4.4:F1}\u2009dB", graph.StatusInfoText);
+        }
     }
 }
