@@ -103,6 +103,15 @@ namespace Tests.CommonTargetCalculator
         }
 
         [Fact]
+        public void NalRpSevereLossTermNeverLowersTheTargetWhenOnlyThe2000HzThresholdIsOver95()
+        {
+            // Sum 140 <= 180: X = 0.05 * 140 = 7, the extra term adds nothing; 100 dB at 2000 Hz picks row 1.
+            var target = Reig(FittingPrescriptionType.NalRp, DataSet(Audiogram((500, 20), (1000, 20), (2000, 100), (4000, 100))));
+
+            AssertTarget(target, (500, 7 + 6.2 - 8 + 3), (1000, 7 + 6.2 + 1), (2000, 7 + 31 - 1 - 2), (4000, 7 + 31 - 2 - 2));
+        }
+
+        [Fact]
         public void BergerDividesByTheFrequencyFactorAndSkipsFrequenciesOutsideItsTable()
         {
             var target = Reig(FittingPrescriptionType.Berger, DataSet(Audiogram((500, 40), (1000, 48), (1250, 50), (2000, 60), (4000, 57))));
