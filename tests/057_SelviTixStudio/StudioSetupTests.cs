@@ -56,6 +56,22 @@ namespace Tests.SelviTixStudio
         }
 
         [Fact]
+        public void TheDatabasePageStaysShownToAUserWhoMaySeeOnlyItsNoahSection()
+        {
+            var main = m_studio.Start();
+            main.ShowSetupCommand.Execute(null);
+            var database = main.GeneralSettingViewModel.ShownSetups.OfType<DatabaseSetupViewModel>().Single();
+            database.AccessLevel = AccessLevel.Administrator;
+            database.NOAHAccessLevel = AccessLevel.User;
+
+            Assert.True(main.AccessManager.TryToSetAccessLevel(AccessLevel.User));
+
+            Assert.False(database.IsDbShown);
+            Assert.True(database.IsNoahShown);
+            Assert.Contains(database, main.GeneralSettingViewModel.ShownSetups);
+        }
+
+        [Fact]
         public void TheGeneralRowOfTheExportDialogExportsTheGeneralSettingsWhichAnImportBringsBack()
         {
             var main = m_studio.Start();
