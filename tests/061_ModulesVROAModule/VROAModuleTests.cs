@@ -202,6 +202,30 @@ namespace Tests.VROAModule
         }
 
         [Fact]
+        public void ThePrintedLogShowsEveryEarWhenNoneIsChosenAndKeepsItsSplit()
+        {
+            var dataSet = new VROADataSet(TestId.TraditionalVRA);
+            var curve = dataSet.CreateCurve();
+            curve.ExtraData = new TraditionalVRATestViewModel.VRALogData
+            {
+                Points = new List<TraditionalVRATestViewModel.VRAPoint>
+                {
+                    new TraditionalVRATestViewModel.VRAPoint { Earside = Earside.Left, Frequency = 500, Level = 30, Result = VRAResult.Response, CreatedTime = 1 },
+                    new TraditionalVRATestViewModel.VRAPoint { Earside = Earside.Both, Frequency = 1000, Level = 40, Result = VRAResult.Response, CreatedTime = 2 },
+                },
+            };
+            dataSet.Add(curve);
+            var session = new Common.Data.Common.SimpleSession(ModuleId.VROA, Earside.Both);
+            session.Add(dataSet);
+
+            // The element's stored choices (no ear chosen, split by frequency) come before its sessions.
+            var print = new Modules.VROAModule.Print.ViewModels.PrintLoggingResultViewModel { IsSplitByFrequency = true };
+            print.Sessions = new List<Common.Interfaces.Data.ISession> { session };
+            var shown = (VRALoggingViewModel)print.GetType().GetField("m_loggingViewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(print);
+            Assert.Equal(new[] { "Left 500 Hz", "Both 1000 Hz" }, shown.Groups.Select(g => g.Title));
+        }
+
+        [Fact]
         public void AnOldNoSoundTrialCountBecomesTheNearestPercentage()
         {
             var settings = new VROASettings();
