@@ -34,6 +34,7 @@ namespace Common.TargetCalculator
     private IList<GainPoint> m_recd;
     private double[] m_internalRecd;
     private double[] m_internalReur;
+    private static readonly object s_libraryLock = new object();
     #endregion
 
     #region Constants
@@ -282,7 +283,7 @@ namespace Common.TargetCalculator
       // following NalNl2Imports calls. Client, bandwidth compressors, compression threshold,
       // speed, REUR, RECD and REDD must all be set before the target call in the switch, or the
       // target call would use values left from an earlier call.
-      lock (this)
+      lock (s_libraryLock)
       {
         // Set all parameters
         SetClient();
@@ -318,9 +319,9 @@ namespace Common.TargetCalculator
         if (m_internalReur == null)
           SetInternalReur();
 
-        // CLIENT_DATA is passed only when a REUG list is set. Otherwise m_internalReur holds the
-        // predicted curve.
-        NalNl2Imports.SetREURindiv(m_internalReur, m_reug != null ? CLIENT_DATA : PREDICTED_DATA, 
+        // CLIENT_DATA is passed only when a non-empty REUG list is set. Otherwise m_internalReur
+        // holds the predicted curve.
+        NalNl2Imports.SetREURindiv(m_internalReur, m_reug != null && m_reug.Any() ? CLIENT_DATA : PREDICTED_DATA, 
           dateOfBirth, orientation, position);  // REUR just filled in (either measured or predicted)
         NalNl2Imports.SetRECDh_indiv_NL2(m_internalRecd);  // RECD just filled in (either measured or predicted)
 

@@ -12,6 +12,10 @@ using Common.Print.Resources;
 using Common.Print.ViewModels.Aud.Audiometry;
 using Common.Print.ViewModels.Aud.Speech;
 using Common.Print.ViewModels.Impedance;
+using Common.Print.ViewModels.Rem;
+using Common.SuiteTools;
+using Newtonsoft.Json.Converters;
+using Tests.Shims;
 using Xunit;
 using Resources = Common.Localization.Properties.Resources;
 
@@ -68,6 +72,21 @@ namespace Tests.Print
             Assert.Null(row.Points[1].Level);
             Assert.Null(row.Points[2].Status);
             Assert.Contains(Resources.Masking_String, row.Label);
+        }
+
+        [Fact]
+        public void RowTakesTheFirstOfTwoUnmaskedPointsAtOneFrequency()
+        {
+            // A threshold measured twice at 1000 Hz, neither time masked.
+            var curve = new AudiometryCurveData { Earside = Earside.Right, AudioMode = AudioMode.HL, ThresholdType = ThresholdType.Threshold };
+            curve.Add(new AudiometryDataPoint(1000, 30));
+            curve.Add(new AudiometryDataPoint(1000, 40));
+
+            var row = new PrintAudiometryTableLineViewModel(curve, s_columns, false, false);
+
+            // The row is built, with the curve's first point at 1000 Hz in its column.
+            Assert.Equal(4, row.Points.Count);
+            Assert.Equal((int?)curve.First(p => p.Frequency == 1000).Level, row.Points[2].Level);
         }
 
         [Fact]
@@ -163,6 +182,32 @@ namespace Tests.Print
             Assert.False(string.IsNullOrEmpty(MacroResources.cfull));
             Assert.False(string.IsNullOrEmpty(MacroResources.audSessionDate));
             Assert.False(string.IsNullOrEmpty(MacroResources.voSessionTime));
+        }
+    }
+
+    [Collection(StudioStart.Collection)]
+    public class RemPrintTests
+    {
+        [Fact]
+        public void ARemGraphTurnedToSplIsPrintedInSplFromItsSavedTemplate()
+        {
+            using var studio = new StudioStart();
+            studio.Start("Demo");
+            studio.NewClient();
+            var graph = new RemPrintElementViewModel { Earside = Earside.Right };
+            graph.Load(false);
+            graph.TestId = TestId.REUR;
+            graph.ToggleCurveTypeCommand.Execute(null);
+            Assert.Equal(RemCurveType.Spl, graph.RemCurveType);
+
+            // Saved and read back with the template's flags, then loaded as the print loads it.
+            var path = System.IO.Path.Combine(studio.Root, "graph.json");
+            Assert.True(JsonTools.Save(graph, path, JsonTools.Flags.Independent | JsonTools.Flags.Indent, new StringEnumConverter()));
+            var printed = new RemPrintElementViewModel();
+            Assert.True(JsonTools.Load(printed, path, JsonTools.Flags.ThrowException, new StringEnumConverter()));
+            printed.Sessions = studio.Main.Sessions;
+            printed.Load(true);
+            Assert.Equal((TestId.REUR, RemCurveType.Spl), (printed.TestId, printed.RemCurveType));
         }
     }
 }
