@@ -57,12 +57,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 
 			m_srtCalculator.PropertyChanged += OnSrtCalculatorPropertyChanged;
 
-			// ReSharper disable once UseDeconstruction
-			SymbolKey key = SymbolKeyExtensions.Create(SpeechCurveData.Earside, false, 
-				SpeechCurveData.TransducerData?.Transducer?.Type,
-				SpeechCurveData.ThresholdType,
-				AudStatus.Tested,
-				SpeechCurveData.IsAided);
+			SymbolKey key = CreateSymbolKey();
 
 			// ReSharper disable once PossibleInvalidOperationException
 			m_lineColor = srtCurveViewModel.Color ?? m_symbolManager.GetSymbol(key)?.LineColor;
@@ -82,16 +77,24 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 
 		#region Private Methods
 
+		/// <summary>
+		/// The symbol key of this curve: its ear side, transducer type, threshold type and aided state.
+		/// </summary>
+		private SymbolKey CreateSymbolKey()
+		{
+			// ReSharper disable once UseDeconstruction
+			return SymbolKeyExtensions.Create(SpeechCurveData.Earside, false,
+				SpeechCurveData.TransducerData?.Transducer?.Type,
+				SpeechCurveData.ThresholdType,
+				AudStatus.Tested,
+				SpeechCurveData.IsAided);
+		}
+
 		private void OnSymbolManagerPropertyChanged(object sender, PropertyChangedEventArgs args)
 		{
 			if (args.PropertyName == nameof(ISymbolManager.CurrentSymbolSet))
 			{
-				// ReSharper disable once UseDeconstruction
-				SymbolKey key = SymbolKeyExtensions.Create(SpeechCurveData.Earside, false,
-					SpeechCurveData.TransducerData?.Transducer?.Type,
-					SpeechCurveData.ThresholdType,
-					AudStatus.Tested,
-					SpeechCurveData.IsAided);
+				SymbolKey key = CreateSymbolKey();
 
 				UnMaskedSymbol = m_symbolManager.GetSymbolUI(key);
 				// Black is used when the new symbol set has no symbol for this key.
@@ -214,12 +217,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 			{
 				case nameof(SpeechRecognitionCurveData.TransducerData):
 					// The symbols are keyed on the transducer type, so they are made anew.
-					// ReSharper disable once UseDeconstruction
-					SymbolKey key = SymbolKeyExtensions.Create(SpeechCurveData.Earside, false,
-						SpeechCurveData.TransducerData?.Transducer?.Type,
-						SpeechCurveData.ThresholdType,
-						AudStatus.Tested,
-						SpeechCurveData.IsAided);
+					SymbolKey key = CreateSymbolKey();
 					UnMaskedSymbol = m_symbolManager.GetSymbolUI(key);
 					MaskedSymbol = m_symbolManager.GetSymbolUI(key.AddIsMasked(true));
 					OnPropertyChanged(nameof(AudioSymbol));
