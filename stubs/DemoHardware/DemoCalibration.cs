@@ -1,5 +1,5 @@
 // Stand-in for the audiometer calibration memory of the measuring device (no device is rebuilt). The
-// demo device has the transducers of the simulated device (013); for each it keeps what a
+// demo device has the transducers of the simulated device (Hardware.SimulatedHardware); for each it keeps what a
 // calibration stores: the level of each ear, signal and frequency, the calibration time, the room
 // conditions, impedance, standard and serials. They are kept in the file Calibration\Cache\Demo.cal
 // under the configuration's data path, so they are read back when the device is opened again. A
@@ -21,7 +21,7 @@ using Seldavex.MvvmTools.Helpers.Implementations;
 
 namespace Hardware.DemoHardware
 {
-  // The simulated device's storage (013), in the device's own file, of transducers that keep their levels.
+  // The simulated device's storage (Hardware.SimulatedHardware), in the device's own file, of transducers that keep their levels.
   internal class DemoCalibrationStorage : SimulatedAudCalibrationStorage
   {
     public DemoCalibrationStorage(string deviceId) : base(deviceId)

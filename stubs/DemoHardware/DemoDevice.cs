@@ -1,6 +1,6 @@
 // Stand-in for a measuring device (audiometer, REM and HIT unit); no device is rebuilt. The demo
 // device is no simulated device and runs in demo mode: for Aud it offers what the simulated device
-// (013) offers, the audiometer, here with the tinnitus capability, and its transducers, whose
+// (Hardware.SimulatedHardware) offers, the audiometer, here with the tinnitus capability, and its transducers, whose
 // calibrations it keeps (DemoCalibration.cs: in the file Calibration\Cache\Demo.cal under the
 // configuration's data path), and for REM, LSM and HIT an output control and an FFT control. What
 // the output control's speaker plays is what the device's microphones hear: its level spread over

@@ -1,8 +1,8 @@
-/* Stand-in for NAL-NL2.dll, the native NAL-NL2 prescription library that 058's NalNl2Imports calls:
+/* Stand-in for NAL-NL2.dll, the native NAL-NL2 prescription library that Common.TargetCalculator's NalNl2Imports calls:
  * outside code that cannot be had. It is NOT the NAL-NL2 method: it exports the entry points that
  * the calculator calls, with their arguments, and computes every value from what it is given with
  * the stand-in rule of nal_rule.h. Built by gcc into bin/NAL-NL2.dll (an ELF file under the
- * DllImport name) when not building on Windows (058's project). */
+ * DllImport name) when not building on Windows (Common.TargetCalculator's project). */
 #include "nal_rule.h"
 
 int setBWC(int channels, double *crossOver) { nal.channels = channels; return 0; }

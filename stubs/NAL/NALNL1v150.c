@@ -1,9 +1,9 @@
-/* Stand-in for NALNL1v150.dll, the native NAL-NL1 prescription library that 058's NalNl1Imports
+/* Stand-in for NALNL1v150.dll, the native NAL-NL1 prescription library that Common.TargetCalculator's NalNl1Imports
  * calls: outside code that cannot be had. It is NOT the NAL-NL1 method: it exports the entry points
  * that the calculator calls, with their arguments (thresholds as whole dB, bool as a 4-byte int),
  * and computes every value from what it is given with the stand-in rule of nal_rule.h. Built by gcc
  * into bin/NALNL1v150.dll (an ELF file under the DllImport name) when not building on Windows
- * (058's project). */
+ * (Common.TargetCalculator's project). */
 #include "nal_rule.h"
 
 /* The whole-dB 9-band thresholds as the rule's levels (999 stays 999). */

@@ -2,7 +2,7 @@
 // C++/CLI parts point at these types; they carry the names, nested types and members the managed code
 // uses, and no behaviour.
 
-// Types that the SPL meter library's Module1 (part 014) points at: the meter, its serial port,
+// Types that the SPL meter library's Module1 (SplMeter) points at: the meter, its serial port,
 // registry and log classes, and MFC.
 
 public unsafe struct CSPLMeter

@@ -2,7 +2,7 @@
 // C++/CLI parts point at these types; they carry the names, nested types and members the managed code
 // uses, and no behaviour.
 
-// The native audiometer front end that ClrService (part 049) reports to.
+// The native audiometer front end that ClrService (StudioAudiometerApi) reports to.
 public unsafe struct CStudioActiveAUD
 {
     public void OnConnectionChange(bool isOpened) => throw new System.NotSupportedException();

@@ -1,4 +1,4 @@
-// Declaration-only stand-in for native C++ types of the WREM device (064), not rebuilt: the
+// Declaration-only stand-in for native C++ types of the WREM device (Hardware.WREMHardware), not rebuilt: the
 // decompiled C++/CLI part points at these types; they carry the names, nested types and members the
 // managed code uses, and no behaviour.
 

@@ -1,5 +1,5 @@
 /*
- * Stand-in for svroa.dll, the VROA test engine that 062's NativeMethods calls (outside native code
+ * Stand-in for svroa.dll, the VROA test engine that Modules.VROA.VROAWrapper's NativeMethods calls (outside native code
  * that no registry serves; the real engine runs the test with the child's client app over the
  * network). It is NOT the engine's method and has no child's responses: it runs from the host's
  * calls alone, with this rule:

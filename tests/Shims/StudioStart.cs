@@ -192,7 +192,7 @@ namespace Tests.Shims
                 Configuration.SettingsManager.GetSetting<HardwareSettings>().AlwaysShowHardwareSelector = true;
             Main.Activate();
             Dialogs.Answer = answer;
-            // The host's target rules (016's statics) take the target manager they find once a process:
+            // The host's target rules (Common.Imc's statics) take the target manager they find once a process:
             // as in a process of its own, this start's host finds this start's.
             if (LocalImc)
                 typeof(Common.Imc.ImcExternalTargetCalculator).TypeInitializer.Invoke(null, null);
@@ -271,7 +271,7 @@ namespace Tests.Shims
             Main.SelectedModule = null;
             if (LocalImc)
             {
-                // The local IMC link (NoahControl's, on 045's remoting channel) is made once a process: the next start makes its own.
+                // The local IMC link (NoahControl's, on Seldavex.Imc.ServerWrapper's remoting channel) is made once a process: the next start makes its own.
                 typeof(NoahControl).GetField("m_localImcServerWrapper", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
                 if (ChannelServices.GetChannel("tcp") is IChannel channel)
                     ChannelServices.UnregisterChannel(channel);

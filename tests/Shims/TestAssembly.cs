@@ -54,7 +54,7 @@ namespace Tests.Shims
     /// (also with title, buttons and icon), which shows nothing;
     /// Keyboard.IsKeyDown and Keyboard.Modifiers; the arrow and pen cursors and UI property metadata,
     /// which the mouse cursor helper registers and sets, and the wait cursor that the busy cursor service
-    /// sets; the document types of 018's JournalData (an empty document).
+    /// sets; the document types of Common.Data's JournalData (an empty document).
     /// It is called by MonoTestFramework, before any test type is loaded. WindowsBase is Mono's own,
     /// completed by Shims/Mono.
     /// </summary>
