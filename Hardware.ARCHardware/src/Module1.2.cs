@@ -102,8 +102,7 @@ internal partial class Module1
     [SecuritySafeCritical]
     internal static unsafe Guid ToGuid(_GUID* guid)
     {
-        Guid result = new Guid((uint)(*(int*)guid), *(ushort*)((nint)guid + 4), *(ushort*)((nint)guid + 6), *(byte*)((nint)guid + 8), *(byte*)((nint)guid + 9), *(byte*)((nint)guid + 10), *(byte*)((nint)guid + 11), *(byte*)((nint)guid + 12), *(byte*)((nint)guid + 13), *(byte*)((nint)guid + 14), *(byte*)((nint)guid + 15));
-        return result;
+        return new Guid((uint)(*(int*)guid), *(ushort*)((nint)guid + 4), *(ushort*)((nint)guid + 6), *(byte*)((nint)guid + 8), *(byte*)((nint)guid + 9), *(byte*)((nint)guid + 10), *(byte*)((nint)guid + 11), *(byte*)((nint)guid + 12), *(byte*)((nint)guid + 13), *(byte*)((nint)guid + 14), *(byte*)((nint)guid + 15));
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -111,8 +110,7 @@ internal partial class Module1
     {
         // Reasons 0 and 1 come from the native entry point, and managed code must not run during
         // them.
-        uint reason = __scrt_native_dllmain_reason;
-        switch (reason)
+        switch (__scrt_native_dllmain_reason)
         {
             case 0:
             case 1:
@@ -232,14 +230,14 @@ internal partial class Module1
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [SecurityCritical]
     [PrePrepareMethod]
-    internal static void OnModuleUninitialize(object A_0, EventArgs A_1)
+    internal static void OnModuleUninitialize(object sender, EventArgs e)
     {
         // The Exchange lets only one caller through even when several unload events fire.
         if (initialized != 0 && Interlocked.Exchange(ref uninitialized, 1) == 0)
         {
             // Decrement first; RunAppExitCallback may throw, but the final cleanup still depends
             // on this being the last reference.
-            bool lastReference = Interlocked.Decrement(ref aa) == 0;
+            bool lastReference = Interlocked.Decrement(ref moduleRefCount) == 0;
             RunAppExitCallback();
             if (lastReference)
             {
@@ -255,7 +253,7 @@ internal partial class Module1
     {
         try
         {
-            bool lastReference = Interlocked.Decrement(ref aa) == 0;
+            bool lastReference = Interlocked.Decrement(ref moduleRefCount) == 0;
             RunAppExitCallback();
             if (lastReference)
             {
@@ -306,7 +304,7 @@ internal partial class Module1
             }
             finally
             {
-                Interlocked.Increment(ref aa);
+                Interlocked.Increment(ref moduleRefCount);
                 counted = true;
             }
             cd(support);
@@ -588,10 +586,10 @@ internal partial class Module1
             IntPtr block = Marshal.AllocHGlobal(128);
             unsafe
             {
-                aq = (delegate*<void>*)EncodePointer(block.ToPointer());
-                av = aq;
+                exitListBegin = (delegate*<void>*)EncodePointer(block.ToPointer());
+                exitListEnd = exitListBegin;
             }
-            ar = 32u;
+            exitListSize = 32u;
             result = 1;
         }
         return result;

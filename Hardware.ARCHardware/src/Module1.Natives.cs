@@ -9,7 +9,7 @@ internal partial class Module1
 {
 	// C runtime start-up state
 	[FixedAddressValueType]
-	internal static int aa;
+	internal static int moduleRefCount;
 
 	[FixedAddressValueType]
 	internal static bool ad;
@@ -18,13 +18,13 @@ internal partial class Module1
 	internal static bool ag;
 
 	[FixedAddressValueType]
-	internal unsafe static delegate*<void>* aq;
+	internal unsafe static delegate*<void>* exitListBegin;
 
 	[FixedAddressValueType]
-	internal static uint ar;
+	internal static uint exitListSize;
 
 	[FixedAddressValueType]
-	internal unsafe static delegate*<void>* av;
+	internal unsafe static delegate*<void>* exitListEnd;
 
 	[FixedAddressValueType]
 	internal static bool x;
