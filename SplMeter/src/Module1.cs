@@ -28,13 +28,12 @@ internal partial class Module1
 
 	internal static unsafe uint FormatMessage(uint dwFlags, void* lpSource, uint dwMessageId, uint dwLanguageId, char* lpBuffer, uint nSize, sbyte** Arguments)
 	{
-		return FormatMessageW(dwFlags, lpSource, dwMessageId, dwLanguageId, lpBuffer, nSize, (sbyte**)Arguments);
+		return FormatMessageW(dwFlags, lpSource, dwMessageId, dwLanguageId, lpBuffer, nSize, Arguments);
 	}
 
 	internal static unsafe void* arh(uint nSize)
 	{
-		void* p = @new(nSize);
-		return p;
+		return @new(nSize);
 	}
 
 	internal static unsafe void ari(void* p)
@@ -57,31 +56,30 @@ internal partial class Module1
 
 	internal static unsafe bool arx(CPixLog* h, int LogMask)
 	{
-		int num;
+		int enabled;
 		if ((*(int*)((IntPtr)h + 4) & LogMask) == 0)
 		{
-			num = 0;
+			enabled = 0;
 		}
 		else
 		{
-			num = 1;
+			enabled = 1;
 		}
-		return (byte)num != 0;
+		return (byte)enabled != 0;
 	}
 
 	internal static unsafe int ary(CPixLog* h, int LogMask, bool DoEnable)
 	{
-		int num = *(int*)((IntPtr)h + 4);
-		int result = num;
+		int previousMask = *(int*)((IntPtr)h + 4);
 		if (DoEnable)
 		{
-			*(int*)((IntPtr)h + 4) = num | LogMask;
+			*(int*)((IntPtr)h + 4) = previousMask | LogMask;
 		}
 		else
 		{
-			*(int*)((IntPtr)h + 4) = ~LogMask & num;
+			*(int*)((IntPtr)h + 4) = ~LogMask & previousMask;
 		}
-		return result;
+		return previousMask;
 	}
 
 	internal static unsafe uint asa(TPurgeInfo* Info)
@@ -129,17 +127,17 @@ internal partial class Module1
 
 	internal static uint _MallocaComputeSize(uint _Size)
 	{
-		uint num = _Size + 8;
-		int num2;
-		if (num > _Size)
+		uint sizeWithMarker = _Size + 8;
+		int size;
+		if (sizeWithMarker > _Size)
 		{
-			num2 = (int)num;
+			size = (int)sizeWithMarker;
 		}
 		else
 		{
-			num2 = 0;
+			size = 0;
 		}
-		return (uint)num2;
+		return (uint)size;
 	}
 
 	internal static unsafe void ase(CSingleLock* h)
@@ -184,8 +182,7 @@ internal partial class Module1
 
 	internal static int HRESULT_FROM_WIN32(uint x)
 	{
-		uint num = (((int)x > 0) ? (x & 0xFFFFu | 0x80070000u) : x);
-		return (int)num;
+		return (int)(((int)x > 0) ? (x & 0xFFFFu | 0x80070000u) : x);
 	}
 
 	internal static unsafe int asm(CCriticalSection* h)
@@ -193,8 +190,7 @@ internal partial class Module1
 		if (InitializeCriticalSectionAndSpinCount((_RTL_CRITICAL_SECTION*)((IntPtr)h + 8), 0u) == 0)
 		{
 			uint lastError = GetLastError();
-			uint num = (((int)lastError <= 0) ? lastError : (lastError & 0xFFFFu | 0x80070000u));
-			return (int)num;
+			return (int)(((int)lastError <= 0) ? lastError : (lastError & 0xFFFFu | 0x80070000u));
 		}
 		return 0;
 	}
@@ -215,10 +211,10 @@ internal partial class Module1
 
 	internal static unsafe HKEY__* asr(CPixRegistry* h, HKEY__* Handle, uint Mask)
 	{
-		HKEY__* result = (HKEY__*)(nint)(*(int*)((IntPtr)h + 4));
+		HKEY__* previousHandle = (HKEY__*)(nint)(*(int*)((IntPtr)h + 4));
 		*(int*)((IntPtr)h + 4) = (int)(nint)Handle;
 		*(int*)((IntPtr)h + 8) = (int)Mask;
-		return result;
+		return previousHandle;
 	}
 
 	internal static unsafe void ast(CPixRegistry* h, char* CompanyName, char* AppKey)
@@ -234,56 +230,54 @@ internal partial class Module1
 
 	internal static unsafe bool atd(CPixRegistry* h, char* Section, char* Entry, char* Value)
 	{
-		int num;
+		int status;
 		if (Entry == null)
 		{
-			HKEY__* hKey = asu(h, false);
-			if ((IntPtr)hKey == IntPtr.Zero)
+			HKEY__* appKey = asu(h, false);
+			if ((IntPtr)appKey == IntPtr.Zero)
 			{
 				return false;
 			}
-			num = RegDeleteKeyW((HKEY__*)(void*)hKey, Section);
-			RegCloseKey((HKEY__*)(void*)hKey);
+			status = RegDeleteKeyW(appKey, Section);
+			RegCloseKey(appKey);
 		}
 		else if (Value == null)
 		{
-			HKEY__* hKey2 = asv(h, Section, false);
-			if ((IntPtr)hKey2 == IntPtr.Zero)
+			HKEY__* sectionKey = asv(h, Section, false);
+			if ((IntPtr)sectionKey == IntPtr.Zero)
 			{
 				return false;
 			}
-			num = RegDeleteValueW((HKEY__*)(void*)hKey2, Entry);
-			RegCloseKey((HKEY__*)(void*)hKey2);
+			status = RegDeleteValueW(sectionKey, Entry);
+			RegCloseKey(sectionKey);
 		}
 		else
 		{
-			HKEY__* hKey3 = asv(h, Section, false);
+			HKEY__* sectionKey = asv(h, Section, false);
 			if (*(int*)((IntPtr)h + 20) != 0)
 			{
 				return false;
 			}
-			num = RegSetValueExW((HKEY__*)(void*)hKey3, Entry, 0u, 1u, (byte*)Value, (uint)(lstrlenW(Value) * 2 + 2));
-			RegCloseKey((HKEY__*)(void*)hKey3);
+			status = RegSetValueExW(sectionKey, Entry, 0u, 1u, (byte*)Value, (uint)(lstrlenW(Value) * 2 + 2));
+			RegCloseKey(sectionKey);
 		}
-		int num2 = num;
-		*(int*)((IntPtr)h + 20) = num2;
-		return (byte)((num == 0) ? 1 : 0) != 0;
+		*(int*)((IntPtr)h + 20) = status;
+		return (byte)((status == 0) ? 1 : 0) != 0;
 	}
 
 	internal static unsafe bool ate(CPixRegistry* h, char* Section, char* Entry, void* pData, int Size)
 	{
 		if (Size != 0 && pData != null)
 		{
-			HKEY__* hKey = asv(h, Section, false);
-			if ((IntPtr)hKey == IntPtr.Zero)
+			HKEY__* sectionKey = asv(h, Section, false);
+			if ((IntPtr)sectionKey == IntPtr.Zero)
 			{
 				return false;
 			}
-			int num = RegSetValueExW((HKEY__*)(void*)hKey, Entry, 0u, 3u, (byte*)pData, (uint)Size);
-			RegCloseKey((HKEY__*)(void*)hKey);
-			int num2 = num;
-			*(int*)((IntPtr)h + 20) = num2;
-			return (byte)((num == 0) ? 1 : 0) != 0;
+			int status = RegSetValueExW(sectionKey, Entry, 0u, 3u, (byte*)pData, (uint)Size);
+			RegCloseKey(sectionKey);
+			*(int*)((IntPtr)h + 20) = status;
+			return (byte)((status == 0) ? 1 : 0) != 0;
 		}
 		if (Entry == null)
 		{
@@ -303,20 +297,20 @@ internal partial class Module1
 
 	internal static unsafe bool ati(CPixRegistry* h, char* Section)
 	{
-		HKEY__* hKey = asv(h, Section, true);
-		int num;
-		if ((IntPtr)hKey == IntPtr.Zero)
+		HKEY__* sectionKey = asv(h, Section, true);
+		int exists;
+		if ((IntPtr)sectionKey == IntPtr.Zero)
 		{
-			num = 0;
+			exists = 0;
 		}
 		else
 		{
-			num = 1;
+			exists = 1;
 		}
-		bool result = (byte)num != 0;
-		if ((HKEY__*)(void*)hKey != null)
+		bool result = (byte)exists != 0;
+		if (sectionKey != null)
 		{
-			RegCloseKey((HKEY__*)(void*)hKey);
+			RegCloseKey(sectionKey);
 		}
 		return result;
 	}
@@ -325,56 +319,56 @@ internal partial class Module1
 	{
 		if (Entry == null)
 		{
-			HKEY__* hKey = asv(h, Section, true);
-			int num;
-			if ((IntPtr)hKey == IntPtr.Zero)
+			HKEY__* sectionKey = asv(h, Section, true);
+			int exists;
+			if ((IntPtr)sectionKey == IntPtr.Zero)
 			{
-				num = 0;
+				exists = 0;
 			}
 			else
 			{
-				num = 1;
+				exists = 1;
 			}
-			bool result = (byte)num != 0;
-			if ((HKEY__*)(void*)hKey != null)
+			bool result = (byte)exists != 0;
+			if (sectionKey != null)
 			{
-				RegCloseKey((HKEY__*)(void*)hKey);
+				RegCloseKey(sectionKey);
 			}
 			return result;
 		}
-		int num2;
+		int hasValue;
 		if (asw(h, Section, Entry, null) == 0)
 		{
-			num2 = 0;
+			hasValue = 0;
 		}
 		else
 		{
-			num2 = 1;
+			hasValue = 1;
 		}
-		return (byte)num2 != 0;
+		return (byte)hasValue != 0;
 	}
 
 	internal static unsafe bool atk(CPixRegistry* h, char* FromSection, char* ToSection)
 	{
-		HKEY__* hKey = asv(h, FromSection, true);
-		HKEY__* hKey2 = asv(h, ToSection, false);
-		int num;
-		if ((IntPtr)hKey != IntPtr.Zero && (IntPtr)hKey2 != IntPtr.Zero && SHCopyKeyW((HKEY__*)(void*)hKey, null, (HKEY__*)(void*)hKey2, 0u) == 0)
+		HKEY__* fromKey = asv(h, FromSection, true);
+		HKEY__* toKey = asv(h, ToSection, false);
+		int copied;
+		if ((IntPtr)fromKey != IntPtr.Zero && (IntPtr)toKey != IntPtr.Zero && SHCopyKeyW(fromKey, null, toKey, 0u) == 0)
 		{
-			num = 1;
+			copied = 1;
 		}
 		else
 		{
-			num = 0;
+			copied = 0;
 		}
-		bool result = (byte)num != 0;
-		if ((HKEY__*)(void*)hKey != null)
+		bool result = (byte)copied != 0;
+		if (fromKey != null)
 		{
-			RegCloseKey((HKEY__*)(void*)hKey);
+			RegCloseKey(fromKey);
 		}
-		if ((HKEY__*)(void*)hKey2 != null)
+		if (toKey != null)
 		{
-			RegCloseKey((HKEY__*)(void*)hKey2);
+			RegCloseKey(toKey);
 		}
 		return result;
 	}
@@ -391,15 +385,15 @@ internal partial class Module1
 
 	internal static unsafe cx* atp(cx* h, cx* _Right)
 	{
-		bc* ptr = _Right->_Myend;
+		bc* myend = _Right->_Myend;
 		_Right->_Myend = null;
-		bc* ptr2 = _Right->_Mylast;
+		bc* mylast = _Right->_Mylast;
 		_Right->_Mylast = null;
-		bc* ptr3 = _Right->_Myfirst;
+		bc* myfirst = _Right->_Myfirst;
 		_Right->_Myfirst = null;
-		h->_Myfirst = ptr3;
-		h->_Mylast = ptr2;
-		h->_Myend = ptr;
+		h->_Myfirst = myfirst;
+		h->_Mylast = mylast;
+		h->_Myend = myend;
 		return h;
 	}
 
@@ -428,11 +422,10 @@ internal partial class Module1
 
 	internal static unsafe bc* atv(cx* h, bc* n)
 	{
-		uint num = (uint)h->_Mylast;
-		if ((int)num == (int)(nint)h->_Myend)
+		uint mylast = (uint)h->_Mylast;
+		if ((int)mylast == (int)(nint)h->_Myend)
 		{
-			int num2 = (int)num;
-			return aug(h, num2, n);
+			return aug(h, (int)mylast, n);
 		}
 		return auf(h, n);
 	}
@@ -509,9 +502,8 @@ internal partial class Module1
 	{
 		btc(h->_Mylast, n);
 		bc* mylast = h->_Mylast;
-		bc* result = mylast;
 		h->_Mylast = (bc*)((IntPtr)mylast + 4);
-		return result;
+		return mylast;
 	}
 
 	internal static unsafe cy* auh(cy* _Arg)
@@ -534,10 +526,10 @@ internal partial class Module1
 		btn(_Ptr);
 	}
 
-	internal static unsafe void* aul(bc* h, uint A_0)
+	internal static unsafe void* aul(bc* h, uint flags)
 	{
 		btn(h);
-		if ((A_0 & 1u) != 0)
+		if ((flags & 1u) != 0)
 		{
 			delete(h, 4u);
 		}
@@ -550,18 +542,18 @@ internal partial class Module1
 
 	internal static unsafe uint aup(cx* h, uint _Newsize)
 	{
-		uint num = (uint)((int)h->_Myend - (int)h->_Myfirst >> 2);
-		uint val = auq(h);
-		uint val2 = num >> 1;
-		if (num > val - val2)
+		uint capacity = (uint)((int)h->_Myend - (int)h->_Myfirst >> 2);
+		uint maxSize = auq(h);
+		uint half = capacity >> 1;
+		if (capacity > maxSize - half)
 		{
-			return val;
+			return maxSize;
 		}
-		uint num2 = val2 + num;
+		uint grown = half + capacity;
 		uint result;
-		if (num2 >= _Newsize)
+		if (grown >= _Newsize)
 		{
-			result = num2;
+			result = grown;
 		}
 		else
 		{
@@ -622,8 +614,7 @@ internal partial class Module1
 
 	internal static unsafe uint* ava(uint* _Left, uint* _Right)
 	{
-		uint* result = ((*_Right >= *_Left) ? _Left : _Right);
-		return result;
+		return (*_Right >= *_Left) ? _Left : _Right;
 	}
 
 	internal static unsafe bc* avb(dd* h)
@@ -635,10 +626,10 @@ internal partial class Module1
 
 	internal static unsafe void avc(dd* h)
 	{
-		bc* ptr = (bc*)(nint)(*(int*)((IntPtr)h + 4));
-		for (bc* ptr2 = (bc*)(nint)(*(int*)h); (IntPtr)ptr2 != (IntPtr)ptr; ptr2 = (bc*)((IntPtr)ptr2 + 4))
+		bc* last = (bc*)(nint)(*(int*)((IntPtr)h + 4));
+		for (bc* current = (bc*)(nint)(*(int*)h); (IntPtr)current != (IntPtr)last; current = (bc*)((IntPtr)current + 4))
 		{
-			btn(ptr2);
+			btn(current);
 		}
 	}
 
@@ -656,19 +647,19 @@ internal partial class Module1
 		{
 			avy();
 		}
-		uint num = _Count << 2;
+		uint bytes = _Count << 2;
 		void* result;
-		if (num == 0)
+		if (bytes == 0)
 		{
 			result = null;
 		}
-		else if (num >= 4096)
+		else if (bytes >= 4096)
 		{
-			result = avm(num);
+			result = avm(bytes);
 		}
 		else
 		{
-			result = @new(num);
+			result = @new(bytes);
 		}
 		return (bc*)result;
 	}
@@ -724,17 +715,17 @@ internal partial class Module1
 
 	internal static unsafe void* avm(uint _Bytes)
 	{
-		uint num = _Bytes + 35;
-		if (num <= _Bytes)
+		uint paddedBytes = _Bytes + 35;
+		if (paddedBytes <= _Bytes)
 		{
 			avy();
 		}
-		void* ptr = @new(num);
-		if (ptr != null)
+		void* block = @new(paddedBytes);
+		if (block != null)
 		{
-			void* result = (void*)((uint)((byte*)ptr + 35) & 4294967264u);
-			*(((int*)result) - 1) = (int)(nint)ptr;
-			return result;
+			void* aligned = (void*)((uint)((byte*)block + 35) & 4294967264u);
+			*(((int*)aligned) - 1) = (int)(nint)block;
+			return aligned;
 		}
 		_invalid_parameter_noinfo_noreturn();
 		return null;
@@ -821,16 +812,16 @@ internal partial class Module1
 
 	internal static unsafe bool awq(CPixSerialPort* h)
 	{
-		int num;
+		int isOpen;
 		if (*(int*)((IntPtr)h + 40) == -1)
 		{
-			num = 0;
+			isOpen = 0;
 		}
 		else
 		{
-			num = 1;
+			isOpen = 1;
 		}
-		return (byte)num != 0;
+		return (byte)isOpen != 0;
 	}
 
 	internal static unsafe void awr(CPixSerialPort* h)
@@ -862,19 +853,19 @@ internal partial class Module1
 
 	internal static unsafe void axm(CPixSerialPort* h, int ReadTimeout, int WriteTimeout)
 	{
-		int num;
+		int wasRunning;
 		if (*(int*)((IntPtr)h + 76) == 0)
 		{
-			num = 0;
+			wasRunning = 0;
 		}
 		else
 		{
-			num = 1;
+			wasRunning = 1;
 		}
 		axh(h);
 		*(int*)((IntPtr)h + 156) = ReadTimeout;
 		*(int*)((IntPtr)h + 160) = WriteTimeout;
-		if ((byte)num != 0)
+		if ((byte)wasRunning != 0)
 		{
 			axg(h);
 		}
@@ -882,74 +873,74 @@ internal partial class Module1
 
 	internal static unsafe void axo(CPixSerialPort* h)
 	{
-		uint num = (uint)(*(int*)((IntPtr)h + 40));
-		int num2;
-		if (num != uint.MaxValue)
+		uint port = (uint)(*(int*)((IntPtr)h + 40));
+		int isOpen;
+		if (port != uint.MaxValue)
 		{
-			num2 = 1;
+			isOpen = 1;
 		}
 		else
 		{
-			num2 = 0;
+			isOpen = 0;
 		}
-		if ((byte)num2 != 0)
+		if ((byte)isOpen != 0)
 		{
-			EscapeCommFunction(num, 6u);
+			EscapeCommFunction(port, 6u);
 			axq(h, true, true);
 			CloseHandle((uint)(*(int*)((IntPtr)h + 40)));
 			*(int*)((IntPtr)h + 40) = -1;
 		}
-		uint num3 = (uint)(*(int*)((IntPtr)h + 108));
-		if (num3 != 0)
+		uint handleAt108 = (uint)(*(int*)((IntPtr)h + 108));
+		if (handleAt108 != 0)
 		{
-			CloseHandle(num3);
+			CloseHandle(handleAt108);
 		}
-		uint num4 = (uint)(*(int*)((IntPtr)h + 128));
-		if (num4 != 0)
+		uint handleAt128 = (uint)(*(int*)((IntPtr)h + 128));
+		if (handleAt128 != 0)
 		{
-			CloseHandle(num4);
+			CloseHandle(handleAt128);
 		}
-		uint num5 = (uint)(*(int*)((IntPtr)h + 148));
-		if (num5 != 0)
+		uint handleAt148 = (uint)(*(int*)((IntPtr)h + 148));
+		if (handleAt148 != 0)
 		{
-			CloseHandle(num5);
+			CloseHandle(handleAt148);
 		}
 	}
 
 	internal static unsafe void axw(CPixSerialPort* h, int Rx, int Tx)
 	{
-		uint num = (uint)(*(int*)((IntPtr)h + 40));
-		int num2;
-		if (num != uint.MaxValue)
+		uint port = (uint)(*(int*)((IntPtr)h + 40));
+		int isOpen;
+		if (port != uint.MaxValue)
 		{
-			num2 = 1;
+			isOpen = 1;
 		}
 		else
 		{
-			num2 = 0;
+			isOpen = 0;
 		}
-		if ((byte)num2 != 0)
+		if ((byte)isOpen != 0)
 		{
-			SetupComm(num, (uint)Rx, (uint)Tx);
+			SetupComm(port, (uint)Rx, (uint)Tx);
 		}
 	}
 
 	internal static unsafe void axz(CPixSerialPort* h, int Mode)
 	{
-		bool flag = (byte)((Mode == 1) ? 1 : 0) != 0;
-		if ((flag ? 1 : 0) != *(byte*)((IntPtr)h + 180))
+		bool buffered = (byte)((Mode == 1) ? 1 : 0) != 0;
+		if ((buffered ? 1 : 0) != *(byte*)((IntPtr)h + 180))
 		{
-			int num;
+			int wasRunning;
 			if (*(int*)((IntPtr)h + 76) == 0)
 			{
-				num = 0;
+				wasRunning = 0;
 			}
 			else
 			{
-				num = 1;
+				wasRunning = 1;
 			}
 			axh(h);
-			if (flag)
+			if (buffered)
 			{
 				if (*(int*)((IntPtr)h + 184) == 0)
 				{
@@ -959,16 +950,16 @@ internal partial class Module1
 			}
 			else
 			{
-				uint num2 = (uint)(*(int*)((IntPtr)h + 184));
-				if (num2 != 0)
+				uint buffer = (uint)(*(int*)((IntPtr)h + 184));
+				if (buffer != 0)
 				{
-					delete((void*)num2, 0u);
+					delete((void*)buffer, 0u);
 					*(int*)((IntPtr)h + 184) = 0;
 				}
 				*(int*)((IntPtr)h + 188) = 0;
 			}
-			*(sbyte*)((IntPtr)h + 180) = (sbyte)(flag ? 1 : 0);
-			if ((byte)num != 0)
+			*(sbyte*)((IntPtr)h + 180) = (sbyte)(buffered ? 1 : 0);
+			if ((byte)wasRunning != 0)
 			{
 				axg(h);
 			}
@@ -981,31 +972,31 @@ internal partial class Module1
 
 	internal static unsafe bool ayc(CPixSerialPort* h)
 	{
-		int num;
+		int done;
 		uint hObject = (uint)(*(int*)((IntPtr)h + 152));
 		if (hObject != 0 && WaitForSingleObject(hObject, 0u) == 258)
 		{
-			num = 0;
+			done = 0;
 		}
 		else
 		{
-			num = 1;
+			done = 1;
 		}
-		return (byte)num != 0;
+		return (byte)done != 0;
 	}
 
 	internal static unsafe bool ayd(CPixSerialPort* h, void* Buffer, int Size, bool Wait, int Timeout, int* SizeRead)
 	{
-		int num;
+		int isOpen;
 		if (*(int*)((IntPtr)h + 40) == -1)
 		{
-			num = 0;
+			isOpen = 0;
 		}
 		else
 		{
-			num = 1;
+			isOpen = 1;
 		}
-		if ((byte)num == 0)
+		if ((byte)isOpen == 0)
 		{
 			return false;
 		}
@@ -1034,31 +1025,31 @@ internal partial class Module1
 
 	internal static unsafe bool ayf(CPixSerialPort* h, void* Buffer, int Size, bool Wait, int Timeout)
 	{
-		int num;
+		int isOpen;
 		if (*(int*)((IntPtr)h + 40) == -1)
 		{
-			num = 0;
+			isOpen = 0;
 		}
 		else
 		{
-			num = 1;
+			isOpen = 1;
 		}
-		if ((byte)num == 0)
+		if ((byte)isOpen == 0)
 		{
 			return false;
 		}
 		ayg(h, Timeout);
-		int num2;
+		int done;
 		uint hObject = (uint)(*(int*)((IntPtr)h + 152));
 		if (hObject != 0 && WaitForSingleObject(hObject, 0u) == 258)
 		{
-			num2 = 0;
+			done = 0;
 		}
 		else
 		{
-			num2 = 1;
+			done = 1;
 		}
-		if ((byte)num2 != 0)
+		if ((byte)done != 0)
 		{
 			return false;
 		}
@@ -1075,46 +1066,46 @@ internal partial class Module1
 
 	internal static unsafe void aym(CPixSerialPort* h, int Hansdhake, _DCB* Dcb)
 	{
-		_DCB* ptr;
+		_DCB* dcb;
 		if (Dcb != null)
 		{
-			ptr = Dcb;
+			dcb = Dcb;
 		}
 		else
 		{
-			ptr = (_DCB*)((IntPtr)h + 8);
+			dcb = (_DCB*)((IntPtr)h + 8);
 		}
-		*(int*)((IntPtr)ptr + 8) = (int)((uint)(*(int*)((IntPtr)ptr + 8) & -9005) | 0x1010u);
-		*(sbyte*)((IntPtr)ptr + 21) = 0;
-		*(sbyte*)((IntPtr)ptr + 22) = 0;
-		*(short*)((IntPtr)ptr + 14) = 0;
-		*(short*)((IntPtr)ptr + 16) = 0;
-		*(sbyte*)((IntPtr)ptr + 23) = 0;
-		*(sbyte*)((IntPtr)ptr + 24) = 0;
-		*(sbyte*)((IntPtr)ptr + 25) = 0;
+		*(int*)((IntPtr)dcb + 8) = (int)((uint)(*(int*)((IntPtr)dcb + 8) & -9005) | 0x1010u);
+		*(sbyte*)((IntPtr)dcb + 21) = 0;
+		*(sbyte*)((IntPtr)dcb + 22) = 0;
+		*(short*)((IntPtr)dcb + 14) = 0;
+		*(short*)((IntPtr)dcb + 16) = 0;
+		*(sbyte*)((IntPtr)dcb + 23) = 0;
+		*(sbyte*)((IntPtr)dcb + 24) = 0;
+		*(sbyte*)((IntPtr)dcb + 25) = 0;
 		switch (Hansdhake)
 		{
 		case 1:
-			*(int*)((IntPtr)ptr + 8) = *(int*)((IntPtr)ptr + 8) | 0x300;
-			*(sbyte*)((IntPtr)ptr + 21) = 17;
-			*(sbyte*)((IntPtr)ptr + 22) = 19;
-			*(short*)((IntPtr)ptr + 14) = 16;
-			*(short*)((IntPtr)ptr + 16) = 16;
+			*(int*)((IntPtr)dcb + 8) = *(int*)((IntPtr)dcb + 8) | 0x300;
+			*(sbyte*)((IntPtr)dcb + 21) = 17;
+			*(sbyte*)((IntPtr)dcb + 22) = 19;
+			*(short*)((IntPtr)dcb + 14) = 16;
+			*(short*)((IntPtr)dcb + 16) = 16;
 			break;
 		case 2:
-			*(int*)((IntPtr)ptr + 8) = (int)((uint)(*(int*)((IntPtr)ptr + 8) & -4129) | 0x201Cu);
+			*(int*)((IntPtr)dcb + 8) = (int)((uint)(*(int*)((IntPtr)dcb + 8) & -4129) | 0x201Cu);
 			break;
 		}
-		int num;
+		int isOpen;
 		if (*(int*)((IntPtr)h + 40) == -1)
 		{
-			num = 0;
+			isOpen = 0;
 		}
 		else
 		{
-			num = 1;
+			isOpen = 1;
 		}
-		if ((byte)num != 0)
+		if ((byte)isOpen != 0)
 		{
 			if ((IntPtr)Dcb == IntPtr.Zero)
 			{
@@ -1130,16 +1121,16 @@ internal partial class Module1
 
 	internal static unsafe void ayt(std.eu* h)
 	{
-		CPixSerialPort.CEnum* ptr = *(CPixSerialPort.CEnum**)h;
-		CPixSerialPort.CEnum* ptr2 = *(CPixSerialPort.CEnum**)((IntPtr)h + 4);
-		if ((IntPtr)ptr != (IntPtr)ptr2)
+		CPixSerialPort.CEnum* current = *(CPixSerialPort.CEnum**)h;
+		CPixSerialPort.CEnum* last = *(CPixSerialPort.CEnum**)((IntPtr)h + 4);
+		if ((IntPtr)current != (IntPtr)last)
 		{
 			do
 			{
-				ayr(ptr);
-				ptr = (CPixSerialPort.CEnum*)((IntPtr)ptr + 16);
+				ayr(current);
+				current = (CPixSerialPort.CEnum*)((IntPtr)current + 16);
 			}
-			while ((IntPtr)ptr != (IntPtr)ptr2);
+			while ((IntPtr)current != (IntPtr)last);
 			*(int*)((IntPtr)h + 4) = *(int*)h;
 		}
 	}
@@ -1180,11 +1171,10 @@ internal partial class Module1
 
 	internal static unsafe CPixSerialPort.CEnum* aza(std.eu* h, CPixSerialPort.CEnum* n)
 	{
-		uint num = (uint)(*(int*)((IntPtr)h + 4));
-		if ((int)num == *(int*)((IntPtr)h + 8))
+		uint mylast = (uint)(*(int*)((IntPtr)h + 4));
+		if ((int)mylast == *(int*)((IntPtr)h + 8))
 		{
-			int num2 = (int)num;
-			return azf(h, num2, n);
+			return azf(h, (int)mylast, n);
 		}
 		return aze(h, n);
 	}
@@ -1208,15 +1198,14 @@ internal partial class Module1
 	{
 		ayq(*(CPixSerialPort.CEnum**)((IntPtr)h + 4), n);
 		CPixSerialPort.CEnum* mylast = *(CPixSerialPort.CEnum**)((IntPtr)h + 4);
-		CPixSerialPort.CEnum* result = mylast;
 		*(CPixSerialPort.CEnum**)((IntPtr)h + 4) = (CPixSerialPort.CEnum*)((IntPtr)mylast + 16);
-		return result;
+		return mylast;
 	}
 
-	internal static unsafe void* azg(CPixSerialPort.CEnum* h, uint A_0)
+	internal static unsafe void* azg(CPixSerialPort.CEnum* h, uint flags)
 	{
 		ayr(h);
-		if ((A_0 & 1u) != 0)
+		if ((flags & 1u) != 0)
 		{
 			delete(h, 16u);
 		}
