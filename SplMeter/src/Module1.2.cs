@@ -7,18 +7,17 @@ internal partial class Module1
 	{
 		// Growth rule for 16-byte elements: capacity grows by half, never below the requested size
 		// and never past the maximum. Capacity 10 asked for 11 gives 15; asked for 20 it gives 20.
-		uint num = (uint)(*(int*)((nint)h + 8) - *(int*)h >> 4);
-		uint num2 = azl(h);
-		uint num3 = num >> 1;
-		// Written as num > max - num/2 so the test itself cannot overflow the way num + num/2
-		// could.
-		if (num > num2 - num3)
+		uint capacity = (uint)(*(int*)((nint)h + 8) - *(int*)h >> 4);
+		uint maxSize = azl(h);
+		uint half = capacity >> 1;
+		// Written as capacity > max - capacity/2 so the test itself cannot overflow the way
+		// capacity + capacity/2 could.
+		if (capacity > maxSize - half)
 		{
-			return num2;
+			return maxSize;
 		}
-		uint num4 = num3 + num;
-		uint result = ((num4 >= _Newsize) ? num4 : _Newsize);
-		return result;
+		uint grown = half + capacity;
+		return (grown >= _Newsize) ? grown : _Newsize;
 	}
 
 	internal static unsafe uint azl(std.eu* h)
@@ -71,8 +70,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe CPixSerialPort.CEnum* azv(std.ez* h)
 	{
-		CPixSerialPort.CEnum* result = (CPixSerialPort.CEnum*)((*(int*)h = *(int*)((nint)h + 4)));
-		return result;
+		return (CPixSerialPort.CEnum*)((*(int*)h = *(int*)((nint)h + 4)));
 	}
 
 	/// <summary>
@@ -110,10 +108,10 @@ internal partial class Module1
 		{
 			avy();
 		}
-		uint num = _Count * 16;
+		uint bytes = _Count * 16;
 		// Requests of 4096 bytes or more take the avm path and smaller ones go to @new. A zero
 		// count allocates nothing and yields null.
-		void* result = ((num.CompareTo(0u) == 0) ? null : ((num >= 4096) ? avm(num) : @new(num)));
+		void* result = ((bytes.CompareTo(0u) == 0) ? null : ((bytes >= 4096) ? avm(bytes) : @new(bytes)));
 		return (CPixSerialPort.CEnum*)result;
 	}
 
@@ -175,8 +173,7 @@ internal partial class Module1
 	internal static unsafe HWND__* bai(CWnd* h)
 	{
 		// A null window yields a null handle instead of reading the field at offset 32.
-		HWND__* result = ((h != null) ? (HWND__*)(*(int*)((nint)h + 32)) : null);
-		return result;
+		return (h != null) ? (HWND__*)(*(int*)((nint)h + 32)) : null;
 	}
 
 	internal static unsafe uint baj(CWinThread* h)
@@ -231,13 +228,13 @@ internal partial class Module1
 	internal static unsafe CPixDllResourceManager* bar(CPixDllResourceManager* h, HINSTANCE__* HInstance, uint IDD)
 	{
 		*(int*)h = (int)HInstance;
-		int num = *(int*)((nint)AfxGetModuleState() + 12);
-		*(int*)((nint)h + 4) = num;
+		int previous = *(int*)((nint)AfxGetModuleState() + 12);
+		*(int*)((nint)h + 4) = previous;
 		*(int*)((nint)h + 8) = (int)IDD;
-		int num2 = *(int*)h;
-		if (num2 != num)
+		int instance = *(int*)h;
+		if (instance != previous)
 		{
-			*(int*)((nint)AfxGetModuleState() + 12) = num2;
+			*(int*)((nint)AfxGetModuleState() + 12) = instance;
 			if (aba == null)
 			{
 				aba = *(int*)((nint)h + 4);
@@ -252,10 +249,10 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void bas(CPixDllResourceManager* h)
 	{
-		int num = *(int*)((nint)h + 4);
-		if (*(int*)h != num && aba == null)
+		int saved = *(int*)((nint)h + 4);
+		if (*(int*)h != saved && aba == null)
 		{
-			*(int*)((nint)AfxGetModuleState() + 12) = num;
+			*(int*)((nint)AfxGetModuleState() + 12) = saved;
 		}
 	}
 
@@ -265,17 +262,16 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void bat(CPixDllResourceManager* h, [MarshalAs(UnmanagedType.U1)] bool Local)
 	{
-		int num;
+		int handle;
 		if (Local)
 		{
-			num = *(int*)h;
+			handle = *(int*)h;
 		}
 		else
 		{
-			num = *(int*)((nint)h + 4);
+			handle = *(int*)((nint)h + 4);
 		}
-		int num2 = num;
-		*(int*)((nint)AfxGetModuleState() + 12) = num2;
+		*(int*)((nint)AfxGetModuleState() + 12) = handle;
 	}
 
 	/// <summary>
@@ -285,37 +281,37 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe char* strstri(char* mains, char* subs)
 	{
-		int num = 0;
-		ushort num2 = *(ushort*)mains;
-		if (num2 == 0)
+		int index = 0;
+		ushort current = *(ushort*)mains;
+		if (current == 0)
 		{
 			return null;
 		}
-		int num3 = char.ToLowerInvariant(*subs);
-		char* ptr2 = mains;
+		int firstLower = char.ToLowerInvariant(*subs);
+		char* candidate = mains;
 		while (true)
 		{
-			int num4 = 0;
-			if (char.ToLowerInvariant((char)num2) == num3)
+			int matched = 0;
+			if (char.ToLowerInvariant((char)current) == firstLower)
 			{
-				char* ptr3 = subs;
-				char* ptr = ptr2;
+				char* sub = subs;
+				char* main = candidate;
 				do
 				{
-					if (*(ushort*)((nint)ptr3 + 2) == 0)
+					if (*(ushort*)((nint)sub + 2) == 0)
 					{
-						return (char*)(num * 2 + (nint)mains);
+						return (char*)(index * 2 + (nint)mains);
 					}
-					ptr = (char*)((nint)ptr + 2);
-					num4 = num4 + 1;
-					ptr3 = (char*)(num4 * 2 + (nint)subs);
+					main = (char*)((nint)main + 2);
+					matched = matched + 1;
+					sub = (char*)(matched * 2 + (nint)subs);
 				}
-				while (char.ToLowerInvariant(*ptr) == char.ToLowerInvariant(*ptr3));
+				while (char.ToLowerInvariant(*main) == char.ToLowerInvariant(*sub));
 			}
-			num = num + 1;
-			ptr2 = (char*)(num * 2 + (nint)mains);
-			num2 = *(ushort*)ptr2;
-			if (num2 == 0)
+			index = index + 1;
+			candidate = (char*)(index * 2 + (nint)mains);
+			current = *(ushort*)candidate;
+			if (current == 0)
 			{
 				return null;
 			}
@@ -329,7 +325,7 @@ internal partial class Module1
 	internal static unsafe void* memmem(void* haystack, uint haystack_len, void* needle, uint needle_len)
 	{
 		// Last start position at which the whole needle still fits.
-		sbyte* ptr = (sbyte*)((nint)haystack - (int)needle_len + (int)haystack_len);
+		sbyte* lastStart = (sbyte*)((nint)haystack - (int)needle_len + (int)haystack_len);
 		if (needle_len == 0)
 		{
 			return haystack;
@@ -338,40 +334,40 @@ internal partial class Module1
 		{
 			return null;
 		}
-		sbyte* ptr2 = (sbyte*)haystack;
-		if ((nuint)(nint)haystack <= (nuint)(nint)ptr)
+		sbyte* candidate = (sbyte*)haystack;
+		if ((nuint)(nint)haystack <= (nuint)(nint)lastStart)
 		{
-			sbyte* ptr4;
-			uint num;
+			sbyte* needleCursor;
+			uint remaining;
 			while (true)
 			{
-				if (*ptr2 == *(sbyte*)needle)
+				if (*candidate == *(sbyte*)needle)
 				{
-					num = needle_len - 1;
-					ptr4 = (sbyte*)((nint)needle + 1);
-					if (num == 0)
+					remaining = needle_len - 1;
+					needleCursor = (sbyte*)((nint)needle + 1);
+					if (remaining == 0)
 					{
-						return ptr2;
+						return candidate;
 					}
-					byte b = *(byte*)(ptr2 + 1);
-					byte b2 = *(byte*)(nint)ptr4;
+					byte b = *(byte*)(candidate + 1);
+					byte b2 = *(byte*)(nint)needleCursor;
 					// The >= and <= tests together let the loop continue only while the bytes are
 					// equal.
 					if (b >= b2)
 					{
 						// Byte distance between the haystack candidate and the needle, so one
 						// pointer indexes both.
-						int num2 = (int)((nint)ptr2 + 1 - ((nint)needle + 1));
+						int offset = (int)((nint)candidate + 1 - ((nint)needle + 1));
 						while (b <= b2)
 						{
-							if (num == 1)
+							if (remaining == 1)
 							{
-								return ptr2;
+								return candidate;
 							}
-							num = num - 1;
-							ptr4 = ptr4 + 1;
-							b = *(byte*)(num2 + ptr4);
-							b2 = *(byte*)(nint)ptr4;
+							remaining = remaining - 1;
+							needleCursor = needleCursor + 1;
+							b = *(byte*)(offset + needleCursor);
+							b2 = *(byte*)(nint)needleCursor;
 							if (b < b2)
 							{
 								break;
@@ -379,8 +375,8 @@ internal partial class Module1
 						}
 					}
 				}
-				ptr2 = ptr2 + 1;
-				if ((nuint)(nint)ptr2 > (nuint)(nint)ptr)
+				candidate = candidate + 1;
+				if ((nuint)(nint)candidate > (nuint)(nint)lastStart)
 				{
 					return null;
 				}
@@ -447,16 +443,15 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe std.fm* bbf(std.fm* h, std.fm* _Right)
 	{
-		ATL.fl* num = (ATL.fl*)(*(int*)((nint)_Right + 8));
-		int num2 = 0;
+		ATL.fl* myend = (ATL.fl*)(*(int*)((nint)_Right + 8));
 		*(int*)((nint)_Right + 8) = 0;
-		ATL.fl* num3 = (ATL.fl*)(*(int*)((nint)_Right + 4));
-		*(int*)((nint)_Right + 4) = num2;
-		ATL.fl* num4 = (ATL.fl*)(*(int*)_Right);
-		*(int*)_Right = num2;
-		*(int*)h = (int)num4;
-		*(int*)((nint)h + 4) = (int)num3;
-		*(int*)((nint)h + 8) = (int)num;
+		ATL.fl* mylast = (ATL.fl*)(*(int*)((nint)_Right + 4));
+		*(int*)((nint)_Right + 4) = 0;
+		ATL.fl* myfirst = (ATL.fl*)(*(int*)_Right);
+		*(int*)_Right = 0;
+		*(int*)h = (int)myfirst;
+		*(int*)((nint)h + 4) = (int)mylast;
+		*(int*)((nint)h + 8) = (int)myend;
 		return h;
 	}
 
@@ -502,24 +497,22 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe ATL.fl* bbk(std.fm* h, ATL.fl* n)
 	{
-		uint num = (uint)(*(int*)((nint)h + 4));
-		if (num != *(int*)((nint)h + 8))
+		uint mylast = (uint)(*(int*)((nint)h + 4));
+		if (mylast != *(int*)((nint)h + 8))
 		{
 			return bbv(h, n);
 		}
-		uint newCapacity = num;
-		return bbw(h, (int)newCapacity, n);
+		return bbw(h, (int)mylast, n);
 	}
 
 	internal static unsafe ATL.fl* bbl(std.fm* h, ATL.fl* n)
 	{
-		uint num = (uint)(*(int*)((nint)h + 4));
-		if (num != *(int*)((nint)h + 8))
+		uint mylast = (uint)(*(int*)((nint)h + 4));
+		if (mylast != *(int*)((nint)h + 8))
 		{
 			return bby(h, n);
 		}
-		uint newCapacity = num;
-		return bbz(h, (int)newCapacity, n);
+		return bbz(h, (int)mylast, n);
 	}
 
 	internal static unsafe std.fo* bbm(std.fo* _Arg)
@@ -552,23 +545,22 @@ internal partial class Module1
 
 	internal static unsafe ATL.bc* bbq(std.cx* h, ATL.bc* n)
 	{
-		uint num = (uint)(*(int*)((nint)h + 4));
-		if (num != *(int*)((nint)h + 8))
+		uint mylast = (uint)(*(int*)((nint)h + 4));
+		if (mylast != *(int*)((nint)h + 8))
 		{
 			return bcd(h, n);
 		}
-		uint newCapacity = num;
-		return bce(h, (int)newCapacity, n);
+		return bce(h, (int)mylast, n);
 	}
 
 	/// <summary>
-	/// Bit 0 of A_0 decides whether the 4-byte object's memory is freed after the destructor runs.
+	/// Bit 0 of flags decides whether the 4-byte object's memory is freed after the destructor runs.
 	/// Without it, only the destructor runs.
 	/// </summary>
-	internal static unsafe void* bbr(ATL.fl* h, uint A_0)
+	internal static unsafe void* bbr(ATL.fl* h, uint flags)
 	{
 		buv(h);
-		if ((A_0 & 1u) != 0)
+		if ((flags & 1u) != 0)
 		{
 			delete(h, 4u);
 		}
@@ -610,10 +602,9 @@ internal partial class Module1
 	internal static unsafe ATL.fl* bbv(std.fm* h, ATL.fl* n)
 	{
 		buj(*(int*)((nint)h + 4), n);
-		int num = *(int*)((nint)h + 4);
-		int result = num;
-		*(int*)((nint)h + 4) = num + 4;
-		return (ATL.fl*)(result);
+		int mylast = *(int*)((nint)h + 4);
+		*(int*)((nint)h + 4) = mylast + 4;
+		return (ATL.fl*)(mylast);
 	}
 
 	internal static unsafe ATL.fl* bbx(ATL.fl* _Arg)
@@ -624,10 +615,9 @@ internal partial class Module1
 	internal static unsafe ATL.fl* bby(std.fm* h, ATL.fl* n)
 	{
 		buj(*(int*)((nint)h + 4), n);
-		int num = *(int*)((nint)h + 4);
-		int result = num;
-		*(int*)((nint)h + 4) = num + 4;
-		return (ATL.fl*)(result);
+		int mylast = *(int*)((nint)h + 4);
+		*(int*)((nint)h + 4) = mylast + 4;
+		return (ATL.fl*)(mylast);
 	}
 
 	internal static unsafe std.fo* bca(std.fo* _Arg)
@@ -648,10 +638,9 @@ internal partial class Module1
 	internal static unsafe ATL.bc* bcd(std.cx* h, ATL.bc* n)
 	{
 		btc(*(int*)((nint)h + 4), n);
-		int num = *(int*)((nint)h + 4);
-		int result = num;
-		*(int*)((nint)h + 4) = num + 4;
-		return (ATL.bc*)(result);
+		int mylast = *(int*)((nint)h + 4);
+		*(int*)((nint)h + 4) = mylast + 4;
+		return (ATL.bc*)(mylast);
 	}
 
 	internal static unsafe void bcf(std.fm* h, ATL.fl* A_0, ATL.fl* A_1)
@@ -663,16 +652,15 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe uint bci(std.fm* h, uint _Newsize)
 	{
-		uint num = (uint)(*(int*)((nint)h + 8) - *(int*)h >> 2);
-		uint num2 = bcj(h);
-		uint num3 = num >> 1;
-		if (num > num2 - num3)
+		uint capacity = (uint)(*(int*)((nint)h + 8) - *(int*)h >> 2);
+		uint maxSize = bcj(h);
+		uint half = capacity >> 1;
+		if (capacity > maxSize - half)
 		{
-			return num2;
+			return maxSize;
 		}
-		uint num4 = num3 + num;
-		uint result = ((num4 >= _Newsize) ? num4 : _Newsize);
-		return result;
+		uint grown = half + capacity;
+		return (grown >= _Newsize) ? grown : _Newsize;
 	}
 
 	internal static unsafe uint bcj(std.fm* h)
@@ -732,8 +720,7 @@ internal partial class Module1
 
 	internal static unsafe ATL.fl* bcu(std.ft* h)
 	{
-		ATL.fl* result = (ATL.fl*)((*(int*)h = *(int*)((nint)h + 4)));
-		return result;
+		return (ATL.fl*)((*(int*)h = *(int*)((nint)h + 4)));
 	}
 
 	/// <summary>
@@ -766,8 +753,8 @@ internal partial class Module1
 		{
 			avy();
 		}
-		uint num = _Count << 2;
-		void* result = ((num.CompareTo(0u) == 0) ? null : ((num >= 4096) ? avm(num) : @new(num)));
+		uint bytes = _Count << 2;
+		void* result = ((bytes.CompareTo(0u) == 0) ? null : ((bytes >= 4096) ? avm(bytes) : @new(bytes)));
 		return (ATL.fl*)result;
 	}
 
@@ -821,10 +808,10 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool bdm(CPixEvent* h, uint Time)
 	{
-		uint num = WaitForSingleObject(*(int*)((nint)h + 4), Time);
+		uint waitResult = WaitForSingleObject(*(int*)((nint)h + 4), Time);
 		// Signaled (0) and abandoned (128) both count as success. A timeout or a failure returns
 		// false.
-		return num.CompareTo(0u) == 0 || num.CompareTo(128u) == 0;
+		return waitResult.CompareTo(0u) == 0 || waitResult.CompareTo(128u) == 0;
 	}
 
 	internal static unsafe void bdn(CPixEvent* h)
@@ -1066,10 +1053,10 @@ internal partial class Module1
 	/// <summary>
 	/// Same pattern for CSPLMeterDevice, freed with its 308-byte size.
 	/// </summary>
-	internal static unsafe void* bfi(CSPLMeterDevice* h, uint A_0)
+	internal static unsafe void* bfi(CSPLMeterDevice* h, uint flags)
 	{
 		bfz(h);
-		if ((A_0 & 1u) != 0)
+		if ((flags & 1u) != 0)
 		{
 			delete(h, 308u);
 		}
@@ -1146,8 +1133,8 @@ internal partial class Module1
 		{
 			return h;
 		}
-		int num = *(int*)_Right;
-		bhs(h, (double*)num, (uint)(*(int*)((nint)_Right + 4) - num >> 3));
+		int first = *(int*)_Right;
+		bhs(h, (double*)first, (uint)(*(int*)((nint)_Right + 4) - first >> 3));
 		return h;
 	}
 
@@ -1202,29 +1189,27 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void bhs(std.ga* h, double* _First, uint _Newsize)
 	{
-		int num = *(int*)h;
-		if (_Newsize > (uint)(*(int*)((nint)h + 8) - num >> 3))
+		int myfirst = *(int*)h;
+		if (_Newsize > (uint)(*(int*)((nint)h + 8) - myfirst >> 3))
 		{
 			bhw(h, _Newsize);
-			int acrt_first_block = *(int*)h;
-			*(int*)((nint)h + 4) = bie(_First, _Newsize, acrt_first_block, (std.gc*)h);
+			*(int*)((nint)h + 4) = bie(_First, _Newsize, *(int*)h, (std.gc*)h);
 			return;
 		}
-		uint num2 = (uint)(*(int*)((nint)h + 4) - num >> 3);
-		if (_Newsize > num2)
+		uint size = (uint)(*(int*)((nint)h + 4) - myfirst >> 3);
+		if (_Newsize > size)
 		{
-			double* stream = (double*)((int)(num2 * 8) + (nint)_First);
-			bix(_First, stream, num);
-			_First = stream;
-			int num3 = *(int*)((nint)h + 4);
-			*(int*)((nint)h + 4) = bie(_First, _Newsize - num2, num3, (std.gc*)h);
+			double* middle = (double*)((int)(size * 8) + (nint)_First);
+			bix(_First, middle, myfirst);
+			_First = middle;
+			*(int*)((nint)h + 4) = bie(_First, _Newsize - size, *(int*)((nint)h + 4), (std.gc*)h);
 		}
 		else
 		{
-			int num4 = (int)_Newsize * 8;
-			int num5 = num + num4;
-			bix(_First, (double*)(num4 + (nint)_First), num);
-			*(int*)((nint)h + 4) = num5;
+			int prefixBytes = (int)_Newsize * 8;
+			int newLast = myfirst + prefixBytes;
+			bix(_First, (double*)(prefixBytes + (nint)_First), myfirst);
+			*(int*)((nint)h + 4) = newLast;
 		}
 	}
 
@@ -1235,23 +1220,21 @@ internal partial class Module1
 
 	internal static unsafe double* bhu(std.ga* h, double* n)
 	{
-		uint num = (uint)(*(int*)((nint)h + 4));
-		if (num != *(int*)((nint)h + 8))
+		uint mylast = (uint)(*(int*)((nint)h + 4));
+		if (mylast != *(int*)((nint)h + 8))
 		{
 			return bij(h, n);
 		}
-		uint newCapacity = num;
-		return bik(h, (int)newCapacity, n);
+		return bik(h, (int)mylast, n);
 	}
 
 	internal static unsafe double* bhv(std.ga* h, double* n)
 	{
-		uint num = (uint)(*(int*)((nint)h + 4));
-		if (num != *(int*)((nint)h + 8))
+		uint mylast = (uint)(*(int*)((nint)h + 4));
+		if (mylast != *(int*)((nint)h + 8))
 		{
 			return bim(h, n);
 		}
-		uint newCapacity = num;
-		return bin(h, (int)newCapacity, n);
+		return bin(h, (int)mylast, n);
 	}
 }
