@@ -104,9 +104,9 @@ namespace Hardware.Impedance.ImpCommon
             return descriptor.Source ?? (descriptor.Source = descriptor.Creator.CreateImpSource());
         }
 
-        void OnImpSettingsPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        void OnImpSettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (agrs.PropertyName == nameof(ImpSettings.Device))
+            if (args.PropertyName == nameof(ImpSettings.Device))
                 SelectedImp = GetImp(ImpSettings.Device);
         }
 
