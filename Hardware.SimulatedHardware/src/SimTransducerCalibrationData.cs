@@ -32,7 +32,7 @@ namespace Hardware.SimulatedHardware
     /// Shared, ordered master list that each instance filters by its start and stop frequency.
     /// </summary>
     private static readonly List<int> m_allFrequencies = new List<int> {125, 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000, 9000, 10000, 11200, 12500, 14000, 16000};
-    private readonly Dictionary<Earside, IEnvironmentalConditions> m_enviroments = new Dictionary<Earside, IEnvironmentalConditions> { { Earside.Left, new EnvironmentalConditions() }, { Earside.Right, new EnvironmentalConditions() } };
+    private readonly Dictionary<Earside, IEnvironmentalConditions> m_environments = new Dictionary<Earside, IEnvironmentalConditions> { { Earside.Left, new EnvironmentalConditions() }, { Earside.Right, new EnvironmentalConditions() } };
     
     /// <summary>
     /// Stays null when the parameterless constructor is used, so GetCalibratedFrequencies then
@@ -47,12 +47,12 @@ namespace Hardware.SimulatedHardware
     {
     }
 
-    public SimTransducerCalibrationData(int startFreqency, int stopFrequency, string transducerId)
+    public SimTransducerCalibrationData(int startFrequency, int stopFrequency, string transducerId)
     {
       TransducerId = transducerId;
       // Both bounds are inclusive and must match list entries to be kept. For example, 250 to 8000
       // keeps 250 through 8000 and drops 125 and everything above 8000.
-      m_frequencies = m_allFrequencies.Where(n => n >= startFreqency && n <= stopFrequency).ToList();
+      m_frequencies = m_allFrequencies.Where(n => n >= startFrequency && n <= stopFrequency).ToList();
     }
 
     #region ITransducerCalibration
@@ -108,7 +108,7 @@ namespace Hardware.SimulatedHardware
     /// </summary>
     public IEnvironmentalConditions GetEnvironment(Earside earside, bool autoCreate = false)
     {
-      return m_enviroments[earside];
+      return m_environments[earside];
     }
 
     /// <summary>
@@ -116,7 +116,7 @@ namespace Hardware.SimulatedHardware
     /// </summary>
     public void SetEnvironment(Earside earside, IEnvironmentalConditions environment)
     {
-      m_enviroments[earside] = environment;
+      m_environments[earside] = environment;
     }
 
     public ICalibrationNotes CalibrationNotes { get; set; }
