@@ -93,8 +93,7 @@ namespace Hardware.EnvSensors
             {
                 // The first entry is always DummySensor, added first in LoadSensors, so the
                 // fallback is "(none)" rather than an arbitrary plug-in.
-                var defaultSensor   = m_envSensors?.FirstOrDefault();
-                EnvSensor           = defaultSensor;
+                EnvSensor           = m_envSensors?.FirstOrDefault();
             }
         }
 
@@ -104,7 +103,7 @@ namespace Hardware.EnvSensors
         {
             // Collects the file names of every rejected old library, one per line, so a single
             // message lists them all after the scan.
-            var manifestFilename    = "";
+            var obsoleteFileNames   = "";
 
             // DummySensor sits at index 0 so "(none)" is always selectable and serves as the
             // default.
@@ -123,7 +122,7 @@ namespace Hardware.EnvSensors
                     // reported as obsolete.
                     if(assembly.GetName().Version < MinimumSupportedVersion)
                     {
-                        manifestFilename += Path.GetFileName(dllFile) + "\n";
+                        obsoleteFileNames += Path.GetFileName(dllFile) + "\n";
                         continue;
                     }
 
@@ -145,8 +144,8 @@ namespace Hardware.EnvSensors
             }
 
 
-            if(!string.IsNullOrEmpty(manifestFilename))
-                MessageBox.Show("Obsolete ENV Sensor libraries, please update\n\n" + manifestFilename);
+            if(!string.IsNullOrEmpty(obsoleteFileNames))
+                MessageBox.Show("Obsolete ENV Sensor libraries, please update\n\n" + obsoleteFileNames);
         }
 
 
@@ -292,12 +291,10 @@ namespace Hardware.EnvSensors
         /// </summary>
         public override object Clone()
         {
-            var clone = new EnvManagerSettings
+            return new EnvManagerSettings
             {
                 SelectedEnvSensorName = SelectedEnvSensorName
             };
-
-            return clone;
         }
 
 
