@@ -30,7 +30,7 @@ namespace Hardware.SplMeters
       string[] splMeterDlls = Directory.GetFiles(sourcePath, SplMeterDllFileMask);
       m_settings = configuration.SettingsManager.GetSetting<SplManagerSettings>();
       m_settings.PropertyChanged += OnSettingsPropertyChanged;
-      var update = string.Empty;
+      var obsoleteFileNames = string.Empty;
       foreach (var dll in splMeterDlls)
       {
         try
@@ -41,14 +41,14 @@ namespace Hardware.SplMeters
           // shown in one message after the loop.
           if (version < MinimumSupportedVersion)
           {
-            update += Path.GetFileName(dll) + "\n";
+            obsoleteFileNames += Path.GetFileName(dll) + "\n";
             continue;
           }
           // Each library must expose Hardware.SplMeters.SplMeter implementing ISplMeter; a file
           // that fails to load or create is skipped without any message.
-          if (Activator.CreateInstance(splMeterAssembly.GetType("Hardware.SplMeters.SplMeter")) is ISplMeter dllObject)
+          if (Activator.CreateInstance(splMeterAssembly.GetType("Hardware.SplMeters.SplMeter")) is ISplMeter splMeter)
           {
-            m_splMeters.Add(dllObject);
+            m_splMeters.Add(splMeter);
           }
         }
         catch (Exception)
@@ -56,9 +56,9 @@ namespace Hardware.SplMeters
         }
       }
 
-      if (!string.IsNullOrEmpty(update))
+      if (!string.IsNullOrEmpty(obsoleteFileNames))
       {
-        MessageBox.Show("Obsolete SPL Meter libraries, please update\n\n" + update);
+        MessageBox.Show("Obsolete SPL Meter libraries, please update\n\n" + obsoleteFileNames);
       }
     }
 
