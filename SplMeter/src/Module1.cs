@@ -49,12 +49,12 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe void arr(CPixLog* h)
+	internal static unsafe void PixLogLock(CPixLog* h)
 	{
 		EnterCriticalSection((_RTL_CRITICAL_SECTION*)((IntPtr)h + 24));
 	}
 
-	internal static unsafe bool arx(CPixLog* h, int LogMask)
+	internal static unsafe bool PixLogIsEnabled(CPixLog* h, int LogMask)
 	{
 		int enabled;
 		if ((*(int*)((IntPtr)h + 4) & LogMask) == 0)
@@ -68,7 +68,7 @@ internal partial class Module1
 		return (byte)enabled != 0;
 	}
 
-	internal static unsafe int ary(CPixLog* h, int LogMask, bool DoEnable)
+	internal static unsafe int PixLogEnable(CPixLog* h, int LogMask, bool DoEnable)
 	{
 		int previousMask = *(int*)((IntPtr)h + 4);
 		if (DoEnable)
@@ -209,7 +209,7 @@ internal partial class Module1
 		AfxThrowOleException(hr);
 	}
 
-	internal static unsafe HKEY__* asr(CPixRegistry* h, HKEY__* Handle, uint Mask)
+	internal static unsafe HKEY__* PixRegistrySetRootKey(CPixRegistry* h, HKEY__* Handle, uint Mask)
 	{
 		HKEY__* previousHandle = (HKEY__*)(nint)(*(int*)((IntPtr)h + 4));
 		*(int*)((IntPtr)h + 4) = (int)(nint)Handle;
@@ -228,7 +228,7 @@ internal partial class Module1
 		btl((bc*)((IntPtr)h + 16), AppKey);
 	}
 
-	internal static unsafe bool atd(CPixRegistry* h, char* Section, char* Entry, char* Value)
+	internal static unsafe bool PixRegistryWriteString(CPixRegistry* h, char* Section, char* Entry, char* Value)
 	{
 		int status;
 		if (Entry == null)
@@ -265,7 +265,7 @@ internal partial class Module1
 		return (byte)((status == 0) ? 1 : 0) != 0;
 	}
 
-	internal static unsafe bool ate(CPixRegistry* h, char* Section, char* Entry, void* pData, int Size)
+	internal static unsafe bool PixRegistryWriteBinary(CPixRegistry* h, char* Section, char* Entry, void* pData, int Size)
 	{
 		if (Size != 0 && pData != null)
 		{
@@ -281,21 +281,21 @@ internal partial class Module1
 		}
 		if (Entry == null)
 		{
-			return atd(h, Section, null, null);
+			return PixRegistryWriteString(h, Section, null, null);
 		}
-		return atd(h, Section, Entry, null);
+		return PixRegistryWriteString(h, Section, Entry, null);
 	}
 
-	internal static unsafe bool atf(CPixRegistry* h, char* Section, char* Entry)
+	internal static unsafe bool PixRegistryDeleteEntry(CPixRegistry* h, char* Section, char* Entry)
 	{
 		if (Entry == null)
 		{
-			return atd(h, Section, null, null);
+			return PixRegistryWriteString(h, Section, null, null);
 		}
-		return atd(h, Section, Entry, null);
+		return PixRegistryWriteString(h, Section, Entry, null);
 	}
 
-	internal static unsafe bool ati(CPixRegistry* h, char* Section)
+	internal static unsafe bool PixRegistrySectionExists(CPixRegistry* h, char* Section)
 	{
 		HKEY__* sectionKey = asv(h, Section, true);
 		int exists;
@@ -315,7 +315,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe bool atj(CPixRegistry* h, char* Section, char* Entry)
+	internal static unsafe bool PixRegistryExists(CPixRegistry* h, char* Section, char* Entry)
 	{
 		if (Entry == null)
 		{
@@ -348,7 +348,7 @@ internal partial class Module1
 		return (byte)hasValue != 0;
 	}
 
-	internal static unsafe bool atk(CPixRegistry* h, char* FromSection, char* ToSection)
+	internal static unsafe bool PixRegistryCopySection(CPixRegistry* h, char* FromSection, char* ToSection)
 	{
 		HKEY__* fromKey = asv(h, FromSection, true);
 		HKEY__* toKey = asv(h, ToSection, false);
@@ -807,10 +807,10 @@ internal partial class Module1
 
 	internal static unsafe bool atg(CPixRegistry* h, char* Section, char* Entry, char* Value)
 	{
-		return atd(h, Section, Entry, Value);
+		return PixRegistryWriteString(h, Section, Entry, Value);
 	}
 
-	internal static unsafe bool awq(CPixSerialPort* h)
+	internal static unsafe bool PixSerialPortIsOpen(CPixSerialPort* h)
 	{
 		int isOpen;
 		if (*(int*)((IntPtr)h + 40) == -1)
@@ -851,7 +851,7 @@ internal partial class Module1
 		axh(h);
 	}
 
-	internal static unsafe void axm(CPixSerialPort* h, int ReadTimeout, int WriteTimeout)
+	internal static unsafe void PixSerialPortSetTimeouts(CPixSerialPort* h, int ReadTimeout, int WriteTimeout)
 	{
 		int wasRunning;
 		if (*(int*)((IntPtr)h + 76) == 0)
@@ -871,7 +871,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void axo(CPixSerialPort* h)
+	internal static unsafe void PixSerialPortClose(CPixSerialPort* h)
 	{
 		uint port = (uint)(*(int*)((IntPtr)h + 40));
 		int isOpen;
@@ -907,7 +907,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void axw(CPixSerialPort* h, int Rx, int Tx)
+	internal static unsafe void PixSerialPortSetBufferSizes(CPixSerialPort* h, int Rx, int Tx)
 	{
 		uint port = (uint)(*(int*)((IntPtr)h + 40));
 		int isOpen;
@@ -925,7 +925,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void axz(CPixSerialPort* h, int Mode)
+	internal static unsafe void PixSerialPortSetMode(CPixSerialPort* h, int Mode)
 	{
 		bool buffered = (byte)((Mode == 1) ? 1 : 0) != 0;
 		if ((buffered ? 1 : 0) != *(byte*)((IntPtr)h + 180))
@@ -985,7 +985,7 @@ internal partial class Module1
 		return (byte)done != 0;
 	}
 
-	internal static unsafe bool ayd(CPixSerialPort* h, void* Buffer, int Size, bool Wait, int Timeout, int* SizeRead)
+	internal static unsafe bool PixSerialPortRead(CPixSerialPort* h, void* Buffer, int Size, bool Wait, int Timeout, int* SizeRead)
 	{
 		int isOpen;
 		if (*(int*)((IntPtr)h + 40) == -1)
@@ -1023,7 +1023,7 @@ internal partial class Module1
 		return true;
 	}
 
-	internal static unsafe bool ayf(CPixSerialPort* h, void* Buffer, int Size, bool Wait, int Timeout)
+	internal static unsafe bool PixSerialPortWrite(CPixSerialPort* h, void* Buffer, int Size, bool Wait, int Timeout)
 	{
 		int isOpen;
 		if (*(int*)((IntPtr)h + 40) == -1)
@@ -1064,7 +1064,7 @@ internal partial class Module1
 		return true;
 	}
 
-	internal static unsafe void aym(CPixSerialPort* h, int Hansdhake, _DCB* Dcb)
+	internal static unsafe void PixSerialPortSetHandshake(CPixSerialPort* h, int Handshake, _DCB* Dcb)
 	{
 		_DCB* dcb;
 		if (Dcb != null)
@@ -1083,7 +1083,7 @@ internal partial class Module1
 		*(sbyte*)((IntPtr)dcb + 23) = 0;
 		*(sbyte*)((IntPtr)dcb + 24) = 0;
 		*(sbyte*)((IntPtr)dcb + 25) = 0;
-		switch (Hansdhake)
+		switch (Handshake)
 		{
 		case 1:
 			*(int*)((IntPtr)dcb + 8) = *(int*)((IntPtr)dcb + 8) | 0x300;
