@@ -170,18 +170,18 @@ internal partial class Module1
 		bwm(_Ptr, h);
 	}
 
-	internal static unsafe HWND__* bai(CWnd* h)
+	internal static unsafe HWND__* WndGetSafeHwnd(CWnd* h)
 	{
 		// A null window yields a null handle instead of reading the field at offset 32.
 		return (h != null) ? (HWND__*)(*(int*)((nint)h + 32)) : null;
 	}
 
-	internal static unsafe uint baj(CWinThread* h)
+	internal static unsafe uint WinThreadResume(CWinThread* h)
 	{
 		return ResumeThread(*(int*)((nint)h + 44));
 	}
 
-	internal static unsafe int bak(CWinThread* h, int nPriority)
+	internal static unsafe int WinThreadSetPriority(CWinThread* h, int nPriority)
 	{
 		return SetThreadPriority(*(int*)((nint)h + 44), nPriority);
 	}
@@ -199,7 +199,7 @@ internal partial class Module1
 		return GetFileAttributesW(Name) != uint.MaxValue;
 	}
 
-	internal static unsafe CPixDllResourceManager* bar(CPixDllResourceManager* h, HINSTANCE__* HInstance)
+	internal static unsafe CPixDllResourceManager* PixDllResourceManagerConstruct(CPixDllResourceManager* h, HINSTANCE__* HInstance)
 	{
 		*(int*)((nint)h + 8) = 0;
 		*(int*)h = (int)HInstance;
@@ -222,10 +222,10 @@ internal partial class Module1
 
 	/// <summary>
 	/// Switches the current resource handle (module state offset 12) to HInstance when it differs,
-	/// and keeps the previous one for bas. If aba is empty, the previous handle is also recorded
-	/// there.
+	/// and keeps the previous one for PixDllResourceManagerRestore. If aba is empty, the previous
+	/// handle is also recorded there.
 	/// </summary>
-	internal static unsafe CPixDllResourceManager* bar(CPixDllResourceManager* h, HINSTANCE__* HInstance, uint IDD)
+	internal static unsafe CPixDllResourceManager* PixDllResourceManagerConstruct(CPixDllResourceManager* h, HINSTANCE__* HInstance, uint IDD)
 	{
 		*(int*)h = (int)HInstance;
 		int previous = *(int*)((nint)AfxGetModuleState() + 12);
@@ -247,7 +247,7 @@ internal partial class Module1
 	/// Restores the saved handle only if a switch happened and aba is empty. While aba holds a
 	/// handle, the current one stays in place.
 	/// </summary>
-	internal static unsafe void bas(CPixDllResourceManager* h)
+	internal static unsafe void PixDllResourceManagerRestore(CPixDllResourceManager* h)
 	{
 		int saved = *(int*)((nint)h + 4);
 		if (*(int*)h != saved && aba == null)
@@ -260,7 +260,7 @@ internal partial class Module1
 	/// Local selects this object's HInstance; otherwise the handle saved at construction is made
 	/// current.
 	/// </summary>
-	internal static unsafe void bat(CPixDllResourceManager* h, [MarshalAs(UnmanagedType.U1)] bool Local)
+	internal static unsafe void PixDllResourceManagerSelect(CPixDllResourceManager* h, [MarshalAs(UnmanagedType.U1)] bool Local)
 	{
 		int handle;
 		if (Local)
@@ -806,7 +806,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool bdm(CPixEvent* h, uint Time)
+	internal static unsafe bool PixEventWait(CPixEvent* h, uint Time)
 	{
 		uint waitResult = WaitForSingleObject(*(int*)((nint)h + 4), Time);
 		// Signaled (0) and abandoned (128) both count as success. A timeout or a failure returns
