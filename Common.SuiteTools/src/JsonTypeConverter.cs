@@ -23,12 +23,12 @@ namespace Common.SuiteTools
 
     public JsonTypeConverter(Tuple<Type, Type>[] types)
     {
-      this.m_types = types == null ? (List<(Type, Type)>) null : ((IEnumerable<Tuple<Type, Type>>) types).Select<Tuple<Type, Type>, (Type, Type)>((Func<Tuple<Type, Type>, (Type, Type)>) (t => (t.Item1, t.Item2))).ToList<(Type, Type)>();
+      this.m_types = types == null ? null : types.Select(t => (t.Item1, t.Item2)).ToList();
     }
 
     public JsonTypeConverter(params (Type iType, Type oType)[] types)
     {
-      this.m_types = types == null ? (List<(Type, Type)>) null : ((IEnumerable<(Type, Type)>) types).ToList<(Type, Type)>();
+      this.m_types = types == null ? null : types.ToList();
     }
 
     /// <summary>
@@ -53,12 +53,12 @@ namespace Common.SuiteTools
       JsonSerializer serializer)
     {
       // Called only after CanConvert matched objectType, so First finds a pair.
-      return serializer.Deserialize(reader, this.m_types.First<(Type, Type)>((Func<(Type, Type), bool>) (x => x.Item1 == objectType)).Item2);
+      return serializer.Deserialize(reader, this.m_types.First(x => x.Item1 == objectType).Item2);
     }
 
     public override bool CanConvert(Type objectType)
     {
-      return this.m_types != null && this.m_types.Any<(Type, Type)>((Func<(Type, Type), bool>) (x => x.Item1 == objectType));
+      return this.m_types != null && this.m_types.Any(x => x.Item1 == objectType);
     }
 
     public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
