@@ -23,11 +23,11 @@ namespace Common.SuiteTools
       // Buffering the object first lets Populate write into the factory's instance. IType can then
       // be an interface or lack a parameterless constructor.
       if (reader.TokenType == JsonToken.Null)
-        return (object) null;
+        return null;
       JObject jobject = JObject.Load(reader);
       IType instance = this.m_createFunc();
-      serializer.Populate(jobject.CreateReader(), (object) instance);
-      return (object) instance;
+      serializer.Populate(jobject.CreateReader(), instance);
+      return instance;
     }
 
     public override bool CanConvert(Type objectType) => objectType == typeof (IType);
