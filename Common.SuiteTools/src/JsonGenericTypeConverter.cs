@@ -16,7 +16,7 @@ namespace Common.SuiteTools
       object existingValue,
       JsonSerializer serializer)
     {
-      return (object) serializer.Deserialize<OType>(reader);
+      return serializer.Deserialize<OType>(reader);
     }
 
     public override bool CanConvert(Type objectType) => objectType == typeof (IType);
