@@ -26,12 +26,12 @@ namespace Common.SuiteTools
       // Sorts by inheritance depth so base-class properties come first. OrderBy is stable, so
       // declaration order holds within one class. Depth counts the type itself and object, e.g. a
       // direct subclass of object has depth 2.
-      return (IList<JsonProperty>) base.CreateProperties(type, memberSerialization).OrderBy<JsonProperty, int>((Func<JsonProperty, int>) (p => JsonBaseClassFirstContractResolver.HierarchyTypes(p.DeclaringType).Count<Type>())).ToList<JsonProperty>();
+      return base.CreateProperties(type, memberSerialization).OrderBy(p => JsonBaseClassFirstContractResolver.HierarchyTypes(p.DeclaringType).Count()).ToList();
     }
 
     internal static IEnumerable<Type> HierarchyTypes(Type t)
     {
-      for (; t != (Type) null; t = t.BaseType)
+      for (; t != null; t = t.BaseType)
         yield return t;
     }
   }
