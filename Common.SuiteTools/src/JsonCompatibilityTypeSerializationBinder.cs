@@ -14,8 +14,8 @@ namespace Common.SuiteTools
         return base.BindToType(assemblyName, typeName);
       // A key matches if it occurs anywhere in the incoming type name, ignoring case. With several
       // matching keys, dictionary order decides. Unmatched names use the default binding.
-      KeyValuePair<string, Type> keyValuePair = this.Map.FirstOrDefault<KeyValuePair<string, Type>>((Func<KeyValuePair<string, Type>, bool>) (d => typeName.IndexOf(d.Key, StringComparison.OrdinalIgnoreCase) >= 0));
-      return keyValuePair.Value != (Type) null ? keyValuePair.Value : base.BindToType(assemblyName, typeName);
+      KeyValuePair<string, Type> keyValuePair = this.Map.FirstOrDefault(d => typeName.IndexOf(d.Key, StringComparison.OrdinalIgnoreCase) >= 0);
+      return keyValuePair.Value != null ? keyValuePair.Value : base.BindToType(assemblyName, typeName);
     }
 
     public Dictionary<string, Type> Map { get; set; } = new Dictionary<string, Type>();
