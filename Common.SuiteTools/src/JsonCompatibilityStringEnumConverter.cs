@@ -23,16 +23,16 @@ namespace Common.SuiteTools
       // A JSON null is accepted only for a nullable enum target.
       if (reader.TokenType == JsonToken.Null)
       {
-        if (Nullable.GetUnderlyingType(objectType) == (Type) null)
+        if (Nullable.GetUnderlyingType(objectType) == null)
           throw new JsonSerializationException();
-        return (object) null;
+        return null;
       }
-      string str = JToken.Load(reader)?.ToString();
+      string tokenText = JToken.Load(reader)?.ToString();
       // Map keys are compared case-insensitively with the raw token text, so stored names map to
       // current enum values.
-      KeyValuePair<string, object> keyValuePair = this.Map.FirstOrDefault<KeyValuePair<string, object>>((Func<KeyValuePair<string, object>, bool>) (d => string.Equals(d.Key, str, StringComparison.OrdinalIgnoreCase)));
+      KeyValuePair<string, object> keyValuePair = this.Map.FirstOrDefault(d => string.Equals(d.Key, tokenText, StringComparison.OrdinalIgnoreCase));
       // A key mapped to null counts as no match.
-      return keyValuePair.Value ?? (object) base.ReadJson(reader, objectType, existingValue, serializer);
+      return keyValuePair.Value ?? base.ReadJson(reader, objectType, existingValue, serializer);
     }
   }
 }
