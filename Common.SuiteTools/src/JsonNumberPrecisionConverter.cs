@@ -38,25 +38,23 @@ namespace Common.SuiteTools
       if (value.GetType() == typeof (double) || value.GetType() == typeof (float))
       {
         // Float is widened to double before rounding, e.g. 2.25 at precision 1 becomes 2.3.
-        double num1 = Math.Round(Convert.ToDouble(value), this.Precision, MidpointRounding.AwayFromZero);
-        if (this.Optional && this.IsWhole(num1))
+        double rounded = Math.Round(Convert.ToDouble(value), this.Precision, MidpointRounding.AwayFromZero);
+        if (this.Optional && this.IsWhole(rounded))
         {
-          long num2 = (long) num1;
-          writer.WriteValue(num2);
+          writer.WriteValue((long) rounded);
         }
         else
-          writer.WriteValue(num1);
+          writer.WriteValue(rounded);
       }
       else if (value.GetType() == typeof (Decimal))
       {
-        Decimal num1 = Math.Round((Decimal) value, this.Precision, MidpointRounding.AwayFromZero);
-        if (this.Optional && this.IsWhole(num1))
+        Decimal rounded = Math.Round((Decimal) value, this.Precision, MidpointRounding.AwayFromZero);
+        if (this.Optional && this.IsWhole(rounded))
         {
-          long num2 = (long) num1;
-          writer.WriteValue(num2);
+          writer.WriteValue((long) rounded);
         }
         else
-          writer.WriteValue(num1);
+          writer.WriteValue(rounded);
       }
       else
         serializer.Serialize(writer, value);
