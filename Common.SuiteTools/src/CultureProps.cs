@@ -149,14 +149,14 @@ namespace Common.SuiteTools
     public static string MakeCulture(CultureInfo cultureInfo, RegionInfo regionInfo)
     {
       string twoLetterIsoLanguageName = cultureInfo.TwoLetterISOLanguageName;
-      string str;
+      string regionSuffix;
       // Without a region only the two-letter language is returned, e.g. "fr". Otherwise the result
       // looks like "fr-CA".
       if (regionInfo == null)
-        str = "";
+        regionSuffix = "";
       else
-        str = "-" + regionInfo.TwoLetterISORegionName;
-      return twoLetterIsoLanguageName + str;
+        regionSuffix = "-" + regionInfo.TwoLetterISORegionName;
+      return twoLetterIsoLanguageName + regionSuffix;
     }
 
     public static bool IsEnglish => CultureProps.IsLanguage("en");
