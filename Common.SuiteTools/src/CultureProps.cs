@@ -93,49 +93,49 @@ namespace Common.SuiteTools
     {
       if (cultureCode == null)
         return false;
-      string[] strArray = cultureCode.Split(new char[1]
+      string[] cultureParts = cultureCode.Split(new char[1]
       {
         '-'
       });
       // A single part counts as a language only if it has a lower-case letter, so "en" is a
       // language while "US" and "001" are regions.
-      return strArray.Length > 1 || strArray[0].Any<char>((Func<char, bool>) (c => char.IsLower(c)));
+      return cultureParts.Length > 1 || cultureParts[0].Any(c => char.IsLower(c));
     }
 
     public static bool HasRegion(string cultureCode)
     {
       if (cultureCode == null)
         return false;
-      string[] strArray = cultureCode.Split(new char[1]
+      string[] cultureParts = cultureCode.Split(new char[1]
       {
         '-'
       });
       // Mirror of HasLanguage: a single part with no lower-case letter is a region.
-      return strArray.Length > 1 || !strArray[0].Any<char>((Func<char, bool>) (c => char.IsLower(c)));
+      return cultureParts.Length > 1 || !cultureParts[0].Any(c => char.IsLower(c));
     }
 
     public static string ParseLanguage(string cultureCode, string defaultLanguage = null)
     {
       if (cultureCode == null)
         return defaultLanguage ?? "en";
-      string[] strArray = cultureCode.Split(new char[1]{ '-' });
+      string[] cultureParts = cultureCode.Split(new char[1]{ '-' });
 
       // E.g. "de-CH" gives "de", "fr" gives "fr", and "CH" falls back to the default or "en".
-      return strArray.Length <= 1 ? (!strArray[0].Any<char>((Func<char, bool>) (c => char.IsLower(c))) ? defaultLanguage ?? "en" : strArray[0]) : strArray[0];
+      return cultureParts.Length <= 1 ? (!cultureParts[0].Any(c => char.IsLower(c)) ? defaultLanguage ?? "en" : cultureParts[0]) : cultureParts[0];
     }
 
     public static string ParseRegion(string cultureCode, string defaultRegion = null)
     {
       if (cultureCode == null)
         return defaultRegion ?? "001";
-        string[] strArray = cultureCode.Split(new char[1]
+        string[] cultureParts = cultureCode.Split(new char[1]
       {
         '-'
       });
 
       // E.g. "de-CH" gives "CH" and "CH" gives "CH". "fr" falls back to the default or the world
       // code 001.
-      return strArray.Length <= 1 ? (strArray[0].Any<char>((Func<char, bool>) (c => char.IsLower(c))) ? defaultRegion ?? "001" : strArray[0]) : strArray[1];
+      return cultureParts.Length <= 1 ? (cultureParts[0].Any(c => char.IsLower(c)) ? defaultRegion ?? "001" : cultureParts[0]) : cultureParts[1];
     }
 
     public static string MakeCulture(string cultureCode, string regionCode)
@@ -292,7 +292,7 @@ namespace Common.SuiteTools
       if (!cultureInfo.IsNeutralCulture)
         CultureProps.m_regionInfo = new RegionInfo(CultureProps.CultureInfo.TextInfo.CultureName);
       else
-        CultureProps.m_regionInfo = (RegionInfo) null;
+        CultureProps.m_regionInfo = null;
     }
 
     /// <summary>
@@ -308,7 +308,7 @@ namespace Common.SuiteTools
       catch
       {
       }
-      return (CultureInfo) null;
+      return null;
     }
 
     private static bool IsEqual(string s1, string s2)
