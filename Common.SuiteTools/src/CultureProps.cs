@@ -51,7 +51,7 @@ namespace Common.SuiteTools
     {
         if(!string.IsNullOrEmpty(CultureProps.m_regionCode))
         {
-            return CultureProps.IsRegion("001");
+            return CultureProps.IsRegion(CultureProps.NeutralRegion);
         }
 
         return true;
@@ -127,7 +127,7 @@ namespace Common.SuiteTools
     public static string ParseRegion(string cultureCode, string defaultRegion = null)
     {
       if (cultureCode == null)
-        return defaultRegion ?? "001";
+        return defaultRegion ?? CultureProps.NeutralRegion;
         string[] cultureParts = cultureCode.Split(new char[1]
       {
         '-'
@@ -135,7 +135,7 @@ namespace Common.SuiteTools
 
       // E.g. "de-CH" gives "CH" and "CH" gives "CH". "fr" falls back to the default or the world
       // code 001.
-      return cultureParts.Length <= 1 ? (cultureParts[0].Any(c => char.IsLower(c)) ? defaultRegion ?? "001" : cultureParts[0]) : cultureParts[1];
+      return cultureParts.Length <= 1 ? (cultureParts[0].Any(c => char.IsLower(c)) ? defaultRegion ?? CultureProps.NeutralRegion : cultureParts[0]) : cultureParts[1];
     }
 
     public static string MakeCulture(string cultureCode, string regionCode)
@@ -179,7 +179,7 @@ namespace Common.SuiteTools
 
     public static bool IsTurkish => CultureProps.IsLanguage("tr");
 
-    public static bool IsWorld => CultureProps.IsRegion("001");
+    public static bool IsWorld => CultureProps.IsRegion(CultureProps.NeutralRegion);
 
     public static bool IsUSA => CultureProps.IsRegion("US");
 
