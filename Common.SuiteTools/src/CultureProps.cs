@@ -272,14 +272,13 @@ namespace Common.SuiteTools
     /// </summary>
     public static CultureInfo GetCultureInfo(string culture)
     {
-      CultureInfo currentUiCulture = CultureProps.TryGetCurrentUICulture(culture);
-      if (currentUiCulture != null)
-        return currentUiCulture;
-      currentUiCulture = CultureProps.TryGetCurrentUICulture(CultureProps.ParseLanguage(culture));
-      if (currentUiCulture != null)
-        return currentUiCulture;
-      currentUiCulture = CultureProps.TryGetCurrentUICulture("en");
-      return currentUiCulture;
+      CultureInfo cultureInfo = CultureProps.TryGetCultureInfo(culture);
+      if (cultureInfo != null)
+        return cultureInfo;
+      cultureInfo = CultureProps.TryGetCultureInfo(CultureProps.ParseLanguage(culture));
+      if (cultureInfo != null)
+        return cultureInfo;
+      return CultureProps.TryGetCultureInfo("en");
     }
 
     private static void SetCurrentCulture(string culture)
@@ -299,7 +298,7 @@ namespace Common.SuiteTools
     /// Unknown, malformed or null names make GetCultureInfo throw. Any exception becomes null so
     /// callers can fall back.
     /// </summary>
-    private static CultureInfo TryGetCurrentUICulture(string culture)
+    private static CultureInfo TryGetCultureInfo(string culture)
     {
       try
       {
