@@ -44,7 +44,7 @@ namespace Seldavex.Imc.ServerWrapper
       System.Collections.Hashtable channelSettings = new System.Collections.Hashtable();
       // Port 0 lets the system choose a free port. The channel only needs to exist so the host can
       // call back into this process.
-      channelSettings["port"] = (int)0;
+      channelSettings["port"] = 0;
       channelSettings["typeFilterLevel"] = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
       // Requests from other machines are refused, so only local callers can reach the registered
       // channel.
