@@ -238,26 +238,22 @@ namespace Seldavex.Imc.ServerWrapper
 
     private void ImcControlCalibrateOpenFitEnded(string optionalStatusText)
     {
-      var data = CreateDataReady(null, DataReadyType.InSituCalibationEnded, optionalStatusText);
-      SendDataReady(data);
+      SendDataReady(CreateDataReady(null, DataReadyType.InSituCalibationEnded, optionalStatusText));
     }
 
     private void ImcControlHeartbeat()
     {
-      var data = CreateDataReady(null, DataReadyType.HeartBeat, "");
-      SendDataReady(data);
+      SendDataReady(CreateDataReady(null, DataReadyType.HeartBeat, ""));
     }
 
     private void ImcExternalEvent(string statusText)
     {
-      var data = CreateDataReady(null, DataReadyType.ExternalEventOccurred, statusText);
-      SendDataReady(data);
+      SendDataReady(CreateDataReady(null, DataReadyType.ExternalEventOccurred, statusText));
     }
 
     private void ImcControlOnMeasurementEnded(string optionalStatusText)
     {
-      var data = CreateDataReady(null, DataReadyType.MeasurementEnded, optionalStatusText);
-      SendDataReady(data);
+      SendDataReady(CreateDataReady(null, DataReadyType.MeasurementEnded, optionalStatusText));
     }
 
     private void ImcControlOnTubeCalibrationEnded(TSide earSide, string optionalStatusText)
@@ -283,14 +279,12 @@ namespace Seldavex.Imc.ServerWrapper
     private void ImcControlOnNewCurveReady(IEnumerable<MeasurementPoint> curve,
       MeasurementConditions measurementConditions, string optionalStatusText)
     {
-      var data = CreateDataReady(curve, DataReadyType.NewCurve, measurementConditions, optionalStatusText);
-      SendDataReady(data);
+      SendDataReady(CreateDataReady(curve, DataReadyType.NewCurve, measurementConditions, optionalStatusText));
     }
 
     private void ImcControlPrepareSystemEnded()
     {
-      var data = CreateDataReady(null, DataReadyType.PrepareSystemEnded, "");
-      SendDataReady(data);
+      SendDataReady(CreateDataReady(null, DataReadyType.PrepareSystemEnded, ""));
     }
 
     // ReSharper disable once UnusedParameter.Local
