@@ -62,8 +62,7 @@ namespace Common.Telemetry
                     }
 
                     ConnectionCost cost = connections.GetConnectionCost();
-                    bool isMetered = cost.BackgroundDataUsageRestricted || cost.ApproachingDataLimit || cost.OverDataLimit || cost.Roaming;
-                    return isMetered;
+                    return cost.BackgroundDataUsageRestricted || cost.ApproachingDataLimit || cost.OverDataLimit || cost.Roaming;
                 }
                 catch
                 {
