@@ -87,8 +87,7 @@ namespace Help
             page = Path.Combine(dir, CultureInfo.CurrentCulture.Name, name + ".html");
             if (File.Exists(page))
                 return page;
-            page = Path.Combine(dir, name + ".html");
-            return page;
+            return Path.Combine(dir, name + ".html");
         }
 
         public static bool TopmostWindow
