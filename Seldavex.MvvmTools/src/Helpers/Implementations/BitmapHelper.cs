@@ -70,8 +70,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             BitmapEncoder enc = new BmpBitmapEncoder();
             enc.Frames.Add(BitmapFrame.Create(bitmapSource));
             enc.Save(outStream);
-            var bitmap = new Bitmap(outStream);
-            return bitmap;
+            return new Bitmap(outStream);
         }
 
         public static Bitmap BytesToBitmap(byte[] bytes)
@@ -118,8 +117,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
                 {
                     bitmap.Save(stream, imageFormat);
                 }
-                var data = stream.ToArray();
-                return data;
+                return stream.ToArray();
             }
         }
 
