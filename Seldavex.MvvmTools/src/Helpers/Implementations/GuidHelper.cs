@@ -38,8 +38,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
                 byte[] computedHash = md5.ComputeHash(Encoding.UTF8.GetBytes(text));
                 // An MD5 hash is exactly 16 bytes, so it fills the Guid with no trimming. A null
                 // text throws before hashing.
-                Guid guid = new Guid(computedHash);
-                return guid;
+                return new Guid(computedHash);
             }
         }
     }
