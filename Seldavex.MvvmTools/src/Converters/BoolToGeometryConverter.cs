@@ -23,8 +23,7 @@ namespace Seldavex.MvvmTools.Converters
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // The value is assumed to resolve to a bool; a null result would throw on the cast.
-            var val = (bool) BoolConverter.GetBooleanValue(value) == m_condition;
+            var val = BoolConverter.GetBooleanValue(value) == m_condition;
             try
             {
                 if (targetType == typeof(Rect))
