@@ -187,16 +187,16 @@ internal unsafe partial class Module1
         OutputPinType outputType
     )
     {
-        // Flag bits 0x20000000 and 0x40000000 are stripped so that either side maps to the same
+        // The side bits (Left and Right) are stripped so that either side maps to the same
         // channel; unknown kinds give 0.
-        int kind = (int)outputType & ~0x60000000;
+        OutputPinType kind = outputType & ~OutputPinType.Both;
         switch (kind)
         {
-            case 8:
+            case OutputPinType.FF:
                 return 1;
-            case 16:
+            case OutputPinType.FFAmp:
                 return 16;
-            case 32:
+            case OutputPinType.MonitorHeadset:
                 return 2;
             default:
                 return 0;
@@ -210,47 +210,47 @@ internal unsafe partial class Module1
     {
         int mask = 0;
         // The two top flag bits select which side gets a pin; the low part names the output kind.
-        // With both flags set, the two masks for that kind are ORed, e.g. kind 32 gives 0x40 |
+        // With both flags set, the two masks for that kind are ORed, e.g. MonitorHeadset gives 0x40 |
         // 0x80 = 0xC0.
-        int kind = (int)outputType & ~0x60000000;
-        if (((int)outputType & 0x20000000) != 0)
+        OutputPinType kind = outputType & ~OutputPinType.Both;
+        if ((outputType & OutputPinType.Left) != OutputPinType.Undefined)
         {
             switch (kind)
             {
-                case 32:
+                case OutputPinType.MonitorHeadset:
                     mask = 0x40;
                     break;
-                case 8:
+                case OutputPinType.FF:
                     mask = 0x100;
                     break;
-                case 16:
+                case OutputPinType.FFAmp:
                     mask = 0x400;
                     break;
-                case 256:
+                case OutputPinType.UsbOut1:
                     mask = 0x1;
                     break;
-                case 512:
+                case OutputPinType.UsbOut2:
                     mask = 0x4;
                     break;
             }
         }
-        if (((int)outputType & 0x40000000) != 0)
+        if ((outputType & OutputPinType.Right) != OutputPinType.Undefined)
         {
             switch (kind)
             {
-                case 32:
+                case OutputPinType.MonitorHeadset:
                     mask |= 0x80;
                     break;
-                case 8:
+                case OutputPinType.FF:
                     mask |= 0x200;
                     break;
-                case 16:
+                case OutputPinType.FFAmp:
                     mask |= 0x800;
                     break;
-                case 256:
+                case OutputPinType.UsbOut1:
                     mask |= 0x2;
                     break;
-                case 512:
+                case OutputPinType.UsbOut2:
                     mask |= 0x8;
                     break;
             }
@@ -305,14 +305,14 @@ internal unsafe partial class Module1
     )
     {
         // Flag bits are ignored here too; unknown kinds give code 0.
-        int kind = (int)outputType & ~0x60000000;
+        OutputPinType kind = outputType & ~OutputPinType.Both;
         switch (kind)
         {
-            case 8:
+            case OutputPinType.FF:
                 return 98;
-            case 16:
+            case OutputPinType.FFAmp:
                 return 73;
-            case 32:
+            case OutputPinType.MonitorHeadset:
                 return 97;
             default:
                 return 0;
