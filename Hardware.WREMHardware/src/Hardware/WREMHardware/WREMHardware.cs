@@ -88,13 +88,13 @@ namespace Hardware.WREMHardware
 		{
 			// Both (the side bits) is stripped so left and right pins of one group share a limit; unknown
 			// groups fall back to 131.
-			switch ((int)(outputType & ~OutputPinType.Both))
+			switch (outputType & ~OutputPinType.Both)
 			{
-			case 8:
+			case OutputPinType.FF:
 				return 131.0;
-			case 16:
+			case OutputPinType.FFAmp:
 				return 130.0;
-			case 32:
+			case OutputPinType.MonitorHeadset:
 				return 100.0;
 			default:
 				return 131.0;
@@ -241,33 +241,33 @@ namespace Hardware.WREMHardware
 				mixerLine.SetExternalDamping(this.GetInputPin(inputType), value);
 				if (mixerLine.IsRoutedToAny)
 				{
-					// Each output group owns one routing bit: group 8 is bit 1, 16 is bit 16 and
-					// 32 is bit 2. The masks -2, -17 and -3 clear exactly that bit, e.g. -17 is
+					// Each output group owns one routing bit: FF is bit 1, FFAmp is bit 16 and
+					// MonitorHeadset is bit 2. The masks -2, -17 and -3 clear exactly that bit, e.g. -17 is
 					// ~16.
-					switch ((int)(outputPin & ~OutputPinType.Both))
+					switch (outputPin & ~OutputPinType.Both)
 					{
-					case 8:
+					case OutputPinType.FF:
 						this.m_routings |= 1;
 						break;
-					case 16:
+					case OutputPinType.FFAmp:
 						this.m_routings |= 16;
 						break;
-					case 32:
+					case OutputPinType.MonitorHeadset:
 						this.m_routings |= 2;
 						break;
 					}
 				}
 				else
 				{
-					switch ((int)(outputPin & ~OutputPinType.Both))
+					switch (outputPin & ~OutputPinType.Both)
 					{
-					case 8:
+					case OutputPinType.FF:
 						this.m_routings &= -2;
 						break;
-					case 16:
+					case OutputPinType.FFAmp:
 						this.m_routings &= -17;
 						break;
-					case 32:
+					case OutputPinType.MonitorHeadset:
 						this.m_routings &= -3;
 						break;
 					}
@@ -303,15 +303,15 @@ namespace Hardware.WREMHardware
 				mixerLine.MuteExternalDampings();
 				// Clearing mutes all external dampings, so the group's routing bit is always
 				// cleared, with no IsRoutedToAny check as in SetRoutingValue.
-				switch ((int)(outputPin & ~OutputPinType.Both))
+				switch (outputPin & ~OutputPinType.Both)
 				{
-				case 8:
+				case OutputPinType.FF:
 					this.m_routings &= -2;
 					break;
-				case 16:
+				case OutputPinType.FFAmp:
 					this.m_routings &= -17;
 					break;
-				case 32:
+				case OutputPinType.MonitorHeadset:
 					this.m_routings &= -3;
 					break;
 				}
