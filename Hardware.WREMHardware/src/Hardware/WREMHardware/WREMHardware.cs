@@ -49,9 +49,9 @@ namespace Hardware.WREMHardware
 				this.m_prevBtSwitches = 0;
 				this.m_btSwitches = 0;
 				this.m_probeGainHint = GainHintType.Undefined;
-				List<OutputType> list = new List<OutputType>();
-				this.m_supportedOutputs = list;
-				list.Add(OutputType.FFLeft);
+				List<OutputType> supportedOutputs = new List<OutputType>();
+				this.m_supportedOutputs = supportedOutputs;
+				supportedOutputs.Add(OutputType.FFLeft);
 				this.m_supportedOutputs.Add(OutputType.FFRight);
 				
 				GC.KeepAlive(this);
@@ -416,18 +416,18 @@ namespace Hardware.WREMHardware
 			// true if either side reported a change.
 			if ((outputType & OutputType.Right) != OutputType.Undefined)
 			{
-				WREMMixerLine mixerLine = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.Left));
-				if (mixerLine != null)
+				WREMMixerLine rightMixerLine = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.Left));
+				if (rightMixerLine != null)
 				{
-					muted = (mixerLine.MuteInput(inputPin, mute) || muted);
+					muted = (rightMixerLine.MuteInput(inputPin, mute) || muted);
 				}
 			}
 			if ((outputType & OutputType.Left) != OutputType.Undefined)
 			{
-				WREMMixerLine mixerLine2 = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.Right));
-				if (mixerLine2 != null)
+				WREMMixerLine leftMixerLine = this.GetMixerLine(this.GetOutputPin(outputType & ~OutputType.Right));
+				if (leftMixerLine != null)
 				{
-					muted = (mixerLine2.MuteInput(inputPin, mute) || muted);
+					muted = (leftMixerLine.MuteInput(inputPin, mute) || muted);
 				}
 			}
 			GC.KeepAlive(this);
@@ -520,21 +520,18 @@ namespace Hardware.WREMHardware
 
 		public override unsafe T GetInterface<T>()
 		{
-			Type audType = typeof(IAudHardwareDevice);
-			if (typeof(T) == audType)
+			if (typeof(T) == typeof(IAudHardwareDevice))
 			{
 				GC.KeepAlive(this);
 				return (T)((object)this);
 			}
-			Type remHitType = typeof(IRemHitHardwareDevice);
-			if (typeof(T) == remHitType)
+			if (typeof(T) == typeof(IRemHitHardwareDevice))
 			{
 				GC.KeepAlive(this);
 				return (T)((object)this);
 			}
 			
-			Type powerMonitorType = typeof(IHardwarePowerMonitor);
-			if (typeof(T) == powerMonitorType)
+			if (typeof(T) == typeof(IHardwarePowerMonitor))
 			{
 				// The services created below are made on first request and then cached, so later
 				// calls get the same instance.
@@ -544,8 +541,7 @@ namespace Hardware.WREMHardware
 				}
 				return (T)((object)this.m_hardwarePowerMonitor);
 			}
-			Type playbackType = typeof(IPlaybackControl);
-			if (typeof(T) == playbackType)
+			if (typeof(T) == typeof(IPlaybackControl))
 			{
 				if (this.m_playbackControl == null)
 				{
@@ -555,37 +551,31 @@ namespace Hardware.WREMHardware
 				GC.KeepAlive(this);
 				return (T)((object)this.m_playbackControl);
 			}
-			Type outputControlType = typeof(IOutputControl);
-			if (typeof(T) == outputControlType)
+			if (typeof(T) == typeof(IOutputControl))
 			{
 				if (this.m_outputControl == null)
 				{
-					IntPtr mainWindowHandle2 = SeldavexServiceProvider.Resolve<IConfiguration>().MainWindowHandle;
-					this.m_outputControl = new OutputControl(this.m_hardware, mainWindowHandle2);
+					IntPtr mainWindowHandle = SeldavexServiceProvider.Resolve<IConfiguration>().MainWindowHandle;
+					this.m_outputControl = new OutputControl(this.m_hardware, mainWindowHandle);
 				}
 				GC.KeepAlive(this);
 				return (T)((object)this.m_outputControl);
 			}
-			Type fftType = typeof(IFftControl);
-			if (typeof(T) == fftType)
+			if (typeof(T) == typeof(IFftControl))
 			{
 				if (this.m_fftControl == null)
 				{
-					IHardware hardware = this.m_hardware;
-					this.m_fftControl = new ALNOZOFftControl(hardware, this.GetInterface<IRemHitCalibration>());
+					this.m_fftControl = new ALNOZOFftControl(this.m_hardware, this.GetInterface<IRemHitCalibration>());
 				}
 				return (T)((object)this.m_fftControl);
 			}
-			Type remCalibrationType = typeof(IRemCalibration);
 			// IRemCalibration and IRemHitCalibration both fall through to the shared calibration
 			// object below.
-			if (typeof(T) != remCalibrationType)
+			if (typeof(T) != typeof(IRemCalibration))
 			{
-				Type remHitCalibrationType = typeof(IRemHitCalibration);
-				if (typeof(T) != remHitCalibrationType)
+				if (typeof(T) != typeof(IRemHitCalibration))
 				{
-					Type probeStateMonitorType = typeof(IRemProbeStateMonitor);
-					if (typeof(T) == probeStateMonitorType)
+					if (typeof(T) == typeof(IRemProbeStateMonitor))
 					{
 						if (this.m_remProbeStateMonitor == null)
 						{
@@ -594,8 +584,7 @@ namespace Hardware.WREMHardware
 						GC.KeepAlive(this);
 						return (T)((object)this.m_remProbeStateMonitor);
 					}
-					Type probeMonitorType = typeof(IProbeMonitor);
-					if (typeof(T) == probeMonitorType)
+					if (typeof(T) == typeof(IProbeMonitor))
 					{
 						// The probe monitor is created only when firmware version is at least 214
 						// and a mode switch exists; otherwise this may return null.
@@ -605,8 +594,7 @@ namespace Hardware.WREMHardware
 						}
 						return (T)((object)this.m_probeMonitor);
 					}
-					Type firmwareUpdateType = typeof(IFirmwareUpdate);
-					if (typeof(T) != firmwareUpdateType)
+					if (typeof(T) != typeof(IFirmwareUpdate))
 					{
 						return base.GetInterface<T>();
 					}
