@@ -28,17 +28,17 @@ internal partial class HardwarePower : BaseHardwarePower
 				return true;
 			case PowerType.Power:
 			{
-				double num = this.m_device.Power[2];
-				bool flag2 = num > 2.0;
+				double voltage = this.m_device.Power[2];
+				bool connected = voltage > 2.0;
 				GC.KeepAlive(this);
-				return flag2;
+				return connected;
 			}
 			case PowerType.Control:
 			{
-				double num = this.m_device.Power[0];
-				bool flag = num > 10.0;
+				double voltage = this.m_device.Power[0];
+				bool connected = voltage > 10.0;
 				GC.KeepAlive(this);
-				return flag;
+				return connected;
 			}
 			}
 		}
