@@ -68,8 +68,8 @@ internal partial class WREMMixerLine : BaseMixerLine
 	{
 		CModeSwitch* modeSwitch = this.m_modeSwitch;
 		byte bReportID = 52;
-		int InputIndex = this.OutputIndex();
-		CModeSwitch.SendReport((CHidSwitch*)modeSwitch, bReportID, (ushort)InputIndex, 1, data, (int)size, false);
+		int outputIndex = this.OutputIndex();
+		CModeSwitch.SendReport((CHidSwitch*)modeSwitch, bReportID, (ushort)outputIndex, 1, data, (int)size, false);
 		GC.KeepAlive(this);
 	}
 
