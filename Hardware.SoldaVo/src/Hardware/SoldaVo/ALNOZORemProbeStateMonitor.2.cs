@@ -21,15 +21,15 @@ namespace Hardware.SoldaVo
             // plus its index, so index 0 uses 112 and index 1 uses 113.
             m_statusAddress = 114;
             m_baseAddress = 112;
-            bool flag = false;
+            bool constructed = false;
             try
             {
                 m_probeGain = -1;
-                flag = true;
+                constructed = true;
             }
             finally
             {
-                if (!flag)
+                if (!constructed)
                 {
                     base.Dispose(true);
                 }
@@ -52,12 +52,12 @@ namespace Hardware.SoldaVo
 
         public override BtDeviceState CreateDeviceState(int index, int btIndex)
         {
-            BtProbeState obj = new BtProbeState(index, btIndex)
+            BtProbeState probeState = new BtProbeState(index, btIndex)
             {
                 Data = new ALNOZOBtData()
             };
             GC.KeepAlive(this);
-            return obj;
+            return probeState;
         }
 
         public override bool IsActive
@@ -292,8 +292,8 @@ namespace Hardware.SoldaVo
                 // The buffer is read as a CProbeData record; the CRC covers its first 14 bytes and
                 // is compared with the stored crc field, so a corrupted or partial read marks the
                 // state Error instead of loading values.
-                CProbeData* ptr = (CProbeData*)data;
-                if (ptr->crc != Module1.CalcCRC(ptr, 14, 0, true))
+                CProbeData* probeData = (CProbeData*)data;
+                if (probeData->crc != Module1.CalcCRC(probeData, 14, 0, true))
                 {
                     probeState.DataStatus = BtDeviceState.DataStates.Error;
                     GC.KeepAlive(this);
@@ -301,13 +301,13 @@ namespace Hardware.SoldaVo
                 }
                 // Only record version 1 is accepted; both older and newer versions set Error
                 // rather than being read with this layout.
-                if (ptr->version < 1)
+                if (probeData->version < 1)
                 {
                     probeState.DataStatus = BtDeviceState.DataStates.Error;
                     GC.KeepAlive(this);
                     return false;
                 }
-                if (ptr->version > 1)
+                if (probeData->version > 1)
                 {
                     probeState.DataStatus = BtDeviceState.DataStates.Error;
                     GC.KeepAlive(this);
@@ -315,14 +315,11 @@ namespace Hardware.SoldaVo
                 }
                 probeState.Calibration = new BtProbeState.CalibrationData();
                 // Stored calibration values are in tenths, so a raw 125 becomes 12.5.
-                double num = ptr->reference / 10.0;
-                probeState.Calibration.Reference = num;
-                double num2 = ptr->probe / 10.0;
-                probeState.Calibration.Probe = num2;
+                probeState.Calibration.Reference = probeData->reference / 10.0;
+                probeState.Calibration.Probe = probeData->probe / 10.0;
                 // The calibration date has no time of day; an out-of-range year, month or day
                 // makes the DateTime constructor throw inside the lock.
-                DateTime dateTime = new DateTime(ptr->year, ptr->month, ptr->day);
-                probeState.CalibrationTime = dateTime;
+                probeState.CalibrationTime = new DateTime(probeData->year, probeData->month, probeData->day);
                 probeState.DataStatus = BtDeviceState.DataStates.Valid;
                 GC.KeepAlive(this);
                 return true;
