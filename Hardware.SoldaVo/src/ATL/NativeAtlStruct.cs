@@ -11,9 +11,9 @@ namespace ATL
 		/// A special-named destruct hook that takes a pointer to the 4-byte native layout.
 		/// </summary>
 		[System.Runtime.CompilerServices.SpecialName]
-		public unsafe static void Destruct(NativeAtlStruct* A_0)
+		public unsafe static void Destruct(NativeAtlStruct* atlStruct)
 		{
-			Module1.lv(A_0);
+			Module1.lv(atlStruct);
 		}
 	}
 }
