@@ -365,16 +365,16 @@ namespace Hardware.SoldaVo
                     }
 
                     // After any routing change every mixer line is scanned. If any line is routed
-                    // to input pins 6–9, the Bt switches are set and the pending Bt shutdown timer
-                    // is stopped first.
+                    // to the probe inputs (RefLeft to TubeRight), the Bt switches are set and the
+                    // pending Bt shutdown timer is stopped first.
                     var btSwitches = 0;
 
                     foreach (var mixer in m_mixerLines.Values)
                     {
-                        if (mixer.IsRoutedTo((InputPinType)6)
-                            || mixer.IsRoutedTo((InputPinType)7)
-                            || mixer.IsRoutedTo((InputPinType)8)
-                            || mixer.IsRoutedTo((InputPinType)9))
+                        if (mixer.IsRoutedTo(InputPinType.RefLeft)
+                            || mixer.IsRoutedTo(InputPinType.TubeLeft)
+                            || mixer.IsRoutedTo(InputPinType.RefRight)
+                            || mixer.IsRoutedTo(InputPinType.TubeRight))
                         {
                             btSwitches = 5;
                             break;
