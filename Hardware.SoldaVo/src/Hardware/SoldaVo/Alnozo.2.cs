@@ -98,7 +98,7 @@ namespace Hardware.SoldaVo
         {
             // The result stays null, not empty, when there is no probe monitor or no probe is
             // ready.
-            String s = null;
+            String text = null;
 
         	if (m_remProbeStateMonitor != null)
         	for (var earside = Earside.Left; earside <= Earside.Right; earside++)
@@ -110,15 +110,15 @@ namespace Hardware.SoldaVo
 
 					// Empty or null serials and null charges are omitted from the line rather than
 					// printed blank.
-					var f = !string.IsNullOrEmpty(serial) ? string.Format(" s/n: {0}", serial) : string.Empty;
-					var c = charge != null ? string.Format(" Charge: {0}%", charge) : string.Empty;
+					var serialText = !string.IsNullOrEmpty(serial) ? string.Format(" s/n: {0}", serial) : string.Empty;
+					var chargeText = charge != null ? string.Format(" Charge: {0}%", charge) : string.Empty;
 
-					s += string.Format("{0} Probe: {1}{2}\n", earside == Earside.Left ? "Left" : "Right", f, c);
+					text += string.Format("{0} Probe: {1}{2}\n", earside == Earside.Left ? "Left" : "Right", serialText, chargeText);
 				}
 			}
 
 			GC.KeepAlive(this);
-            return s;
+            return text;
         }
 
 		/// <summary>
