@@ -1416,18 +1416,18 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static Dispatcher GetDispatcher(fx* h)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		return (Dispatcher)gCHandle.Target;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		return (Dispatcher)handle.Target;
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
 	internal unsafe static fx* SetDispatcher(fx* h, Dispatcher t)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		gCHandle.Target = t;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		handle.Target = t;
 		return h;
 	}
 
@@ -1437,26 +1437,26 @@ internal partial class Module1
 	{
 		// The handle is allocated empty. SetDispatcher fills in its Target later, so this must run
 		// before any Get or Set call.
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)h = (int)intPtr.ToPointer();
+		IntPtr handlePointer = (IntPtr)GCHandle.Alloc(null);
+		*(int*)h = (int)handlePointer.ToPointer();
 		return h;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static Hardware.CommonHardware.DeviceErrorDelegate GetErrorHandler(fy* h)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		return (Hardware.CommonHardware.DeviceErrorDelegate)gCHandle.Target;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		return (Hardware.CommonHardware.DeviceErrorDelegate)handle.Target;
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal unsafe static fy* SetErrorHandler(fy* h, Hardware.CommonHardware.DeviceErrorDelegate t)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		gCHandle.Target = t;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		handle.Target = t;
 		return h;
 	}
 
@@ -1464,9 +1464,9 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void ErrorHandlerRelease(fy* h)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		gCHandle.Free();
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		handle.Free();
 		*(int*)h = 0;
 	}
 
@@ -1475,26 +1475,26 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static fy* ErrorHandlerConstruct(fy* h, Hardware.CommonHardware.DeviceErrorDelegate t)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
-		*(int*)h = (int)intPtr.ToPointer();
+		IntPtr handlePointer = (IntPtr)GCHandle.Alloc(t);
+		*(int*)h = (int)handlePointer.ToPointer();
 		return h;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static Hardware.CommonHardware.DeviceChangeDelegate GetChangeHandler(fz* h)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		return (Hardware.CommonHardware.DeviceChangeDelegate)gCHandle.Target;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		return (Hardware.CommonHardware.DeviceChangeDelegate)handle.Target;
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
 	internal unsafe static fz* SetChangeHandler(fz* h, Hardware.CommonHardware.DeviceChangeDelegate t)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		gCHandle.Target = t;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		handle.Target = t;
 		return h;
 	}
 
@@ -1502,16 +1502,16 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void ChangeHandlerRelease(fz* h)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		gCHandle.Free();
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		handle.Free();
 		*(int*)h = 0;
 	}
 
 	internal unsafe static fz* ChangeHandlerConstruct(fz* h, Hardware.CommonHardware.DeviceChangeDelegate t)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
-		*(int*)h = (int)intPtr.ToPointer();
+		IntPtr handlePointer = (IntPtr)GCHandle.Alloc(t);
+		*(int*)h = (int)handlePointer.ToPointer();
 		return h;
 	}
 
@@ -2561,18 +2561,18 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static string GetErrorMessage(uf* h)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		return (string)gCHandle.Target;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		return (string)handle.Target;
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal unsafe static uf* SetErrorMessage(uf* h, string t)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		gCHandle.Target = t;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		handle.Target = t;
 		return h;
 	}
 
@@ -2580,9 +2580,9 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void ErrorMessageRelease(uf* h)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		gCHandle.Free();
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		handle.Free();
 		*(int*)h = 0;
 	}
 
@@ -2590,8 +2590,8 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static uf* ErrorMessageConstruct(uf* h)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)h = (int)intPtr.ToPointer();
+		IntPtr handlePointer = (IntPtr)GCHandle.Alloc(null);
+		*(int*)h = (int)handlePointer.ToPointer();
 		return h;
 	}
 
