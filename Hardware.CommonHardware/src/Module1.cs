@@ -835,10 +835,10 @@ internal partial class Module1
 
 	internal unsafe static void CharHolderRelease(std.cq* h)
 	{
-		uint num = *(uint*)h;
-		if (num != 0)
+		uint held = *(uint*)h;
+		if (held != 0)
 		{
-			aho((std.cm*)num);
+			aho((std.cm*)held);
 		}
 	}
 
@@ -861,10 +861,10 @@ internal partial class Module1
 
 	internal unsafe static void CharVectorAllocate(std.cm* h, uint _Newcapacity)
 	{
-		ushort* ptr = CharAllocate((std.cn*)h, _Newcapacity);
-		*(int*)h = (int)ptr;
-		*(int*)((nint)h + 4) = (int)ptr;
-		*(int*)((nint)h + 8) = (int)((int)_Newcapacity * 2 + (nint)ptr);
+		ushort* buffer = CharAllocate((std.cn*)h, _Newcapacity);
+		*(int*)h = (int)buffer;
+		*(int*)((nint)h + 4) = (int)buffer;
+		*(int*)((nint)h + 8) = (int)((int)_Newcapacity * 2 + (nint)buffer);
 	}
 
 	internal unsafe static uint CharVectorMaxSize(std.cm* h)
@@ -949,19 +949,19 @@ internal partial class Module1
 		{
 			ajf();
 		}
-		uint num = _Count << 1;
+		uint byteCount = _Count << 1;
 		void* result;
-		if (num == 0)
+		if (byteCount == 0)
 		{
 			result = null;
 		}
-		else if (num >= 4096)
+		else if (byteCount >= 4096)
 		{
-			result = AllocateAligned(num);
+			result = AllocateAligned(byteCount);
 		}
 		else
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		return (ushort*)result;
 	}
@@ -1005,18 +1005,18 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void* AllocateAligned(uint _Bytes)
 	{
-		uint num = _Bytes + 35;
+		uint paddedSize = _Bytes + 35;
 		// If adding 35 wraps around the 32-bit range, the request fails through ajf instead of
 		// allocating too little.
-		if (num <= _Bytes)
+		if (paddedSize <= _Bytes)
 		{
 			ajf();
 		}
-		uint num2 = (uint)@new(num);
-		if (num2 != 0)
+		uint block = (uint)@new(paddedSize);
+		if (block != 0)
 		{
-			void* result = (void*)(num2 + 35 & 4294967264u);
-			*(int*)((nint)result - 4) = (int)num2;
+			void* result = (void*)(block + 35 & 4294967264u);
+			*(int*)((nint)result - 4) = (int)block;
 			return result;
 		}
 		// A null result from new is reported through the invalid-parameter handler.
@@ -1127,18 +1127,18 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static uint ByteVectorCalculateGrowth(std.dd* h, uint _Newsize)
 	{
-		uint num = (uint)(*(int*)((nint)h + 8) - *(int*)h);
-		uint num2 = ByteVectorMaxSize(h);
-		uint num3 = num >> 1;
-		if (num > num2 - num3)
+		uint capacity = (uint)(*(int*)((nint)h + 8) - *(int*)h);
+		uint maxSize = ByteVectorMaxSize(h);
+		uint half = capacity >> 1;
+		if (capacity > maxSize - half)
 		{
-			return num2;
+			return maxSize;
 		}
-		uint num4 = num3 + num;
+		uint grown = half + capacity;
 		uint result;
-		if (num4 >= _Newsize)
+		if (grown >= _Newsize)
 		{
-			result = num4;
+			result = grown;
 		}
 		else
 		{
@@ -1226,9 +1226,9 @@ internal partial class Module1
 
 	internal unsafe static byte* ByteCopyMemmove(byte* _First, byte* _Last, byte* _Dest)
 	{
-		uint num = (uint)(int)((nint)_Last - (nint)_First);
-		memmove((void*)_Dest, (void*)_First, num);
-		return (byte*)((int)num + (nint)_Dest);
+		uint byteCount = (uint)(int)((nint)_Last - (nint)_First);
+		memmove((void*)_Dest, (void*)_First, byteCount);
+		return (byte*)((int)byteCount + (nint)_Dest);
 	}
 
 	internal static uint ByteCount(uint _Count)
@@ -1286,15 +1286,15 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static CProductDataV3.CBoxFreqCal* BoxFreqCalConstruct(CProductDataV3.CBoxFreqCal* h)
 	{
-		uint num = 145u;
-		void* ptr = (void*)((nint)h + 10);
+		uint remaining = 145u;
+		void* point = (void*)((nint)h + 10);
 		do
 		{
-			num--;
-			CalPointConstruct((CCalPoint*)ptr);
-			ptr = (void*)((nint)ptr + 4);
+			remaining--;
+			CalPointConstruct((CCalPoint*)point);
+			point = (void*)((nint)point + 4);
 		}
-		while (num > 0);
+		while (remaining > 0);
 		return h;
 	}
 
@@ -1303,15 +1303,15 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static CProductDataV3.CBoxLevelCal* BoxLevelCalConstruct(CProductDataV3.CBoxLevelCal* h)
 	{
-		uint num = 52u;
-		void* ptr = (void*)((nint)h + 10);
+		uint remaining = 52u;
+		void* point = (void*)((nint)h + 10);
 		do
 		{
-			num--;
-			CalPointConstruct((CCalPoint*)ptr);
-			ptr = (void*)((nint)ptr + 4);
+			remaining--;
+			CalPointConstruct((CCalPoint*)point);
+			point = (void*)((nint)point + 4);
 		}
-		while (num > 0);
+		while (remaining > 0);
 		return h;
 	}
 
@@ -1321,31 +1321,31 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void ConvertBoxCal(CProductDataV3.CBoxCalBase* Data3, fm.CBoxCalBase* Data)
 	{
-		CProductDataV3.CBoxCalBase* ptr;
-		fm.CBoxCalBase* ptr2;
-		int num;
-		short num2 = *(short*)((nint)Data3 + 8);
-		if (num2 >= 0 && num2 <= 145)
+		CProductDataV3.CBoxCalBase* source;
+		fm.CBoxCalBase* target;
+		int index;
+		short pointCount = *(short*)((nint)Data3 + 8);
+		if (pointCount >= 0 && pointCount <= 145)
 		{
 			*(double*)Data = *(double*)Data3;
 			*(short*)((nint)Data + 8) = *(short*)((nint)Data3 + 8);
 			*(short*)((nint)Data + 10) = *(short*)((nint)Data3 + 10);
 			*(short*)((nint)Data + 12) = *(short*)(*(short*)((nint)Data3 + 8) * 4 + (nint)Data3 + 6);
-			num = 0;
+			index = 0;
 			if (0 < *(short*)((nint)Data3 + 8))
 			{
-				ptr2 = (fm.CBoxCalBase*)((nint)Data + 14);
+				target = (fm.CBoxCalBase*)((nint)Data + 14);
 				// The source points are 4 bytes apart starting at offset 12. Only their first
 				// short is copied, into packed 2-byte slots starting at offset 14 of the target.
-				ptr = (CProductDataV3.CBoxCalBase*)((nint)Data3 + 12);
+				source = (CProductDataV3.CBoxCalBase*)((nint)Data3 + 12);
 				do
 				{
-					*(short*)ptr2 = *(short*)ptr;
-					num++;
-					ptr = (CProductDataV3.CBoxCalBase*)((nint)ptr + 4);
-					ptr2 = (fm.CBoxCalBase*)((nint)ptr2 + 2);
+					*(short*)target = *(short*)source;
+					index++;
+					source = (CProductDataV3.CBoxCalBase*)((nint)source + 4);
+					target = (fm.CBoxCalBase*)((nint)target + 2);
 				}
-				while (num < *(short*)((nint)Data3 + 8));
+				while (index < *(short*)((nint)Data3 + 8));
 			}
 		}
 	}
