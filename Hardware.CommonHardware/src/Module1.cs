@@ -1378,15 +1378,15 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void RaiseDeviceChange(Hardware.CommonHardware.CModeSwitchEx* h, [MarshalAs(UnmanagedType.U1)] bool addedOrRemoved)
 	{
-		Hardware.CommonHardware.CModeSwitchEx* ptr = (Hardware.CommonHardware.CModeSwitchEx*)((nint)h + 152);
-		if (GetChangeHandler((fz*)ptr) != null)
+		Hardware.CommonHardware.CModeSwitchEx* changeHandlerSlot = (Hardware.CommonHardware.CModeSwitchEx*)((nint)h + 152);
+		if (GetChangeHandler((fz*)changeHandlerSlot) != null)
 		{
 			// The dispatcher handle sits at offset 148 of the object, the change handler at 152
 			// and the error handler at 156. These offsets must match the native layout.
 			Dispatcher dispatcher = GetDispatcher((fx*)((nint)h + 148));
 			object[] args = new object[1];
 			args[0] = addedOrRemoved;
-			Hardware.CommonHardware.DeviceChangeDelegate method = GetChangeHandler((fz*)ptr);
+			Hardware.CommonHardware.DeviceChangeDelegate method = GetChangeHandler((fz*)changeHandlerSlot);
 			dispatcher.BeginInvoke(method, args);
 		}
 	}
@@ -1397,14 +1397,14 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void RaiseDeviceError(Hardware.CommonHardware.CModeSwitchEx* h, uint code)
 	{
-		Hardware.CommonHardware.CModeSwitchEx* ptr = (Hardware.CommonHardware.CModeSwitchEx*)((nint)h + 156);
-		if (GetErrorHandler((fy*)ptr) != null)
+		Hardware.CommonHardware.CModeSwitchEx* errorHandlerSlot = (Hardware.CommonHardware.CModeSwitchEx*)((nint)h + 156);
+		if (GetErrorHandler((fy*)errorHandlerSlot) != null)
 		{
 			Dispatcher dispatcher = GetDispatcher((fx*)((nint)h + 148));
 			object[] args = new object[2];
 			args[0] = code;
 			args[1] = null;
-			Hardware.CommonHardware.DeviceErrorDelegate method = GetErrorHandler((fy*)ptr);
+			Hardware.CommonHardware.DeviceErrorDelegate method = GetErrorHandler((fy*)errorHandlerSlot);
 			dispatcher.BeginInvoke(method, args);
 		}
 	}
@@ -1621,12 +1621,12 @@ internal partial class Module1
         }
         // All enum values are scanned, so several modules that share one piece of hardware are all
         // denied. An enum with no match changes nothing.
-        foreach (object obj in Enum.GetValues(typeof(Common.Interfaces.Enums.ModuleId)))
+        foreach (object value in Enum.GetValues(typeof(Common.Interfaces.Enums.ModuleId)))
         {
-            Common.Interfaces.Enums.ModuleId moduleId2 = (Common.Interfaces.Enums.ModuleId)obj;
-            if (moduleId2.HardwareNeeded() == moduleId)
+            Common.Interfaces.Enums.ModuleId dependentModule = (Common.Interfaces.Enums.ModuleId)value;
+            if (dependentModule.HardwareNeeded() == moduleId)
             {
-                fc.Deny(moduleId2);
+                fc.Deny(dependentModule);
             }
         }
     }
@@ -1791,39 +1791,39 @@ internal partial class Module1
 	/// </summary>
 	internal static int HRESULT_FROM_WIN32(uint x)
 	{
-		uint num;
+		uint hresult;
 		if ((int)x <= 0)
 		{
-			num = x;
+			hresult = x;
 		}
 		else
 		{
-			num = (x & 65535U) | 2147942400u;
+			hresult = (x & 65535U) | 2147942400u;
 		}
-		return (int)num;
+		return (int)hresult;
 	}
 
 	internal unsafe static int MultiplyUInt(uint* piResult, uint iLeft, uint iRight)
 	{
 		// The product is computed in 64 bits. Anything above uint.MaxValue returns the overflow
 		// error code and leaves *piResult unchanged.
-		ulong num = (ulong)iLeft * (ulong)iRight;
-		if (num > (ulong)uint.MaxValue)
+		ulong product = (ulong)iLeft * (ulong)iRight;
+		if (product > (ulong)uint.MaxValue)
 		{
 			return -2147024362;
 		}
-		*piResult = (uint)num;
+		*piResult = (uint)product;
 		return 0;
 	}
 
 	internal unsafe static int MultiplySize(uint* piResult, uint iLeft, uint iRight)
 	{
-		ulong num = (ulong)iLeft * (ulong)iRight;
-		if (num > (ulong)uint.MaxValue)
+		ulong product = (ulong)iLeft * (ulong)iRight;
+		if (product > (ulong)uint.MaxValue)
 		{
 			return -2147024362;
 		}
-		*piResult = (uint)num;
+		*piResult = (uint)product;
 		return 0;
 	}
 
@@ -1954,16 +1954,16 @@ internal partial class Module1
 		if (InitializeCriticalSectionEx((_RTL_CRITICAL_SECTION*)h, 0u, 0u) == 0)
 		{
 			uint lastError = GetLastError();
-			uint num;
+			uint hresult;
 			if ((int)lastError <= 0)
 			{
-				num = lastError;
+				hresult = lastError;
 			}
 			else
 			{
-				num = (lastError & 65535U) | 2147942400u;
+				hresult = (lastError & 65535U) | 2147942400u;
 			}
-			result = (int)num;
+			result = (int)hresult;
 		}
 		return result;
 	}
@@ -2003,9 +2003,9 @@ internal partial class Module1
 	{
 		// A null source copies to null without error. A non-null source that fails to copy throws
 		// out of memory.
-		char* intPtr = BstrCopy(src);
-		*(int*)h = (int)intPtr;
-		if (*(int*)src != 0 && intPtr == null)
+		char* copy = BstrCopy(src);
+		*(int*)h = (int)copy;
+		if (*(int*)src != 0 && copy == null)
 		{
 			AtlThrow(-2147024882);
 		}
@@ -2014,14 +2014,14 @@ internal partial class Module1
 
 	internal unsafe static char* BstrCopy(ATL.CComBSTR* h)
 	{
-		uint num = (uint)(*(int*)h);
-		if (num == 0)
+		uint bstr = (uint)(*(int*)h);
+		if (bstr == 0)
 		{
 			return null;
 		}
 		// The copy preserves the byte length, so embedded nulls and odd byte counts survive.
-		uint num2 = SysStringByteLen((char*)num);
-		return SysAllocStringByteLen((sbyte*)(*(int*)h), num2);
+		uint byteLength = SysStringByteLen((char*)bstr);
+		return SysAllocStringByteLen((sbyte*)(*(int*)h), byteLength);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -2105,9 +2105,9 @@ internal partial class Module1
 	[SpecialName]
 	internal unsafe static ATL.CHandle* HandleMove(ATL.CHandle* n, ATL.CHandle* h)
 	{
-		void* num = (void*)(*(int*)h);
+		void* handle = (void*)(*(int*)h);
 		*(int*)h = 0;
-		*(int*)n = (int)num;
+		*(int*)n = (int)handle;
 		return n;
 	}
 
@@ -2119,9 +2119,9 @@ internal partial class Module1
 	internal unsafe static void* HandleDetach(ATL.CHandle* h)
 	{
 		// Returns the handle and clears it, so the object no longer owns it.
-		int num = *(int*)h;
+		int handle = *(int*)h;
 		*(int*)h = 0;
-		return (void*)num;
+		return (void*)handle;
 	}
 
 	internal unsafe static ATL.CAtlReleaseManagedClassFactories* ReleaseFactoriesConstruct(ATL.CAtlReleaseManagedClassFactories* h)
@@ -2140,24 +2140,24 @@ internal partial class Module1
 		// Takes the key handle, access mask and transaction pointer, and zeroes the source so only
 		// one owner closes the key.
 		uint samDesired = (uint)(*(int*)((nint)key + 4));
-		ATL.CAtlTransactionManager* ptr2 = (ATL.CAtlTransactionManager*)(*(int*)((nint)key + 8));
-		HKEY__* num = (HKEY__*)(*(int*)key);
+		ATL.CAtlTransactionManager* transactionManager = (ATL.CAtlTransactionManager*)(*(int*)((nint)key + 8));
+		HKEY__* hKey = (HKEY__*)(*(int*)key);
 		*(int*)key = 0;
 		*(int*)((nint)key + 4) = 0;
 		*(int*)((nint)key + 8) = 0;
-		*(int*)h = (int)num;
+		*(int*)h = (int)hKey;
 		*(int*)((nint)h + 4) = (int)samDesired;
-		*(int*)((nint)h + 8) = (int)ptr2;
+		*(int*)((nint)h + 8) = (int)transactionManager;
 		return h;
 	}
 
 	internal unsafe static HKEY__* RegKeyDetach(ATL.CRegKey* h)
 	{
-		int num = *(int*)h;
+		int hKey = *(int*)h;
 		*(int*)h = 0;
 		*(int*)((nint)h + 4) = 0;
 		*(int*)((nint)h + 8) = 0;
-		return (HKEY__*)num;
+		return (HKEY__*)hKey;
 	}
 
 	internal unsafe static void RegKeyAttach(ATL.CRegKey* h, HKEY__* hKey)
