@@ -2255,10 +2255,10 @@ internal partial class Module1
 	internal unsafe static void ShortArrayRemoveAll(ATL.mm* h)
 	{
 		// Frees the buffer only if one exists, and always resets count and capacity to zero.
-		uint num = (uint)(*(int*)h);
-		if (num != 0)
+		uint buffer = (uint)(*(int*)h);
+		if (buffer != 0)
 		{
-			free((void*)num);
+			free((void*)buffer);
 			*(int*)h = 0;
 		}
 		*(int*)((nint)h + 4) = 0;
@@ -2354,8 +2354,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool __scrt_is_safe_for_managed_code()
 	{
-		uint num = __scrt_native_dllmain_reason;
-		switch (num)
+		switch (__scrt_native_dllmain_reason)
 		{
 		case 0u:
 		case 1u:
@@ -2464,15 +2463,15 @@ internal partial class Module1
 	[SecurityCritical]
 	[PrePrepareMethod]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal static void DomainUnload(object A_0, EventArgs A_1)
+	internal static void DomainUnload(object sender, EventArgs e)
 	{
 		if (moduleInitialized != 0 && Interlocked.Exchange(ref domainUnloadStarted, 1) == 0)
 		{
 			// The native shutdown in auu runs only for the last reference, when agj drops to zero.
 			// The app-domain callbacks always run.
-			bool flag = Interlocked.Decrement(ref agj) == 0;
+			bool lastReference = Interlocked.Decrement(ref agj) == 0;
 			RunAppExitCallbacks();
-			if (flag)
+			if (lastReference)
 			{
 				auu();
 			}
@@ -2486,9 +2485,9 @@ internal partial class Module1
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref agj) == 0;
+			bool lastReference = Interlocked.Decrement(ref agj) == 0;
 			RunAppExitCallbacks();
-			if (flag)
+			if (lastReference)
 			{
 				auu();
 			}
@@ -2521,7 +2520,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void LanguageSupportInitialize(CrtImplementationDetails.LanguageSupport* h)
 	{
-		bool flag = false;
+		bool referenceTaken = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
@@ -2535,13 +2534,13 @@ internal partial class Module1
 			finally
 			{
 				Interlocked.Increment(ref agj);
-				flag = true;
+				referenceTaken = true;
 			}
 			aur(h);
 		}
 		catch (Exception e)
 		{
-			if (flag)
+			if (referenceTaken)
 			{
 				Cleanup(h, e);
 			}
@@ -2550,7 +2549,7 @@ internal partial class Module1
 		}
 		catch
 		{
-			if (flag)
+			if (referenceTaken)
 			{
 				Cleanup(h, null);
 			}
@@ -2606,8 +2605,8 @@ internal partial class Module1
 			return 0;
 		}
 		*(int*)__current_exception() = (int)record;
-		int num = *(int*)((nint)pExPtrs + 4);
-		*(int*)__current_exception_context() = num;
+		int contextRecord = *(int*)((nint)pExPtrs + 4);
+		*(int*)__current_exception_context() = contextRecord;
 		terminate();
 		return 0;
 	}
@@ -2625,8 +2624,8 @@ internal partial class Module1
 	{
 		if (lockHandle != null)
 		{
-			nint num = new IntPtr(lockHandle);
-			return (ValueType)GCHandle.FromIntPtr(num);
+			nint handlePointer = new IntPtr(lockHandle);
+			return (ValueType)GCHandle.FromIntPtr(handlePointer);
 		}
 		return null;
 	}
@@ -2752,74 +2751,74 @@ internal partial class Module1
 				{
 					// The stored begin and end pointers are kept encoded. They must be decoded
 					// before any arithmetic and encoded again before being written back.
-					delegate*<void>* ptr = (delegate*<void>*)DecodePointer(*__ponexitbegin_e);
-					delegate*<void>* ptr2 = (delegate*<void>*)DecodePointer(*__ponexitend_e);
-					int num = (int)((nint)ptr2 - (nint)ptr);
+					delegate*<void>* begin = (delegate*<void>*)DecodePointer(*__ponexitbegin_e);
+					delegate*<void>* end = (delegate*<void>*)DecodePointer(*__ponexitend_e);
+					int usedBytes = (int)((nint)end - (nint)begin);
 					// The list is full when the number of stored entries (byte distance / 4)
 					// reaches the capacity minus one. For example, with capacity 32 and 31 entries
 					// stored, this branch grows the list.
-					if (*__pexit_list_size - 1 < (uint)num >> 2)
+					if (*__pexit_list_size - 1 < (uint)usedBytes >> 2)
 					{
 						try
 						{
 							// The new byte size is the old byte size plus at most 2048 more bytes.
 							// For example, 32 entries gives 128 + 128 = 256 bytes, and 1000
 							// entries gives 4000 + 2048 = 6048 bytes.
-							uint num2 = *__pexit_list_size * 4;
-							int num3;
-							if (num2 >= 2048)
+							uint byteSize = *__pexit_list_size * 4;
+							int growth;
+							if (byteSize >= 2048)
 							{
-								num3 = 2048;
+								growth = 2048;
 							}
 							else
 							{
-								num3 = (int)num2;
+								growth = (int)byteSize;
 							}
-							uint num4 = (uint)num3;
-							IntPtr intPtr = new IntPtr((int)(num2 + num4));
-							IntPtr intPtr2 = new IntPtr((void*)ptr);
-							IntPtr intPtr3 = Marshal.ReAllocHGlobal(intPtr2, intPtr);
+							uint addedBytes = (uint)growth;
+							IntPtr newSize = new IntPtr((int)(byteSize + addedBytes));
+							IntPtr oldBlock = new IntPtr((void*)begin);
+							IntPtr movedBlock = Marshal.ReAllocHGlobal(oldBlock, newSize);
 							// The end pointer is rebuilt from the saved byte offset, because
 							// ReAllocHGlobal may move the block.
-							ptr2 = (delegate*<void>*)((nint)intPtr3.ToPointer() + num);
-							ptr = (delegate*<void>*)intPtr3.ToPointer();
-							uint num7;
+							end = (delegate*<void>*)((nint)movedBlock.ToPointer() + usedBytes);
+							begin = (delegate*<void>*)movedBlock.ToPointer();
+							uint addedEntries;
 							// The capacity grows by the same rule as the byte size, by min(size,
 							// 512) entries. This keeps the count in step with the bytes just
 							// allocated.
-							uint num6 = *__pexit_list_size;
-							if (512 >= num6)
+							uint entries = *__pexit_list_size;
+							if (512 >= entries)
 							{
-								num7 = num6;
+								addedEntries = entries;
 							}
 							else
 							{
-								num7 = 512u;
+								addedEntries = 512u;
 							}
-							*__pexit_list_size = num6 + num7;
+							*__pexit_list_size = entries + addedEntries;
 						}
 						catch (OutOfMemoryException)
 						{
 							// As a fallback after an out-of-memory failure, the list grows by just
 							// 4 entries.
-							IntPtr intPtr4 = new IntPtr((int)(*__pexit_list_size * 4 + 16));
-							IntPtr intPtr5 = new IntPtr((void*)ptr);
-							IntPtr intPtr6 = Marshal.ReAllocHGlobal(intPtr5, intPtr4);
+							IntPtr newSize = new IntPtr((int)(*__pexit_list_size * 4 + 16));
+							IntPtr oldBlock = new IntPtr((void*)begin);
+							IntPtr movedBlock = Marshal.ReAllocHGlobal(oldBlock, newSize);
 							// The end pointer is shifted by the distance the block moved, so it
 							// still points just past the last stored entry.
-							ptr2 = (delegate*<void>*)((nint)intPtr6.ToPointer() - (nint)ptr + (nint)ptr2);
-							ptr = (delegate*<void>*)intPtr6.ToPointer();
+							end = (delegate*<void>*)((nint)movedBlock.ToPointer() - (nint)begin + (nint)end);
+							begin = (delegate*<void>*)movedBlock.ToPointer();
 							*__pexit_list_size += 4;
 						}
 					}
-					*ptr2 = func;
-					ptr2 = (delegate*<void>*)((nint)ptr2 + 4);
+					*end = func;
+					end = (delegate*<void>*)((nint)end + 4);
 					// This records success only after the entry is written. If growth throws
 					// out-of-memory, the inner catch swallows it, added stays null, and the method
 					// returns -1.
 					added = func;
-					*__ponexitbegin_e = (delegate*<void>*)EncodePointer(ptr);
-					*__ponexitend_e = (delegate*<void>*)EncodePointer(ptr2);
+					*__ponexitbegin_e = (delegate*<void>*)EncodePointer(begin);
+					*__ponexitend_e = (delegate*<void>*)EncodePointer(end);
 				}
 				catch (OutOfMemoryException)
 				{
@@ -2847,8 +2846,8 @@ internal partial class Module1
 		int result = 0;
 		if (InitializeLock() == expected)
 		{
-			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			agz = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
+			IntPtr list = Marshal.AllocHGlobal(128);
+			agz = (delegate*<void>*)EncodePointer(list.ToPointer());
 			ahd = agz;
 			aha = 32u;
 			result = 1;
@@ -2863,8 +2862,8 @@ internal partial class Module1
 		bool expected = true;
 		if (InitializeLock() == expected)
 		{
-			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
+			IntPtr list = Marshal.AllocHGlobal(128);
+			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer(list.ToPointer());
 			__onexitend_app_domain = __onexitbegin_app_domain;
 			__exit_list_size_app_domain = 32u;
 		}
