@@ -815,7 +815,7 @@ internal partial class Module1
 		return (std.cn*)h;
 	}
 
-	internal unsafe static std.co* CharPairConstruct(std.co* h, std._One_then_variadic_args_t A_0, std.cn* _Val1)
+	internal unsafe static std.co* CharPairConstruct(std.co* h, std._One_then_variadic_args_t tag, std.cn* _Val1)
 	{
 		*(int*)h = 0;
 		*(int*)((nint)h + 4) = 0;
@@ -828,7 +828,7 @@ internal partial class Module1
 	}
 
 	[SpecialName]
-	internal unsafe static std.cn* CharAllocatorConstruct(std.cn* h, std.cn* A_0)
+	internal unsafe static std.cn* CharAllocatorConstruct(std.cn* h, std.cn* other)
 	{
 		return h;
 	}
@@ -877,7 +877,7 @@ internal partial class Module1
 		return (std.cn*)h;
 	}
 
-	internal unsafe static uint CharAllocatorMaxSize(std.cn* A_0)
+	internal unsafe static uint CharAllocatorMaxSize(std.cn* allocator)
 	{
 		return 2147483647u;
 	}
@@ -1038,7 +1038,7 @@ internal partial class Module1
 	{
 	}
 
-	internal unsafe static std._Fake_proxy_ptr_impl* FakeProxyConstruct(std._Fake_proxy_ptr_impl* h, std._Fake_allocator* A_0, std._Container_base0* A_1)
+	internal unsafe static std._Fake_proxy_ptr_impl* FakeProxyConstruct(std._Fake_proxy_ptr_impl* h, std._Fake_allocator* allocator, std._Container_base0* container)
 	{
 		return h;
 	}
@@ -1089,7 +1089,7 @@ internal partial class Module1
 		return (std.dl*)h;
 	}
 
-	internal unsafe static void ByteVectorOrphanRange(std.dd* h, byte* A_0, byte* A_1)
+	internal unsafe static void ByteVectorOrphanRange(std.dd* h, byte* first, byte* last)
 	{
 	}
 
@@ -1162,7 +1162,7 @@ internal partial class Module1
 		return (uint)(*(int*)((nint)h + 8) - *(int*)h);
 	}
 
-	internal unsafe static uint ByteAllocatorMaxSize(std.dl* A_0)
+	internal unsafe static uint ByteAllocatorMaxSize(std.dl* allocator)
 	{
 		return uint.MaxValue;
 	}
@@ -1241,7 +1241,7 @@ internal partial class Module1
 		return _Arg;
 	}
 
-	internal unsafe static void ByteConstruct(std.dl* A_0, byte* _Ptr, byte* h)
+	internal unsafe static void ByteConstruct(std.dl* allocator, byte* _Ptr, byte* h)
 	{
 		*(byte*)_Ptr = *(byte*)h;
 	}
@@ -1731,26 +1731,26 @@ internal partial class Module1
 		return _Ptr;
 	}
 
-	internal unsafe static void StringDestroy(std.gw* A_0, ATL.ch* _Ptr)
+	internal unsafe static void StringDestroy(std.gw* allocator, ATL.ch* _Ptr)
 	{
 		StringRelease(_Ptr);
 	}
 
 	/// <summary>
-	/// The string is always released. The 4-byte block itself is freed only when bit 0 of A_0 is
+	/// The string is always released. The 4-byte block itself is freed only when bit 0 of flags is
 	/// set.
 	/// </summary>
-	internal unsafe static void* StringScalarDelete(ATL.ch* h, uint A_0)
+	internal unsafe static void* StringScalarDelete(ATL.ch* h, uint flags)
 	{
 		StringRelease(h);
-		if ((A_0 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(h, 4u);
 		}
 		return h;
 	}
 
-	internal unsafe static void ContainerBaseSwap(std._Container_base0* h, std._Container_base0* A_0)
+	internal unsafe static void ContainerBaseSwap(std._Container_base0* h, std._Container_base0* other)
 	{
 	}
 
@@ -1780,7 +1780,7 @@ internal partial class Module1
 		return (char*)(*(int*)h);
 	}
 
-	internal unsafe static void* @new(uint A_0, void* _Where, e.__clr_placement_new_t A_2)
+	internal unsafe static void* @new(uint size, void* _Where, e.__clr_placement_new_t tag)
 	{
 		return _Where;
 	}
@@ -2235,7 +2235,7 @@ internal partial class Module1
 	}
 
 	[SpecialName]
-	internal unsafe static std.lg* LockCopy(std.lg* h, std.lg* A_0)
+	internal unsafe static std.lg* LockCopy(std.lg* h, std.lg* other)
 	{
 		return h;
 	}
