@@ -526,8 +526,7 @@ namespace Hardware.CommonHardware
 		//---------------------------------------------------------------------
 		public virtual T GetInterface<T>()
 		{
-			Type talkForwardType = typeof(IHardwareTalkForward);
-			if (typeof(T) == talkForwardType)
+			if (typeof(T) == typeof(IHardwareTalkForward))
 			{
 				// The talk-forward object is created on first request and the same instance is
 				// returned afterwards.
