@@ -83,7 +83,7 @@ namespace Hardware.SoldaVo
         internal ALNOZOSoundMonitor m_monitor = null;
         internal IRemProbeStateMonitor m_remProbeStateMonitor = null;
         internal IProbeMonitor m_probeMonitor = null;
-        internal IAudiometer m_audiomter;
+        internal IAudiometer m_audiometer;
         internal IList<OUT> m_supportedOutputs;
         internal IOutputControl m_outputControl;
         internal IPlaybackControl m_playbackControl;
@@ -231,8 +231,8 @@ namespace Hardware.SoldaVo
         {
             // The close runs before the helpers are disposed and nulled.
             CloseEx(true);
-            m_audiomter?.Dispose();
-            m_audiomter = null;
+            m_audiometer?.Dispose();
+            m_audiometer = null;
             m_outputControl?.Dispose();
             m_outputControl = null;
             m_fftControl?.Dispose();

@@ -70,7 +70,7 @@ namespace Hardware.SoldaVo
         internal ALNOZOSoundMonitor m_monitor = null;
         internal IRemProbeStateMonitor m_remProbeStateMonitor = null;
         internal IProbeMonitor m_probeMonitor = null;
-        internal IAudiometer m_audiomter;
+        internal IAudiometer m_audiometer;
         internal IList<OutputType> m_supportedOutputs;
         internal IOutputControl m_outputControl;
         internal IPlaybackControl m_playbackControl;

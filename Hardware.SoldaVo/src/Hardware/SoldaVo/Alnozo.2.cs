@@ -780,16 +780,16 @@ namespace Hardware.SoldaVo
 
             if (typeof(T) == typeof(IAudiometer))
             {
-                if (m_audiomter == null)
+                if (m_audiometer == null)
 				{
 					// Audiometer, playback and output services are created once, on first request,
 					// bound to the main window handle, and then reused.
 					var handle = SeldavexServiceProvider.Resolve<IConfiguration>().MainWindowHandle;
-					m_audiomter = new BaseAudiometer(m_hardware, handle);
+					m_audiometer = new BaseAudiometer(m_hardware, handle);
 				}
 
 				GC.KeepAlive(this);
-				return (T)(object)m_audiomter;
+				return (T)(object)m_audiometer;
             }
 
             if (typeof(T) == typeof(IHardwarePowerMonitor))
