@@ -28,10 +28,10 @@ namespace Hardware.CommonHardware
             {
                 // Each probe's record is 140 bytes and its serial is a null-terminated ANSI string
                 // 16 bytes in, so left is read at byte 16 and right at byte 156.
-                string s = Marshal.PtrToStringAnsi((IntPtr)(((byte*)m_remProductData) + pos + sizeof(int) * 4));
+                string serial = Marshal.PtrToStringAnsi((IntPtr)(((byte*)m_remProductData) + pos + sizeof(int) * 4));
                 // Loop index 0 and 1 are cast straight to Earside, so this relies on those two
                 // values mapping to the two probes.
-                SetDeviceSerial((Earside)i, s);
+                SetDeviceSerial((Earside)i, serial);
                 pos += 140;
             }
             // The serials must be set before the base export writes them out.
