@@ -523,30 +523,30 @@ namespace Hardware.SoldaVo
                 {
                     foreach (var outputType in outputTypes)
                     {
-                        var o = outputType;
+                        var output = outputType;
 
                         // A both-sides type updates the left and right pins' envelope bits
                         // separately.
-                        if (o.IsLikeBoth())
+                        if (output.IsLikeBoth())
                         {
-                            o = o.Output();
+                            output = output.Output();
 
                             if (!mute)
-                                m_envelopes |= GetEnvelopeBits(GetOutputPin(o | OutputType.Left));
+                                m_envelopes |= GetEnvelopeBits(GetOutputPin(output | OutputType.Left));
                             else
-                                m_envelopes &= ~GetEnvelopeBits(GetOutputPin(o | OutputType.Left));
+                                m_envelopes &= ~GetEnvelopeBits(GetOutputPin(output | OutputType.Left));
 
                             if (!mute)
-                                m_envelopes |= GetEnvelopeBits(GetOutputPin(o | OutputType.Right));
+                                m_envelopes |= GetEnvelopeBits(GetOutputPin(output | OutputType.Right));
                             else
-                                m_envelopes &= ~GetEnvelopeBits(GetOutputPin(o | OutputType.Right));
+                                m_envelopes &= ~GetEnvelopeBits(GetOutputPin(output | OutputType.Right));
                         }
                         else
                         {
                             if (!mute)
-                                m_envelopes |= GetEnvelopeBits(GetOutputPin(o));
+                                m_envelopes |= GetEnvelopeBits(GetOutputPin(output));
                             else
-                                m_envelopes &= ~GetEnvelopeBits(GetOutputPin(o));
+                                m_envelopes &= ~GetEnvelopeBits(GetOutputPin(output));
                         }
                     }
                 }
