@@ -191,9 +191,9 @@ namespace Hardware.CommonHardware
             // opened only for the using block. A null result is not cached, so later calls retry.
             OpenDeviceHelper od = null;
             ProductInfo pi;
-            ProductInfo r = m_productInfo;
-            if (r != null)
-                return r;
+            ProductInfo cached = m_productInfo;
+            if (cached != null)
+                return cached;
 
             using (od = new OpenDeviceHelper(this))
             {
