@@ -24,13 +24,13 @@ internal partial class Module1
 	internal static bool agp;
 
 	[FixedAddressValueType]
-	internal unsafe static delegate*<void>* agz;
+	internal unsafe static delegate*<void>* __onexitbegin_m;
 
 	[FixedAddressValueType]
-	internal static uint aha;
+	internal static uint __exit_list_size_m;
 
 	[FixedAddressValueType]
-	internal unsafe static delegate*<void>* ahd;
+	internal unsafe static delegate*<void>* __onexitend_m;
 
 	internal static uint __scrt_native_dllmain_reason;
 

@@ -2846,9 +2846,9 @@ internal partial class Module1
 		if (InitializeLock() == expected)
 		{
 			IntPtr list = Marshal.AllocHGlobal(128);
-			agz = (delegate*<void>*)EncodePointer(list.ToPointer());
-			ahd = agz;
-			aha = 32u;
+			__onexitbegin_m = (delegate*<void>*)EncodePointer(list.ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size_m = 32u;
 			result = 1;
 		}
 		return result;
