@@ -2365,7 +2365,7 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static int DefaultDomainCallback(void* cookie)
 	{
-		GC.KeepAlive((object)int.MaxValue);
+		GC.KeepAlive(int.MaxValue);
 		return 0;
 	}
 
