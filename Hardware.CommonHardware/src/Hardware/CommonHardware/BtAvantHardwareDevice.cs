@@ -385,10 +385,9 @@ namespace Hardware.CommonHardware
             Debug.Assert(0 == productOffset % 2);
             // A zero first byte means no serial is stored. Otherwise String(sbyte*) reads up to
             // the next zero byte using the system default code page.
-            string sn = *(productOffset + (sbyte*)ProductData + 2 + 2) == 0x00
+            return *(productOffset + (sbyte*)ProductData + 2 + 2) == 0x00
             ? null
             : new string(productOffset + (sbyte*)ProductData + 2 + 2);
-            return sn;
         }
         #endregion
 
