@@ -88,10 +88,10 @@ namespace Hardware.CommonHardware
             CloseEx(true);
             // The pointer is freed once and then cleared, so a later destruct from either Dispose
             // path does not free it again.
-            CBtRemProductData* p = m_productData;
-            if (p != null)
+            CBtRemProductData* productData = m_productData;
+            if (productData != null)
             {
-                Module1.delete(p, 76);
+                Module1.delete(productData, 76);
                 m_productData = null;
             }
         }
