@@ -174,10 +174,10 @@ namespace Hardware.CommonHardware
         {
             // The field is nulled after deletion, so a second Dispose deletes nothing and Serial
             // then yields null.
-            CProductSignature* ps = m_productSignature;
-            if (ps != null)
+            CProductSignature* signature = m_productSignature;
+            if (signature != null)
             {
-                CProductSignature.DeleteImpl((void*)ps);
+                CProductSignature.DeleteImpl((void*)signature);
                 m_productSignature = null;
             }
         }
