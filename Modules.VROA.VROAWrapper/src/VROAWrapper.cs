@@ -85,7 +85,7 @@ public partial class VROAWrapper : IDisposable
 	}
 
 	[SpecialName]
-	protected virtual int raise_VROAEvent(VROAEventType value0, int value1)
+	protected virtual int raise_VROAEvent(VROAEventType e, int param)
 	{
 		// Reading the field once into a local means a handler removed on another thread between
 		// the null check and the call cannot make the call hit null.
@@ -94,7 +94,7 @@ public partial class VROAWrapper : IDisposable
 		{
 			// With several handlers only the last one's return value comes back; with none the
 			// result is 0.
-			int result = vROAEventDelegate(value0, value1);
+			int result = vROAEventDelegate(e, param);
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -119,12 +119,12 @@ public partial class VROAWrapper : IDisposable
 	}
 
 	[SpecialName]
-	protected virtual void raise_VROAPresentStimulus(VROAStimulusType value0, int value1, int value2, int value3, int value4)
+	protected virtual void raise_VROAPresentStimulus(VROAStimulusType stimulusType, int ear, int frequency, int level, int msDuration)
 	{
 		VROAPresentStimulusDelegate vROAPresentStimulusDelegate = presentStimulusHandlers;
 		if (vROAPresentStimulusDelegate != null)
 		{
-			vROAPresentStimulusDelegate(value0, value1, value2, value3, value4);
+			vROAPresentStimulusDelegate(stimulusType, ear, frequency, level, msDuration);
 		}
 	}
 
@@ -145,12 +145,12 @@ public partial class VROAWrapper : IDisposable
 	}
 
 	[SpecialName]
-	protected virtual void raise_VROAPresentReward(int value0, int value1)
+	protected virtual void raise_VROAPresentReward(int rewardId, int msDuration)
 	{
 		VROAPresentRewardDelegate vROAPresentRewardDelegate = presentRewardHandlers;
 		if (vROAPresentRewardDelegate != null)
 		{
-			vROAPresentRewardDelegate(value0, value1);
+			vROAPresentRewardDelegate(rewardId, msDuration);
 		}
 	}
 
@@ -171,12 +171,12 @@ public partial class VROAWrapper : IDisposable
 	}
 
 	[SpecialName]
-	protected virtual void raise_VROAPresentReward2Monitors(int value0, int value1, int value2)
+	protected virtual void raise_VROAPresentReward2Monitors(int rewardId, int msDuration, int nFlag)
 	{
 		VROAPresentReward2MonitorsDelegate vROAPresentReward2MonitorsDelegate = presentReward2MonitorsHandlers;
 		if (vROAPresentReward2MonitorsDelegate != null)
 		{
-			vROAPresentReward2MonitorsDelegate(value0, value1, value2);
+			vROAPresentReward2MonitorsDelegate(rewardId, msDuration, nFlag);
 		}
 	}
 
@@ -197,12 +197,12 @@ public partial class VROAWrapper : IDisposable
 	}
 
 	[SpecialName]
-	protected virtual void raise_VROASaveResults(int[] value0, int[] value1, string value2)
+	protected virtual void raise_VROASaveResults(int[] leftThresholds, int[] rightThresholds, string log)
 	{
 		VROASaveResultsDelegate vROASaveResultsDelegate = saveResultsHandlers;
 		if (vROASaveResultsDelegate != null)
 		{
-			vROASaveResultsDelegate(value0, value1, value2);
+			vROASaveResultsDelegate(leftThresholds, rightThresholds, log);
 		}
 	}
 
@@ -275,13 +275,13 @@ public partial class VROAWrapper : IDisposable
 			// buffer unchanged.
 			if (value != null && value.Length == 8)
 			{
-				int num = 0;
+				int index = 0;
 				do
 				{
-					m_maxLevels[num] = value[num];
-					num++;
+					m_maxLevels[index] = value[index];
+					index++;
 				}
-				while (num < value.Length);
+				while (index < value.Length);
 				return;
 			}
 			throw new Exception("Invalid Maximium Test Levels");
@@ -295,13 +295,13 @@ public partial class VROAWrapper : IDisposable
 			// Exactly 16 flags are required; each is stored as 1 or 0 in the native int buffer.
 			if (value != null && value.Length == 16)
 			{
-				int num = 0;
+				int index = 0;
 				do
 				{
-					m_testFrequencies[num] = (value[num] ? 1 : 0);
-					num++;
+					m_testFrequencies[index] = (value[index] ? 1 : 0);
+					index++;
 				}
-				while (num < value.Length);
+				while (index < value.Length);
 				return;
 			}
 			throw new Exception("Invalid Available Test Frequencies");
@@ -448,23 +448,23 @@ public partial class VROAWrapper : IDisposable
 	{
 		// The first array gets the left-ear values from pLTH and the second the right-ear values
 		// from pRTH, one per entry of the frequency table.
-		int[] array = new int[8];
-		int[] array2 = new int[8];
-		int num = 0;
+		int[] leftThresholds = new int[8];
+		int[] rightThresholds = new int[8];
+		int index = 0;
 		int* ptr = pRTH;
 		// Left thresholds are read through the byte distance between the two native buffers, so
 		// one pointer walks both; each buffer must hold at least 8 ints.
-		int num2 = (int)((byte*)pLTH - (byte*)pRTH);
+		int leftOffset = (int)((byte*)pLTH - (byte*)pRTH);
 		do
 		{
-			array[num] = *(int*)((byte*)ptr + num2);
-			array2[num] = *ptr;
-			num++;
+			leftThresholds[index] = *(int*)((byte*)ptr + leftOffset);
+			rightThresholds[index] = *ptr;
+			index++;
 			ptr++;
 		}
-		while (num < 8);
+		while (index < 8);
 		// pTLog is read as a null-terminated UTF-16 string.
-		raise_VROASaveResults(array, array2, new string(pTLog));
+		raise_VROASaveResults(leftThresholds, rightThresholds, new string(pTLog));
 	}
 
 	[HandleProcessCorruptedStateExceptions]
