@@ -468,11 +468,11 @@ public partial class VROAWrapper : IDisposable
 	}
 
 	[HandleProcessCorruptedStateExceptions]
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 	{
 		// Both branches release the same native resources, so explicit disposal and the false path
 		// behave alike.
-		if (A_0)
+		if (disposing)
 		{
 			ReleaseNativeResources();
 			return;
@@ -482,7 +482,7 @@ public partial class VROAWrapper : IDisposable
 
 	public void Dispose()
 	{
-		Dispose(A_0: true);
+		Dispose(disposing: true);
 		GC.SuppressFinalize(this);
 		GC.KeepAlive(this);
 	}
