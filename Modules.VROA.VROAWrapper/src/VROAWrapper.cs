@@ -434,9 +434,9 @@ public partial class VROAWrapper : IDisposable
 		raise_VROAPresentStimulus((VROAStimulusType)nStimulusType, nEar, m_frequencies[freqID], nLevel, msLen);
 	}
 
-	public void InternalOnPresentReward(int rewardId, int msDuratiuon)
+	public void InternalOnPresentReward(int rewardId, int msDuration)
 	{
-		raise_VROAPresentReward(rewardId, msDuratiuon);
+		raise_VROAPresentReward(rewardId, msDuration);
 	}
 
 	public void InternalOnPresentReward2Monitors(int rewardId, int msDuration, int nFlag)
