@@ -214,8 +214,7 @@ public partial class VROAWrapper : IDisposable
 		// demands.
 		m_maxLevels = (int*)NativeMethods.AllocateBuffer(32u);
 		m_testFrequencies = (int*)NativeMethods.AllocateBuffer(64u);
-		int[] frequencies = new int[8] { 250, 500, 1000, 1500, 2000, 3000, 4000, 8000 };
-		m_frequencies = frequencies;
+		m_frequencies = new int[8] { 250, 500, 1000, 1500, 2000, 3000, 4000, 8000 };
 	}
 
 	public bool IsOpen
