@@ -89,12 +89,12 @@ public partial class VROAWrapper : IDisposable
 	{
 		// Reading the field once into a local means a handler removed on another thread between
 		// the null check and the call cannot make the call hit null.
-		VROAEventDelegate vROAEventDelegate = vroaEventHandlers;
-		if (vROAEventDelegate != null)
+		VROAEventDelegate handlers = vroaEventHandlers;
+		if (handlers != null)
 		{
 			// With several handlers only the last one's return value comes back; with none the
 			// result is 0.
-			int result = vROAEventDelegate(e, param);
+			int result = handlers(e, param);
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -121,10 +121,10 @@ public partial class VROAWrapper : IDisposable
 	[SpecialName]
 	protected virtual void raise_VROAPresentStimulus(VROAStimulusType stimulusType, int ear, int frequency, int level, int msDuration)
 	{
-		VROAPresentStimulusDelegate vROAPresentStimulusDelegate = presentStimulusHandlers;
-		if (vROAPresentStimulusDelegate != null)
+		VROAPresentStimulusDelegate handlers = presentStimulusHandlers;
+		if (handlers != null)
 		{
-			vROAPresentStimulusDelegate(stimulusType, ear, frequency, level, msDuration);
+			handlers(stimulusType, ear, frequency, level, msDuration);
 		}
 	}
 
@@ -147,10 +147,10 @@ public partial class VROAWrapper : IDisposable
 	[SpecialName]
 	protected virtual void raise_VROAPresentReward(int rewardId, int msDuration)
 	{
-		VROAPresentRewardDelegate vROAPresentRewardDelegate = presentRewardHandlers;
-		if (vROAPresentRewardDelegate != null)
+		VROAPresentRewardDelegate handlers = presentRewardHandlers;
+		if (handlers != null)
 		{
-			vROAPresentRewardDelegate(rewardId, msDuration);
+			handlers(rewardId, msDuration);
 		}
 	}
 
@@ -173,10 +173,10 @@ public partial class VROAWrapper : IDisposable
 	[SpecialName]
 	protected virtual void raise_VROAPresentReward2Monitors(int rewardId, int msDuration, int nFlag)
 	{
-		VROAPresentReward2MonitorsDelegate vROAPresentReward2MonitorsDelegate = presentReward2MonitorsHandlers;
-		if (vROAPresentReward2MonitorsDelegate != null)
+		VROAPresentReward2MonitorsDelegate handlers = presentReward2MonitorsHandlers;
+		if (handlers != null)
 		{
-			vROAPresentReward2MonitorsDelegate(rewardId, msDuration, nFlag);
+			handlers(rewardId, msDuration, nFlag);
 		}
 	}
 
@@ -199,10 +199,10 @@ public partial class VROAWrapper : IDisposable
 	[SpecialName]
 	protected virtual void raise_VROASaveResults(int[] leftThresholds, int[] rightThresholds, string log)
 	{
-		VROASaveResultsDelegate vROASaveResultsDelegate = saveResultsHandlers;
-		if (vROASaveResultsDelegate != null)
+		VROASaveResultsDelegate handlers = saveResultsHandlers;
+		if (handlers != null)
 		{
-			vROASaveResultsDelegate(leftThresholds, rightThresholds, log);
+			handlers(leftThresholds, rightThresholds, log);
 		}
 	}
 
@@ -364,10 +364,10 @@ public partial class VROAWrapper : IDisposable
 
 	private unsafe void DestroyHostWindow()
 	{
-		IntPtr intPtr = m_hWnd;
-		if (intPtr.ToInt32() != 0)
+		IntPtr hWnd = m_hWnd;
+		if (hWnd.ToInt32() != 0)
 		{
-			NativeMethods.DestroyWindow(intPtr.ToInt32());
+			NativeMethods.DestroyWindow(hWnd.ToInt32());
 			// Zeroing the handle makes a second call do nothing.
 			m_hWnd = new IntPtr(0);
 		}
@@ -381,18 +381,18 @@ public partial class VROAWrapper : IDisposable
 	private unsafe void ReleaseNativeResources()
 	{
 		Close();
-		int* ptr = m_maxLevels;
+		int* buffer = m_maxLevels;
 		// Each pointer is set to null after delete so a repeated release, such as Dispose after
 		// Destroy, skips it.
-		if (ptr != null)
+		if (buffer != null)
 		{
-			NativeMethods.delete(ptr, 4u);
+			NativeMethods.delete(buffer, 4u);
 			m_maxLevels = null;
 		}
-		ptr = m_testFrequencies;
-		if (ptr != null)
+		buffer = m_testFrequencies;
+		if (buffer != null)
 		{
-			NativeMethods.delete(ptr, 4u);
+			NativeMethods.delete(buffer, 4u);
 			m_testFrequencies = null;
 		}
 	}
@@ -450,16 +450,16 @@ public partial class VROAWrapper : IDisposable
 		int[] leftThresholds = new int[8];
 		int[] rightThresholds = new int[8];
 		int index = 0;
-		int* ptr = pRTH;
+		int* right = pRTH;
 		// Left thresholds are read through the byte distance between the two native buffers, so
 		// one pointer walks both; each buffer must hold at least 8 ints.
 		int leftOffset = (int)((byte*)pLTH - (byte*)pRTH);
 		do
 		{
-			leftThresholds[index] = *(int*)((byte*)ptr + leftOffset);
-			rightThresholds[index] = *ptr;
+			leftThresholds[index] = *(int*)((byte*)right + leftOffset);
+			rightThresholds[index] = *right;
 			index++;
-			ptr++;
+			right++;
 		}
 		while (index < 8);
 		// pTLog is read as a null-terminated UTF-16 string.
