@@ -287,8 +287,7 @@ namespace SelviTix.Studio.ViewModels.Setup
         {
             get
             {
-                var a = m_wordListTypesSettingViewModels;
-                return a;
+                return m_wordListTypesSettingViewModels;
             }
         }
 
