@@ -90,7 +90,7 @@ namespace SelviTix.Studio
                 }
                 // True when a sibling product is running, found through its global mutex. The
                 // "Global\\" prefix makes the check work across user sessions.
-                bool b = _CheckMutex("Global\\Mutex_SelviTix_AvantAUDX") || _CheckMutex("Global\\Mutex_SelviTix_AvantREMX") || _CheckMutex("Global\\Mutex_SelviTix_AvantHITX");
+                bool siblingRunning = _CheckMutex("Global\\Mutex_SelviTix_AvantAUDX") || _CheckMutex("Global\\Mutex_SelviTix_AvantREMX") || _CheckMutex("Global\\Mutex_SelviTix_AvantHITX");
                 var single = new Seldavex.MvvmTools.Services.SingleInstance(m_configuration.GlobalUniqueId);
                 SeldavexServiceProvider.Register<ISingleAplicationArgumentProvider>(single);
 
@@ -104,9 +104,9 @@ namespace SelviTix.Studio
                 // A second copy of this program normally passes its arguments to the first copy
                 // and exits with 0. It refuses with a warning and exit code -1 when a sibling
                 // product is running, or when Noah IMC or local IMC is in use.
-                if ((!single.IsFirstInstance) || b)
+                if ((!single.IsFirstInstance) || siblingRunning)
                 {
-                    if (b || NoahControl.IsUsingImc || IsLocalImc)
+                    if (siblingRunning || NoahControl.IsUsingImc || IsLocalImc)
                     {
                         MessageBox.Show(Common.Localization.Properties.Resources.SoftwareAlreadyRunning, Common.Localization.Properties.Resources.Warning, MessageBoxButton.OK, MessageBoxImage.Warning);
                         // The unchecked cast turns 0xffffffff into the int -1.
