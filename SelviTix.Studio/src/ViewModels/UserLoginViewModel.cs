@@ -184,31 +184,31 @@ namespace SelviTix.Studio.ViewModels
         public IUser         User      { get { return m_user ?? m_accessManager.CurrentUser; } set { if (m_user == value) return; m_user = value; OnPropertyChanged(); UserName = m_user.Name; HighestAccessLevel = m_user.HighestAccessLevel; DefaultAccessLevel = m_user.DefaultAccessLevel; } }
         public bool          IsOkEnabled { get
         {
-            var b = false;
+            var isEnabled = false;
 
             switch (m_mode)
             {
                 case LoginViewMode.Login:
                 case LoginViewMode.SwitchUser:
                 case LoginViewMode.Elevate:
-                    b =   !string.IsNullOrEmpty(UserName);
+                    isEnabled =   !string.IsNullOrEmpty(UserName);
                     break;
                 case LoginViewMode.NewUser:
                 case LoginViewMode.EditUser:
-                    b = !string.IsNullOrEmpty(UserName);
+                    isEnabled = !string.IsNullOrEmpty(UserName);
                     // New and edited users need matching passwords at least the configured minimum
                     // length; in EditUser the placeholder counts as a password, so an untouched
                     // pair passes.
-                    b = b && GetPassword?.Invoke() == GetPassword2?.Invoke() && GetPassword?.Invoke().Length >= m_accessManager.AccessSettings.MinimumPasswordLength;
+                    isEnabled = isEnabled && GetPassword?.Invoke() == GetPassword2?.Invoke() && GetPassword?.Invoke().Length >= m_accessManager.AccessSettings.MinimumPasswordLength;
                     break;
                 case LoginViewMode.NoahUser:
                     // The practice-management setting has no name or password, so OK is always
                     // enabled.
-                    b = true;
+                    isEnabled = true;
                     break;
             }
 
-            return b;
+            return isEnabled;
         } }
         public bool          IsLoggedIn => m_loggedIn;
 
