@@ -97,7 +97,7 @@ namespace SelviTix.Studio.ViewModels
                     button   = ButtonType.Save;
                     break;
                 case LoginViewMode.NoahUser:
-                    UserName = (string)Resources.User_DefaultNoahUser;
+                    UserName = Resources.User_DefaultNoahUser;
                     button   = ButtonType.Save;
                     break;
                 default:
@@ -256,13 +256,13 @@ namespace SelviTix.Studio.ViewModels
                     if (m_accessManager.ChangeUser(m_userName, GetPassword?.Invoke()))
                         Close();
                     else
-                        SuiteProps.MessageBox((string)Resources.WrongPassword_String, (string)Resources.Warning, MessageBoxButton.OK);
+                        SuiteProps.MessageBox(Resources.WrongPassword_String, Resources.Warning, MessageBoxButton.OK);
                     break;
                 case LoginViewMode.Elevate:
                     if (m_accessManager.Elevate(m_userName, GetPassword?.Invoke()))
                         Close();
                     else
-                        SuiteProps.MessageBox((string)Resources.WrongPassword_String, MessageBoxButton.OK);
+                        SuiteProps.MessageBox(Resources.WrongPassword_String, MessageBoxButton.OK);
                     break;
                 case LoginViewMode.EditUser:
                     var user = User;
@@ -276,16 +276,16 @@ namespace SelviTix.Studio.ViewModels
                     {
                         if (!m_accessManager.Users.Any(u => u != user && !u.Hidden && u.HighestAccessLevel == user.HighestAccessLevel))
                         {
-                            SuiteProps.MessageBox(string.Format((string)Resources.User_CannotLowerAccessLevel, HighestAccessLevel), MessageBoxButton.OK);
+                            SuiteProps.MessageBox(string.Format(Resources.User_CannotLowerAccessLevel, HighestAccessLevel), MessageBoxButton.OK);
                             return;
                         }
-                        if (SuiteProps.MessageBox((string)Resources.User_DowngradingAccessLevel, MessageBoxButton.OK) != MessageBoxResult.OK)
+                        if (SuiteProps.MessageBox(Resources.User_DowngradingAccessLevel, MessageBoxButton.OK) != MessageBoxResult.OK)
                             return;
                     }
 
                     if (GetPassword?.Invoke() != GetPassword2?.Invoke())
                     {
-                        SuiteProps.MessageBox((string)Resources.User_PasswordDontMatch, MessageBoxButton.OK);
+                        SuiteProps.MessageBox(Resources.User_PasswordDontMatch, MessageBoxButton.OK);
                         return;
                     }
 
@@ -311,13 +311,13 @@ namespace SelviTix.Studio.ViewModels
                     // name cannot be reused.
                     if (m_accessManager.Users.FirstOrDefault(n => n.Name == m_userName) != null)
                     {
-                        SuiteProps.MessageBox((string)Resources.User_AlreadyExists, MessageBoxButton.OK);
+                        SuiteProps.MessageBox(Resources.User_AlreadyExists, MessageBoxButton.OK);
                         return;
                     }
 
                     if (GetPassword?.Invoke() != GetPassword2.Invoke())
                     {
-                        SuiteProps.MessageBox((string)Resources.User_PasswordDontMatch, MessageBoxButton.OK);
+                        SuiteProps.MessageBox(Resources.User_PasswordDontMatch, MessageBoxButton.OK);
                         return;
                     }
 
