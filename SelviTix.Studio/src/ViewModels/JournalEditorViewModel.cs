@@ -385,7 +385,7 @@ namespace SelviTix.Studio.ViewModels
 			ModuleId = moduleId;
 			// Enum value 0 is shown with the General text. Every other value uses its localized
 			// short name.
-			ShortName = (int) moduleId != 0 ? EnumLocalizationConverter.Convert(moduleId, "short") : Resources.General;
+			ShortName = moduleId != ModuleId.Undefined ? EnumLocalizationConverter.Convert(moduleId, "short") : Resources.General;
 		}
 		public string ShortName { get; }
 		public ModuleId ModuleId { get; }
