@@ -104,7 +104,7 @@ namespace Modules.VROAModule.Base
             };
             try
             {
-                handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, OnSocketRead, state);
+                handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None, OnSocketRead, state);
             }
             catch (SocketException)
             {
@@ -151,7 +151,7 @@ namespace Modules.VROAModule.Base
                     else
                     {
                         // Not all data received. Get more.  
-                        handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, OnSocketRead, state);
+                        handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None, OnSocketRead, state);
                     }
                 }
             }
@@ -207,7 +207,7 @@ namespace Modules.VROAModule.Base
             byte[] byteData = Encoding.ASCII.GetBytes(data);
 
             // Begin sending the data to the remote device.  
-            handler.BeginSend(byteData, 0, byteData.Length, 0, OnSocketSend, handler);
+            handler.BeginSend(byteData, 0, byteData.Length, SocketFlags.None, OnSocketSend, handler);
         }
 
         private static void OnSocketSend(IAsyncResult ar)
