@@ -782,9 +782,9 @@ namespace SelviTix.Studio.ViewModels
                 {
                     if (!m_modules.Any(n => n.ModuleId == id))
                     {
-                        IModule module1 = CreateModule(id);
-                        if (module1 != null)
-                            m_modules.Add(module1);
+                        IModule dependency = CreateModule(id);
+                        if (dependency != null)
+                            m_modules.Add(dependency);
                     }
                 }
             }
