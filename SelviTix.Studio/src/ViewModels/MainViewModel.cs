@@ -635,7 +635,7 @@ namespace SelviTix.Studio.ViewModels
         /// that the background preload has a list to work on. A hidden-UI start makes settings
         /// read-only until ActivateUi.
         /// </summary>
-        public MainViewModel(IConfiguration configuration, DatabaseType databaseType = 0)
+        public MainViewModel(IConfiguration configuration, DatabaseType databaseType = DatabaseType.Undefined)
         {
             m_modules = new SortedObservableCollection<IModule>(
                 new AsyncObservableCollection<IModule>(),
