@@ -1164,7 +1164,7 @@ namespace SelviTix.Studio.ViewModels
         /// otherwise the global default. It throws when no template is found or the template is not
         /// among the known print paths, so the caller decides what to show.
         /// </summary>
-        string CreateXpsReport(IList<ISession> sessions, ModuleId templateModuleId = 0)
+        string CreateXpsReport(IList<ISession> sessions, ModuleId templateModuleId = ModuleId.Undefined)
         {
             if (!Application.Current.Dispatcher.CheckAccess())
             {
@@ -1200,7 +1200,7 @@ namespace SelviTix.Studio.ViewModels
         /// print paths. It returns whatever CreatePDFReport returns, which SaveLocalReportCopy
         /// decodes as Base64.
         /// </summary>
-        string CreatePdfReport(IList<ISession> sessions, ModuleId templateModuleId = 0)
+        string CreatePdfReport(IList<ISession> sessions, ModuleId templateModuleId = ModuleId.Undefined)
         {
             if (!Application.Current.Dispatcher.CheckAccess())
             {
