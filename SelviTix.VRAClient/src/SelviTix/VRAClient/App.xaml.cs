@@ -43,23 +43,23 @@ namespace SelviTix.VRAClient
                 SuiteProps.Register<Common.Interfaces.Configuration.IConfiguration>(m_configuration);
 
                 // STEP: Setup single instance
-                var singleInstaceProvider = new SingleInstance(@"Global\SelviTix_VRAClient_UID");
+                var singleInstanceProvider = new SingleInstance(@"Global\SelviTix_VRAClient_UID");
                 // MainViewModel.OnClosing unregisters and disposes this provider, so it has to be
                 // registered before any window exists.
-                SeldavexServiceProvider.Register<ISingleAplicationArgumentProvider>(singleInstaceProvider);
+                SeldavexServiceProvider.Register<ISingleAplicationArgumentProvider>(singleInstanceProvider);
 
                 // STEP: if not the first instance, then pass the commandline to the first instance and exit
-                if (!singleInstaceProvider.IsFirstInstance)
+                if (!singleInstanceProvider.IsFirstInstance)
                 {
                     // A later instance only forwards its command line to the first one. It returns
                     // before creating an App, so it never shows a window or loads resources.
-                    singleInstaceProvider.PassArgumentsToFirstInstance(Environment.GetCommandLineArgs());
+                    singleInstanceProvider.PassArgumentsToFirstInstance(Environment.GetCommandLineArgs());
                     return;
                 }
 
                 // Only the first instance listens, so that forwarded arguments have exactly one
                 // receiver.
-                singleInstaceProvider.ListenForArgumentsFromSuccessiveInstances();
+                singleInstanceProvider.ListenForArgumentsFromSuccessiveInstances();
 
                 // STEP: Create Application
                 var app = new App();
