@@ -164,12 +164,12 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
     /// </summary>
     internal int RoundLevel(double dValue)
     {
-      int num = (int) Calc.Round(dValue);
-      if (num % 5 < 2.5)
-        num -= num % 5;
+      int level = (int) Calc.Round(dValue);
+      if (level % 5 < 2.5)
+        level -= level % 5;
       else
-        num = num - num % 5 + 5;
-      return num;
+        level = level - level % 5 + 5;
+      return level;
     }
 
     /// <summary>
@@ -178,24 +178,24 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
     /// </summary>
     internal int RoundFrequency(double dValue)
     {
-      int num1 = (int) Math.Round(dValue);
-      if (num1 < 125)
-        num1 = 125;
-      if (num1 > 8000)
-        num1 = 8000;
-      int num2 = 0;
-      double num3 = double.MaxValue;
-      double num4 = Math.Log(num1);
+      int requestedFrequency = (int) Math.Round(dValue);
+      if (requestedFrequency < 125)
+        requestedFrequency = 125;
+      if (requestedFrequency > 8000)
+        requestedFrequency = 8000;
+      int closestFrequency = 0;
+      double smallestDistance = double.MaxValue;
+      double logRequested = Math.Log(requestedFrequency);
       foreach (int frequency in m_frequencies)
       {
-        double num5 = Math.Abs(num4 - Math.Log(frequency));
-        if (num5 < num3)
+        double distance = Math.Abs(logRequested - Math.Log(frequency));
+        if (distance < smallestDistance)
         {
-          num3 = num5;
-          num2 = frequency;
+          smallestDistance = distance;
+          closestFrequency = frequency;
         }
       }
-      return num2;
+      return closestFrequency;
     }
 
     public void StorePoint(Point point, Earside earside)
