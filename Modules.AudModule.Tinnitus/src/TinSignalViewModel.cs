@@ -499,9 +499,9 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             // Linking comes first so that the type's bandwidth applies to both sides.
             IsLinked = true;
 
-            var (item1, item2) = type.Filter();
-            Frequency = item1;
-            Bandwidth = item2;
+            var (frequency, bandwidth) = type.Filter();
+            Frequency = frequency;
+            Bandwidth = bandwidth;
         }
 
         public ITinnitusSignal.SignalShapeType SignalShapeType
