@@ -265,17 +265,17 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
         /// A click at or below the zero score line sets the level. Ctrl sends the level to the
         /// second channel, Level2, instead of the main channel.
         /// </summary>
-        private void ChangeLevel(Point obj)
+        private void ChangeLevel(Point point)
         {
-            if (obj.Y <= 0)
+            if (point.Y <= 0)
             {
                 if (KeyboardHelper.IsCtrlDown)
                 {
-                    Level2 = (int)obj.X;
+                    Level2 = (int)point.X;
                 }
                 else
                 {
-                    Level = (int)obj.X;
+                    Level = (int)point.X;
                 }
             }
         }
