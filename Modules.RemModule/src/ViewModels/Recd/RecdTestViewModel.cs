@@ -958,10 +958,10 @@ namespace Modules.RemModule.ViewModels.Recd
 
             var result = 0;
             var min = double.MaxValue;
-            var value1 = Math.Log(value);
+            var logValue = Math.Log(value);
             foreach (var n in m_frequencies)
             {
-                var diff = Math.Abs(value1 - Math.Log(n));
+                var diff = Math.Abs(logValue - Math.Log(n));
                 if (diff < min)
                 {
                     min = diff;
