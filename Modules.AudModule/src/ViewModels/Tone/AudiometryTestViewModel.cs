@@ -1111,8 +1111,7 @@ namespace Modules.AudModule.ViewModels.Tone
 
         protected override ISetup GenerateSetup()
         {
-            var lazySetup = new AudiometrySetupViewModel(m_moduleController.SettingsManager, m_moduleController.DialogHelper, m_moduleController.Configuration);
-            return lazySetup;
+            return new AudiometrySetupViewModel(m_moduleController.SettingsManager, m_moduleController.DialogHelper, m_moduleController.Configuration);
         }
 
         #endregion
