@@ -112,8 +112,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
                 // edits to the list rebuild the targets.
                 m_targetLevels.AddRange(HitFittingSettings.TargetLevels.Select(l =>
                 {
-                    var levelVM = new TargetLevel(l);
-                    return levelVM;
+                    return new TargetLevel(l);
                 }));
                 m_targetLevels.CollectionChanged += OnTargetLevelsCollectionChanged;
             }
