@@ -273,8 +273,7 @@ namespace Modules.ImpModule.ViewModels.Tymp
                 }
                 else
                 {
-                    var metrics = new List<(string key, object value)>(1) { ("Tymp", m_impViewModel.ImpSource.Name) };
-                    return metrics;
+                    return new List<(string key, object value)>(1) { ("Tymp", m_impViewModel.ImpSource.Name) };
                 }
             }
         }
