@@ -186,9 +186,9 @@ namespace Modules.AudBaseModule.ViewModels
         protected override void OnTestSelected(ITest oldTest, ITest newTest)
         {
             if (oldTest != null)
-                ((INotifyPropertyChanged)oldTest).PropertyChanged -= OnSelectedTestPropertyChanged;
+                oldTest.PropertyChanged -= OnSelectedTestPropertyChanged;
             if (newTest != null)
-                ((INotifyPropertyChanged)newTest).PropertyChanged += OnSelectedTestPropertyChanged;
+                newTest.PropertyChanged += OnSelectedTestPropertyChanged;
 
             OnPropertyChanged(nameof(IsTone));
             OnPropertyChanged(nameof(CurrentAudioMode));
