@@ -590,7 +590,7 @@ namespace Modules.AudBaseModule.ViewModels
             {
                 // With a microphone only the selected microphone's input drives the meter, and
                 // always on the left bar.
-                if (SignalTypeExtensions.ToInputType(SignalType, (int)MicrophoneIndex) == inputType)
+                if (SignalTypeExtensions.ToInputType(SignalType, MicrophoneIndex) == inputType)
                 {
                     m_vuMeterViewModel.VuMeterLevelLeft = level + vuOffset;
                 }
