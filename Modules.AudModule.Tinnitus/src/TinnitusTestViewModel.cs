@@ -1070,7 +1070,7 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             for (var n = 0; n < data.Count - 1; n++)
                 if (data[n].Frequency <= frequency && data[n + 1].Frequency > frequency)
                     return (int)Math.Round(Calc.LogInterpolate(frequency, data[n].Frequency, data[n].Level,
-                                                               (double)data[n + 1].Frequency, data[n + 1].Level), MidpointRounding.AwayFromZero);
+                                                               data[n + 1].Frequency, data[n + 1].Level), MidpointRounding.AwayFromZero);
 
             return null;
         }
