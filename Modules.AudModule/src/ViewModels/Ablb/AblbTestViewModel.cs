@@ -386,8 +386,8 @@ namespace Modules.AudModule.ViewModels.Ablb
                 MaskingChannel.SignalType = SignalType.Tone;
                 MaskingChannel.Frequency = m_frequency;
 
-                ((INotifyPropertyChanged)SignalChannel).PropertyChanged += OnSignalChannelPropertyChanged;
-                ((INotifyPropertyChanged)MaskingChannel).PropertyChanged += OnSignalChannelPropertyChanged;
+                SignalChannel.PropertyChanged += OnSignalChannelPropertyChanged;
+                MaskingChannel.PropertyChanged += OnSignalChannelPropertyChanged;
             }
 
             if (m_patientResponse != null) { m_patientResponse.IsEnabled = true; }
@@ -422,8 +422,8 @@ namespace Modules.AudModule.ViewModels.Ablb
             if (m_audiometer != null)
             {
                 // DeSubscribe from fetching data
-                ((INotifyPropertyChanged)SignalChannel).PropertyChanged -= OnSignalChannelPropertyChanged;
-                ((INotifyPropertyChanged)MaskingChannel).PropertyChanged -= OnSignalChannelPropertyChanged;
+                SignalChannel.PropertyChanged -= OnSignalChannelPropertyChanged;
+                MaskingChannel.PropertyChanged -= OnSignalChannelPropertyChanged;
             }
         }
 
