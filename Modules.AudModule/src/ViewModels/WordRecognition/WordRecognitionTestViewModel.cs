@@ -838,7 +838,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
             {
                 CurrentCurveData = new WordRecognitionCurveData()
                 {
-                    Earside = ((BaseModuleViewModel)m_audViewModel).Earside,
+                    Earside = m_audViewModel.Earside,
                     ThresholdType = m_thresholdType,
                     AudioMode = m_audioMode,
                     IsAided = m_isAided,
