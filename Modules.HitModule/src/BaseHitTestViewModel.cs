@@ -70,7 +70,7 @@ namespace Modules.HitModule.ViewModels
 			m_hitModuleViewModel = hitModuleViewModel;
 			m_hitTestViewModel = hitTestViewModel;
 			m_testId = testId;
-			m_name = EnumLocalizationConverter.Convert(m_testId) as string;
+			m_name = EnumLocalizationConverter.Convert(m_testId);
 
 			// Each converter turns one ear's data set into curve view models. The base collections
 			// are null here, because m_dataSet is still empty at this point. UpdateDataSet or
@@ -103,7 +103,7 @@ namespace Modules.HitModule.ViewModels
 			m_liveCurveData = CreateLiveCurveData();
 			// The cast to object compares the reference only, bypassing any overloaded == on the
 			// curve data type.
-			if ((object)m_liveCurveData != null)
+			if (m_liveCurveData != null)
 			{
 				CreateLiveCurveViewModels(m_liveCurveData);
 			}
@@ -513,7 +513,7 @@ namespace Modules.HitModule.ViewModels
 
 		protected virtual void CreateLiveCurveViewModels(IHitCurveData liveCurveData)
 		{
-			if ((object)liveCurveData is not null)
+			if (liveCurveData is not null)
 			{
 				m_liveOutputCurve = CreateCurveViewModel(Earside, liveCurveData);
 			}
