@@ -27,7 +27,7 @@ namespace Modules.HitModule.ViewModels.Tests
 		public RefGainTestViewModel(HitModuleViewModel hitModuleViewModel, HitTestWrapperViewModel hitTestViewModel)
 			: base(hitModuleViewModel, hitTestViewModel, TestId.ReferenceTestGain)
 		{
-			m_name = EnumLocalizationConverter.Convert(TestId.ReferenceTestGain) as string;
+			m_name = EnumLocalizationConverter.Convert(TestId.ReferenceTestGain);
 		}
 
 		/// <summary>
