@@ -69,7 +69,7 @@ namespace Modules.HitModule.ViewModels.Common
 		protected override void Deactivate()
 		{
 			HitCore.PropertyChanged -= OnHitCorePropertyChanged;
-			((IRemHitCore) HitCore).OnStableData -= OnStablePoints;
+			HitCore.OnStableData -= OnStablePoints;
 			// Restores the core state and puts every calibrator measurement back into
 			// RecThresAriCon mode so later tests do not keep sweep calibration settings.
 			HitCore.ResetState();
@@ -95,14 +95,14 @@ namespace Modules.HitModule.ViewModels.Common
 			HitCore.StartSweepCalibration(MaxFrequency);
 			m_calCurveData.Points = null;
 		    m_curveData.Points = null;
-            ((IRemHitCore) HitCore).OnStableData -= OnStablePoints;
-			((IRemHitCore) HitCore).OnStableData += OnStablePoints;
+            HitCore.OnStableData -= OnStablePoints;
+			HitCore.OnStableData += OnStablePoints;
         }
 
         private void Stop()
 		{
-			((IRemHitCore) HitCore).Stop();
-            ((IRemHitCore)HitCore).OnStableData -= OnStablePoints;
+			HitCore.Stop();
+            HitCore.OnStableData -= OnStablePoints;
 			// After stopping, the plot returns to the stored calibration rather than the partial
 			// sweep.
 			m_calCurveData.Points = HitCore.HitCalibration?.ToneSweepCalibration?
