@@ -369,7 +369,7 @@ namespace Modules.HitModule.ViewModels
     /// The active ear picks one of the two per-ear slots, so Earside.Index() must map a single ear
     /// to 0 or 1.
     /// </summary>
-    public HearingAidInfo HearingAidInfo => m_hearingAidInfo[(int)Earside.Index()];
+    public HearingAidInfo HearingAidInfo => m_hearingAidInfo[Earside.Index()];
     public HearingAidManager HearingAidManager => m_hearingAidManager;
     public HearingAidSettings SelectedHearingAid => m_hearingAidViewModel.SelectedHearingAid;
     public HearingAidViewModel HearingAidViewModel => m_hearingAidViewModel;
