@@ -738,7 +738,7 @@ namespace Modules.HitModule.ViewModels.Tests
         {
             // Conditions are set before the signal type, because SetDataConditions may overwrite
             // fields. The data set is created lazily on the first save.
-            SetDataConditions((HitDataConditions)curveData.Conditions);
+            SetDataConditions(curveData.Conditions);
 
             if (m_test is IHitTestSignal)
                 curveData.Conditions.SignalType = ((IHitTestSignal)m_test).SignalType;
