@@ -394,7 +394,7 @@ namespace Modules.LsmModule.ViewModels.Percentile
                     // Sessions of this run are grouped by the core's last stop time.
                     if (GetSession(i.ToEarside()) is ISessionData)
                     {
-                        ((ISessionData)GetSession(i.ToEarside())).Group = RemCore.LastStopTime;
+                        GetSession(i.ToEarside()).Group = RemCore.LastStopTime;
                     }
                 }
             }
