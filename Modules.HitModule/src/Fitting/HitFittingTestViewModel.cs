@@ -45,7 +45,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
         //*********************************************************************
         //*********************************************************************
         // a plot for the second side
-        private BaseHitGraphViewModel m_graphViewModel2;
+        private BaseHitGraphViewModel m_rightGraphViewModel;
 
         // Optional: A ViewModel managing the "Fitting" UI elements in the sidepanel (FittingPrescription, FittingSettingsPlot, Targets etc.).
         protected readonly FittingSidePanelViewModel m_fittingSidePanelViewModel;
@@ -134,7 +134,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
         {
             // Both ear graphs are always created, regardless of the current plot mode.
             m_graphViewModel = CreateGraphViewModel(Earside.Left);
-            m_graphViewModel2 = CreateGraphViewModel(Earside.Right);
+            m_rightGraphViewModel = CreateGraphViewModel(Earside.Right);
         }
 
         public override IList<IHitGraphViewModel> GraphViewModels
@@ -145,7 +145,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
                 return new List<IHitGraphViewModel>(2)
                 {
                     m_graphViewModel,
-                    m_graphViewModel2
+                    m_rightGraphViewModel
                 };
             }
         }
