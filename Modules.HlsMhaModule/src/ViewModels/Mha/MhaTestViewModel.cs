@@ -57,7 +57,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
     /// </summary>
     private readonly MhaGainCurveViewModel[] m_mhaCurveVms = new MhaGainCurveViewModel[2];
     private const FittingPrescriptionType DefaultFittingPrescriptionType = FittingPrescriptionType.Audiogram;
-    private FittingPrescriptionType m_selecteFittingPrescriptionType = FittingPrescriptionType.Audiogram;
+    private FittingPrescriptionType m_selectedFittingPrescriptionType = FittingPrescriptionType.Audiogram;
     private readonly List<FittingPrescriptionType> m_fittingPrescripTypes = new List<FittingPrescriptionType>(7)
     {
       FittingPrescriptionType.ManualTarget,
@@ -218,7 +218,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
       // The first manual edit while a prescription is shown copies the displayed target curves
       // into the manual curves, so editing starts from the target. This must happen before
       // switching type, which drops the calculator.
-      if (m_selecteFittingPrescriptionType != FittingPrescriptionType.ManualTarget)
+      if (m_selectedFittingPrescriptionType != FittingPrescriptionType.ManualTarget)
       {
         m_mhaCurveVms[0] = m_mhaGraphViewModel.LeftGainCurveViewModel;
         m_mhaCurveVms[1] = m_mhaGraphViewModel.RightGainCurveViewModel;
@@ -354,13 +354,13 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
     {
       if (m_targetCalculator != null)
         m_targetCalculator.TargetsUpdated -= new Action<Earside, IList<FittingCurveType>>(OnTargetCalculatorTargetsUpdated);
-      if (m_selecteFittingPrescriptionType == FittingPrescriptionType.ManualTarget)
+      if (m_selectedFittingPrescriptionType == FittingPrescriptionType.ManualTarget)
       {
         m_targetCalculator = null;
       }
       else
       {
-        m_targetCalculator = TargetCalculatorManager.CreateTargetCalculator(m_selecteFittingPrescriptionType);
+        m_targetCalculator = TargetCalculatorManager.CreateTargetCalculator(m_selectedFittingPrescriptionType);
         m_targetCalculator.DataSet = AudiometryDataSet;
       }
       if (m_targetCalculator != null)
@@ -377,12 +377,12 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
 
     public FittingPrescriptionType SelecteFittingPrescriptionType
     {
-      get => m_selecteFittingPrescriptionType;
+      get => m_selectedFittingPrescriptionType;
       set
       {
-        if (value == m_selecteFittingPrescriptionType)
+        if (value == m_selectedFittingPrescriptionType)
           return;
-        m_selecteFittingPrescriptionType = value;
+        m_selectedFittingPrescriptionType = value;
         UpdateTargetCalculator();
         OnPropertyChanged();
       }
