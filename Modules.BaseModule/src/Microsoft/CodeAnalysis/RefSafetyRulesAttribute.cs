@@ -11,6 +11,6 @@ namespace System.Runtime.CompilerServices {
     [System.AttributeUsage(System.AttributeTargets.Module, AllowMultiple = false, Inherited = false)]
     internal sealed class RefSafetyRulesAttribute : System.Attribute {
         public readonly int Version;
-        public RefSafetyRulesAttribute(int c) { this.Version = c; }
+        public RefSafetyRulesAttribute(int version) { this.Version = version; }
     }
 }
