@@ -380,10 +380,10 @@ namespace Modules.AudBaseModule.ViewModels
 
                 if (Earside.IsBinaural())
                 {
-                    var pta = new int?[2];
-                    var hfa = new int?[2];
+                    var pta = new int?[NumberOfSides];
+                    var hfa = new int?[NumberOfSides];
 
-                    for (int i = 0; i < 2; i++)
+                    for (int i = 0; i < NumberOfSides; i++)
                     {
                         pta[i] = GetPTAValue(GeneralSettings.SideToEarside(i));
                         hfa[i] = GetPTAValue(GeneralSettings.SideToEarside(i), true);
