@@ -45,7 +45,7 @@ namespace Modules.AudModule.ViewModels.Sisi
     private int m_testLevel; // Level used in Test
     private Timer m_controlTimer;
     private Random m_random;
-    private readonly SisiCurveData[] m_curveData = new SisiCurveData[2];
+    private readonly SisiCurveData[] m_curveData = new SisiCurveData[NumberOfSides];
     private SisiDataPoint m_currentSisiDataPoint;
     private DateTime m_presentTime;
     private readonly int[] m_frequencies = AudConstants.Frequencies;
@@ -386,7 +386,7 @@ namespace Modules.AudModule.ViewModels.Sisi
         m_dataSet = new SisiDataSet();
 
         // Index 0 is the left ear and 1 the right, matching LeftDataCurve and RightDataCurve.
-        for (var i = 0; i < 2; i++)
+        for (var i = 0; i < NumberOfSides; i++)
         {
           m_curveData[i] = m_dataSet.CreateCurve(i.ToEarside());
           foreach (var frequency in m_frequencies)
@@ -401,7 +401,7 @@ namespace Modules.AudModule.ViewModels.Sisi
       }
       else
       {
-        for (var i = 0; i < 2; i++)
+        for (var i = 0; i < NumberOfSides; i++)
         {
           // Existing data is topped up with any missing frequencies so Start can always find a
           // point.
@@ -676,7 +676,7 @@ namespace Modules.AudModule.ViewModels.Sisi
       if (m_dataSet?.HasData == true)
       {
         m_dataSet.Clear();
-        for (var i = 0; i < 2; i++)
+        for (var i = 0; i < NumberOfSides; i++)
         {
           if (m_curveData[i] == null)
           {
