@@ -64,7 +64,7 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
                 m_dataSet, curve => new SpeechRecognitionCurveViewModel(curve, this, this));
             SpeechRecognitionCurveViewModels = m_internalSrtCurveViewModels;
 
-            m_legend = new IObservableCollection<SpeechRecognitionLegendViewModel>[2];
+            m_legend = new IObservableCollection<SpeechRecognitionLegendViewModel>[NumberOfSides];
             for (var i = 0; i < m_legend.Length; i++)
             {
                 var earside = (Earside)i;
