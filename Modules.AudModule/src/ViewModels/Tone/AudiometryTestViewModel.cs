@@ -71,7 +71,7 @@ namespace Modules.AudModule.ViewModels.Tone
         /// Earside.Includes, so a binaural curve shows in both legends.
         /// </summary>
         private readonly ConverterObservableCollection<AudiogramCurveViewModel, AudiogramLegendViewModel>[]
-            m_audiogramLegends = new ConverterObservableCollection<AudiogramCurveViewModel, AudiogramLegendViewModel>[2];
+            m_audiogramLegends = new ConverterObservableCollection<AudiogramCurveViewModel, AudiogramLegendViewModel>[NumberOfSides];
 
         private readonly AudiometrySessionOverlayController m_sessionOverlayController;
 
