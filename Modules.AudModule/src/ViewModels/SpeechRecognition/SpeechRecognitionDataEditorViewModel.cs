@@ -116,15 +116,15 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
         OnPropertyChanged( "SelectedCurveEditorViewModel" );
         base.IsShown = value;
 
-        var koverrider = SuiteProps.Resolve<IModuleController>().KeyboardOverrider;
-        if ( koverrider != null )
+        var keyboardOverrider = SuiteProps.Resolve<IModuleController>().KeyboardOverrider;
+        if ( keyboardOverrider != null )
         {
           // While the dialog is shown, key handling is overridden, and Escape without auto-repeat
           // closes it by setting IsShown to false.
           if ( IsShown )
           {
-            koverrider.OverrideKeyUp = key => false;
-            koverrider.OverrideKeyDown = ( key, repeat ) =>
+            keyboardOverrider.OverrideKeyUp = key => false;
+            keyboardOverrider.OverrideKeyDown = ( key, repeat ) =>
             {
               if ( !repeat )
               {
@@ -135,17 +135,17 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
               // Every key press returns false, Escape included.
               return false;
             };
-            koverrider.Stop = true;
-            koverrider.PreviewMode = false;
+            keyboardOverrider.Stop = true;
+            keyboardOverrider.PreviewMode = false;
           }
           else
           {
             // On hide the overrides are cleared and Stop and PreviewMode get back the values set
             // here.
-            koverrider.OverrideKeyDown = null;
-            koverrider.OverrideKeyUp = null;
-            koverrider.Stop = false;
-            koverrider.PreviewMode = true;
+            keyboardOverrider.OverrideKeyDown = null;
+            keyboardOverrider.OverrideKeyUp = null;
+            keyboardOverrider.Stop = false;
+            keyboardOverrider.PreviewMode = true;
           }
         }
 
