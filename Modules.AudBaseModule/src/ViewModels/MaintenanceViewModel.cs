@@ -1712,12 +1712,12 @@ namespace Modules.AudBaseModule.ViewModels
 
             Thread.Sleep(100); //Crutial to make graph match audio.e
 
-            var isMonohponic = CheckIsMonophonic();
+            var isMonophonic = CheckIsMonophonic();
 
             var checkFinished = false;
             // Short-circuit matters: for a monophonic output SwitchEar is never called, so
             // m_currentChannel stays 0.
-            if (isMonohponic || SwitchEar())
+            if (isMonophonic || SwitchEar())
             {
                 checkFinished = UpdateTestFrequencyStatus();
             }
