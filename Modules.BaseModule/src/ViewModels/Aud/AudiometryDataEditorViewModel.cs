@@ -56,7 +56,7 @@ namespace Modules.BaseModule.ViewModels.Aud
 
             // Single-curve mode matches by reference, so only that exact object is shown, not
             // another curve with equal values.
-            var dataCollectionToVeiw = m_currentCurveData != null
+            var dataCollectionToView = m_currentCurveData != null
                 ? new FilteredObservableCollection<AudiometryCurveData>(audiometryDataSet, c => ReferenceEquals(c, m_currentCurveData))
                 : (IObservableCollection<AudiometryCurveData>) audiometryDataSet;
 
@@ -64,7 +64,7 @@ namespace Modules.BaseModule.ViewModels.Aud
             // data set updates the list without extra code here.
             m_curveEditorViewModels
                 = new ConverterObservableCollection<AudiometryCurveData, AudiometryCurveDataEditorViewModel>(
-                    dataCollectionToVeiw, curve => new AudiometryCurveDataEditorViewModel(curve));
+                    dataCollectionToView, curve => new AudiometryCurveDataEditorViewModel(curve));
 
             m_transducerManager = SeldavexServiceProvider.Resolve<IAudCore>().TransducerManager;
 
