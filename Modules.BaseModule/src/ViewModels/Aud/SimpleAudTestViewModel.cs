@@ -372,13 +372,13 @@ namespace Modules.BaseModule.ViewModels.Aud
 
         public void DeletePoint(Point point, Earside earside, bool needControlToBeDown = false)
         {
-            var deleteFrequncy = RoundFrequency(point.X);
+            var deleteFrequency = RoundFrequency(point.X);
             var deleteLevel    = RoundLevel(point.Y);
 
             // As in StorePoint and CanDeletePoint, Earside.Both maps to the currently selected ear.
             var audiometryCurveData = GetCurrentAudiometryCurve(earside == Earside.Both ? Earside : earside);
 
-            var audiometryDataPoint = audiometryCurveData?.FirstOrDefault(n => n.Frequency == deleteFrequncy && n.Level == deleteLevel);
+            var audiometryDataPoint = audiometryCurveData?.FirstOrDefault(n => n.Frequency == deleteFrequency && n.Level == deleteLevel);
 
             if (audiometryDataPoint is not null) audiometryCurveData?.Remove(audiometryDataPoint);
             // An emptied curve is removed so no empty legend entries remain.
