@@ -423,12 +423,12 @@ internal class HlsTestViewModel : BaseTestViewModel, IAudiometryDataViewModel, I
     /// <param name="needControlToBeDown">Is control needed to to delete point.</param>
     public void DeletePoint(Point point, Earside earside, bool needControlToBeDown = false)
     {
-        int deleteFrequncy = this.RoundFrequency(point.X);
+        int deleteFrequency = this.RoundFrequency(point.X);
         int deleteLevel = this.RoundLevel(point.Y);
         var dataToUpdate = this.m_hlsCurves[earside.Index()];
         if (dataToUpdate != null)
         {
-            var currentPoint = dataToUpdate.FirstOrDefault(n => n.Frequency == deleteFrequncy && n.Level == deleteLevel);
+            var currentPoint = dataToUpdate.FirstOrDefault(n => n.Frequency == deleteFrequency && n.Level == deleteLevel);
             if (currentPoint != null)
             {
                 dataToUpdate.Remove(currentPoint);
