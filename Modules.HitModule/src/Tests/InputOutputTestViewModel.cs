@@ -168,10 +168,10 @@ namespace Modules.HitModule.ViewModels.Tests
                 hitProbeLive.Points = points;
             }
 
-            var mlv2Live = m_liveCurveData as InputOutputCurveData;
-            if (mlv2Live != null)
+            var inputOutputLive = m_liveCurveData as InputOutputCurveData;
+            if (inputOutputLive != null)
             {
-                mlv2Live.Frequency = points[0].Frequency;
+                inputOutputLive.Frequency = points[0].Frequency;
             }
         }
         #endregion // Control
