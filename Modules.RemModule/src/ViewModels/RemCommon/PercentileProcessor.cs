@@ -219,17 +219,17 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 points[i].OutputPercentiles = new double[percs];
                 var inputNodesIter = m_inputs[i].First;
                 var outputNodesIter = m_outputs[i].First;
-                var inIindex = 0;
-                var inInOindex = 0;
-                var inOindex = 0;
+                var percentileIndex = 0;
+                var inputNodeIndex = 0;
+                var outputNodeIndex = 0;
                 // Converts each percentage to a rank in the sorted list. For example, 50 percent
                 // of 10 readings gives index 5. The percentages are walked in the order given, so
                 // a single forward pass over each list serves them all.
                 foreach (var index in Percentages.Select(n => (int) (n / 100.0 * m_count)))
                 {
-                    points[i].InputPercentiles[inIindex] = GetValue(ref inputNodesIter, ref inInOindex, index);
-                    points[i].OutputPercentiles[inIindex] = GetValue(ref outputNodesIter, ref inOindex, index);
-                    inIindex++;
+                    points[i].InputPercentiles[percentileIndex] = GetValue(ref inputNodesIter, ref inputNodeIndex, index);
+                    points[i].OutputPercentiles[percentileIndex] = GetValue(ref outputNodesIter, ref outputNodeIndex, index);
+                    percentileIndex++;
                 }
             }
 
