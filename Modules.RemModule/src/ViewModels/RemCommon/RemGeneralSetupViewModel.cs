@@ -46,7 +46,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
             // The free-field speaker calibration choice lists only calibrations of that output type, with a
             // "(None)" entry.
-            var coltsKSpeakerCalibrations = new List<ISettingViewModel>
+            var speakerCalibrationSettings = new List<ISettingViewModel>
             {
                 new DynamicSettingViewModel<ISpeakerCalibration>(nameof(FFSpeakerSettings.SpeakerCalibrationId), ffSpeakerSettings, true, SettingsViewModelFactory.Resources,
                     new FilteredObservableCollection<ISpeakerCalibration>(core.SpeakerCalibrationManager.SpeakerCalibrations, n => n.OutputType == OutputType.FF), string.Format("({0})", SuiteProps.ResourceStringOrDefault("None"))) {ValueConverter = svc}
@@ -56,7 +56,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             // free-field output is available.
             if (ffSpeakerSettings.IsAmplifiedFFAvailable)
             {
-                coltsKSpeakerCalibrations.Add(
+                speakerCalibrationSettings.Add(
                     new DynamicSettingViewModel<ISpeakerCalibration>(nameof(FFSpeakerSettings.AmplifiedSpeakerCalibrationId), ffSpeakerSettings, true, SettingsViewModelFactory.Resources,
                         new FilteredObservableCollection<ISpeakerCalibration>(core.SpeakerCalibrationManager.SpeakerCalibrations, n => n.OutputType == OutputType.FFAmp), string.Format("({0})", SuiteProps.ResourceStringOrDefault("None"))) { ValueConverter = svc });
             }
@@ -66,7 +66,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 remViewModel.GeneralRemSettings,
                 ffSpeakerSettings,
                 remViewModel.MeasurementSettings
-            }, coltsKSpeakerCalibrations));
+            }, speakerCalibrationSettings));
 
             SelectedSetupTab = m_setupTabs.FirstOrDefault();
         }
