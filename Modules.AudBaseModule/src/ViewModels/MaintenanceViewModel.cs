@@ -1078,9 +1078,9 @@ namespace Modules.AudBaseModule.ViewModels
             var idx = 0;
             var foundFirstTable = false;
 
-            for (var iTL = 0; iTL < m_tableLines.Count; iTL++)
+            for (var lineIndex = 0; lineIndex < m_tableLines.Count; lineIndex++)
             {
-                if (m_tableLines[iTL].Points
+                if (m_tableLines[lineIndex].Points
                         .Where(s => s.SkipFrequency == false && s.Status == false && s.IsNoResponse != true &&
                                     s.IsDistorted != true)
                         .Select(ap => ap)
@@ -1092,12 +1092,12 @@ namespace Modules.AudBaseModule.ViewModels
                 if (!foundFirstTable)
                 {
                     foundFirstTable = true;
-                    idx = iTL;
+                    idx = lineIndex;
                 }
 
                 // FindIndex here is an extension on IList; -1 results when the line's transducer
                 // is no longer in Transducers.
-                var transducerIndex = m_transducers.FindIndex(t => t.Id == m_tableLines[iTL].TransducerId);
+                var transducerIndex = m_transducers.FindIndex(t => t.Id == m_tableLines[lineIndex].TransducerId);
                 if (m_transducerIndex != transducerIndex)
                 {
                     //New transducer was found, break, do not continue.
@@ -1105,7 +1105,7 @@ namespace Modules.AudBaseModule.ViewModels
                 }
 
                 //If it is the same transducer, dont change the idx
-                idx = iTL;
+                idx = lineIndex;
                 break;
             }
 
