@@ -1723,9 +1723,9 @@ namespace Modules.AudBaseModule.ViewModels
             ? SpeechEqType.Broadband
             : SpeechEqType.NotEligible;
 
-        private void OnGeneralAudSettingsPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnGeneralAudSettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (agrs.PropertyName == nameof(GeneralAudSettings.BroadbandEqEnabled) && (IsSpeechAudiometry == false) &&
+            if (args.PropertyName == nameof(GeneralAudSettings.BroadbandEqEnabled) && (IsSpeechAudiometry == false) &&
                 m_audiometer != null)
             {
                 m_audiometer.SpeechEqType = BroadbandEqType;
@@ -1735,18 +1735,18 @@ namespace Modules.AudBaseModule.ViewModels
         /// <summary>
         /// Switches hardware EQ filter when one of Single-pass Spectral/Phoneme balanced filters is selected.
         /// </summary>
-        private void OnGeneralSpeechSettingsPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnGeneralSpeechSettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (agrs.PropertyName == nameof(GeneralSpeechSettings.SpeechEqType) && (IsSpeechAudiometry == false) &&
+            if (args.PropertyName == nameof(GeneralSpeechSettings.SpeechEqType) && (IsSpeechAudiometry == false) &&
                 m_audiometer != null)
             {
                 m_audiometer.SpeechEqType = BroadbandEqType;
             }
         }
 
-        void OnMainChannelPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        void OnMainChannelPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            switch (agrs.PropertyName)
+            switch (args.PropertyName)
             {
                 case "Level":
                     // Ignores echoes of writes made by the Level setter. Otherwise the rounded
@@ -1809,9 +1809,9 @@ namespace Modules.AudBaseModule.ViewModels
             }
         }
 
-        void OnMaskingChannelPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        void OnMaskingChannelPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            switch (agrs.PropertyName)
+            switch (args.PropertyName)
             {
                 case "Level":
                     if (m_level2 != MaskingChannel.Level)
@@ -1867,19 +1867,19 @@ namespace Modules.AudBaseModule.ViewModels
         /// </summary>
         protected virtual ModuleId[] SessionModuleIds => new[] {ModuleId.Aud};
 
-        void OnSessionsCollectionChanged(object sender, NotifyCollectionChangedEventArgs agrs)
+        void OnSessionsCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
         {
-            switch (agrs.Action)
+            switch (args.Action)
             {
                 case NotifyCollectionChangedAction.Add:
                     // Only the first added or replaced item is considered, and only for the
                     // modules in SessionModuleIds.
-                    ISession session = agrs.NewItems[0] as ISession;
+                    ISession session = args.NewItems[0] as ISession;
                     if (session != null && SessionModuleIds.Contains(session.ModuleId))
                         UpdateDataSet(session);
                     break;
                 case NotifyCollectionChangedAction.Replace:
-                    ISession sessionChanged = agrs.NewItems[0] as ISession;
+                    ISession sessionChanged = args.NewItems[0] as ISession;
                     if (sessionChanged != null && SessionModuleIds.Contains(sessionChanged.ModuleId))
                         UpdateDataSet(sessionChanged);
                     break;
