@@ -355,9 +355,9 @@ namespace Modules.AudBaseModule.ViewModels
             }
         }
 
-        private void OnMainChannelPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnMainChannelPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            switch (agrs.PropertyName)
+            switch (args.PropertyName)
             {
                 case "Level":
                     {
