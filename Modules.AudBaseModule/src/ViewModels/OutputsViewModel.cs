@@ -216,9 +216,9 @@ namespace Modules.AudBaseModule.ViewModels
             }
         }
 
-        private void OnSelectedOutputViewModelPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnSelectedOutputViewModelPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (agrs.PropertyName == nameof(OutputViewModel.Transducer))
+            if (args.PropertyName == nameof(OutputViewModel.Transducer))
             {
                 // SelectedOutputViewModel is re-raised so bindings re-read Transducer, which is
                 // resolved through the selected view model.
@@ -293,9 +293,9 @@ namespace Modules.AudBaseModule.ViewModels
             }
         }
 
-        private void OnOutputMapPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnOutputMapPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (agrs.PropertyName == nameof(ITransducerOutputMap.OutputMap))
+            if (args.PropertyName == nameof(ITransducerOutputMap.OutputMap))
             {
                 UpdateIconName();
 
