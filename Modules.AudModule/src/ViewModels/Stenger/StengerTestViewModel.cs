@@ -99,14 +99,14 @@ namespace Modules.AudModule.ViewModels.Stenger
         /// The handler reacts only while this test is active. A change of ear side stops any tone
         /// that is playing.
         /// </summary>
-        private void OnAudViewModelPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnAudViewModelPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
             if (!IsActive)
             {
                 return;
             }
 
-            switch (agrs.PropertyName)
+            switch (args.PropertyName)
             {
                 case nameof(Earside):
                     Test(false);
@@ -114,9 +114,9 @@ namespace Modules.AudModule.ViewModels.Stenger
             }
         }
 
-        private void OnLeftChannelPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnLeftChannelPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (agrs.PropertyName == nameof(SignalChannel.IsSoundAudible))
+            if (args.PropertyName == nameof(SignalChannel.IsSoundAudible))
             {
                 IsSoundAudibleLeft = SignalChannel.IsSoundAudible;
             }
