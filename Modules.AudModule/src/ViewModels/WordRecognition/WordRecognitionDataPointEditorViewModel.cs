@@ -43,12 +43,12 @@ namespace Modules.AudModule.ViewModels.WordRecognition
         }
 
         private void OnWordRecognitionDataCurveCollectionChanged(object sender,
-            NotifyCollectionChangedEventArgs agrs)
+            NotifyCollectionChangedEventArgs args)
         {
-            switch (agrs.Action)
+            switch (args.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    foreach (SpeechDataPoint newItem in agrs.NewItems)
+                    foreach (SpeechDataPoint newItem in args.NewItems)
                     {
                         if (newItem.Level != m_level)
                         {
@@ -69,7 +69,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
 
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    foreach (SpeechDataPoint oldItem in agrs.OldItems)
+                    foreach (SpeechDataPoint oldItem in args.OldItems)
                     {
                         // Only the loss of the tracked point triggers a new lookup. Removing any
                         // other point is ignored.
