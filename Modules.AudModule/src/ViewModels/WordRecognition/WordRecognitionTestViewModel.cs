@@ -327,9 +327,9 @@ namespace Modules.AudModule.ViewModels.WordRecognition
         /// Binaural forces masking off and a binaural second level. Masking restores the last side
         /// used for the current mode.
         /// </summary>
-        private void OnAudViewModelPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnAudViewModelPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (agrs.PropertyName == "Earside")
+            if (args.PropertyName == "Earside")
             {
                 if (!IsActive)
                     return;
