@@ -55,11 +55,11 @@ namespace Modules.BaseModule.ViewModels.Aud
             m_session.CollectionChanged += OnSessionCollectionChanged;
         }
 
-        private void OnSessionCollectionChanged(object sender, NotifyCollectionChangedEventArgs agrs)
+        private void OnSessionCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
         {
             // Only a Reset rebuilds the curves; other change kinds are ignored. The tone test must
             // still exist, because First throws otherwise.
-            if (agrs.Action == NotifyCollectionChangedAction.Reset)
+            if (args.Action == NotifyCollectionChangedAction.Reset)
             {
                 m_curves.Clear();
                 foreach (var curve in (IEnumerable<AudiometryCurveData>)m_session.First(n => n.TestId == TestId.ToneAudiometry))
