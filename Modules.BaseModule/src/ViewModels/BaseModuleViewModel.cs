@@ -620,9 +620,9 @@ namespace Modules.BaseModule.ViewModels
             }
         }
 
-        void OnCurrentSessionPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        void OnCurrentSessionPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (agrs.PropertyName == nameof(IObservableData.HasNewData))
+            if (args.PropertyName == nameof(IObservableData.HasNewData))
             {
                 SaveCommand?.Update();
                 SaveToFileCommand?.Update();
@@ -642,9 +642,9 @@ namespace Modules.BaseModule.ViewModels
         #endregion
         #region Earside managing
 
-        private void OnEarsideControllerPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnEarsideControllerPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (agrs.PropertyName == nameof(IEarsideController.Earside))
+            if (args.PropertyName == nameof(IEarsideController.Earside))
             {
                 OnPropertyChanged(nameof(Earside));
                 UpdateLed();
