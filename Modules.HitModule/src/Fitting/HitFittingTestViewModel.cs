@@ -275,9 +275,9 @@ namespace Modules.HitModule.ViewModels.Fitting {
             OnPropertyChanged("Level");
         }
 
-        private void OnHitFittingSettingsPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnHitFittingSettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            switch (agrs.PropertyName)
+            switch (args.PropertyName)
             {
                 case "ShowTargetForCurrentLevel":
                     UpdateCurrentLevelTarget();
