@@ -188,19 +188,19 @@ namespace Modules.HitModule.ViewModels
     #region AudDataSet
     public IDataSet AudDataSet => m_audTestViewModel.DataSet;
 
-    private void OnAudDataSetPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+    private void OnAudDataSetPropertyChanged(object sender, PropertyChangedEventArgs args)
     {
-      if (agrs.PropertyName == nameof(SimpleAudTestViewModel.DataSet))
+      if (args.PropertyName == nameof(SimpleAudTestViewModel.DataSet))
         OnPropertyChanged(nameof(AudDataSet));
     }
     #endregion
 
     #region Commands
 
-    private void OnAccessManagerPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+    private void OnAccessManagerPropertyChanged(object sender, PropertyChangedEventArgs args)
     {
-      if (agrs.PropertyName == nameof(IAccessManager.CurrentAccessLevel) ||
-          agrs.PropertyName == nameof(IAccessManager.HighestAccessLevel))
+      if (args.PropertyName == nameof(IAccessManager.CurrentAccessLevel) ||
+          args.PropertyName == nameof(IAccessManager.HighestAccessLevel))
       {
         OnPropertyChanged(nameof(CanCalibrate));
         OnPropertyChanged(nameof(CanLoadCalibration));
