@@ -72,9 +72,9 @@ namespace Modules.ImpModule.ViewModels.Reflex
         /// A new session for an ear drops the cached set, so the set is looked up in or added to
         /// the new session.
         /// </summary>
-        private void OnImpViewModelPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnImpViewModelPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            switch (agrs.PropertyName)
+            switch (args.PropertyName)
             {
                 case nameof(ImpViewModel.LeftSession):
                     m_dataSet[0] = null;
