@@ -735,9 +735,9 @@ namespace Modules.RemModule.ViewModels
 
       public ProbeStateMonitorViewModels ProbeStateMonitorViewModels => m_probeStateMonitorViewModels;
 
-      private void OnAudDataSetPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+      private void OnAudDataSetPropertyChanged(object sender, PropertyChangedEventArgs args)
       {
-         if (agrs.PropertyName == nameof(SimpleAudTestViewModel.DataSet))
+         if (args.PropertyName == nameof(SimpleAudTestViewModel.DataSet))
          {
             UpdateTargetCalculators();
             OnPropertyChanged(nameof(AudDataSet));
