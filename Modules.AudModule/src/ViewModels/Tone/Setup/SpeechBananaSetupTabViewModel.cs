@@ -29,10 +29,10 @@ namespace Modules.AudModule.ViewModels.Tone.Setup
 		internal enum SetupMode { Banana, Phoneme }
 
 		//----------------------------------------------------------------------------------------------------------------------------------
-		public SpeechBananaSetupTabViewModel(AudSettings audSettinds, IConfiguration configuration) 
+		public SpeechBananaSetupTabViewModel(AudSettings audSettings, IConfiguration configuration) 
 			: base(SettingsResources.SpeechSpectum_Group, "SpeechSpectrum", null) {
 
-			m_speechBananaSettings = audSettinds.AudiometryViewSettings.SpeechBananaSettings;
+			m_speechBananaSettings = audSettings.AudiometryViewSettings.SpeechBananaSettings;
 			m_configuration = configuration;
 
 			AddCommand = new GenericManualCommand<Point>(AddPoint);
