@@ -25,14 +25,14 @@ namespace Modules.AudBaseModule.ViewModels
 		/// <summary>
 		/// Represents signal used as patient response
 		/// </summary>
-		/// <param name="signalSettigns">Optional parameter to represent signal settings, usually located in hw settings</param>
-		public SignalsViewModel(Common.Config.TestSettings.Common.ISignalSettings signalSettigns = null)
+		/// <param name="signalSettings">Optional parameter to represent signal settings, usually located in hw settings</param>
+		public SignalsViewModel(Common.Config.TestSettings.Common.ISignalSettings signalSettings = null)
 		{
 			// When settings are given, the SignalSettings setter fills the list, so filling it
 			// again here is skipped.
-			if(signalSettigns != null)
+			if(signalSettings != null)
 			{
-				SignalSettings = signalSettigns;
+				SignalSettings = signalSettings;
 				return;
 			}
 
