@@ -27,9 +27,9 @@ namespace Modules.BaseModule.ViewModels.Aud
         private int? m_maskingLevel;
         private AudiometryDataPoint m_audiometryDataPoint;
 
-        public AudometryDataPointEditorViewModel(int freqency, AudiometryCurveData audiometryCurveData)
+        public AudometryDataPointEditorViewModel(int frequency, AudiometryCurveData audiometryCurveData)
         {
-            m_frequency = freqency;
+            m_frequency = frequency;
             m_audiometryCurveData = audiometryCurveData;
             m_audiometryCurveData.CollectionChanged += OnAudiometryCurveDataCollectionChanged;
 
