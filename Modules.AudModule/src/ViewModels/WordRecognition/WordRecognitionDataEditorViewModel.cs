@@ -74,9 +74,9 @@ namespace Modules.AudModule.ViewModels.WordRecognition
 
         private readonly SpeechCurveData m_currentCurveData;
 
-        private void CopyCurve(WordRecognitionCurveData cureveData)
+        private void CopyCurve(WordRecognitionCurveData curveData)
         {
-            SpeechCurveCopy.CopyToOppositeEar(m_wrDataSet, cureveData);
+            SpeechCurveCopy.CopyToOppositeEar(m_wrDataSet, curveData);
             AddCurveCommand.Update();
         }
 
