@@ -38,7 +38,7 @@ namespace Modules.AudModule.ViewModels.Sisi
 
     private readonly IntervalUpdater<double> m_maskingLevelUpdater;
     private readonly AudiogramGraphViewModel[] m_audiogramGraphViewModel = new AudiogramGraphViewModel[3];
-    private int m_desiredLevelDifferens;
+    private int m_desiredLevelDifference;
     private int m_maskingLevel;
     private SisiDataSet m_dataSet;
     private bool m_isRunning;
@@ -249,7 +249,7 @@ namespace Modules.AudModule.ViewModels.Sisi
             // 40 dB.
             if (IsLevelLocked)
             {
-              UpdateMaskingLevel(m_audiometer.Channels[0].Level - m_desiredLevelDifferens);
+              UpdateMaskingLevel(m_audiometer.Channels[0].Level - m_desiredLevelDifference);
             }
 
             OnPropertyChanged("Level");
@@ -751,7 +751,7 @@ namespace Modules.AudModule.ViewModels.Sisi
         m_maskingLevelUpdater.UpdateValue(value);
 
         // Record the level offset to keep the current level
-        m_desiredLevelDifferens = (int)(m_audiometer.Channels[0].Level - m_audiometer.Channels[1].Level);
+        m_desiredLevelDifference = (int)(m_audiometer.Channels[0].Level - m_audiometer.Channels[1].Level);
       }
     }
 
