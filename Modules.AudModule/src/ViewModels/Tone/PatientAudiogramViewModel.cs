@@ -48,7 +48,7 @@ namespace Modules.AudModule.ViewModels.Tone
 
     readonly AudioSymbolsViewModel m_audioSymbolsViewModel;
     AudiometryDataSet m_dataSet;
-    private bool m_showAudioghrams = true;
+    private bool m_showAudiograms = true;
     public AudSettings AudSettings { get; }
     public GeneralSettings GeneralSettings { get; }
     public AudiometryViewSettings AudiometryViewSettings => AudSettings.PatientViewSettings;
@@ -174,10 +174,10 @@ namespace Modules.AudModule.ViewModels.Tone
 
     public bool ShowAudiograms
     {
-      get => m_showAudioghrams;
+      get => m_showAudiograms;
       set
       {
-        if (SetProperty(value, ref m_showAudioghrams))
+        if (SetProperty(value, ref m_showAudiograms))
           UpdateShowAudiograms();
       }
     }
