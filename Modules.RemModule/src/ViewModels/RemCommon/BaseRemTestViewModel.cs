@@ -117,7 +117,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             FittingSettings.FittingClientSettings.PropertyChanged += OnFittingClientSettingsPropertyChanged;
 
             // Only the two KEMAR match tests get a KEMAR curve up front, with its age in months
-            // taken from the fitting client settings. UpdateKemarVisibilty can create one later
+            // taken from the fitting client settings. UpdateKemarVisibility can create one later
             // for those same tests.
             if (testId == TestId.OpenEarKemarMatch || testId == TestId.ClosedEarKemarMatch)
             {
@@ -1164,7 +1164,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 }
             }
 
-            UpdateKemarVisibilty();
+            UpdateKemarVisibility();
 
             if (m_isRunning)
             {
@@ -1252,7 +1252,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
         /// The list is always emptied, and the KEMAR curve is added back only in a KEMAR-match test
         /// with a gain-like or SplCanal curve type and the overlay shown.
         /// </summary>
-        protected virtual void UpdateKemarVisibilty()
+        protected virtual void UpdateKemarVisibility()
         {
             m_kemarCurves.Clear();
 
@@ -1303,7 +1303,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
                     break;
 
                 case nameof(IRemKemarOverlaySettings.ShowKemar):
-                    UpdateKemarVisibilty();
+                    UpdateKemarVisibility();
                     break;
 
                 // Showing or hiding the REUR rebuilds the visible curves without refreshing
