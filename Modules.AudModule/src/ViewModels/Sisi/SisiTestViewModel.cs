@@ -95,7 +95,7 @@ namespace Modules.AudModule.ViewModels.Sisi
     /// Runs on a thread-pool thread from System.Threading.Timer, so property changes raised here do
     /// not come from the UI thread.
     /// </summary>
-    private void ControlTimerHander(Object state)
+    private void ControlTimerHandler(Object state)
     {
       // A callback already queued when Stop ran still arrives; this guard keeps it from restarting
       // the cycle.
@@ -565,7 +565,7 @@ namespace Modules.AudModule.ViewModels.Sisi
       if (m_controlTimer == null)
       {
         // Created disarmed, with -1 for both due time and period; Start arms it.
-        m_controlTimer = new Timer(ControlTimerHander, null, -1, -1);
+        m_controlTimer = new Timer(ControlTimerHandler, null, -1, -1);
       }
 
       m_random = new Random();
