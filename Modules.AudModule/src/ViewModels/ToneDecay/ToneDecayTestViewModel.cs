@@ -95,7 +95,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
 
     protected override void OnFrequencyChanged()
     {
-        UpdateCurentDataPoint();
+        UpdateCurrentDataPoint();
     }
 
     #endregion
@@ -331,7 +331,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
             m_patientResponse.IsEnabled = true;
         }
 
-        UpdateCurentDataPoint();
+        UpdateCurrentDataPoint();
 
         if (m_controlTimer == null)
         {
@@ -449,7 +449,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
     /// <summary>
     /// this is the threshold data, in the selected frequency and ear
     /// </summary>
-    private void UpdateCurentDataPoint()
+    private void UpdateCurrentDataPoint()
     {
         // Earside.Index() picks 0 for left and 1 for right, matching m_curveData; the
         // null-conditional covers the time before UpdateDataSet has filled the curves.
@@ -519,7 +519,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
             }
         }
 
-        UpdateCurentDataPoint();
+        UpdateCurrentDataPoint();
     }
 
     private void Start()
@@ -892,7 +892,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
     {
         if (propertyChangedEventArgs.PropertyName == "Earside")
         {
-            UpdateCurentDataPoint();
+            UpdateCurrentDataPoint();
         }
     }
 
