@@ -381,7 +381,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
         /// For MCL and UCL, a change of level or signal while testing stores the current point at
         /// once. The second level counts only when it carries binaural speech.
         /// </summary>
-        private void OnWordRecognitionTestPropertryChanged(object sender, PropertyChangedEventArgs args)
+        private void OnWordRecognitionTestPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
             switch (args.PropertyName)
             {
@@ -510,7 +510,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
             SpeechMaterialViewModel.AutoAdvanceGroup = WordRecognitionSettings.AutoAdvanceGroup;
 
             WordRecognitionSettings.PropertyChanged += OnWordRecognitionSettingsPropertyChanged;
-            PropertyChanged += OnWordRecognitionTestPropertryChanged;
+            PropertyChanged += OnWordRecognitionTestPropertyChanged;
             CurrentDataPoint = GetCurrentSpeechPoint(false);
             if (m_audiometer.WavePlayer != null)
                 m_audiometer.WavePlayer.PropertyChanged += OnMediaPlayerPropertyChanged;
@@ -528,7 +528,7 @@ namespace Modules.AudModule.ViewModels.WordRecognition
                 m_audiometer.CdPlayer.PropertyChanged -= OnMediaPlayerPropertyChanged;
             WordRecognitionSettings.PropertyChanged -= OnWordRecognitionSettingsPropertyChanged;
 
-            PropertyChanged -= OnWordRecognitionTestPropertryChanged;
+            PropertyChanged -= OnWordRecognitionTestPropertyChanged;
 
             if (PatientResponse != null)
                 PatientResponse.IsEnabled = false;
