@@ -65,7 +65,7 @@ namespace Modules.BaseModule.ViewModels
         /// </summary>
         /// <param name="command"></param>
         /// <returns></returns>
-        private bool? CommandOverriden(Commands command)
+        private bool? CommandOverridden(Commands command)
         {
             // An override result decides the command outright; with no result, Stop still ends
             // handling as unhandled.
@@ -100,11 +100,11 @@ namespace Modules.BaseModule.ViewModels
             }
 
             // Zero stands for "no command" when the key is not in DownMap, and is still offered to
-            // CommandOverriden.
+            // CommandOverridden.
             Commands command = 0;
             m_keyMap?.DownMap?.TryGetValue(keyEvent, out command);
 
-            var overrideHandle = CommandOverriden(command);
+            var overrideHandle = CommandOverridden(command);
             if (overrideHandle is bool) return (bool) overrideHandle;
 
             // While setup is shown, the selected test never sees the key.
@@ -178,7 +178,7 @@ namespace Modules.BaseModule.ViewModels
             Commands command = 0;
             m_keyMap?.DownMap?.TryGetValue(keyEvent, out command);
 
-            var overrideHandle = CommandOverriden(command);
+            var overrideHandle = CommandOverridden(command);
             if (overrideHandle is bool) return (bool) overrideHandle;
 
             if (!m_baseModuleViewModel.IsShowingSetup)
