@@ -285,7 +285,7 @@ namespace Modules.BaseModule.ViewModels
             }
         }
 
-        private void OnSelectedTestPropertChanged(object sender, PropertyChangedEventArgs e)
+        private void OnSelectedTestPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(CanClearData))
             {
@@ -700,7 +700,7 @@ namespace Modules.BaseModule.ViewModels
                 ITest previous;
                 if (m_selectedTest != null)
                 {
-                    m_selectedTest.PropertyChanged -= OnSelectedTestPropertChanged;
+                    m_selectedTest.PropertyChanged -= OnSelectedTestPropertyChanged;
                     m_selectedTest.Deactivate();
                     foreach (IAction action in m_selectedTest.Actions)
                     {
@@ -725,7 +725,7 @@ namespace Modules.BaseModule.ViewModels
                     {
                         m_extraActions.Add(action);
                     }
-                    m_selectedTest.PropertyChanged += OnSelectedTestPropertChanged;
+                    m_selectedTest.PropertyChanged += OnSelectedTestPropertyChanged;
                 }
 
                 OnPropertyChanged(nameof(SelectedTest));
