@@ -22,7 +22,7 @@ namespace Modules.HlsMhaModule.Views.Mha
 	{
 		public static readonly DependencyProperty MhaGainCurveViewModelProperty = DependencyProperty.Register(
 			"MhaGainCurveViewModel", typeof (MhaGainCurveViewModel), typeof (MhaGainCurve),
-			new FrameworkPropertyMetadata(null, OnMhaGainCurveVuewModelChangedCallback));
+			new FrameworkPropertyMetadata(null, OnMhaGainCurveViewModelChangedCallback));
 
 		#region Member variables
 		private readonly GraphCurve m_backgroundCurve;
@@ -48,7 +48,7 @@ namespace Modules.HlsMhaModule.Views.Mha
 		/// Moves the point subscriptions from the old view model to the new one, so points of a
 		/// view model no longer shown stop triggering redraws.
 		/// </summary>
-		private static void OnMhaGainCurveVuewModelChangedCallback(DependencyObject dependencyObject,
+		private static void OnMhaGainCurveViewModelChangedCallback(DependencyObject dependencyObject,
 		                                                           DependencyPropertyChangedEventArgs args)
 		{
 			var curve = (MhaGainCurve) dependencyObject;
