@@ -179,7 +179,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             NewCrossOverFrequencyString = ""; // we need to reset the edit box, so that there is no invalid value in it on the screen
         }
 
-        private bool CanAddCrossoverFrequncy()
+        private bool CanAddCrossoverFrequency()
         {
             // Only a frequency between 1 and 7999 that is not in the list yet can be added; a
             // parse failure stores -1, which is refused.
@@ -260,7 +260,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             // so 80 comes before 65.
             m_sortedTargetViewModels = new SortedObservableCollection<TargetLevelViewModel>(m_targetLevelViewModels, (x, y) => (int)y.Level - (int)x.Level);
 
-            AddCrossoverFrequencyCommand = new ManualCommand(AddCrossoverFrequency, CanAddCrossoverFrequncy);
+            AddCrossoverFrequencyCommand = new ManualCommand(AddCrossoverFrequency, CanAddCrossoverFrequency);
             RemoveCrossoverFrequencyCommand = new GenericManualCommand<int>(RemoveCrossOverFrequency);
 
             // Adding is blocked when the list is null or already holds the current level, so each
