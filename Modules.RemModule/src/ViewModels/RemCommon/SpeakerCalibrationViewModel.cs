@@ -70,7 +70,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
             RenameCommand = new ManualCommand(Rename, () => m_currentSpeakerCalibration != null);
             NewCommand = new ManualCommand(CreateNewSpeakerCalibration);
-            DeleteCommand = new ManualCommand(DeleteCurrentSpeakerCalibraton, () => m_currentSpeakerCalibration != null);
+            DeleteCommand = new ManualCommand(DeleteCurrentSpeakerCalibration, () => m_currentSpeakerCalibration != null);
 
             m_outputTypes = m_remViewModel.Hardware.Device.Outputs.Where(o => o.IsFF()).ToList();
 
@@ -181,7 +181,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
         /// The next selection is taken from the full manager list, not the filtered one, so it may
         /// belong to another output type.
         /// </summary>
-        private void DeleteCurrentSpeakerCalibraton()
+        private void DeleteCurrentSpeakerCalibration()
         {
             if (m_currentSpeakerCalibration == null)
                 return;
