@@ -22,12 +22,12 @@ namespace WDM
 
 		public virtual event Action<WdmDevice, WdmDevice.Status, string> EStatusEvent;
 
-		protected virtual void raise_EStatusEvent(WdmDevice value0, WdmDevice.Status value1, string value2)
+		protected virtual void raise_EStatusEvent(WdmDevice device, WdmDevice.Status status, string text)
 		{
 			Action<WdmDevice, WdmDevice.Status, string> eStatusEvent = this.EStatusEvent;
 			if (eStatusEvent != null)
 			{
-				eStatusEvent(value0, value1, value2);
+				eStatusEvent(device, status, text);
 			}
 		}
 
@@ -59,28 +59,23 @@ namespace WDM
 
 		public unsafe void Close()
 		{
-			bool flag = this.m_pDevice != null;
-			if (flag)
+			if (this.m_pDevice != null)
 			{
 				// Preview is stopped and the callback cleared before the native close, so no
 				// status event can arrive on a device being torn down.
 				this.Stop();
 				Module1.CWdmDevice_SetCallback((CWdmDevice*)(void*)this.m_pDevice, 0);
 				Module1.CWdmDevice_Close((CWdmDevice*)(void*)this.m_pDevice);
-				void* pDevice = this.m_pDevice;
-				CWdmDevice* ptr = (CWdmDevice*)pDevice;
-				bool flag2 = ptr != null;
-				if (flag2)
+				CWdmDevice* device = (CWdmDevice*)this.m_pDevice;
+				if (device != null)
 				{
-					Module1.CWdmDevice_Destroy((CWdmDevice*)(void*)this.m_pDevice);
-					void* ptr2 = (void*)ptr;
+					Module1.CWdmDevice_Destroy((CWdmDevice*)this.m_pDevice);
 					// The native object is destroyed and then its 520-byte block is freed; the two
 					// steps must stay paired and in this order.
-					Module1.delete(ptr2, 520U);
+					Module1.delete(device, 520U);
 				}
 				this.m_pDevice = null;
-				bool flag3 = this.m_hWndHost != null;
-				if (flag3)
+				if (this.m_hWndHost != null)
 				{
 					// The host is asked to re-measure because its video content has gone.
 					this.m_hWndHost.InvalidateMeasure();
@@ -92,7 +87,7 @@ namespace WDM
 		/// <summary>
 		/// Both arguments are ignored.
 		/// </summary>
-		public void SetEnvironment(string companyBame, string profileName)
+		public void SetEnvironment(string companyName, string profileName)
 		{
 		}
 
@@ -100,46 +95,37 @@ namespace WDM
 		public unsafe bool IsValid()
 		{
 			void* pDevice = this.m_pDevice;
-			int val;
 			if (pDevice != null)
 			{
 				// A device counts as valid only while the byte at offset 368 of the native object
 				// is non-zero, not merely while the pointer is set.
-				bool flag = *(sbyte*)((IntPtr)pDevice + 368) != 0;
-				if (flag)
+				if (*(sbyte*)((IntPtr)pDevice + 368) != 0)
 				{
-					val = 1;
 					GC.KeepAlive(this);
-					return (byte)val != 0;
+					return true;
 				}
 			}
-			val = 0;
 			GC.KeepAlive(this);
-			return (byte)val != 0;
+			return false;
 		}
 
 		public unsafe void SetWindow(IntPtr hVideoWnd)
 		{
 			void* pDevice = this.m_pDevice;
-			bool flag = pDevice != null;
-			if (flag)
+			if (pDevice != null)
 			{
-				void* ptr = pDevice;
-				void* ptr2 = hVideoWnd.ToPointer();
-				Module1.CWdmDevice_SetWindow((CWdmDevice*)ptr, (HWND__*)ptr2);
+				Module1.CWdmDevice_SetWindow((CWdmDevice*)pDevice, (HWND__*)hVideoWnd.ToPointer());
 			}
 			GC.KeepAlive(this);
 		}
 
 		public unsafe void SetVideoWindowPos(System.Windows.Rect rect)
 		{
-			bool flag = this.IsValid();
-			if (flag)
+			if (this.IsValid())
 			{
-				void* pDevice = this.m_pDevice;
 				// The rectangle is truncated to whole pixels, so 10.7 becomes 10, and it is
 				// applied only to a valid device.
-				Module1.CWdmDevice_SetVideoWindowPos((CWdmDevice*)pDevice, (int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height);
+				Module1.CWdmDevice_SetVideoWindowPos((CWdmDevice*)this.m_pDevice, (int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height);
 			}
 			GC.KeepAlive(this);
 		}
@@ -147,70 +133,66 @@ namespace WDM
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool Start()
 		{
-			bool flag = this.IsValid();
-			bool flag2;
-			if (flag)
+			bool started;
+			if (this.IsValid())
 			{
-				flag2 = Module1.CWdmDevice_Start((CWdmDevice*)(void*)this.m_pDevice);
+				started = Module1.CWdmDevice_Start((CWdmDevice*)this.m_pDevice);
 			}
 			else
 			{
-				flag2 = false;
+				started = false;
 			}
 			GC.KeepAlive(this);
-			return flag2;
+			return started;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool Stop()
 		{
-			bool flag = this.IsValid();
-			bool flag2;
-			if (flag)
+			bool stopped;
+			if (this.IsValid())
 			{
 				// Passes false as the second argument to the native stop.
-				flag2 = Module1.CWdmDevice_Stop((CWdmDevice*)(void*)this.m_pDevice, false);
+				stopped = Module1.CWdmDevice_Stop((CWdmDevice*)this.m_pDevice, false);
 			}
 			else
 			{
-				flag2 = false;
+				stopped = false;
 			}
 			GC.KeepAlive(this);
-			return flag2;
+			return stopped;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool IsStarted()
 		{
-			bool flag = this.IsValid();
-			bool flag2;
-			if (flag)
+			bool started;
+			if (this.IsValid())
 			{
-				flag2 = Module1.CWdmDevice_IsStarted((CWdmDevice*)(void*)this.m_pDevice);
+				started = Module1.CWdmDevice_IsStarted((CWdmDevice*)this.m_pDevice);
 			}
 			else
 			{
-				flag2 = false;
+				started = false;
 			}
 			GC.KeepAlive(this);
-			return flag2;
+			return started;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool IsCapturing()
 		{
-			bool flag = this.IsValid();
-			bool flag2;
-			if (flag)
+			bool capturing;
+			if (this.IsValid())
 			{
-				flag2 = Module1.CWdmDevice_IsCapturing((CWdmDevice*)(void*)this.m_pDevice);
+				capturing = Module1.CWdmDevice_IsCapturing((CWdmDevice*)this.m_pDevice);
 			}
 			else
 			{
-				flag2 = false;
+				capturing = false;
 			}
 			GC.KeepAlive(this);
-			return flag2;
+			return capturing;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -225,37 +207,31 @@ namespace WDM
 			// Each page maps to one bit of the flag word at offset 364: source is bit 0, adjust
 			// bit 1, format bit 2, setup bit 3; e.g. 0x5 means source and format. Without an open
 			// device every page returns false.
-			int num = *(int*)((IntPtr)pDevice + 364);
-			WdmDevice.PropPages propPages = page;
-			bool flag = propPages <= WdmDevice.PropPages.propVideoFormat;
-			if (flag)
+			int pageFlags = *(int*)((IntPtr)pDevice + 364);
+			if (page <= WdmDevice.PropPages.propVideoFormat)
 			{
-				bool flag2 = propPages == WdmDevice.PropPages.propSetup;
-				if (flag2)
+				if (page == WdmDevice.PropPages.propSetup)
 				{
 					GC.KeepAlive(this);
-					return (byte)((num >> 3 & 1) != 0 ? 1 : 0) != 0;
+					return (pageFlags >> 3 & 1) != 0;
 				}
-				bool flag3 = propPages == WdmDevice.PropPages.propVideoSource;
-				if (flag3)
+				if (page == WdmDevice.PropPages.propVideoSource)
 				{
 					GC.KeepAlive(this);
-					return (byte)((num & 1) != 0 ? 1 : 0) != 0;
+					return (pageFlags & 1) != 0;
 				}
-				bool flag4 = propPages == WdmDevice.PropPages.propVideoFormat;
-				if (flag4)
+				if (page == WdmDevice.PropPages.propVideoFormat)
 				{
 					GC.KeepAlive(this);
-					return (byte)((num >> 2 & 1) != 0 ? 1 : 0) != 0;
+					return (pageFlags >> 2 & 1) != 0;
 				}
 			}
 			else
 			{
-				bool flag5 = propPages == WdmDevice.PropPages.propVideoAdjust;
-				if (flag5)
+				if (page == WdmDevice.PropPages.propVideoAdjust)
 				{
 					GC.KeepAlive(this);
-					return (byte)((num >> 1 & 1) != 0 ? 1 : 0) != 0;
+					return (pageFlags >> 1 & 1) != 0;
 				}
 			}
 			// An unknown page value returns false.
@@ -265,9 +241,8 @@ namespace WDM
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool ShowProperties(WdmDevice.PropPages page)
 		{
-			bool flag = !this.IsValid();
 			bool result;
-			if (flag)
+			if (!this.IsValid())
 			{
 				result = false;
 			}
@@ -290,11 +265,9 @@ namespace WDM
 
 		public unsafe void StopCaptureVideo()
 		{
-			bool flag = this.IsValid();
-			if (flag)
+			if (this.IsValid())
 			{
-				void* pDevice = this.m_pDevice;
-				Module1.CWdmDevice_StopCaptureVideo((CWdmDevice*)pDevice);
+				Module1.CWdmDevice_StopCaptureVideo((CWdmDevice*)this.m_pDevice);
 			}
 			GC.KeepAlive(this);
 		}
@@ -303,8 +276,7 @@ namespace WDM
 		{
 			string value;
 			// A null text is passed on as null.
-			bool flag = text != null;
-			if (flag)
+			if (text != null)
 			{
 				value = text;
 			}
@@ -356,8 +328,7 @@ namespace WDM
 			// marshalled to its UI dispatcher. The text is copied now, because the native buffer
 			// may not outlive the callback.
 			WdmHwndHost hWndHost = this.m_hWndHost;
-			bool flag = hWndHost != null;
-			if (flag)
+			if (hWndHost != null)
 			{
 				Dispatcher dispatcher = hWndHost.Dispatcher;
 				object[] args = new object[]
@@ -376,12 +347,11 @@ namespace WDM
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 			// Both paths do the same work, so the finalizer path also calls Close and reaches
 			// native code.
-			bool flag = A_0;
-			if (flag)
+			if (disposing)
 			{
 				if (WdmDevice.m_self == this)
 					WdmDevice.m_self = null;
@@ -429,26 +399,23 @@ namespace WDM
 			[return: MarshalAs(UnmanagedType.U1)]
 			public bool Equals(string name, string id)
 			{
-				int val;
 				// Matching ids are equal; otherwise, if the given id is null or empty, the names
 				// decide. Two different non-empty ids are never equal.
 				if (!(this.Id == id))
 				{
-					bool flag = !string.IsNullOrEmpty(id);
-					if (!flag)
+					bool different = !string.IsNullOrEmpty(id);
+					if (!different)
 					{
-						flag = !(this.Name == name);
+						different = !(this.Name == name);
 					}
-					if (flag)
+					if (different)
 					{
-						val = 0;
 						GC.KeepAlive(this);
-						return (byte)val != 0;
+						return false;
 					}
 				}
-				val = 1;
 				GC.KeepAlive(this);
-				return (byte)val != 0;
+				return true;
 			}
 
 			public override string ToString()
