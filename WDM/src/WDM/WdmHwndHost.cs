@@ -33,21 +33,19 @@ namespace WDM
 			this.m_hWnd = null;
 			this.m_hParentWnd = null;
 			this.m_parent = null;
-			bool flag = false;
+			bool built = false;
 			try
 			{
-				bool flag2 = parent != null;
-				if (flag2)
+				if (parent != null)
 				{
 					this.Attach(parent);
 				}
 				this.SetPadding(1);
-				flag = true;
+				built = true;
 			}
 			finally
 			{
-				bool flag3 = !flag;
-				if (flag3)
+				if (!built)
 				{
 					base.Dispose(true);
 				}
@@ -62,7 +60,7 @@ namespace WDM
 		public unsafe bool IsValid()
 		{
 			// True only while a native window handle is held; DestroyWindowCore clears it.
-			return (byte)((this.m_hWnd != null) ? 1 : 0) != 0;
+			return this.m_hWnd != null;
 		}
 
 		public unsafe void Attach(Decorator parent)
@@ -75,20 +73,18 @@ namespace WDM
 
 		public unsafe nint getHwnd()
 		{
-			void* ptr = this.m_hWnd;
-			nint intPtr = new IntPtr(ptr);
+			nint hWnd = new IntPtr(this.m_hWnd);
 			// KeepAlive stops the host from being collected before the raw handle has been copied
 			// out.
 			GC.KeepAlive(this);
-			return intPtr;
+			return hWnd;
 		}
 
 		public unsafe nint getParentHwnd()
 		{
-			void* ptr = this.m_hParentWnd;
-			nint intPtr = new IntPtr(ptr);
+			nint hParentWnd = new IntPtr(this.m_hParentWnd);
 			GC.KeepAlive(this);
-			return intPtr;
+			return hParentWnd;
 		}
 
 		public Decorator getParent()
@@ -103,8 +99,7 @@ namespace WDM
 
 		protected override unsafe void DestroyWindowCore(HandleRef hwnd)
 		{
-			bool flag = hwnd.Handle.ToPointer() != null;
-			if (flag)
+			if (hwnd.Handle.ToPointer() != null)
 			{
 				// Subscribers are told with false before the window is destroyed, so they can
 				// detach the video while the handle still exists.
