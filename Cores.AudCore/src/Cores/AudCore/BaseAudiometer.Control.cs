@@ -244,7 +244,7 @@ public partial class BaseAudiometer
 		channel.Level = channel.Level;
 	}
 
-	public virtual double CalculateTargetOffset(ISignalChannel signalChannel, Earside earsdie, ITransducer? transducer, int? frequency, SignalType? signalType, AudioMode? audioMode)
+	public virtual double CalculateTargetOffset(ISignalChannel signalChannel, Earside earside, ITransducer? transducer, int? frequency, SignalType? signalType, AudioMode? audioMode)
 	{
 		// The offset turns a channel level into the output level the device is set to: in HL
 		// the transducer's reference threshold (RETSPL) of the standard in use is added, in HL

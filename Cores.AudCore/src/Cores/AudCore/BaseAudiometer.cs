@@ -540,17 +540,13 @@ public partial class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
 		// frequency-independent maximum.
 		if (signalType.IsFrequencyDependent() && frequency > 0 && m_audDevice != null)
 		{
-			IRoutedHardwareDevice device = m_device;
-			int? frequency2 = frequency;
-			double result = device.GetMaxLevel(outputType, signalType, frequency2);
+			double result = m_device.GetMaxLevel(outputType, signalType, frequency);
 			GC.KeepAlive(this);
 			return result;
 		}
-		IRoutedHardwareDevice device2 = m_device;
-		int? frequency3 = null;
-		double result2 = device2.GetMaxLevel(outputType, signalType, frequency3);
+		double maxLevel = m_device.GetMaxLevel(outputType, signalType, null);
 		GC.KeepAlive(this);
-		return result2;
+		return maxLevel;
 	}
 
 	public virtual void SuspendUpdate()
@@ -578,24 +574,24 @@ public partial class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
 		}
 		// The depth is decremented only after every channel has resumed. Update runs once, when
 		// the outermost suspend ends and doUpdate is true.
-		int num = m_suspendUpdateDepth - 1;
-		m_suspendUpdateDepth = num;
-		if (num < 0)
+		int depth = m_suspendUpdateDepth - 1;
+		m_suspendUpdateDepth = depth;
+		if (depth < 0)
 		{
 			throw new Exception("Resume called more times than suspend");
 		}
-		if (num == 0 && doUpdate)
+		if (depth == 0 && doUpdate)
 		{
 			Update();
 		}
 	}
 
-	public double CalculateTargetOffset(ISignalChannel channel, Earside earsdie, ITransducer transducer)
+	public double CalculateTargetOffset(ISignalChannel channel, Earside earside, ITransducer transducer)
 	{
 		int? frequency = null;
 		SignalType? signalType = null;
 		AudioMode? audioMode = null;
-		return CalculateTargetOffset(channel, earsdie, transducer, frequency, signalType, audioMode);
+		return CalculateTargetOffset(channel, earside, transducer, frequency, signalType, audioMode);
 	}
 
 	protected virtual unsafe void OnPulseFilterSoundChanged([MarshalAs(UnmanagedType.U1)] bool soundOn)
@@ -605,15 +601,15 @@ public partial class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
 			int i = 0;
 			do
 			{
-				int num = i + 1;
+				int channelBit = i + 1;
 				// The channel mask is tested bitwise. Channel index 0 checks bit 1, and index 1
 				// checks bit 2, after 1 is added to the filter's value. Only the first two
 				// channels are covered.
-				if (((CPixPulseFilter.GetChannels(m_pulseFilter) + 1) & num) != 0)
+				if (((CPixPulseFilter.GetChannels(m_pulseFilter) + 1) & channelBit) != 0)
 				{
 					((SignalChannel)m_channels[i]).IsSoundAudible = soundOn && m_channels[i].IsSignalPresented;
 				}
-				i = num;
+				i = channelBit;
 			}
 			while (i < 2);
 			GC.KeepAlive(this);
@@ -638,16 +634,16 @@ public partial class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
 			return false;
 		}
 		// Router mode skips the output-line check.
-		int num = ((m_mode != AudiometerMode.Router) ? 1 : 0);
-		string text = null;
-		if (num != 0 && !m_deviceFound && CPixAudioDevices.AreOutputLinesCapable((CPixAudioDevice*)((byte*)m_pixAudioDevices + 4)))
+		bool checkOutputLines = m_mode != AudiometerMode.Router;
+		string error = null;
+		if (checkOutputLines && !m_deviceFound && CPixAudioDevices.AreOutputLinesCapable((CPixAudioDevice*)((byte*)m_pixAudioDevices + 4)))
 		{
 			string name = m_hardware.Name;
-			text = "Cannot connect to output line on " + name;
+			error = "Cannot connect to output line on " + name;
 		}
-		if (!string.IsNullOrEmpty(text))
+		if (!string.IsNullOrEmpty(error))
 		{
-			throw new Exception(text);
+			throw new Exception(error);
 		}
 		GC.KeepAlive(this);
 		return true;
@@ -667,52 +663,52 @@ public partial class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
 	private void UpdateOutputLevels(IOutputChannel outputChannel, Earside earside)
 	{
 		OutputType outputType = outputChannel.FullOutputType(earside);
-		List<SignalChannel> list = new List<SignalChannel>();
+		List<SignalChannel> feedingChannels = new List<SignalChannel>();
 		foreach (ISignalChannel channel in m_channels)
 		{
-			foreach (IOutputChannel item in channel.OutputChannels)
+			foreach (IOutputChannel channelOutput in channel.OutputChannels)
 			{
-				if (item != null && item.Includes(outputChannel.OutputType, earside))
+				if (channelOutput != null && channelOutput.Includes(outputChannel.OutputType, earside))
 				{
-					list.Add((SignalChannel)channel);
+					feedingChannels.Add((SignalChannel)channel);
 				}
 			}
 		}
 		// With exactly one contributing channel the output takes that channel's level directly,
 		// with a 0 dB routing offset. m_targetLevel is not written in this path. An empty list
 		// falls through to the combined path.
-		if (list.Count == 1)
+		if (feedingChannels.Count == 1)
 		{
-			SignalChannel signalChannel = list[0];
-			double num = CalculateTargetLevel(signalChannel, earside, outputChannel.Transducer);
-			UpdateHighPassFilter(outputType, list);
-			m_device.SetLevel(outputType, num);
+			SignalChannel signalChannel = feedingChannels[0];
+			double level = CalculateTargetLevel(signalChannel, earside, outputChannel.Transducer);
+			UpdateHighPassFilter(outputType, feedingChannels);
+			m_device.SetLevel(outputType, level);
 			SetHardwareRouting(outputType, signalChannel, 0.0);
 			return;
 		}
 		// The high-pass filter is set from every channel feeding this output before the level is
 		// applied.
-		UpdateHighPassFilter(outputType, list);
-		double num2 = 0.0;
-		foreach (SignalChannel item2 in list)
+		UpdateHighPassFilter(outputType, feedingChannels);
+		double amplitudeSum = 0.0;
+		foreach (SignalChannel feedingChannel in feedingChannels)
 		{
-			double num3 = CalculateTargetLevel(item2, earside, outputChannel.Transducer);
+			double targetLevel = CalculateTargetLevel(feedingChannel, earside, outputChannel.Transducer);
 			// The target is stored on the channel because the routing loop below needs it after
 			// the combined level is known.
-			item2.m_targetLevel = num3;
+			feedingChannel.m_targetLevel = targetLevel;
 			// Channel levels add as amplitudes, not as dB. Two channels at 60 dB each give 2 ×
 			// 10^3 = 2000, and 20·log10(2000) ≈ 66.02 dB. If the list is empty the sum stays 0,
 			// and the output is set to the -120 dB floor instead of taking the log of zero.
-			num2 += Math.Pow(10.0, num3 / 20.0);
+			amplitudeSum += Math.Pow(10.0, targetLevel / 20.0);
 		}
-		double num4 = ((!(num2 > 0.0)) ? (-120.0) : (Math.Log10(num2) * 20.0));
-		m_device.SetLevel(outputType, num4);
-		foreach (SignalChannel item3 in list)
+		double combinedLevel = ((!(amplitudeSum > 0.0)) ? (-120.0) : (Math.Log10(amplitudeSum) * 20.0));
+		m_device.SetLevel(outputType, combinedLevel);
+		foreach (SignalChannel feedingChannel in feedingChannels)
 		{
 			// Each channel's routing offset is the combined level minus its own target. In the 60
 			// + 60 dB case each channel gets 66.02 - 60 ≈ 6.02 dB, so its share of the combined
 			// output keeps its own target level.
-			SetHardwareRouting(outputType, item3, num4 - item3.m_targetLevel);
+			SetHardwareRouting(outputType, feedingChannel, combinedLevel - feedingChannel.m_targetLevel);
 		}
 	}
 
@@ -749,7 +745,7 @@ public partial class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
 		// The cutoff is the lowest frequency among the contributing channels. Any channel whose
 		// signal is not frequency dependent forces 0. An empty list leaves int.MaxValue, and that
 		// value is passed on.
-		int num = int.MaxValue;
+		int cutoffFrequency = int.MaxValue;
 		using (IEnumerator<SignalChannel> enumerator = signalChannels.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
@@ -757,13 +753,13 @@ public partial class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
 				SignalChannel current = enumerator.Current;
 				if (!current.SignalType.IsFrequencyDependent())
 				{
-					num = 0;
+					cutoffFrequency = 0;
 					break;
 				}
-				num = Math.Min(num, current.Frequency);
+				cutoffFrequency = Math.Min(cutoffFrequency, current.Frequency);
 			}
 		}
-		bool result = m_audDevice.SetHighPassFilter(outputType, num);
+		bool result = m_audDevice.SetHighPassFilter(outputType, cutoffFrequency);
 		GC.KeepAlive(this);
 		return result;
 	}
@@ -775,16 +771,15 @@ public partial class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
 		AudioMode? audioMode = null;
 		SignalType? signalType = null;
 		int? frequency = null;
-		double num = CalculateTargetOffset(channel, earside, transducer, frequency, signalType, audioMode);
+		double offset = CalculateTargetOffset(channel, earside, transducer, frequency, signalType, audioMode);
 		// The channel level is clamped to its maximum before the transducer offset is added. For
 		// example, level 90 with max 80 and offset 5 gives 85.
-		return Math.Min(level, maxLevel) + num;
+		return Math.Min(level, maxLevel) + offset;
 	}
 
 	private void OnPlayerPropertyChanged(object? sender, PropertyChangedEventArgs e)
 	{
-		string text = "Producer";
-		if (e.PropertyName == text)
+		if (e.PropertyName == "Producer")
 		{
 			UpdateProducer();
 		}
@@ -820,17 +815,17 @@ public partial class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
 	private IList<OutputType> UpdateAvailableOutputs()
 	{
 		IList<OutputType> outputs = m_hardware.Device.Outputs;
-		List<OutputType> list = new List<OutputType>();
-		foreach (OutputType item in outputs)
+		List<OutputType> available = new List<OutputType>();
+		foreach (OutputType output in outputs)
 		{
 			// Tinnitus mode exposes every device output. Other modes keep only transducer outputs.
-			if (item.IsTransducer() || m_mode == AudiometerMode.Tinnitus)
+			if (output.IsTransducer() || m_mode == AudiometerMode.Tinnitus)
 			{
-				list.Add(item);
+				available.Add(output);
 			}
 		}
 		GC.KeepAlive(this);
-		return list;
+		return available;
 	}
 
 	private unsafe void PulseListenerThreadProc(object? audiometer)
