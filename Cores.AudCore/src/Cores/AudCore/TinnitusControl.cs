@@ -131,9 +131,9 @@ public unsafe partial class TinnitusControl : ITinnitusControl {
         return m_maxOffsets[(int)earside];
     }
 
-    internal void UpdateLevels(Earside earsdie) {
+    internal void UpdateLevels(Earside earside) {
         // A dual side is split into the two single sides.
-        if(earsdie.IsLikeDualSide()) {
+        if(earside.IsLikeDualSide()) {
             UpdateLevels(Earside.Right);
             UpdateLevels(Earside.Left);
         } else if(SignalChannel.OutputChannel == null) {
@@ -145,15 +145,15 @@ public unsafe partial class TinnitusControl : ITinnitusControl {
             // -1000.
             double level = -1000;
             for(int i = 0; i < m_signals.Count; i++) {
-                double signalLevel = ((TinnitusSignal)m_signals[i]).GetCompensatedLevel(earsdie);
+                double signalLevel = ((TinnitusSignal)m_signals[i]).GetCompensatedLevel(earside);
                 if(level < signalLevel) {
                     level = signalLevel;
                 }
             }
 
-            Channels[(int)earsdie].Level = level;
+            Channels[(int)earside].Level = level;
             for(int i = 0; i < m_signals.Count; i++) {
-                ((TinnitusSignal)m_signals[i]).SetExternalLevelOffset(earsdie, ((TinnitusSignal)m_signals[i]).GetCompensatedLevel(earsdie) - level);
+                ((TinnitusSignal)m_signals[i]).SetExternalLevelOffset(earside, ((TinnitusSignal)m_signals[i]).GetCompensatedLevel(earside) - level);
             }
 
             GC.KeepAlive(this);

@@ -606,7 +606,7 @@ namespace Cores.AudCore
             SetToneToNoiseRatio(m_toneToNoiseRatio);
         }
 
-        private unsafe void UpdateLevels(Earside earsdie)
+        private unsafe void UpdateLevels(Earside requestedSide)
         {
             // With no output channel there is nothing to calibrate against, so no gains are
             // pushed.
@@ -627,7 +627,7 @@ namespace Cores.AudCore
                     {
                         // Only ears included in the requested side are recomputed; Both covers
                         // left and right.
-                        if (EarsideExtensions.Includes(earsdie, earside))
+                        if (EarsideExtensions.Includes(requestedSide, earside))
                         {
                             m_tinControl.UpdateLevels(earside);
                             CPixGainFilter* gainFilter = m_gainFilter;
