@@ -43,14 +43,14 @@ namespace Cores.AudCore
       // Called every 0.1 second when the device is open
     private void TickHandler(Object sender, EventArgs args)
     {
-      bool flag = false;
+      bool isPushed = false;
 
       // Any hardware fault while reading the button is swallowed and reads as not pushed, so a
       // failing device releases the button instead of ending the timer tick.
       try
       {
         if (m_device.IsOpen == true)
-          flag = m_device.GetInterface<IAudHardwareDevice>().IsPatientResponsePushed;
+          isPushed = m_device.GetInterface<IAudHardwareDevice>().IsPatientResponsePushed;
       }
       catch (Exception)
       {
@@ -58,9 +58,9 @@ namespace Cores.AudCore
 
       // IsPushed is raised only on a change, so listeners see press and release edges, not every
       // 100 ms poll.
-      if (m_isPushed != flag)
+      if (m_isPushed != isPushed)
       {
-        m_isPushed = flag;
+        m_isPushed = isPushed;
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsPushed"));
       }
     }
