@@ -1268,9 +1268,9 @@ internal unsafe partial class Module1
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool __scrt_is_safe_for_managed_code() {
-        uint val;
-        val = __scrt_native_dllmain_reason;
-        if (val == 0 || val == 1) 
+        uint reason;
+        reason = __scrt_native_dllmain_reason;
+        if (reason == 0 || reason == 1) 
         {
             return false;
         }
@@ -1370,7 +1370,7 @@ internal unsafe partial class Module1
     [ReliabilityContractAttribute(Consistency.WillNotCorruptState, Cer.Success)]
     [PrePrepareMethodAttribute()]
     [SecurityCriticalAttribute(SecurityCriticalScope.Everything)]
-    internal static void DomainUnload(object A_0, EventArgs A_1) {
+    internal static void DomainUnload(object source, EventArgs arguments) {
         if (initialized != 0 && Interlocked.Exchange(ref uninitialized, 1) == 0) {
             var available = Interlocked.Decrement(ref iw) == 0;
             RunAppExitCallbacks();
@@ -1687,8 +1687,7 @@ internal unsafe partial class Module1
     [DebuggerStepThroughAttribute()]
     internal static ModuleHandle GetThisModuleHandle() {
         var thisModule = typeof(CrtImplementationDetails.ThisModule).Module;
-        var result = thisModule.ModuleHandle;
-        return result;
+        return thisModule.ModuleHandle;
     }
 
     /// <summary>
@@ -1701,7 +1700,6 @@ internal unsafe partial class Module1
         var moduleHandle = GetThisModuleHandle();
         var methodHandle = moduleHandle.ResolveMethodHandle((int)(void*)methodToken);
         var address = methodHandle.GetFunctionPointer();
-        delegate*<void*> result = (delegate*<void*>)(address.ToPointer());
-        return result;
+        return (delegate*<void*>)(address.ToPointer());
     }
 }
