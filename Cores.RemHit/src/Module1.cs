@@ -911,21 +911,21 @@ internal partial class Module1
 
 	internal unsafe static void* AllocateAligned(uint _Bytes)
 	{
-		uint num = _Bytes + 35;
-		if (num <= _Bytes)
+		uint size = _Bytes + 35;
+		if (size <= _Bytes)
 		{
 			ki();
 		}
-		void* ptr = @new(num);
+		void* block = @new(size);
 		void* result;
-		if (ptr != null)
+		if (block != null)
 		{
-			// Adds 35 and clears the low five bits. This always lands at least 4 bytes past ptr,
-			// so the stored pointer stays inside the block. Example: ptr 0x1004 gives 0x1027,
+			// Adds 35 and clears the low five bits. This always lands at least 4 bytes past block,
+			// so the stored pointer stays inside the block. Example: block 0x1004 gives 0x1027,
 			// rounded down to 0x1020, and the original pointer is stored at 0x101C.
-			void* result2 = (void*)((uint)((nint)ptr + 35) & 0xFFFFFFE0u);
-			*(int*)((nint)result2 - 4) = (int)(nint)ptr;
-			result = result2;
+			void* aligned = (void*)((uint)((nint)block + 35) & 0xFFFFFFE0u);
+			*(int*)((nint)aligned - 4) = (int)(nint)block;
+			result = aligned;
 		}
 		else
 		{
@@ -954,17 +954,15 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static int* IntVectorPushBack(std.au* d, int* e)
 	{
-		uint num = (uint)(*(int*)((nint)d + 4));
+		uint last = (uint)(*(int*)((nint)d + 4));
 		int result;
-		int num2;
-		if ((int)num != *(int*)((nint)d + 8))
+		if ((int)last != *(int*)((nint)d + 8))
 		{
 			result = (int)(nint)lc(d, e);
 		}
 		else
 		{
-			num2 = (int)num;
-			result = (int)(nint)ld(d, num2, e);
+			result = (int)(nint)ld(d, (int)last, e);
 		}
 		return (int*)(nint)result;
 	}
@@ -979,17 +977,15 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static CPixEqualizer.CEqPoint* EqPointVectorPushBack(std.aw* d, CPixEqualizer.CEqPoint* e)
 	{
-		uint num = (uint)(*(int*)((nint)d + 4));
+		uint last = (uint)(*(int*)((nint)d + 4));
 		CPixEqualizer.CEqPoint* result;
-		int num2;
-		if ((int)num != *(int*)((nint)d + 8))
+		if ((int)last != *(int*)((nint)d + 8))
 		{
 			result = EqPointVectorAppend(d, e);
 		}
 		else
 		{
-			num2 = (int)num;
-			result = lf(d, num2, e);
+			result = lf(d, (int)last, e);
 		}
 		return result;
 	}
@@ -1005,10 +1001,9 @@ internal partial class Module1
 	internal unsafe static CPixEqualizer.CEqPoint* EqPointVectorAppend(std.aw* d, CPixEqualizer.CEqPoint* e)
 	{
 		EqPointConstruct(*(CPixEqualizer.CEqPoint**)((nint)d + 4), e);
-		int num = *(int*)((nint)d + 4);
-		int result = num;
-		*(int*)((nint)d + 4) = num + 56;
-		return (CPixEqualizer.CEqPoint*)(nint)result;
+		int slot = *(int*)((nint)d + 4);
+		*(int*)((nint)d + 4) = slot + 56;
+		return (CPixEqualizer.CEqPoint*)(nint)slot;
 	}
 
 	/// <summary>
@@ -1020,20 +1015,20 @@ internal partial class Module1
 	{
 		// Capacity in elements: the end-of-storage pointer at +8 minus the begin pointer at +0,
 		// divided by 4 bytes.
-		uint num = (uint)(*(int*)((nint)d + 8) - *(int*)d >> 2);
-		uint num2 = IntVectorMaxSize(d);
-		uint num3;
+		uint capacity = (uint)(*(int*)((nint)d + 8) - *(int*)d >> 2);
+		uint maximum = IntVectorMaxSize(d);
+		uint half;
 		uint result;
-		uint num4;
-		// Testing num against max minus num/2 rejects overflow before the addition is made.
-		if (num > num2 - (num3 = num >> 1))
+		// Testing capacity against maximum minus capacity/2 rejects overflow before the addition
+		// is made.
+		if (capacity > maximum - (half = capacity >> 1))
 		{
-			result = num2;
+			result = maximum;
 		}
 		else
 		{
-			uint num5 = (num4 = num3 + num);
-			result = ((num5 >= _Newsize) ? num4 : _Newsize);
+			uint grown = half + capacity;
+			result = ((grown >= _Newsize) ? grown : _Newsize);
 		}
 		return result;
 	}
@@ -1046,19 +1041,18 @@ internal partial class Module1
 
 	internal unsafe static uint EqPointVectorCalculateGrowth(std.aw* d, uint _Newsize)
 	{
-		uint num = (uint)(*(int*)((nint)d + 8) - *(int*)d) / 56;
-		uint num2 = EqPointVectorMaxSize(d);
-		uint num3;
+		uint capacity = (uint)(*(int*)((nint)d + 8) - *(int*)d) / 56;
+		uint maximum = EqPointVectorMaxSize(d);
+		uint half;
 		uint result;
-		uint num4;
-		if (num > num2 - (num3 = num >> 1))
+		if (capacity > maximum - (half = capacity >> 1))
 		{
-			result = num2;
+			result = maximum;
 		}
 		else
 		{
-			uint num5 = (num4 = num3 + num);
-			result = ((num5 >= _Newsize) ? num4 : _Newsize);
+			uint grown = half + capacity;
+			result = ((grown >= _Newsize) ? grown : _Newsize);
 		}
 		return result;
 	}
@@ -1094,18 +1088,15 @@ internal partial class Module1
 		{
 			ki();
 		}
-		uint num = _Count << 2;
-		void* ptr;
+		uint size = _Count << 2;
 		void* result;
-		if (num == 0)
+		if (size == 0)
 		{
-			ptr = null;
-			result = ptr;
+			result = null;
 		}
 		else
 		{
-			ptr = ((num >= 4096) ? AllocateAligned(num) : @new(num));
-			result = ptr;
+			result = ((size >= 4096) ? AllocateAligned(size) : @new(size));
 		}
 		return (int*)result;
 	}
@@ -1119,18 +1110,15 @@ internal partial class Module1
 		{
 			ki();
 		}
-		uint num = _Count * 56;
-		void* ptr;
+		uint size = _Count * 56;
 		void* result;
-		if (num == 0)
+		if (size == 0)
 		{
-			ptr = null;
-			result = ptr;
+			result = null;
 		}
 		else
 		{
-			ptr = ((num >= 4096) ? AllocateAligned(num) : @new(num));
-			result = ptr;
+			result = ((size >= 4096) ? AllocateAligned(size) : @new(size));
 		}
 		return (CPixEqualizer.CEqPoint*)result;
 	}
@@ -1141,9 +1129,9 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static int* CopyInts(int* _First, int* _Last, int* _Dest)
 	{
-		uint num = (uint)(int)((nint)_Last - (nint)_First);
-		memmove(_Dest, _First, num);
-		int result = (int)((nint)num + (nint)_Dest);
+		uint size = (uint)(int)((nint)_Last - (nint)_First);
+		memmove(_Dest, _First, size);
+		int result = (int)((nint)size + (nint)_Dest);
 		return (int*)result;
 	}
 
@@ -1179,7 +1167,7 @@ internal partial class Module1
 	/// <summary>
 	/// Always reports success and ignores both extra arguments.
 	/// </summary>
-	internal unsafe static int SyncObjectUnlock(CSyncObject* d, int A_0, int* A_1)
+	internal unsafe static int SyncObjectUnlock(CSyncObject* d, int count, int* previousCount)
 	{
 		return 1;
 	}
@@ -1210,8 +1198,8 @@ internal partial class Module1
 			// Positive Win32 codes are mapped into the Win32 HRESULT facility: the low 16 bits are
 			// kept and 0x80070000 is added. Example: error 8 becomes 0x80070008. Values that are
 			// already zero or negative as int pass through unchanged.
-			uint num = (((int)lastError <= 0) ? lastError : (lastError & 0xFFFFu | 0x80070000u));
-			result = (int)num;
+			uint hresult = (((int)lastError <= 0) ? lastError : (lastError & 0xFFFFu | 0x80070000u));
+			result = (int)hresult;
 		}
 		return result;
 	}
@@ -1240,8 +1228,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool StreamFilterHasStreams(CRMSStreamFilter* d)
 	{
-		int num = ((*(int*)((nint)d + 68) == *(int*)((nint)d + 68 + 4)) ? 1 : 0);
-		return (byte)((num == 0) ? 1 : 0) != 0;
+		return *(int*)((nint)d + 68) != *(int*)((nint)d + 68 + 4);
 	}
 
 	/// <summary>
@@ -1293,10 +1280,10 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void StreamVectorClear(std.j* d)
 	{
-		int num = *(int*)d;
-		if ((int)num != *(int*)((nint)d + 4))
+		int first = *(int*)d;
+		if (first != *(int*)((nint)d + 4))
 		{
-			*(int*)((nint)d + 4) = (int)num;
+			*(int*)((nint)d + 4) = first;
 		}
 	}
 
@@ -1307,24 +1294,24 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void StreamVectorResize(std.j* d, uint _Newsize, std._Value_init_tag* _Val)
 	{
-		int num = *(int*)((nint)d + 4);
-		int num2 = *(int*)d;
-		uint num3 = (uint)((num - num2) / 24);
-		if (_Newsize < num3)
+		int last = *(int*)((nint)d + 4);
+		int first = *(int*)d;
+		uint size = (uint)((last - first) / 24);
+		if (_Newsize < size)
 		{
-			*(int*)((nint)d + 4) = (int)((int)_Newsize * 24 + (nint)num2);
+			*(int*)((nint)d + 4) = (int)((int)_Newsize * 24 + (nint)first);
 		}
-		else if (_Newsize > num3)
+		else if (_Newsize > size)
 		{
-			if (_Newsize > (uint)((*(int*)((nint)d + 8) - num2) / 24))
+			if (_Newsize > (uint)((*(int*)((nint)d + 8) - first) / 24))
 			{
 				nh(d, _Newsize, _Val);
 			}
 			else
 			{
-				CRMSStreamFilter.CStreamData* pData = (CRMSStreamFilter.CStreamData*)num;
+				CRMSStreamFilter.CStreamData* pData = (CRMSStreamFilter.CStreamData*)last;
 				*(int*)((nint)d + 4) = (int)(nint)ni(
-					pData, _Newsize - num3, (std.m*)d);
+					pData, _Newsize - size, (std.m*)d);
 			}
 		}
 	}
@@ -1372,34 +1359,34 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void StreamVectorAssign(std.j* d, CRMSStreamFilter.CStreamData* _First, uint _Newsize)
 	{
-		int num = *(int*)d;
-		if (_Newsize > (uint)((*(int*)((nint)d + 8) - num) / 24))
+		int first = *(int*)d;
+		if (_Newsize > (uint)((*(int*)((nint)d + 8) - first) / 24))
 		{
 			no(d, _Newsize);
-			int num2 = *(int*)d;
+			int newFirst = *(int*)d;
 			*(int*)((nint)d + 4) = (int)(nint)CopyStreamsCount(
-				_First, _Newsize, (CRMSStreamFilter.CStreamData*)num2, (std.m*)d);
+				_First, _Newsize, (CRMSStreamFilter.CStreamData*)newFirst, (std.m*)d);
 		}
 		else
 		{
-			uint num3 = (uint)((*(int*)((nint)d + 4) - num) / 24);
-			if (_Newsize > num3)
+			uint size = (uint)((*(int*)((nint)d + 4) - first) / 24);
+			if (_Newsize > size)
 			{
 				// pLast marks how many source entries fit over the existing ones; the remainder,
 				// starting there, is appended after them.
-				CRMSStreamFilter.CStreamData* pLast = (CRMSStreamFilter.CStreamData*)((nint)_First + (int)(num3 * 24));
-				CopyStreams(_First, pLast, (CRMSStreamFilter.CStreamData*)num);
+				CRMSStreamFilter.CStreamData* pLast = (CRMSStreamFilter.CStreamData*)((nint)_First + (int)(size * 24));
+				CopyStreams(_First, pLast, (CRMSStreamFilter.CStreamData*)first);
 				_First = pLast;
-				int num4 = *(int*)((nint)d + 4);
+				int last = *(int*)((nint)d + 4);
 				*(int*)((nint)d + 4) = (int)(nint)CopyStreamsCount(
-					_First, _Newsize - num3, (CRMSStreamFilter.CStreamData*)num4, (std.m*)d);
+					_First, _Newsize - size, (CRMSStreamFilter.CStreamData*)last, (std.m*)d);
 			}
 			else
 			{
-				int num5 = (int)_Newsize * 24;
-				int num6 = num + num5;
-				CopyStreams(_First, (CRMSStreamFilter.CStreamData*)(num5 + (int)(nint)_First), (CRMSStreamFilter.CStreamData*)num);
-				*(int*)((nint)d + 4) = num6;
+				int byteCount = (int)_Newsize * 24;
+				int newLast = first + byteCount;
+				CopyStreams(_First, (CRMSStreamFilter.CStreamData*)(byteCount + (int)(nint)_First), (CRMSStreamFilter.CStreamData*)first);
+				*(int*)((nint)d + 4) = newLast;
 			}
 		}
 	}
@@ -1410,19 +1397,18 @@ internal partial class Module1
 
 	internal unsafe static uint StreamVectorCalculateGrowth(std.j* d, uint _Newsize)
 	{
-		uint num = (uint)((*(int*)((nint)d + 8) - *(int*)d) / 24);
-		uint num2 = StreamVectorMaxSize(d);
-		uint num3;
+		uint capacity = (uint)((*(int*)((nint)d + 8) - *(int*)d) / 24);
+		uint maximum = StreamVectorMaxSize(d);
+		uint half;
 		uint result;
-		uint num4;
-		if (num > num2 - (num3 = num >> 1))
+		if (capacity > maximum - (half = capacity >> 1))
 		{
-			result = num2;
+			result = maximum;
 		}
 		else
 		{
-			uint num5 = (num4 = num3 + num);
-			result = ((num5 >= _Newsize) ? num4 : _Newsize);
+			uint grown = half + capacity;
+			result = ((grown >= _Newsize) ? grown : _Newsize);
 		}
 		return result;
 	}
@@ -1457,18 +1443,18 @@ internal partial class Module1
 		ByteSampleIteratorSetup((bl*)d, Format, Channel);
 		*(int*)((nint)d + 4) = (int)(nint)Data;
 		*(int*)((nint)d + 8) = Size / *(int*)((nint)d + 12);
-		int num;
+		int channelOffset;
 		if (*(int*)((nint)d + 20) == 1 && AudioFormatGetChannels(*(CPixAudioFormat**)d) > 1)
 		{
-			num = 1;
+			channelOffset = 1;
 		}
 		else
 		{
-			num = 0;
+			channelOffset = 0;
 		}
-		*(int*)((nint)d + 4) = *(int*)((nint)d + 4) + num;
-		int num2 = *(int*)((nint)d + 4);
-		*(int*)((nint)d + 28) = num2;
+		*(int*)((nint)d + 4) = *(int*)((nint)d + 4) + channelOffset;
+		int start = *(int*)((nint)d + 4);
+		*(int*)((nint)d + 28) = start;
 		*(int*)((nint)d + 32) = *(int*)((nint)d + 8);
 	}
 
@@ -1481,18 +1467,18 @@ internal partial class Module1
 		ShortSampleIteratorSetup((bk*)d, Format, Channel);
 		*(int*)((nint)d + 4) = (int)(nint)Data;
 		*(int*)((nint)d + 8) = (Size >>> 1) / *(int*)((nint)d + 12);
-		int num;
+		int channelOffset;
 		if (*(int*)((nint)d + 20) == 1 && AudioFormatGetChannels(*(CPixAudioFormat**)d) > 1)
 		{
-			num = 1;
+			channelOffset = 1;
 		}
 		else
 		{
-			num = 0;
+			channelOffset = 0;
 		}
-		*(int*)((nint)d + 4) = *(int*)((nint)d + 4) + (num << 1);
-		int num2 = *(int*)((nint)d + 4);
-		*(int*)((nint)d + 28) = num2;
+		*(int*)((nint)d + 4) = *(int*)((nint)d + 4) + (channelOffset << 1);
+		int start = *(int*)((nint)d + 4);
+		*(int*)((nint)d + 28) = start;
 		*(int*)((nint)d + 32) = *(int*)((nint)d + 8);
 	}
 
@@ -1505,18 +1491,18 @@ internal partial class Module1
 		IntSampleIteratorSetup((bj*)d, Format, Channel);
 		*(int*)((nint)d + 4) = (int)(nint)Data;
 		*(int*)((nint)d + 8) = (Size >>> 2) / *(int*)((nint)d + 12);
-		int num;
+		int channelOffset;
 		if (*(int*)((nint)d + 24) == 1 && AudioFormatGetChannels(*(CPixAudioFormat**)d) > 1)
 		{
-			num = 1;
+			channelOffset = 1;
 		}
 		else
 		{
-			num = 0;
+			channelOffset = 0;
 		}
-		*(int*)((nint)d + 4) = *(int*)((nint)d + 4) + (num << 2);
-		int num2 = *(int*)((nint)d + 4);
-		*(int*)((nint)d + 32) = num2;
+		*(int*)((nint)d + 4) = *(int*)((nint)d + 4) + (channelOffset << 2);
+		int start = *(int*)((nint)d + 4);
+		*(int*)((nint)d + 32) = start;
 		*(int*)((nint)d + 36) = *(int*)((nint)d + 8);
 	}
 
@@ -1526,9 +1512,9 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static CRMSStreamFilter.CStreamData* CopyStreamsCount(CRMSStreamFilter.CStreamData* _First, uint _Count, CRMSStreamFilter.CStreamData* _Dest, std.m* _Al)
 	{
-		int num = (int)_Count * 24;
-		CopyStreams(_First, (CRMSStreamFilter.CStreamData*)(num + (int)(nint)_First), _Dest);
-		return (CRMSStreamFilter.CStreamData*)(num + (int)(nint)_Dest);
+		int byteCount = (int)_Count * 24;
+		CopyStreams(_First, (CRMSStreamFilter.CStreamData*)(byteCount + (int)(nint)_First), _Dest);
+		return (CRMSStreamFilter.CStreamData*)(byteCount + (int)(nint)_Dest);
 	}
 
 	internal unsafe static CRMSStreamFilter.CStreamData* CopyStreamsRange(CRMSStreamFilter.CStreamData* _First, CRMSStreamFilter.CStreamData* _Last, CRMSStreamFilter.CStreamData* _Dest, std.m* _Al)
@@ -1547,18 +1533,15 @@ internal partial class Module1
 		{
 			ki();
 		}
-		uint num = _Count * 24;
-		void* ptr;
+		uint size = _Count * 24;
 		void* result;
-		if (num == 0)
+		if (size == 0)
 		{
-			ptr = null;
-			result = ptr;
+			result = null;
 		}
 		else
 		{
-			ptr = ((num >= 4096) ? AllocateAligned(num) : @new(num));
-			result = ptr;
+			result = ((size >= 4096) ? AllocateAligned(size) : @new(size));
 		}
 		return (CRMSStreamFilter.CStreamData*)result;
 	}
@@ -1572,18 +1555,18 @@ internal partial class Module1
 	{
 		*(int*)d = (int)(nint)Format;
 		*(int*)((nint)d + 20) = Channel;
-		int num;
+		int stride;
 		if (Channel == 2)
 		{
-			num = 1;
+			stride = 1;
 		}
 		else
 		{
-			num = AudioFormatGetChannels(Format);
+			stride = AudioFormatGetChannels(Format);
 		}
-		*(int*)((nint)d + 12) = num;
-		int num2 = ((AudioFormatIsInterleaved(*(CPixAudioFormat**)d) && Channel >= 2) ? 1 : 0);
-		*(byte*)((nint)d + 24) = (byte)num2;
+		*(int*)((nint)d + 12) = stride;
+		int interleaved = ((AudioFormatIsInterleaved(*(CPixAudioFormat**)d) && Channel >= 2) ? 1 : 0);
+		*(byte*)((nint)d + 24) = (byte)interleaved;
 		*(byte*)((nint)d + 16) = (byte)AudioFormatGetMinSample(*(CPixAudioFormat**)d);
 		*(byte*)((nint)d + 17) = (byte)AudioFormatGetMaxSample(*(CPixAudioFormat**)d);
 	}
@@ -1595,18 +1578,18 @@ internal partial class Module1
 	{
 		*(int*)d = (int)(nint)Format;
 		*(int*)((nint)d + 20) = Channel;
-		int num;
+		int stride;
 		if (Channel == 2)
 		{
-			num = 1;
+			stride = 1;
 		}
 		else
 		{
-			num = AudioFormatGetChannels(Format);
+			stride = AudioFormatGetChannels(Format);
 		}
-		*(int*)((nint)d + 12) = num;
-		int num2 = ((AudioFormatIsInterleaved(*(CPixAudioFormat**)d) && Channel >= 2) ? 1 : 0);
-		*(byte*)((nint)d + 24) = (byte)num2;
+		*(int*)((nint)d + 12) = stride;
+		int interleaved = ((AudioFormatIsInterleaved(*(CPixAudioFormat**)d) && Channel >= 2) ? 1 : 0);
+		*(byte*)((nint)d + 24) = (byte)interleaved;
 		*(short*)((nint)d + 16) = (short)AudioFormatGetMinSample(*(CPixAudioFormat**)d);
 		*(short*)((nint)d + 18) = (short)AudioFormatGetMaxSample(*(CPixAudioFormat**)d);
 	}
@@ -1619,18 +1602,18 @@ internal partial class Module1
 	{
 		*(int*)d = (int)(nint)Format;
 		*(int*)((nint)d + 24) = Channel;
-		int num;
+		int stride;
 		if (Channel == 2)
 		{
-			num = 1;
+			stride = 1;
 		}
 		else
 		{
-			num = AudioFormatGetChannels(Format);
+			stride = AudioFormatGetChannels(Format);
 		}
-		*(int*)((nint)d + 12) = num;
-		int num2 = ((AudioFormatIsInterleaved(*(CPixAudioFormat**)d) && Channel >= 2) ? 1 : 0);
-		*(byte*)((nint)d + 28) = (byte)num2;
+		*(int*)((nint)d + 12) = stride;
+		int interleaved = ((AudioFormatIsInterleaved(*(CPixAudioFormat**)d) && Channel >= 2) ? 1 : 0);
+		*(byte*)((nint)d + 28) = (byte)interleaved;
 		*(int*)((nint)d + 16) = AudioFormatGetMinSample(*(CPixAudioFormat**)d);
 		*(int*)((nint)d + 20) = AudioFormatGetMaxSample(*(CPixAudioFormat**)d);
 	}
@@ -1640,9 +1623,9 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static CRMSStreamFilter.CStreamData* CopyStreams(CRMSStreamFilter.CStreamData* _First, CRMSStreamFilter.CStreamData* _Last, CRMSStreamFilter.CStreamData* _Dest)
 	{
-		uint num = (uint)(int)((nint)_Last - (nint)_First);
-		memmove(_Dest, _First, num);
-		int result = (int)((nint)num + (nint)_Dest);
+		uint size = (uint)(int)((nint)_Last - (nint)_First);
+		memmove(_Dest, _First, size);
+		int result = (int)((nint)size + (nint)_Dest);
 		return (CRMSStreamFilter.CStreamData*)result;
 	}
 
@@ -1679,8 +1662,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsLockInitialized()
 	{
-		int num = ((oe() != null) ? 1 : 0);
-		return (byte)((num != 0) ? 1 : 0) != 0;
+		return oe() != null;
 	}
 
 	/// <summary>
@@ -1785,7 +1767,6 @@ internal partial class Module1
 	internal unsafe static int _atexit_helper(delegate*<void> func, [In][Out] uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
 	{
 		int result = 0;
-		bool flag = true;
 		delegate*<void> @object = null;
 		if (func == null)
 		{
@@ -1795,71 +1776,71 @@ internal partial class Module1
 		{
 			// Without an initialized lock nothing is appended, @object stays null, and the call
 			// reports -1.
-			if (TryEnterLock() == flag)
+			if (TryEnterLock())
 			{
 				try
 				{
-					delegate*<void>* ptr = (delegate*<void>*)DecodePointer(*__ponexitbegin_e);
-					delegate*<void>* ptr2 = (delegate*<void>*)DecodePointer(*__ponexitend_e);
-					int num = (int)((nint)ptr2 - (nint)ptr);
+					delegate*<void>* begin = (delegate*<void>*)DecodePointer(*__ponexitbegin_e);
+					delegate*<void>* end = (delegate*<void>*)DecodePointer(*__ponexitend_e);
+					int usedBytes = (int)((nint)end - (nint)begin);
 					// The table is full once the used slot count reaches the slot count. The
 					// unsigned compare makes a size of 0 wrap to a huge value, so the grow branch
 					// is skipped for it.
-					if ((uint)(*(int*)__pexit_list_size - 1) < (uint)(num >>> 2))
+					if ((uint)(*(int*)__pexit_list_size - 1) < (uint)(usedBytes >>> 2))
 					{
 						try
 						{
 							// Grows by the current byte size, capped at 2048 bytes (512 slots), so
 							// the slot count at most doubles. Example: 32 slots are 128 bytes, the
 							// new block is 256 bytes, and the size becomes 64.
-							uint num4 = *__pexit_list_size * 4;
-							uint num2;
-							if (num4 >= 2048)
+							uint byteSize = *__pexit_list_size * 4;
+							uint growth;
+							if (byteSize >= 2048)
 							{
-								num2 = 2048;
+								growth = 2048;
 							}
 							else
 							{
-								num2 = num4;
+								growth = byteSize;
 							}
-							IntPtr size = new IntPtr((int)(num4 + num2));
-							IntPtr hglobal = new IntPtr((void*)ptr);
+							IntPtr size = new IntPtr((int)(byteSize + growth));
+							IntPtr hglobal = new IntPtr((void*)begin);
 							IntPtr reallocResult = Marshal.ReAllocHGlobal(hglobal, size);
 							// The end pointer is rebuilt as an offset from the new base because
 							// ReAllocHGlobal may move the block.
-							ptr2 = (delegate*<void>*)((nint)reallocResult.ToPointer() + num);
-							ptr = (delegate*<void>*)reallocResult.ToPointer();
-							uint num5 = *__pexit_list_size;
-							uint num3;
-							if (512 >= num5)
+							end = (delegate*<void>*)((nint)reallocResult.ToPointer() + usedBytes);
+							begin = (delegate*<void>*)reallocResult.ToPointer();
+							uint slotCount = *__pexit_list_size;
+							uint slotGrowth;
+							if (512 >= slotCount)
 							{
-								num3 = num5;
+								slotGrowth = slotCount;
 							}
 							else
 							{
-								num3 = 512;
+								slotGrowth = 512;
 							}
-							*__pexit_list_size = num5 + num3;
+							*__pexit_list_size = slotCount + slotGrowth;
 						}
 						catch (OutOfMemoryException)
 						{
 							// If the larger growth fails, a second, smaller reallocation is tried
 							// before giving up.
 							IntPtr size = new IntPtr((int)(*__pexit_list_size * 4 + 16));
-							IntPtr hglobal = new IntPtr((void*)ptr);
+							IntPtr hglobal = new IntPtr((void*)begin);
 							IntPtr reallocResult = Marshal.ReAllocHGlobal(hglobal, size);
-							ptr2 = (delegate*<void>*)((nint)reallocResult.ToPointer() - (nint)ptr + (nint)ptr2);
-							ptr = (delegate*<void>*)reallocResult.ToPointer();
+							end = (delegate*<void>*)((nint)reallocResult.ToPointer() - (nint)begin + (nint)end);
+							begin = (delegate*<void>*)reallocResult.ToPointer();
 							*__pexit_list_size = *__pexit_list_size + 4;
 						}
 					}
-					*(int*)ptr2 = (int)(nint)func;
-					ptr2++;
+					*(int*)end = (int)(nint)func;
+					end++;
 					// A non-null @object is the only signal of success. The outer catch swallows
 					// OutOfMemoryException, leaving @object null so the call returns -1.
 					@object = func;
-					*(int*)__ponexitbegin_e = (int)(nint)EncodePointer(ptr);
-					*(int*)__ponexitend_e = (int)(nint)EncodePointer(ptr2);
+					*(int*)__ponexitbegin_e = (int)(nint)EncodePointer(begin);
+					*(int*)__ponexitend_e = (int)(nint)EncodePointer(end);
 				}
 				catch (OutOfMemoryException)
 				{
@@ -1886,11 +1867,10 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static int _initatexit_m()
 	{
-		bool flag = true;
 		int result = 0;
 		// The table starts at 128 bytes, which is 32 four-byte slots; this matches the 32 stored
 		// as the size. Begin and end start equal, meaning an empty table.
-		if (InitializeLock() == flag)
+		if (InitializeLock())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
 			ip = (delegate*<void>*)(nint)EncodePointer(intPtr.ToPointer());
@@ -1905,19 +1885,16 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		bool flag = true;
-		int result;
 		// Same setup as the process-wide table, but for the per-domain list. Returns 1 even when
 		// the lock could not be initialized.
-		if (InitializeLock() == flag)
+		if (InitializeLock())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
 			__onexitbegin_app_domain = (delegate*<void>*)(nint)EncodePointer(intPtr.ToPointer());
 			__onexitend_app_domain = __onexitbegin_app_domain;
 			__exit_list_size_app_domain = 32u;
 		}
-		result = 1;
-		return result;
+		return 1;
 	}
 
 	/// <summary>
@@ -1933,14 +1910,14 @@ internal partial class Module1
 	{
 		// The first field of the exception pointers is the exception record, and the record's
 		// first field is its code.
-		int num = *(int*)pExPtrs;
-		if (*(int*)num != -529697949)
+		int exceptionRecord = *(int*)pExPtrs;
+		if (*(int*)exceptionRecord != -529697949)
 		{
 			return 0;
 		}
-		*(int*)__current_exception() = num;
-		int num2 = *(int*)((nint)pExPtrs + 4);
-		*(int*)__current_exception_context() = num2;
+		*(int*)__current_exception() = exceptionRecord;
+		int context = *(int*)((nint)pExPtrs + 4);
+		*(int*)__current_exception_context() = context;
 		terminate();
 		return 0;
 	}
@@ -1970,8 +1947,7 @@ internal partial class Module1
 	{
 		// Builds a Guid from the native field layout: a 4-byte Data1, two 2-byte fields at +4 and
 		// +6, then 8 bytes from +8 to +15.
-		Guid result = new Guid((uint)(*(int*)guid), *(ushort*)((nint)guid + 4), *(ushort*)((nint)guid + 6), *(byte*)((nint)guid + 8), *(byte*)((nint)guid + 9), *(byte*)((nint)guid + 10), *(byte*)((nint)guid + 11), *(byte*)((nint)guid + 12), *(byte*)((nint)guid + 13), *(byte*)((nint)guid + 14), *(byte*)((nint)guid + 15));
-		return result;
+		return new Guid((uint)(*(int*)guid), *(ushort*)((nint)guid + 4), *(ushort*)((nint)guid + 6), *(byte*)((nint)guid + 8), *(byte*)((nint)guid + 9), *(byte*)((nint)guid + 10), *(byte*)((nint)guid + 11), *(byte*)((nint)guid + 12), *(byte*)((nint)guid + 13), *(byte*)((nint)guid + 14), *(byte*)((nint)guid + 15));
 	}
 
 	/// <summary>
@@ -1981,8 +1957,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool __scrt_is_safe_for_managed_code()
 	{
-		uint num = __scrt_native_dllmain_reason;
-		return num switch
+		uint reason = __scrt_native_dllmain_reason;
+		return reason switch
 		{
 			0u or 1u => false,
 			_ => true,
@@ -2005,8 +1981,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsNativeInitRequired()
 	{
-		int num = ((oz() && !jb) || (pa() && !ji && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_uninitialized) ? 1 : 0);
-		return (byte)((num != 0) ? 1 : 0) != 0;
+		return (oz() && !jb) || (pa() && !ji && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_uninitialized);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -2106,15 +2081,15 @@ internal partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[PrePrepareMethod]
 	[SecurityCritical]
-	internal static void OnDomainUnload(object A_0, EventArgs A_1)
+	internal static void OnDomainUnload(object source, EventArgs arguments)
 	{
 		if (domainInitialized != 0 && Interlocked.Exchange(ref exitInProgress, 1) == 0)
 		{
 			// jc counts loaded instances. Only the caller that brings it to zero runs pu, after
 			// the app exit callbacks have run.
-			bool flag = Interlocked.Decrement(ref jc) == 0;
+			bool lastInstance = Interlocked.Decrement(ref jc) == 0;
 			RunAppExitCallback();
-			if (flag)
+			if (lastInstance)
 			{
 				pu();
 			}
@@ -2133,9 +2108,9 @@ internal partial class Module1
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref jc) == 0;
+			bool lastInstance = Interlocked.Decrement(ref jc) == 0;
 			RunAppExitCallback();
-			if (flag)
+			if (lastInstance)
 			{
 				pu();
 			}
@@ -2172,12 +2147,12 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void InitializeModule([In][Out] LanguageSupport* pManagedLoaderTryState)
 	{
-		bool flag = false;
+		bool counted = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
 			SetHandleString((bn*)pManagedLoaderTryState, "The C++ module failed to load.\n");
-			// The increment of jc and the setting of flag sit in the finally of an empty
+			// The increment of jc and the setting of counted sit in the finally of an empty
 			// constrained try. A thread abort therefore cannot fall between them, and cleanup
 			// decrements jc only when it was really incremented.
 			RuntimeHelpers.PrepareConstrainedRegions();
@@ -2187,7 +2162,7 @@ internal partial class Module1
 			finally
 			{
 				Interlocked.Increment(ref jc);
-				flag = true;
+				counted = true;
 			}
 			// pr performs the staged initialization. Each stage replaces the handle string first,
 			// so a failure reports the stage that was running.
@@ -2197,7 +2172,7 @@ internal partial class Module1
 		{
 			// Undoes the reference count only if it was taken. The exception from cleanup, if any,
 			// is wrapped as nested, so the original exception is kept.
-			if (flag)
+			if (counted)
 			{
 				CleanupAfterFailedLoad(pManagedLoaderTryState, innerException);
 			}
@@ -2206,7 +2181,7 @@ internal partial class Module1
 		}
 		catch
 		{
-			if (flag)
+			if (counted)
 			{
 				CleanupAfterFailedLoad(pManagedLoaderTryState, null);
 			}
