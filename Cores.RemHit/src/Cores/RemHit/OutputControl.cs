@@ -394,13 +394,13 @@ namespace Cores.RemHit
     {
       // The counter is decremented before the check, so an unbalanced call leaves it negative
       // after the exception.
-      var val = --m_isUpdateSuspended;
-      if (val < 0)
+      var depth = --m_isUpdateSuspended;
+      if (depth < 0)
         throw new Exception("Resume called more times than suspend");
 
       // Only the outermost resume applies the pending changes. Nested resumes just decrement the
       // counter.
-      if (val == 0 && doUpdate)
+      if (depth == 0 && doUpdate)
       {
         Update();
       }
@@ -411,7 +411,7 @@ namespace Cores.RemHit
       [return: MarshalAs(UnmanagedType.U1)]
       get
       {
-        return (m_isUpdateSuspended > 0)?true:false;
+        return m_isUpdateSuspended > 0;
       }
     }
 
