@@ -232,13 +232,13 @@ namespace ToolsClr.Players
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_PropertyChanged(object value0, PropertyChangedEventArgs value1)
+        protected virtual void raise_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Copy to a local first so a concurrent unsubscribe cannot null the field between the
             // check and the call.
             PropertyChangedEventHandler handler = m_propertyChanged;
             if (handler != null)
-                handler(value0, value1);
+                handler(sender, e);
         }
 
         public bool UpdateProducer
