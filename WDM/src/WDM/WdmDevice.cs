@@ -64,8 +64,8 @@ namespace WDM
 				// Preview is stopped and the callback cleared before the native close, so no
 				// status event can arrive on a device being torn down.
 				this.Stop();
-				Module1.CWdmDevice_SetCallback((CWdmDevice*)(void*)this.m_pDevice, 0);
-				Module1.CWdmDevice_Close((CWdmDevice*)(void*)this.m_pDevice);
+				Module1.CWdmDevice_SetCallback((CWdmDevice*)this.m_pDevice, 0);
+				Module1.CWdmDevice_Close((CWdmDevice*)this.m_pDevice);
 				CWdmDevice* device = (CWdmDevice*)this.m_pDevice;
 				if (device != null)
 				{
