@@ -9,9 +9,9 @@ using System.Security;
 internal static unsafe class PixAudLib
 {
     // The device record starts with the device's name string.
-    internal static char* nf(CPixAudioDevice* device) => Module1.GetStringData((ATL.ac*)device);
+    internal static char* GetText(CPixAudioDevice* device) => Module1.GetStringData((ATL.ac*)device);
 
-    internal static char* nf(ATL.ac* text) => Module1.GetStringData(text);
+    internal static char* GetText(ATL.ac* text) => Module1.GetStringData(text);
 
     [DllImport("AudCore.dll", EntryPoint = "ASC__PixAudioDevices_Count", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]

@@ -14,7 +14,7 @@ namespace Interfaces.AudLibrary
             get
             {
                 // The "none" entry has no device and so no hardware.
-                string ret = m_pixAudioDevice == null ? null : new string(PixAudLib.nf(&m_pixAudioDevice->cHID));
+                string ret = m_pixAudioDevice == null ? null : new string(PixAudLib.GetText(&m_pixAudioDevice->cHID));
                 GC.KeepAlive(this);
                 return ret;
             }

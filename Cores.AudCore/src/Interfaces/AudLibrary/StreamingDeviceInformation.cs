@@ -22,7 +22,7 @@ namespace Interfaces.AudLibrary
         { 
             get 
             {
-                string ret = new string(PixAudLib.nf(m_pixAudioDevice));
+                string ret = new string(PixAudLib.GetText(m_pixAudioDevice));
                 // Keeps this wrapper reachable until the native string has been copied into a
                 // managed string.
                 GC.KeepAlive(this);
@@ -35,7 +35,7 @@ namespace Interfaces.AudLibrary
             get 
             {
                 var pchDriverName = &m_pixAudioDevice->cDID;
-                string ret = new string(PixAudLib.nf(pchDriverName));
+                string ret = new string(PixAudLib.GetText(pchDriverName));
                 GC.KeepAlive(this);
                 return ret;
             }
@@ -45,21 +45,21 @@ namespace Interfaces.AudLibrary
         { 
             get 
             {
-                var quid = &m_pixAudioDevice->Quid;
+                var nativeGuid = &m_pixAudioDevice->Quid;
                 // Rebuilds the managed Guid field by field from the native GUID layout: Data1,
                 // Data2, Data3, then the eight Data4 bytes in order.
                 var guidRet = new Guid(
-                    quid->Data1, 
-                    quid->Data2, 
-                    quid->Data3, 
-                    quid->Data4[0],
-                    quid->Data4[1],
-                    quid->Data4[2],
-                    quid->Data4[3],
-                    quid->Data4[4],
-                    quid->Data4[5],
-                    quid->Data4[6],
-                    quid->Data4[7]);
+                    nativeGuid->Data1, 
+                    nativeGuid->Data2, 
+                    nativeGuid->Data3, 
+                    nativeGuid->Data4[0],
+                    nativeGuid->Data4[1],
+                    nativeGuid->Data4[2],
+                    nativeGuid->Data4[3],
+                    nativeGuid->Data4[4],
+                    nativeGuid->Data4[5],
+                    nativeGuid->Data4[6],
+                    nativeGuid->Data4[7]);
                 GC.KeepAlive(this);
                 return guidRet;
             }
