@@ -2,8 +2,8 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
 
-// Native globals and native functions of this mixed assembly that Module1's code uses under the
-// decompiler's short names but that the decompiled Module1 does not declare. Like the other native
+// Native globals and native functions of this mixed assembly that Module1's code uses but that the
+// decompiled Module1 does not declare; most keep the decompiler's short names. Like the other native
 // entry points of Module1 they live in the assembly's native part, which is not rebuilt.
 internal unsafe partial class Module1
 {
@@ -15,7 +15,7 @@ internal unsafe partial class Module1
 	internal static bool iv;
 
 	[FixedAddressValueType]
-	internal static int iw;
+	internal static int loadedInstanceCount;
 
 	[FixedAddressValueType]
 	internal static bool iz;
@@ -27,7 +27,7 @@ internal unsafe partial class Module1
 	internal static delegate*<void>* jm;
 
 	[FixedAddressValueType]
-	internal static uint jn;
+	internal static uint exitListSize;
 
 	[FixedAddressValueType]
 	internal static delegate*<void>* jq;

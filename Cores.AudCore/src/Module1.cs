@@ -1286,16 +1286,7 @@ internal unsafe partial class Module1
     [SecuritySafeCriticalAttribute()]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool CanInitializeNative() {
-        bool result;
-        if (mu() && !iv || mv() && !jc && (int)__scrt_current_native_startup_state == 0) 
-        {
-            result = true;
-        }
-        else 
-        {
-            result = false;
-        }
-        return result;
+        return mu() && !iv || mv() && !jc && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_uninitialized;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1355,7 +1346,7 @@ internal unsafe partial class Module1
         iv = false;
         if (iz) {
             _cexit();
-            __scrt_current_native_startup_state = 0;
+            __scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_native_startup_uninitialized;
             iz = false;
         }
         jc = false;
@@ -1365,29 +1356,30 @@ internal unsafe partial class Module1
     /// <summary>
     /// Interlocked.Exchange makes sure the teardown runs only once per domain, even if unload is
     /// signalled more than once. The exit callbacks always run, but np runs only when the shared
-    /// counter iw drops to zero.
+    /// counter loadedInstanceCount drops to zero.
     /// </summary>
     [ReliabilityContractAttribute(Consistency.WillNotCorruptState, Cer.Success)]
     [PrePrepareMethodAttribute()]
     [SecurityCriticalAttribute(SecurityCriticalScope.Everything)]
     internal static void DomainUnload(object source, EventArgs arguments) {
         if (initialized != 0 && Interlocked.Exchange(ref uninitialized, 1) == 0) {
-            var available = Interlocked.Decrement(ref iw) == 0;
+            var available = Interlocked.Decrement(ref loadedInstanceCount) == 0;
             RunAppExitCallbacks();
             if (available) np();
         }
     }
 
     /// <summary>
-    /// Undoes the iw increment from InitializeLanguageSupport after a failed load. Any second
-    /// exception is wrapped together with the original one, so neither cause is lost.
+    /// Undoes the loadedInstanceCount increment from InitializeLanguageSupport after a failed
+    /// load. Any second exception is wrapped together with the original one, so neither cause is
+    /// lost.
     /// </summary>
     [SecurityCriticalAttribute(SecurityCriticalScope.Everything)]
     [DebuggerStepThroughAttribute()]
     [ReliabilityContractAttribute(Consistency.WillNotCorruptState, Cer.Success)]
     internal static unsafe void Cleanup(CrtImplementationDetails.LanguageSupport* e, Exception innerException) {
         try {
-            var available = Interlocked.Decrement(ref iw) == 0;
+            var available = Interlocked.Decrement(ref loadedInstanceCount) == 0;
             RunAppExitCallbacks();
             if (available) np();
         } catch (Exception nestedException) {
@@ -1409,9 +1401,9 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// The increment of iw sits in a finally block inside a constrained region, so it cannot be cut
-    /// off by a thread abort. callSucceeded then tells the catch handlers whether Cleanup has a
-    /// count to undo.
+    /// The increment of loadedInstanceCount sits in a finally block inside a constrained region,
+    /// so it cannot be cut off by a thread abort. callSucceeded then tells the catch handlers
+    /// whether Cleanup has a count to undo.
     /// </summary>
     [ReliabilityContractAttribute(Consistency.WillNotCorruptState, Cer.Success)]
     [SecurityCriticalAttribute(SecurityCriticalScope.Everything)]
@@ -1426,7 +1418,7 @@ internal unsafe partial class Module1
             RuntimeHelpers.PrepareConstrainedRegions();
             try {
             } finally {
-                Interlocked.Increment(ref iw);
+                Interlocked.Increment(ref loadedInstanceCount);
                 callSucceeded = true;
             }
             nm(e);
@@ -1604,10 +1596,9 @@ internal unsafe partial class Module1
     /// </summary>
     [SecurityCriticalAttribute(SecurityCriticalScope.Everything)]
     internal static unsafe int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e) {
-        var shouldLock = true;
         delegate*<void> result = null;
         if (func == null) return -1;
-        if (TryEnterLock() == shouldLock) {
+        if (TryEnterLock()) {
             try {
                 try {
                     var begin = (delegate*<void>*)DecodePointer(*__ponexitbegin_e);
@@ -1653,14 +1644,13 @@ internal unsafe partial class Module1
     [DebuggerStepThroughAttribute()]
     [SecurityCriticalAttribute(SecurityCriticalScope.Everything)]
     internal static unsafe int _initatexit_m() {
-        var shouldLock = true;
         var result = 0;
-        if (AcquireLock() == shouldLock) {
+        if (AcquireLock()) {
             var block = Marshal.AllocHGlobal(128);
             var encoded = (delegate*<void>*)(EncodePointer(block.ToPointer()));
             jm = encoded;
             jq = encoded;
-            jn = 32;
+            exitListSize = 32;
             result = 1;
         }
         return result;
@@ -1673,8 +1663,7 @@ internal unsafe partial class Module1
     [DebuggerStepThroughAttribute()]
     [SecurityCriticalAttribute(SecurityCriticalScope.Everything)]
     internal static unsafe int _initatexit_app_domain() {
-        var shouldLock = true;
-        if (AcquireLock() == shouldLock) {
+        if (AcquireLock()) {
             var block = Marshal.AllocHGlobal(128);
             delegate*<void>* encoded = (delegate*<void>*)((EncodePointer(block.ToPointer())));
             __onexitend_app_domain = encoded;
