@@ -3,8 +3,8 @@ using System.Runtime.InteropServices;
 using System.Security;
 using CrtImplementationDetails;
 
-// Native globals and native functions of this mixed assembly that Module1's code uses under the
-// decompiler's short names but that the decompiled Module1 does not declare. Like the other native
+// Native globals and native functions of this mixed assembly that Module1's code uses but that the
+// decompiled Module1 does not declare; most keep the decompiler's short names. Like the other native
 // entry points of Module1 they live in the assembly's native part, which is not rebuilt.
 internal partial class Module1
 {
@@ -22,7 +22,7 @@ internal partial class Module1
 	internal static bool iz;
 
 	[FixedAddressValueType]
-	internal static int jc;
+	internal static int loadedInstanceCount;
 
 	[FixedAddressValueType]
 	internal unsafe static delegate*<void>* ip;
@@ -31,7 +31,7 @@ internal partial class Module1
 	internal unsafe static delegate*<void>* iu;
 
 	[FixedAddressValueType]
-	internal static uint iq;
+	internal static uint exitListSize;
 
 	internal static uint __scrt_native_dllmain_reason;
 

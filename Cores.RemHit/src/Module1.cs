@@ -1875,7 +1875,7 @@ internal partial class Module1
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
 			ip = (delegate*<void>*)(nint)EncodePointer(intPtr.ToPointer());
 			iu = ip;
-			iq = 32u;
+			exitListSize = 32u;
 			result = 1;
 		}
 		return result;
@@ -2085,9 +2085,9 @@ internal partial class Module1
 	{
 		if (domainInitialized != 0 && Interlocked.Exchange(ref exitInProgress, 1) == 0)
 		{
-			// jc counts loaded instances. Only the caller that brings it to zero runs pu, after
-			// the app exit callbacks have run.
-			bool lastInstance = Interlocked.Decrement(ref jc) == 0;
+			// Only the caller that brings loadedInstanceCount to zero runs pu, after the app exit
+			// callbacks have run.
+			bool lastInstance = Interlocked.Decrement(ref loadedInstanceCount) == 0;
 			RunAppExitCallback();
 			if (lastInstance)
 			{
@@ -2108,7 +2108,7 @@ internal partial class Module1
 	{
 		try
 		{
-			bool lastInstance = Interlocked.Decrement(ref jc) == 0;
+			bool lastInstance = Interlocked.Decrement(ref loadedInstanceCount) == 0;
 			RunAppExitCallback();
 			if (lastInstance)
 			{
@@ -2152,16 +2152,16 @@ internal partial class Module1
 		try
 		{
 			SetHandleString((bn*)pManagedLoaderTryState, "The C++ module failed to load.\n");
-			// The increment of jc and the setting of counted sit in the finally of an empty
-			// constrained try. A thread abort therefore cannot fall between them, and cleanup
-			// decrements jc only when it was really incremented.
+			// The increment of loadedInstanceCount and the setting of counted sit in the finally
+			// of an empty constrained try. A thread abort therefore cannot fall between them, and
+			// cleanup decrements loadedInstanceCount only when it was really incremented.
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 			}
 			finally
 			{
-				Interlocked.Increment(ref jc);
+				Interlocked.Increment(ref loadedInstanceCount);
 				counted = true;
 			}
 			// pr performs the staged initialization. Each stage replaces the handle string first,
