@@ -12,14 +12,11 @@ internal class WdmMessageBox
 	{
 		// The box appears on the calling thread's dispatcher, so that thread must run a dispatcher
 		// loop or the box never shows.
-		Dispatcher currentDispatcher = Dispatcher.CurrentDispatcher;
-		object[] args = new object[]
+		Dispatcher.CurrentDispatcher.BeginInvoke(new Action<string, string>(WdmMessageBox.DoShow), new object[]
 		{
 			msg,
 			title
-		};
-		Action<string, string> method = new Action<string, string>(WdmMessageBox.DoShow);
-		currentDispatcher.BeginInvoke(method, args);
+		});
 	}
 
 	private static void DoShow(string msg, string title)
