@@ -250,13 +250,10 @@ namespace WDM
 			{
 				// The dialog is queued on the calling thread's dispatcher and shown later, so true
 				// only means it was scheduled, not that it opened or succeeded.
-				Dispatcher currentDispatcher = Dispatcher.CurrentDispatcher;
-				object[] args = new object[]
+				Dispatcher.CurrentDispatcher.BeginInvoke(new Func<WdmDevice.PropPages, bool>(this.ShowPropertiesInvoker), new object[]
 				{
 					page
-				};
-				Func<WdmDevice.PropPages, bool> method = new Func<WdmDevice.PropPages, bool>(this.ShowPropertiesInvoker);
-				currentDispatcher.BeginInvoke(method, args);
+				});
 				GC.KeepAlive(this);
 				result = true;
 			}
@@ -274,17 +271,8 @@ namespace WDM
 
 		protected void StatusEventInvoker(WdmDevice.Status status, string text)
 		{
-			string value;
 			// A null text is passed on as null.
-			if (text != null)
-			{
-				value = text;
-			}
-			else
-			{
-				value = null;
-			}
-			this.raise_EStatusEvent(this, status, value);
+			this.raise_EStatusEvent(this, status, text);
 		}
 
 		public unsafe void WdmCallback(int State, char* Text)
@@ -330,14 +318,11 @@ namespace WDM
 			WdmHwndHost hWndHost = this.m_hWndHost;
 			if (hWndHost != null)
 			{
-				Dispatcher dispatcher = hWndHost.Dispatcher;
-				object[] args = new object[]
+				hWndHost.Dispatcher.BeginInvoke(new Action<WdmDevice.Status, string>(this.StatusEventInvoker), new object[]
 				{
 					status,
 					(Text == null) ? null : new string(Text)
-				};
-				Action<WdmDevice.Status, string> method = new Action<WdmDevice.Status, string>(this.StatusEventInvoker);
-				dispatcher.BeginInvoke(method, args);
+				});
 			}
 			else
 			{
