@@ -15,12 +15,12 @@ namespace WDM
 	{
 		public virtual event Action<bool, nint, nint> EWindowCreated;
 
-		protected virtual void raise_EWindowCreated(bool value0, nint value1, nint value2)
+		protected virtual void raise_EWindowCreated(bool created, nint hWnd, nint hParentWnd)
 		{
 			Action<bool, nint, nint> eWindowCreated = this.EWindowCreated;
 			if (eWindowCreated != null)
 			{
-				eWindowCreated(value0, value1, value2);
+				eWindowCreated(created, hWnd, hParentWnd);
 			}
 		}
 
@@ -114,9 +114,8 @@ namespace WDM
 		{
 			// Every message is left unhandled so that default window processing still applies.
 			handled = false;
-			nint intPtr = new IntPtr(0);
 			GC.KeepAlive(this);
-			return intPtr;
+			return IntPtr.Zero;
 		}
 
 		protected unsafe HWND__* m_hWnd;
