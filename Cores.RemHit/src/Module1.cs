@@ -1872,8 +1872,8 @@ internal partial class Module1
 		// as the size. Begin and end start equal, meaning an empty table.
 		if (InitializeLock())
 		{
-			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			ip = (delegate*<void>*)(nint)EncodePointer(intPtr.ToPointer());
+			IntPtr block = Marshal.AllocHGlobal(128);
+			ip = (delegate*<void>*)(nint)EncodePointer(block.ToPointer());
 			iu = ip;
 			exitListSize = 32u;
 			result = 1;
@@ -1889,8 +1889,8 @@ internal partial class Module1
 		// the lock could not be initialized.
 		if (InitializeLock())
 		{
-			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			__onexitbegin_app_domain = (delegate*<void>*)(nint)EncodePointer(intPtr.ToPointer());
+			IntPtr block = Marshal.AllocHGlobal(128);
+			__onexitbegin_app_domain = (delegate*<void>*)(nint)EncodePointer(block.ToPointer());
 			__onexitend_app_domain = __onexitbegin_app_domain;
 			__exit_list_size_app_domain = 32u;
 		}
@@ -2196,8 +2196,8 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static string GetHandleString([In][Out] bn* pDestructor)
 	{
-		GCHandle gCHandle = (GCHandle)(nint)new IntPtr(*(int*)pDestructor);
-		return (string)gCHandle.Target;
+		GCHandle handle = (GCHandle)(nint)new IntPtr(*(int*)pDestructor);
+		return (string)handle.Target;
 	}
 
 	/// <summary>
@@ -2205,10 +2205,10 @@ internal partial class Module1
 	/// </summary>
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static bn* SetHandleString([In][Out] bn* pDestructor, string t)
+	internal unsafe static bn* SetHandleString([In][Out] bn* pDestructor, string text)
 	{
-		GCHandle gCHandle = (GCHandle)(nint)new IntPtr(*(int*)pDestructor);
-		gCHandle.Target = t;
+		GCHandle handle = (GCHandle)(nint)new IntPtr(*(int*)pDestructor);
+		handle.Target = text;
 		return pDestructor;
 	}
 
@@ -2219,8 +2219,8 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void FreeHandle([In][Out] bn* pDestructor)
 	{
-		GCHandle gCHandle = (GCHandle)(nint)new IntPtr(*(int*)pDestructor);
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)(nint)new IntPtr(*(int*)pDestructor);
+		handle.Free();
 		*(int*)pDestructor = 0;
 	}
 
@@ -2231,8 +2231,8 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static bn* AllocHandle(bn* pDestructor)
 	{
-		IntPtr intPtr = (nint)GCHandle.Alloc(null);
-		*(int*)pDestructor = (int)(nint)intPtr.ToPointer();
+		IntPtr handle = (nint)GCHandle.Alloc(null);
+		*(int*)pDestructor = (int)(nint)handle.ToPointer();
 		return pDestructor;
 	}
 
