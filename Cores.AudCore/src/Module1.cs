@@ -1636,9 +1636,7 @@ internal unsafe partial class Module1
                 TryExitLock();
             }
         }
-        var result2 = 0;
-        if (result == null) result2 = -1;
-        return result2;
+        return result == null ? -1 : 0;
     }
 
     [DebuggerStepThroughAttribute()]
