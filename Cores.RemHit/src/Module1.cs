@@ -1924,7 +1924,7 @@ internal partial class Module1
 
 	internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
 	{
-		throw new ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+		throw new ModuleLoadExceptionHandlerException(ModuleLoadException.Nested, innerException, nestedException);
 	}
 
 	internal static void ThrowModuleLoadException(string errorMessage)
