@@ -257,9 +257,9 @@ public partial class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
 	{
 		get
 		{
-			IHardwareMonitor? @interface = ((IHardwareDevice)m_device).GetInterface<IHardwareMonitor>();
+			IHardwareMonitor? monitor = ((IHardwareDevice)m_device).GetInterface<IHardwareMonitor>();
 			GC.KeepAlive(this);
-			return @interface;
+			return monitor;
 		}
 	}
 
@@ -267,9 +267,9 @@ public partial class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
 	{
 		get
 		{
-			IHardwareTalkForward? @interface = ((IHardwareDevice)m_device).GetInterface<IHardwareTalkForward>();
+			IHardwareTalkForward? talkForward = ((IHardwareDevice)m_device).GetInterface<IHardwareTalkForward>();
 			GC.KeepAlive(this);
-			return @interface;
+			return talkForward;
 		}
 	}
 
