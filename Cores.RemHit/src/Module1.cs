@@ -1767,14 +1767,14 @@ internal partial class Module1
 	internal unsafe static int _atexit_helper(delegate*<void> func, [In][Out] uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
 	{
 		int result = 0;
-		delegate*<void> @object = null;
+		delegate*<void> registered = null;
 		if (func == null)
 		{
 			result = -1;
 		}
 		else
 		{
-			// Without an initialized lock nothing is appended, @object stays null, and the call
+			// Without an initialized lock nothing is appended, registered stays null, and the call
 			// reports -1.
 			if (TryEnterLock())
 			{
@@ -1836,9 +1836,9 @@ internal partial class Module1
 					}
 					*(int*)end = (int)(nint)func;
 					end++;
-					// A non-null @object is the only signal of success. The outer catch swallows
-					// OutOfMemoryException, leaving @object null so the call returns -1.
-					@object = func;
+					// A non-null registered is the only signal of success. The outer catch swallows
+					// OutOfMemoryException, leaving registered null so the call returns -1.
+					registered = func;
 					*(int*)__ponexitbegin_e = (int)(nint)EncodePointer(begin);
 					*(int*)__ponexitend_e = (int)(nint)EncodePointer(end);
 				}
@@ -1851,7 +1851,7 @@ internal partial class Module1
 					TryExitLock();
 				}
 			}
-			if (@object == null)
+			if (registered == null)
 			{
 				result = -1;
 			}
