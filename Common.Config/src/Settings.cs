@@ -55,8 +55,7 @@ namespace Common.Config
         {
             if (typeof(ISettings).IsAssignableFrom(type))
             {
-                var setting = Activator.CreateInstance(type);
-                return setting;
+                return Activator.CreateInstance(type);
             }
 
             return null;
