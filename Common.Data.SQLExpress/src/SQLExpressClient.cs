@@ -343,8 +343,7 @@ namespace Common.Data.SQLExpress
         {
             lock (this)
             {
-                IClientData data = ClientExtensions.Clone(this, new ClientData());
-                return data;
+                return ClientExtensions.Clone(this, new ClientData());
             }
         }
         #endregion
