@@ -46,8 +46,7 @@ namespace Common.Data.Helpers
                 return JournalType;
             }
 
-            Type type = Type.GetType(typeName + "," + assemblyName);
-            return type;
+            return Type.GetType(typeName + "," + assemblyName);
         }
 
         public void BindToName(Type serializedType, out string assemblyName, out string typeName)
