@@ -33,8 +33,7 @@ namespace Common.Data.Impedance.Tympanometry
         /// </summary>
         public TympCurveData CreateCurve()
         {
-            TympCurveData c = new TympCurveData( Dispatcher );
-            return c;
+            return new TympCurveData( Dispatcher );
         }
     }
 }
