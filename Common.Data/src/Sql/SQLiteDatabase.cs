@@ -209,8 +209,7 @@ namespace Common.Data.Sql
             {
                 using ( var cmd = new SQLiteCommand( sql, m_cnn ) )
                 {
-                    object val = cmd.ExecuteScalar();
-                    return val;
+                    return cmd.ExecuteScalar();
                 }
             }
             catch ( Exception e )
@@ -496,8 +495,7 @@ namespace Common.Data.Sql
             using (var command2 = m_cnn.CreateCommand())
             {
                 command2.CommandText = "pragma user_version;";
-                var vers = (long)command2.ExecuteScalar();
-                return vers;
+                return (long)command2.ExecuteScalar();
             }
         }
         public bool SetDatabaseUserVersion( long newUserVersion )
