@@ -244,8 +244,7 @@ namespace Common.Fitting
         private DSL.Circuit_Type GetDSLCircuitType(HiCircuitType type)
         {
             // Every circuit type other than Analog is sent as Digital.
-            var result = type == HiCircuitType.Analog ? DSL.Circuit_Type.Analog : DSL.Circuit_Type.Digital;
-            return result;
+            return type == HiCircuitType.Analog ? DSL.Circuit_Type.Analog : DSL.Circuit_Type.Digital;
         }
 
         /// <summary>
