@@ -45,8 +45,7 @@ namespace Common.Interfaces.JsonConverters
                 m_transducerManager = audCore.TransducerManager;
             }
             // Unlike HardwareConverter, this match is case-sensitive; no match gives null.
-            ITransducer transducer = m_transducerManager.Transducers.FirstOrDefault(n => n.Id == id);
-            return transducer;
+            return m_transducerManager.Transducers.FirstOrDefault(n => n.Id == id);
         }
 
         /// <summary>
