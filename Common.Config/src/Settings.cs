@@ -15,7 +15,7 @@ namespace Common.Config
     public class Settings : PropertyChangeHelper, ISettings
     {
         public const string This = "This";
-        private static ISettingsManager m_settignsManager;
+        private static ISettingsManager m_settingsManager;
         private static ISettingsAccessLevelManager m_settingsAccessLevelManager;
 
         public AccessLevel GetAccessLevel(string propName, AccessLevel? defaultAccessLevel = null)
@@ -49,7 +49,7 @@ namespace Common.Config
             m_settingsAccessLevelManager?.SetAccessLevel(GetType().FullName, propName ?? This, value);
         }
 
-        protected ISettingsManager SettingsManager => m_settignsManager ?? (m_settignsManager = SeldavexServiceProvider.Resolve<ISettingsManager>());
+        protected ISettingsManager SettingsManager => m_settingsManager ?? (m_settingsManager = SeldavexServiceProvider.Resolve<ISettingsManager>());
 
         protected object CreateSetting(Type type)
         {
