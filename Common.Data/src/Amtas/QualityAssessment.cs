@@ -25,12 +25,12 @@ namespace Common.Data.Amtas
             set { SetProperty(value, ref m_maskerAlertRate); }
         }
 
-        private QualityValue m_timePrTrail;
+        private QualityValue m_timePerTrial;
 
         public QualityValue TimePrTrail
         {
-            get { return m_timePrTrail; }
-            set { SetProperty(value, ref m_timePrTrail); }
+            get { return m_timePerTrial; }
+            set { SetProperty(value, ref m_timePerTrial); }
         }
 
         private QualityValue m_falseAlarms;
@@ -59,12 +59,12 @@ namespace Common.Data.Amtas
 
         private QualityValue m_abgAbove35;
 
-        private QualityValue m_abgBeloweMinus10;
+        private QualityValue m_abgBelowMinus10;
 
         public QualityValue AbgBeloweMinus10
         {
-            get { return m_abgBeloweMinus10; }
-            set { SetProperty(value, ref m_abgBeloweMinus10); }
+            get { return m_abgBelowMinus10; }
+            set { SetProperty(value, ref m_abgBelowMinus10); }
         }
 
 
