@@ -19,7 +19,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
             m_testFrequencies = new AsyncOrderedObservableCollection<int> { 250, 500, 1000, 2000, 4000, 8000 };
             m_testMethod = AutoAudiometryTestMethod.ThreeMinuteTest;
             m_repeat1KHz = true;
-            m_acscendingDownStepSize = 10;
+            m_ascendingDownStepSize = 10;
             m_ascendingUpStepSize = 5;
             m_loggingLevel = 1;
             m_bracketingStepSize = 5;
@@ -41,7 +41,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         private AutoAudiometryTestMethod m_testMethod;
         private bool m_repeat1KHz;
         private bool m_testBothEars;
-        private int m_acscendingDownStepSize;
+        private int m_ascendingDownStepSize;
         private int m_ascendingUpStepSize;
         private int m_loggingLevel;
         private bool m_shortenAscending;
@@ -149,8 +149,8 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         [Label("DescendingStepSize_Desc")]
         public int AcscendingDownStepSize
         {
-            get { return m_acscendingDownStepSize; }
-            set { SetProperty(value, ref m_acscendingDownStepSize); }
+            get { return m_ascendingDownStepSize; }
+            set { SetProperty(value, ref m_ascendingDownStepSize); }
         }
 
 
