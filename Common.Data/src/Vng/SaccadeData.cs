@@ -9,14 +9,14 @@ namespace Common.Data.Vng {
   /// </summary>
   public class SaccadePoint : ICloneable {
     private int m_indx;
-    private double m_eysAngle;
+    private double m_eyeAngle;
     private DateTime m_dateTime;
 
     private bool m_isManual;
 
     public int Indx { get => m_indx; set => m_indx = value; }
 
-    public double EyeAngle { get => m_eysAngle; set => m_eysAngle = value; }
+    public double EyeAngle { get => m_eyeAngle; set => m_eyeAngle = value; }
 
     public DateTime DateTime { get => m_dateTime; set => m_dateTime = value; }
 
@@ -34,7 +34,7 @@ namespace Common.Data.Vng {
 
     public SaccadePoint(int indx, double eyeAngle, DateTime time, bool isManual = false) {
       m_indx = indx;
-      m_eysAngle = eyeAngle;
+      m_eyeAngle = eyeAngle;
       m_dateTime = time;
       m_isManual = isManual;
     }
