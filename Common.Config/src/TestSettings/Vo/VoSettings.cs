@@ -11,14 +11,14 @@ namespace Common.Config.TestSettings.Vo
     [SettingFlags(ModuleId.Vo)]
     public class VoSettings : RootSettings
     {
-        private int m_jpeqQuality = 90;
+        private int m_jpegQuality = 90;
 
         /// <summary>
         /// Quality (0 to 100) of the JPEG images the module stores.
         /// </summary>
         [Label("JpegQuality")]
         [View(ViewType.Slider, 10, 100, 5)]
-        public int JpeqQuality { get => m_jpeqQuality; set => SetProperty(value, ref m_jpeqQuality); }
+        public int JpeqQuality { get => m_jpegQuality; set => SetProperty(value, ref m_jpegQuality); }
 
         [DoNotShow]
         public DrumBeatSettings DrumBeatSettings { get; set; } = new DrumBeatSettings();
