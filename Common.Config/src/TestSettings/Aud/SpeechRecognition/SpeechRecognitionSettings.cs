@@ -20,7 +20,7 @@ namespace Common.Config.TestSettings.Aud.SpeechRecognition
   {
     private ObservableCollection<object> m_srtCalculationMethods;
     private bool m_resetAtRetestLevel = true;
-    private SrtCalculationMethod m_srtCalcualtionMethod = SrtCalculationMethod.LastScored;
+    private SrtCalculationMethod m_srtCalculationMethod = SrtCalculationMethod.LastScored;
     private bool m_showOnlyCurrentScore = true;
     private DefaultSpeechLevelMethod m_defaultLevelMethod = DefaultSpeechLevelMethod.Pta;
     private int m_levelUnits = 5;
@@ -94,8 +94,8 @@ namespace Common.Config.TestSettings.Aud.SpeechRecognition
     [AccessLevel(AccessLevel.User)]
     public SrtCalculationMethod SrtCalcualtionMethod
     {
-      get { return m_srtCalcualtionMethod; }
-      set { SetProperty(value, ref m_srtCalcualtionMethod); }
+      get { return m_srtCalculationMethod; }
+      set { SetProperty(value, ref m_srtCalculationMethod); }
     }
 
     [DoNotShow]
