@@ -32,7 +32,7 @@ namespace Common.Data.Helpers.Calc
     public double AverageCount
     {
       // Stored as an int; the setter rounds halves away from zero, so 2.5 becomes 3.
-      get => (int)m_averageCount;
+      get => m_averageCount;
       set
       {
         int i = (int)Math.Round(value, MidpointRounding.AwayFromZero);
