@@ -623,7 +623,7 @@ namespace Common.Fitting
                 inputLevel = (testType == FittingCurveType.PrescriptivePressCorrectedAddedGain) ? inputLevel : 84;
 
             UpdateAssessment();
-            var points = ReportDSLmioTarget(testType, (int)inputLevel);
+            var points = ReportDSLmioTarget(testType, inputLevel);
 
             if (points == null)
                 return null;
