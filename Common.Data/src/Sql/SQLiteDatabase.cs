@@ -336,13 +336,13 @@ namespace Common.Data.Sql
                 }
                 else
                 {
-                    var data2 = new List<string>();
+                    var assignments = new List<string>();
                     int i = 0;
                     foreach ( var val in data )
                     {
-                        data2.Add($"{val.Key}=@{i}"); i++;
+                        assignments.Add($"{val.Key}=@{i}"); i++;
                     }
-                    var vals = string.Join( ",", data2 );
+                    var vals = string.Join( ",", assignments );
 
                     var sql = "UPDATE " + tableName + " SET " + vals + " " +
                               ( where == null ? "" : "WHERE " + where ) + ";";
@@ -427,9 +427,9 @@ namespace Common.Data.Sql
                 var q = new List<string>();
                 for ( int i = 0; i < data.Count; i++ )
                     q.Add( "@" + i );
-                var v2 = string.Join( ",", q );
+                var placeholders = string.Join( ",", q );
 
-                using ( var command = new SQLiteCommand( "INSERT INTO " + tableName + "(" + c + ") VALUES(" + v2 + ");", m_cnn ) )
+                using ( var command = new SQLiteCommand( "INSERT INTO " + tableName + "(" + c + ") VALUES(" + placeholders + ");", m_cnn ) )
                 {
                     int i = 0;
                     foreach ( var val in data.Values )
@@ -492,18 +492,18 @@ namespace Common.Data.Sql
         /// </summary>
         public long GetDatabaseUserVersion()
         {
-            using (var command2 = m_cnn.CreateCommand())
+            using (var command = m_cnn.CreateCommand())
             {
-                command2.CommandText = "pragma user_version;";
-                return (long)command2.ExecuteScalar();
+                command.CommandText = "pragma user_version;";
+                return (long)command.ExecuteScalar();
             }
         }
         public bool SetDatabaseUserVersion( long newUserVersion )
         {
-            using ( var command2 = m_cnn.CreateCommand() )
+            using ( var command = m_cnn.CreateCommand() )
             {
-                command2.CommandText = String.Format( "pragma user_version = {0};", newUserVersion );
-                command2.ExecuteNonQuery();
+                command.CommandText = String.Format( "pragma user_version = {0};", newUserVersion );
+                command.ExecuteNonQuery();
                 return true;
             }
         }
