@@ -45,9 +45,9 @@ namespace Common.Interfaces.Core.Common
             get
             {
                 // Returns a copy, so changing the result does not change the point.
-                double[] m_a = new double[3];
-                Array.Copy(m_coeffs, 0, m_a, 0, 3);
-                return m_a;
+                double[] aCoefficients = new double[3];
+                Array.Copy(m_coeffs, 0, aCoefficients, 0, 3);
+                return aCoefficients;
             }
             set
             {		
@@ -60,9 +60,9 @@ namespace Common.Interfaces.Core.Common
         {
             get
             {
-                double[] m_b = new double[3];
-                Array.Copy(m_coeffs, 3, m_b, 0, 3);
-                return m_b;
+                double[] bCoefficients = new double[3];
+                Array.Copy(m_coeffs, 3, bCoefficients, 0, 3);
+                return bCoefficients;
             }
             set
             {
