@@ -127,8 +127,8 @@ namespace Common.Config.Suite {
                     // A single digit maps onto the top-row keys by offset, e.g. "7" gives Key.D0 +
                     // 7, which is Key.D7. This check must run before Enum.TryParse, which would
                     // accept "7" as the numeric value of Key.
-                    if (partLower.Length == 1 && int.TryParse(partLower, out int num)) {
-                        keyEvent.Key = Key.D0 + num;
+                    if (partLower.Length == 1 && int.TryParse(partLower, out int digit)) {
+                        keyEvent.Key = Key.D0 + digit;
                     } else if (Enum.TryParse(partLower, true, out Key k)) {
                         keyEvent.Key = k;
                     } else {
