@@ -95,9 +95,9 @@ namespace Common.Access
                     "xuac*.cjson",
                     SearchOption.AllDirectories))
                 {
-                    var temp = new List<User>();
+                    var fileUsers = new List<User>();
                     if (JsonTools.Load(
-                        temp,
+                        fileUsers,
                         file,
                         JsonTools.Flags.Configuration | JsonTools.Flags.ReadOnly))
                     {
@@ -105,7 +105,7 @@ namespace Common.Access
                         // GroupBy keeps the first occurrence per name, so a later file never
                         // replaces an entry already loaded. Name comparison here is
                         // case-sensitive.
-                        xUsers = xUsers.Concat(temp).GroupBy(x => x.Name).Select(g => g.First()).ToList();
+                        xUsers = xUsers.Concat(fileUsers).GroupBy(x => x.Name).Select(g => g.First()).ToList();
                     }
                 }
 
@@ -352,17 +352,17 @@ namespace Common.Access
 
         private IUser CreateUser(string name, Guid? guid = null)
         {
-            var temp = new User
+            var user = new User
             {
                 Guid = guid ?? Guid.NewGuid(), // Use pre-defined guid if specified or generate a new one.
                 Name = name
             };
 
-            temp.SetPassword(string.Empty);
+            user.SetPassword(string.Empty);
 
-            Users.Add(temp);
+            Users.Add(user);
 
-            return temp;
+            return user;
         }
 
         private IUser TryCreateUser(string name, Guid? guid)
@@ -404,17 +404,17 @@ namespace Common.Access
 
         private IUser CreateUserInternal(string name, Guid? guid)
         {
-            var temp = new User
+            var user = new User
             {
                 Guid = guid ?? Guid.NewGuid(), // Use pre-defined guid if specified or generate a new one.
                 Name = name
             };
 
-            temp.SetPassword(string.Empty);
+            user.SetPassword(string.Empty);
 
-            Users.Add(temp);
+            Users.Add(user);
 
-            return temp;
+            return user;
         }
 
         public bool LoginLastUser()
