@@ -155,9 +155,9 @@ namespace Common.Playlists
             m_lineNumber++;
             // Counts every physical line, including blank and comment lines, so error line numbers
             // match the file.
-            string str = reader.ReadLine().StripComments();
-            if (string.IsNullOrEmpty(str)) return null;
-            return str;
+            string line = reader.ReadLine().StripComments();
+            if (string.IsNullOrEmpty(line)) return null;
+            return line;
         }
 
         /// <summary>
