@@ -30,25 +30,25 @@ namespace Common.Access
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            AccessLevel test0;
+            AccessLevel accessLevel;
 
             if (value is AccessLevel)
-                test0 = ((AccessLevel)value);
+                accessLevel = ((AccessLevel)value);
             else
                 return value;
 
-            bool test1;
+            bool inRange;
 
             // A Min above Max is read as "no upper bound": only the minimum is checked, so
             // Min=Developer, Max=Administrator accepts Developer and everything above it.
             if(MinAccessLevel > MaxAccessLevel)
-                test1 = test0 >= MinAccessLevel;
+                inRange = accessLevel >= MinAccessLevel;
             else
-                test1 = test0 >= MinAccessLevel && test0 <= MaxAccessLevel;
+                inRange = accessLevel >= MinAccessLevel && accessLevel <= MaxAccessLevel;
 
             // Condition is passed on so the same range test can give the inverted result, as
             // AccessLevelNotConverter does.
-            return BoolConverter.Convert(test1, targetType, null, Condition, null);
+            return BoolConverter.Convert(inRange, targetType, null, Condition, null);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
