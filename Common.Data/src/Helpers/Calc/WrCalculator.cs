@@ -266,8 +266,8 @@ public class WrCalculator : PropertyChangeHelper, IDisposable
             // its own status.
             if (CurveData.All(p => !p.Status.IsLikeValid()))
             {
-                var point2 = CurveData.OrderByDescending(p => p.Level).FirstOrDefault();
-                SetWr(point2, point2?.Status);
+                var highestPoint = CurveData.OrderByDescending(p => p.Level).FirstOrDefault();
+                SetWr(highestPoint, highestPoint?.Status);
             }
             else
             {
