@@ -34,41 +34,41 @@ namespace Common.Data.Common
         {
             // Unknown or unlisted test ids get a DummyDataset, which ignores the session and the
             // row, so it never loads or stores anything.
-            var ret = default(IDataSet);
+            var dataSet = default(IDataSet);
             switch (testId)
             {
                 default:
-                    ret = new DummyDataset();
+                    dataSet = new DummyDataset();
                     break;
                 case TestId.Tymp:
-                    ret = new TympDataSet(session, dataRow);
+                    dataSet = new TympDataSet(session, dataRow);
                     break;
                 case TestId.Reflex:
-                    ret = new ReflexDataSet(session, dataRow);
+                    dataSet = new ReflexDataSet(session, dataRow);
                     break;
                 case TestId.ToneAudiometry:
-                    ret = new AudiometryDataSet(session, dataRow);
+                    dataSet = new AudiometryDataSet(session, dataRow);
                     break;
                 case TestId.SpeechRecognition:
-                    ret = new SpeechRecognitionDataSet(session, dataRow);
+                    dataSet = new SpeechRecognitionDataSet(session, dataRow);
                     break;
                 case TestId.WordRecognition:
-                    ret = new WordRecognitionDataSet(session, dataRow);
+                    dataSet = new WordRecognitionDataSet(session, dataRow);
                     break;
                 case TestId.Ablb:
-                    ret = new AblbDataSet(session, dataRow);
+                    dataSet = new AblbDataSet(session, dataRow);
                     break;
                 case TestId.ToneDecay:
-                    ret = new ToneDecayDataSet(session, dataRow);
+                    dataSet = new ToneDecayDataSet(session, dataRow);
                     break;
                 case TestId.Stenger:
-                    ret = new StengerDataSet(session, dataRow);
+                    dataSet = new StengerDataSet(session, dataRow);
                     break;
                 case TestId.Sisi:
-                    ret = new SisiDataSet(session, dataRow);
+                    dataSet = new SisiDataSet(session, dataRow);
                     break;
                 case TestId.QuickSin:
-                    ret = new QuickSinDataSet(session, dataRow);
+                    dataSet = new QuickSinDataSet(session, dataRow);
                     break;
                 // All these variants share one result type, and the test id is passed on so it is
                 // kept.
@@ -86,31 +86,31 @@ namespace Common.Data.Common
                 case TestId.HearingAidInfo:
                 case TestId.HitFitting:
                 case TestId.HitMPO:
-                    ret = new HitDataSet<IHitCurveData>(session, dataRow, testId);
+                    dataSet = new HitDataSet<IHitCurveData>(session, dataRow, testId);
                     break;
                 // These result types take the id because one class serves several test ids.
                 case TestId.LiveSpeechMap:
                 case TestId.HlLiveSpeechMap:
-                    ret = new LsmDataSet(session, dataRow, testId);
+                    dataSet = new LsmDataSet(session, dataRow, testId);
                     break;
                 case TestId.Percentiles:
-                    ret = new PercentileDataSet(session, dataRow, testId);
+                    dataSet = new PercentileDataSet(session, dataRow, testId);
                     break;
                 // The gain tests share the set of their response test (TestId.ToDataSetId).
                 case TestId.REUR:
                 case TestId.REAR:
                 case TestId.REOR:
                 case TestId.REIG:
-                    ret = new ReXrDataSet(session, dataRow, testId);
+                    dataSet = new ReXrDataSet(session, dataRow, testId);
                     break;
                 case TestId.RECD:
-                    ret = new RecdDataSet(session, dataRow);
+                    dataSet = new RecdDataSet(session, dataRow);
                     break;
                 case TestId.REOE:
-                    ret = new OcclusionDataSet(session, dataRow);
+                    dataSet = new OcclusionDataSet(session, dataRow);
                     break;
                 case TestId.ACT:
-                    ret = new ActDataSet(session, dataRow);
+                    dataSet = new ActDataSet(session, dataRow);
                     break;
                 case TestId.VngGaze:
                 case TestId.VngCaloric:
@@ -118,23 +118,23 @@ namespace Common.Data.Common
                 case TestId.VngSmoothPursuit:
                 case TestId.VngOptokinetic:
                 case TestId.VngSaccade:
-                    ret = new VngDataSet(testId, session, dataRow);
+                    dataSet = new VngDataSet(testId, session, dataRow);
                     break;
                 case TestId.VideoOtoscopy:
-                    ret = new VoDataSet(session, dataRow);
+                    dataSet = new VoDataSet(session, dataRow);
                     break;
                 case TestId.Tinnitus:
-                    ret = new TinnitusDataSet(session, dataRow);
+                    dataSet = new TinnitusDataSet(session, dataRow);
                     break;
                 case TestId.VROA:
                 case TestId.TraditionalVRA:
                     // The initializer runs after the constructor has loaded the row, so this id
                     // replaces any id read from the stored JSON.
-                    ret = new VROADataSet(session, dataRow) { TestId = testId };
+                    dataSet = new VROADataSet(session, dataRow) { TestId = testId };
                     break;
             }
 
-            return ret;
+            return dataSet;
         }
     }
 }
