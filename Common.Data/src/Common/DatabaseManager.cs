@@ -46,12 +46,12 @@ namespace Common.Data.Common
         {
             if(Database != null)
             {
-                IDatabase temp;
+                IDatabase database;
 
-                temp = Database;
+                database = Database;
                 Database = null;
 
-                temp.Disconnect();
+                database.Disconnect();
             }
         }
         
