@@ -245,8 +245,8 @@ namespace Common.Config
         private bool LoadSetting(ISettings settings, string fileName = null)
         {
             var genericMethod = GetType().GetMethod("LoadGenericSetting", BindingFlags.Instance | BindingFlags.NonPublic);
-            var gmet = genericMethod?.MakeGenericMethod(settings.GetType());
-            var ret = gmet?.Invoke(this, new object[] { settings, fileName });
+            var typedMethod = genericMethod?.MakeGenericMethod(settings.GetType());
+            var ret = typedMethod?.Invoke(this, new object[] { settings, fileName });
             return ret != null;
         }
 
