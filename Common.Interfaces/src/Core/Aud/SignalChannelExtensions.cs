@@ -26,8 +26,8 @@ namespace Common.Interfaces.Core.Aud
         public static bool IsRoutedTo(this ISignalChannel channel, OutputType toOutputType)
         {
             var outputChannels = channel.OutputChannels;
-            // The bits 0x60000000 are masked off both sides before comparing output types.
-            return outputChannels?.Any(c => ((int)c.OutputType & ~0x60000000) == ((int)toOutputType & ~0x60000000)) ?? false;
+            // The side bits (OutputType.Both) are masked off both sides before comparing output types.
+            return outputChannels?.Any(c => ((int)c.OutputType & ~(int)OutputType.Both) == ((int)toOutputType & ~(int)OutputType.Both)) ?? false;
         }
         public static bool IsRoutedTo(this ISignalChannel channel, Earside toOutputEarside)
         {
