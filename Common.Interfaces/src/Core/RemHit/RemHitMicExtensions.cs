@@ -51,7 +51,7 @@ namespace Common.Interfaces.Core.RemHit
         {
             // The low two bits minus one give the earside value, so 0 maps to -1, 1 to 0, 2 to 1
             // and 3 to 2.
-            return (((int)mics & 3) - 1).ToEarside();
+            return (((int)mics & (int)RemHitMicsFlags.Side) - 1).ToEarside();
         }
 
         public static bool HasSide(this RemHitMics mics, Earside earside)
