@@ -93,8 +93,8 @@ namespace Common.Data.Vng {
     /// </summary>
     [Obsolete]
     public EyePoint Angle { get => this; set {
-        X = (float)value.X;
-        Y = (float)value.Y;
+        X = value.X;
+        Y = value.Y;
       }
     }
 
