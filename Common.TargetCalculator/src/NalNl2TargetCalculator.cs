@@ -147,8 +147,8 @@ namespace Common.TargetCalculator
       var recd = new double[19];
       if (FittingSettings == null)
       {
-        for (var gainPoint = 0; gainPoint < recd.Length; gainPoint++)
-        recd[gainPoint] = 999.0;
+        for (var i = 0; i < recd.Length; i++)
+        recd[i] = 999.0;
       }
       else
       {
@@ -192,15 +192,15 @@ namespace Common.TargetCalculator
       var reur = new double[19];
       if (FittingSettings == null)
       {
-        for (var gainPoint = 0; gainPoint < reur.Length; gainPoint++)
-          reur[gainPoint] = 999.0;
+        for (var i = 0; i < reur.Length; i++)
+          reur[i] = 999.0;
       }
       else
       {
         var dateOfBirth = ConvertDateOfBirth(FittingSettings.FittingClientSettings.DateOfBirth);
-        var orIentNl = ConvertReferenceOrientation(FittingSettings.FittingNalSettings.ReferenceOrientation);
-        var pOsNl = ConvertReferencePosition(FittingSettings.FittingNalSettings.ReferencePosition);
-        NalNl2Imports.GetREURindiv(reur, PREDICTED_DATA, dateOfBirth, orIentNl, pOsNl);
+        var orientation = ConvertReferenceOrientation(FittingSettings.FittingNalSettings.ReferenceOrientation);
+        var position = ConvertReferencePosition(FittingSettings.FittingNalSettings.ReferencePosition);
+        NalNl2Imports.GetREURindiv(reur, PREDICTED_DATA, dateOfBirth, orientation, position);
       }
 
       return reur;
