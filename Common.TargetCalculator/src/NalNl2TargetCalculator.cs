@@ -148,7 +148,7 @@ namespace Common.TargetCalculator
       if (FittingSettings == null)
       {
         for (var i = 0; i < recd.Length; i++)
-        recd[i] = 999.0;
+        recd[i] = NalNl2Imports.NO_VALUE;
       }
       else
       {
@@ -175,7 +175,7 @@ namespace Common.TargetCalculator
       var redd = new List<FittingPoint>();
       for (var i = 0; i < recd.Length; i++)
       {
-        if (recd[i] != 999.0)
+        if (recd[i] != NalNl2Imports.NO_VALUE)
         {
           var gainPoint = new FittingPoint(IndexToFrequency19(i), recd[i]);
           redd.Add(gainPoint);
@@ -193,7 +193,7 @@ namespace Common.TargetCalculator
       if (FittingSettings == null)
       {
         for (var i = 0; i < reur.Length; i++)
-          reur[i] = 999.0;
+          reur[i] = NalNl2Imports.NO_VALUE;
       }
       else
       {
@@ -212,7 +212,7 @@ namespace Common.TargetCalculator
       var redd = new List<FittingPoint>();
       for (var i = 0; i < reur.Length; i++)
       {
-        if (reur[i] != 999.0)
+        if (reur[i] != NalNl2Imports.NO_VALUE)
         {
           var fittingGainPoint = new FittingPoint(IndexToFrequency19(i), reur[i]);
           redd.Add(fittingGainPoint);
@@ -399,11 +399,11 @@ namespace Common.TargetCalculator
       // Min and Max band is attached only when both band values exist at that frequency.
       for (var resultPoint = 0; resultPoint < 19; resultPoint++)
       {
-        if (redd[resultPoint] != 999.0)
+        if (redd[resultPoint] != NalNl2Imports.NO_VALUE)
         {
 
           var point = new FittingPoint(IndexToFrequency19(resultPoint), redd[resultPoint] + poutTarget);
-          if (lowerTarget != null && upperTarget != null && lowerTarget[resultPoint] != 999.0 && upperTarget[resultPoint] != 999.0)
+          if (lowerTarget != null && upperTarget != null && lowerTarget[resultPoint] != NalNl2Imports.NO_VALUE && upperTarget[resultPoint] != NalNl2Imports.NO_VALUE)
           {
             point.Max = upperTarget[resultPoint] + poutTarget;
             point.Min = lowerTarget[resultPoint] + poutTarget;
@@ -495,10 +495,10 @@ namespace Common.TargetCalculator
               shift[fittingGainPoint] = loss[fittingGainPoint] + reddClient[fittingGainPoint] - reddNal[fittingGainPoint];
             for (var fittingGainPoint = 0; fittingGainPoint < audiogram.Length; fittingGainPoint++)
             {
-              if (audiogram[fittingGainPoint] != 999.0)
+              if (audiogram[fittingGainPoint] != NalNl2Imports.NO_VALUE)
                 audiogram[fittingGainPoint] = Math.Max(-10.0,
                   Math.Min(130.0, audiogram[fittingGainPoint] + shift[fittingGainPoint] - loss[fittingGainPoint]));
-              if (audiogram1[fittingGainPoint] != 999.0)
+              if (audiogram1[fittingGainPoint] != NalNl2Imports.NO_VALUE)
                 audiogram1[fittingGainPoint] = Math.Max(-10.0,
                   Math.Min(130.0, audiogram1[fittingGainPoint] + shift[fittingGainPoint] - loss[fittingGainPoint]));
             }
@@ -519,10 +519,10 @@ namespace Common.TargetCalculator
             NalNl2Imports.GetREURindiv9(reddNal, CLIENT_DATA, dateOfBirth, referenceOrientation, referencePosition);
             for (var fittingGainPoint = 0; fittingGainPoint < audiogram.Length; fittingGainPoint++)
             {
-              if (audiogram[fittingGainPoint] != 999.0)
+              if (audiogram[fittingGainPoint] != NalNl2Imports.NO_VALUE)
                 audiogram[fittingGainPoint] = Math.Max(-10.0,
                   Math.Min(130.0, audiogram[fittingGainPoint] + reddNal[fittingGainPoint] - reddClient[fittingGainPoint]));
-              if (audiogram1[fittingGainPoint] != 999.0)
+              if (audiogram1[fittingGainPoint] != NalNl2Imports.NO_VALUE)
                 audiogram1[fittingGainPoint] = Math.Max(-10.0,
                     Math.Min(130.0,
                       audiogram1[fittingGainPoint] + reddNal[fittingGainPoint] - reddClient[fittingGainPoint]));
@@ -873,7 +873,7 @@ namespace Common.TargetCalculator
       // All three arrays must have the same length as thresholds, because one loop resets them all
       // to 999.0.
       for (var i = 0; i < thresholds.Length; ++i)
-        thresholds[i] = bcThresholds[i] = thresholds1[i] = 999.0;
+        thresholds[i] = bcThresholds[i] = thresholds1[i] = NalNl2Imports.NO_VALUE;
 
       if (m_dataSet == null)
         return false;
