@@ -76,8 +76,7 @@ namespace Common.Data.Aud.ACT
     /// </summary>
     public int? GetScoredContrastLevel()
     {
-      ActDataPoint scoredPoint = this.FirstOrDefault(p => p.Scored);
-      return scoredPoint?.ContrastLevel;
+      return this.FirstOrDefault(p => p.Scored)?.ContrastLevel;
     }
 
     /// <summary>
