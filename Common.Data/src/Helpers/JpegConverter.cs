@@ -36,8 +36,7 @@ namespace Common.Data.Helpers
         {
             // Bitmaps are stored as a byte array, which Json.NET writes as base64. The lossy JPEG
             // step means a round trip does not give back identical pixels.
-            var imageBytes = serializer.Deserialize<byte[]>(reader);
-            return BitmapHelper.BytesToBitmap(imageBytes);
+            return BitmapHelper.BytesToBitmap(serializer.Deserialize<byte[]>(reader));
         }
 
         public override bool CanConvert(Type objectType)
