@@ -20,8 +20,7 @@ namespace Common.Interfaces.Core.Common
             // which is not.
             frequency /= 125;
             // Clearing the lowest set bit leaves zero only for powers of two and for zero.
-            int n = frequency & (frequency - 1);
-            return n == 0;
+            return (frequency & (frequency - 1)) == 0;
         }
 
         /// <summary>
