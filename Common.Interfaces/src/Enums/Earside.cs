@@ -108,8 +108,7 @@ namespace Common.Interfaces.Enums
         {
             // Both minus Left is (3 & ~1)-1 = 1, which is Right. Excluding a side from itself
             // gives -1, cast directly to Earside, and excluding Undefined changes nothing.
-            var newValue = ((earside.Index() + 1) & ~(excludeEarside.Index() + 1)) - 1;
-            return (Earside) newValue;
+            return (Earside) (((earside.Index() + 1) & ~(excludeEarside.Index() + 1)) - 1);
         }
 
         /// <summary>
