@@ -88,8 +88,7 @@ namespace Common.Data.Helpers.Calc
 
     private void CalculateAI()
     {
-      var ai = CalculateAI(CurveData);
-      AIValue = ai;
+      AIValue = CalculateAI(CurveData);
     }
   }
 }
