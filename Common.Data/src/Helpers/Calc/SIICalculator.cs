@@ -134,8 +134,7 @@ namespace Common.Data.Helpers.Calc
 
         private void CalculateSII()
         {
-            double? sii = CalculateSII(CurveData);
-            SII = sii;
+            SII = CalculateSII(CurveData);
         }
 
         private static double? FindPoint(float[] points, float frequency)
