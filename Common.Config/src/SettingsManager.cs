@@ -246,8 +246,7 @@ namespace Common.Config
         {
             var genericMethod = GetType().GetMethod("LoadGenericSetting", BindingFlags.Instance | BindingFlags.NonPublic);
             var typedMethod = genericMethod?.MakeGenericMethod(settings.GetType());
-            var ret = typedMethod?.Invoke(this, new object[] { settings, fileName });
-            return ret != null;
+            return typedMethod?.Invoke(this, new object[] { settings, fileName }) != null;
         }
 
         private string GetFileName(Type type)
