@@ -271,20 +271,20 @@ namespace Common.Data.SQLExpress
                         {
                             // The ear side comes from the first test only, or Bilateral when the
                             // session has no tests.
-                            var session_ = new SQLExpressSession(moduleId, (Earside)(session.Tests.FirstOrDefault()?.EarSideId ?? (int)Earside.Both), client);
-                            session_.SessionID = session.id;
+                            var loadedSession = new SQLExpressSession(moduleId, (Earside)(session.Tests.FirstOrDefault()?.EarSideId ?? (int)Earside.Both), client);
+                            loadedSession.SessionID = session.id;
 
                             // CreationDate prefers updatedate and falls back to createdate. If
                             // neither parses, the date stays at its default.
                             if (DateTime.TryParseExact(session.updatedate, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime convertedDate))
                             {
-                                session_.CreationDate = convertedDate;
+                                loadedSession.CreationDate = convertedDate;
                             }
                             else
                             {
                                 if (DateTime.TryParseExact(session.createdate, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out convertedDate))
                                 {
-                                    session_.CreationDate = convertedDate;
+                                    loadedSession.CreationDate = convertedDate;
                                 }
                             }
 
@@ -321,19 +321,19 @@ namespace Common.Data.SQLExpress
                             {
                                 // Enum.Parse throws when a stored Testname is not a TestId member,
                                 // and that exception ends the whole load.
-                                var dataSet = DatasetFactory.CreateNewDataSet(session_, (TestId)Enum.Parse(typeof(TestId), row["TestId"].ToString()), row);
+                                var dataSet = DatasetFactory.CreateNewDataSet(loadedSession, (TestId)Enum.Parse(typeof(TestId), row["TestId"].ToString()), row);
                                 // The handler lets later changes in a data set reach the session.
-                                dataSet.PropertyChanged += session_.OnDataSetPropertyChanged;
-                                session_.DataSets.Add(dataSet);
+                                dataSet.PropertyChanged += loadedSession.OnDataSetPropertyChanged;
+                                loadedSession.DataSets.Add(dataSet);
                             }
-                            session_.OnPropertyChanged(nameof(ISession.HasData));
-                            session_.OnPropertyChanged(nameof(ISession.HasNewData));
+                            loadedSession.OnPropertyChanged(nameof(ISession.HasData));
+                            loadedSession.OnPropertyChanged(nameof(ISession.HasNewData));
                             // Cleared last, because adding data sets and raising the notifications
                             // above may set the flag.
-                            session_.IsModified = false;
+                            loadedSession.IsModified = false;
                             // Each session is inserted at the front, so the list ends up in the
                             // reverse of the query's order.
-                            sessions.Insert(0, session_);
+                            sessions.Insert(0, loadedSession);
                         }
 
                     }
