@@ -229,14 +229,14 @@ namespace Common.Config
 
             if (!string.IsNullOrEmpty(defaultSettings) && !string.IsNullOrEmpty(localizedDefaultSettings))
             {
-                var a = JObject.Parse(defaultSettings);
-                var b = JObject.Parse(localizedDefaultSettings);
-                a.Merge(b, new JsonMergeSettings()
+                var defaults = JObject.Parse(defaultSettings);
+                var localized = JObject.Parse(localizedDefaultSettings);
+                defaults.Merge(localized, new JsonMergeSettings()
                 {
                     MergeArrayHandling = MergeArrayHandling.Replace,
                     MergeNullValueHandling = MergeNullValueHandling.Ignore
                 });
-                return a.ToString(Formatting.Indented);
+                return defaults.ToString(Formatting.Indented);
             }
 
             return string.IsNullOrEmpty(localizedDefaultSettings) ? defaultSettings : localizedDefaultSettings;
@@ -310,14 +310,14 @@ namespace Common.Config
                                 var text = r.ReadToEnd();
                                 if (!string.IsNullOrEmpty(defaultSettings))
                                 {
-                                    var a = JObject.Parse(defaultSettings);
-                                    var b = JObject.Parse(text);
-                                    a.Merge(b, new JsonMergeSettings()
+                                    var defaults = JObject.Parse(defaultSettings);
+                                    var userSettings = JObject.Parse(text);
+                                    defaults.Merge(userSettings, new JsonMergeSettings()
                                     {
                                         MergeArrayHandling = MergeArrayHandling.Replace,
                                         MergeNullValueHandling = MergeNullValueHandling.Ignore
                                     });
-                                    text = a.ToString(Formatting.Indented);
+                                    text = defaults.ToString(Formatting.Indented);
                                 }
                                 LoadJsonFromText(text, settings, converters);
                             }
