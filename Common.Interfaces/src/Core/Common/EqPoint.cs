@@ -49,7 +49,7 @@ namespace Common.Interfaces.Core.Common
         /// <summary>
         /// The last value is taken as Q when isCoeffQ is true, otherwise as bandwidth in octaves.
         /// </summary>
-        public EqPoint(FilterType filter, int frequency, double level, double coeffQorBandwith = 1.0, bool isCoeffQ = true)
+        public EqPoint(FilterType filter, int frequency, double level, double coeffQorBandwidth = 1.0, bool isCoeffQ = true)
         {
             m_filter = filter;
             m_frequency = frequency;
@@ -57,15 +57,15 @@ namespace Common.Interfaces.Core.Common
 
             if (isCoeffQ)
             {
-                m_q = coeffQorBandwith;
+                m_q = coeffQorBandwidth;
             }
             else
             {
-                m_bandwidth = coeffQorBandwith;
+                m_bandwidth = coeffQorBandwidth;
             }
         }
-        public EqPoint(int frequency, double level, double coeffQorBandwith = 1.0, bool isCoeffQ = true)
-            : this(EqPoint.FilterType.Peak, frequency, level, coeffQorBandwith, isCoeffQ)
+        public EqPoint(int frequency, double level, double coeffQorBandwidth = 1.0, bool isCoeffQ = true)
+            : this(EqPoint.FilterType.Peak, frequency, level, coeffQorBandwidth, isCoeffQ)
         {
         }
 
