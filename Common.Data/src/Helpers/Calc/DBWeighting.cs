@@ -49,19 +49,19 @@ namespace Common.Data.Helpers.Calc
           c = 2.0 + Calc.Amp2Db(f / den);
           break;
         case WeightingType.B:
-          double f2c = (double)frequency * frequency;
+          double f2b = (double)frequency * frequency;
           // The B branch uses f^3 against a three-pole denominator, with a 0.17 dB offset.
-          double f4c = Math.Pow(frequency, 3.0);
-          double fc = 1.48693636E8 * f4c;
-          double denc = (f2c + 424.36) * (f2c + 1.48693636E8) * Math.Sqrt(f2c + 25122.25);
-          c = 0.17 + Calc.Amp2Db(fc / denc);
+          double f3b = Math.Pow(frequency, 3.0);
+          double fb = 1.48693636E8 * f3b;
+          double denb = (f2b + 424.36) * (f2b + 1.48693636E8) * Math.Sqrt(f2b + 25122.25);
+          c = 0.17 + Calc.Amp2Db(fb / denb);
           break;
         case WeightingType.C:
-          double f2b = (double)frequency * frequency;
+          double f2c = (double)frequency * frequency;
           // The C branch uses f^2 over two poles, with a 0.06 dB offset.
-          double fb = 1.48693636E8 * f2b;
-          double denb = (f2b + 424.36) * (f2b + 1.48693636E8);
-          c = 0.06 + Calc.Amp2Db(fb / denb);
+          double fc = 1.48693636E8 * f2c;
+          double denc = (f2c + 424.36) * (f2c + 1.48693636E8);
+          c = 0.06 + Calc.Amp2Db(fc / denc);
           break;
         case WeightingType.Z:
           // Z is returned as a flat 0 dB here.
