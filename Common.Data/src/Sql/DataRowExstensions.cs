@@ -14,11 +14,11 @@ namespace Common.Data.Sql
         /// Returns default(T) for a database NULL. Otherwise it casts directly, so T must match the
         /// stored type exactly: a long column read as int throws InvalidCastException.
         /// </summary>
-        public static T ConvertTo<T>(this DataRow dataRow, string text)
+        public static T ConvertTo<T>(this DataRow dataRow, string columnName)
         {
-            var t = dataRow[text].GetType();
-            if( t == typeof(DBNull) ) return default;
-            return (T)dataRow[text];
+            var valueType = dataRow[columnName].GetType();
+            if( valueType == typeof(DBNull) ) return default;
+            return (T)dataRow[columnName];
         }
     }
 }
