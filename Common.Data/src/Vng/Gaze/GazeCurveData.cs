@@ -41,22 +41,22 @@ namespace Common.Data.Vng.Gaze
             if (m_eyesList == null) 
                 return null;
 
-            int cnt = m_eyesList.Count;
-            if (cnt == 0) 
+            int count = m_eyesList.Count;
+            if (count == 0) 
                 return null;
 
-            var eyesList = new List<EyesData>(cnt);
+            var eyesList = new List<EyesData>(count);
 
-            foreach( EyesData items in m_eyesList )
+            foreach( EyesData sample in m_eyesList )
             {
                 for (int i = 0; i < 2; i++) 
                 {
-                    var v = new EyesData( items );
+                    var offsetSample = new EyesData( sample );
                     // A missing eye is copied unchanged. TargetData must be set here, or
                     // dereferencing it throws.
-                    if ( items[i] != null )
-                        v[i] = new EyeData( items[i].X - TargetData.X, items[i].Y - TargetData.Y, items[i].IsBlinking, items[i].EyeState );
-                    eyesList.Add( v );
+                    if ( sample[i] != null )
+                        offsetSample[i] = new EyeData( sample[i].X - TargetData.X, sample[i].Y - TargetData.Y, sample[i].IsBlinking, sample[i].EyeState );
+                    eyesList.Add( offsetSample );
                 }
             }
             return eyesList;
