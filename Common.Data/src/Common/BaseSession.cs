@@ -129,12 +129,12 @@ namespace Common.Data.Common
 		{
 			get
 			{
-				string d = EnumLocalizationConverter.Convert(ModuleId, "short")!;
+				string description = EnumLocalizationConverter.Convert(ModuleId, "short")!;
 				if (!ModuleId.IsSingleSessionPerEarside())
 				{
-					d += ", " + EnumLocalizationConverter.Convert(Earside)!;
+					description += ", " + EnumLocalizationConverter.Convert(Earside)!;
 				}
-				return d;
+				return description;
 			}
 		}
 
