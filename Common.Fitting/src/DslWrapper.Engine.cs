@@ -27,7 +27,7 @@ namespace Common.Fitting
         /// Replaces the engine with a new one set up for the client's type and age; m_settings
         /// must be set.
         /// </summary>
-        private unsafe void CreateNewDSLMioIntance()
+        private unsafe void CreateNewDSLMioInstance()
         {
             CleanupSingleDSLMio();
             m_dslmio = DSL.DSLmio.Create();

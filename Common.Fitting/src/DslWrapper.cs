@@ -363,7 +363,7 @@ namespace Common.Fitting
             if (m_settingsChanged)
             {
                 m_settingsChanged = false;
-                CreateNewDSLMioIntance();
+                CreateNewDSLMioInstance();
 
                 DefineAssessment();
 
@@ -547,7 +547,7 @@ namespace Common.Fitting
         { 
             get
             {
-                CreateNewDSLMioIntance();
+                CreateNewDSLMioInstance();
 
                 DSL.Acoustic_Transform_Procedures transform;
                 switch (m_settings.FittingOutputSettings.RecdType)
@@ -578,7 +578,7 @@ namespace Common.Fitting
         {
             get
             {
-                CreateNewDSLMioIntance();
+                CreateNewDSLMioInstance();
 
                 DSL.Acoustic_Transform_Procedures transform =
                     m_settings.FittingOutputSettings.FittingTransducer == FittingTransducer.FIO
