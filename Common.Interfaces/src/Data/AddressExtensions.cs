@@ -13,16 +13,16 @@ namespace Common.Interfaces.Data
       if (address == null) return null;
       var sb = new StringBuilder();
       var sbStreet = new StringBuilder();
-      ap(sbStreet, address.Address1, ", ");
-      ap(sbStreet, address.Address2, ", ");
-      ap(sb, address.City, ", ");
-      ap(sb, address.State, ", ");
-      ap(sb, address.ZipCode, " ");
+      AppendPart(sbStreet, address.Address1, ", ");
+      AppendPart(sbStreet, address.Address2, ", ");
+      AppendPart(sb, address.City, ", ");
+      AppendPart(sb, address.State, ", ");
+      AppendPart(sb, address.ZipCode, " ");
 
       // The numeric CountryId is used only when there is no country name and the id is not 0.
-      if (!ap(sb, address.Country, ", ") && address.CountryId != default(long))
+      if (!AppendPart(sb, address.Country, ", ") && address.CountryId != default(long))
       {
-        ap(sb, address.CountryId.ToString(), ", ");
+        AppendPart(sb, address.CountryId.ToString(), ", ");
       }
       if (sb.Length > 0)
       {
@@ -39,7 +39,7 @@ namespace Common.Interfaces.Data
     /// Appends s after the separator only when both s and the builder are non-empty. Returns
     /// whether s was added.
     /// </summary>
-    internal static bool ap(StringBuilder sb, string s, string separator = ", ")
+    internal static bool AppendPart(StringBuilder sb, string s, string separator = ", ")
     {
       if (!string.IsNullOrEmpty(s))
       {
