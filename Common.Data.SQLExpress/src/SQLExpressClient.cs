@@ -28,7 +28,7 @@ namespace Common.Data.SQLExpress
             set
             {
                 if (SetProperty(value, ref m_firstName))
-                    UpdateSeachString();
+                    UpdateSearchString();
             }
         }
         private string m_lastName = null;
@@ -38,7 +38,7 @@ namespace Common.Data.SQLExpress
             set
             {
                 if (SetProperty(value, ref m_lastName))
-                    UpdateSeachString();
+                    UpdateSearchString();
             }
         }
         private string m_middleName = null;
@@ -327,7 +327,7 @@ namespace Common.Data.SQLExpress
             data.active = IsActive;
             data.remarks = Comment;
         }
-        private void UpdateSeachString()
+        private void UpdateSearchString()
         {
             string searchtext = m_firstName;
             if (m_lastName != null)
