@@ -17,7 +17,7 @@ namespace Common.Interfaces.Enums
         /// <returns>Localized display name for the given type</returns>
         public static string ToLocalString(this FittingPrescriptionType type)
         {
-            return (string)EnumLocalizationConverter.Convert(type, null);
+            return EnumLocalizationConverter.Convert(type, null);
         }
 
         /// <summary>
