@@ -148,9 +148,9 @@ namespace Common.Interfaces.Enums
             // Output and Spl share the short "Spl" text; gain types give an empty string, not
             // null.
             if (type.IsSpl())
-                return (string) EnumLocalizationConverter.Convert(RemCurveType.Spl, "short");
+                return EnumLocalizationConverter.Convert(RemCurveType.Spl, "short");
             if (type == RemCurveType.EqSpl)
-                return (string) EnumLocalizationConverter.Convert(RemCurveType.EqSpl, "short");
+                return EnumLocalizationConverter.Convert(RemCurveType.EqSpl, "short");
             return string.Empty;
         }
     }
