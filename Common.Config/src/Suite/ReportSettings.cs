@@ -74,7 +74,7 @@ namespace Common.Config.Suite
                     m_shownModules = SettingsManager?.GetSetting<ShownModuleSettings>()?.ModuleIds;
                     if (m_shownModules != null)
                     {
-                        ((INotifyCollectionChanged)m_shownModules).CollectionChanged += OnShownModulesCollectionChanged;
+                        m_shownModules.CollectionChanged += OnShownModulesCollectionChanged;
                     }
                 }
 
@@ -82,7 +82,7 @@ namespace Common.Config.Suite
                 // list keeps a stable order whatever order the shown modules are in.
                 if (m_shownModules != null)
                 {
-                    return ((IEnumerable)m_shownModules.Where(m => m.CanPrint()))
+                    return m_shownModules.Where(m => m.CanPrint())
                         .Cast<object>()
                         .OrderBy(n => n)
                         .ToList();
@@ -90,8 +90,8 @@ namespace Common.Config.Suite
 
                 // With no shown-module setting, every printable value of the enum is offered
                 // instead.
-                return ((IEnumerable)Enum.GetValues(typeof(ModuleId)).Cast<ModuleId>()
-                    .Where(m => m.CanPrint()))
+                return Enum.GetValues(typeof(ModuleId)).Cast<ModuleId>()
+                    .Where(m => m.CanPrint())
                     .Cast<object>()
                     .OrderBy(n => n)
                     .ToList();
