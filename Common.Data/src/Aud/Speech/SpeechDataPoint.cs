@@ -66,7 +66,7 @@ namespace Common.Data.Aud.Speech
                 return m_fixedScore.Value;
             if (Count == 0)
                 return 0;
-            return ((IEnumerable<SpeechWord>)this).Sum(n => n.Weight) / Count * 100;
+            return this.Sum(n => n.Weight) / Count * 100;
         }
 
         [JsonConverter(typeof(NumberPrecisionConverter), 1)]
