@@ -89,7 +89,7 @@ namespace Common.Data.Helpers.Calc
         }
         // Until the window fills, the divisor is the number of frames seen, e.g. 2 after the
         // second frame.
-        double count = (double)m_measurements.Count;
+        double count = m_measurements.Count;
         for (int n = 0; n < points.Length; n++)
         {
           Add(ref m_sum[n], ref points[n]);
