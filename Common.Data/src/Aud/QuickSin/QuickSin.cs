@@ -163,7 +163,7 @@ namespace Common.Data.Aud.QuickSin
 				return null;
 			}
 			var words = text.Split(' ');
-			var array = new Word[words.Length];
+			var result = new Word[words.Length];
 			for(var i = 0; i < words.Length; ++i)
 			{
 				var word = words[i];
@@ -174,14 +174,14 @@ namespace Common.Data.Aud.QuickSin
 				{
 					word = word.Substring(1);
 				}
-				array[i] = new Word()
+				result[i] = new Word()
 				{
 					Text = word,
 					IsScoreable = isScoreable,
 					IsScored = sentenceData != null ? sentenceData.GetScore(i) : false,
 				};
 			}
-			return array;
+			return result;
 		}
 
 		public Word[] GetWords()
