@@ -228,7 +228,7 @@ namespace Common.TargetCalculator
       // The first argument is a fixed mode value passed together with the birth date. The
       // adult/child choice is left to the library, which works from that date.
       NalNl2Imports.SetAdultChild(2, ConvertDateOfBirth(FittingSettings.FittingClientSettings.DateOfBirth));
-      NalNl2Imports.SetExperience((int) ConvertHearingAidExperience(FittingSettings.FittingClientSettings.HearingAidExperience));  
+      NalNl2Imports.SetExperience(ConvertHearingAidExperience(FittingSettings.FittingClientSettings.HearingAidExperience));  
       NalNl2Imports.SetTonalLanguage(ConvertToLanguage(FittingSettings.FittingClientSettings.LanguageType));
       NalNl2Imports.SetGender(ConvertGender(FittingSettings.FittingClientSettings.Gender)); 
     }
@@ -754,7 +754,7 @@ namespace Common.TargetCalculator
 
     private int FrequencyToIndex19(int freq)
     {
-      return Array.FindIndex(m_frequencies19, (Predicate<short>) (f => (int) f == freq));
+      return Array.FindIndex(m_frequencies19, f => f == freq);
     }
 
     private int FrequencyToIndex(IList<FittingPoint> points, int freq)
