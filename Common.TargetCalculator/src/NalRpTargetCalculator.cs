@@ -76,7 +76,7 @@ namespace Common.TargetCalculator
 
 			var result = new List<FittingPoint>();
 
-			foreach (var dataPoint in (AudiometryCurveData) curveData)
+			foreach (var dataPoint in curveData)
 			{
 				if (!dataPoint.Status.CanUseForFitting())
 					continue;
