@@ -54,24 +54,24 @@ namespace Common.Config
                 using (var s = CryptoFileHelper.CreateStreamReader(file, cryptoTransform ?? Configuration.DecryptorTransform))
                 using (var r = new JsonTextReader(s))
                 {
-                    JObject obj = null;
+                    JObject settingsJson = null;
                     try
                     {
-                        obj = JsonTools.DefaultSerializer(JsonTools.Flags.None, m_settingsManager.Converters.ToArray()).Deserialize(r) as JObject;
+                        settingsJson = JsonTools.DefaultSerializer(JsonTools.Flags.None, m_settingsManager.Converters.ToArray()).Deserialize(r) as JObject;
                     }
                     catch
                     {
                     }
-                    if (obj == null)
+                    if (settingsJson == null)
                     {
                         continue;
                     }
-                    var flags = obj["SettingFlags"]?.ToObject<SettingFlags>() ?? 0;
+                    var flags = settingsJson["SettingFlags"]?.ToObject<SettingFlags>() ?? 0;
                     if (flags == 0 || (flags & SettingFlags.Program) != 0)
                     {
                         continue;
                     }
-                    list.Add((flags, file, obj));
+                    list.Add((flags, file, settingsJson));
                 }
             }
             return list;
@@ -80,14 +80,14 @@ namespace Common.Config
         private void Populate(Dictionary<string, object> list, string dir, ModuleId[] moduleIds = null, ICryptoTransform cryptoTransform = null)
         {
             var exports = GetExports(dir, cryptoTransform);
-            foreach ((var flags, var fileName, var obj) in exports)
+            foreach ((var flags, var fileName, var settingsJson) in exports)
             {
                 if (moduleIds != null)
                 {
                     // A module-dependent file without SettingModuleId counts as module 0.
                     if ((flags & SettingFlags.Module) != 0)
                     {
-                        ModuleId moduleId = obj["SettingModuleId"]?.ToObject<ModuleId>() ?? 0;
+                        ModuleId moduleId = settingsJson["SettingModuleId"]?.ToObject<ModuleId>() ?? 0;
                         if (!moduleIds.Contains(moduleId))
                         {
                             continue;
@@ -104,7 +104,7 @@ namespace Common.Config
                     }
                 }
                 // The key is the file name without ".cjson", which Save appends again on import.
-                list.Add(Path.GetFileNameWithoutExtension(fileName), obj);
+                list.Add(Path.GetFileNameWithoutExtension(fileName), settingsJson);
             }
         }
 
