@@ -354,8 +354,8 @@ namespace Common.Config.TestSettings.Common
         }
 
         // Change notifications from the two lists are held back while the file fills them.
-        using (var lk1 = new Seldavex.MvvmTools.Collections.SuppressCollectionNotifications(m_hfaFrequencies, true))
-        using (var lk2 = new Seldavex.MvvmTools.Collections.SuppressCollectionNotifications(m_agcTestFrequencies, true))
+        using (var hfaSuppression = new Seldavex.MvvmTools.Collections.SuppressCollectionNotifications(m_hfaFrequencies, true))
+        using (var agcSuppression = new Seldavex.MvvmTools.Collections.SuppressCollectionNotifications(m_agcTestFrequencies, true))
         {
           if (!JsonTools.Load(this, FilePath, new JsonConverter[] { new Newtonsoft.Json.Converters.StringEnumConverter() }))
           {
