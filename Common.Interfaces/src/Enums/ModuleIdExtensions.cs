@@ -42,8 +42,8 @@ namespace Common.Interfaces.Enums
     /// </summary>
     public static bool IsSingleSessionPerEarside(this ModuleId moduleId)
     {
-      var e = EarsideForSessions(moduleId).ToList();
-      return e.Count == 1 && e[0].IsDualSide();
+      var earsides = EarsideForSessions(moduleId).ToList();
+      return earsides.Count == 1 && earsides[0].IsDualSide();
     }
 
     /// <summary>
