@@ -405,12 +405,12 @@ namespace Common.Data.Sql
             if ( !IsOpen || data.Count == 0 ) return null;
             try
             {
-                var c = string.Join( ",", data.Keys.ToArray() );
+                var columns = string.Join( ",", data.Keys.ToArray() );
 
                 if ( typeof( ValueT ) == typeof( string ) )
                 {
                     var v = string.Join( ",", data.Values.Select( ( n, idx ) => "@" + idx ).ToArray() );
-                    using ( var command = new SQLiteCommand( "INSERT INTO " + tableName + "(" + c + ") VALUES(" + v + ");", m_cnn ) )
+                    using ( var command = new SQLiteCommand( "INSERT INTO " + tableName + "(" + columns + ") VALUES(" + v + ");", m_cnn ) )
                     {
                         int p = 0;
                         foreach ( var val in data.Values )
@@ -429,7 +429,7 @@ namespace Common.Data.Sql
                     q.Add( "@" + i );
                 var placeholders = string.Join( ",", q );
 
-                using ( var command = new SQLiteCommand( "INSERT INTO " + tableName + "(" + c + ") VALUES(" + placeholders + ");", m_cnn ) )
+                using ( var command = new SQLiteCommand( "INSERT INTO " + tableName + "(" + columns + ") VALUES(" + placeholders + ");", m_cnn ) )
                 {
                     int i = 0;
                     foreach ( var val in data.Values )
