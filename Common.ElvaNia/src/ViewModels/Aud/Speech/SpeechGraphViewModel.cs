@@ -365,12 +365,12 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Speech
 			return m_speechTestViewModel?.CanDeletePoint( point, m_earside == Earside.Both ? DataEarside : m_earside ) ?? false;
 		}
 
-		private void ChangeLevel( Point obj )
+		private void ChangeLevel( Point point )
 		{
 			if ( m_speechTestViewModel == null )
 				return;
 
-			m_speechTestViewModel.ChangeLevel( obj );
+			m_speechTestViewModel.ChangeLevel( point );
 		}
 
 		protected void OnEarsideChanged()
