@@ -179,11 +179,11 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.ToneDecay
         StartTime += i;
       }
     }
-    private void ScrollHandler(int obj)
+    private void ScrollHandler(int delta)
     {
       // Each scroll unit moves the window by 1/24 of a time unit, e.g. a wheel delta of 120 moves
       // 5.
-      this.StartTime += obj / 24.0d;
+      this.StartTime += delta / 24.0d;
     }
 
   }
