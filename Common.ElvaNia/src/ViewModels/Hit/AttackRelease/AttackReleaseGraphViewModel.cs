@@ -308,9 +308,9 @@ namespace Common.ElvaNia.Module.ViewModels.Hit.AttackRelease
 
         public Action<Func<double, double, double, double, double>> SetDistanceCalculator => SetDistanceCalculatorAction;
 
-        private void SetDistanceCalculatorAction(Func<double, double, double, double, double> obj)
+        private void SetDistanceCalculatorAction(Func<double, double, double, double, double> distanceCalculator)
         {
-            m_distanceCalculator = obj;
+            m_distanceCalculator = distanceCalculator;
         }
 
         public void ActualSizeChanged(double graphWidth, double graphHeight, double actualWidth, double actualHeight)
