@@ -56,9 +56,9 @@ namespace Common.ElvaNia.Module.ViewModels.Impedance.Tymp
 
 		public Action<bool> IsMouseOverAction => Highlight;
 
-		private void Highlight( bool obj )
+		private void Highlight( bool isMouseOver )
 		{
-			IsHighlighted = obj;
+			IsHighlighted = isMouseOver;
 		}
 
 		public override string Description
