@@ -68,9 +68,9 @@ namespace  Common.ElvaNia.Module.ViewModels.Vng
             get{ return Highlight;}
         }
 
-        private void Highlight(bool obj)
+        private void Highlight(bool isMouseOver)
         {
-            IsHighlighted = obj;
+            IsHighlighted = isMouseOver;
         }
 
 
