@@ -125,9 +125,9 @@ namespace Common.ElvaNia.Module.Views.Impedance.Reflex
                         reflexCurve.MaxX = reflexCurveData.Max((ReflexDataPoint p) => p.Time);
                         // The upper bound follows the largest absolute impedance plus 0.005,
                         // clamped to 0.2..0.5; a peak of 0.3 gives 0.305, and 0.1 gives 0.2.
-                        double num = reflexCurveData.Max((ReflexDataPoint p) => Math.Abs(p.Impedance));
+                        double maxImpedance = reflexCurveData.Max((ReflexDataPoint p) => Math.Abs(p.Impedance));
                         reflexCurve.m_minY = -0.05;
-                        reflexCurve.m_maxY = Math.Min(Math.Max(num + 0.005, 0.2), 0.5);
+                        reflexCurve.m_maxY = Math.Min(Math.Max(maxImpedance + 0.005, 0.2), 0.5);
                     }
                     // With empty data the previous ranges stay in place but are still announced.
                     reflexCurve.OnPropertyChanged("MinX");
