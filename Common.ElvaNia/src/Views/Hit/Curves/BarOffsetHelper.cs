@@ -65,24 +65,24 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
         public void Redistribute()
         {
             // Hidden lines take no slot and keep whatever margin they last had.
-            IEnumerable<GraphLine> enumerable = from l in m_lines.SelectMany((List<GraphLine> l) => l)
+            IEnumerable<GraphLine> visibleLines = from l in m_lines.SelectMany((List<GraphLine> l) => l)
                                                 where l.Visibility == Visibility.Visible
                                                 select l;
-            IEnumerable<IGrouping<double, GraphLine>> enumerable2 = enumerable.GroupBy((GraphLine x) => x.X1);
-            foreach (IGrouping<double, GraphLine> item in enumerable2)
+            IEnumerable<IGrouping<double, GraphLine>> linesByX = visibleLines.GroupBy((GraphLine x) => x.X1);
+            foreach (IGrouping<double, GraphLine> lineGroup in linesByX)
             {
-                List<GraphLine> list = item.ToList();
+                List<GraphLine> list = lineGroup.ToList();
                 if (list.Count > 1)
                 {
                     // Spacing uses the first line's thickness, so bars of mixed thickness can
                     // overlap.
-                    double sevenOffset = list.First().StrokeThickness;
+                    double spacing = list.First().StrokeThickness;
                     // Centers the group around X1: with a spacing of 4, three bars start at -4
                     // (-4, 0, 4) and two at -2 (-2, 2).
-                    double num = -((list.Count % 2 == 0) ? ((double)(list.Count / 2) * sevenOffset - sevenOffset / 2.0) : ((double)(list.Count / 2) * sevenOffset));
+                    double firstOffset = -((list.Count % 2 == 0) ? ((list.Count / 2) * spacing - spacing / 2.0) : ((list.Count / 2) * spacing));
                     for (int i = 0; i < list.Count; i++)
                     {
-                        list[i].Margin = new Thickness(num + (double)i * sevenOffset, 0.0, 0.0, 0.0);
+                        list[i].Margin = new Thickness(firstOffset + i * spacing, 0.0, 0.0, 0.0);
                     }
                 }
                 else
