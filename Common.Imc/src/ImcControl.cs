@@ -1081,12 +1081,12 @@ namespace Common.Imc
             }
             else
             {
-                foreach (var (item1, item2) in clearCurves.Curves)
+                foreach (var (index, curveTypeCode) in clearCurves.Curves)
                 {
-                    var testId = CurveTypeCodeToTestId(item2);
+                    var testId = CurveTypeCodeToTestId(curveTypeCode);
                     if (testId != TestId.Undefined)
                     {
-                        m_data.Clear(testId, Earside.Both, item1);
+                        m_data.Clear(testId, Earside.Both, index);
                     }
                 }
             }
