@@ -822,9 +822,9 @@ namespace Common.Print.ViewModels
     }
 
     // NOTE: Step #1 of Page Deletion Process - Delete pages in Editor Window if desired
-    private void DeleteLayout(object obj)
+    private void DeleteLayout(object parameter)
     {
-      if (obj is PrintPageLayoutVM page)
+      if (parameter is PrintPageLayoutVM page)
       {
         if (Equals(SelectedPage, page))
         {
@@ -984,9 +984,9 @@ namespace Common.Print.ViewModels
       }
     }
 
-    private void CellSettings(object obj)
+    private void CellSettings(object parameter)
     {
-      PrintCellVM cell = obj as PrintCellVM;
+      PrintCellVM cell = parameter as PrintCellVM;
 
       if (cell != null)
       {
@@ -1024,9 +1024,9 @@ namespace Common.Print.ViewModels
     }
 
     // NOTE: Text editing function Attach to the command in DataTemplate to fire a modal Window to edit text
-    private void CellTextFormating(object obj)
+    private void CellTextFormating(object parameter)
     {
-      PrintCellVM cell = obj as PrintCellVM;
+      PrintCellVM cell = parameter as PrintCellVM;
 
       if (cell != null)
       {
