@@ -882,9 +882,9 @@ namespace Common.Print.ViewModels
          EditPrintTemplate(template);
       }
 
-      private void CopyPrintTemplate(object obj)
+      private void CopyPrintTemplate(object parameter)
       {
-         string filename = obj as string;
+         string filename = parameter as string;
 
          if (filename != null)
          {
