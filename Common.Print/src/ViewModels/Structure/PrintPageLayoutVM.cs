@@ -622,12 +622,12 @@ namespace Common.Print.ViewModels.Structure
         /// <summary>
         /// Method invoked when the delete command is executed.
         /// </summary>
-        /// <param name="obj">The cell to be deleted.</param>
-        public void Delete(object obj)
+        /// <param name="parameter">The cell to be deleted.</param>
+        public void Delete(object parameter)
         {
             // First throws when the cell is not in the list, so only cells on this page may be
             // passed in.
-            if (obj is PrintCellVM cell && m_cells.Remove(m_cells.First(x => x == cell)))
+            if (parameter is PrintCellVM cell && m_cells.Remove(m_cells.First(x => x == cell)))
             {
                 HasUnsavedData = true;
             }
