@@ -289,18 +289,18 @@ namespace Common.SettingsUi
             // The target attribute holds a comma-separated list. The match is exact and
             // case-sensitive, without trimming spaces. Properties without the attribute are shown
             // for every target.
-            var strs = target.Name.Split(',');
-            var flagName = false;
-            foreach (var t in strs)
+            var targetNames = target.Name.Split(',');
+            var targetMatches = false;
+            foreach (var t in targetNames)
             {
               if (string.Equals(t, TargetName))
               {
-                flagName = true;
+                targetMatches = true;
                 break;
               }
             }
 
-            if (!flagName)
+            if (!targetMatches)
             {
               continue;
             }
