@@ -445,8 +445,8 @@ namespace NoahData
 		{
 			if (xCompliance == null) return null;
 
-			double? value1 = null;
-			double? value2 = null;
+			double? compliance1 = null;
+			double? compliance2 = null;
 			var factor = 100.0;
 
 			// Accepts either the ComplianceUnit element or its ArgumentUnit1 child, since callers
@@ -457,8 +457,8 @@ namespace NoahData
 
 			if (xComplianceUnit != null)
 			{
-				value1 = TypeConverter.Convert(xCompliance.NoahImpElement("ArgumentCompliance1"), 0.0);
-				value2 = TypeConverter.Convert(xCompliance.NoahImpElement("ArgumentCompliance2"), 0.0);
+				compliance1 = TypeConverter.Convert(xCompliance.NoahImpElement("ArgumentCompliance1"), 0.0);
+				compliance2 = TypeConverter.Convert(xCompliance.NoahImpElement("ArgumentCompliance2"), 0.0);
 
 				var unit = xComplianceUnit.Value;
 
@@ -466,10 +466,10 @@ namespace NoahData
 					factor = 1;
 			}
 
-			if (value1 != null)
-				return value2 != null
-					? Math.Sqrt(Math.Pow(value1.Value / factor, 2) + Math.Pow(value2.Value / factor, 2))
-					: (value1.Value / factor);
+			if (compliance1 != null)
+				return compliance2 != null
+					? Math.Sqrt(Math.Pow(compliance1.Value / factor, 2) + Math.Pow(compliance2.Value / factor, 2))
+					: (compliance1.Value / factor);
 
 			return null;
 		}
