@@ -82,7 +82,7 @@ namespace StudioAudiometerApi
                 }
 
                 // 0 HZ
-                result.Add((0, m_transducer.GetRETSPL((Common.Interfaces.Enums.SignalType)10, 0, true)));
+                result.Add((0, m_transducer.GetRETSPL(Common.Interfaces.Enums.SignalType.Speech, 0, true)));
 
                 return result;
             }
