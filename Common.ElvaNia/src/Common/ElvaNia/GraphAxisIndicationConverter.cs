@@ -57,8 +57,7 @@ namespace Common.ElvaNia
 			{
 				if (!bValue)
 					return null;
-				var decor = new TextDecorationCollection {TextDecorations.Underline};
-				return decor;
+				return new TextDecorationCollection {TextDecorations.Underline};
 			}
 			return null;
 		}
