@@ -226,8 +226,7 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
         {
             var fString = string.Join(",", frequencies);
             headerText = Regex.Replace(headerText, "[\u2000-\u20FF]+", " ");
-            var headerString = "\"" + headerText + "\"," + fString;
-            return headerString;
+            return "\"" + headerText + "\"," + fString;
         }
 
         private string CreateREMRowString(string label, IList<RemDataTableRow.RowPoint> points)
