@@ -292,14 +292,12 @@ namespace Common.Print.Views.Standard
             if (logicalDirection == LogicalDirection.Forward)
             {
                 string text = TextAfter(25, "!>", start);
-                int result = text.IndexOf("!>") + 2;
-                return result;
+                return text.IndexOf("!>") + 2;
             }
             else
             {
                 string text = TextBefore(25, "<!", start);
-                int result = text.LastIndexOf("<!") - text.Length;
-                return result;
+                return text.LastIndexOf("<!") - text.Length;
             }
         }
 
