@@ -1036,9 +1036,8 @@ namespace NoahData
         {
             // Points recorded in compensated mode already exclude the canal volume. The volume is
             // therefore passed for subtraction only when the record mode is anything else.
-            bool isRecordModeKnown = tympTest.MeasurementCondition.RecordMode == Admittance.RecordingMode_Type.Compensated;
-            var dataPoints = GetTympDataPoints(tympTest.AdmittanceCurve, !isRecordModeKnown ? canalVolume : null);
-            return dataPoints;
+            bool isCompensated = tympTest.MeasurementCondition.RecordMode == Admittance.RecordingMode_Type.Compensated;
+            return GetTympDataPoints(tympTest.AdmittanceCurve, !isCompensated ? canalVolume : null);
         }
 
         private static List<Admittance.AdmittanceValuePointMeasured_Type> GenerateTympDataPoints(TympCurveData curveData)
