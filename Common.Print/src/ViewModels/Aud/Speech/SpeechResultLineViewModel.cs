@@ -210,10 +210,10 @@ namespace Common.Print.ViewModels.Aud.Speech
                 var mcl = wordDataSet.FirstOrDefault(n => n.Earside == Earside && n.ThresholdType == ThresholdType.MCL && n.MatchAudioMode(AudioMode) && n.IsMasked == masked);
                 if (mcl != null)
                 {
-                    var sdt = mcl?.FirstOrDefault();
-                    if (sdt != null)
+                    var mclPoint = mcl?.FirstOrDefault();
+                    if (mclPoint != null)
                     {
-                        EnsureData().Mcl = _LevelStr(sdt.Level, sdt.MaskingLevel, mcl.AudioMode) ?? "";
+                        EnsureData().Mcl = _LevelStr(mclPoint.Level, mclPoint.MaskingLevel, mcl.AudioMode) ?? "";
                     }
                 }
 
@@ -235,10 +235,10 @@ namespace Common.Print.ViewModels.Aud.Speech
                     }
                     else
                     {
-                        var sdt = ucl?.FirstOrDefault();
-                        if (sdt != null)
+                        var uclPoint = ucl?.FirstOrDefault();
+                        if (uclPoint != null)
                         {
-                            EnsureData().Ucl = _LevelStr(sdt.Level, sdt.MaskingLevel, ucl.AudioMode) ?? "";
+                            EnsureData().Ucl = _LevelStr(uclPoint.Level, uclPoint.MaskingLevel, ucl.AudioMode) ?? "";
                         }
                     }
                 }
