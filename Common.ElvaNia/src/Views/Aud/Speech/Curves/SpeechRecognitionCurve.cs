@@ -115,7 +115,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 		/// points not used for the SRT.
 		/// </summary>
 		private readonly Brush m_notCurrentBrush        =  Seldavex.WpfGraph.Graph.Freeze<SolidColorBrush>(new SolidColorBrush(Color.FromArgb(128, 128, 128, 128)));
-		private readonly Brush m_notCurrentHighlitedBrush = Seldavex.WpfGraph.Graph.Freeze<SolidColorBrush>(new SolidColorBrush(Color.FromArgb(160, 112, 112, 112)));
+		private readonly Brush m_notCurrentHighlightedBrush = Seldavex.WpfGraph.Graph.Freeze<SolidColorBrush>(new SolidColorBrush(Color.FromArgb(160, 112, 112, 112)));
 		private readonly ISymbolManager m_symbolManager;
 		private ISpeechTestViewModel m_speechTestViewModel;
 		private GraphCurve m_normCurve;
@@ -300,8 +300,8 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 			}
 
 			SpeechRecognitionCurveViewModel viewModel = this.SpeechRecognitionCurveViewModel;
-			bool isHighlited = viewModel.IsHighlighted;
-			int zIndexOffset = isHighlited ? HighliteZIndexOffset : 0;
+			bool isHighlighted = viewModel.IsHighlighted;
+			int zIndexOffset = isHighlighted ? HighlightZIndexOffset : 0;
 			var symbol = CreateSymbol(
 				level, 
 				0, 
@@ -346,7 +346,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 			Remove(m_srtTextContainer);
 		}
 
-		private const int NormalWidth = 19, WideWidth = 23, HighliteZIndexOffset = 200;
+		private const int NormalWidth = 19, WideWidth = 23, HighlightZIndexOffset = 200;
 		private const double SymbolSize = 15.0;
 
 		private void BuildLines()
@@ -364,8 +364,8 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 				Graph == null || Visibility != Visibility.Visible || !viewModel.IsShown)
 				return;
 
-			bool isHighlited = viewModel.IsHighlighted;
-			int zIndexOffset = isHighlited ? HighliteZIndexOffset : 0;
+			bool isHighlighted = viewModel.IsHighlighted;
+			int zIndexOffset = isHighlighted ? HighlightZIndexOffset : 0;
 
 			m_srtTextContainer.ZIndex = (viewModel.IsCurrentCurve ? 100 : 0) + zIndexOffset;
 
@@ -387,7 +387,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 							if ((isCurrentDataPoint || isCurrentLevel || viewModel.IsShowingNotCurrent || SrtCalculator.SrtCalculationMethod.IsMultiPoint()) &&
 							    SpeechRecognitionDataCurve.ThresholdType.IsLikeThreshold())
 							{
-								m_lines.Add(CreateLine(pointVM, isHighlited));
+								m_lines.Add(CreateLine(pointVM, isHighlighted));
 								AddSrtSymbol(pointVM.DataPoint, null, 0.4);
 							}
 						}
@@ -404,7 +404,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 				{
 					var line = new GraphLine
 					{
-						Stroke = viewModel.IsHighlighted ? m_notCurrentHighlitedBrush : m_notCurrentBrush,
+						Stroke = viewModel.IsHighlighted ? m_notCurrentHighlightedBrush : m_notCurrentBrush,
 						StrokeDashArray = new DoubleCollection { 2, 1 },
 						StrokeThickness = 1.5
 					};
@@ -430,7 +430,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 					}
 					brush.Freeze();
 
-					m_lines.Add(CreateLine(SrtCalculator.Srt, brush, isHighlited));
+					m_lines.Add(CreateLine(SrtCalculator.Srt, brush, isHighlighted));
 
 					// The SRT symbol takes its status and masking from the first point used in the
 					// calculation and is drawn in white. It is omitted when no point was used,
@@ -612,7 +612,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 			}
 		}
 
-		private GraphLine CreateLine(SpeechDataPointViewModel point, bool isHighlited = false, double? y = null)
+		private GraphLine CreateLine(SpeechDataPointViewModel point, bool isHighlighted = false, double? y = null)
 		{
 			return new GraphLine
 			{
@@ -621,13 +621,13 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 				Y1 = 0,
 				Y2 = Math.Max(y ?? point.Score, 1),
 				StrokeEndLineCap = PenLineCap.Round,
-				Stroke = this.GetBrush(point, isHighlited),
-				StrokeThickness = (isHighlited ? WideWidth : NormalWidth) * (Graph?.ScaleDownFactor ?? 1),
-				ZIndex = (IsPassivePoint(point) ? -10 : 0) + (isHighlited ? HighliteZIndexOffset : 0)
+				Stroke = this.GetBrush(point, isHighlighted),
+				StrokeThickness = (isHighlighted ? WideWidth : NormalWidth) * (Graph?.ScaleDownFactor ?? 1),
+				ZIndex = (IsPassivePoint(point) ? -10 : 0) + (isHighlighted ? HighlightZIndexOffset : 0)
 			};
 		}
 
-		private GraphLine CreateLine(Common.Data.Aud.Speech.SrtScore srt, Brush brush, bool isHighlited = false)
+		private GraphLine CreateLine(Common.Data.Aud.Speech.SrtScore srt, Brush brush, bool isHighlighted = false)
 		{
 			return new GraphLine
 			{
@@ -637,8 +637,8 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 				Y2 = srt.Score,
 				StrokeEndLineCap = PenLineCap.Round,
 				Stroke = brush,
-				StrokeThickness = (isHighlited ? WideWidth : NormalWidth) * (Graph?.ScaleDownFactor ?? 1),
-				ZIndex = (SpeechRecognitionCurveViewModel.IsCurrentCurve ? 100 : 0) + (isHighlited ? HighliteZIndexOffset : 0)
+				StrokeThickness = (isHighlighted ? WideWidth : NormalWidth) * (Graph?.ScaleDownFactor ?? 1),
+				ZIndex = (SpeechRecognitionCurveViewModel.IsCurrentCurve ? 100 : 0) + (isHighlighted ? HighlightZIndexOffset : 0)
 			};
 		}
 
@@ -727,17 +727,17 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 			return !SrtCalculator.SrtCalculationMethod.IsMultiPoint() || !SrtCalculator.PointsUsedInCalculation.Contains(point.DataPoint);
 		}
 
-		private Brush GetBrush(SpeechDataPointViewModel point, bool isHighlited = false)
+		private Brush GetBrush(SpeechDataPointViewModel point, bool isHighlighted = false)
 		{
 			if (IsPassivePoint(point))
 			{
-				if (!isHighlited)
+				if (!isHighlighted)
 				{
 					return m_notCurrentBrush;
 				}
 				else
 				{
-					return m_notCurrentHighlitedBrush;
+					return m_notCurrentHighlightedBrush;
 				}
 			}
 			else
