@@ -117,7 +117,7 @@ namespace Common.Print.Views.Standard
                     if (starStart == starEnd)
                         return;
                     // Otherwise the end is carried forward to just past the nearest "!>".
-                    Selection.Select(Selection.Start, CaretPosition.GetPositionAtOffset(DeterminIndexEnd(LogicalDirection.Forward)));
+                    Selection.Select(Selection.Start, CaretPosition.GetPositionAtOffset(DetermineIndexEnd(LogicalDirection.Forward)));
                     return;
                 }
                 else
@@ -139,7 +139,7 @@ namespace Common.Print.Views.Standard
                     if (starStart == starEnd)
                         return;
                     // The caret edge is carried back to the '<' of the cut placeholder.
-                    Selection.Select(Selection.End, CaretPosition.GetPositionAtOffset(DeterminIndexEnd(LogicalDirection.Backward)));
+                    Selection.Select(Selection.End, CaretPosition.GetPositionAtOffset(DetermineIndexEnd(LogicalDirection.Backward)));
                     return;
                 }
             }
@@ -156,8 +156,8 @@ namespace Common.Print.Views.Standard
                 }
                 if (textBefore.LastIndexOf("<!") > textBefore.LastIndexOf("!>"))
                 {
-                    int starFromEnd = DeterminIndexEnd(LogicalDirection.Backward);
-                    int starToEnd = DeterminIndexEnd(LogicalDirection.Forward);
+                    int starFromEnd = DetermineIndexEnd(LogicalDirection.Backward);
+                    int starToEnd = DetermineIndexEnd(LogicalDirection.Forward);
                     // Snap to the nearer edge. With starFromEnd -3 and starToEnd 5, 3 is not
                     // greater than 5, so the caret goes back 3 characters to the '<'. A tie also
                     // goes backward.
@@ -183,7 +183,7 @@ namespace Common.Print.Views.Standard
                     // one-character move is suppressed.
                     if (CaretPosition.GetTextRunLength(LogicalDirection.Forward) > 0 && TextAfter(2).StartsWith("<!"))
                     {
-                        SetCaretPosition(CaretPosition.GetPositionAtOffset(DeterminIndexEnd(LogicalDirection.Forward)), LogicalDirection.Forward);
+                        SetCaretPosition(CaretPosition.GetPositionAtOffset(DetermineIndexEnd(LogicalDirection.Forward)), LogicalDirection.Forward);
                         e.Handled = true;
                         return;
                     }
@@ -192,7 +192,7 @@ namespace Common.Print.Views.Standard
                     // Left arrow just after "!>" jumps to the placeholder's '<'.
                     if (CaretPosition.GetTextRunLength(LogicalDirection.Backward) > 0 && TextBefore(2).EndsWith("!>"))
                     {
-                        SetCaretPosition(CaretPosition.GetPositionAtOffset(DeterminIndexEnd(LogicalDirection.Backward)), LogicalDirection.Backward);
+                        SetCaretPosition(CaretPosition.GetPositionAtOffset(DetermineIndexEnd(LogicalDirection.Backward)), LogicalDirection.Backward);
                         e.Handled = true;
                         return;
                     }
@@ -209,7 +209,7 @@ namespace Common.Print.Views.Standard
                     // Delete in front of "<!" removes the whole placeholder in one step.
                     if (CaretPosition.GetTextRunLength(LogicalDirection.Forward) > 0 && TextAfter(2).StartsWith("<!"))
                     {
-                        var endPosition = CaretPosition.GetPositionAtOffset(DeterminIndexEnd(LogicalDirection.Forward));
+                        var endPosition = CaretPosition.GetPositionAtOffset(DetermineIndexEnd(LogicalDirection.Forward));
                         var textRange = new TextRange(CaretPosition, endPosition);
                         textRange.Text = "";
                         e.Handled = true;
@@ -226,7 +226,7 @@ namespace Common.Print.Views.Standard
                     // Backspace just after "!>" removes the whole placeholder in one step.
                     if (CaretPosition.GetTextRunLength(LogicalDirection.Backward) > 0 && TextBefore(2).EndsWith("!>"))
                     {
-                        var startPosition = CaretPosition.GetPositionAtOffset(DeterminIndexEnd(LogicalDirection.Backward));
+                        var startPosition = CaretPosition.GetPositionAtOffset(DetermineIndexEnd(LogicalDirection.Backward));
                         var textRange = new TextRange(startPosition, CaretPosition);
                         textRange.Text = "";
                         e.Handled = true;
@@ -287,7 +287,7 @@ namespace Common.Print.Views.Standard
         /// The scan covers only about 25 characters, so a longer placeholder is not seen as one
         /// unit.
         /// </summary>
-        private int DeterminIndexEnd(LogicalDirection logicalDirection, TextPointer start = null)
+        private int DetermineIndexEnd(LogicalDirection logicalDirection, TextPointer start = null)
         {
             if (logicalDirection == LogicalDirection.Forward)
             {
@@ -321,7 +321,7 @@ namespace Common.Print.Views.Standard
         }
 
         /// <summary>
-        /// Mirror of TextBefore that appends text ahead of the pointer. DeterminIndexEnd relies on
+        /// Mirror of TextBefore that appends text ahead of the pointer. DetermineIndexEnd relies on
         /// this string starting exactly at the pointer, so that index 0 is offset 0.
         /// </summary>
         private string TextAfter(int length, string tag = null, TextPointer start = null)
