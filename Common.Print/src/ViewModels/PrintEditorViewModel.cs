@@ -800,7 +800,7 @@ namespace Common.Print.ViewModels
           cell.SettingsCommand = new Command(CellSettings);
           if (cell.PrintElementVM.HasTextTools)
           {
-            cell.FormatTextCommand = new Command(CellTextFormating);
+            cell.FormatTextCommand = new Command(CellTextFormatting);
           }
 
           cell.DeleteCommand = new Command(page.Delete);
@@ -916,7 +916,7 @@ namespace Common.Print.ViewModels
               cell.SettingsCommand = new Command(CellSettings);
               if (cell.PrintElementVM.HasTextTools)
               {
-                cell.FormatTextCommand = new Command(CellTextFormating);
+                cell.FormatTextCommand = new Command(CellTextFormatting);
               }
               // New cells get the editor's current sessions, client and user, so that elements
               // dropped after those were set still print the right data.
@@ -1024,7 +1024,7 @@ namespace Common.Print.ViewModels
     }
 
     // NOTE: Text editing function Attach to the command in DataTemplate to fire a modal Window to edit text
-    private void CellTextFormating(object parameter)
+    private void CellTextFormatting(object parameter)
     {
       PrintCellVM cell = parameter as PrintCellVM;
 
