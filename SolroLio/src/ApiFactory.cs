@@ -5,8 +5,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 
-using AssemblyLoader = System.Reflection.Assembly;
-
 namespace SolroLio
 {
     /// <summary>
@@ -89,7 +87,7 @@ namespace SolroLio
             if (string.IsNullOrEmpty(m_installDir) && !Initialize())
                 return null;
 
-            var asm = AssemblyLoader.Load(assemblyName);
+            var asm = Assembly.Load(assemblyName);
 
             if (asm == null)
                 return null;
@@ -116,7 +114,7 @@ namespace SolroLio
 
         #region Private Functions
 
-        static AssemblyLoader OnAssemblyResolve(object sender, ResolveEventArgs args)
+        static Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
         {
             // Keeps only the simple name, so "Foo, Version=..." becomes "Foo.dll" in the install
             // folder.
@@ -136,7 +134,7 @@ namespace SolroLio
                 if (asm != null)
                     return asm;
 
-                asm = AssemblyLoader.LoadFrom(path);
+                asm = Assembly.LoadFrom(path);
                 return asm;
 
             }
