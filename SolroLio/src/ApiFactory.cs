@@ -134,8 +134,7 @@ namespace SolroLio
                 if (asm != null)
                     return asm;
 
-                asm = Assembly.LoadFrom(path);
-                return asm;
+                return Assembly.LoadFrom(path);
 
             }
             catch (Exception)
