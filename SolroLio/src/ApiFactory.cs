@@ -22,7 +22,7 @@ namespace SolroLio
         static extern bool RemoveDllDirectory(int cookie);
 
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
-        static extern bool SetDefaultDllDirectories([MarshalAs(UnmanagedType.U4)] int lpPathName);
+        static extern bool SetDefaultDllDirectories([MarshalAs(UnmanagedType.U4)] int directoryFlags);
 
         #endregion
 
