@@ -54,9 +54,9 @@ namespace StudioDataApi
       IsConnected = false;
       }
 
-    private void RearmTimout () => m_pingTimer?.Change (PING_TIMEOUT, Timeout.Infinite);
+    private void RearmTimeout () => m_pingTimer?.Change (PING_TIMEOUT, Timeout.Infinite);
 
-    public void Ping () => RearmTimout ();
+    public void Ping () => RearmTimeout ();
 
     private readonly StudioDataServer m_server;
     private readonly IModuleController m_moduleController;
