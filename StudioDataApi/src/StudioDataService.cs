@@ -117,9 +117,9 @@ namespace StudioDataApi
 
     public AudDataPoint GetAudDataPoint ()
       {
-      var besCurves = GetAudiogram (Earside.Left);
+      var leftAudiogram = GetAudiogram (Earside.Left);
 
-      return besCurves.FirstOrDefault ();
+      return leftAudiogram.FirstOrDefault ();
       }
 
     public bool SendData (byte[] data)
