@@ -108,16 +108,16 @@ namespace Noah.Converters
 						// "Tin"; otherwise nothing is returned.
 						if (noahHelper.IsAvant(noahAction.ModuleId))
 						{
-							var tin = AvantDataWrapper
+							var wrapper = AvantDataWrapper
 								.FromForeignData(noahAction.GetPublicData());
-							if (tin != null)
+							if (wrapper != null)
 							{
-								var data = tin.Keys.FirstOrDefault();
-								if ((data?.IndexOf("Tin") ?? -1) != -1)
+								var firstKey = wrapper.Keys.FirstOrDefault();
+								if ((firstKey?.IndexOf("Tin") ?? -1) != -1)
 								{
 									return new List<IDataSet> { new TinnitusDataSet
 									{
-										LegacyData = tin.Values.FirstOrDefault()
+										LegacyData = wrapper.Values.FirstOrDefault()
 									} };
 								}
 							}
@@ -158,22 +158,22 @@ namespace Noah.Converters
 					}
 					// The writer leaves the stream open, so the bytes stay readable after it is
 					// disposed.
-					using (var session2 = new StreamWriter(outputStream = new MemoryStream(), System.Text.Encoding.UTF8, 8192, true))
+					using (var writer = new StreamWriter(outputStream = new MemoryStream(), System.Text.Encoding.UTF8, 8192, true))
 					{
-						JsonTools.Save(session.DataSets.FirstOrDefault(), session2, JsonTools.DefaultSerializer(JsonTools.Flags.None, new JsonConverter[]
+						JsonTools.Save(session.DataSets.FirstOrDefault(), writer, JsonTools.DefaultSerializer(JsonTools.Flags.None, new JsonConverter[]
 						{
 							new JpegConverter(), new StringEnumConverter()
 						}), JsonTools.Flags.None);
-						session2.Flush();
+						writer.Flush();
 						break;
 					}
 				case ModuleId.Tinnitus:
-					var ts = session.FirstOrDefault() as TinnitusDataSet;
-					if (ts?.LegacyData != null)
+					var tinnitusDataSet = session.FirstOrDefault() as TinnitusDataSet;
+					if (tinnitusDataSet?.LegacyData != null)
 					{
 						if (action.DataType.Code == (short)NoahDataTypeCode.OtherMeasurementRight) {
 							outputStream = new MemoryStream();
-							outputStream.Write(ts.LegacyData, 0, ts.LegacyData.Length);
+							outputStream.Write(tinnitusDataSet.LegacyData, 0, tinnitusDataSet.LegacyData.Length);
 						}
 
 						action.DataType.FormatExt = 0;
