@@ -419,27 +419,27 @@ namespace Common.Imc
 
         static void AddHLAudiogram(Earside earside, ThresholdType thresholdType, TransducerType transducerType, IList<FittingPoint> points)
         {
-            var ad = ImcControl.ImcData.GetCurrentAudiometryCurve(earside, thresholdType, transducerType);
+            var curve = ImcControl.ImcData.GetCurrentAudiometryCurve(earside, thresholdType, transducerType);
             // A read-only curve is left as it is. After filling it, this method marks it
             // read-only, so each ear and threshold type is written only once.
-            if (ad.IsReadOnly)
+            if (curve.IsReadOnly)
             {
                 return;
             }
-            ad.Clear();
+            curve.Clear();
             foreach (var point in points)
             {
                 // Gains are rounded half away from zero, e.g. 12.5 becomes 13, and every point is
                 // stored as heard.
-                ad.Add(new Common.Data.Aud.Audiometry.AudiometryDataPoint(point.Frequency, (int)Math.Round(point.Gain, MidpointRounding.AwayFromZero), AudStatus.Heard));
+                curve.Add(new Common.Data.Aud.Audiometry.AudiometryDataPoint(point.Frequency, (int)Math.Round(point.Gain, MidpointRounding.AwayFromZero), AudStatus.Heard));
             }
-            ad.IsReadOnly = true;
-            var ads = ImcControl.ImcData.GetAudiometryDataSet();
-            if (ads != null)
+            curve.IsReadOnly = true;
+            var dataSet = ImcControl.ImcData.GetAudiometryDataSet();
+            if (dataSet != null)
             {
                 // Clearing the flag keeps data filled in from outside from counting as new
                 // measurement data.
-                ads.HasNewData = false;
+                dataSet.HasNewData = false;
             }
         }
 
