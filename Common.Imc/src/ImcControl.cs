@@ -508,15 +508,15 @@ namespace Common.Imc
                         case TubeCalibratorState.Failure:
                             lock (this)
                             {
-                                var str = "Failed";
+                                var message = "Failed";
                                 // The probe side is appended only when a specific side failed, for
                                 // example "Failed, Probe: Left".
                                 if (TubeCalibrator.InvalidCalibration != Earside.Undefined)
                                 {
-                                    str += $", Probe: {TubeCalibrator.InvalidCalibration}";
+                                    message += $", Probe: {TubeCalibrator.InvalidCalibration}";
                                 }
-                                TubeCalibrationEnded?.Invoke((TSide)TubeCalibrator.Earside, str);
-                                SendErrorOccurred(IMCErrorType.CALIBRATION, str);
+                                TubeCalibrationEnded?.Invoke((TSide)TubeCalibrator.Earside, message);
+                                SendErrorOccurred(IMCErrorType.CALIBRATION, message);
                             }
                             Log($"Tube calibration stopped: Fail ({TubeCalibrator.InvalidCalibration})");
                             TubeCalibrator.Deactivate();
