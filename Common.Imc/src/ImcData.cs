@@ -87,33 +87,33 @@ namespace Common.Imc
 				testId = testId.ToDataSetId();
 				// The id is normalised by ToDataSetId before the lookup, so several test ids can
 				// share one data set per session.
-				var ds = session.FirstOrDefault(n => n.TestId == testId) as ReXrDataSet;
-				if (ds == null)
+				var dataSet = session.FirstOrDefault(n => n.TestId == testId) as ReXrDataSet;
+				if (dataSet == null)
 				{
-					ds = new ReXrDataSet(testId);
-					session.Add(ds);
+					dataSet = new ReXrDataSet(testId);
+					session.Add(dataSet);
 				}
 
 				// A negative index, or an empty set, appends; otherwise the curve replaces the
 				// slot at index.
-				if (index < 0 || ds.Count == 0)
+				if (index < 0 || dataSet.Count == 0)
 				{
-					ds.Add(curveData);
+					dataSet.Add(curveData);
 				}
 				else
 				{
 					// Gaps up to index are filled with empty RemCurveData so the assignment below
 					// stays in range; e.g. Count 1 and index 3 adds slots 1 to 3, then slot 3 is
 					// overwritten.
-					if (index >= ds.Count)
+					if (index >= dataSet.Count)
 					{
-						for (int i = ds.Count; i < index + 1; i++)
+						for (int i = dataSet.Count; i < index + 1; i++)
 						{
-							ds.Add(new RemCurveData());
+							dataSet.Add(new RemCurveData());
 						}
 					}
 
-					ds[index] = curveData;
+					dataSet[index] = curveData;
 				}
 
 				return true;
