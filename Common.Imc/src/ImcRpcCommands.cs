@@ -127,9 +127,9 @@ namespace Common.Imc
             for (int i = 0; i < 2; ++i)
             {
                 ret.result.calibration[i] = new ImcRpcCalibration() { };
-                var cal = ret.result.calibration[i];
-                cal.side = (i == 0) ? "left" : "right";
-                cal.curve = new ImcRpcCurve();
+                var calibration = ret.result.calibration[i];
+                calibration.side = (i == 0) ? "left" : "right";
+                calibration.curve = new ImcRpcCurve();
 
                 // Index 0 maps to the left ear and 1 to the right, matching the side string set
                 // above.
@@ -138,7 +138,7 @@ namespace Common.Imc
                 // and the default measurementDate.
                 if (respCal != null)
                 {
-                    cal.measurementDate = respCal.Time;
+                    calibration.measurementDate = respCal.Time;
                     if (respCal.Points != null && respCal.Points.Length > 0)
                     {
                         // The points are resampled through FftRecalulations with these fixed
@@ -146,9 +146,9 @@ namespace Common.Imc
                         int firstOrder = 24;
                         int sampleFreq = 125;
                         int maxFreq = 10000;
-                        var tmpPoints = (new FftRecalulations(firstOrder, sampleFreq, maxFreq)).Calc(respCal.Points, true);
+                        var resampledPoints = (new FftRecalulations(firstOrder, sampleFreq, maxFreq)).Calc(respCal.Points, true);
 
-                        cal.curve.points = tmpPoints.Select(p => new ImcRpcPoint
+                        calibration.curve.points = resampledPoints.Select(p => new ImcRpcPoint
                         {
                             frequency = p.Frequency,
                             output = Math.Round(p.Gain, 1, MidpointRounding.AwayFromZero)
@@ -156,7 +156,7 @@ namespace Common.Imc
                     }
                     else
                     {
-                        cal.curve.points = new ImcRpcPoint[0];
+                        calibration.curve.points = new ImcRpcPoint[0];
                     }
                 }
             }
@@ -536,11 +536,11 @@ namespace Common.Imc
     }
     class ImcRpcError : ImcRpcHeader
     {
-        public ImcRpcError(string requestId, ImcRpcErrorCode code, string msg = null, object d = null)
+        public ImcRpcError(string requestId, ImcRpcErrorCode code, string message = null, object data = null)
         {
             id = requestId;
             // The numeric value of the ImcRpcErrorCode enum is sent as the JSON-RPC error code.
-            error = new Error() { code = (int)code, message = msg, data = d };
+            error = new Error() { code = (int)code, message = message, data = data };
         }
         public Error error {get;set;}
         internal class Error
