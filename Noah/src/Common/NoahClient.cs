@@ -161,12 +161,12 @@ namespace Noah.Common
 				}
 				else
 				{
-					var s = NoahFactory.CreateNoahSession(noahAction);
+					var noahSession = NoahFactory.CreateNoahSession(noahAction);
 					// Unknown, filtered or empty actions produce no session.
-					if (s?.HasData == true)
+					if (noahSession?.HasData == true)
 					{
-						s.Client = this;
-						m_sessions.Add(s);
+						noahSession.Client = this;
+						m_sessions.Add(noahSession);
 					}
 				}
 			}
