@@ -286,8 +286,8 @@ namespace OtoAccess.Common
             // the journal module id become journals.
             foreach (var session in selectedPatient.Sessions.Where(s => s.ModuleId == OtoAccessJournal.JournalGuid))
             {
-                var j = new OtoAccessJournal(new OtoAccessClient(selectedPatient), session);
-                journals.Add(j);
+                var journal = new OtoAccessJournal(new OtoAccessClient(selectedPatient), session);
+                journals.Add(journal);
             }
         }
     }
