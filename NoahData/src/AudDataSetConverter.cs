@@ -47,13 +47,13 @@ namespace NoahData
             if (m_useACforIP == null)
             {
                 // Check registry
-                using var os = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\SelviTix\NOAH", false);
+                using var noahKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\SelviTix\NOAH", false);
                 // The default of 0 applies only when the key exists but the value does not. With
-                // no key at all, ip is null and the cache stays unset.
-                object ip = os?.GetValue(@"UseACforIP", 0);
-                if (ip is int ip2)
+                // no key at all, useACValue is null and the cache stays unset.
+                object useACValue = noahKey?.GetValue(@"UseACforIP", 0);
+                if (useACValue is int useACforIP)
                 {
-                    m_useACforIP = ip2 != 0;
+                    m_useACforIP = useACforIP != 0;
                 }
             }
 
@@ -402,11 +402,11 @@ namespace NoahData
 
                         foreach (var curveData in actDataSet)
                         {
-                            var xml2 = GenerateActXml(curveData, format);
-                            if (xml2 != null)
+                            var actXml = GenerateActXml(curveData, format);
+                            if (actXml != null)
                             {
                                 suplimentaryXmls = suplimentaryXmls ?? new List<NoahAudXElement>();
-                                suplimentaryXmls.Add(xml2);
+                                suplimentaryXmls.Add(actXml);
                             }
                         }
                         break;
