@@ -287,12 +287,12 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram
             local.top = 0.0;
             var offset = local.itemWidth * 0.2;
             // When left is the only group holding a single item, it is nudged left by 20% of the
-            // width; otherwise the nudge is to the right. fo2 mirrors this for the right group.
-            var fo1 = left.Count - 1 + right.Count + center.Count == 0 ? -offset : offset;
-            var fo2 = right.Count - 1 + left.Count + center.Count == 0 ? offset : -offset;
-            Arrange(left, fo1, 0.0, ref local);
+            // width; otherwise the nudge is to the right. rightOffset mirrors this for the right group.
+            var leftOffset = left.Count - 1 + right.Count + center.Count == 0 ? -offset : offset;
+            var rightOffset = right.Count - 1 + left.Count + center.Count == 0 ? offset : -offset;
+            Arrange(left, leftOffset, 0.0, ref local);
             Arrange(center, 0.0, 0.0, ref local);
-            Arrange(right, fo2, 0.0, ref local);
+            Arrange(right, rightOffset, 0.0, ref local);
 
             // The second row is centered on its own count; an empty list yields a positive start
             // that is never used.
