@@ -115,18 +115,18 @@ namespace Common.ElvaNia.Module.Views.Vng
         {
             if (ViewModel.LW != null && ViewModel.RW != null)
             {
-                var points0 = new System.Collections.Generic.List<Seldavex.WpfGraph.GraphPoint>
+                var graphPoints = new System.Collections.Generic.List<Seldavex.WpfGraph.GraphPoint>
                 {
                     new Seldavex.WpfGraph.GraphPoint(90, ViewModel.LW.Saccades.LeftEyeSaccades.Max(x => x.SPV)),
                     new Seldavex.WpfGraph.GraphPoint(-90, ViewModel.RW.Saccades.LeftEyeSaccades.Max(x => x.SPV))
                 };
-                AddCurve(points0, color);
+                AddCurve(graphPoints, color);
             }
 
             if (points != null && points.Count > 0)
             {
-                var points0 = points.Select(point => new Seldavex.WpfGraph.GraphPoint(point.Speed, point.LeftEyeGains)).ToList();
-                AddCurve(points0, color);
+                var graphPoints = points.Select(point => new Seldavex.WpfGraph.GraphPoint(point.Speed, point.LeftEyeGains)).ToList();
+                AddCurve(graphPoints, color);
             }
         }
 
