@@ -77,8 +77,8 @@ namespace Common.ElvaNia.Module.Views.Vng
             if (points != null && points.Count > 0)
             {
                 // Only the first gain of each point is used; an empty gain list throws.
-                var points0 = points.Select(point => new Seldavex.WpfGraph.GraphPoint(point.Speed, side == EyeSide.Left? point.LeftEyeGains[0]: point.RightEyeGains[0])).ToList();
-                AddCurve(points0, color);
+                var graphPoints = points.Select(point => new Seldavex.WpfGraph.GraphPoint(point.Speed, side == EyeSide.Left? point.LeftEyeGains[0]: point.RightEyeGains[0])).ToList();
+                AddCurve(graphPoints, color);
             }
         }
 
