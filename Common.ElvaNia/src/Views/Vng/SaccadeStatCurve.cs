@@ -88,8 +88,8 @@ namespace Common.ElvaNia.Module.Views.Vng
             if (points != null && points.Count > 0)
             {
                 // Uses index 0 of the chosen eye's gains; each point needs at least one gain.
-                var points0 = points.Select(point => new Seldavex.WpfGraph.GraphPoint(point.Speed, side == EyeSide.Left ? point.LeftEyeGains[0] : point.RightEyeGains[0])).ToList();
-                AddCurve(points0, color);
+                var graphPoints = points.Select(point => new Seldavex.WpfGraph.GraphPoint(point.Speed, side == EyeSide.Left ? point.LeftEyeGains[0] : point.RightEyeGains[0])).ToList();
+                AddCurve(graphPoints, color);
             }
         }
 
