@@ -791,15 +791,15 @@ namespace Common.Print.ViewModels.Standard
       /// </summary>
       public static void DeepCloneDocument(FlowDocument from, FlowDocument to)
       {
-         var range1 = new TextRange(from.ContentStart, from.ContentEnd);
+         var sourceRange = new TextRange(from.ContentStart, from.ContentEnd);
          using var memoryStream = new MemoryStream();
          //Serialise in XmlPackageFormat
-         range1.Save(memoryStream, DataFormats.XamlPackage);
+         sourceRange.Save(memoryStream, DataFormats.XamlPackage);
          memoryStream.Position = 0;
          //Get position of the end of the document
-         TextRange range2 = new TextRange(to.ContentEnd, to.ContentEnd);
+         TextRange targetRange = new TextRange(to.ContentEnd, to.ContentEnd);
          //Load xaml
-         range2.Load(memoryStream, DataFormats.XamlPackage);
+         targetRange.Load(memoryStream, DataFormats.XamlPackage);
       }
 
       /// <summary>
