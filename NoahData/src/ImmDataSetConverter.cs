@@ -982,12 +982,10 @@ namespace NoahData
         /// <returns></returns>
         private static Admittance.TympanogramMeasurementConditions_Type GenerateSweepSpeed(double? sweepSpeed)
         {
-            Admittance.TympanogramMeasurementConditions_Type mc = new Admittance.TympanogramMeasurementConditions_Type
+            return new Admittance.TympanogramMeasurementConditions_Type
             {
                 SweepSpeed = sweepSpeed.HasValue ? (int?)(sweepSpeed) : null
             };
-
-            return mc;
         }
 
         /// <summary>
