@@ -210,12 +210,12 @@ namespace NoahData
 		private static XSD.Tinnitus.MeasurementConditions_Type GenerateMeasurementConditions(TinnitusPoint point,
 			XSD.Tinnitus.Signal_Types? signalType = null)
 		{
-			var mc = new XSD.Tinnitus.MeasurementConditions_Type();
-			mc.StimulusSignalType = new XSD.Tinnitus.Signal_Type() { Signal_Types = signalType ?? XSD.Tinnitus.Signal_Types.Tone };
+			var conditions = new XSD.Tinnitus.MeasurementConditions_Type();
+			conditions.StimulusSignalType = new XSD.Tinnitus.Signal_Type() { Signal_Types = signalType ?? XSD.Tinnitus.Signal_Types.Tone };
 			// The output side comes from the point's own Earside, not the ear the element is built
 			// for, so both elements from a binaural point get the same output value.
-			mc.StimulusSignalOutput = point.Earside.IsLeft() ? XSD.Tinnitus.SignalOutput_Type.Left : XSD.Tinnitus.SignalOutput_Type.Right;
-			return mc;
+			conditions.StimulusSignalOutput = point.Earside.IsLeft() ? XSD.Tinnitus.SignalOutput_Type.Left : XSD.Tinnitus.SignalOutput_Type.Right;
+			return conditions;
 		}
 		
 		public static IEnumerable<IDataSet> GetDataSet(XElement element)
