@@ -70,14 +70,14 @@ namespace Common.SettingsUi.ViewModels
         {
             get
             {
-                var o = base.Value;                
+                var storedValue = base.Value;                
                 // A stored null is shown as the null string, so the list's empty entry is
                 // selected; with no null string the result stays null.
-                if (o == null) { return m_nullString;}
+                if (storedValue == null) { return m_nullString;}
 
                 return ValueConverter == null
-                           ? o
-                           : ValueConverter.ToValue(o);
+                           ? storedValue
+                           : ValueConverter.ToValue(storedValue);
             }
             set
             {
