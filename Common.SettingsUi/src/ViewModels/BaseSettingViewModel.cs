@@ -119,14 +119,14 @@ namespace Common.SettingsUi.ViewModels
                         {
                             if (m_propertyInfo.PropertyType.IsEnum)
                             {
-                                var arr = Enum.GetValues(m_propertyInfo.PropertyType);
+                                var enumValues = Enum.GetValues(m_propertyInfo.PropertyType);
 
-                                var l = new List<object>();
-                                m_availableValues = l;
+                                var values = new List<object>();
+                                m_availableValues = values;
 
-                                foreach (var enumVal in arr)
+                                foreach (var enumVal in enumValues)
                                 {
-                                    l.Add(enumVal);
+                                    values.Add(enumVal);
                                 }
                             }
                         }
