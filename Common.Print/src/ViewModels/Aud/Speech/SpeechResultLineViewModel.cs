@@ -161,17 +161,17 @@ namespace Common.Print.ViewModels.Aud.Speech
                 if (m_wrCalculator.Status == AudStatus.Valid || m_wrCalculator.Status.IsValid())
                 {
                     // Convert.ToInt32 rounds halves to even, so a score of 72.5 prints as 72%.
-                    var nb = $"{Convert.ToInt32(m_wrCalculator.Score)}%";
+                    var scoreText = $"{Convert.ToInt32(m_wrCalculator.Score)}%";
                     // A bilateral curve with a second level lists separate left and right
                     // presentation levels instead of a single level.
                     if (withoutAid.Earside == Earside.Both && m_wrCalculator.Level2 != null)
                     {
-                        EnsureData().Wr = $"{nb} @ {NbSpace} {SuiteProps.ResourceEnumString(Earside.Left, true)}:{m_wrCalculator.Level}{Resources.dB}{ShortSpace}{withoutAid.AudioMode}{ShortSpace}"
+                        EnsureData().Wr = $"{scoreText} @ {NbSpace} {SuiteProps.ResourceEnumString(Earside.Left, true)}:{m_wrCalculator.Level}{Resources.dB}{ShortSpace}{withoutAid.AudioMode}{ShortSpace}"
                         + $"{SuiteProps.ResourceEnumString(Earside.Right, true)}:{m_wrCalculator.Level2}{Resources.dB}{ShortSpace}{withoutAid.AudioMode}";
                     }
                     else
                     {
-                        EnsureData().Wr = nb + ShortSpace + "@" + ShortSpace + _LevelStr(m_wrCalculator.Level.Value, m_wrCalculator.MaskingLevel, withoutAid.AudioMode);
+                        EnsureData().Wr = scoreText + ShortSpace + "@" + ShortSpace + _LevelStr(m_wrCalculator.Level.Value, m_wrCalculator.MaskingLevel, withoutAid.AudioMode);
                     }
                 }
                 else if (m_wrCalculator.Status.IsInvalid())
@@ -191,15 +191,15 @@ namespace Common.Print.ViewModels.Aud.Speech
                 // branch does.
                 if (m_wrCalculator.Level != null)
                 {
-                    var nb = $"{Convert.ToInt32(m_wrCalculator.Score)}%";
+                    var scoreText = $"{Convert.ToInt32(m_wrCalculator.Score)}%";
                     if (withAid.Earside == Earside.Both && m_wrCalculator.Level2 != null)
                     {
-                        EnsureData().WrAided = $"{nb}{ShortSpace}@{ShortSpace}{NbSpace}{ShortSpace}{SuiteProps.ResourceEnumString(Earside.Left, true)}:{m_wrCalculator.Level}{Resources.dB}{ShortSpace}{withAid.AudioMode}{ShortSpace}"
+                        EnsureData().WrAided = $"{scoreText}{ShortSpace}@{ShortSpace}{NbSpace}{ShortSpace}{SuiteProps.ResourceEnumString(Earside.Left, true)}:{m_wrCalculator.Level}{Resources.dB}{ShortSpace}{withAid.AudioMode}{ShortSpace}"
                         + $"{SuiteProps.ResourceEnumString(Earside.Right, true)}:{m_wrCalculator.Level2}{Resources.dB}{ShortSpace}{withAid.AudioMode}";
                     }
                     else
                     {
-                        EnsureData().WrAided = nb + ShortSpace + "@" + ShortSpace + _LevelStr(m_wrCalculator.Level.Value, m_wrCalculator.MaskingLevel, withAid.AudioMode);
+                        EnsureData().WrAided = scoreText + ShortSpace + "@" + ShortSpace + _LevelStr(m_wrCalculator.Level.Value, m_wrCalculator.MaskingLevel, withAid.AudioMode);
                     }
                 }
                 else if (m_wrCalculator.Status.IsInvalid())
