@@ -180,7 +180,7 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
         /// Must match the step used in UpdateLevels, or the printed levels and the label layout
         /// disagree.
         /// </summary>
-        protected override int LevelPrintStep => m_actualHeight > 200 ? 10 : 20;
+        protected override int LevelPrintStep => m_actualHeight > m_hideLabelLimitLevel ? 10 : 20;
 
         protected override void LeftMouseDown(Point point)
         {
@@ -246,7 +246,7 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
                 m_levels.Clear();
                 m_levelsToPrint.Clear();
             
-                var step            = m_actualHeight > 200 ? 10 : 20;
+                var step            = m_actualHeight > m_hideLabelLimitLevel ? 10 : 20;
                 if (m_minY < m_maxY)
                 {
                     // Grid lines leave out both ends. Printed labels keep both ends; for example 0
