@@ -282,7 +282,7 @@ namespace Common.ElvaNia.Module.ViewModels.Hit.AttackRelease
 
                 // Print levels are spaced 10 apart on graphs taller than 200 and 20 apart
                 // otherwise. This is why crossing m_hidelabellimitlevel triggers a rebuild.
-                var diffBetweenPrintLevels = m_actualHeight > 200 ? 10 : 20;
+                var diffBetweenPrintLevels = m_actualHeight > m_hidelabellimitlevel ? 10 : 20;
 
                 // The on-screen levels leave out both MinY and MaxY. For example, 50..130 gives
                 // 55, 60, ..., 125.
