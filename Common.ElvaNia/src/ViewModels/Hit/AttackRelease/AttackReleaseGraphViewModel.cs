@@ -25,7 +25,7 @@ namespace Common.ElvaNia.Module.ViewModels.Hit.AttackRelease
         private readonly AsyncObservableCollection<int> m_levels = new AsyncObservableCollection<int>();
         private readonly AsyncObservableCollection<int> m_levelsToPrint = new AsyncObservableCollection<int>();
         private const int m_hidelabellimitfreq = 250;
-        private const int m_hidelabellimitlevel = 200;
+        private const int m_hideLabelLimitLevel = 200;
         private double m_minTime;
         private double m_maxTime = 1000;
         private double m_scrollDelta;
@@ -281,8 +281,8 @@ namespace Common.ElvaNia.Module.ViewModels.Hit.AttackRelease
                 m_levelsToPrint.Clear();
 
                 // Print levels are spaced 10 apart on graphs taller than 200 and 20 apart
-                // otherwise. This is why crossing m_hidelabellimitlevel triggers a rebuild.
-                var diffBetweenPrintLevels = m_actualHeight > m_hidelabellimitlevel ? 10 : 20;
+                // otherwise. This is why crossing m_hideLabelLimitLevel triggers a rebuild.
+                var diffBetweenPrintLevels = m_actualHeight > m_hideLabelLimitLevel ? 10 : 20;
 
                 // The on-screen levels leave out both MinY and MaxY. For example, 50..130 gives
                 // 55, 60, ..., 125.
@@ -328,8 +328,8 @@ namespace Common.ElvaNia.Module.ViewModels.Hit.AttackRelease
             }
             if (graphHeight != m_actualHeight)
             {
-                var updateLevel = (m_actualHeight < m_hidelabellimitlevel && graphHeight >= m_hidelabellimitlevel) ||
-                                (m_actualHeight > m_hidelabellimitlevel && graphHeight <= m_hidelabellimitlevel);
+                var updateLevel = (m_actualHeight < m_hideLabelLimitLevel && graphHeight >= m_hideLabelLimitLevel) ||
+                                (m_actualHeight > m_hideLabelLimitLevel && graphHeight <= m_hideLabelLimitLevel);
                 m_actualHeight = graphHeight;
                 if (updateLevel)
                 {
