@@ -28,7 +28,7 @@ namespace Common.Print.ViewModels.Rem
   [Serializable]
   public class RemTablePrintElementViewModel : RemDataPrintElementViewModel, IRemDataViewModel
   {
-    private IList<RemDataContainer> m_remDataContainers = (IList<RemDataContainer>) new List<RemDataContainer>();
+    private IList<RemDataContainer> m_remDataContainers = new List<RemDataContainer>();
 
     public RemTablePrintElementViewModel()
       : base()
@@ -95,8 +95,8 @@ namespace Common.Print.ViewModels.Rem
       // As in the base, the curves are built once Load has set the content and the settings.
       if (this.Content == null || this.RemSettings == null)
         return;
-      IList<IRemCurveViewModel> source1 = (IList<IRemCurveViewModel>) new List<IRemCurveViewModel>();
-      IList<ITargetCurveViewModel> source2 = (IList<ITargetCurveViewModel>) new List<ITargetCurveViewModel>();
+      IList<IRemCurveViewModel> source1 = new List<IRemCurveViewModel>();
+      IList<ITargetCurveViewModel> source2 = new List<ITargetCurveViewModel>();
       Earside earside = this.Earside;
       switch (earside)
       {
@@ -106,13 +106,13 @@ namespace Common.Print.ViewModels.Rem
           source2 = (IList<ITargetCurveViewModel>) Enumerable.ToList<ITargetCurveViewModel>(Enumerable.Where<ITargetCurveViewModel>((IEnumerable<ITargetCurveViewModel>) this.m_mergedTargets, (Func<ITargetCurveViewModel, bool>) (e => e.Earside == this.Earside)));
           break;
         default:
-          source1 = (IList<IRemCurveViewModel>) this.m_visibleRemCurves;
+          source1 = this.m_visibleRemCurves;
           source2 = (IList<ITargetCurveViewModel>) this.m_mergedTargets;
           break;
       }
       // Correction curves are left out when the table itself shows the correction test. Otherwise
       // they may still come back null when no session holds them.
-      IList<IRemCurveViewModel> remCurveViewModels = this.TestId != TestId.RECD ? this.CreateRecdCurves() : (IList<IRemCurveViewModel>) null;
+      IList<IRemCurveViewModel> remCurveViewModels = this.TestId != TestId.RECD ? this.CreateRecdCurves() : null;
       // MPO rows for both ears are added only when the table is not already the MPO test and
       // ShowMpo is set. A null ShowMpo counts as off.
       if (this.TestId != TestId.MPO && this.ShowMpo.GetValueOrDefault())
@@ -121,11 +121,11 @@ namespace Common.Print.ViewModels.Rem
         if (mpoCurves != null)
         {
           if (remCurveViewModels == null)
-            remCurveViewModels = (IList<IRemCurveViewModel>) new List<IRemCurveViewModel>();
-          remCurveViewModels.AddRange<IRemCurveViewModel>((IEnumerable<IRemCurveViewModel>) mpoCurves);
+            remCurveViewModels = new List<IRemCurveViewModel>();
+          remCurveViewModels.AddRange<IRemCurveViewModel>(mpoCurves);
         }
       }
-      RemDataTableViewModel dataTableViewModel = new RemDataTableViewModel(this.TestId, source1, source2, (IList<AudiogramCurveViewModel>) this.m_audiogramCurveViewModels, remCurveViewModels, (List<int>) null, new bool?(this.Earside == Earside.Both));
+      RemDataTableViewModel dataTableViewModel = new RemDataTableViewModel(this.TestId, source1, source2, this.m_audiogramCurveViewModels, remCurveViewModels, (List<int>) null, new bool?(this.Earside == Earside.Both));
       this.RemDataContainers = dataTableViewModel.RemDataContainers;
     }
 
@@ -143,7 +143,7 @@ namespace Common.Print.ViewModels.Rem
     /// </summary>
     private IList<IRemCurveViewModel> CreateRecdCurves()
     {
-      IList<IRemCurveViewModel> remCurveViewModelList = (IList<IRemCurveViewModel>) null;
+      IList<IRemCurveViewModel> remCurveViewModelList = null;
       // Index 0 is the left ear and 1 the right ear, matching the order of the session slots.
       for (int index = 0; index < 2; ++index)
       {
@@ -160,7 +160,7 @@ namespace Common.Print.ViewModels.Rem
               if (curveViewModel != null)
               {
                 if (remCurveViewModelList == null)
-                  remCurveViewModelList = (IList<IRemCurveViewModel>) new List<IRemCurveViewModel>();
+                  remCurveViewModelList = new List<IRemCurveViewModel>();
                 ((BaseCurveViewModel) curveViewModel).Color = new System.Windows.Media.Color?();
                 remCurveViewModelList.Add((IRemCurveViewModel) curveViewModel);
               }
