@@ -95,19 +95,19 @@ namespace Common.Print.ViewModels.Rem
       // As in the base, the curves are built once Load has set the content and the settings.
       if (this.Content == null || this.RemSettings == null)
         return;
-      IList<IRemCurveViewModel> source1 = new List<IRemCurveViewModel>();
-      IList<ITargetCurveViewModel> source2 = new List<ITargetCurveViewModel>();
+      IList<IRemCurveViewModel> remCurves = new List<IRemCurveViewModel>();
+      IList<ITargetCurveViewModel> targetCurves = new List<ITargetCurveViewModel>();
       Earside earside = this.Earside;
       switch (earside)
       {
         case Earside.Left:
         case Earside.Right:
-          source1 = (IList<IRemCurveViewModel>) Enumerable.ToList<IRemCurveViewModel>(Enumerable.Where<IRemCurveViewModel>((IEnumerable<IRemCurveViewModel>) this.m_visibleRemCurves, (Func<IRemCurveViewModel, bool>) (e => e.Earside == this.Earside)));
-          source2 = (IList<ITargetCurveViewModel>) Enumerable.ToList<ITargetCurveViewModel>(Enumerable.Where<ITargetCurveViewModel>((IEnumerable<ITargetCurveViewModel>) this.m_mergedTargets, (Func<ITargetCurveViewModel, bool>) (e => e.Earside == this.Earside)));
+          remCurves = (IList<IRemCurveViewModel>) Enumerable.ToList<IRemCurveViewModel>(Enumerable.Where<IRemCurveViewModel>((IEnumerable<IRemCurveViewModel>) this.m_visibleRemCurves, (Func<IRemCurveViewModel, bool>) (e => e.Earside == this.Earside)));
+          targetCurves = (IList<ITargetCurveViewModel>) Enumerable.ToList<ITargetCurveViewModel>(Enumerable.Where<ITargetCurveViewModel>((IEnumerable<ITargetCurveViewModel>) this.m_mergedTargets, (Func<ITargetCurveViewModel, bool>) (e => e.Earside == this.Earside)));
           break;
         default:
-          source1 = this.m_visibleRemCurves;
-          source2 = (IList<ITargetCurveViewModel>) this.m_mergedTargets;
+          remCurves = this.m_visibleRemCurves;
+          targetCurves = (IList<ITargetCurveViewModel>) this.m_mergedTargets;
           break;
       }
       // Correction curves are left out when the table itself shows the correction test. Otherwise
@@ -125,7 +125,7 @@ namespace Common.Print.ViewModels.Rem
           remCurveViewModels.AddRange<IRemCurveViewModel>(mpoCurves);
         }
       }
-      RemDataTableViewModel dataTableViewModel = new RemDataTableViewModel(this.TestId, source1, source2, this.m_audiogramCurveViewModels, remCurveViewModels, (List<int>) null, new bool?(this.Earside == Earside.Both));
+      RemDataTableViewModel dataTableViewModel = new RemDataTableViewModel(this.TestId, remCurves, targetCurves, this.m_audiogramCurveViewModels, remCurveViewModels, (List<int>) null, new bool?(this.Earside == Earside.Both));
       this.RemDataContainers = dataTableViewModel.RemDataContainers;
     }
 
@@ -148,10 +148,10 @@ namespace Common.Print.ViewModels.Rem
       for (int index = 0; index < 2; ++index)
       {
         Earside earside = index.ToEarside();
-        IDataSet dataSet1 = this.m_remSession[index]?.FirstOrDefault<IDataSet>((Func<IDataSet, bool>) (n => n.TestId == TestId.RECD));
-        if (dataSet1 is IEnumerable enumerable1)
+        IDataSet dataSet = this.m_remSession[index]?.FirstOrDefault<IDataSet>((Func<IDataSet, bool>) (n => n.TestId == TestId.RECD));
+        if (dataSet is IEnumerable curveDataList)
         {
-          foreach (BaseRemCurveData baseRemCurveData in enumerable1)
+          foreach (BaseRemCurveData baseRemCurveData in curveDataList)
           {
             // Entries without a measured correction are skipped.
             if (baseRemCurveData is RecdCurveData recdCurveData && recdCurveData.HaveRecd)
