@@ -85,9 +85,9 @@ namespace Common.Print.ViewModels.Rem
         base.Sessions = value;
         if (this.Sessions != null)
         {
-          this.m_audSession = this.Sessions.FirstOrDefault<ISession>((Func<ISession, bool>) (n => n.ModuleId == ModuleId.Aud));
-          this.m_remSession[0] = this.Sessions.FirstOrDefault<ISession>((Func<ISession, bool>) (n => n.ModuleId == ModuleId.Rem && n.Earside == Earside.Left));
-          this.m_remSession[1] = this.Sessions.FirstOrDefault<ISession>((Func<ISession, bool>) (n => n.ModuleId == ModuleId.Rem && n.Earside == Earside.Right));
+          this.m_audSession = this.Sessions.FirstOrDefault<ISession>(n => n.ModuleId == ModuleId.Aud);
+          this.m_remSession[0] = this.Sessions.FirstOrDefault<ISession>(n => n.ModuleId == ModuleId.Rem && n.Earside == Earside.Left);
+          this.m_remSession[1] = this.Sessions.FirstOrDefault<ISession>(n => n.ModuleId == ModuleId.Rem && n.Earside == Earside.Right);
         }
         this.UpdateCurves();
       }
@@ -104,11 +104,11 @@ namespace Common.Print.ViewModels.Rem
         return;
       remPrintElementViewModel.TestId = this.TestId;
       remPrintElementViewModel.TestIds.AddRange((IEnumerable<TestId>) this.TestIds);
-      remPrintElementViewModel.Audiograms.AddRange<AudiogramCurveViewModel>((IEnumerable<AudiogramCurveViewModel>) this.m_audiogramCurveViewModels);
-      remPrintElementViewModel.VisibleRemCurves.AddRange<IRemCurveViewModel>((IEnumerable<IRemCurveViewModel>) this.m_visibleRemCurves);
+      remPrintElementViewModel.Audiograms.AddRange<AudiogramCurveViewModel>(this.m_audiogramCurveViewModels);
+      remPrintElementViewModel.VisibleRemCurves.AddRange<IRemCurveViewModel>(this.m_visibleRemCurves);
       if (this.LiveRemCurves == null)
         return;
-      remPrintElementViewModel.LiveRemCurves.AddRange<IRemCurveViewModel>((IEnumerable<IRemCurveViewModel>) this.LiveRemCurves);
+      remPrintElementViewModel.LiveRemCurves.AddRange<IRemCurveViewModel>(this.LiveRemCurves);
     }
   }
 }
