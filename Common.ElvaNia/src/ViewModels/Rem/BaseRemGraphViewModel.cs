@@ -103,7 +103,7 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
         /// </summary>
         protected Earside DataEarside
         {
-            get => m_earsideController?.Earside ?? (Earside)(-1);
+            get => m_earsideController?.Earside ?? Earside.Undefined;
             set
             {
                 if (m_earsideController != null)
