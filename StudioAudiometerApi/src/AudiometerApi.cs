@@ -45,12 +45,12 @@ namespace StudioAudiometerApi
         {
             // Loading AudCore's type forces the core assembly to load. The check below turns a
             // null assembly into a clear error.
-            var a = typeof(AudCore).Assembly;
-            if (a == null)
+            var coreAssembly = typeof(AudCore).Assembly;
+            if (coreAssembly == null)
             {
                 throw new Exception("Cannot access Audiometry Core DLL");
             }
-            if (a.GetName().Version < MinimumSupportedCoreVersion)
+            if (coreAssembly.GetName().Version < MinimumSupportedCoreVersion)
             {
                 throw new NotSupportedException("Obsolete version of Audiometry Core, please update software.");
             }
