@@ -188,7 +188,7 @@ namespace StudioAudiometerApi
                 return !ok;
             }
 
-            var api5momInstanceRunning = _CheckMutex(@"Global\Mutex_SelviTix_AvantAUDX");
+            var standaloneInstanceRunning = _CheckMutex(@"Global\Mutex_SelviTix_AvantAUDX");
 
             if (m_singleInstance == null)
             {
@@ -198,7 +198,7 @@ namespace StudioAudiometerApi
             }
             // On failure the instance is cleared, so a later call can retry once the standalone
             // program exits.
-            if (!m_singleInstance.IsFirstInstance || api5momInstanceRunning)
+            if (!m_singleInstance.IsFirstInstance || standaloneInstanceRunning)
             {
                 m_singleInstance.Dispose();
                 m_singleInstance = null;
