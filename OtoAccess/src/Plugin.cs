@@ -126,10 +126,10 @@ namespace OtoAccess
         /// <returns>Returns the created session</returns>
         public ISession CreateSession(ModuleId moduleId, Earside earside)
         {
-            // With no patient selected, app is null and the session is built without an Atlas
-            // session.
-            var app = AtlasDatabase.SelectedPatient?.GetInstance<SELDAVEX.Common.DatabaseInterface.ISession>();
-            return new Common.OtoAccessSession(moduleId, earside, SelectedClient, app);
+            // With no patient selected, atlasSession is null and the session is built without an
+            // Atlas session.
+            var atlasSession = AtlasDatabase.SelectedPatient?.GetInstance<SELDAVEX.Common.DatabaseInterface.ISession>();
+            return new Common.OtoAccessSession(moduleId, earside, SelectedClient, atlasSession);
         }
 
         /// <summary>
