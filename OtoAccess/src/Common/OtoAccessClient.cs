@@ -303,17 +303,17 @@ namespace OtoAccess.Common
         {
             // Only OtoAccessSession instances are accepted. Any other ISession, including null,
             // throws ArgumentException.
-            var asess = session as OtoAccessSession;
+            var otoAccessSession = session as OtoAccessSession;
 
-            if (asess == null)
+            if (otoAccessSession == null)
             {
                 throw new ArgumentException("Session must be of type OtoAccessSession");
             }
             // The back-reference is set before the add, so anything reacting to the collection
             // change already sees this client as the owner.
-            asess.Client = this;
+            otoAccessSession.Client = this;
 
-            ((AsyncObservableCollection<ISession>)Sessions).Add(asess);
+            ((AsyncObservableCollection<ISession>)Sessions).Add(otoAccessSession);
         }
 
         public void Add(IJournal journal)
