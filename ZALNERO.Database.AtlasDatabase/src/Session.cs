@@ -611,20 +611,20 @@ namespace ZALNERO.Database.AtlasDatabase
         {
             foreach (var test in tests)
             {
-                var t = ((Test)test).GetTest;
+                var testRow = ((Test)test).GetTest;
                 // A test is queued only once: it is added when it has no Id yet, otherwise
                 // updated, and then marked saved so a later Save skips it.
                 if (IsSaved && !((Test)test).IsSaved)
                 {
-                    if (t.Id == 0)
+                    if (testRow.Id == 0)
                     {
                         // Links the new test row to this session before it is added.
-                        t.SessionId = Id;
-                        Adapter.Entities.AddToTest(t);
+                        testRow.SessionId = Id;
+                        Adapter.Entities.AddToTest(testRow);
                     }
                     else
                     {
-                        Adapter.Entities.UpdateObject(t);
+                        Adapter.Entities.UpdateObject(testRow);
                     }
 
                     ((Test)test).IsSaved = true;
