@@ -33,19 +33,19 @@ namespace ZALNERO.Database.AtlasDatabase.Query
         /// </returns>
         public static T To<T>(this IConvertible obj)
         {
-            var t = typeof(T);
+            var targetType = typeof(T);
             // For Nullable<T>, the conversion targets T, because Convert.ChangeType cannot produce
             // a nullable type directly.
-            var u = Nullable.GetUnderlyingType(t);
+            var underlyingType = Nullable.GetUnderlyingType(targetType);
 
-            if (u == null)
+            if (underlyingType == null)
             {
-                return (T)Convert.ChangeType(obj, t);
+                return (T)Convert.ChangeType(obj, targetType);
             }
 
             // A null source gives null for a nullable target; for a non-nullable target,
             // ChangeType decides what happens with null.
-            return obj == null ? default(T) : (T)Convert.ChangeType(obj, u);
+            return obj == null ? default(T) : (T)Convert.ChangeType(obj, underlyingType);
         }
 
         /// <summary>
