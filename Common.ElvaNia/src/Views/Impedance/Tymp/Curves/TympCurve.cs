@@ -62,8 +62,8 @@ namespace Common.ElvaNia.Module.Views.Impedance.Tymp.Curves
                         }
                     case "Impedance":
                         {
-                            TympDataPoint tympDataPoint2 = (TympDataPoint)sender;
-                            m_map[tympDataPoint2].Y = tympDataPoint2.Impedance;
+                            TympDataPoint tympDataPoint = (TympDataPoint)sender;
+                            m_map[tympDataPoint].Y = tympDataPoint.Impedance;
                             break;
                         }
                 }
@@ -111,20 +111,20 @@ namespace Common.ElvaNia.Module.Views.Impedance.Tymp.Curves
                         break;
                     case NotifyCollectionChangedAction.Replace:
                         {
-                            foreach (TympDataPoint oldItem2 in args.OldItems)
+                            foreach (TympDataPoint oldItem in args.OldItems)
                             {
-                                GraphPoints.Remove(m_map[oldItem2]);
-                                m_map.Remove(oldItem2);
-                                oldItem2.PropertyChanged -= OnTympPointPropertyChanged;
+                                GraphPoints.Remove(m_map[oldItem]);
+                                m_map.Remove(oldItem);
+                                oldItem.PropertyChanged -= OnTympPointPropertyChanged;
                             }
-                            foreach (TympDataPoint newItem2 in args.NewItems)
+                            foreach (TympDataPoint newItem in args.NewItems)
                             {
-                                if (!m_map.ContainsKey(newItem2))
+                                if (!m_map.ContainsKey(newItem))
                                 {
-                                    GraphPoint graphPoint2 = new GraphPoint(newItem2.Pressure, newItem2.Impedance);
-                                    GraphPoints.Add(graphPoint2);
-                                    newItem2.PropertyChanged += OnTympPointPropertyChanged;
-                                    m_map.Add(newItem2, graphPoint2);
+                                    GraphPoint graphPoint = new GraphPoint(newItem.Pressure, newItem.Impedance);
+                                    GraphPoints.Add(graphPoint);
+                                    newItem.PropertyChanged += OnTympPointPropertyChanged;
+                                    m_map.Add(newItem, graphPoint);
                                 }
                             }
                             break;
@@ -143,10 +143,10 @@ namespace Common.ElvaNia.Module.Views.Impedance.Tymp.Curves
                             {
                                 if (!m_map.ContainsKey(item))
                                 {
-                                    GraphPoint graphPoint3 = new GraphPoint(item.Pressure, item.Impedance);
-                                    GraphPoints.Add(graphPoint3);
+                                    GraphPoint graphPoint = new GraphPoint(item.Pressure, item.Impedance);
+                                    GraphPoints.Add(graphPoint);
                                     item.PropertyChanged += OnTympPointPropertyChanged;
-                                    m_map.Add(item, graphPoint3);
+                                    m_map.Add(item, graphPoint);
                                 }
                             }
                             break;
@@ -180,11 +180,11 @@ namespace Common.ElvaNia.Module.Views.Impedance.Tymp.Curves
             {
                 return;
             }
-            TympCurveViewModel tympCurveViewModel = args.OldValue as TympCurveViewModel;
-            if (tympCurveViewModel != null)
+            TympCurveViewModel oldViewModel = args.OldValue as TympCurveViewModel;
+            if (oldViewModel != null)
             {
-                tympCurveViewModel.TympCurveData.CollectionChanged -= tympCurve.OnTympCurveCollectionChanged;
-                tympCurveViewModel.PropertyChanged -= tympCurve.OnCurveViewModelPropertyChanged;
+                oldViewModel.TympCurveData.CollectionChanged -= tympCurve.OnTympCurveCollectionChanged;
+                oldViewModel.PropertyChanged -= tympCurve.OnCurveViewModelPropertyChanged;
             }
             // Points from the previous view-model are always dropped, also when the new value is
             // null.
@@ -194,13 +194,13 @@ namespace Common.ElvaNia.Module.Views.Impedance.Tymp.Curves
             }
             tympCurve.m_map.Clear();
             tympCurve.GraphPoints.Clear();
-            TympCurveViewModel tympCurveViewModel2 = args.NewValue as TympCurveViewModel;
-            if (tympCurveViewModel2 != null)
+            TympCurveViewModel newViewModel = args.NewValue as TympCurveViewModel;
+            if (newViewModel != null)
             {
-                tympCurveViewModel2.PropertyChanged += tympCurve.OnCurveViewModelPropertyChanged;
+                newViewModel.PropertyChanged += tympCurve.OnCurveViewModelPropertyChanged;
                 // Throws if the view-model's color has no value.
-                tympCurve.Stroke = Graph.Freeze(new SolidColorBrush(tympCurveViewModel2.Color.Value));
-                foreach (TympDataPoint item in tympCurveViewModel2.TympCurveData)
+                tympCurve.Stroke = Graph.Freeze(new SolidColorBrush(newViewModel.Color.Value));
+                foreach (TympDataPoint item in newViewModel.TympCurveData)
                 {
                     if (!tympCurve.m_map.ContainsKey(item))
                     {
@@ -211,7 +211,7 @@ namespace Common.ElvaNia.Module.Views.Impedance.Tymp.Curves
                     }
                 }
                 // Subscribing only after the initial fill avoids adding the existing items twice.
-                tympCurveViewModel2.TympCurveData.CollectionChanged += tympCurve.OnTympCurveCollectionChanged;
+                newViewModel.TympCurveData.CollectionChanged += tympCurve.OnTympCurveCollectionChanged;
                 // Applies the current highlight state at once instead of waiting for the next
                 // change.
                 tympCurve.UpdateHighlighting();
@@ -260,15 +260,15 @@ namespace Common.ElvaNia.Module.Views.Impedance.Tymp.Curves
                     {
                         // The brush is cloned rather than changed in place because the brushes set
                         // here are frozen.
-                        Brush brush = item.Stroke.Clone();
-                        brush.Opacity = 0.2;
-                        item.Stroke = brush;
+                        Brush dimmedBrush = item.Stroke.Clone();
+                        dimmedBrush.Opacity = 0.2;
+                        item.Stroke = dimmedBrush;
                     }
                     continue;
                 }
-                Brush brush2 = item.Stroke.Clone();
-                brush2.Opacity = 1.0;
-                item.Stroke = brush2;
+                Brush fullBrush = item.Stroke.Clone();
+                fullBrush.Opacity = 1.0;
+                item.Stroke = fullBrush;
             }
         }
 
