@@ -75,16 +75,16 @@ namespace Common.ElvaNia.Module.Views.Impedance.Reflex
             {
                 return;
             }
-            TympSettings tympSettings = args.OldValue as TympSettings;
-            if (tympSettings != null)
+            TympSettings oldTympSettings = args.OldValue as TympSettings;
+            if (oldTympSettings != null)
             {
                 // Weak handlers keep the settings object from holding this curve alive.
-                PropertyChangeHelper.RemoveWeakPropertyChangeHandler(tympSettings, reflexCurve.OnTympSettingsPropertyChanged);
+                PropertyChangeHelper.RemoveWeakPropertyChangeHandler(oldTympSettings, reflexCurve.OnTympSettingsPropertyChanged);
             }
-            TympSettings tympSettings2 = args.NewValue as TympSettings;
-            if (tympSettings2 != null)
+            TympSettings newTympSettings = args.NewValue as TympSettings;
+            if (newTympSettings != null)
             {
-                PropertyChangeHelper.AddWeakPropertyChangeHandler(tympSettings2, reflexCurve.OnTympSettingsPropertyChanged);
+                PropertyChangeHelper.AddWeakPropertyChangeHandler(newTympSettings, reflexCurve.OnTympSettingsPropertyChanged);
             }
             reflexCurve.UpdateRangeY();
         }
