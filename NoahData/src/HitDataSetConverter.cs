@@ -178,25 +178,25 @@ namespace NoahData
                     hitData.Conditions.Frequency = freq;
                     hitData.Conditions.Level = lvl;
                     var points = new List<ProbePoint>();
-                    XElement n2 = elm.NoahHitElement("Fx1");
-                    if (n2 != null)
+                    XElement fx1Node = elm.NoahHitElement("Fx1");
+                    if (fx1Node != null)
                     {
                         // Fx1, Fx2 and Fx3 are placed at one, two and three times the test
                         // frequency. At 500, that gives 500, 1000 and 1500. A missing element is
                         // skipped, so Points may hold fewer than three entries.
-                        points.Add(new ProbePoint((int)freq, 0, TypeConverter.Convert<double>(n2, 0)));
+                        points.Add(new ProbePoint((int)freq, 0, TypeConverter.Convert<double>(fx1Node, 0)));
                     }
 
-                    XElement n1 = elm.NoahHitElement("Fx2");
-                    if (n1 != null)
+                    XElement fx2Node = elm.NoahHitElement("Fx2");
+                    if (fx2Node != null)
                     {
-                        points.Add(new ProbePoint((int)freq * 2, 0, TypeConverter.Convert<double>(n1, 0)));
+                        points.Add(new ProbePoint((int)freq * 2, 0, TypeConverter.Convert<double>(fx2Node, 0)));
                     }
 
-                    XElement n = elm.NoahHitElement("Fx3");
-                    if (n != null)
+                    XElement fx3Node = elm.NoahHitElement("Fx3");
+                    if (fx3Node != null)
                     {
-                        points.Add(new ProbePoint((int)freq * 3, 0, TypeConverter.Convert<double>(n, 0)));
+                        points.Add(new ProbePoint((int)freq * 3, 0, TypeConverter.Convert<double>(fx3Node, 0)));
                     }
 
                     // If none of Fx1 to Fx3 is present, Points keeps the default of the curve
@@ -510,46 +510,46 @@ namespace NoahData
             // A fixed LevelStep of 35 is always written, whatever value the curve holds.
             retVal.Add(new NoahHitXElement("LevelStep", level));
 
-            NoahHitXElement node1;
+            NoahHitXElement outputsNode;
 
-            NoahHitXElement node;
+            NoahHitXElement curveNode;
 
             int i = 0;
 
             // The attack and release curves are each capped at 256 Output values. The times are
             // not written, only the resolution, so the reader rebuilds the times from it.
-            node = new NoahHitXElement("AttackCurve");
-            retVal.Add(node);
+            curveNode = new NoahHitXElement("AttackCurve");
+            retVal.Add(curveNode);
 
-            node1 = new NoahHitXElement("Curve");
-            node.Add(node1);
+            outputsNode = new NoahHitXElement("Curve");
+            curveNode.Add(outputsNode);
             foreach (var point in hitDataCurve.AttackPoints)
             {
-                node1.Add(new NoahHitXElement("Output", point.Output.ToFractionString(1)));
+                outputsNode.Add(new NoahHitXElement("Output", point.Output.ToFractionString(1)));
                 if (++i >= 256)
                     break;
             }
 
-            node.Add(new NoahHitXElement("Result", (int)hitDataCurve.AttackTime));
-            node.Add(new NoahHitXElement("Resolution", (int)hitDataCurve.AttackResolution));
-            node.Add(new NoahHitXElement("PreDelay", (int)hitDataCurve.AttackStartTime));
+            curveNode.Add(new NoahHitXElement("Result", (int)hitDataCurve.AttackTime));
+            curveNode.Add(new NoahHitXElement("Resolution", (int)hitDataCurve.AttackResolution));
+            curveNode.Add(new NoahHitXElement("PreDelay", (int)hitDataCurve.AttackStartTime));
 
-            node = new NoahHitXElement("ReleaseCurve");
-            retVal.Add(node);
+            curveNode = new NoahHitXElement("ReleaseCurve");
+            retVal.Add(curveNode);
 
-            node1 = new NoahHitXElement("Curve");
-            node.Add(node1);
+            outputsNode = new NoahHitXElement("Curve");
+            curveNode.Add(outputsNode);
             i = 0;
             foreach (var point in hitDataCurve.ReleasePoints)
             {
-                node1.Add(new NoahHitXElement("Output", point.Output.ToFractionString(1)));
+                outputsNode.Add(new NoahHitXElement("Output", point.Output.ToFractionString(1)));
                 if (++i >= 256)
                     break;
             }
 
-            node.Add(new NoahHitXElement("Result", (int)hitDataCurve.ReleaseTime));
-            node.Add(new NoahHitXElement("Resolution", (int)hitDataCurve.ReleaseResolution));
-            node.Add(new NoahHitXElement("PreDelay", (int)hitDataCurve.ReleaseStartTime));
+            curveNode.Add(new NoahHitXElement("Result", (int)hitDataCurve.ReleaseTime));
+            curveNode.Add(new NoahHitXElement("Resolution", (int)hitDataCurve.ReleaseResolution));
+            curveNode.Add(new NoahHitXElement("PreDelay", (int)hitDataCurve.ReleaseStartTime));
 
             return retVal;
         }
