@@ -106,12 +106,12 @@ public class SpeechNormCurve : GraphCanvas
 
 				// The first curve is ordered by rising Y and the second by falling Y, so the
 				// joined points trace one closed outline that the fill can cover.
-				var c1 = Settings.SelectedCurve.Curves[ 0 ].OrderBy( p => p.Y );
-				var c2 = Settings.SelectedCurve.Curves[ 1 ].OrderByDescending( p => p.Y );
+				var risingPoints = Settings.SelectedCurve.Curves[ 0 ].OrderBy( p => p.Y );
+				var fallingPoints = Settings.SelectedCurve.Curves[ 1 ].OrderByDescending( p => p.Y );
 
-				foreach ( Point point in c1 )
+				foreach ( Point point in risingPoints )
 					curve.GraphPoints.Add( new GraphPoint( point ) );
-				foreach ( Point point in c2 )
+				foreach ( Point point in fallingPoints )
 					curve.GraphPoints.Add( new GraphPoint( point ) );
 
 				m_curves.Add( curve );
