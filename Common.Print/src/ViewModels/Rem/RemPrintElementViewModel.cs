@@ -39,24 +39,24 @@ namespace Common.Print.ViewModels.Rem
     /// </summary>
     protected override void UpdateGraphView()
     {
-      this.RemGraphViewModel = new RemGraphViewModel(this.Earside, (IRemDataViewModel) this, (Common.Interfaces.ModuleInterface.IEarsideController) null, (IRemDataEdit) null, this.RemSettings, this.AudSettings, true)
+      this.RemGraphViewModel = new RemGraphViewModel(this.Earside, this, null, null, this.RemSettings, this.AudSettings, true)
       {
         IsPrinting = true,
         CurveTypeUnits = this.RemCurveType,
         StartY = this.DefaultLevelStart,
         RangeY = this.DefaultLevelRange,
-        SpeechBananaTransform = (ISpeechBananaTransform) this.m_speechBananaTransform
+        SpeechBananaTransform = this.m_speechBananaTransform
       };
-      this.Content = (object) new PrintRemGraphnLegendView((object) this);
+      this.Content = new PrintRemGraphnLegendView(this);
     }
 
-    protected override Control CreateSettingsView() => (Control) new RemGraphPrintSettngsView(this);
+    protected override Control CreateSettingsView() => new RemGraphPrintSettngsView(this);
 
     public override object Clone()
     {
       RemPrintElementViewModel clone = (RemPrintElementViewModel) Activator.CreateInstance(this.GetType());
       this.CloneTo((PrintElementViewModel) clone);
-      return (object) clone;
+      return clone;
     }
   }
 }
