@@ -42,20 +42,20 @@ namespace Common.Print.ViewModels.Rem
     /// </summary>
     protected override void UpdateGraphView()
     {
-      this.RemGraphViewModel = new RemGraphViewModel(this.Earside, (IRemDataViewModel) this, (Common.Interfaces.ModuleInterface.IEarsideController) null, (IRemDataEdit) null, this.RemSettings, this.AudSettings, true)
+      this.RemGraphViewModel = new RemGraphViewModel(this.Earside, this, null, null, this.RemSettings, this.AudSettings, true)
       {
         IsPrinting = true,
         CurveTypeUnits = RemCurveType.Spl,
         StartY = this.DefaultLevelStart,
         RangeY = this.DefaultLevelRange,
-        SpeechBananaTransform = (ISpeechBananaTransform) this.m_speechBananaTransform
+        SpeechBananaTransform = this.m_speechBananaTransform
       };
-      this.Content = (object) new PrintRemGraphnLegendView((object) this);
+      this.Content = new PrintRemGraphnLegendView(this);
     }
 
     protected override Control CreateSettingsView()
     {
-      return (Control) new LsmGraphPrintSettingsView(this);
+      return new LsmGraphPrintSettingsView(this);
     }
 
     public override bool Load(bool printing)
@@ -70,7 +70,7 @@ namespace Common.Print.ViewModels.Rem
     {
       LsmPrintElementViewModel clone = (LsmPrintElementViewModel) System.Activator.CreateInstance(this.GetType());
       this.CloneTo((PrintElementViewModel) clone);
-      return (object) clone;
+      return clone;
     }
   }
 }
