@@ -12,7 +12,7 @@ namespace Common.Print.ViewModels.Rem
     public RemMpoPrintElementViewModel()
     {
       this.Name = PrintModuleResources.RemMpoGraphAndLegendHeader;
-      this.ShowMpo = new bool?(true);
+      this.ShowMpo = true;
     }
   }
 }
