@@ -23,7 +23,7 @@ namespace Common.Print.ViewModels.Rem
     {
       this.Name = PrintModuleResources.LsmMpoGraphAndLegendHeader;
       // Set after the base constructor, so this overrides the MPO default the base leaves.
-      this.ShowMpo = new bool?(true);
+      this.ShowMpo = true;
     }
   }
 }
