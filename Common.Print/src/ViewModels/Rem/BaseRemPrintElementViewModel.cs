@@ -67,10 +67,10 @@ namespace Common.Print.ViewModels.Rem
         this.LegendLines = new ObservableCollection<LegendItemViewModel>();
       this.LegendLines.Clear();
       foreach (IRemCurveViewModel visibleRemCurve in this.m_visibleRemCurves)
-        this.LegendLines.Add((LegendItemViewModel) new RemLegendItemViewModel(visibleRemCurve));
+        this.LegendLines.Add(new RemLegendItemViewModel(visibleRemCurve));
       if (this.m_mergedTargets == null)
         return;
-      this.LegendLines.Add((LegendItemViewModel) new TargetLegendItemViewModel((IList<ITargetCurveViewModel>) this.m_mergedTargets.Where<ITargetCurveViewModel>((Func<ITargetCurveViewModel, bool>) (t => t.Earside == this.Earside)).ToList<ITargetCurveViewModel>()));
+      this.LegendLines.Add(new TargetLegendItemViewModel(this.m_mergedTargets.Where<ITargetCurveViewModel>(t => t.Earside == this.Earside).ToList<ITargetCurveViewModel>()));
     }
 
     [CloneIgnore]
