@@ -229,14 +229,14 @@ namespace Common.Config
 
             if (!string.IsNullOrEmpty(defaultSettings) && !string.IsNullOrEmpty(localizedDefaultSettings))
             {
-                var a = JObject.Parse(defaultSettings);
-                var b = JObject.Parse(localizedDefaultSettings);
-                a.Merge(b, new JsonMergeSettings()
+                var defaults = JObject.Parse(defaultSettings);
+                var localized = JObject.Parse(localizedDefaultSettings);
+                defaults.Merge(localized, new JsonMergeSettings()
                 {
                     MergeArrayHandling = MergeArrayHandling.Replace,
                     MergeNullValueHandling = MergeNullValueHandling.Ignore
                 });
-                return a.ToString(Formatting.Indented);
+                return defaults.ToString(Formatting.Indented);
             }
 
             return string.IsNullOrEmpty(localizedDefaultSettings) ? defaultSettings : localizedDefaultSettings;
@@ -245,9 +245,8 @@ namespace Common.Config
         private bool LoadSetting(ISettings settings, string fileName = null)
         {
             var genericMethod = GetType().GetMethod("LoadGenericSetting", BindingFlags.Instance | BindingFlags.NonPublic);
-            var gmet = genericMethod?.MakeGenericMethod(settings.GetType());
-            var ret = gmet?.Invoke(this, new object[] { settings, fileName });
-            return ret != null;
+            var typedMethod = genericMethod?.MakeGenericMethod(settings.GetType());
+            return typedMethod?.Invoke(this, new object[] { settings, fileName }) != null;
         }
 
         private string GetFileName(Type type)
@@ -311,14 +310,14 @@ namespace Common.Config
                                 var text = r.ReadToEnd();
                                 if (!string.IsNullOrEmpty(defaultSettings))
                                 {
-                                    var a = JObject.Parse(defaultSettings);
-                                    var b = JObject.Parse(text);
-                                    a.Merge(b, new JsonMergeSettings()
+                                    var defaults = JObject.Parse(defaultSettings);
+                                    var userSettings = JObject.Parse(text);
+                                    defaults.Merge(userSettings, new JsonMergeSettings()
                                     {
                                         MergeArrayHandling = MergeArrayHandling.Replace,
                                         MergeNullValueHandling = MergeNullValueHandling.Ignore
                                     });
-                                    text = a.ToString(Formatting.Indented);
+                                    text = defaults.ToString(Formatting.Indented);
                                 }
                                 LoadJsonFromText(text, settings, converters);
                             }

@@ -244,8 +244,7 @@ namespace Common.Fitting
         private DSL.Circuit_Type GetDSLCircuitType(HiCircuitType type)
         {
             // Every circuit type other than Analog is sent as Digital.
-            var result = type == HiCircuitType.Analog ? DSL.Circuit_Type.Analog : DSL.Circuit_Type.Digital;
-            return result;
+            return type == HiCircuitType.Analog ? DSL.Circuit_Type.Analog : DSL.Circuit_Type.Digital;
         }
 
         /// <summary>
@@ -364,7 +363,7 @@ namespace Common.Fitting
             if (m_settingsChanged)
             {
                 m_settingsChanged = false;
-                CreateNewDSLMioIntance();
+                CreateNewDSLMioInstance();
 
                 DefineAssessment();
 
@@ -548,7 +547,7 @@ namespace Common.Fitting
         { 
             get
             {
-                CreateNewDSLMioIntance();
+                CreateNewDSLMioInstance();
 
                 DSL.Acoustic_Transform_Procedures transform;
                 switch (m_settings.FittingOutputSettings.RecdType)
@@ -579,7 +578,7 @@ namespace Common.Fitting
         {
             get
             {
-                CreateNewDSLMioIntance();
+                CreateNewDSLMioInstance();
 
                 DSL.Acoustic_Transform_Procedures transform =
                     m_settings.FittingOutputSettings.FittingTransducer == FittingTransducer.FIO
@@ -624,7 +623,7 @@ namespace Common.Fitting
                 inputLevel = (testType == FittingCurveType.PrescriptivePressCorrectedAddedGain) ? inputLevel : 84;
 
             UpdateAssessment();
-            var points = ReportDSLmioTarget(testType, (int)inputLevel);
+            var points = ReportDSLmioTarget(testType, inputLevel);
 
             if (points == null)
                 return null;

@@ -508,15 +508,15 @@ namespace Common.Imc
                         case TubeCalibratorState.Failure:
                             lock (this)
                             {
-                                var str = "Failed";
+                                var message = "Failed";
                                 // The probe side is appended only when a specific side failed, for
                                 // example "Failed, Probe: Left".
                                 if (TubeCalibrator.InvalidCalibration != Earside.Undefined)
                                 {
-                                    str += $", Probe: {TubeCalibrator.InvalidCalibration}";
+                                    message += $", Probe: {TubeCalibrator.InvalidCalibration}";
                                 }
-                                TubeCalibrationEnded?.Invoke((TSide)TubeCalibrator.Earside, str);
-                                SendErrorOccurred(IMCErrorType.CALIBRATION, str);
+                                TubeCalibrationEnded?.Invoke((TSide)TubeCalibrator.Earside, message);
+                                SendErrorOccurred(IMCErrorType.CALIBRATION, message);
                             }
                             Log($"Tube calibration stopped: Fail ({TubeCalibrator.InvalidCalibration})");
                             TubeCalibrator.Deactivate();
@@ -1081,12 +1081,12 @@ namespace Common.Imc
             }
             else
             {
-                foreach (var (item1, item2) in clearCurves.Curves)
+                foreach (var (index, curveTypeCode) in clearCurves.Curves)
                 {
-                    var testId = CurveTypeCodeToTestId(item2);
+                    var testId = CurveTypeCodeToTestId(curveTypeCode);
                     if (testId != TestId.Undefined)
                     {
-                        m_data.Clear(testId, Earside.Both, item1);
+                        m_data.Clear(testId, Earside.Both, index);
                     }
                 }
             }

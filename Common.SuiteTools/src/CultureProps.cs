@@ -51,7 +51,7 @@ namespace Common.SuiteTools
     {
         if(!string.IsNullOrEmpty(CultureProps.m_regionCode))
         {
-            return CultureProps.IsRegion("001");
+            return CultureProps.IsRegion(CultureProps.NeutralRegion);
         }
 
         return true;
@@ -93,49 +93,49 @@ namespace Common.SuiteTools
     {
       if (cultureCode == null)
         return false;
-      string[] strArray = cultureCode.Split(new char[1]
+      string[] cultureParts = cultureCode.Split(new char[1]
       {
         '-'
       });
       // A single part counts as a language only if it has a lower-case letter, so "en" is a
       // language while "US" and "001" are regions.
-      return strArray.Length > 1 || strArray[0].Any<char>((Func<char, bool>) (c => char.IsLower(c)));
+      return cultureParts.Length > 1 || cultureParts[0].Any(c => char.IsLower(c));
     }
 
     public static bool HasRegion(string cultureCode)
     {
       if (cultureCode == null)
         return false;
-      string[] strArray = cultureCode.Split(new char[1]
+      string[] cultureParts = cultureCode.Split(new char[1]
       {
         '-'
       });
       // Mirror of HasLanguage: a single part with no lower-case letter is a region.
-      return strArray.Length > 1 || !strArray[0].Any<char>((Func<char, bool>) (c => char.IsLower(c)));
+      return cultureParts.Length > 1 || !cultureParts[0].Any(c => char.IsLower(c));
     }
 
     public static string ParseLanguage(string cultureCode, string defaultLanguage = null)
     {
       if (cultureCode == null)
         return defaultLanguage ?? "en";
-      string[] strArray = cultureCode.Split(new char[1]{ '-' });
+      string[] cultureParts = cultureCode.Split(new char[1]{ '-' });
 
       // E.g. "de-CH" gives "de", "fr" gives "fr", and "CH" falls back to the default or "en".
-      return strArray.Length <= 1 ? (!strArray[0].Any<char>((Func<char, bool>) (c => char.IsLower(c))) ? defaultLanguage ?? "en" : strArray[0]) : strArray[0];
+      return cultureParts.Length <= 1 ? (!cultureParts[0].Any(c => char.IsLower(c)) ? defaultLanguage ?? "en" : cultureParts[0]) : cultureParts[0];
     }
 
     public static string ParseRegion(string cultureCode, string defaultRegion = null)
     {
       if (cultureCode == null)
-        return defaultRegion ?? "001";
-        string[] strArray = cultureCode.Split(new char[1]
+        return defaultRegion ?? CultureProps.NeutralRegion;
+        string[] cultureParts = cultureCode.Split(new char[1]
       {
         '-'
       });
 
       // E.g. "de-CH" gives "CH" and "CH" gives "CH". "fr" falls back to the default or the world
       // code 001.
-      return strArray.Length <= 1 ? (strArray[0].Any<char>((Func<char, bool>) (c => char.IsLower(c))) ? defaultRegion ?? "001" : strArray[0]) : strArray[1];
+      return cultureParts.Length <= 1 ? (cultureParts[0].Any(c => char.IsLower(c)) ? defaultRegion ?? CultureProps.NeutralRegion : cultureParts[0]) : cultureParts[1];
     }
 
     public static string MakeCulture(string cultureCode, string regionCode)
@@ -149,14 +149,14 @@ namespace Common.SuiteTools
     public static string MakeCulture(CultureInfo cultureInfo, RegionInfo regionInfo)
     {
       string twoLetterIsoLanguageName = cultureInfo.TwoLetterISOLanguageName;
-      string str;
+      string regionSuffix;
       // Without a region only the two-letter language is returned, e.g. "fr". Otherwise the result
       // looks like "fr-CA".
       if (regionInfo == null)
-        str = "";
+        regionSuffix = "";
       else
-        str = "-" + regionInfo.TwoLetterISORegionName;
-      return twoLetterIsoLanguageName + str;
+        regionSuffix = "-" + regionInfo.TwoLetterISORegionName;
+      return twoLetterIsoLanguageName + regionSuffix;
     }
 
     public static bool IsEnglish => CultureProps.IsLanguage("en");
@@ -179,7 +179,7 @@ namespace Common.SuiteTools
 
     public static bool IsTurkish => CultureProps.IsLanguage("tr");
 
-    public static bool IsWorld => CultureProps.IsRegion("001");
+    public static bool IsWorld => CultureProps.IsRegion(CultureProps.NeutralRegion);
 
     public static bool IsUSA => CultureProps.IsRegion("US");
 
@@ -272,14 +272,13 @@ namespace Common.SuiteTools
     /// </summary>
     public static CultureInfo GetCultureInfo(string culture)
     {
-      CultureInfo currentUiCulture = CultureProps.TryGetCurrentUICulture(culture);
-      if (currentUiCulture != null)
-        return currentUiCulture;
-      currentUiCulture = CultureProps.TryGetCurrentUICulture(CultureProps.ParseLanguage(culture));
-      if (currentUiCulture != null)
-        return currentUiCulture;
-      currentUiCulture = CultureProps.TryGetCurrentUICulture("en");
-      return currentUiCulture;
+      CultureInfo cultureInfo = CultureProps.TryGetCultureInfo(culture);
+      if (cultureInfo != null)
+        return cultureInfo;
+      cultureInfo = CultureProps.TryGetCultureInfo(CultureProps.ParseLanguage(culture));
+      if (cultureInfo != null)
+        return cultureInfo;
+      return CultureProps.TryGetCultureInfo("en");
     }
 
     private static void SetCurrentCulture(string culture)
@@ -292,14 +291,14 @@ namespace Common.SuiteTools
       if (!cultureInfo.IsNeutralCulture)
         CultureProps.m_regionInfo = new RegionInfo(CultureProps.CultureInfo.TextInfo.CultureName);
       else
-        CultureProps.m_regionInfo = (RegionInfo) null;
+        CultureProps.m_regionInfo = null;
     }
 
     /// <summary>
     /// Unknown, malformed or null names make GetCultureInfo throw. Any exception becomes null so
     /// callers can fall back.
     /// </summary>
-    private static CultureInfo TryGetCurrentUICulture(string culture)
+    private static CultureInfo TryGetCultureInfo(string culture)
     {
       try
       {
@@ -308,7 +307,7 @@ namespace Common.SuiteTools
       catch
       {
       }
-      return (CultureInfo) null;
+      return null;
     }
 
     private static bool IsEqual(string s1, string s2)

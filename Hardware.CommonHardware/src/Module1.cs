@@ -815,7 +815,7 @@ internal partial class Module1
 		return (std.cn*)h;
 	}
 
-	internal unsafe static std.co* CharPairConstruct(std.co* h, std._One_then_variadic_args_t A_0, std.cn* _Val1)
+	internal unsafe static std.co* CharPairConstruct(std.co* h, std._One_then_variadic_args_t tag, std.cn* _Val1)
 	{
 		*(int*)h = 0;
 		*(int*)((nint)h + 4) = 0;
@@ -828,17 +828,17 @@ internal partial class Module1
 	}
 
 	[SpecialName]
-	internal unsafe static std.cn* CharAllocatorConstruct(std.cn* h, std.cn* A_0)
+	internal unsafe static std.cn* CharAllocatorConstruct(std.cn* h, std.cn* other)
 	{
 		return h;
 	}
 
 	internal unsafe static void CharHolderRelease(std.cq* h)
 	{
-		uint num = *(uint*)h;
-		if (num != 0)
+		uint held = *(uint*)h;
+		if (held != 0)
 		{
-			aho((std.cm*)num);
+			aho((std.cm*)held);
 		}
 	}
 
@@ -861,10 +861,10 @@ internal partial class Module1
 
 	internal unsafe static void CharVectorAllocate(std.cm* h, uint _Newcapacity)
 	{
-		ushort* ptr = CharAllocate((std.cn*)h, _Newcapacity);
-		*(int*)h = (int)ptr;
-		*(int*)((nint)h + 4) = (int)ptr;
-		*(int*)((nint)h + 8) = (int)((int)_Newcapacity * 2 + (nint)ptr);
+		ushort* buffer = CharAllocate((std.cn*)h, _Newcapacity);
+		*(int*)h = (int)buffer;
+		*(int*)((nint)h + 4) = (int)buffer;
+		*(int*)((nint)h + 8) = (int)((int)_Newcapacity * 2 + (nint)buffer);
 	}
 
 	internal unsafe static uint CharVectorMaxSize(std.cm* h)
@@ -877,7 +877,7 @@ internal partial class Module1
 		return (std.cn*)h;
 	}
 
-	internal unsafe static uint CharAllocatorMaxSize(std.cn* A_0)
+	internal unsafe static uint CharAllocatorMaxSize(std.cn* allocator)
 	{
 		return 2147483647u;
 	}
@@ -949,19 +949,19 @@ internal partial class Module1
 		{
 			ajf();
 		}
-		uint num = _Count << 1;
+		uint byteCount = _Count << 1;
 		void* result;
-		if (num == 0)
+		if (byteCount == 0)
 		{
 			result = null;
 		}
-		else if (num >= 4096)
+		else if (byteCount >= 4096)
 		{
-			result = AllocateAligned(num);
+			result = AllocateAligned(byteCount);
 		}
 		else
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		return (ushort*)result;
 	}
@@ -1005,18 +1005,18 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void* AllocateAligned(uint _Bytes)
 	{
-		uint num = _Bytes + 35;
+		uint paddedSize = _Bytes + 35;
 		// If adding 35 wraps around the 32-bit range, the request fails through ajf instead of
 		// allocating too little.
-		if (num <= _Bytes)
+		if (paddedSize <= _Bytes)
 		{
 			ajf();
 		}
-		uint num2 = (uint)@new(num);
-		if (num2 != 0)
+		uint block = (uint)@new(paddedSize);
+		if (block != 0)
 		{
-			void* result = (void*)(num2 + 35 & 4294967264u);
-			*(int*)((nint)result - 4) = (int)num2;
+			void* result = (void*)(block + 35 & 4294967264u);
+			*(int*)((nint)result - 4) = (int)block;
 			return result;
 		}
 		// A null result from new is reported through the invalid-parameter handler.
@@ -1038,7 +1038,7 @@ internal partial class Module1
 	{
 	}
 
-	internal unsafe static std._Fake_proxy_ptr_impl* FakeProxyConstruct(std._Fake_proxy_ptr_impl* h, std._Fake_allocator* A_0, std._Container_base0* A_1)
+	internal unsafe static std._Fake_proxy_ptr_impl* FakeProxyConstruct(std._Fake_proxy_ptr_impl* h, std._Fake_allocator* allocator, std._Container_base0* container)
 	{
 		return h;
 	}
@@ -1089,7 +1089,7 @@ internal partial class Module1
 		return (std.dl*)h;
 	}
 
-	internal unsafe static void ByteVectorOrphanRange(std.dd* h, byte* A_0, byte* A_1)
+	internal unsafe static void ByteVectorOrphanRange(std.dd* h, byte* first, byte* last)
 	{
 	}
 
@@ -1127,18 +1127,18 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static uint ByteVectorCalculateGrowth(std.dd* h, uint _Newsize)
 	{
-		uint num = (uint)(*(int*)((nint)h + 8) - *(int*)h);
-		uint num2 = ByteVectorMaxSize(h);
-		uint num3 = num >> 1;
-		if (num > num2 - num3)
+		uint capacity = (uint)(*(int*)((nint)h + 8) - *(int*)h);
+		uint maxSize = ByteVectorMaxSize(h);
+		uint half = capacity >> 1;
+		if (capacity > maxSize - half)
 		{
-			return num2;
+			return maxSize;
 		}
-		uint num4 = num3 + num;
+		uint grown = half + capacity;
 		uint result;
-		if (num4 >= _Newsize)
+		if (grown >= _Newsize)
 		{
-			result = num4;
+			result = grown;
 		}
 		else
 		{
@@ -1162,7 +1162,7 @@ internal partial class Module1
 		return (uint)(*(int*)((nint)h + 8) - *(int*)h);
 	}
 
-	internal unsafe static uint ByteAllocatorMaxSize(std.dl* A_0)
+	internal unsafe static uint ByteAllocatorMaxSize(std.dl* allocator)
 	{
 		return uint.MaxValue;
 	}
@@ -1226,9 +1226,9 @@ internal partial class Module1
 
 	internal unsafe static byte* ByteCopyMemmove(byte* _First, byte* _Last, byte* _Dest)
 	{
-		uint num = (uint)(int)((nint)_Last - (nint)_First);
-		memmove((void*)_Dest, (void*)_First, num);
-		return (byte*)((int)num + (nint)_Dest);
+		uint byteCount = (uint)(int)((nint)_Last - (nint)_First);
+		memmove((void*)_Dest, (void*)_First, byteCount);
+		return (byte*)((int)byteCount + (nint)_Dest);
 	}
 
 	internal static uint ByteCount(uint _Count)
@@ -1241,7 +1241,7 @@ internal partial class Module1
 		return _Arg;
 	}
 
-	internal unsafe static void ByteConstruct(std.dl* A_0, byte* _Ptr, byte* h)
+	internal unsafe static void ByteConstruct(std.dl* allocator, byte* _Ptr, byte* h)
 	{
 		*(byte*)_Ptr = *(byte*)h;
 	}
@@ -1286,15 +1286,15 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static CProductDataV3.CBoxFreqCal* BoxFreqCalConstruct(CProductDataV3.CBoxFreqCal* h)
 	{
-		uint num = 145u;
-		void* ptr = (void*)((nint)h + 10);
+		uint remaining = 145u;
+		void* point = (void*)((nint)h + 10);
 		do
 		{
-			num--;
-			CalPointConstruct((CCalPoint*)ptr);
-			ptr = (void*)((nint)ptr + 4);
+			remaining--;
+			CalPointConstruct((CCalPoint*)point);
+			point = (void*)((nint)point + 4);
 		}
-		while (num > 0);
+		while (remaining > 0);
 		return h;
 	}
 
@@ -1303,15 +1303,15 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static CProductDataV3.CBoxLevelCal* BoxLevelCalConstruct(CProductDataV3.CBoxLevelCal* h)
 	{
-		uint num = 52u;
-		void* ptr = (void*)((nint)h + 10);
+		uint remaining = 52u;
+		void* point = (void*)((nint)h + 10);
 		do
 		{
-			num--;
-			CalPointConstruct((CCalPoint*)ptr);
-			ptr = (void*)((nint)ptr + 4);
+			remaining--;
+			CalPointConstruct((CCalPoint*)point);
+			point = (void*)((nint)point + 4);
 		}
-		while (num > 0);
+		while (remaining > 0);
 		return h;
 	}
 
@@ -1321,31 +1321,31 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void ConvertBoxCal(CProductDataV3.CBoxCalBase* Data3, fm.CBoxCalBase* Data)
 	{
-		CProductDataV3.CBoxCalBase* ptr;
-		fm.CBoxCalBase* ptr2;
-		int num;
-		short num2 = *(short*)((nint)Data3 + 8);
-		if (num2 >= 0 && num2 <= 145)
+		CProductDataV3.CBoxCalBase* source;
+		fm.CBoxCalBase* target;
+		int index;
+		short pointCount = *(short*)((nint)Data3 + 8);
+		if (pointCount >= 0 && pointCount <= 145)
 		{
 			*(double*)Data = *(double*)Data3;
 			*(short*)((nint)Data + 8) = *(short*)((nint)Data3 + 8);
 			*(short*)((nint)Data + 10) = *(short*)((nint)Data3 + 10);
 			*(short*)((nint)Data + 12) = *(short*)(*(short*)((nint)Data3 + 8) * 4 + (nint)Data3 + 6);
-			num = 0;
+			index = 0;
 			if (0 < *(short*)((nint)Data3 + 8))
 			{
-				ptr2 = (fm.CBoxCalBase*)((nint)Data + 14);
+				target = (fm.CBoxCalBase*)((nint)Data + 14);
 				// The source points are 4 bytes apart starting at offset 12. Only their first
 				// short is copied, into packed 2-byte slots starting at offset 14 of the target.
-				ptr = (CProductDataV3.CBoxCalBase*)((nint)Data3 + 12);
+				source = (CProductDataV3.CBoxCalBase*)((nint)Data3 + 12);
 				do
 				{
-					*(short*)ptr2 = *(short*)ptr;
-					num++;
-					ptr = (CProductDataV3.CBoxCalBase*)((nint)ptr + 4);
-					ptr2 = (fm.CBoxCalBase*)((nint)ptr2 + 2);
+					*(short*)target = *(short*)source;
+					index++;
+					source = (CProductDataV3.CBoxCalBase*)((nint)source + 4);
+					target = (fm.CBoxCalBase*)((nint)target + 2);
 				}
-				while (num < *(short*)((nint)Data3 + 8));
+				while (index < *(short*)((nint)Data3 + 8));
 			}
 		}
 	}
@@ -1378,15 +1378,15 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void RaiseDeviceChange(Hardware.CommonHardware.CModeSwitchEx* h, [MarshalAs(UnmanagedType.U1)] bool addedOrRemoved)
 	{
-		Hardware.CommonHardware.CModeSwitchEx* ptr = (Hardware.CommonHardware.CModeSwitchEx*)((nint)h + 152);
-		if (GetChangeHandler((fz*)ptr) != null)
+		Hardware.CommonHardware.CModeSwitchEx* changeHandlerSlot = (Hardware.CommonHardware.CModeSwitchEx*)((nint)h + 152);
+		if (GetChangeHandler((fz*)changeHandlerSlot) != null)
 		{
 			// The dispatcher handle sits at offset 148 of the object, the change handler at 152
 			// and the error handler at 156. These offsets must match the native layout.
 			Dispatcher dispatcher = GetDispatcher((fx*)((nint)h + 148));
 			object[] args = new object[1];
 			args[0] = addedOrRemoved;
-			Hardware.CommonHardware.DeviceChangeDelegate method = GetChangeHandler((fz*)ptr);
+			Hardware.CommonHardware.DeviceChangeDelegate method = GetChangeHandler((fz*)changeHandlerSlot);
 			dispatcher.BeginInvoke(method, args);
 		}
 	}
@@ -1397,14 +1397,14 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void RaiseDeviceError(Hardware.CommonHardware.CModeSwitchEx* h, uint code)
 	{
-		Hardware.CommonHardware.CModeSwitchEx* ptr = (Hardware.CommonHardware.CModeSwitchEx*)((nint)h + 156);
-		if (GetErrorHandler((fy*)ptr) != null)
+		Hardware.CommonHardware.CModeSwitchEx* errorHandlerSlot = (Hardware.CommonHardware.CModeSwitchEx*)((nint)h + 156);
+		if (GetErrorHandler((fy*)errorHandlerSlot) != null)
 		{
 			Dispatcher dispatcher = GetDispatcher((fx*)((nint)h + 148));
 			object[] args = new object[2];
 			args[0] = code;
 			args[1] = null;
-			Hardware.CommonHardware.DeviceErrorDelegate method = GetErrorHandler((fy*)ptr);
+			Hardware.CommonHardware.DeviceErrorDelegate method = GetErrorHandler((fy*)errorHandlerSlot);
 			dispatcher.BeginInvoke(method, args);
 		}
 	}
@@ -1416,18 +1416,18 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static Dispatcher GetDispatcher(fx* h)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		return (Dispatcher)gCHandle.Target;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		return (Dispatcher)handle.Target;
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
 	internal unsafe static fx* SetDispatcher(fx* h, Dispatcher t)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		gCHandle.Target = t;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		handle.Target = t;
 		return h;
 	}
 
@@ -1437,26 +1437,26 @@ internal partial class Module1
 	{
 		// The handle is allocated empty. SetDispatcher fills in its Target later, so this must run
 		// before any Get or Set call.
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)h = (int)intPtr.ToPointer();
+		IntPtr handlePointer = (IntPtr)GCHandle.Alloc(null);
+		*(int*)h = (int)handlePointer.ToPointer();
 		return h;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static Hardware.CommonHardware.DeviceErrorDelegate GetErrorHandler(fy* h)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		return (Hardware.CommonHardware.DeviceErrorDelegate)gCHandle.Target;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		return (Hardware.CommonHardware.DeviceErrorDelegate)handle.Target;
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal unsafe static fy* SetErrorHandler(fy* h, Hardware.CommonHardware.DeviceErrorDelegate t)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		gCHandle.Target = t;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		handle.Target = t;
 		return h;
 	}
 
@@ -1464,9 +1464,9 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void ErrorHandlerRelease(fy* h)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		gCHandle.Free();
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		handle.Free();
 		*(int*)h = 0;
 	}
 
@@ -1475,26 +1475,26 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static fy* ErrorHandlerConstruct(fy* h, Hardware.CommonHardware.DeviceErrorDelegate t)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
-		*(int*)h = (int)intPtr.ToPointer();
+		IntPtr handlePointer = (IntPtr)GCHandle.Alloc(t);
+		*(int*)h = (int)handlePointer.ToPointer();
 		return h;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static Hardware.CommonHardware.DeviceChangeDelegate GetChangeHandler(fz* h)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		return (Hardware.CommonHardware.DeviceChangeDelegate)gCHandle.Target;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		return (Hardware.CommonHardware.DeviceChangeDelegate)handle.Target;
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
 	internal unsafe static fz* SetChangeHandler(fz* h, Hardware.CommonHardware.DeviceChangeDelegate t)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		gCHandle.Target = t;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		handle.Target = t;
 		return h;
 	}
 
@@ -1502,16 +1502,16 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void ChangeHandlerRelease(fz* h)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		gCHandle.Free();
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		handle.Free();
 		*(int*)h = 0;
 	}
 
 	internal unsafe static fz* ChangeHandlerConstruct(fz* h, Hardware.CommonHardware.DeviceChangeDelegate t)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
-		*(int*)h = (int)intPtr.ToPointer();
+		IntPtr handlePointer = (IntPtr)GCHandle.Alloc(t);
+		*(int*)h = (int)handlePointer.ToPointer();
 		return h;
 	}
 
@@ -1621,12 +1621,12 @@ internal partial class Module1
         }
         // All enum values are scanned, so several modules that share one piece of hardware are all
         // denied. An enum with no match changes nothing.
-        foreach (object obj in Enum.GetValues(typeof(Common.Interfaces.Enums.ModuleId)))
+        foreach (object value in Enum.GetValues(typeof(Common.Interfaces.Enums.ModuleId)))
         {
-            Common.Interfaces.Enums.ModuleId moduleId2 = (Common.Interfaces.Enums.ModuleId)obj;
-            if (moduleId2.HardwareNeeded() == moduleId)
+            Common.Interfaces.Enums.ModuleId dependentModule = (Common.Interfaces.Enums.ModuleId)value;
+            if (dependentModule.HardwareNeeded() == moduleId)
             {
-                fc.Deny(moduleId2);
+                fc.Deny(dependentModule);
             }
         }
     }
@@ -1731,26 +1731,26 @@ internal partial class Module1
 		return _Ptr;
 	}
 
-	internal unsafe static void StringDestroy(std.gw* A_0, ATL.ch* _Ptr)
+	internal unsafe static void StringDestroy(std.gw* allocator, ATL.ch* _Ptr)
 	{
 		StringRelease(_Ptr);
 	}
 
 	/// <summary>
-	/// The string is always released. The 4-byte block itself is freed only when bit 0 of A_0 is
+	/// The string is always released. The 4-byte block itself is freed only when bit 0 of flags is
 	/// set.
 	/// </summary>
-	internal unsafe static void* StringScalarDelete(ATL.ch* h, uint A_0)
+	internal unsafe static void* StringScalarDelete(ATL.ch* h, uint flags)
 	{
 		StringRelease(h);
-		if ((A_0 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(h, 4u);
 		}
 		return h;
 	}
 
-	internal unsafe static void ContainerBaseSwap(std._Container_base0* h, std._Container_base0* A_0)
+	internal unsafe static void ContainerBaseSwap(std._Container_base0* h, std._Container_base0* other)
 	{
 	}
 
@@ -1780,7 +1780,7 @@ internal partial class Module1
 		return (char*)(*(int*)h);
 	}
 
-	internal unsafe static void* @new(uint A_0, void* _Where, e.__clr_placement_new_t A_2)
+	internal unsafe static void* @new(uint size, void* _Where, e.__clr_placement_new_t tag)
 	{
 		return _Where;
 	}
@@ -1791,39 +1791,39 @@ internal partial class Module1
 	/// </summary>
 	internal static int HRESULT_FROM_WIN32(uint x)
 	{
-		uint num;
+		uint hresult;
 		if ((int)x <= 0)
 		{
-			num = x;
+			hresult = x;
 		}
 		else
 		{
-			num = (x & 65535U) | 2147942400u;
+			hresult = (x & 65535U) | 2147942400u;
 		}
-		return (int)num;
+		return (int)hresult;
 	}
 
 	internal unsafe static int MultiplyUInt(uint* piResult, uint iLeft, uint iRight)
 	{
 		// The product is computed in 64 bits. Anything above uint.MaxValue returns the overflow
 		// error code and leaves *piResult unchanged.
-		ulong num = (ulong)iLeft * (ulong)iRight;
-		if (num > (ulong)uint.MaxValue)
+		ulong product = (ulong)iLeft * (ulong)iRight;
+		if (product > (ulong)uint.MaxValue)
 		{
 			return -2147024362;
 		}
-		*piResult = (uint)num;
+		*piResult = (uint)product;
 		return 0;
 	}
 
 	internal unsafe static int MultiplySize(uint* piResult, uint iLeft, uint iRight)
 	{
-		ulong num = (ulong)iLeft * (ulong)iRight;
-		if (num > (ulong)uint.MaxValue)
+		ulong product = (ulong)iLeft * (ulong)iRight;
+		if (product > (ulong)uint.MaxValue)
 		{
 			return -2147024362;
 		}
-		*piResult = (uint)num;
+		*piResult = (uint)product;
 		return 0;
 	}
 
@@ -1954,16 +1954,16 @@ internal partial class Module1
 		if (InitializeCriticalSectionEx((_RTL_CRITICAL_SECTION*)h, 0u, 0u) == 0)
 		{
 			uint lastError = GetLastError();
-			uint num;
+			uint hresult;
 			if ((int)lastError <= 0)
 			{
-				num = lastError;
+				hresult = lastError;
 			}
 			else
 			{
-				num = (lastError & 65535U) | 2147942400u;
+				hresult = (lastError & 65535U) | 2147942400u;
 			}
-			result = (int)num;
+			result = (int)hresult;
 		}
 		return result;
 	}
@@ -2003,9 +2003,9 @@ internal partial class Module1
 	{
 		// A null source copies to null without error. A non-null source that fails to copy throws
 		// out of memory.
-		char* intPtr = BstrCopy(src);
-		*(int*)h = (int)intPtr;
-		if (*(int*)src != 0 && intPtr == null)
+		char* copy = BstrCopy(src);
+		*(int*)h = (int)copy;
+		if (*(int*)src != 0 && copy == null)
 		{
 			AtlThrow(-2147024882);
 		}
@@ -2014,14 +2014,14 @@ internal partial class Module1
 
 	internal unsafe static char* BstrCopy(ATL.CComBSTR* h)
 	{
-		uint num = (uint)(*(int*)h);
-		if (num == 0)
+		uint bstr = (uint)(*(int*)h);
+		if (bstr == 0)
 		{
 			return null;
 		}
 		// The copy preserves the byte length, so embedded nulls and odd byte counts survive.
-		uint num2 = SysStringByteLen((char*)num);
-		return SysAllocStringByteLen((sbyte*)(*(int*)h), num2);
+		uint byteLength = SysStringByteLen((char*)bstr);
+		return SysAllocStringByteLen((sbyte*)(*(int*)h), byteLength);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -2105,9 +2105,9 @@ internal partial class Module1
 	[SpecialName]
 	internal unsafe static ATL.CHandle* HandleMove(ATL.CHandle* n, ATL.CHandle* h)
 	{
-		void* num = (void*)(*(int*)h);
+		void* handle = (void*)(*(int*)h);
 		*(int*)h = 0;
-		*(int*)n = (int)num;
+		*(int*)n = (int)handle;
 		return n;
 	}
 
@@ -2119,9 +2119,9 @@ internal partial class Module1
 	internal unsafe static void* HandleDetach(ATL.CHandle* h)
 	{
 		// Returns the handle and clears it, so the object no longer owns it.
-		int num = *(int*)h;
+		int handle = *(int*)h;
 		*(int*)h = 0;
-		return (void*)num;
+		return (void*)handle;
 	}
 
 	internal unsafe static ATL.CAtlReleaseManagedClassFactories* ReleaseFactoriesConstruct(ATL.CAtlReleaseManagedClassFactories* h)
@@ -2140,24 +2140,24 @@ internal partial class Module1
 		// Takes the key handle, access mask and transaction pointer, and zeroes the source so only
 		// one owner closes the key.
 		uint samDesired = (uint)(*(int*)((nint)key + 4));
-		ATL.CAtlTransactionManager* ptr2 = (ATL.CAtlTransactionManager*)(*(int*)((nint)key + 8));
-		HKEY__* num = (HKEY__*)(*(int*)key);
+		ATL.CAtlTransactionManager* transactionManager = (ATL.CAtlTransactionManager*)(*(int*)((nint)key + 8));
+		HKEY__* hKey = (HKEY__*)(*(int*)key);
 		*(int*)key = 0;
 		*(int*)((nint)key + 4) = 0;
 		*(int*)((nint)key + 8) = 0;
-		*(int*)h = (int)num;
+		*(int*)h = (int)hKey;
 		*(int*)((nint)h + 4) = (int)samDesired;
-		*(int*)((nint)h + 8) = (int)ptr2;
+		*(int*)((nint)h + 8) = (int)transactionManager;
 		return h;
 	}
 
 	internal unsafe static HKEY__* RegKeyDetach(ATL.CRegKey* h)
 	{
-		int num = *(int*)h;
+		int hKey = *(int*)h;
 		*(int*)h = 0;
 		*(int*)((nint)h + 4) = 0;
 		*(int*)((nint)h + 8) = 0;
-		return (HKEY__*)num;
+		return (HKEY__*)hKey;
 	}
 
 	internal unsafe static void RegKeyAttach(ATL.CRegKey* h, HKEY__* hKey)
@@ -2235,7 +2235,7 @@ internal partial class Module1
 	}
 
 	[SpecialName]
-	internal unsafe static std.lg* LockCopy(std.lg* h, std.lg* A_0)
+	internal unsafe static std.lg* LockCopy(std.lg* h, std.lg* other)
 	{
 		return h;
 	}
@@ -2255,10 +2255,10 @@ internal partial class Module1
 	internal unsafe static void ShortArrayRemoveAll(ATL.mm* h)
 	{
 		// Frees the buffer only if one exists, and always resets count and capacity to zero.
-		uint num = (uint)(*(int*)h);
-		if (num != 0)
+		uint buffer = (uint)(*(int*)h);
+		if (buffer != 0)
 		{
-			free((void*)num);
+			free((void*)buffer);
 			*(int*)h = 0;
 		}
 		*(int*)((nint)h + 4) = 0;
@@ -2347,15 +2347,13 @@ internal partial class Module1
 	{
 		// Builds the managed Guid field by field from the native 16-byte layout: 4 + 2 + 2 bytes,
 		// then 8 single bytes.
-		Guid result = new Guid((uint)(*(int*)guid), *(ushort*)((nint)guid + 4), *(ushort*)((nint)guid + 6), *(byte*)((nint)guid + 8), *(byte*)((nint)guid + 9), *(byte*)((nint)guid + 10), *(byte*)((nint)guid + 11), *(byte*)((nint)guid + 12), *(byte*)((nint)guid + 13), *(byte*)((nint)guid + 14), *(byte*)((nint)guid + 15));
-		return result;
+		return new Guid((uint)(*(int*)guid), *(ushort*)((nint)guid + 4), *(ushort*)((nint)guid + 6), *(byte*)((nint)guid + 8), *(byte*)((nint)guid + 9), *(byte*)((nint)guid + 10), *(byte*)((nint)guid + 11), *(byte*)((nint)guid + 12), *(byte*)((nint)guid + 13), *(byte*)((nint)guid + 14), *(byte*)((nint)guid + 15));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool __scrt_is_safe_for_managed_code()
 	{
-		uint num = __scrt_native_dllmain_reason;
-		switch (num)
+		switch (__scrt_native_dllmain_reason)
 		{
 		case 0u:
 		case 1u:
@@ -2367,7 +2365,7 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static int DefaultDomainCallback(void* cookie)
 	{
-		GC.KeepAlive((object)int.MaxValue);
+		GC.KeepAlive(int.MaxValue);
 		return 0;
 	}
 
@@ -2464,15 +2462,15 @@ internal partial class Module1
 	[SecurityCritical]
 	[PrePrepareMethod]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal static void DomainUnload(object A_0, EventArgs A_1)
+	internal static void DomainUnload(object sender, EventArgs e)
 	{
 		if (moduleInitialized != 0 && Interlocked.Exchange(ref domainUnloadStarted, 1) == 0)
 		{
 			// The native shutdown in auu runs only for the last reference, when agj drops to zero.
 			// The app-domain callbacks always run.
-			bool flag = Interlocked.Decrement(ref agj) == 0;
+			bool lastReference = Interlocked.Decrement(ref agj) == 0;
 			RunAppExitCallbacks();
-			if (flag)
+			if (lastReference)
 			{
 				auu();
 			}
@@ -2486,9 +2484,9 @@ internal partial class Module1
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref agj) == 0;
+			bool lastReference = Interlocked.Decrement(ref agj) == 0;
 			RunAppExitCallbacks();
-			if (flag)
+			if (lastReference)
 			{
 				auu();
 			}
@@ -2521,7 +2519,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void LanguageSupportInitialize(CrtImplementationDetails.LanguageSupport* h)
 	{
-		bool flag = false;
+		bool referenceTaken = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
@@ -2535,13 +2533,13 @@ internal partial class Module1
 			finally
 			{
 				Interlocked.Increment(ref agj);
-				flag = true;
+				referenceTaken = true;
 			}
 			aur(h);
 		}
 		catch (Exception e)
 		{
-			if (flag)
+			if (referenceTaken)
 			{
 				Cleanup(h, e);
 			}
@@ -2550,7 +2548,7 @@ internal partial class Module1
 		}
 		catch
 		{
-			if (flag)
+			if (referenceTaken)
 			{
 				Cleanup(h, null);
 			}
@@ -2561,18 +2559,18 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static string GetErrorMessage(uf* h)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		return (string)gCHandle.Target;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		return (string)handle.Target;
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal unsafe static uf* SetErrorMessage(uf* h, string t)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		gCHandle.Target = t;
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		handle.Target = t;
 		return h;
 	}
 
@@ -2580,9 +2578,9 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void ErrorMessageRelease(uf* h)
 	{
-		nint num = new IntPtr(*(int*)h);
-		GCHandle gCHandle = (GCHandle)num;
-		gCHandle.Free();
+		nint handleValue = new IntPtr(*(int*)h);
+		GCHandle handle = (GCHandle)handleValue;
+		handle.Free();
 		*(int*)h = 0;
 	}
 
@@ -2590,8 +2588,8 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static uf* ErrorMessageConstruct(uf* h)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)h = (int)intPtr.ToPointer();
+		IntPtr handlePointer = (IntPtr)GCHandle.Alloc(null);
+		*(int*)h = (int)handlePointer.ToPointer();
 		return h;
 	}
 
@@ -2606,8 +2604,8 @@ internal partial class Module1
 			return 0;
 		}
 		*(int*)__current_exception() = (int)record;
-		int num = *(int*)((nint)pExPtrs + 4);
-		*(int*)__current_exception_context() = num;
+		int contextRecord = *(int*)((nint)pExPtrs + 4);
+		*(int*)__current_exception_context() = contextRecord;
 		terminate();
 		return 0;
 	}
@@ -2625,8 +2623,8 @@ internal partial class Module1
 	{
 		if (lockHandle != null)
 		{
-			nint num = new IntPtr(lockHandle);
-			return (ValueType)GCHandle.FromIntPtr(num);
+			nint handlePointer = new IntPtr(lockHandle);
+			return (ValueType)GCHandle.FromIntPtr(handlePointer);
 		}
 		return null;
 	}
@@ -2752,74 +2750,74 @@ internal partial class Module1
 				{
 					// The stored begin and end pointers are kept encoded. They must be decoded
 					// before any arithmetic and encoded again before being written back.
-					delegate*<void>* ptr = (delegate*<void>*)DecodePointer(*__ponexitbegin_e);
-					delegate*<void>* ptr2 = (delegate*<void>*)DecodePointer(*__ponexitend_e);
-					int num = (int)((nint)ptr2 - (nint)ptr);
+					delegate*<void>* begin = (delegate*<void>*)DecodePointer(*__ponexitbegin_e);
+					delegate*<void>* end = (delegate*<void>*)DecodePointer(*__ponexitend_e);
+					int usedBytes = (int)((nint)end - (nint)begin);
 					// The list is full when the number of stored entries (byte distance / 4)
 					// reaches the capacity minus one. For example, with capacity 32 and 31 entries
 					// stored, this branch grows the list.
-					if (*__pexit_list_size - 1 < (uint)num >> 2)
+					if (*__pexit_list_size - 1 < (uint)usedBytes >> 2)
 					{
 						try
 						{
 							// The new byte size is the old byte size plus at most 2048 more bytes.
 							// For example, 32 entries gives 128 + 128 = 256 bytes, and 1000
 							// entries gives 4000 + 2048 = 6048 bytes.
-							uint num2 = *__pexit_list_size * 4;
-							int num3;
-							if (num2 >= 2048)
+							uint byteSize = *__pexit_list_size * 4;
+							int growth;
+							if (byteSize >= 2048)
 							{
-								num3 = 2048;
+								growth = 2048;
 							}
 							else
 							{
-								num3 = (int)num2;
+								growth = (int)byteSize;
 							}
-							uint num4 = (uint)num3;
-							IntPtr intPtr = new IntPtr((int)(num2 + num4));
-							IntPtr intPtr2 = new IntPtr((void*)ptr);
-							IntPtr intPtr3 = Marshal.ReAllocHGlobal(intPtr2, intPtr);
+							uint addedBytes = (uint)growth;
+							IntPtr newSize = new IntPtr((int)(byteSize + addedBytes));
+							IntPtr oldBlock = new IntPtr((void*)begin);
+							IntPtr movedBlock = Marshal.ReAllocHGlobal(oldBlock, newSize);
 							// The end pointer is rebuilt from the saved byte offset, because
 							// ReAllocHGlobal may move the block.
-							ptr2 = (delegate*<void>*)((nint)intPtr3.ToPointer() + num);
-							ptr = (delegate*<void>*)intPtr3.ToPointer();
-							uint num7;
+							end = (delegate*<void>*)((nint)movedBlock.ToPointer() + usedBytes);
+							begin = (delegate*<void>*)movedBlock.ToPointer();
+							uint addedEntries;
 							// The capacity grows by the same rule as the byte size, by min(size,
 							// 512) entries. This keeps the count in step with the bytes just
 							// allocated.
-							uint num6 = *__pexit_list_size;
-							if (512 >= num6)
+							uint entries = *__pexit_list_size;
+							if (512 >= entries)
 							{
-								num7 = num6;
+								addedEntries = entries;
 							}
 							else
 							{
-								num7 = 512u;
+								addedEntries = 512u;
 							}
-							*__pexit_list_size = num6 + num7;
+							*__pexit_list_size = entries + addedEntries;
 						}
 						catch (OutOfMemoryException)
 						{
 							// As a fallback after an out-of-memory failure, the list grows by just
 							// 4 entries.
-							IntPtr intPtr4 = new IntPtr((int)(*__pexit_list_size * 4 + 16));
-							IntPtr intPtr5 = new IntPtr((void*)ptr);
-							IntPtr intPtr6 = Marshal.ReAllocHGlobal(intPtr5, intPtr4);
+							IntPtr newSize = new IntPtr((int)(*__pexit_list_size * 4 + 16));
+							IntPtr oldBlock = new IntPtr((void*)begin);
+							IntPtr movedBlock = Marshal.ReAllocHGlobal(oldBlock, newSize);
 							// The end pointer is shifted by the distance the block moved, so it
 							// still points just past the last stored entry.
-							ptr2 = (delegate*<void>*)((nint)intPtr6.ToPointer() - (nint)ptr + (nint)ptr2);
-							ptr = (delegate*<void>*)intPtr6.ToPointer();
+							end = (delegate*<void>*)((nint)movedBlock.ToPointer() - (nint)begin + (nint)end);
+							begin = (delegate*<void>*)movedBlock.ToPointer();
 							*__pexit_list_size += 4;
 						}
 					}
-					*ptr2 = func;
-					ptr2 = (delegate*<void>*)((nint)ptr2 + 4);
+					*end = func;
+					end = (delegate*<void>*)((nint)end + 4);
 					// This records success only after the entry is written. If growth throws
 					// out-of-memory, the inner catch swallows it, added stays null, and the method
 					// returns -1.
 					added = func;
-					*__ponexitbegin_e = (delegate*<void>*)EncodePointer(ptr);
-					*__ponexitend_e = (delegate*<void>*)EncodePointer(ptr2);
+					*__ponexitbegin_e = (delegate*<void>*)EncodePointer(begin);
+					*__ponexitend_e = (delegate*<void>*)EncodePointer(end);
 				}
 				catch (OutOfMemoryException)
 				{
@@ -2847,10 +2845,10 @@ internal partial class Module1
 		int result = 0;
 		if (InitializeLock() == expected)
 		{
-			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			agz = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
-			ahd = agz;
-			aha = 32u;
+			IntPtr list = Marshal.AllocHGlobal(128);
+			__onexitbegin_m = (delegate*<void>*)EncodePointer(list.ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size_m = 32u;
 			result = 1;
 		}
 		return result;
@@ -2863,8 +2861,8 @@ internal partial class Module1
 		bool expected = true;
 		if (InitializeLock() == expected)
 		{
-			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
+			IntPtr list = Marshal.AllocHGlobal(128);
+			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer(list.ToPointer());
 			__onexitend_app_domain = __onexitbegin_app_domain;
 			__exit_list_size_app_domain = 32u;
 		}

@@ -188,19 +188,19 @@ namespace Modules.HitModule.ViewModels
     #region AudDataSet
     public IDataSet AudDataSet => m_audTestViewModel.DataSet;
 
-    private void OnAudDataSetPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+    private void OnAudDataSetPropertyChanged(object sender, PropertyChangedEventArgs args)
     {
-      if (agrs.PropertyName == nameof(SimpleAudTestViewModel.DataSet))
+      if (args.PropertyName == nameof(SimpleAudTestViewModel.DataSet))
         OnPropertyChanged(nameof(AudDataSet));
     }
     #endregion
 
     #region Commands
 
-    private void OnAccessManagerPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+    private void OnAccessManagerPropertyChanged(object sender, PropertyChangedEventArgs args)
     {
-      if (agrs.PropertyName == nameof(IAccessManager.CurrentAccessLevel) ||
-          agrs.PropertyName == nameof(IAccessManager.HighestAccessLevel))
+      if (args.PropertyName == nameof(IAccessManager.CurrentAccessLevel) ||
+          args.PropertyName == nameof(IAccessManager.HighestAccessLevel))
       {
         OnPropertyChanged(nameof(CanCalibrate));
         OnPropertyChanged(nameof(CanLoadCalibration));
@@ -369,7 +369,7 @@ namespace Modules.HitModule.ViewModels
     /// The active ear picks one of the two per-ear slots, so Earside.Index() must map a single ear
     /// to 0 or 1.
     /// </summary>
-    public HearingAidInfo HearingAidInfo => m_hearingAidInfo[(int)Earside.Index()];
+    public HearingAidInfo HearingAidInfo => m_hearingAidInfo[Earside.Index()];
     public HearingAidManager HearingAidManager => m_hearingAidManager;
     public HearingAidSettings SelectedHearingAid => m_hearingAidViewModel.SelectedHearingAid;
     public HearingAidViewModel HearingAidViewModel => m_hearingAidViewModel;

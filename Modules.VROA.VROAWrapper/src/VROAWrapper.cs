@@ -85,16 +85,16 @@ public partial class VROAWrapper : IDisposable
 	}
 
 	[SpecialName]
-	protected virtual int raise_VROAEvent(VROAEventType value0, int value1)
+	protected virtual int raise_VROAEvent(VROAEventType e, int param)
 	{
 		// Reading the field once into a local means a handler removed on another thread between
 		// the null check and the call cannot make the call hit null.
-		VROAEventDelegate vROAEventDelegate = vroaEventHandlers;
-		if (vROAEventDelegate != null)
+		VROAEventDelegate handlers = vroaEventHandlers;
+		if (handlers != null)
 		{
 			// With several handlers only the last one's return value comes back; with none the
 			// result is 0.
-			int result = vROAEventDelegate(value0, value1);
+			int result = handlers(e, param);
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -119,12 +119,12 @@ public partial class VROAWrapper : IDisposable
 	}
 
 	[SpecialName]
-	protected virtual void raise_VROAPresentStimulus(VROAStimulusType value0, int value1, int value2, int value3, int value4)
+	protected virtual void raise_VROAPresentStimulus(VROAStimulusType stimulusType, int ear, int frequency, int level, int msDuration)
 	{
-		VROAPresentStimulusDelegate vROAPresentStimulusDelegate = presentStimulusHandlers;
-		if (vROAPresentStimulusDelegate != null)
+		VROAPresentStimulusDelegate handlers = presentStimulusHandlers;
+		if (handlers != null)
 		{
-			vROAPresentStimulusDelegate(value0, value1, value2, value3, value4);
+			handlers(stimulusType, ear, frequency, level, msDuration);
 		}
 	}
 
@@ -145,12 +145,12 @@ public partial class VROAWrapper : IDisposable
 	}
 
 	[SpecialName]
-	protected virtual void raise_VROAPresentReward(int value0, int value1)
+	protected virtual void raise_VROAPresentReward(int rewardId, int msDuration)
 	{
-		VROAPresentRewardDelegate vROAPresentRewardDelegate = presentRewardHandlers;
-		if (vROAPresentRewardDelegate != null)
+		VROAPresentRewardDelegate handlers = presentRewardHandlers;
+		if (handlers != null)
 		{
-			vROAPresentRewardDelegate(value0, value1);
+			handlers(rewardId, msDuration);
 		}
 	}
 
@@ -171,12 +171,12 @@ public partial class VROAWrapper : IDisposable
 	}
 
 	[SpecialName]
-	protected virtual void raise_VROAPresentReward2Monitors(int value0, int value1, int value2)
+	protected virtual void raise_VROAPresentReward2Monitors(int rewardId, int msDuration, int nFlag)
 	{
-		VROAPresentReward2MonitorsDelegate vROAPresentReward2MonitorsDelegate = presentReward2MonitorsHandlers;
-		if (vROAPresentReward2MonitorsDelegate != null)
+		VROAPresentReward2MonitorsDelegate handlers = presentReward2MonitorsHandlers;
+		if (handlers != null)
 		{
-			vROAPresentReward2MonitorsDelegate(value0, value1, value2);
+			handlers(rewardId, msDuration, nFlag);
 		}
 	}
 
@@ -197,12 +197,12 @@ public partial class VROAWrapper : IDisposable
 	}
 
 	[SpecialName]
-	protected virtual void raise_VROASaveResults(int[] value0, int[] value1, string value2)
+	protected virtual void raise_VROASaveResults(int[] leftThresholds, int[] rightThresholds, string log)
 	{
-		VROASaveResultsDelegate vROASaveResultsDelegate = saveResultsHandlers;
-		if (vROASaveResultsDelegate != null)
+		VROASaveResultsDelegate handlers = saveResultsHandlers;
+		if (handlers != null)
 		{
-			vROASaveResultsDelegate(value0, value1, value2);
+			handlers(leftThresholds, rightThresholds, log);
 		}
 	}
 
@@ -214,8 +214,7 @@ public partial class VROAWrapper : IDisposable
 		// demands.
 		m_maxLevels = (int*)NativeMethods.AllocateBuffer(32u);
 		m_testFrequencies = (int*)NativeMethods.AllocateBuffer(64u);
-		int[] frequencies = new int[8] { 250, 500, 1000, 1500, 2000, 3000, 4000, 8000 };
-		m_frequencies = frequencies;
+		m_frequencies = new int[8] { 250, 500, 1000, 1500, 2000, 3000, 4000, 8000 };
 	}
 
 	public bool IsOpen
@@ -275,13 +274,13 @@ public partial class VROAWrapper : IDisposable
 			// buffer unchanged.
 			if (value != null && value.Length == 8)
 			{
-				int num = 0;
+				int index = 0;
 				do
 				{
-					m_maxLevels[num] = value[num];
-					num++;
+					m_maxLevels[index] = value[index];
+					index++;
 				}
-				while (num < value.Length);
+				while (index < value.Length);
 				return;
 			}
 			throw new Exception("Invalid Maximium Test Levels");
@@ -295,13 +294,13 @@ public partial class VROAWrapper : IDisposable
 			// Exactly 16 flags are required; each is stored as 1 or 0 in the native int buffer.
 			if (value != null && value.Length == 16)
 			{
-				int num = 0;
+				int index = 0;
 				do
 				{
-					m_testFrequencies[num] = (value[num] ? 1 : 0);
-					num++;
+					m_testFrequencies[index] = (value[index] ? 1 : 0);
+					index++;
 				}
-				while (num < value.Length);
+				while (index < value.Length);
 				return;
 			}
 			throw new Exception("Invalid Available Test Frequencies");
@@ -365,10 +364,10 @@ public partial class VROAWrapper : IDisposable
 
 	private unsafe void DestroyHostWindow()
 	{
-		IntPtr intPtr = m_hWnd;
-		if (intPtr.ToInt32() != 0)
+		IntPtr hWnd = m_hWnd;
+		if (hWnd.ToInt32() != 0)
 		{
-			NativeMethods.DestroyWindow(intPtr.ToInt32());
+			NativeMethods.DestroyWindow(hWnd.ToInt32());
 			// Zeroing the handle makes a second call do nothing.
 			m_hWnd = new IntPtr(0);
 		}
@@ -382,18 +381,18 @@ public partial class VROAWrapper : IDisposable
 	private unsafe void ReleaseNativeResources()
 	{
 		Close();
-		int* ptr = m_maxLevels;
+		int* buffer = m_maxLevels;
 		// Each pointer is set to null after delete so a repeated release, such as Dispose after
 		// Destroy, skips it.
-		if (ptr != null)
+		if (buffer != null)
 		{
-			NativeMethods.delete(ptr, 4u);
+			NativeMethods.delete(buffer, 4u);
 			m_maxLevels = null;
 		}
-		ptr = m_testFrequencies;
-		if (ptr != null)
+		buffer = m_testFrequencies;
+		if (buffer != null)
 		{
-			NativeMethods.delete(ptr, 4u);
+			NativeMethods.delete(buffer, 4u);
 			m_testFrequencies = null;
 		}
 	}
@@ -434,9 +433,9 @@ public partial class VROAWrapper : IDisposable
 		raise_VROAPresentStimulus((VROAStimulusType)nStimulusType, nEar, m_frequencies[freqID], nLevel, msLen);
 	}
 
-	public void InternalOnPresentReward(int rewardId, int msDuratiuon)
+	public void InternalOnPresentReward(int rewardId, int msDuration)
 	{
-		raise_VROAPresentReward(rewardId, msDuratiuon);
+		raise_VROAPresentReward(rewardId, msDuration);
 	}
 
 	public void InternalOnPresentReward2Monitors(int rewardId, int msDuration, int nFlag)
@@ -448,31 +447,31 @@ public partial class VROAWrapper : IDisposable
 	{
 		// The first array gets the left-ear values from pLTH and the second the right-ear values
 		// from pRTH, one per entry of the frequency table.
-		int[] array = new int[8];
-		int[] array2 = new int[8];
-		int num = 0;
-		int* ptr = pRTH;
+		int[] leftThresholds = new int[8];
+		int[] rightThresholds = new int[8];
+		int index = 0;
+		int* right = pRTH;
 		// Left thresholds are read through the byte distance between the two native buffers, so
 		// one pointer walks both; each buffer must hold at least 8 ints.
-		int num2 = (int)((byte*)pLTH - (byte*)pRTH);
+		int leftOffset = (int)((byte*)pLTH - (byte*)pRTH);
 		do
 		{
-			array[num] = *(int*)((byte*)ptr + num2);
-			array2[num] = *ptr;
-			num++;
-			ptr++;
+			leftThresholds[index] = *(int*)((byte*)right + leftOffset);
+			rightThresholds[index] = *right;
+			index++;
+			right++;
 		}
-		while (num < 8);
+		while (index < 8);
 		// pTLog is read as a null-terminated UTF-16 string.
-		raise_VROASaveResults(array, array2, new string(pTLog));
+		raise_VROASaveResults(leftThresholds, rightThresholds, new string(pTLog));
 	}
 
 	[HandleProcessCorruptedStateExceptions]
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 	{
 		// Both branches release the same native resources, so explicit disposal and the false path
 		// behave alike.
-		if (A_0)
+		if (disposing)
 		{
 			ReleaseNativeResources();
 			return;
@@ -482,7 +481,7 @@ public partial class VROAWrapper : IDisposable
 
 	public void Dispose()
 	{
-		Dispose(A_0: true);
+		Dispose(disposing: true);
 		GC.SuppressFinalize(this);
 		GC.KeepAlive(this);
 	}

@@ -45,7 +45,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
         //*********************************************************************
         //*********************************************************************
         // a plot for the second side
-        private BaseHitGraphViewModel m_graphViewModel2;
+        private BaseHitGraphViewModel m_rightGraphViewModel;
 
         // Optional: A ViewModel managing the "Fitting" UI elements in the sidepanel (FittingPrescription, FittingSettingsPlot, Targets etc.).
         protected readonly FittingSidePanelViewModel m_fittingSidePanelViewModel;
@@ -112,8 +112,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
                 // edits to the list rebuild the targets.
                 m_targetLevels.AddRange(HitFittingSettings.TargetLevels.Select(l =>
                 {
-                    var levelVM = new TargetLevel(l);
-                    return levelVM;
+                    return new TargetLevel(l);
                 }));
                 m_targetLevels.CollectionChanged += OnTargetLevelsCollectionChanged;
             }
@@ -135,7 +134,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
         {
             // Both ear graphs are always created, regardless of the current plot mode.
             m_graphViewModel = CreateGraphViewModel(Earside.Left);
-            m_graphViewModel2 = CreateGraphViewModel(Earside.Right);
+            m_rightGraphViewModel = CreateGraphViewModel(Earside.Right);
         }
 
         public override IList<IHitGraphViewModel> GraphViewModels
@@ -146,7 +145,7 @@ namespace Modules.HitModule.ViewModels.Fitting {
                 return new List<IHitGraphViewModel>(2)
                 {
                     m_graphViewModel,
-                    m_graphViewModel2
+                    m_rightGraphViewModel
                 };
             }
         }
@@ -276,9 +275,9 @@ namespace Modules.HitModule.ViewModels.Fitting {
             OnPropertyChanged("Level");
         }
 
-        private void OnHitFittingSettingsPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnHitFittingSettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            switch (agrs.PropertyName)
+            switch (args.PropertyName)
             {
                 case "ShowTargetForCurrentLevel":
                     UpdateCurrentLevelTarget();

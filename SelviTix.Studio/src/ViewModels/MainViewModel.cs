@@ -635,7 +635,7 @@ namespace SelviTix.Studio.ViewModels
         /// that the background preload has a list to work on. A hidden-UI start makes settings
         /// read-only until ActivateUi.
         /// </summary>
-        public MainViewModel(IConfiguration configuration, DatabaseType databaseType = 0)
+        public MainViewModel(IConfiguration configuration, DatabaseType databaseType = DatabaseType.Undefined)
         {
             m_modules = new SortedObservableCollection<IModule>(
                 new AsyncObservableCollection<IModule>(),
@@ -782,9 +782,9 @@ namespace SelviTix.Studio.ViewModels
                 {
                     if (!m_modules.Any(n => n.ModuleId == id))
                     {
-                        IModule module1 = CreateModule(id);
-                        if (module1 != null)
-                            m_modules.Add(module1);
+                        IModule dependency = CreateModule(id);
+                        if (dependency != null)
+                            m_modules.Add(dependency);
                     }
                 }
             }
@@ -1164,7 +1164,7 @@ namespace SelviTix.Studio.ViewModels
         /// otherwise the global default. It throws when no template is found or the template is not
         /// among the known print paths, so the caller decides what to show.
         /// </summary>
-        string CreateXpsReport(IList<ISession> sessions, ModuleId templateModuleId = 0)
+        string CreateXpsReport(IList<ISession> sessions, ModuleId templateModuleId = ModuleId.Undefined)
         {
             if (!Application.Current.Dispatcher.CheckAccess())
             {
@@ -1200,7 +1200,7 @@ namespace SelviTix.Studio.ViewModels
         /// print paths. It returns whatever CreatePDFReport returns, which SaveLocalReportCopy
         /// decodes as Base64.
         /// </summary>
-        string CreatePdfReport(IList<ISession> sessions, ModuleId templateModuleId = 0)
+        string CreatePdfReport(IList<ISession> sessions, ModuleId templateModuleId = ModuleId.Undefined)
         {
             if (!Application.Current.Dispatcher.CheckAccess())
             {

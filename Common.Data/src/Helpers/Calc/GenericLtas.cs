@@ -32,7 +32,7 @@ namespace Common.Data.Helpers.Calc
     public double AverageCount
     {
       // Stored as an int; the setter rounds halves away from zero, so 2.5 becomes 3.
-      get => (int)m_averageCount;
+      get => m_averageCount;
       set
       {
         int i = (int)Math.Round(value, MidpointRounding.AwayFromZero);
@@ -89,7 +89,7 @@ namespace Common.Data.Helpers.Calc
         }
         // Until the window fills, the divisor is the number of frames seen, e.g. 2 after the
         // second frame.
-        double count = (double)m_measurements.Count;
+        double count = m_measurements.Count;
         for (int n = 0; n < points.Length; n++)
         {
           Add(ref m_sum[n], ref points[n]);

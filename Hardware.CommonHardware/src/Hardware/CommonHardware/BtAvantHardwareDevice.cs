@@ -88,10 +88,10 @@ namespace Hardware.CommonHardware
             CloseEx(true);
             // The pointer is freed once and then cleared, so a later destruct from either Dispose
             // path does not free it again.
-            CBtRemProductData* p = m_productData;
-            if (p != null)
+            CBtRemProductData* productData = m_productData;
+            if (productData != null)
             {
-                Module1.delete(p, 76);
+                Module1.delete(productData, 76);
                 m_productData = null;
             }
         }
@@ -385,10 +385,9 @@ namespace Hardware.CommonHardware
             Debug.Assert(0 == productOffset % 2);
             // A zero first byte means no serial is stored. Otherwise String(sbyte*) reads up to
             // the next zero byte using the system default code page.
-            string sn = *(productOffset + (sbyte*)ProductData + 2 + 2) == 0x00
+            return *(productOffset + (sbyte*)ProductData + 2 + 2) == 0x00
             ? null
             : new string(productOffset + (sbyte*)ProductData + 2 + 2);
-            return sn;
         }
         #endregion
 

@@ -98,7 +98,7 @@ namespace Hardware.SoldaVo
         {
             // The result stays null, not empty, when there is no probe monitor or no probe is
             // ready.
-            String s = null;
+            String text = null;
 
         	if (m_remProbeStateMonitor != null)
         	for (var earside = Earside.Left; earside <= Earside.Right; earside++)
@@ -110,15 +110,15 @@ namespace Hardware.SoldaVo
 
 					// Empty or null serials and null charges are omitted from the line rather than
 					// printed blank.
-					var f = !string.IsNullOrEmpty(serial) ? string.Format(" s/n: {0}", serial) : string.Empty;
-					var c = charge != null ? string.Format(" Charge: {0}%", charge) : string.Empty;
+					var serialText = !string.IsNullOrEmpty(serial) ? string.Format(" s/n: {0}", serial) : string.Empty;
+					var chargeText = charge != null ? string.Format(" Charge: {0}%", charge) : string.Empty;
 
-					s += string.Format("{0} Probe: {1}{2}\n", earside == Earside.Left ? "Left" : "Right", f, c);
+					text += string.Format("{0} Probe: {1}{2}\n", earside == Earside.Left ? "Left" : "Right", serialText, chargeText);
 				}
 			}
 
 			GC.KeepAlive(this);
-            return s;
+            return text;
         }
 
 		/// <summary>
@@ -365,16 +365,16 @@ namespace Hardware.SoldaVo
                     }
 
                     // After any routing change every mixer line is scanned. If any line is routed
-                    // to input pins 6–9, the Bt switches are set and the pending Bt shutdown timer
-                    // is stopped first.
+                    // to the probe inputs (RefLeft to TubeRight), the Bt switches are set and the
+                    // pending Bt shutdown timer is stopped first.
                     var btSwitches = 0;
 
                     foreach (var mixer in m_mixerLines.Values)
                     {
-                        if (mixer.IsRoutedTo((InputPinType)6)
-                            || mixer.IsRoutedTo((InputPinType)7)
-                            || mixer.IsRoutedTo((InputPinType)8)
-                            || mixer.IsRoutedTo((InputPinType)9))
+                        if (mixer.IsRoutedTo(InputPinType.RefLeft)
+                            || mixer.IsRoutedTo(InputPinType.TubeLeft)
+                            || mixer.IsRoutedTo(InputPinType.RefRight)
+                            || mixer.IsRoutedTo(InputPinType.TubeRight))
                         {
                             btSwitches = 5;
                             break;
@@ -523,30 +523,30 @@ namespace Hardware.SoldaVo
                 {
                     foreach (var outputType in outputTypes)
                     {
-                        var o = outputType;
+                        var output = outputType;
 
                         // A both-sides type updates the left and right pins' envelope bits
                         // separately.
-                        if (o.IsLikeBoth())
+                        if (output.IsLikeBoth())
                         {
-                            o = o.Output();
+                            output = output.Output();
 
                             if (!mute)
-                                m_envelopes |= GetEnvelopeBits(GetOutputPin(o | OutputType.Left));
+                                m_envelopes |= GetEnvelopeBits(GetOutputPin(output | OutputType.Left));
                             else
-                                m_envelopes &= ~GetEnvelopeBits(GetOutputPin(o | OutputType.Left));
+                                m_envelopes &= ~GetEnvelopeBits(GetOutputPin(output | OutputType.Left));
 
                             if (!mute)
-                                m_envelopes |= GetEnvelopeBits(GetOutputPin(o | OutputType.Right));
+                                m_envelopes |= GetEnvelopeBits(GetOutputPin(output | OutputType.Right));
                             else
-                                m_envelopes &= ~GetEnvelopeBits(GetOutputPin(o | OutputType.Right));
+                                m_envelopes &= ~GetEnvelopeBits(GetOutputPin(output | OutputType.Right));
                         }
                         else
                         {
                             if (!mute)
-                                m_envelopes |= GetEnvelopeBits(GetOutputPin(o));
+                                m_envelopes |= GetEnvelopeBits(GetOutputPin(output));
                             else
-                                m_envelopes &= ~GetEnvelopeBits(GetOutputPin(o));
+                                m_envelopes &= ~GetEnvelopeBits(GetOutputPin(output));
                         }
                     }
                 }
@@ -780,16 +780,16 @@ namespace Hardware.SoldaVo
 
             if (typeof(T) == typeof(IAudiometer))
             {
-                if (m_audiomter == null)
+                if (m_audiometer == null)
 				{
 					// Audiometer, playback and output services are created once, on first request,
 					// bound to the main window handle, and then reused.
 					var handle = SeldavexServiceProvider.Resolve<IConfiguration>().MainWindowHandle;
-					m_audiomter = new BaseAudiometer(m_hardware, handle);
+					m_audiometer = new BaseAudiometer(m_hardware, handle);
 				}
 
 				GC.KeepAlive(this);
-				return (T)(object)m_audiomter;
+				return (T)(object)m_audiometer;
             }
 
             if (typeof(T) == typeof(IHardwarePowerMonitor))

@@ -38,14 +38,14 @@ namespace Modules.AudModule.ViewModels.Sisi
 
     private readonly IntervalUpdater<double> m_maskingLevelUpdater;
     private readonly AudiogramGraphViewModel[] m_audiogramGraphViewModel = new AudiogramGraphViewModel[3];
-    private int m_desiredLevelDifferens;
+    private int m_desiredLevelDifference;
     private int m_maskingLevel;
     private SisiDataSet m_dataSet;
     private bool m_isRunning;
     private int m_testLevel; // Level used in Test
     private Timer m_controlTimer;
     private Random m_random;
-    private readonly SisiCurveData[] m_curveData = new SisiCurveData[2];
+    private readonly SisiCurveData[] m_curveData = new SisiCurveData[NumberOfSides];
     private SisiDataPoint m_currentSisiDataPoint;
     private DateTime m_presentTime;
     private readonly int[] m_frequencies = AudConstants.Frequencies;
@@ -95,7 +95,7 @@ namespace Modules.AudModule.ViewModels.Sisi
     /// Runs on a thread-pool thread from System.Threading.Timer, so property changes raised here do
     /// not come from the UI thread.
     /// </summary>
-    private void ControlTimerHander(Object state)
+    private void ControlTimerHandler(Object state)
     {
       // A callback already queued when Stop ran still arrives; this guard keeps it from restarting
       // the cycle.
@@ -249,7 +249,7 @@ namespace Modules.AudModule.ViewModels.Sisi
             // 40 dB.
             if (IsLevelLocked)
             {
-              UpdateMaskingLevel(m_audiometer.Channels[0].Level - m_desiredLevelDifferens);
+              UpdateMaskingLevel(m_audiometer.Channels[0].Level - m_desiredLevelDifference);
             }
 
             OnPropertyChanged("Level");
@@ -386,7 +386,7 @@ namespace Modules.AudModule.ViewModels.Sisi
         m_dataSet = new SisiDataSet();
 
         // Index 0 is the left ear and 1 the right, matching LeftDataCurve and RightDataCurve.
-        for (var i = 0; i < 2; i++)
+        for (var i = 0; i < NumberOfSides; i++)
         {
           m_curveData[i] = m_dataSet.CreateCurve(i.ToEarside());
           foreach (var frequency in m_frequencies)
@@ -401,7 +401,7 @@ namespace Modules.AudModule.ViewModels.Sisi
       }
       else
       {
-        for (var i = 0; i < 2; i++)
+        for (var i = 0; i < NumberOfSides; i++)
         {
           // Existing data is topped up with any missing frequencies so Start can always find a
           // point.
@@ -565,7 +565,7 @@ namespace Modules.AudModule.ViewModels.Sisi
       if (m_controlTimer == null)
       {
         // Created disarmed, with -1 for both due time and period; Start arms it.
-        m_controlTimer = new Timer(ControlTimerHander, null, -1, -1);
+        m_controlTimer = new Timer(ControlTimerHandler, null, -1, -1);
       }
 
       m_random = new Random();
@@ -676,7 +676,7 @@ namespace Modules.AudModule.ViewModels.Sisi
       if (m_dataSet?.HasData == true)
       {
         m_dataSet.Clear();
-        for (var i = 0; i < 2; i++)
+        for (var i = 0; i < NumberOfSides; i++)
         {
           if (m_curveData[i] == null)
           {
@@ -751,7 +751,7 @@ namespace Modules.AudModule.ViewModels.Sisi
         m_maskingLevelUpdater.UpdateValue(value);
 
         // Record the level offset to keep the current level
-        m_desiredLevelDifferens = (int)(m_audiometer.Channels[0].Level - m_audiometer.Channels[1].Level);
+        m_desiredLevelDifference = (int)(m_audiometer.Channels[0].Level - m_audiometer.Channels[1].Level);
       }
     }
 

@@ -64,7 +64,7 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
                 m_dataSet, curve => new SpeechRecognitionCurveViewModel(curve, this, this));
             SpeechRecognitionCurveViewModels = m_internalSrtCurveViewModels;
 
-            m_legend = new IObservableCollection<SpeechRecognitionLegendViewModel>[2];
+            m_legend = new IObservableCollection<SpeechRecognitionLegendViewModel>[NumberOfSides];
             for (var i = 0; i < m_legend.Length; i++)
             {
                 var earside = (Earside)i;
@@ -265,17 +265,17 @@ namespace Modules.AudModule.ViewModels.SpeechRecognition
         /// A click at or below the zero score line sets the level. Ctrl sends the level to the
         /// second channel, Level2, instead of the main channel.
         /// </summary>
-        private void ChangeLevel(Point obj)
+        private void ChangeLevel(Point point)
         {
-            if (obj.Y <= 0)
+            if (point.Y <= 0)
             {
                 if (KeyboardHelper.IsCtrlDown)
                 {
-                    Level2 = (int)obj.X;
+                    Level2 = (int)point.X;
                 }
                 else
                 {
-                    Level = (int)obj.X;
+                    Level = (int)point.X;
                 }
             }
         }

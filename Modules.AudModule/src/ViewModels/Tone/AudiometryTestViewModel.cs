@@ -71,7 +71,7 @@ namespace Modules.AudModule.ViewModels.Tone
         /// Earside.Includes, so a binaural curve shows in both legends.
         /// </summary>
         private readonly ConverterObservableCollection<AudiogramCurveViewModel, AudiogramLegendViewModel>[]
-            m_audiogramLegends = new ConverterObservableCollection<AudiogramCurveViewModel, AudiogramLegendViewModel>[2];
+            m_audiogramLegends = new ConverterObservableCollection<AudiogramCurveViewModel, AudiogramLegendViewModel>[NumberOfSides];
 
         private readonly AudiometrySessionOverlayController m_sessionOverlayController;
 
@@ -1111,8 +1111,7 @@ namespace Modules.AudModule.ViewModels.Tone
 
         protected override ISetup GenerateSetup()
         {
-            var lazySetup = new AudiometrySetupViewModel(m_moduleController.SettingsManager, m_moduleController.DialogHelper, m_moduleController.Configuration);
-            return lazySetup;
+            return new AudiometrySetupViewModel(m_moduleController.SettingsManager, m_moduleController.DialogHelper, m_moduleController.Configuration);
         }
 
         #endregion

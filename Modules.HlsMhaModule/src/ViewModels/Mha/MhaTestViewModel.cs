@@ -57,7 +57,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
     /// </summary>
     private readonly MhaGainCurveViewModel[] m_mhaCurveVms = new MhaGainCurveViewModel[2];
     private const FittingPrescriptionType DefaultFittingPrescriptionType = FittingPrescriptionType.Audiogram;
-    private FittingPrescriptionType m_selecteFittingPrescriptionType = FittingPrescriptionType.Audiogram;
+    private FittingPrescriptionType m_selectedFittingPrescriptionType = FittingPrescriptionType.Audiogram;
     private readonly List<FittingPrescriptionType> m_fittingPrescripTypes = new List<FittingPrescriptionType>(7)
     {
       FittingPrescriptionType.ManualTarget,
@@ -164,12 +164,12 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
     /// </summary>
     internal int RoundLevel(double dValue)
     {
-      int num = (int) Calc.Round(dValue);
-      if (num % 5 < 2.5)
-        num -= num % 5;
+      int level = (int) Calc.Round(dValue);
+      if (level % 5 < 2.5)
+        level -= level % 5;
       else
-        num = num - num % 5 + 5;
-      return num;
+        level = level - level % 5 + 5;
+      return level;
     }
 
     /// <summary>
@@ -178,24 +178,24 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
     /// </summary>
     internal int RoundFrequency(double dValue)
     {
-      int num1 = (int) Math.Round(dValue);
-      if (num1 < 125)
-        num1 = 125;
-      if (num1 > 8000)
-        num1 = 8000;
-      int num2 = 0;
-      double num3 = double.MaxValue;
-      double num4 = Math.Log(num1);
+      int requestedFrequency = (int) Math.Round(dValue);
+      if (requestedFrequency < 125)
+        requestedFrequency = 125;
+      if (requestedFrequency > 8000)
+        requestedFrequency = 8000;
+      int closestFrequency = 0;
+      double smallestDistance = double.MaxValue;
+      double logRequested = Math.Log(requestedFrequency);
       foreach (int frequency in m_frequencies)
       {
-        double num5 = Math.Abs(num4 - Math.Log(frequency));
-        if (num5 < num3)
+        double distance = Math.Abs(logRequested - Math.Log(frequency));
+        if (distance < smallestDistance)
         {
-          num3 = num5;
-          num2 = frequency;
+          smallestDistance = distance;
+          closestFrequency = frequency;
         }
       }
-      return num2;
+      return closestFrequency;
     }
 
     public void StorePoint(Point point, Earside earside)
@@ -218,7 +218,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
       // The first manual edit while a prescription is shown copies the displayed target curves
       // into the manual curves, so editing starts from the target. This must happen before
       // switching type, which drops the calculator.
-      if (m_selecteFittingPrescriptionType != FittingPrescriptionType.ManualTarget)
+      if (m_selectedFittingPrescriptionType != FittingPrescriptionType.ManualTarget)
       {
         m_mhaCurveVms[0] = m_mhaGraphViewModel.LeftGainCurveViewModel;
         m_mhaCurveVms[1] = m_mhaGraphViewModel.RightGainCurveViewModel;
@@ -354,13 +354,13 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
     {
       if (m_targetCalculator != null)
         m_targetCalculator.TargetsUpdated -= new Action<Earside, IList<FittingCurveType>>(OnTargetCalculatorTargetsUpdated);
-      if (m_selecteFittingPrescriptionType == FittingPrescriptionType.ManualTarget)
+      if (m_selectedFittingPrescriptionType == FittingPrescriptionType.ManualTarget)
       {
         m_targetCalculator = null;
       }
       else
       {
-        m_targetCalculator = TargetCalculatorManager.CreateTargetCalculator(m_selecteFittingPrescriptionType);
+        m_targetCalculator = TargetCalculatorManager.CreateTargetCalculator(m_selectedFittingPrescriptionType);
         m_targetCalculator.DataSet = AudiometryDataSet;
       }
       if (m_targetCalculator != null)
@@ -377,12 +377,12 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
 
     public FittingPrescriptionType SelecteFittingPrescriptionType
     {
-      get => m_selecteFittingPrescriptionType;
+      get => m_selectedFittingPrescriptionType;
       set
       {
-        if (value == m_selecteFittingPrescriptionType)
+        if (value == m_selectedFittingPrescriptionType)
           return;
-        m_selecteFittingPrescriptionType = value;
+        m_selectedFittingPrescriptionType = value;
         UpdateTargetCalculator();
         OnPropertyChanged();
       }
