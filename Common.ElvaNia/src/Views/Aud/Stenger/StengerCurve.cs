@@ -205,8 +205,8 @@ namespace Common.ElvaNia.Module.Views.Aud.Stenger
                     {
                         m_symbols.Add(new GraphContent
                         {
-                            X = (double)stengerDataPoint.Frequency,
-                            Y = (double)stengerDataPoint.LevelLeft,
+                            X = stengerDataPoint.Frequency,
+                            Y = stengerDataPoint.LevelLeft,
                             Content = new StengerBothSymbol(),
                             OrigoPosition = OPosition.Rel0,
                             ClipToGraph = false
@@ -225,8 +225,8 @@ namespace Common.ElvaNia.Module.Views.Aud.Stenger
 
                         m_symbols.Add(new GraphContent
                         {
-                            X = (double)stengerDataPoint.Frequency,
-                            Y = (double)stengerDataPoint.LevelLeft,
+                            X = stengerDataPoint.Frequency,
+                            Y = stengerDataPoint.LevelLeft,
                             Content = new StengerLeftSymbol(),
                             OrigoPosition = OPosition.Rel0,
                             ClipToGraph = false
@@ -234,8 +234,8 @@ namespace Common.ElvaNia.Module.Views.Aud.Stenger
 
                         m_symbols.Add(new GraphContent
                         {
-                            X = (double)stengerDataPoint.Frequency,
-                            Y = (double)stengerDataPoint.LevelRight,
+                            X = stengerDataPoint.Frequency,
+                            Y = stengerDataPoint.LevelRight,
                             Content = new StengerRightSymbol(),
                             OrigoPosition = OPosition.Rel0,
                             ClipToGraph = false
@@ -247,7 +247,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Stenger
                 // MinY, outside the plot area.
                 m_symbols.Add(new GraphContent
                 {
-                    X = (double)stengerDataPoint.Frequency,
+                    X = stengerDataPoint.Frequency,
                     Y = Graph.MinY - 2.5,
                     Content = !stengerDataPoint.IsPositive
                         ? (object)new StengerNegativeSymbol()
@@ -273,10 +273,10 @@ namespace Common.ElvaNia.Module.Views.Aud.Stenger
         {
             GraphLine graphLine = new GraphLine()
             {
-                X1 = (double)stengerDataPoint.Frequency,
-                X2 = (double)stengerDataPoint.Frequency,
-                Y1 = (double)stengerDataPoint.LevelLeft,
-                Y2 = (double)stengerDataPoint.LevelRight,
+                X1 = stengerDataPoint.Frequency,
+                X2 = stengerDataPoint.Frequency,
+                Y1 = stengerDataPoint.LevelLeft,
+                Y2 = stengerDataPoint.LevelRight,
                 Shorten = 13,
                 Stroke = m_lineBrush,
                 StrokeThickness = 3.0,
