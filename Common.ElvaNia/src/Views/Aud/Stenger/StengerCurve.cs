@@ -271,7 +271,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Stenger
 
         private GraphLine CreateLine(StengerDataPoint stengerDataPoint)
         {
-            GraphLine graphLine = new GraphLine()
+            return new GraphLine()
             {
                 X1 = stengerDataPoint.Frequency,
                 X2 = stengerDataPoint.Frequency,
@@ -282,7 +282,6 @@ namespace Common.ElvaNia.Module.Views.Aud.Stenger
                 StrokeThickness = 3.0,
                 ClipToGraph = true
             };
-            return graphLine;
         }
     }
 }
