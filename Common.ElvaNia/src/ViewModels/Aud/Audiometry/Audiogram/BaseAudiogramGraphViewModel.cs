@@ -170,7 +170,7 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram {
     /// Without a controller this returns -1, a value outside the enum, so it never equals Unknown
     /// or either ear.
     /// </summary>
-    protected Earside DataEarside { get => EarsideController?.Earside ?? (Earside)(-1); set { if(EarsideController is not null) EarsideController.Earside = value; } }
+    protected Earside DataEarside { get => EarsideController?.Earside ?? Earside.Undefined; set { if(EarsideController is not null) EarsideController.Earside = value; } }
 
     public AudioMode AudioMode {
       get => m_audioMode;
