@@ -197,8 +197,8 @@ namespace Common.ElvaNia.Module.Views.Aud.ToneDecay
                     {
                         X1 = lastPoint.Time / 1000.0,
                         X2 = timePoint.Time / 1000.0,
-                        Y1 = (double)lastPoint.Level,
-                        Y2 = (double)timePoint.Level,
+                        Y1 = lastPoint.Level,
+                        Y2 = timePoint.Level,
                         StrokeThickness = 4.0,
                         Stroke = lastPoint.IsButtonDown
                             ? buttonDownLineBrush
