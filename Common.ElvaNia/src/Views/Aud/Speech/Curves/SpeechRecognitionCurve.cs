@@ -657,14 +657,13 @@ namespace Common.ElvaNia.Module.Views.Aud.Speech.Curves
 			Common.Interfaces.Enums.AudStatus audStatus,
 			bool? isMasked = null)
 		{
-			var symbolKey = Common.Interfaces.Enums.SymbolKeyExtensions.Create(
+			return Common.Interfaces.Enums.SymbolKeyExtensions.Create(
 				earside,
 				isMasked ?? false,
 				SpeechRecognitionDataCurve.TransducerData?.Transducer?.Type,
 				SpeechRecognitionDataCurve.ThresholdType,
 				audStatus,
 				SpeechRecognitionDataCurve.IsAided);
-			return symbolKey;
 		}
 
 		private GraphContent CreateSymbol(double x, double y, Common.Interfaces.Enums.Earside earside, SpeechDataPoint point, Color? color = null, double? opacity = null)
