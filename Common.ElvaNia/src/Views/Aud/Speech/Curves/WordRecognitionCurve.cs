@@ -460,7 +460,7 @@ public class WordRecognitionCurve : GraphCanvas
 
   private GraphLine CreateLine(SpeechDataPoint prevPoint, SpeechDataPoint point, Brush brush)
   {
-    var line = new GraphLine()
+    return new GraphLine()
     {
       X1 = prevPoint.Level,
       X2 = point.Level,
@@ -470,7 +470,6 @@ public class WordRecognitionCurve : GraphCanvas
       Stroke = brush,
       StrokeThickness = 2,
     };
-    return line;
   }
 
   private SymbolKey GetSymbolKey(Earside earside, AudStatus audStatus, bool? isMasked = null)
@@ -499,7 +498,7 @@ public class WordRecognitionCurve : GraphCanvas
       return null;
     }
     var symbolKey = GetSymbolKey(earside, audStatus, isMasked);
-    var content = new GraphContent
+    return new GraphContent
     {
       X = x,
       Y = y,
@@ -508,7 +507,6 @@ public class WordRecognitionCurve : GraphCanvas
       Content = m_symbolManager.GetSymbolUI(symbolKey, WordRecognitionCurveViewModel.Color, ActualSymbolSize, true),
       ContentTag = symbolKey
     };
-    return content;
   }
 
   private GraphContent? CreateSymbol(SpeechDataPoint? point, bool? masked)
