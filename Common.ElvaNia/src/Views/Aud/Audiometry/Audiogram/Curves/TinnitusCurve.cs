@@ -223,7 +223,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
             var triangleKey = SymbolKeyExtensions.Create(earside, SymbolKey.Tinnitus, status: AudStatus.Threshold);
             var symbolUI = m_symbolManager.GetSymbolUI(triangleKey, symbolSize: ActualSymbolSize);
 
-            var tinSelection = new GraphContent()
+            return new GraphContent()
             {
                 Content = symbolUI,
                 X = point.Frequency,
@@ -231,7 +231,6 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
                 OrigoPosition = OPosition.Middle,
                 ScreenOffsetX = offsetX
             };
-            return tinSelection;
         }
 
         /// <summary>
