@@ -209,14 +209,13 @@ public class ActCurve : GraphCanvas
         }
 
 
-        var item = new GraphContent
+        return new GraphContent
         {
             Content = grid,
             X = index + 1,
             Y = point.ContrastLevel,
             OrigoPosition = OPosition.Center,
         };
-        return item;
     }
     #endregion
 
