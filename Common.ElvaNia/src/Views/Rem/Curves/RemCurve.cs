@@ -310,7 +310,7 @@ namespace Common.ElvaNia.Module.Views.Rem.Curves
 
         private GraphElement CreateDot(double frequency, double level)
         {
-            GraphElement dot = new GraphElement
+            return new GraphElement
             {
                 X = frequency,
                 Y = level,
@@ -323,7 +323,6 @@ namespace Common.ElvaNia.Module.Views.Rem.Curves
                 ClipToGraph = false,
                 OrigoPosition = OPosition.OriginY,
             };
-            return dot;
         }
 
         private void UpdateHighlights()
