@@ -363,14 +363,14 @@ namespace Common.ElvaNia.Module.Views.Vng {
 			double ms = (data.BeginPoint.DateTime - m_zeroTime).TotalMilliseconds;
 			var time = data.BeginPoint.DateTime;
 
-			var val = new Polygon() {
+			var marker = new Polygon() {
 				Fill = Stroke.Clone(),
 				Points = data.Direction > 0 ? m_saccadePointUp : m_saccadePointDn
 			};
-			val.Fill.Freeze();
+			marker.Fill.Freeze();
 
-			var ret = new VngSaccade {
-				Content = val,
+			var saccade = new VngSaccade {
+				Content = marker,
 				ContentType = ContentType.Saccade,
 				Time = time,
 				X = ms,
@@ -379,11 +379,11 @@ namespace Common.ElvaNia.Module.Views.Vng {
 				ScreenOffsetY = 2 + offsetY * SaccadeScreenSize
 			};
 
-			ret.MouseEnter += OnSaccadeMouseEnter;
-			ret.MouseLeave += OnSaccadeMouseLeave;
-			ret.MouseDown += OnSaccadeMouseDown;
-			ret.MouseMove += OnSaccadeMouseMove;
-			return ret;
+			saccade.MouseEnter += OnSaccadeMouseEnter;
+			saccade.MouseLeave += OnSaccadeMouseLeave;
+			saccade.MouseDown += OnSaccadeMouseDown;
+			saccade.MouseMove += OnSaccadeMouseMove;
+			return saccade;
 		}
 
 		private void OnSaccadeMouseMove(object sender, System.Windows.Input.MouseEventArgs e) {
