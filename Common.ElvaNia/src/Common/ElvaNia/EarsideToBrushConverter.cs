@@ -16,11 +16,11 @@ namespace Common.ElvaNia
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Earside val;
+            Earside earside;
             // A boxed int is accepted as well, so bindings to a raw integer work; any other value
             // type, including null, throws.
             if(value is Earside || value is int)
-                val = (Earside) value;
+                earside = (Earside) value;
             else
                 throw new ArgumentException();
 
@@ -31,7 +31,7 @@ namespace Common.ElvaNia
             // unlisted ear side, yields null.
             if(targetType == typeof(Color))
             {
-                switch(val)
+                switch(earside)
                 {
                     case Earside.Left:
                         return SuiteProps.ResourceColor(active ? "LeftEar" : "LeftEarInactive");
@@ -46,7 +46,7 @@ namespace Common.ElvaNia
 
             if(targetType == typeof(Brush))
             {
-                switch(val)
+                switch(earside)
                 {
                     case Earside.Left:
                         return SuiteProps.ResourceBrush(active ? "LeftEarBrush" : "LeftEarInactiveBrush");
