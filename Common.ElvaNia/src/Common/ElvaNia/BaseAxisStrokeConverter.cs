@@ -59,10 +59,7 @@ namespace Common.ElvaNia
             {
                 double doubleValue;
                 if (value is double)
-                {
-                    var val = (double)value;
-                    doubleValue = val;
-                }
+                    doubleValue = (double)value;
                 else
                     doubleValue = System.Convert.ToDouble(value);
 
