@@ -38,12 +38,12 @@ namespace Common.ElvaNia.Module.Views.Vng
             if (CurveData.Saccades != null)
                 BuildSpvHV();
         }
-        private double Round(double value, double round = 3.0)
+        private double Round(double value, double step = 3.0)
         {
-            // Snaps to the nearest multiple of round; for example 4.4 becomes 3 and 4.6 becomes 6.
+            // Snaps to the nearest multiple of step; for example 4.4 becomes 3 and 4.6 becomes 6.
             // Math.Round uses banker's rounding, so 1.5 steps (4.5) round to 6 and 7.5 rounds to
             // 6.
-            return Math.Round(value / round) * round;
+            return Math.Round(value / step) * step;
         }
 
         private void BuildSpvHV()
