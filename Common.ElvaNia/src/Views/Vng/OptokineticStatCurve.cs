@@ -46,10 +46,10 @@ namespace Common.ElvaNia.Module.Views.Vng
             }
         }
 
-        private double Round(double value, double round = 3.0)
+        private double Round(double value, double step = 3.0)
         {
             // Bins to multiples of 3; for example 7 becomes 6 and 8 becomes 9.
-            return Math.Round(value / round) * round;
+            return Math.Round(value / step) * step;
         }
 
         private void BuildPoints(double frequency, IList<double> points, Color color, double offsetX)
