@@ -51,10 +51,10 @@ namespace Common.ElvaNia.Module.Views.Vng
             AddDot(-15, 50, DotWidth, Colors.DarkRed, -3.0);
         }
 
-        private double Round(double value, double round = 3.0)
+        private double Round(double value, double step = 3.0)
         {
             // Snaps to a 3-unit step, so 1.4 becomes 0 and 1.6 becomes 3.
-            return Math.Round(value / round) * round;
+            return Math.Round(value / step) * step;
         }
 
         private void BuildSpvHV()
