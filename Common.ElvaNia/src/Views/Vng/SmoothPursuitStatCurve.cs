@@ -44,10 +44,10 @@ namespace Common.ElvaNia.Module.Views.Vng
             }
         }
 
-        private double Round(double value, double round = 3.0)
+        private double Round(double value, double step = 3.0)
         {
             // Nearest multiple of 3, with midpoints rounded to even: 4.5 becomes 6.
-            return Math.Round(value / round) * round;
+            return Math.Round(value / step) * step;
         }
 
         private void BuildPoints(double frequency, IList<double> points, Color color, double offsetX)
