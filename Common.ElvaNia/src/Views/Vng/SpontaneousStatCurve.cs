@@ -33,11 +33,11 @@ namespace Common.ElvaNia.Module.Views.Vng
         }
 
         /// <summary>
-        /// Snaps to the nearest multiple of round, e.g. 4.4 with round 3 gives 3 and 4.6 gives 6.
+        /// Snaps to the nearest multiple of step, e.g. 4.4 with step 3 gives 3 and 4.6 gives 6.
         /// </summary>
-        private double Round(double value, double round = 3.0)
+        private double Round(double value, double step = 3.0)
         {
-            return Math.Round(value / round) * round;
+            return Math.Round(value / step) * step;
         }
 
         private void BuildSpvHV()
