@@ -383,19 +383,19 @@ public class PercentileCurve : GraphCanvas
         m_binWidth = Math.Max( Graph.ClipGeometry.Rect.Width / m_graphLinesOut.Length, 1 );
         if( !updateCurrent ) return;
 
-        for( int c = 0; c < m_graphLinesOut.Length; c++ )
-        for( int b = 0; b < m_graphLinesOut[0].Length; b++ )
+        for( int iPoint = 0; iPoint < m_graphLinesOut.Length; iPoint++ )
+        for( int iPercentile = 0; iPercentile < m_graphLinesOut[0].Length; iPercentile++ )
         {
-            m_graphLinesOut[c][b].StrokeThickness = m_binWidth;
+            m_graphLinesOut[iPoint][iPercentile].StrokeThickness = m_binWidth;
         }
 
         if ( m_graphLinesIn == null ) return;
         
-        for( int f = 0; f < m_graphLinesIn.Length; f++ )
-        for( int e = 0; e < m_graphLinesIn[0].Length; e++ )
+        for( int iPoint = 0; iPoint < m_graphLinesIn.Length; iPoint++ )
+        for( int iPercentile = 0; iPercentile < m_graphLinesIn[0].Length; iPercentile++ )
         {
             // Input bars stay at half width to match CreateBin in Both mode.
-            m_graphLinesIn[f][e].StrokeThickness = m_binWidth * 0.5;
+            m_graphLinesIn[iPoint][iPercentile].StrokeThickness = m_binWidth * 0.5;
         }
     }
     #endregion
