@@ -67,74 +67,74 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
 
         private static void OnCurveViewModelPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
         {
-            var c = dependencyObject as AttackReleaseCurve;
+            var self = dependencyObject as AttackReleaseCurve;
 
-            if (c == null)
+            if (self == null)
                 return;
 
             var oldVM = args.OldValue as AttackReleaseCurveViewModel;
 
             if (oldVM != null)
             {
-                c.GraphPoints.Clear();
-                if (c.Graph != null) c.m_dots.ForEach(n => c.Remove(n));
-                c.m_dots.Clear();
-                oldVM.PropertyChanged -= c.OnCurveViewModelPropertyChanged;
-                if (oldVM.AttackPoints != null) oldVM.AttackPoints.CollectionChanged -= c.OnPointsCollectionChanged;
-                if (oldVM.ReleasePoints != null) oldVM.ReleasePoints.CollectionChanged -= c.OnPointsCollectionChanged;
+                self.GraphPoints.Clear();
+                if (self.Graph != null) self.m_dots.ForEach(n => self.Remove(n));
+                self.m_dots.Clear();
+                oldVM.PropertyChanged -= self.OnCurveViewModelPropertyChanged;
+                if (oldVM.AttackPoints != null) oldVM.AttackPoints.CollectionChanged -= self.OnPointsCollectionChanged;
+                if (oldVM.ReleasePoints != null) oldVM.ReleasePoints.CollectionChanged -= self.OnPointsCollectionChanged;
             }
 
             var curveVM = args.NewValue as AttackReleaseCurveViewModel;
 
             if (curveVM != null)
             {
-                curveVM.PropertyChanged += c.OnCurveViewModelPropertyChanged;
-                c.Stroke = Graph.Freeze(new SolidColorBrush(curveVM.Color ?? Colors.Black));
-                c.StrokeThickness = c.m_savedStrokeThickness = curveVM.LineThickness;
-                c.UpdateHighlighting();
+                curveVM.PropertyChanged += self.OnCurveViewModelPropertyChanged;
+                self.Stroke = Graph.Freeze(new SolidColorBrush(curveVM.Color ?? Colors.Black));
+                self.StrokeThickness = self.m_savedStrokeThickness = curveVM.LineThickness;
+                self.UpdateHighlighting();
 
-                c.GraphPoints.Clear();
+                self.GraphPoints.Clear();
 
-                if (c.CurveType == CurveTypes.Attack && curveVM.AttackPoints != null)
+                if (self.CurveType == CurveTypes.Attack && curveVM.AttackPoints != null)
                 {
-                    curveVM.AttackPoints.CollectionChanged += c.OnPointsCollectionChanged;
+                    curveVM.AttackPoints.CollectionChanged += self.OnPointsCollectionChanged;
 
                     // Notifications are suppressed during the bulk copy so the graph sees one
                     // change instead of one per point.
-                    c.SuppressNotifications(true);
+                    self.SuppressNotifications(true);
 
                     foreach (var p in curveVM.AttackPoints)
                     {
-                        c.GraphPoints.Add(new GraphPoint(p.X, p.Y));
+                        self.GraphPoints.Add(new GraphPoint(p.X, p.Y));
                     }
 
-                    c.SuppressNotifications(false);
+                    self.SuppressNotifications(false);
 
-                    if (curveVM.AttackStartPoint != null) c.m_dots.Add(c.CreateDot(curveVM.AttackStartPoint.Value, curveVM.Color));
-                    if (curveVM.AttackEndPoint != null) c.m_dots.Add(c.CreateDot(curveVM.AttackEndPoint.Value, curveVM.Color));
+                    if (curveVM.AttackStartPoint != null) self.m_dots.Add(self.CreateDot(curveVM.AttackStartPoint.Value, curveVM.Color));
+                    if (curveVM.AttackEndPoint != null) self.m_dots.Add(self.CreateDot(curveVM.AttackEndPoint.Value, curveVM.Color));
                 }
 
-                if (c.CurveType == CurveTypes.Release && curveVM.ReleasePoints != null)
+                if (self.CurveType == CurveTypes.Release && curveVM.ReleasePoints != null)
                 {
-                    curveVM.ReleasePoints.CollectionChanged += c.OnPointsCollectionChanged;
+                    curveVM.ReleasePoints.CollectionChanged += self.OnPointsCollectionChanged;
 
                     // Release points are shifted left by the release start time so the release
                     // curve begins at zero; with no start point the offset is 0. For example,
                     // points at 200 and 350 with a start at 200 draw at 0 and 150.
                     var startP = curveVM.ReleaseStartPoint != null ? curveVM.ReleaseStartPoint.Value.X : 0;
 
-                    c.SuppressNotifications(true);
+                    self.SuppressNotifications(true);
 
                     foreach (var p in curveVM.ReleasePoints)
                     {
-                        c.GraphPoints.Add(new GraphPoint(p.X - startP, p.Y));
+                        self.GraphPoints.Add(new GraphPoint(p.X - startP, p.Y));
                     }
 
-                    c.SuppressNotifications(false);
+                    self.SuppressNotifications(false);
 
                     // The dots are shifted by the same release offset as the line points.
-                    if (curveVM.ReleaseStartPoint != null) c.m_dots.Add(c.CreateDot(curveVM.ReleaseStartPoint.Value.X - startP, curveVM.ReleaseStartPoint.Value.Y, curveVM.Color));
-                    if (curveVM.ReleaseEndPoint != null) c.m_dots.Add(c.CreateDot(curveVM.ReleaseEndPoint.Value.X - startP, curveVM.ReleaseEndPoint.Value.Y, curveVM.Color));
+                    if (curveVM.ReleaseStartPoint != null) self.m_dots.Add(self.CreateDot(curveVM.ReleaseStartPoint.Value.X - startP, curveVM.ReleaseStartPoint.Value.Y, curveVM.Color));
+                    if (curveVM.ReleaseEndPoint != null) self.m_dots.Add(self.CreateDot(curveVM.ReleaseEndPoint.Value.X - startP, curveVM.ReleaseEndPoint.Value.Y, curveVM.Color));
                 }
             }
         }
