@@ -215,15 +215,15 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
 
                     Stroke = Graph.Freeze(new SolidColorBrush(AttackReleaseCurveViewModel.Color ?? Colors.Black));
 
-                    foreach (var n in m_dots)
+                    foreach (var dot in m_dots)
                     {
-                        var s = n.Content as System.Windows.Shapes.Shape;
+                        var shape = dot.Content as System.Windows.Shapes.Shape;
 
-                        if (s != null)
+                        if (shape != null)
                         {
                             // The dots take the stroke brush, so after a colour change they lose
                             // the 1.5 times brighter fill that CreateDot gave them.
-                            s.Fill = Stroke;
+                            shape.Fill = Stroke;
                         }
                     }
 
