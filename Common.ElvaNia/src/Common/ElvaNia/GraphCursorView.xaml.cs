@@ -107,20 +107,20 @@ namespace Common.ElvaNia
         {
             get
             {
-                var g = Graph;
-                if(g == null)
+                var graph = Graph;
+                if(graph == null)
                     return false;
-                if(!g.IsMouseOver)
+                if(!graph.IsMouseOver)
                     return false;
                 // A DataContext that is not a BaseGraphViewModel is treated as a non-icon graph.
-                var viewModel = g.DataContext as BaseGraphViewModel;
-                // Min and Max are taken on each axis so reversed axes work; e.g. MinY 120, MaxY
+                var viewModel = graph.DataContext as BaseGraphViewModel;
+                // Min and Max are taken on each axis so reversed axes work; e.graph. MinY 120, MaxY
                 // -10 still accepts Y between -10 and 120. Points exactly on an edge count as
                 // outside.
-                if(g.LastMousePosition.Y > Math.Min(g.MinY, g.MaxY))
-                    if(g.LastMousePosition.Y < Math.Max(g.MinY, g.MaxY))
-                        if(g.LastMousePosition.X > Math.Min(g.MinX, g.MaxX))
-                            if(g.LastMousePosition.X < Math.Max(g.MinX, g.MaxX))
+                if(graph.LastMousePosition.Y > Math.Min(graph.MinY, graph.MaxY))
+                    if(graph.LastMousePosition.Y < Math.Max(graph.MinY, graph.MaxY))
+                        if(graph.LastMousePosition.X > Math.Min(graph.MinX, graph.MaxX))
+                            if(graph.LastMousePosition.X < Math.Max(graph.MinX, graph.MaxX))
                                 return viewModel?.IsIcon != true;
                 return false;
             }
