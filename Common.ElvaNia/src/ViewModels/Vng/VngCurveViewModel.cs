@@ -87,10 +87,7 @@ namespace  Common.ElvaNia.Module.ViewModels.Vng
         {
             get
             {
-                string s = string.Empty;
-                s = $"VNG test";
-
-                return s;
+                return $"VNG test";
 
             }
         }
