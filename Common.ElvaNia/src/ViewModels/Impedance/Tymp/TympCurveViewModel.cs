@@ -41,11 +41,11 @@ namespace Common.ElvaNia.Module.ViewModels.Impedance.Tymp
 		{
 			get
 			{
-				var c = base.Color;
-				if (c == null)
+				var baseColor = base.Color;
+				if (baseColor == null)
 					return null;
 
-				var value = c.Value;
+				var value = baseColor.Value;
 				// A faded curve keeps its RGB but drops to alpha 55 of 255.
 				value.A = (byte) ( m_isFaded ? 55 : 255 );
 				return value;
