@@ -59,18 +59,18 @@ namespace Common.ElvaNia.Module.ViewModels.Common
         // Hz.
         var tolerance = (bp.Frequency * 5.0) / 100.0d;
 
-        var dp = thresholds.FirstOrDefault(p => Math.Abs(p.Frequency - bp.Frequency) < tolerance);
+        var thresholdPoint = thresholds.FirstOrDefault(p => Math.Abs(p.Frequency - bp.Frequency) < tolerance);
 
-        if (dp != null && dp.Status.IsLikeValid())
+        if (thresholdPoint != null && thresholdPoint.Status.IsLikeValid())
         {
           var uclPoint = uclPoints?.FirstOrDefault(p => Math.Abs(p.Frequency - bp.Frequency) < tolerance);
           // With no UCL measured at this frequency, 110 dB HL is used as the ceiling.
           var ucl = uclPoint != null ? uclPoint.Level : 110;
-          var d = ucl - dp.Level;
-          var dif = d / 110.0d;
+          var span = ucl - thresholdPoint.Level;
+          var scale = span / 110.0d;
           // The curve level is a fraction of the threshold-to-UCL span, e.g. threshold 30, UCL
           // 110, curve level 55 gives 30 + 80/110*55 = 70 before offset.
-          var level = dp.Level + dif * bp.Level + Offset;
+          var level = thresholdPoint.Level + scale * bp.Level + Offset;
           var tp = new TonePoint(bp.Frequency, HL2SPLCalculator.HL2SPL(bp.Frequency, level));
           bananaPoints.Add(tp);
         }
