@@ -71,8 +71,7 @@ namespace Common.ElvaNia.Module.ViewModels.Common
           // The curve level is a fraction of the threshold-to-UCL span, e.g. threshold 30, UCL
           // 110, curve level 55 gives 30 + 80/110*55 = 70 before offset.
           var level = thresholdPoint.Level + scale * bp.Level + Offset;
-          var tp = new TonePoint(bp.Frequency, HL2SPLCalculator.HL2SPL(bp.Frequency, level));
-          bananaPoints.Add(tp);
+          bananaPoints.Add(new TonePoint(bp.Frequency, HL2SPLCalculator.HL2SPL(bp.Frequency, level)));
         }
       }
       // At 250 Hz the upper point is raised to at least 65 above the offset, and the lower point
