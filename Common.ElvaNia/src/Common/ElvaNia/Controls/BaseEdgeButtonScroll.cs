@@ -281,7 +281,7 @@ namespace Common.ElvaNia.Controls
             Update();
         }
 
-        private void OnButtonBClick(object sender, RoutedEventArgs agrs)
+        private void OnButtonBClick(object sender, RoutedEventArgs args)
         {
             Offset -= m_stepSize;
         }
