@@ -78,9 +78,9 @@ namespace Common.ElvaNia.Module.ViewModels.Aud.Ablb
             ClickCommand = new Seldavex.MvvmTools.Commands.GenericManualCommand<Point>(OnClick, null);
         }
 
-        private void OnAblbDataViewModelPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnAblbDataViewModelPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            switch (agrs.PropertyName)
+            switch (args.PropertyName)
             {
                 case "AblbCurveData":
                     OnPropertyChanged("AblbDataCurve");
