@@ -73,9 +73,9 @@ namespace Common.ElvaNia.Module.ViewModels.Percentile
         #endregion
         #region private functions
 
-        private void OnPercentileDataViewModelPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnPercentileDataViewModelPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            switch (agrs.PropertyName)
+            switch (args.PropertyName)
             {
                 case    nameof(IPercentileDataViewModel.Earside):
                     UpdateFrameBrush();
