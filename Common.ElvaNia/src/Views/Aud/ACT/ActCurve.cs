@@ -35,7 +35,7 @@ public class ActCurve : GraphCanvas
     #endregion
 
 
-    private static void OnSymbolSizePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs agrs)
+    private static void OnSymbolSizePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
     {
     }
 
