@@ -187,13 +187,13 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
             Build((HearingLossRegion)sender);
         }
 
-        private void OnDataPointsCollectionChanged(object sender, NotifyCollectionChangedEventArgs agrs)
+        private void OnDataPointsCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
         {
-            switch (agrs.Action)
+            switch (args.Action)
             {
                 case NotifyCollectionChangedAction.Add:
                     // New regions are hooked and drawn at once so later edits to them also redraw.
-                    foreach (HearingLossRegion newViewModel in agrs.NewItems!)
+                    foreach (HearingLossRegion newViewModel in args.NewItems!)
                     {
                         newViewModel.PropertyChanged += OnPointViewModelPropertyChanged;
                         Build(newViewModel);
@@ -202,7 +202,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
                 // The pair for a removed region is taken off only when a graph is attached; the
                 // lookup expects the region to have been built before.
                 case NotifyCollectionChangedAction.Remove:
-                    foreach (HearingLossRegion removedItem in agrs.OldItems!)
+                    foreach (HearingLossRegion removedItem in args.OldItems!)
                     {
                         removedItem.PropertyChanged -= OnPointViewModelPropertyChanged;
                         if (Graph != null)
