@@ -53,7 +53,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Audiometry.Audiogram.Curves
             set { SetValue(SymbolSizeProperty, value); }
         }
 
-        private static void OnSymbolSizePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs agrs)
+        private static void OnSymbolSizePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
         {
             if (!(dependencyObject is TinnitusCurve curve))
                 return;
