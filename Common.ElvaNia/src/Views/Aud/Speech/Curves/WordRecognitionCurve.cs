@@ -75,7 +75,7 @@ public class WordRecognitionCurve : GraphCanvas
     set => SetValue(MclUclOffsetYProperty, value);
   }
 
-  private static void OnSymbolSizePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs agrs)
+  private static void OnSymbolSizePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
   {
     var curve = (WordRecognitionCurve)dependencyObject;
     // Resizing updates the existing symbols and lines in place without a rebuild, so overlap
@@ -93,7 +93,7 @@ public class WordRecognitionCurve : GraphCanvas
     }
   }
 
-  private static void OnMclUclOffsetYPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs agrs)
+  private static void OnMclUclOffsetYPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
   {
     var curve = (WordRecognitionCurve)dependencyObject;
     curve.BuildLinesAndSymbols();
