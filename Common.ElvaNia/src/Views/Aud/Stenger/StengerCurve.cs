@@ -126,28 +126,28 @@ namespace Common.ElvaNia.Module.Views.Aud.Stenger
         /// <summary>
         /// Keeps per-point subscriptions in step with the collection, then always redraws.
         /// </summary>
-        private void OnDataPointsCollectionChanged(object sender, NotifyCollectionChangedEventArgs agrs)
+        private void OnDataPointsCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
         {
-            switch (agrs.Action)
+            switch (args.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    foreach (StengerDataPoint newDataPoint in agrs.NewItems)
+                    foreach (StengerDataPoint newDataPoint in args.NewItems)
                     {
                         newDataPoint.PropertyChanged += OnStengerDataPointPropertyChanged;
                     }
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    foreach (StengerDataPoint oldDataPoint in agrs.OldItems)
+                    foreach (StengerDataPoint oldDataPoint in args.OldItems)
                     {
                         oldDataPoint.PropertyChanged -= OnStengerDataPointPropertyChanged;
                     }
                     break;
                 case NotifyCollectionChangedAction.Replace:
-                    foreach (StengerDataPoint oldDataPoint in agrs.OldItems)
+                    foreach (StengerDataPoint oldDataPoint in args.OldItems)
                     {
                         oldDataPoint.PropertyChanged -= OnStengerDataPointPropertyChanged;
                     }
-                    foreach (StengerDataPoint newDataPoint in agrs.NewItems)
+                    foreach (StengerDataPoint newDataPoint in args.NewItems)
                     {
                         newDataPoint.PropertyChanged += OnStengerDataPointPropertyChanged;
                     }
