@@ -78,17 +78,17 @@ namespace Common.ElvaNia.Module.Views.Rem.Curves
             }
         }
 
-        private void OnRemCurveViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs agrs)
+        private void OnRemCurveViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
         {
             // Change events may come from another thread; the handler re-runs itself on the UI
             // thread.
             if (!Dispatcher.CheckAccess())
             {
-                Dispatcher.BeginInvoke(new Action(() => { OnRemCurveViewModelPropertyChanged(sender, agrs); }));
+                Dispatcher.BeginInvoke(new Action(() => { OnRemCurveViewModelPropertyChanged(sender, args); }));
                 return;
             }
 
-            var propName = agrs.PropertyName;
+            var propName = args.PropertyName;
             switch (propName)
             {
                 case nameof(IRemCurveViewModel.Levels):
