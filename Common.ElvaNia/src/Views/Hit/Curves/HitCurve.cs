@@ -125,7 +125,7 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
 
                 // Highlighting runs after StrokeThickness is set, so the highlighted curve
                 // thickens from the view model's thickness and not from a stale value.
-                self.UpdateHiglighting();
+                self.UpdateHighlighting();
                 
                 // CreateLine builds the line from the view model, but its colour and thickness are
                 // set again here only when a line exists.
@@ -287,7 +287,7 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
         {
             if (oldGraph != null)
             {
-                // The group is what UpdateHiglighting walks, so leaving it stops this curve from
+                // The group is what UpdateHighlighting walks, so leaving it stops this curve from
                 // being faded by its neighbours.
                 oldGraph.RemoveFromGroup(this);
 
@@ -376,7 +376,7 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
                     }
                     break;
                 case "IsHighlighted":
-                    UpdateHiglighting();
+                    UpdateHighlighting();
                     break;
                 case "X":
                     // Render new GraphPoints
@@ -686,7 +686,7 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
         /// <summary>
         /// Updates the colors of the frequency curves to configure themselves for high lighting.
         /// </summary>
-        private void UpdateHiglighting()
+        private void UpdateHighlighting()
         {
             if (this.Graph == null)
             {
@@ -697,7 +697,7 @@ namespace Common.ElvaNia.Module.Views.Hit.Curves
             // dispatcher thread.
             if (!Graph.Dispatcher.CheckAccess())
             {
-                Graph.Dispatcher.BeginInvoke(new Action(UpdateHiglighting));
+                Graph.Dispatcher.BeginInvoke(new Action(UpdateHighlighting));
                 return;
             }
 
