@@ -77,7 +77,7 @@ namespace Common.ElvaNia.Module.Views.Vng {
 				vngCurve.ClearAll();
 				vngCurve.Build();
 				vngCurve.StrokeThickness = vm.LineThickness;
-				vngCurve.UpdateHiglighting();
+				vngCurve.UpdateHighlighting();
 			}
 		}
 
@@ -168,7 +168,7 @@ namespace Common.ElvaNia.Module.Views.Vng {
 					}
 					break;
 				case nameof(VngCurveViewModel.IsHighlighted):
-					UpdateHiglighting();
+					UpdateHighlighting();
 					break;
 				case nameof(VngCurveViewModel.VngCurveData):
 				case nameof(VngCurveViewModel.CurveData):
@@ -433,7 +433,7 @@ namespace Common.ElvaNia.Module.Views.Vng {
 
 		private VngGraphViewModel VngGraphViewModel => m_vngGraphViewModel;
 
-		private void UpdateHiglighting() {
+		private void UpdateHighlighting() {
 		}
 	}
 }
