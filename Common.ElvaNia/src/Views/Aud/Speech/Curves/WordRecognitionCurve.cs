@@ -415,9 +415,9 @@ public class WordRecognitionCurve : GraphCanvas
     var symbols = Children
       .Cast<UIElement>()
       .Where(ui => ui is GraphContent { ContentTag: SymbolKey } s && ((SymbolKey)s.ContentTag).IsMclUcl());
-    var symbolsToGrout = symbols.Cast<GraphContent>().ToList();
+    var symbolsToGroup = symbols.Cast<GraphContent>().ToList();
 
-    foreach (var symbol in symbolsToGrout)
+    foreach (var symbol in symbolsToGroup)
     {
       symbol.ScreenOffsetX = 0;
     }
@@ -425,7 +425,7 @@ public class WordRecognitionCurve : GraphCanvas
     var groupedSymbols = new List<GraphContent>();
     // MCL/UCL symbols are spread by a full symbol width, so they sit side by side without overlap.
     double symbolWidth = ActualSymbolSize;
-    foreach (var symbol in symbolsToGrout)
+    foreach (var symbol in symbolsToGroup)
     {
       // A symbol already placed in an earlier group is skipped, so it is never shifted twice.
       if (symbol == null || groupedSymbols.Any(s => s == symbol))
@@ -434,7 +434,7 @@ public class WordRecognitionCurve : GraphCanvas
       }
       // An MCL/UCL group needs the same Y and an X within 5 units. Ordering by ContentTag keeps
       // the left-to-right order stable across rebuilds.
-      var symbolsInGroup = symbolsToGrout.Where(s => symbol.Y == s.Y && System.Math.Abs(symbol.X - s.X) < 5).OrderBy(n => n.ContentTag).ToList();
+      var symbolsInGroup = symbolsToGroup.Where(s => symbol.Y == s.Y && System.Math.Abs(symbol.X - s.X) < 5).OrderBy(n => n.ContentTag).ToList();
       if (symbolsInGroup.Count >= 2)
       {
         groupedSymbols.AddRange(symbolsInGroup);
