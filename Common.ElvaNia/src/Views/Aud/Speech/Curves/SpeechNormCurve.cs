@@ -70,7 +70,7 @@ public class SpeechNormCurve : GraphCanvas
 	/// A curve colour is used when set; otherwise one shared frozen half-transparent grey brush is
 	/// created once and reused.
 	/// </summary>
-	private Brush GetBrush() => Settings.SelectedCurve.Color.HasValue ? (Brush)Seldavex.WpfGraph.Graph.Freeze( new SolidColorBrush( Settings.SelectedCurve.Color.Value ) ) : m_brush ??= Seldavex.WpfGraph.Graph.Freeze( new SolidColorBrush( Color.FromArgb( 0x80, 0x80, 0x80, 0x80 ) ) );
+	private Brush GetBrush() => Settings.SelectedCurve.Color.HasValue ? Seldavex.WpfGraph.Graph.Freeze( new SolidColorBrush( Settings.SelectedCurve.Color.Value ) ) : m_brush ??= Seldavex.WpfGraph.Graph.Freeze( new SolidColorBrush( Color.FromArgb( 0x80, 0x80, 0x80, 0x80 ) ) );
 
 	private void BuildLines()
 	{
