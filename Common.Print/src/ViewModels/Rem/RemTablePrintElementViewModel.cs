@@ -36,9 +36,9 @@ namespace Common.Print.ViewModels.Rem
       this.Name = PrintModuleResources.REMDataTableHeader;
     }
 
-    public override double? DefaultHeight => new double?(205.0);
+    public override double? DefaultHeight => 205.0;
 
-    public override double? DefaultWidth => new double?(DefaultHalfPageWidth);
+    public override double? DefaultWidth => DefaultHalfPageWidth;
 
     public IList<RemDataContainer> RemDataContainers
     {
@@ -60,7 +60,7 @@ namespace Common.Print.ViewModels.Rem
     /// </summary>
     public override void OnDropped(PrintCellVM cellVm)
     {
-      if (cellVm != null && cellVm.ParentPage.Cells.Any<PrintCellVM>((Func<PrintCellVM, bool>) (c => c.PrintElementVM is BaseRemPrintElementViewModel printElementVm && printElementVm.IsLsm)))
+      if (cellVm != null && cellVm.ParentPage.Cells.Any<PrintCellVM>(c => c.PrintElementVM is BaseRemPrintElementViewModel printElementVm && printElementVm.IsLsm))
         this.TestId = TestId.LiveSpeechMap;
       else
         this.TestId = TestId.REAR;
@@ -71,18 +71,18 @@ namespace Common.Print.ViewModels.Rem
     public override object Clone()
     {
       RemTablePrintElementViewModel clone = new RemTablePrintElementViewModel();
-      this.CloneTo((PrintElementViewModel) clone);
-      return (object) clone;
+      this.CloneTo(clone);
+      return clone;
     }
 
     protected override Control CreateSettingsView()
     {
-      return (Control) new RemResultDataPointsPrintSettingsView(this);
+      return new RemResultDataPointsPrintSettingsView(this);
     }
 
     protected override void UpdateGraphView()
     {
-      this.Content = (object) new RemResultDataPointsView(this);
+      this.Content = new RemResultDataPointsView(this);
     }
 
     /// <summary>
@@ -102,12 +102,12 @@ namespace Common.Print.ViewModels.Rem
       {
         case Earside.Left:
         case Earside.Right:
-          remCurves = (IList<IRemCurveViewModel>) Enumerable.ToList<IRemCurveViewModel>(Enumerable.Where<IRemCurveViewModel>((IEnumerable<IRemCurveViewModel>) this.m_visibleRemCurves, (Func<IRemCurveViewModel, bool>) (e => e.Earside == this.Earside)));
-          targetCurves = (IList<ITargetCurveViewModel>) Enumerable.ToList<ITargetCurveViewModel>(Enumerable.Where<ITargetCurveViewModel>((IEnumerable<ITargetCurveViewModel>) this.m_mergedTargets, (Func<ITargetCurveViewModel, bool>) (e => e.Earside == this.Earside)));
+          remCurves = Enumerable.ToList<IRemCurveViewModel>(Enumerable.Where<IRemCurveViewModel>(this.m_visibleRemCurves, e => e.Earside == this.Earside));
+          targetCurves = Enumerable.ToList<ITargetCurveViewModel>(Enumerable.Where<ITargetCurveViewModel>(this.m_mergedTargets, e => e.Earside == this.Earside));
           break;
         default:
           remCurves = this.m_visibleRemCurves;
-          targetCurves = (IList<ITargetCurveViewModel>) this.m_mergedTargets;
+          targetCurves = this.m_mergedTargets;
           break;
       }
       // Correction curves are left out when the table itself shows the correction test. Otherwise
@@ -125,7 +125,7 @@ namespace Common.Print.ViewModels.Rem
           remCurveViewModels.AddRange<IRemCurveViewModel>(mpoCurves);
         }
       }
-      RemDataTableViewModel dataTableViewModel = new RemDataTableViewModel(this.TestId, remCurves, targetCurves, this.m_audiogramCurveViewModels, remCurveViewModels, (List<int>) null, new bool?(this.Earside == Earside.Both));
+      RemDataTableViewModel dataTableViewModel = new RemDataTableViewModel(this.TestId, remCurves, targetCurves, this.m_audiogramCurveViewModels, remCurveViewModels, (List<int>) null, this.Earside == Earside.Both);
       this.RemDataContainers = dataTableViewModel.RemDataContainers;
     }
 
@@ -148,7 +148,7 @@ namespace Common.Print.ViewModels.Rem
       for (int index = 0; index < 2; ++index)
       {
         Earside earside = index.ToEarside();
-        IDataSet dataSet = this.m_remSession[index]?.FirstOrDefault<IDataSet>((Func<IDataSet, bool>) (n => n.TestId == TestId.RECD));
+        IDataSet dataSet = this.m_remSession[index]?.FirstOrDefault<IDataSet>(n => n.TestId == TestId.RECD);
         if (dataSet is IEnumerable curveDataList)
         {
           foreach (BaseRemCurveData baseRemCurveData in curveDataList)
@@ -156,13 +156,13 @@ namespace Common.Print.ViewModels.Rem
             // Entries without a measured correction are skipped.
             if (baseRemCurveData is RecdCurveData recdCurveData && recdCurveData.HaveRecd)
             {
-              RemCurveViewModel curveViewModel = this.CreateRemCurveViewModel(TestId.RECD, (BaseRemCurveData) recdCurveData, earside, null);
+              RemCurveViewModel curveViewModel = this.CreateRemCurveViewModel(TestId.RECD, recdCurveData, earside, null);
               if (curveViewModel != null)
               {
                 if (remCurveViewModelList == null)
                   remCurveViewModelList = new List<IRemCurveViewModel>();
-                ((BaseCurveViewModel) curveViewModel).Color = new System.Windows.Media.Color?();
-                remCurveViewModelList.Add((IRemCurveViewModel) curveViewModel);
+                curveViewModel.Color = null;
+                remCurveViewModelList.Add(curveViewModel);
               }
             }
           }
