@@ -33,9 +33,9 @@ namespace Common.Print.ViewModels.Rem
     {
     }
 
-    public override double? DefaultWidth => new double?(DefaultHalfPageWidth);
+    public override double? DefaultWidth => DefaultHalfPageWidth;
 
-    public override double? DefaultHeight => new double?(540.0);
+    public override double? DefaultHeight => 540.0;
 
     /// <summary>
     /// The settings view is only created when not printing; the legend list is ensured non-null
@@ -103,7 +103,7 @@ namespace Common.Print.ViewModels.Rem
       if (!(clone is BaseRemPrintElementViewModel remPrintElementViewModel))
         return;
       remPrintElementViewModel.TestId = this.TestId;
-      remPrintElementViewModel.TestIds.AddRange((IEnumerable<TestId>) this.TestIds);
+      remPrintElementViewModel.TestIds.AddRange(this.TestIds);
       remPrintElementViewModel.Audiograms.AddRange<AudiogramCurveViewModel>(this.m_audiogramCurveViewModels);
       remPrintElementViewModel.VisibleRemCurves.AddRange<IRemCurveViewModel>(this.m_visibleRemCurves);
       if (this.LiveRemCurves == null)
