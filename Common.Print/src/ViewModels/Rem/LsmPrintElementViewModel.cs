@@ -28,9 +28,9 @@ namespace Common.Print.ViewModels.Rem
       this.UseShowMpo = true;
     }
 
-    public override double? DefaultWidth => new double?(DefaultHalfPageWidth);
+    public override double? DefaultWidth => DefaultHalfPageWidth;
 
-    public override double? DefaultHeight => new double?(540.0);
+    public override double? DefaultHeight => 540.0;
 
     protected override int DefaultLevelStart => 20;
 
@@ -69,7 +69,7 @@ namespace Common.Print.ViewModels.Rem
     public override object Clone()
     {
       LsmPrintElementViewModel clone = (LsmPrintElementViewModel) System.Activator.CreateInstance(this.GetType());
-      this.CloneTo((PrintElementViewModel) clone);
+      this.CloneTo(clone);
       return clone;
     }
   }
