@@ -23,9 +23,9 @@ namespace Common.Print.ViewModels.Rem
       this.Name = Localization.Properties.PrintModuleResources.REMGraphAndLegendHeader;
     }
 
-    public override double? DefaultWidth => new double?(DefaultHalfPageWidth);
+    public override double? DefaultWidth => DefaultHalfPageWidth;
 
-    public override double? DefaultHeight => new double?(540.0);
+    public override double? DefaultHeight => 540.0;
 
     /// <summary>
     /// Gain curves start the level axis at -20, other curve types at 20.
@@ -55,7 +55,7 @@ namespace Common.Print.ViewModels.Rem
     public override object Clone()
     {
       RemPrintElementViewModel clone = (RemPrintElementViewModel) Activator.CreateInstance(this.GetType());
-      this.CloneTo((PrintElementViewModel) clone);
+      this.CloneTo(clone);
       return clone;
     }
   }
