@@ -18,9 +18,9 @@ namespace Common.Print.ViewModels.Rem
       this.m_remCurveViewModel = (ReXrCurveViewModel) remCurveViewModel;
     }
 
-    public override double? DefaultWidth => new double?(DefaultHalfPageWidth);
+    public override double? DefaultWidth => DefaultHalfPageWidth;
 
-    public override double? DefaultHeight => new double?(130.0);
+    public override double? DefaultHeight => 130.0;
 
     public ReXrCurveViewModel RemCurveViewModel => this.m_remCurveViewModel;
   }
