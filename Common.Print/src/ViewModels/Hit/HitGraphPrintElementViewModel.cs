@@ -329,7 +329,7 @@ namespace Common.Print.ViewModels.Hit
             // is added. Calling this again therefore replaces curves rather than duplicating them,
             // and passing show = false only removes them.
             this.m_audiogramCurveViewModels.RemoveAll(c => c.AudiometryCurveData.ThresholdType == thresholdType &&
-                                                                 earside.Includes(((BaseAudiometryCurveData<AudiometryDataPoint>)c.AudiometryCurveData).Earside));
+                                                                 earside.Includes(c.AudiometryCurveData.Earside));
 
             if (!show)
             {
