@@ -35,7 +35,7 @@ namespace Common.Imc
         private readonly IRemCore m_remCore;
         private readonly ILogWindow m_logWindow;
 
-        private Timer m_heartbeaTimer;
+        private Timer m_heartbeatTimer;
         private int m_measurementIndex = -1;
         private bool? m_isActive;
         private MeasurementConditions m_measurementConditions;
@@ -247,7 +247,7 @@ namespace Common.Imc
         {
             if (SendHeartbeat())
             {
-                m_heartbeaTimer?.Change(HEARTBEAT_INTERVAL, -1);
+                m_heartbeatTimer?.Change(HEARTBEAT_INTERVAL, -1);
             }
         }
 
@@ -1415,17 +1415,17 @@ namespace Common.Imc
         {
             if (start)
             {
-                if (m_heartbeaTimer == null)
+                if (m_heartbeatTimer == null)
                 {
-                    m_heartbeaTimer = new Timer(HeartbeatHandler, null, -1, -1);
+                    m_heartbeatTimer = new Timer(HeartbeatHandler, null, -1, -1);
                 }
                 SendHeartbeat();
-                m_heartbeaTimer.Change(HEARTBEAT_INTERVAL, -1);
+                m_heartbeatTimer.Change(HEARTBEAT_INTERVAL, -1);
             }
             else
             {
-                m_heartbeaTimer?.Change(-1, -1);
-                m_heartbeaTimer = null;
+                m_heartbeatTimer?.Change(-1, -1);
+                m_heartbeatTimer = null;
             }
         }
 
