@@ -192,28 +192,28 @@ namespace Common.Imc
             return Dispatcher.Invoke(method, parameters);
         }
 
-        private void Invoke(Action a)
+        private void Invoke(Action action)
         {
             // Inline on the dispatcher's own thread, as Dispatcher.Invoke(Action) does; the
             // explicit form is one Mono's WindowsBase also has.
             if (Dispatcher.CheckAccess())
             {
-                a();
+                action();
             }
             else
             {
-                Dispatcher.Invoke(DispatcherPriority.Send, a);
+                Dispatcher.Invoke(DispatcherPriority.Send, action);
             }
         }
 
-        private void Invoke<T>(Action<T> a)
+        private void Invoke<T>(Action<T> action)
         {
-            Dispatcher.Invoke(a);
+            Dispatcher.Invoke(action);
         }
 
-        private TResult Invoke<T, TResult>(Func<T, TResult> a)
+        private TResult Invoke<T, TResult>(Func<T, TResult> function)
         {
-            return (TResult)Dispatcher.Invoke(a);
+            return (TResult)Dispatcher.Invoke(function);
         }
 
         /// <summary>
