@@ -368,18 +368,18 @@ namespace Common.Imc
                 }
                 for (int n = 0; n < percentiles.Length; n++)
                 {
-                    var p = percentiles[n].OutputPercentiles;
-                    if (p.Length > 0)
+                    var outputPercentiles = percentiles[n].OutputPercentiles;
+                    if (outputPercentiles.Length > 0)
                     {
-                        points[n].Percentile1 = (decimal)p[0];
+                        points[n].Percentile1 = (decimal)outputPercentiles[0];
                     }
                     if (percentiles[n].OutputPercentiles.Length > 1)
                     {
-                        points[n].Percentile2 = (decimal)p[1];
+                        points[n].Percentile2 = (decimal)outputPercentiles[1];
                     }
                     if (percentiles[n].OutputPercentiles.Length > 2)
                     {
-                        points[n].Percentile3 = (decimal)p[2];
+                        points[n].Percentile3 = (decimal)outputPercentiles[2];
                     }
                 }
             }
