@@ -31,24 +31,24 @@ namespace Common.SettingsUi.ViewModels
             var interval = 1.0;
             if (m_propertyInfo.IsDefined(typeof(ViewAttribute), true))
             {
-                var vm = m_propertyInfo.GetCustomAttribute<ViewAttribute>(true);
-                if (vm.Parameters.Count > 0) { Min = Convert.ToDouble(vm.Parameters[0]); }
-                if (vm.Parameters.Count > 1) { Max = Convert.ToDouble(vm.Parameters[1]); }
-                if (vm.Parameters.Count > 2)
+                var viewAttribute = m_propertyInfo.GetCustomAttribute<ViewAttribute>(true);
+                if (viewAttribute.Parameters.Count > 0) { Min = Convert.ToDouble(viewAttribute.Parameters[0]); }
+                if (viewAttribute.Parameters.Count > 1) { Max = Convert.ToDouble(viewAttribute.Parameters[1]); }
+                if (viewAttribute.Parameters.Count > 2)
                 {
                     // A bool in slot 2 sets snapping and leaves both step and tick spacing at 1.
-                    if (vm.Parameters[2].GetType() == typeof(bool)) { SnapToTicks = Convert.ToBoolean(vm.Parameters[2]); }
-                    else { m_interval = interval = Convert.ToDouble(vm.Parameters[2]); }
+                    if (viewAttribute.Parameters[2].GetType() == typeof(bool)) { SnapToTicks = Convert.ToBoolean(viewAttribute.Parameters[2]); }
+                    else { m_interval = interval = Convert.ToDouble(viewAttribute.Parameters[2]); }
                 }
 
-                if (vm.Parameters.Count > 3)
+                if (viewAttribute.Parameters.Count > 3)
                 {
-                    if (vm.Parameters[3].GetType() == typeof(bool)) { SnapToTicks = Convert.ToBoolean(vm.Parameters[3]); }
-                    else { interval = Convert.ToDouble(vm.Parameters[3]); }
+                    if (viewAttribute.Parameters[3].GetType() == typeof(bool)) { SnapToTicks = Convert.ToBoolean(viewAttribute.Parameters[3]); }
+                    else { interval = Convert.ToDouble(viewAttribute.Parameters[3]); }
                 }
-                if (vm.Parameters.Count > 4 && vm.Parameters[4].GetType() == typeof(bool))
+                if (viewAttribute.Parameters.Count > 4 && viewAttribute.Parameters[4].GetType() == typeof(bool))
                 {
-                    SnapToTicks = Convert.ToBoolean(vm.Parameters[4]);
+                    SnapToTicks = Convert.ToBoolean(viewAttribute.Parameters[4]);
                 }
             }
 
