@@ -27,9 +27,9 @@ namespace Common.SettingsUi.ViewModels
         {
             if (m_propertyInfo.IsDefined(typeof(ViewAttribute), true))
             {
-                var vm = m_propertyInfo.GetCustomAttribute<ViewAttribute>(true);
-                if (vm.Parameters.Count > 0) { m_min = Convert.ToDouble(vm.Parameters[0]); }
-                if (vm.Parameters.Count > 1) { m_max = Convert.ToDouble(vm.Parameters[1]); }
+                var viewAttribute = m_propertyInfo.GetCustomAttribute<ViewAttribute>(true);
+                if (viewAttribute.Parameters.Count > 0) { m_min = Convert.ToDouble(viewAttribute.Parameters[0]); }
+                if (viewAttribute.Parameters.Count > 1) { m_max = Convert.ToDouble(viewAttribute.Parameters[1]); }
             }
 
             AddValueCommand = new ManualCommand(AddValue, CanAddValue);
