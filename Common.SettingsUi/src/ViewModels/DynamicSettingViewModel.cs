@@ -54,11 +54,11 @@ namespace Common.SettingsUi.ViewModels
                     // check excluded values
                     if (m_propertyInfo.IsDefined(typeof(ExcludedValuesAttribute), true))
                     {
-                        var excludedValuesAttribute = (IList) m_propertyInfo.GetCustomAttribute<ExcludedValuesAttribute>().GetValues(m_settings);
+                        var excludedValues = (IList) m_propertyInfo.GetCustomAttribute<ExcludedValuesAttribute>().GetValues(m_settings);
 
                         // Excluded values are removed after the full enum list is built; a value
                         // not in the list is simply ignored by Remove.
-                        foreach (T excludeValue in excludedValuesAttribute) { m_availableValues.Remove(excludeValue); }
+                        foreach (T excludeValue in excludedValues) { m_availableValues.Remove(excludeValue); }
                     }
                 }
             }
