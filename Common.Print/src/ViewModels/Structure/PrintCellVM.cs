@@ -483,7 +483,7 @@ namespace Common.Print.ViewModels.Structure
                     // The handler is removed before disposing, so a late change from the element
                     // cannot reach this cell.
                     m_printElementVM.PropertyChanged -= OnPrintElementViewModelPropertyChanged;
-                    ((SimpleBaseViewModel)m_printElementVM).Dispose();
+                    m_printElementVM.Dispose();
                     m_printElementVM = null;
                }
                base.Dispose();
