@@ -594,16 +594,14 @@ namespace Common.Print.ViewModels.Rem
                 // Refreshes this ear's targets before their input levels are set below.
                 m_targets[earsideIndex].Update();
 
-                var i = earsideIndex;
-
                 // idx: 0 - L, 1 - R
-                Earside curEarside = i.ToEarside();
+                Earside curEarside = earsideIndex.ToEarside();
 
                 // load REUR
-                var reurCurveData = (ShowReur || m_testId.RequireReur()) ? (m_remSession[i]?.FirstOrDefault(n => n.TestId == TestId.REUR) as ReXrDataSet)?.FirstOrDefault() : null;
+                var reurCurveData = (ShowReur || m_testId.RequireReur()) ? (m_remSession[earsideIndex]?.FirstOrDefault(n => n.TestId == TestId.REUR) as ReXrDataSet)?.FirstOrDefault() : null;
                 // Assigning the target levels as base collection turns each level into a target
                 // curve for this ear.
-                m_targets[i].BaseCollection = TargetOverlaySettings.TargetLevels;
+                m_targets[earsideIndex].BaseCollection = TargetOverlaySettings.TargetLevels;
 
                 // add REUR
                 if (ShowReur && reurCurveData != null)
@@ -616,7 +614,7 @@ namespace Common.Print.ViewModels.Rem
                 if (!m_testId.RequireReur() || reurCurveData != null)
                 {
                     // add Other REM
-                    IDataSet dataSet = m_remSession[i]?.FirstOrDefault(n => n.TestId == m_testId.ToDataSetId());
+                    IDataSet dataSet = m_remSession[earsideIndex]?.FirstOrDefault(n => n.TestId == m_testId.ToDataSetId());
 
                     if (dataSet is IEnumerable<BaseRemCurveData> dataSetAsList)
                     {
