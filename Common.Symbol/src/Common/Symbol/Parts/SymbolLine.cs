@@ -95,7 +95,7 @@ namespace Common.Symbol.Parts
 		{
 			// No Canvas position is set; the Line coordinates already sit in design space, so it
 			// lands in place at the canvas origin.
-			var line = new Line
+			return new Line
 			{
 				Stroke = new SolidColorBrush(overrideColor ?? m_color ?? baseColor),
 				StrokeThickness = Thickness,
@@ -106,8 +106,6 @@ namespace Common.Symbol.Parts
 				Y1 = m_y1,
 				Y2 = m_y2
 			};
-
-			return line;
 		}
 	}
 }
