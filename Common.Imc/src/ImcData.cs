@@ -186,18 +186,18 @@ namespace Common.Imc
 						else
 						{
 							var dataSetId = testId.ToDataSetId();
-							var ds = session.FirstOrDefault(n => n.TestId == dataSetId) as ReXrDataSet;
-							if (ds != null)
+							var dataSet = session.FirstOrDefault(n => n.TestId == dataSetId) as ReXrDataSet;
+							if (dataSet != null)
 							{
 								// A negative index clears all curves of the set; an index beyond
 								// the end is ignored.
 								if (index < 0)
 								{
-									ds.Clear();
+									dataSet.Clear();
 								}
-								else if (index < ds.Count)
+								else if (index < dataSet.Count)
 								{
-									ds.RemoveAt(index);
+									dataSet.RemoveAt(index);
 								}
 							}
 						}
