@@ -55,7 +55,7 @@ public class OETestViewModel : BaseRemTestViewModel
         new RemGraphViewModel(earside, this, EarsideController, null, m_remViewModel.RemSettings)
         {
             CurveTypeUnits = RemCurveType.OcclusionEffect,
-            // Changed from GeneralRemSettings.StartY to -60, in Bug #11047.
+            // Changed from GeneralRemSettings.StartY to -60.
             StartY = -60
         };
 
