@@ -195,8 +195,8 @@ namespace Modules.HitModule.ViewModels.Tests
             base.CreateLiveCurveViewModels(liveDataCurve);
 
             // The input curve is a second view model over the same live data, drawn as Input type.
-            // Passing -1 and Undefined makes the overload fall back to the current earside and test id.
-            m_liveInputCurve = CreateCurveViewModel(liveDataCurve, HitCurveType.Input, (Earside)(-1), TestId.Undefined);
+            // Passing Undefined for both makes the overload fall back to the current earside and test id.
+            m_liveInputCurve = CreateCurveViewModel(liveDataCurve, HitCurveType.Input, Earside.Undefined, TestId.Undefined);
         }
 
         /// <summary>
@@ -214,15 +214,15 @@ namespace Modules.HitModule.ViewModels.Tests
 
         #region Test
         /// <summary>
-        /// Zero for the curve type, -1 for the earside and Undefined for the test id are "not given"
+        /// Undefined for the curve type, the earside and the test id are "not given"
         /// markers, each replaced by the current value of this view model.
         /// </summary>
-        protected IHitCurveViewModel CreateCurveViewModel(IHitCurveData curveData, HitCurveType curveType = 0, Earside earside = (Earside)(-1), TestId testId = TestId.Undefined)
+        protected IHitCurveViewModel CreateCurveViewModel(IHitCurveData curveData, HitCurveType curveType = HitCurveType.Undefined, Earside earside = Earside.Undefined, TestId testId = TestId.Undefined)
         {
-            if (curveType == 0)
+            if (curveType == HitCurveType.Undefined)
                 curveType = CurveType;
 
-            if ((int)earside == -1)
+            if (earside == Earside.Undefined)
                 earside = Earside;
 
             if (testId == TestId.Undefined)
