@@ -110,15 +110,15 @@ namespace Modules.RemModule.ViewModels.Recd
                     return Earside.Both;
             }
 
-            // -1 is a sentinel for "No" or a closed dialog; it is not a defined Earside value, and
-            // PredictRecd checks for it before using the result.
-            return (Earside)(-1);
+            // Undefined stands for "No" or a closed dialog; PredictRecd checks for it before using
+            // the result.
+            return Earside.Undefined;
         }
 
         private void PredictRecd()
         {
             var earside = AskPredicted();
-            if ((int)earside == -1)
+            if (earside == Earside.Undefined)
             {
                 return;
             }
