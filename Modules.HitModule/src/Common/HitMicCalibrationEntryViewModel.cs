@@ -87,13 +87,11 @@ namespace Modules.HitModule.ViewModels.Common
 			{
 				// Parsing uses the current culture; if either field fails, nothing is written and
 				// the dialog stays open with a warning.
-				var r = double.TryParse(m_refText, out double ref_);
-				if (!r)
+				if (!double.TryParse(m_refText, out double reference))
 					throw new ArgumentException();
-				var c = double.TryParse(m_couplerText, out double coupler);
-				if (!c)
+				if (!double.TryParse(m_couplerText, out double coupler))
 					throw new ArgumentException();
-				m_hitCalibration.SetCalValue(Earside.Monaural, RemHitCalibrationType.NormalFq, ref_);
+				m_hitCalibration.SetCalValue(Earside.Monaural, RemHitCalibrationType.NormalFq, reference);
 				m_hitCalibration.SetCalValue(Earside.Monaural, RemHitCalibrationType.Coupler125Hz, coupler);
 				// The values are set as monaural but saved through the right ear side.
 				m_hitCalibration.Save(Earside.Right);
