@@ -619,9 +619,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
         protected virtual bool Save(Earside earside)
         {
-            var result = RemCore.GetResult(earside);
-            var points = result?.Points;
-            return Save(earside, points);
+            return Save(earside, RemCore.GetResult(earside)?.Points);
         }
 
         protected virtual bool Save(Earside earside, RemCurveData curveData)
