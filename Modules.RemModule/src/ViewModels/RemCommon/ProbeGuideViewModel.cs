@@ -150,10 +150,10 @@ namespace Modules.RemModule.ViewModels.RemCommon
             {
                 if (gain[i].Frequency < 2000)
                     continue;
-                var d = Math.Min(gain[i - 1].Gain, gain[i + 1].Gain) - gain[i].Gain;
-                if (d >= 3 && d > depth)
+                var dip = Math.Min(gain[i - 1].Gain, gain[i + 1].Gain) - gain[i].Gain;
+                if (dip >= 3 && dip > depth)
                 {
-                    depth = d;
+                    depth = dip;
                     notch = gain[i].Frequency;
                 }
             }
