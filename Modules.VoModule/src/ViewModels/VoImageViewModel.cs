@@ -136,36 +136,36 @@ namespace Modules.VoModule.ViewModels
                     return null;
                 }
 
-                string ret = string.Empty;
+                string text = string.Empty;
                 if(!string.IsNullOrEmpty(m_dataImage.Label))
                 {
-                    ret = $"{m_dataImage.Label}\n";
+                    text = $"{m_dataImage.Label}\n";
                 }
 
                 switch(m_dataImage.VOType)
                 {
                     case VoDataType.Portrait:
-                        ret += Resources.Portrait;
+                        text += Resources.Portrait;
                         break;
                     case VoDataType.InsideEar:
-                        ret += $"{Resources.Ear}: ";
+                        text += $"{Resources.Ear}: ";
                         break;
                     case VoDataType.HearingAid:
-                        ret += $"{Resources.HearingAid}: ";
+                        text += $"{Resources.HearingAid}: ";
                         break;
                     default:
-                        ret += $"{SuiteProps.ResourceEnumString(m_dataImage.VOType)}: ";
+                        text += $"{SuiteProps.ResourceEnumString(m_dataImage.VOType)}: ";
                         break;
                 }
 
                 if(m_dataImage.VOType != VoDataType.Portrait)
                 {
-                    ret += SuiteProps.ResourceEnumString(m_dataImage.Earside);
+                    text += SuiteProps.ResourceEnumString(m_dataImage.Earside);
                 }
 
-                ret += $", {m_dataImage.Created:g}";
+                text += $", {m_dataImage.Created:g}";
 
-                return ret;
+                return text;
             }
         }
 
