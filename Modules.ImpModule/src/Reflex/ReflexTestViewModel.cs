@@ -177,13 +177,13 @@ namespace Modules.ImpModule.ViewModels.Reflex
         }
 
         /// <summary>
-        /// Finds which ear holds the line; Earside.Min - 1 marks "no ear", and a line in neither
+        /// Finds which ear holds the line; Earside.Undefined marks "no ear", and a line in neither
         /// set is ignored.
         /// </summary>
         private void DeleteReflexLine(ReflexDataLine line)
         {
-            var earside = m_dataSet[0]?.Contains(line) == true ? Earside.Left : m_dataSet[1]?.Contains(line) == true ? Earside.Right : Earside.Min - 1;
-            if (earside == Earside.Min - 1)
+            var earside = m_dataSet[0]?.Contains(line) == true ? Earside.Left : m_dataSet[1]?.Contains(line) == true ? Earside.Right : Earside.Undefined;
+            if (earside == Earside.Undefined)
             {
                 return;
             }
