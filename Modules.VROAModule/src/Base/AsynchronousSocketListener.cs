@@ -271,18 +271,18 @@ namespace Modules.VROAModule.Base
             }
         }
 
-        public void SendData(object objData)
+        public void SendData(object data)
         {
             try
             {
-                byte[] byData = System.Text.Encoding.ASCII.GetBytes(objData.ToString());
+                byte[] bytes = System.Text.Encoding.ASCII.GetBytes(data.ToString());
                 lock (m_workerSocketList)
                 {
                     foreach (Socket workerSocket in m_workerSocketList)
                     {
                         if (workerSocket.Connected)
                         {
-                            workerSocket.Send(byData);
+                            workerSocket.Send(bytes);
                         }
                     }
                 }
