@@ -161,7 +161,7 @@ namespace Modules.VROAModule.Base
             }
             catch (SocketException exc)
             {
-                if (exc.ErrorCode == 10054)
+                if (exc.ErrorCode == (int)SocketError.ConnectionReset)
                 {
                     lock (m_workerSocketList)
                     {
