@@ -959,13 +959,13 @@ namespace Modules.RemModule.ViewModels.Recd
             var result = 0;
             var min = double.MaxValue;
             var logValue = Math.Log(value);
-            foreach (var n in m_frequencies)
+            foreach (var frequency in m_frequencies)
             {
-                var diff = Math.Abs(logValue - Math.Log(n));
+                var diff = Math.Abs(logValue - Math.Log(frequency));
                 if (diff < min)
                 {
                     min = diff;
-                    result = n;
+                    result = frequency;
                 }
             }
 
