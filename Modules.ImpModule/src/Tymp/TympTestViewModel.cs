@@ -148,11 +148,11 @@ namespace Modules.ImpModule.ViewModels.Tymp
                 SetProperty(value, ref m_tympResultType[1]);
                 if (RightTympCurveViewModels != null)
                 {
-                    foreach (var t in RightTympCurveViewModels)
+                    foreach (var curveViewModel in RightTympCurveViewModels)
                     {
-                        if (t.TympCurveData != null)
+                        if (curveViewModel.TympCurveData != null)
                         {
-                            t.TympCurveData.TympResultType = RightTympResultType;
+                            curveViewModel.TympCurveData.TympResultType = RightTympResultType;
                         }
                     }
                 }
@@ -170,11 +170,11 @@ namespace Modules.ImpModule.ViewModels.Tymp
                 SetProperty(value, ref m_tympResultType[0]);
                 if (LeftTympCurveViewModels != null)
                 {
-                    foreach (var t in LeftTympCurveViewModels)
+                    foreach (var curveViewModel in LeftTympCurveViewModels)
                     {
-                        if (t.TympCurveData != null)
+                        if (curveViewModel.TympCurveData != null)
                         {
-                            t.TympCurveData.TympResultType = LeftTympResultType;
+                            curveViewModel.TympCurveData.TympResultType = LeftTympResultType;
                         }
                     }
                 }
