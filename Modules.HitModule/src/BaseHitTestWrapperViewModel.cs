@@ -554,8 +554,8 @@ namespace Modules.HitModule.ViewModels
         
         public override void ClearData()
         {
-            foreach (var t in m_tests)
-                t.ClearData();
+            foreach (var test in m_tests)
+                test.ClearData();
         }
 
         private void OnDataPropertyChanged(object sender, PropertyChangedEventArgs e)
