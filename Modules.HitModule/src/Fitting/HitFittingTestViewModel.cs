@@ -472,10 +472,10 @@ namespace Modules.HitModule.ViewModels.Fitting {
             // take their colour from GetLiveCurveColor.
             if (IsRunning && TestId == TestId.HitFitting && HitFittingSettings.UseTargetColors && FittingCurveType != FittingCurveType.Undefined)
             {
-                foreach (var t in LiveHitCurves)
+                foreach (var liveCurve in LiveHitCurves)
                 {
                     m_liveColor = TargetCurveViewModel.GetColor(Level);
-                    t.Color = m_liveColor;
+                    liveCurve.Color = m_liveColor;
                 }
             }
         }
