@@ -217,23 +217,23 @@ public class VROASettings : RootSettings
             if (value == 0) { value = 10; }
             // These values must match the AvailableValuesList on NoSoundTrialsPercent, or a
             // migrated value could fall outside the combo box options.
-            var vals = new[] { 5, 10, 15, 20, 30, 50 };
+            var percentOptions = new[] { 5, 10, 15, 20, 30, 50 };
             var closest = 0;
             // The legacy value is a count n meaning every n-th trial is silent, so 100.0 / n gives
             // the percent, snapped to the nearest allowed option. Example: n = 8 gives 12.5,
             // equally far from 10 and 15; the strict less-than keeps the first, so 10 is chosen.
             // The zero case is replaced above, so the division never sees 0.
-            var minDiff = Math.Abs((100.0 / value) - vals[0]);
-            for (var i = 1; i < vals.Length; ++i)
+            var minDiff = Math.Abs((100.0 / value) - percentOptions[0]);
+            for (var i = 1; i < percentOptions.Length; ++i)
             {
-                var newDiff = Math.Abs((100.0 / value) - vals[i]);
+                var newDiff = Math.Abs((100.0 / value) - percentOptions[i]);
                 if (newDiff < minDiff)
                 {
                     minDiff = newDiff;
                     closest = i;
                 }
             }
-            NoSoundTrialsPercent = vals[closest];
+            NoSoundTrialsPercent = percentOptions[closest];
         }
     }
 
