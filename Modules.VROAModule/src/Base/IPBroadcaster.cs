@@ -109,21 +109,21 @@ namespace Modules.VROAModule.Base
 
                 var ep = new IPEndPoint(IPAddress.Broadcast, port);
 
-                StartClient((s, ip) =>
+                StartClient((response, ip) =>
                 {
                     var fullResponse = m_key + "_Response";
-                    if (!s.StartsWith(fullResponse))
+                    if (!response.StartsWith(fullResponse))
                         return;
                     // Drops the key, "_Response" and the following comma, leaving the host name;
                     // for key "VRA", "VRA_Response,PC1" yields "PC1".
-                    s = s.Remove(0, fullResponse.Length + 1);
-                    s = s.Trim();
+                    response = response.Remove(0, fullResponse.Length + 1);
+                    response = response.Trim();
 
                     // The list is created only on the first response, so no answer within the
                     // timeout returns null, as does any exception.
                     if (addresses == null)
                         addresses = new List<IPBroadcasterAddress>();
-                    addresses.Add(new IPBroadcasterAddress { IP = ip.Address.ToString(), Name = s });
+                    addresses.Add(new IPBroadcasterAddress { IP = ip.Address.ToString(), Name = response });
                 });
                 OnPropertyChanged(nameof(IsWaiting));
 
