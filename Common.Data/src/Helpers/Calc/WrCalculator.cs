@@ -280,13 +280,13 @@ public class WrCalculator : PropertyChangeHelper, IDisposable
                 switch (method)
                 {
                     case WrCalculationMethod.BestScore:
-                        SpeechDataPoint? point4 = null;
+                        SpeechDataPoint? bestPoint = null;
                         // This picks the valid point with the highest
                         // score, and the first such point on ties.
                         foreach (var point in CurveData)
-                            if (point.Status.IsLikeValid() && (point4 is null || point.Score > point4.Score))
-                                point4 = point;
-                        SetWr(point4);
+                            if (point.Status.IsLikeValid() && (bestPoint is null || point.Score > bestPoint.Score))
+                                bestPoint = point;
+                        SetWr(bestPoint);
                         break;
 
                     case WrCalculationMethod.FirstAbove:
