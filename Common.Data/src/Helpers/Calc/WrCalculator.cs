@@ -314,7 +314,7 @@ public class WrCalculator : PropertyChangeHelper, IDisposable
                             return;
                         }
 
-                        SpeechDataPoint? lower = null, upper2 = null;
+                        SpeechDataPoint? lower = null, upperPoint = null;
                         double? lowerScore = null, upperScore = null;
 
                         // Walks the curve in collection order, sliding a lower/upper pair of valid
@@ -343,28 +343,28 @@ public class WrCalculator : PropertyChangeHelper, IDisposable
                             }
                             else
                             {
-                                if (upper2 is null)
+                                if (upperPoint is null)
                                 {
-                                    upper2 = point;
-                                    if (upper2.HasScore())
-                                        upperScore = upper2.Score;
+                                    upperPoint = point;
+                                    if (upperPoint.HasScore())
+                                        upperScore = upperPoint.Score;
                                 }
                                 else
                                 {
                                     // Shift the window: the old upper becomes lower and its score
                                     // carries over. If the new point has no score, upperScore
                                     // keeps the previous value.
-                                    lower = upper2;
-                                    upper2 = point;
+                                    lower = upperPoint;
+                                    upperPoint = point;
                                     lowerScore = upperScore;
-                                    if (upper2.HasScore())
-                                        upperScore = upper2.Score;
+                                    if (upperPoint.HasScore())
+                                        upperScore = upperPoint.Score;
                                 }
                             }
 
                             if (upperScore == WrCalculationScore)
                             {
-                                SetWr((double)upperScore, upper2!.Level, upper2.MaskingLevel, upper2.GetRealCount());
+                                SetWr((double)upperScore, upperPoint!.Level, upperPoint.MaskingLevel, upperPoint.GetRealCount());
                                 return;
                             }
 
@@ -376,13 +376,13 @@ public class WrCalculator : PropertyChangeHelper, IDisposable
                         }
 
                         // interpolation between lower and upper values
-                        if (lower is not null && upper2 is not null && lowerScore.HasValue && upperScore.HasValue)
+                        if (lower is not null && upperPoint is not null && lowerScore.HasValue && upperScore.HasValue)
                         {
                             // Slope in level units per score unit between the two bracketing
                             // points. Example: lower (40, 30%), upper (50, 70%), target 50% gives
                             // step 10/40 = 0.25 and level 0.25*20+40 = 45. Equal scores would
                             // divide by zero.
-                            double step = (upper2.Level - lower.Level) / (upperScore!.Value - lowerScore!.Value);
+                            double step = (upperPoint.Level - lower.Level) / (upperScore!.Value - lowerScore!.Value);
                             double level = step * (WrCalculationScore - lowerScore!.Value) + lower.Level;
                             // Bounds here are exclusive, unlike the Level setter, so an
                             // interpolated 0 or 120 is dropped rather than stored.
@@ -390,7 +390,7 @@ public class WrCalculator : PropertyChangeHelper, IDisposable
                             {
                                 // The word count is the sum of both bracketing points, and masking
                                 // is taken from the lower point only.
-                                SetWr(WrCalculationScore, level, lower.MaskingLevel, lower.GetRealCount() + upper2.GetRealCount());
+                                SetWr(WrCalculationScore, level, lower.MaskingLevel, lower.GetRealCount() + upperPoint.GetRealCount());
                             }
                         }
 
