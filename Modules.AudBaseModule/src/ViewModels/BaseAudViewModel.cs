@@ -593,12 +593,12 @@ namespace Modules.AudBaseModule.ViewModels
                         // break out of the switch instead of returning, so the base also receives
                         // these commands.
                         case Commands.LanguageInstructionsPushed:
-                            if (PatientResponse is SoftPatientResponse chk0)
-                                chk0.IsPushed = true;
+                            if (PatientResponse is SoftPatientResponse pushedResponse)
+                                pushedResponse.IsPushed = true;
                             break;
                         case Commands.LanguageInstructionsReleased:
-                            if (PatientResponse is SoftPatientResponse chk)
-                                chk.IsPushed = false;
+                            if (PatientResponse is SoftPatientResponse releasedResponse)
+                                releasedResponse.IsPushed = false;
                             break;
                         case Commands.ToggleShowBananaCurve:
                             AudSettings.AudiometryViewSettings.ShowSpeechBanana = !AudSettings.AudiometryViewSettings.ShowSpeechBanana;
