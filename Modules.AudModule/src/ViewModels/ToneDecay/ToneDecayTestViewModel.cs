@@ -102,7 +102,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
 
     #region GraphProperties
 
-    private readonly Common.Data.Aud.ToneDecay.ToneDecayCurveData[] m_curveData = new ToneDecayCurveData[2];
+    private readonly Common.Data.Aud.ToneDecay.ToneDecayCurveData[] m_curveData = new ToneDecayCurveData[NumberOfSides];
 
     private readonly int[] m_frequencies = AudConstants.Frequencies;
 
@@ -480,7 +480,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
         {
             m_dataSet = new ToneDecayDataSet();
 
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < NumberOfSides; i++)
             {
                 m_curveData[i] = m_dataSet.CreateCurve();
 
@@ -499,7 +499,7 @@ internal class ToneDecayTestViewModel : BaseToneTestViewModel
         {
             m_dataSet = dataset;
 
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < NumberOfSides; i++)
             {
                 // A stored set may lack an ear's curve or some frequencies; these are filled in so
                 // later lookups find a point.
