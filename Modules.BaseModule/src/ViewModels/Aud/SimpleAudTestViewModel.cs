@@ -54,7 +54,7 @@ namespace Modules.BaseModule.ViewModels.Aud
         private readonly ConverterObservableCollection<AudiometryCurveData, AudiogramCurveViewModel>                          m_audiogramCurveViewModels;
         private readonly AudSettings                                                                                          m_audSettings;
         private readonly AudiogramGraphViewModel[]                                                                            m_audiogramGraphViewModels = new AudiogramGraphViewModel[3];
-        private readonly ConverterObservableCollection<AudiogramCurveViewModel, AudiogramLegendViewModel>[]                   m_audiogramLegends         = new ConverterObservableCollection < AudiogramCurveViewModel, AudiogramLegendViewModel>[2];
+        private readonly ConverterObservableCollection<AudiogramCurveViewModel, AudiogramLegendViewModel>[]                   m_audiogramLegends         = new ConverterObservableCollection < AudiogramCurveViewModel, AudiogramLegendViewModel>[NumberOfSides];
         private readonly AudiometrySessionOverlayController                                                                   m_sessionOverlayController;
         private          ITransducer                                                                                          m_acTransducer;
         private          CurveType                                                                                            m_curveType = CurveType.Ac;
