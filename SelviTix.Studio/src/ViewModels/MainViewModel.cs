@@ -639,7 +639,7 @@ namespace SelviTix.Studio.ViewModels
         {
             m_modules = new SortedObservableCollection<IModule>(
                 new AsyncObservableCollection<IModule>(),
-                (module, module1) => module.ModuleId - module1.ModuleId);
+                (module, otherModule) => module.ModuleId - otherModule.ModuleId);
             SeldavexServiceProvider.Register<IIdleTaskMangerService>(new IdleTaskManagerService());
             SeldavexServiceProvider.Register<IKeyboardOverrider>(KeyboardOverrider = new KeyboardOverrider());
             SeldavexServiceProvider.Register<IKeyboardModifierSource>(m_keyboardModifierSource = new KeyboardModifierSource());
@@ -2272,7 +2272,7 @@ namespace SelviTix.Studio.ViewModels
                                                    m.IsAvailable);
                         m_sortedShownModules =
                             new SortedObservableCollection<IModule>(m_shownModules,
-                                (module, module1) => module.ModuleId - module1.ModuleId);
+                                (module, otherModule) => module.ModuleId - otherModule.ModuleId);
                         m_shownModuleSettings.ModuleIds.CollectionChanged += OnShownModulesCollectionChanged;
                     }
 
@@ -2287,7 +2287,7 @@ namespace SelviTix.Studio.ViewModels
                                                m.IsAvailable);
                     m_sortedShownModules =
                         new SortedObservableCollection<IModule>(m_shownModules,
-                            (module, module1) => module.ModuleId - module1.ModuleId);
+                            (module, otherModule) => module.ModuleId - otherModule.ModuleId);
                     m_shownModuleSettings.ModuleIds.CollectionChanged += OnShownModulesCollectionChanged;
 
                     if (m_updateManager == null)
