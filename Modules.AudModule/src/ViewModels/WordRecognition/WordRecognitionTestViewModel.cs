@@ -932,21 +932,21 @@ namespace Modules.AudModule.ViewModels.WordRecognition
 
             if (dataSet != null)
             {
-                double defualtLevel = 0;
+                double defaultLevel = 0;
                 if (Earside == Earside.Both)
                 {
                     if (earside == Earside.Right)
                     {
                         var level = dataSet.Select(n => n.MaskingLevel).FirstOrDefault();
                         if (level != null)
-                            defualtLevel = (double)level;
+                            defaultLevel = (double)level;
                     }
                     else if (earside == Earside.Left)
-                        defualtLevel = dataSet.Select(n => n.Level).FirstOrDefault();
+                        defaultLevel = dataSet.Select(n => n.Level).FirstOrDefault();
                 }
                 else
-                    defualtLevel = dataSet.Select(n => n.Level).FirstOrDefault();
-                return (int)defualtLevel;
+                    defaultLevel = dataSet.Select(n => n.Level).FirstOrDefault();
+                return (int)defaultLevel;
             }
 
             var defaultMethod = WordRecognitionSettings.DefaultLevelMethod;
