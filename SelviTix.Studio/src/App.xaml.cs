@@ -305,7 +305,7 @@ namespace SelviTix.Studio
             m_moduleParameters = null;
         }
 
-        private static void OnSplashWindowContentRendered(object sender, EventArgs agrs)
+        private static void OnSplashWindowContentRendered(object sender, EventArgs args)
         {
             var splashWindow = sender as SplashWindow;
             (sender as SplashWindow).ContentRendered -= OnSplashWindowContentRendered;
