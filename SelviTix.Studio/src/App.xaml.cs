@@ -308,7 +308,7 @@ namespace SelviTix.Studio
         private static void OnSplashWindowContentRendered(object sender, EventArgs args)
         {
             var splashWindow = sender as SplashWindow;
-            (sender as SplashWindow).ContentRendered -= OnSplashWindowContentRendered;
+            splashWindow.ContentRendered -= OnSplashWindowContentRendered;
             Initialize();
             splashWindow.Close();
         }
