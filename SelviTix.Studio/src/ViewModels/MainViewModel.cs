@@ -1248,9 +1248,9 @@ namespace SelviTix.Studio.ViewModels
             return Database.SelectedClient != null && !result.IsCancel();
         }
 
-        void OnAccessManagerPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        void OnAccessManagerPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (agrs.PropertyName == "CurrentUser")
+            if (args.PropertyName == "CurrentUser")
             {
                 m_settingsManager.Load(m_accessManager.CurrentUser);
                 OnPropertyChanged("User");
