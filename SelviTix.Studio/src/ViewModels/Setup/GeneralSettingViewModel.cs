@@ -126,11 +126,11 @@ namespace SelviTix.Studio.ViewModels.Setup
       AccessManager.TryToSetAccessLevel(newLevel);
     }
 
-    private void OnAccessManagerPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+    private void OnAccessManagerPropertyChanged(object sender, PropertyChangedEventArgs args)
     {
       // A new level can hide the selected page; the selection then moves to the first shown page,
       // or to null when none is shown.
-      if (agrs.PropertyName == nameof(IAccessManager.CurrentAccessLevel))
+      if (args.PropertyName == nameof(IAccessManager.CurrentAccessLevel))
       {
         ShownSetups?.Update();
         UpdateSelectedSetup();
