@@ -270,9 +270,9 @@ namespace SelviTix.Studio.ViewModels.Setup
         /// same file name again only loops back if the settings object raises PropertyChanged for
         /// values that have not changed.
         /// </summary>
-        void OnSymbolManagerPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        void OnSymbolManagerPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (agrs.PropertyName == nameof(ISymbolManager.CurrentSymbolSet))
+            if (args.PropertyName == nameof(ISymbolManager.CurrentSymbolSet))
             {
                 m_localizationSettings.SymbolSet = Path.GetFileName(m_symbolManager.CurrentSymbolSet?.FilePath);
             }
