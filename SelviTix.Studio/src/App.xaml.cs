@@ -95,7 +95,7 @@ namespace SelviTix.Studio
                 SeldavexServiceProvider.Register<ISingleAplicationArgumentProvider>(single);
 
                 // process registry entries on a separate thread before we start, so that registry lookups don't cause a delay.
-                var t = Task.Run(ProcessRegistry);
+                Task.Run(ProcessRegistry);
 
                 StartTelemetry();
                 InitializeNoah();
