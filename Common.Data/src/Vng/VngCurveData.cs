@@ -100,9 +100,7 @@ namespace Common.Data.Vng {
     public void Notify() => OnPropertyChanged("EyesList");
 
     public override object Clone() {
-      var newEyesData = (VngCurveData)base.Clone();
-
-      return newEyesData;
+      return (VngCurveData)base.Clone();
     }
 
   }
