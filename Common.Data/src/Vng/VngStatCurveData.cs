@@ -30,9 +30,7 @@ namespace Common.Data.Vng {
     }
 
    public override object Clone() {
-      var newEyesData = (VngStatCurveData)base.Clone();
-
-      return newEyesData;
+      return (VngStatCurveData)base.Clone();
     }
 
   }
