@@ -39,9 +39,7 @@ namespace Common.Data.Hit.Common
         {
             // The clone comes from CloneHelper, so any property added to this class is copied
             // without a change to this method.
-            var res = CloneHelper.CloneObject(this);
-             
-            return res;
+            return CloneHelper.CloneObject(this);
         }
     }
 }
