@@ -41,9 +41,7 @@ namespace Common.Data.Impedance.Reflex
 		protected override bool LoadData (DataRow dataRow)
 		{
 			// No reflex-specific columns are read; only the base loading applies.
-			var retVal = base.LoadData (dataRow);
-
-			return retVal;
+			return base.LoadData (dataRow);
 		}
 
 		#endregion 
