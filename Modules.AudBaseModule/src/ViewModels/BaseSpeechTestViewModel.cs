@@ -462,11 +462,10 @@ namespace Modules.AudBaseModule.ViewModels
                 // Null rather than an empty list when no list was ever played, so no Wordlists
                 // metric is sent.
                 if(m_playlistTelemetry == null) return null;
-                var metric = new List<ValueTuple<string, object>>(1)
+                return new List<ValueTuple<string, object>>(1)
                 {
                     ("Wordlists", m_playlistTelemetry)
                 };
-                return metric;
             }
         }
 
