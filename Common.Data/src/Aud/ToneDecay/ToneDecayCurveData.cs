@@ -54,8 +54,7 @@ namespace Common.Data.Aud.ToneDecay
             }
             else
             {
-                var indexOf = IndexOf(index);
-                Insert(indexOf, dataPoint);
+                Insert(IndexOf(index), dataPoint);
             }
         }
 
