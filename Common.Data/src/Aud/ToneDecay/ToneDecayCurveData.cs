@@ -46,15 +46,15 @@ namespace Common.Data.Aud.ToneDecay
         /// </summary>
         public new void Add(ToneDecayDataPoint dataPoint)
         {
-            var index = this.FirstOrDefault(n => n.Frequency > dataPoint.Frequency || (n.Frequency == dataPoint.Frequency && !n.IsMasked));
+            var nextPoint = this.FirstOrDefault(n => n.Frequency > dataPoint.Frequency || (n.Frequency == dataPoint.Frequency && !n.IsMasked));
 
-            if (index == null)
+            if (nextPoint == null)
             {
                 base.Add(dataPoint);
             }
             else
             {
-                Insert(IndexOf(index), dataPoint);
+                Insert(IndexOf(nextPoint), dataPoint);
             }
         }
 
