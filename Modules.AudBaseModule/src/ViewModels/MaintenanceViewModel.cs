@@ -599,7 +599,7 @@ namespace Modules.AudBaseModule.ViewModels
                 return null;
             }
 
-            var sTransducers = new List<(OutputType, ITransducer)>();
+            var calibratedTransducers = new List<(OutputType, ITransducer)>();
 
             var foundCalibrated = false;
             var foundTransducers = false;
@@ -624,14 +624,14 @@ namespace Modules.AudBaseModule.ViewModels
                     if (transducer.IsCalibrated)
                     {
                         foundCalibrated = true;
-                        sTransducers.Add((outputType, transducer));
+                        calibratedTransducers.Add((outputType, transducer));
                     }
                 }
             }
 
             ShowTransducerWarnings(!foundCalibrated, !foundTransducers);
 
-            return new TransducerMapping {TreansducerMap = sTransducers, IsNotCalibrated = !foundCalibrated, IsNotSelected = !foundTransducers};
+            return new TransducerMapping {TreansducerMap = calibratedTransducers, IsNotCalibrated = !foundCalibrated, IsNotSelected = !foundTransducers};
         }
 
         private static void ShowTransducerWarnings(bool showCalibrationWarning, bool showTransducerWarning)
