@@ -657,18 +657,18 @@ namespace Modules.AudBaseModule.ViewModels
         private static int GetUntestedTransducersCount(AudMaintenanceData data, IObservableCollection<OutputType> outputTypes)
         {
             var maintenanceSettings = SeldavexServiceProvider.Resolve<ISettingsManager>()?.GetSetting<MaintenanceSettings>();
-            var sTransducerIds = new List<string>();
-            var sTransducers = GetSelectedTransducers(maintenanceSettings, outputTypes);
-            sTransducerIds = sTransducers?.TreansducerMap.Select(id => id.Item2.Id.ToString()).ToList();
+            var selectedTransducerIds = new List<string>();
+            var transducerMapping = GetSelectedTransducers(maintenanceSettings, outputTypes);
+            selectedTransducerIds = transducerMapping?.TreansducerMap.Select(id => id.Item2.Id.ToString()).ToList();
 
-            if (sTransducerIds == null || sTransducerIds.Count == 0)
+            if (selectedTransducerIds == null || selectedTransducerIds.Count == 0)
             {
                 return -1;
             }
 
             var testedTransducerIds = data?.Transducers?.Select(n => n.TransducerId) ?? new List<string>();
 
-            return sTransducerIds.Except(testedTransducerIds)
+            return selectedTransducerIds.Except(testedTransducerIds)
                 .Count();
         }
 
