@@ -1315,11 +1315,11 @@ namespace Modules.AudBaseModule.ViewModels
                     if (mData != null)
                     {
                         //the chosen saved level + transducer map pair was found get it's index otherwise -1
-                        var tIdIdx = mData.TestStatus.FindIndex(n => n.TransducerMap.Item1 == transducerMap.Item1
+                        var statusIndex = mData.TestStatus.FindIndex(n => n.TransducerMap.Item1 == transducerMap.Item1
                                                                      && n.TransducerMap.Item2 == transducerMap.Item2
                                                                      && n.Level == level);
 
-                        if (tIdIdx < 0)
+                        if (statusIndex < 0)
                         {
                             m_tableLines.Add(new MaintenanceTableLineViewModel(this, idx, transducerMap, level,
                                 Frequencies));
@@ -1328,11 +1328,11 @@ namespace Modules.AudBaseModule.ViewModels
                         {
                             // The frequency list comes from the saved output type, which matches
                             // the current mapping because the lookup matched on it.
-                            var isBcTransducers = mData.TestStatus[tIdIdx].TransducerMap.Item1.IsBC();
+                            var isBcTransducers = mData.TestStatus[statusIndex].TransducerMap.Item1.IsBC();
                             var transducerFrequencies = isBcTransducers ? m_enabledBCFrequencies : m_enabledACFrequencies;
 
                             m_tableLines.Add(
-                                new MaintenanceTableLineViewModel(this, mData.TestStatus[tIdIdx], Frequencies,
+                                new MaintenanceTableLineViewModel(this, mData.TestStatus[statusIndex], Frequencies,
                                     transducerFrequencies)
                                 {
                                     LineIndex = idx
