@@ -811,23 +811,23 @@ namespace Modules.AudBaseModule.ViewModels
         /// </summary>
         private void BuildTableLines()
         {
-            var mData = new AudMaintenanceData();
-            mData.Load();
+            var maintenanceData = new AudMaintenanceData();
+            maintenanceData.Load();
 
-            ShowInstructions = mData.IsFirstTime;
+            ShowInstructions = maintenanceData.IsFirstTime;
 
             // first time using the daily check, or it's a different day.
-            if (mData.TestTime == DateTime.MinValue || mData.TestTime.Date != DateTime.Now.Date)
+            if (maintenanceData.TestTime == DateTime.MinValue || maintenanceData.TestTime.Date != DateTime.Now.Date)
             {
                 InitializeTableLines();
             }
             else //continue data from the saved file...
             {
                 //Sanity check is audiometer the same?
-                if (mData.Audiometer.Name == Audiometer.Hardware.Name ||
-                    mData.Audiometer.Serial == Audiometer.Hardware.Device.Serial)
+                if (maintenanceData.Audiometer.Name == Audiometer.Hardware.Name ||
+                    maintenanceData.Audiometer.Serial == Audiometer.Hardware.Device.Serial)
                 {
-                    InitializeTableLines(mData);
+                    InitializeTableLines(maintenanceData);
                 }
                 else
                 {
@@ -1299,7 +1299,7 @@ namespace Modules.AudBaseModule.ViewModels
         /// Levels at or below -100 switch a line off. Restored lines keep today's results. The
         /// check counts as finished only when every point has a result.
         /// </summary>
-        private void InitializeTableLines(AudMaintenanceData mData = null)
+        private void InitializeTableLines(AudMaintenanceData maintenanceData = null)
         {
             var idx = 0;
 
@@ -1312,10 +1312,10 @@ namespace Modules.AudBaseModule.ViewModels
                         continue;
                     }
 
-                    if (mData != null)
+                    if (maintenanceData != null)
                     {
                         //the chosen saved level + transducer map pair was found get it's index otherwise -1
-                        var statusIndex = mData.TestStatus.FindIndex(n => n.TransducerMap.Item1 == transducerMap.Item1
+                        var statusIndex = maintenanceData.TestStatus.FindIndex(n => n.TransducerMap.Item1 == transducerMap.Item1
                                                                      && n.TransducerMap.Item2 == transducerMap.Item2
                                                                      && n.Level == level);
 
@@ -1328,11 +1328,11 @@ namespace Modules.AudBaseModule.ViewModels
                         {
                             // The frequency list comes from the saved output type, which matches
                             // the current mapping because the lookup matched on it.
-                            var isBcTransducers = mData.TestStatus[statusIndex].TransducerMap.Item1.IsBC();
+                            var isBcTransducers = maintenanceData.TestStatus[statusIndex].TransducerMap.Item1.IsBC();
                             var transducerFrequencies = isBcTransducers ? m_enabledBCFrequencies : m_enabledACFrequencies;
 
                             m_tableLines.Add(
-                                new MaintenanceTableLineViewModel(this, mData.TestStatus[statusIndex], Frequencies,
+                                new MaintenanceTableLineViewModel(this, maintenanceData.TestStatus[statusIndex], Frequencies,
                                     transducerFrequencies)
                                 {
                                     LineIndex = idx
