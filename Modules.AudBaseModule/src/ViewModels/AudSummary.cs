@@ -216,10 +216,10 @@ namespace Modules.AudBaseModule.ViewModels
 
 		private bool UpdateQuickSinDataset()
 		{
-			var temp = m_currentSession?.FirstOrDefault(n => n.TestId == QuickSin);
+			var foundDataSet = m_currentSession?.FirstOrDefault(n => n.TestId == QuickSin);
 			// Returns false when the instance is unchanged, so no handler is added twice. A test
 			// of another type counts the same as a missing one.
-			if (m_quickSinDataSet == temp as QuickSinDataSet)
+			if (m_quickSinDataSet == foundDataSet as QuickSinDataSet)
 			{
 				return false;
 			}
@@ -229,7 +229,7 @@ namespace Modules.AudBaseModule.ViewModels
 				m_quickSinDataSet.CollectionChanged -= OnQuickSinDataSetCollectionChanged;
 			}
 
-			m_quickSinDataSet = temp as QuickSinDataSet;
+			m_quickSinDataSet = foundDataSet as QuickSinDataSet;
 
 			if (m_quickSinDataSet != null)
 			{
