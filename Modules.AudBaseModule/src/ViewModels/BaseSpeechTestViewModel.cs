@@ -1734,11 +1734,11 @@ namespace Modules.AudBaseModule.ViewModels
             if(SpeechNormCurveSettings?.SelectedCurve != null)
             {
                 SpeechNormCurveSettings.SelectedCurve.Load();
-                var temp = SpeechNormCurveSettings.SelectedCurve;
+                var selectedCurve = SpeechNormCurveSettings.SelectedCurve;
                 // Setting null and then the same curve forces change notifications, so listeners
                 // reload the curve just loaded.
                 SpeechNormCurveSettings.SelectedCurve = null;
-                SpeechNormCurveSettings.SelectedCurve = temp;
+                SpeechNormCurveSettings.SelectedCurve = selectedCurve;
             }
         }
 
