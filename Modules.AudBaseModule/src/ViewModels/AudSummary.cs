@@ -300,8 +300,8 @@ namespace Modules.AudBaseModule.ViewModels
 		{
 			// This follows the same swap rule as UpdateQuickSinDataset: it resubscribes only when
 			// the instance changes and returns true after it has already recomputed.
-			var temp = m_currentSession?.FirstOrDefault(n => n.TestId == WordRecognition) as WordRecognitionDataSet;
-			if (m_wordRecognitionDataSet == temp)
+			var foundDataSet = m_currentSession?.FirstOrDefault(n => n.TestId == WordRecognition) as WordRecognitionDataSet;
+			if (m_wordRecognitionDataSet == foundDataSet)
 			{
 				return false;
 			}
@@ -311,9 +311,9 @@ namespace Modules.AudBaseModule.ViewModels
 				m_wordRecognitionDataSet.CollectionChanged -= OnWordRecognitionDataSetCollectionChanged;
 			}
 
-			m_wordRecognitionDataSet = temp;
+			m_wordRecognitionDataSet = foundDataSet;
 
-			if (temp != null)
+			if (foundDataSet != null)
 			{
 				m_wordRecognitionDataSet.CollectionChanged += OnWordRecognitionDataSetCollectionChanged;
 			}
