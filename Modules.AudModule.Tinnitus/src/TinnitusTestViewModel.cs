@@ -969,17 +969,17 @@ namespace Modules.AudModule.Tinnitus.ViewModels
                 return;
 
             // Move frequency by octave to next
-            var div = 6 * 32;
+            var bandsPerOctave = 6 * 32;
             if (KeyboardHelper.IsAltDown)
-                div = 12 * 32;
+                bandsPerOctave = 12 * 32;
             else if (KeyboardHelper.IsCtrlDown)
-                div = 6 * 8;
+                bandsPerOctave = 6 * 8;
             else if (KeyboardHelper.IsShiftDown)
-                div = 3;
+                bandsPerOctave = 3;
 
             // The frequency is turned into a step index from the graph's minimum, moved by one
             // step, turned back into a frequency, and then clamped to the graph's range.
-            var trueFreq = Calc.Index2Frequency(Calc.Frequency2Index(SelectedSignal.Frequency, div, m_tinGraphViewModel.GraphXMin) + dir, div, m_tinGraphViewModel.GraphXMin);
+            var trueFreq = Calc.Index2Frequency(Calc.Frequency2Index(SelectedSignal.Frequency, bandsPerOctave, m_tinGraphViewModel.GraphXMin) + dir, bandsPerOctave, m_tinGraphViewModel.GraphXMin);
             if (trueFreq < m_tinGraphViewModel.GraphXMin)
                 trueFreq = m_tinGraphViewModel.GraphXMin;
             else if (trueFreq > m_tinGraphViewModel.GraphXMax)
