@@ -1016,16 +1016,16 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             // With the right or middle button held, the wheel changes bandwidth by 0.05 per notch.
             // Otherwise it changes the filter order by one, in the opposite direction to the
             // wheel.
-            var rmb = Mouse.RightButton == MouseButtonState.Pressed || Mouse.MiddleButton == MouseButtonState.Pressed;
+            var changeBandwidth = Mouse.RightButton == MouseButtonState.Pressed || Mouse.MiddleButton == MouseButtonState.Pressed;
             var sign = delta > 0 ? 1 : -1;
-            var dir = rmb ? sign * 0.05 : -sign;
+            var step = changeBandwidth ? sign * 0.05 : -sign;
 
             if (signalVm.IsLinked)
             {
-                if (rmb)
-                    signalVm.Bandwidth += dir;
+                if (changeBandwidth)
+                    signalVm.Bandwidth += step;
                 else
-                    signalVm.Order += (int)dir;
+                    signalVm.Order += (int)step;
             }
             else
             {
@@ -1033,17 +1033,17 @@ namespace Modules.AudModule.Tinnitus.ViewModels
                 // changed. The comparison uses SelectedSignal's frequency, not signalVm's.
                 if (m_tinGraphViewModel.MousePosition.X > SelectedSignal.Frequency)
                 {
-                    if (rmb)
-                        signalVm.BandwidthHi += dir;
+                    if (changeBandwidth)
+                        signalVm.BandwidthHi += step;
                     else
-                        signalVm.OrderHi += (int)dir;
+                        signalVm.OrderHi += (int)step;
                 }
                 else
                 {
-                    if (rmb)
-                        signalVm.BandwidthLo += dir;
+                    if (changeBandwidth)
+                        signalVm.BandwidthLo += step;
                     else
-                        signalVm.OrderLo += (int)dir;
+                        signalVm.OrderLo += (int)step;
                 }
             }
         }
