@@ -1127,9 +1127,9 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             m_tinDataSet.Remove(point);
             // Only the link from the signal to the deleted point is cleared; the signal itself
             // stays.
-            var sig = m_signalVms.FirstOrDefault(s => s.Result == point);
-            if (sig != null)
-                sig.Result = null;
+            var linkedSignal = m_signalVms.FirstOrDefault(s => s.Result == point);
+            if (linkedSignal != null)
+                linkedSignal.Result = null;
         }
 
         #region Commands
