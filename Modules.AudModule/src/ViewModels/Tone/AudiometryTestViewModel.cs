@@ -151,14 +151,14 @@ namespace Modules.AudModule.ViewModels.Tone
         {
             // The editor opens on the current ear, transducer and threshold type. A null or
             // non-audiometry argument opens it with no preselected curve.
-            var d = new AudiometryDataEditorViewModel(m_dataSet, curveData as AudiometryCurveData)
+            var editor = new AudiometryDataEditorViewModel(m_dataSet, curveData as AudiometryCurveData)
             {
                 SelectedEarside = Earside,
                 SelectedTransducer = m_outputsViewModel.SelectedOutputViewModel.Transducer,
                 SelectedThresholdType = m_thresholdType,
                 ShowHighFrequencies = FrequencyRange != FrequencyRange.Narrow
             };
-            SuiteProps.Dialog.ShowDialog(d);
+            SuiteProps.Dialog.ShowDialog(editor);
         }
 
         /// <summary>
