@@ -188,10 +188,10 @@ namespace Modules.AudModule.ViewModels.Tone
             }
 
             // The clone keeps the source's transducer data. Only the ear side is flipped.
-            var c = (AudiometryCurveData)data.Clone();
-            c.Earside = c.Earside.Opposite();
+            var clone = (AudiometryCurveData)data.Clone();
+            clone.Earside = clone.Earside.Opposite();
 
-            DataSet.Add(c);
+            DataSet.Add(clone);
         }
 
         protected override void ToggleSession(int index)
