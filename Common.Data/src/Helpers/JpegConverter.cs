@@ -13,7 +13,7 @@ namespace Common.Data.Helpers
         {
             var setting = SuiteProps.GetSetting<Config.TestSettings.Vo.VoSettings>();
             // The quality falls back to 90 when the VoSettings are missing.
-            m_quality = setting?.JpeqQuality ?? DefaultJpeqQuality;
+            m_quality = setting?.JpeqQuality ?? DefaultJpegQuality;
         }
 
         public JpegConverter(int quality)
@@ -44,8 +44,8 @@ namespace Common.Data.Helpers
             return objectType == typeof(Bitmap);
         }
 
-        private const int DefaultJpeqQuality = 90;
+        private const int DefaultJpegQuality = 90;
 
-        private readonly int m_quality = DefaultJpeqQuality;
+        private readonly int m_quality = DefaultJpegQuality;
     }
 }
