@@ -156,8 +156,8 @@ namespace Modules.BaseModule.ViewModels.Aud
             var dataSet = (AudiometryDataSet)session.First(n => n.TestId == TestId.ToneAudiometry);
 
             // m_dataSet must already be set. A missing transducer on both sides counts as a match.
-            if (dataSet.Any(d1 => m_dataSet.Any(d2 => d1.Earside == d2.Earside && d1.ThresholdType == d2.ThresholdType &&
-            d1.TransducerData?.Transducer?.Type == d2.TransducerData?.Transducer?.Type)) && !SuiteProps.QuestionMessageBox(
+            if (dataSet.Any(copiedCurve => m_dataSet.Any(currentCurve => copiedCurve.Earside == currentCurve.Earside && copiedCurve.ThresholdType == currentCurve.ThresholdType &&
+            copiedCurve.TransducerData?.Transducer?.Type == currentCurve.TransducerData?.Transducer?.Type)) && !SuiteProps.QuestionMessageBox(
                 Resources.DataAlreadyExists, null, MessageBoxButton.YesNo)) return;
 
             foreach (var newData in dataSet)
