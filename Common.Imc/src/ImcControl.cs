@@ -35,7 +35,7 @@ namespace Common.Imc
         private readonly IRemCore m_remCore;
         private readonly ILogWindow m_logWindow;
 
-        private Timer m_heartbeaTimer;
+        private Timer m_heartbeatTimer;
         private int m_measurementIndex = -1;
         private bool? m_isActive;
         private MeasurementConditions m_measurementConditions;
@@ -192,28 +192,28 @@ namespace Common.Imc
             return Dispatcher.Invoke(method, parameters);
         }
 
-        private void Invoke(Action a)
+        private void Invoke(Action action)
         {
             // Inline on the dispatcher's own thread, as Dispatcher.Invoke(Action) does; the
             // explicit form is one Mono's WindowsBase also has.
             if (Dispatcher.CheckAccess())
             {
-                a();
+                action();
             }
             else
             {
-                Dispatcher.Invoke(DispatcherPriority.Send, a);
+                Dispatcher.Invoke(DispatcherPriority.Send, action);
             }
         }
 
-        private void Invoke<T>(Action<T> a)
+        private void Invoke<T>(Action<T> action)
         {
-            Dispatcher.Invoke(a);
+            Dispatcher.Invoke(action);
         }
 
-        private TResult Invoke<T, TResult>(Func<T, TResult> a)
+        private TResult Invoke<T, TResult>(Func<T, TResult> function)
         {
-            return (TResult)Dispatcher.Invoke(a);
+            return (TResult)Dispatcher.Invoke(function);
         }
 
         /// <summary>
@@ -247,7 +247,7 @@ namespace Common.Imc
         {
             if (SendHeartbeat())
             {
-                m_heartbeaTimer?.Change(HEARTBEAT_INTERVAL, -1);
+                m_heartbeatTimer?.Change(HEARTBEAT_INTERVAL, -1);
             }
         }
 
@@ -368,18 +368,18 @@ namespace Common.Imc
                 }
                 for (int n = 0; n < percentiles.Length; n++)
                 {
-                    var p = percentiles[n].OutputPercentiles;
-                    if (p.Length > 0)
+                    var outputPercentiles = percentiles[n].OutputPercentiles;
+                    if (outputPercentiles.Length > 0)
                     {
-                        points[n].Percentile1 = (decimal)p[0];
+                        points[n].Percentile1 = (decimal)outputPercentiles[0];
                     }
                     if (percentiles[n].OutputPercentiles.Length > 1)
                     {
-                        points[n].Percentile2 = (decimal)p[1];
+                        points[n].Percentile2 = (decimal)outputPercentiles[1];
                     }
                     if (percentiles[n].OutputPercentiles.Length > 2)
                     {
-                        points[n].Percentile3 = (decimal)p[2];
+                        points[n].Percentile3 = (decimal)outputPercentiles[2];
                     }
                 }
             }
@@ -1415,17 +1415,17 @@ namespace Common.Imc
         {
             if (start)
             {
-                if (m_heartbeaTimer == null)
+                if (m_heartbeatTimer == null)
                 {
-                    m_heartbeaTimer = new Timer(HeartbeatHandler, null, -1, -1);
+                    m_heartbeatTimer = new Timer(HeartbeatHandler, null, -1, -1);
                 }
                 SendHeartbeat();
-                m_heartbeaTimer.Change(HEARTBEAT_INTERVAL, -1);
+                m_heartbeatTimer.Change(HEARTBEAT_INTERVAL, -1);
             }
             else
             {
-                m_heartbeaTimer?.Change(-1, -1);
-                m_heartbeaTimer = null;
+                m_heartbeatTimer?.Change(-1, -1);
+                m_heartbeatTimer = null;
             }
         }
 

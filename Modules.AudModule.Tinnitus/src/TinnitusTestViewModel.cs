@@ -969,17 +969,17 @@ namespace Modules.AudModule.Tinnitus.ViewModels
                 return;
 
             // Move frequency by octave to next
-            var div = 6 * 32;
+            var bandsPerOctave = 6 * 32;
             if (KeyboardHelper.IsAltDown)
-                div = 12 * 32;
+                bandsPerOctave = 12 * 32;
             else if (KeyboardHelper.IsCtrlDown)
-                div = 6 * 8;
+                bandsPerOctave = 6 * 8;
             else if (KeyboardHelper.IsShiftDown)
-                div = 3;
+                bandsPerOctave = 3;
 
             // The frequency is turned into a step index from the graph's minimum, moved by one
             // step, turned back into a frequency, and then clamped to the graph's range.
-            var trueFreq = Calc.Index2Frequency(Calc.Frequency2Index(SelectedSignal.Frequency, div, m_tinGraphViewModel.GraphXMin) + dir, div, m_tinGraphViewModel.GraphXMin);
+            var trueFreq = Calc.Index2Frequency(Calc.Frequency2Index(SelectedSignal.Frequency, bandsPerOctave, m_tinGraphViewModel.GraphXMin) + dir, bandsPerOctave, m_tinGraphViewModel.GraphXMin);
             if (trueFreq < m_tinGraphViewModel.GraphXMin)
                 trueFreq = m_tinGraphViewModel.GraphXMin;
             else if (trueFreq > m_tinGraphViewModel.GraphXMax)
@@ -1016,16 +1016,16 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             // With the right or middle button held, the wheel changes bandwidth by 0.05 per notch.
             // Otherwise it changes the filter order by one, in the opposite direction to the
             // wheel.
-            var rmb = Mouse.RightButton == MouseButtonState.Pressed || Mouse.MiddleButton == MouseButtonState.Pressed;
+            var changeBandwidth = Mouse.RightButton == MouseButtonState.Pressed || Mouse.MiddleButton == MouseButtonState.Pressed;
             var sign = delta > 0 ? 1 : -1;
-            var dir = rmb ? sign * 0.05 : -sign;
+            var step = changeBandwidth ? sign * 0.05 : -sign;
 
             if (signalVm.IsLinked)
             {
-                if (rmb)
-                    signalVm.Bandwidth += dir;
+                if (changeBandwidth)
+                    signalVm.Bandwidth += step;
                 else
-                    signalVm.Order += (int)dir;
+                    signalVm.Order += (int)step;
             }
             else
             {
@@ -1033,17 +1033,17 @@ namespace Modules.AudModule.Tinnitus.ViewModels
                 // changed. The comparison uses SelectedSignal's frequency, not signalVm's.
                 if (m_tinGraphViewModel.MousePosition.X > SelectedSignal.Frequency)
                 {
-                    if (rmb)
-                        signalVm.BandwidthHi += dir;
+                    if (changeBandwidth)
+                        signalVm.BandwidthHi += step;
                     else
-                        signalVm.OrderHi += (int)dir;
+                        signalVm.OrderHi += (int)step;
                 }
                 else
                 {
-                    if (rmb)
-                        signalVm.BandwidthLo += dir;
+                    if (changeBandwidth)
+                        signalVm.BandwidthLo += step;
                     else
-                        signalVm.OrderLo += (int)dir;
+                        signalVm.OrderLo += (int)step;
                 }
             }
         }
@@ -1127,9 +1127,9 @@ namespace Modules.AudModule.Tinnitus.ViewModels
             m_tinDataSet.Remove(point);
             // Only the link from the signal to the deleted point is cleared; the signal itself
             // stays.
-            var sig = m_signalVms.FirstOrDefault(s => s.Result == point);
-            if (sig != null)
-                sig.Result = null;
+            var linkedSignal = m_signalVms.FirstOrDefault(s => s.Result == point);
+            if (linkedSignal != null)
+                linkedSignal.Result = null;
         }
 
         #region Commands

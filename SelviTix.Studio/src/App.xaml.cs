@@ -95,7 +95,7 @@ namespace SelviTix.Studio
                 SeldavexServiceProvider.Register<ISingleAplicationArgumentProvider>(single);
 
                 // process registry entries on a separate thread before we start, so that registry lookups don't cause a delay.
-                var t = Task.Run(ProcessRegistry);
+                Task.Run(ProcessRegistry);
 
                 StartTelemetry();
                 InitializeNoah();
@@ -305,10 +305,10 @@ namespace SelviTix.Studio
             m_moduleParameters = null;
         }
 
-        private static void OnSplashWindowContentRendered(object sender, EventArgs agrs)
+        private static void OnSplashWindowContentRendered(object sender, EventArgs args)
         {
             var splashWindow = sender as SplashWindow;
-            (sender as SplashWindow).ContentRendered -= OnSplashWindowContentRendered;
+            splashWindow.ContentRendered -= OnSplashWindowContentRendered;
             Initialize();
             splashWindow.Close();
         }

@@ -216,10 +216,10 @@ namespace Modules.AudBaseModule.ViewModels
 
 		private bool UpdateQuickSinDataset()
 		{
-			var temp = m_currentSession?.FirstOrDefault(n => n.TestId == QuickSin);
+			var foundDataSet = m_currentSession?.FirstOrDefault(n => n.TestId == QuickSin);
 			// Returns false when the instance is unchanged, so no handler is added twice. A test
 			// of another type counts the same as a missing one.
-			if (m_quickSinDataSet == temp as QuickSinDataSet)
+			if (m_quickSinDataSet == foundDataSet as QuickSinDataSet)
 			{
 				return false;
 			}
@@ -229,7 +229,7 @@ namespace Modules.AudBaseModule.ViewModels
 				m_quickSinDataSet.CollectionChanged -= OnQuickSinDataSetCollectionChanged;
 			}
 
-			m_quickSinDataSet = temp as QuickSinDataSet;
+			m_quickSinDataSet = foundDataSet as QuickSinDataSet;
 
 			if (m_quickSinDataSet != null)
 			{
@@ -300,8 +300,8 @@ namespace Modules.AudBaseModule.ViewModels
 		{
 			// This follows the same swap rule as UpdateQuickSinDataset: it resubscribes only when
 			// the instance changes and returns true after it has already recomputed.
-			var temp = m_currentSession?.FirstOrDefault(n => n.TestId == WordRecognition) as WordRecognitionDataSet;
-			if (m_wordRecognitionDataSet == temp)
+			var foundDataSet = m_currentSession?.FirstOrDefault(n => n.TestId == WordRecognition) as WordRecognitionDataSet;
+			if (m_wordRecognitionDataSet == foundDataSet)
 			{
 				return false;
 			}
@@ -311,9 +311,9 @@ namespace Modules.AudBaseModule.ViewModels
 				m_wordRecognitionDataSet.CollectionChanged -= OnWordRecognitionDataSetCollectionChanged;
 			}
 
-			m_wordRecognitionDataSet = temp;
+			m_wordRecognitionDataSet = foundDataSet;
 
-			if (temp != null)
+			if (foundDataSet != null)
 			{
 				m_wordRecognitionDataSet.CollectionChanged += OnWordRecognitionDataSetCollectionChanged;
 			}

@@ -462,11 +462,10 @@ namespace Modules.AudBaseModule.ViewModels
                 // Null rather than an empty list when no list was ever played, so no Wordlists
                 // metric is sent.
                 if(m_playlistTelemetry == null) return null;
-                var metric = new List<ValueTuple<string, object>>(1)
+                return new List<ValueTuple<string, object>>(1)
                 {
                     ("Wordlists", m_playlistTelemetry)
                 };
-                return metric;
             }
         }
 
@@ -1735,11 +1734,11 @@ namespace Modules.AudBaseModule.ViewModels
             if(SpeechNormCurveSettings?.SelectedCurve != null)
             {
                 SpeechNormCurveSettings.SelectedCurve.Load();
-                var temp = SpeechNormCurveSettings.SelectedCurve;
+                var selectedCurve = SpeechNormCurveSettings.SelectedCurve;
                 // Setting null and then the same curve forces change notifications, so listeners
                 // reload the curve just loaded.
                 SpeechNormCurveSettings.SelectedCurve = null;
-                SpeechNormCurveSettings.SelectedCurve = temp;
+                SpeechNormCurveSettings.SelectedCurve = selectedCurve;
             }
         }
 

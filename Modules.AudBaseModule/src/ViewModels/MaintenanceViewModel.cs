@@ -599,7 +599,7 @@ namespace Modules.AudBaseModule.ViewModels
                 return null;
             }
 
-            var sTransducers = new List<(OutputType, ITransducer)>();
+            var calibratedTransducers = new List<(OutputType, ITransducer)>();
 
             var foundCalibrated = false;
             var foundTransducers = false;
@@ -624,14 +624,14 @@ namespace Modules.AudBaseModule.ViewModels
                     if (transducer.IsCalibrated)
                     {
                         foundCalibrated = true;
-                        sTransducers.Add((outputType, transducer));
+                        calibratedTransducers.Add((outputType, transducer));
                     }
                 }
             }
 
             ShowTransducerWarnings(!foundCalibrated, !foundTransducers);
 
-            return new TransducerMapping {TreansducerMap = sTransducers, IsNotCalibrated = !foundCalibrated, IsNotSelected = !foundTransducers};
+            return new TransducerMapping {TreansducerMap = calibratedTransducers, IsNotCalibrated = !foundCalibrated, IsNotSelected = !foundTransducers};
         }
 
         private static void ShowTransducerWarnings(bool showCalibrationWarning, bool showTransducerWarning)
@@ -657,18 +657,18 @@ namespace Modules.AudBaseModule.ViewModels
         private static int GetUntestedTransducersCount(AudMaintenanceData data, IObservableCollection<OutputType> outputTypes)
         {
             var maintenanceSettings = SeldavexServiceProvider.Resolve<ISettingsManager>()?.GetSetting<MaintenanceSettings>();
-            var sTransducerIds = new List<string>();
-            var sTransducers = GetSelectedTransducers(maintenanceSettings, outputTypes);
-            sTransducerIds = sTransducers?.TreansducerMap.Select(id => id.Item2.Id.ToString()).ToList();
+            var selectedTransducerIds = new List<string>();
+            var transducerMapping = GetSelectedTransducers(maintenanceSettings, outputTypes);
+            selectedTransducerIds = transducerMapping?.TreansducerMap.Select(id => id.Item2.Id.ToString()).ToList();
 
-            if (sTransducerIds == null || sTransducerIds.Count == 0)
+            if (selectedTransducerIds == null || selectedTransducerIds.Count == 0)
             {
                 return -1;
             }
 
             var testedTransducerIds = data?.Transducers?.Select(n => n.TransducerId) ?? new List<string>();
 
-            return sTransducerIds.Except(testedTransducerIds)
+            return selectedTransducerIds.Except(testedTransducerIds)
                 .Count();
         }
 
@@ -811,23 +811,23 @@ namespace Modules.AudBaseModule.ViewModels
         /// </summary>
         private void BuildTableLines()
         {
-            var mData = new AudMaintenanceData();
-            mData.Load();
+            var maintenanceData = new AudMaintenanceData();
+            maintenanceData.Load();
 
-            ShowInstructions = mData.IsFirstTime;
+            ShowInstructions = maintenanceData.IsFirstTime;
 
             // first time using the daily check, or it's a different day.
-            if (mData.TestTime == DateTime.MinValue || mData.TestTime.Date != DateTime.Now.Date)
+            if (maintenanceData.TestTime == DateTime.MinValue || maintenanceData.TestTime.Date != DateTime.Now.Date)
             {
                 InitializeTableLines();
             }
             else //continue data from the saved file...
             {
                 //Sanity check is audiometer the same?
-                if (mData.Audiometer.Name == Audiometer.Hardware.Name ||
-                    mData.Audiometer.Serial == Audiometer.Hardware.Device.Serial)
+                if (maintenanceData.Audiometer.Name == Audiometer.Hardware.Name ||
+                    maintenanceData.Audiometer.Serial == Audiometer.Hardware.Device.Serial)
                 {
-                    InitializeTableLines(mData);
+                    InitializeTableLines(maintenanceData);
                 }
                 else
                 {
@@ -1299,7 +1299,7 @@ namespace Modules.AudBaseModule.ViewModels
         /// Levels at or below -100 switch a line off. Restored lines keep today's results. The
         /// check counts as finished only when every point has a result.
         /// </summary>
-        private void InitializeTableLines(AudMaintenanceData mData = null)
+        private void InitializeTableLines(AudMaintenanceData maintenanceData = null)
         {
             var idx = 0;
 
@@ -1312,14 +1312,14 @@ namespace Modules.AudBaseModule.ViewModels
                         continue;
                     }
 
-                    if (mData != null)
+                    if (maintenanceData != null)
                     {
                         //the chosen saved level + transducer map pair was found get it's index otherwise -1
-                        var tIdIdx = mData.TestStatus.FindIndex(n => n.TransducerMap.Item1 == transducerMap.Item1
+                        var statusIndex = maintenanceData.TestStatus.FindIndex(n => n.TransducerMap.Item1 == transducerMap.Item1
                                                                      && n.TransducerMap.Item2 == transducerMap.Item2
                                                                      && n.Level == level);
 
-                        if (tIdIdx < 0)
+                        if (statusIndex < 0)
                         {
                             m_tableLines.Add(new MaintenanceTableLineViewModel(this, idx, transducerMap, level,
                                 Frequencies));
@@ -1328,11 +1328,11 @@ namespace Modules.AudBaseModule.ViewModels
                         {
                             // The frequency list comes from the saved output type, which matches
                             // the current mapping because the lookup matched on it.
-                            var isBcTransducers = mData.TestStatus[tIdIdx].TransducerMap.Item1.IsBC();
+                            var isBcTransducers = maintenanceData.TestStatus[statusIndex].TransducerMap.Item1.IsBC();
                             var transducerFrequencies = isBcTransducers ? m_enabledBCFrequencies : m_enabledACFrequencies;
 
                             m_tableLines.Add(
-                                new MaintenanceTableLineViewModel(this, mData.TestStatus[tIdIdx], Frequencies,
+                                new MaintenanceTableLineViewModel(this, maintenanceData.TestStatus[statusIndex], Frequencies,
                                     transducerFrequencies)
                                 {
                                     LineIndex = idx

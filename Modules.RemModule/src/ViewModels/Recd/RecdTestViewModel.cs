@@ -110,15 +110,15 @@ namespace Modules.RemModule.ViewModels.Recd
                     return Earside.Both;
             }
 
-            // -1 is a sentinel for "No" or a closed dialog; it is not a defined Earside value, and
-            // PredictRecd checks for it before using the result.
-            return (Earside)(-1);
+            // Undefined stands for "No" or a closed dialog; PredictRecd checks for it before using
+            // the result.
+            return Earside.Undefined;
         }
 
         private void PredictRecd()
         {
             var earside = AskPredicted();
-            if ((int)earside == -1)
+            if (earside == Earside.Undefined)
             {
                 return;
             }
@@ -959,13 +959,13 @@ namespace Modules.RemModule.ViewModels.Recd
             var result = 0;
             var min = double.MaxValue;
             var logValue = Math.Log(value);
-            foreach (var n in m_frequencies)
+            foreach (var frequency in m_frequencies)
             {
-                var diff = Math.Abs(logValue - Math.Log(n));
+                var diff = Math.Abs(logValue - Math.Log(frequency));
                 if (diff < min)
                 {
                     min = diff;
-                    result = n;
+                    result = frequency;
                 }
             }
 

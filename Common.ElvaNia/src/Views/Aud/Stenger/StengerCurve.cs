@@ -126,28 +126,28 @@ namespace Common.ElvaNia.Module.Views.Aud.Stenger
         /// <summary>
         /// Keeps per-point subscriptions in step with the collection, then always redraws.
         /// </summary>
-        private void OnDataPointsCollectionChanged(object sender, NotifyCollectionChangedEventArgs agrs)
+        private void OnDataPointsCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
         {
-            switch (agrs.Action)
+            switch (args.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    foreach (StengerDataPoint newDataPoint in agrs.NewItems)
+                    foreach (StengerDataPoint newDataPoint in args.NewItems)
                     {
                         newDataPoint.PropertyChanged += OnStengerDataPointPropertyChanged;
                     }
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    foreach (StengerDataPoint oldDataPoint in agrs.OldItems)
+                    foreach (StengerDataPoint oldDataPoint in args.OldItems)
                     {
                         oldDataPoint.PropertyChanged -= OnStengerDataPointPropertyChanged;
                     }
                     break;
                 case NotifyCollectionChangedAction.Replace:
-                    foreach (StengerDataPoint oldDataPoint in agrs.OldItems)
+                    foreach (StengerDataPoint oldDataPoint in args.OldItems)
                     {
                         oldDataPoint.PropertyChanged -= OnStengerDataPointPropertyChanged;
                     }
-                    foreach (StengerDataPoint newDataPoint in agrs.NewItems)
+                    foreach (StengerDataPoint newDataPoint in args.NewItems)
                     {
                         newDataPoint.PropertyChanged += OnStengerDataPointPropertyChanged;
                     }
@@ -205,8 +205,8 @@ namespace Common.ElvaNia.Module.Views.Aud.Stenger
                     {
                         m_symbols.Add(new GraphContent
                         {
-                            X = (double)stengerDataPoint.Frequency,
-                            Y = (double)stengerDataPoint.LevelLeft,
+                            X = stengerDataPoint.Frequency,
+                            Y = stengerDataPoint.LevelLeft,
                             Content = new StengerBothSymbol(),
                             OrigoPosition = OPosition.Rel0,
                             ClipToGraph = false
@@ -225,8 +225,8 @@ namespace Common.ElvaNia.Module.Views.Aud.Stenger
 
                         m_symbols.Add(new GraphContent
                         {
-                            X = (double)stengerDataPoint.Frequency,
-                            Y = (double)stengerDataPoint.LevelLeft,
+                            X = stengerDataPoint.Frequency,
+                            Y = stengerDataPoint.LevelLeft,
                             Content = new StengerLeftSymbol(),
                             OrigoPosition = OPosition.Rel0,
                             ClipToGraph = false
@@ -234,8 +234,8 @@ namespace Common.ElvaNia.Module.Views.Aud.Stenger
 
                         m_symbols.Add(new GraphContent
                         {
-                            X = (double)stengerDataPoint.Frequency,
-                            Y = (double)stengerDataPoint.LevelRight,
+                            X = stengerDataPoint.Frequency,
+                            Y = stengerDataPoint.LevelRight,
                             Content = new StengerRightSymbol(),
                             OrigoPosition = OPosition.Rel0,
                             ClipToGraph = false
@@ -247,7 +247,7 @@ namespace Common.ElvaNia.Module.Views.Aud.Stenger
                 // MinY, outside the plot area.
                 m_symbols.Add(new GraphContent
                 {
-                    X = (double)stengerDataPoint.Frequency,
+                    X = stengerDataPoint.Frequency,
                     Y = Graph.MinY - 2.5,
                     Content = !stengerDataPoint.IsPositive
                         ? (object)new StengerNegativeSymbol()
@@ -271,18 +271,17 @@ namespace Common.ElvaNia.Module.Views.Aud.Stenger
 
         private GraphLine CreateLine(StengerDataPoint stengerDataPoint)
         {
-            GraphLine graphLine = new GraphLine()
+            return new GraphLine()
             {
-                X1 = (double)stengerDataPoint.Frequency,
-                X2 = (double)stengerDataPoint.Frequency,
-                Y1 = (double)stengerDataPoint.LevelLeft,
-                Y2 = (double)stengerDataPoint.LevelRight,
+                X1 = stengerDataPoint.Frequency,
+                X2 = stengerDataPoint.Frequency,
+                Y1 = stengerDataPoint.LevelLeft,
+                Y2 = stengerDataPoint.LevelRight,
                 Shorten = 13,
                 Stroke = m_lineBrush,
                 StrokeThickness = 3.0,
                 ClipToGraph = true
             };
-            return graphLine;
         }
     }
 }

@@ -75,7 +75,7 @@ public class WordRecognitionCurve : GraphCanvas
     set => SetValue(MclUclOffsetYProperty, value);
   }
 
-  private static void OnSymbolSizePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs agrs)
+  private static void OnSymbolSizePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
   {
     var curve = (WordRecognitionCurve)dependencyObject;
     // Resizing updates the existing symbols and lines in place without a rebuild, so overlap
@@ -93,7 +93,7 @@ public class WordRecognitionCurve : GraphCanvas
     }
   }
 
-  private static void OnMclUclOffsetYPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs agrs)
+  private static void OnMclUclOffsetYPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
   {
     var curve = (WordRecognitionCurve)dependencyObject;
     curve.BuildLinesAndSymbols();
@@ -415,9 +415,9 @@ public class WordRecognitionCurve : GraphCanvas
     var symbols = Children
       .Cast<UIElement>()
       .Where(ui => ui is GraphContent { ContentTag: SymbolKey } s && ((SymbolKey)s.ContentTag).IsMclUcl());
-    var symbolsToGrout = symbols.Cast<GraphContent>().ToList();
+    var symbolsToGroup = symbols.Cast<GraphContent>().ToList();
 
-    foreach (var symbol in symbolsToGrout)
+    foreach (var symbol in symbolsToGroup)
     {
       symbol.ScreenOffsetX = 0;
     }
@@ -425,7 +425,7 @@ public class WordRecognitionCurve : GraphCanvas
     var groupedSymbols = new List<GraphContent>();
     // MCL/UCL symbols are spread by a full symbol width, so they sit side by side without overlap.
     double symbolWidth = ActualSymbolSize;
-    foreach (var symbol in symbolsToGrout)
+    foreach (var symbol in symbolsToGroup)
     {
       // A symbol already placed in an earlier group is skipped, so it is never shifted twice.
       if (symbol == null || groupedSymbols.Any(s => s == symbol))
@@ -434,7 +434,7 @@ public class WordRecognitionCurve : GraphCanvas
       }
       // An MCL/UCL group needs the same Y and an X within 5 units. Ordering by ContentTag keeps
       // the left-to-right order stable across rebuilds.
-      var symbolsInGroup = symbolsToGrout.Where(s => symbol.Y == s.Y && System.Math.Abs(symbol.X - s.X) < 5).OrderBy(n => n.ContentTag).ToList();
+      var symbolsInGroup = symbolsToGroup.Where(s => symbol.Y == s.Y && System.Math.Abs(symbol.X - s.X) < 5).OrderBy(n => n.ContentTag).ToList();
       if (symbolsInGroup.Count >= 2)
       {
         groupedSymbols.AddRange(symbolsInGroup);
@@ -460,7 +460,7 @@ public class WordRecognitionCurve : GraphCanvas
 
   private GraphLine CreateLine(SpeechDataPoint prevPoint, SpeechDataPoint point, Brush brush)
   {
-    var line = new GraphLine()
+    return new GraphLine()
     {
       X1 = prevPoint.Level,
       X2 = point.Level,
@@ -470,7 +470,6 @@ public class WordRecognitionCurve : GraphCanvas
       Stroke = brush,
       StrokeThickness = 2,
     };
-    return line;
   }
 
   private SymbolKey GetSymbolKey(Earside earside, AudStatus audStatus, bool? isMasked = null)
@@ -499,7 +498,7 @@ public class WordRecognitionCurve : GraphCanvas
       return null;
     }
     var symbolKey = GetSymbolKey(earside, audStatus, isMasked);
-    var content = new GraphContent
+    return new GraphContent
     {
       X = x,
       Y = y,
@@ -508,7 +507,6 @@ public class WordRecognitionCurve : GraphCanvas
       Content = m_symbolManager.GetSymbolUI(symbolKey, WordRecognitionCurveViewModel.Color, ActualSymbolSize, true),
       ContentTag = symbolKey
     };
-    return content;
   }
 
   private GraphContent? CreateSymbol(SpeechDataPoint? point, bool? masked)
