@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using Seldavex.MvvmTools.Collections;
+using Seldavex.MvvmTools.Helpers.Implementations;
+using Seldavex.MvvmTools.Helpers.Interfaces;
 using Xunit;
 
 namespace Tests.SeldavexMvvmTools
@@ -37,6 +39,37 @@ namespace Tests.SeldavexMvvmTools
             kept.Change("e");
             collection.Add(new Item());
             Assert.Equal(new[] { "a", "c" }, heard);
+        }
+    }
+
+    public class PropertyChangeHelperTests
+    {
+        private class Model : PropertyChangeHelper, ISuppressable
+        {
+            public int Level;
+            public int Updates;
+            public bool IsSuppressed { get; private set; }
+            public bool SetLevel(int value) => SetProperty<int>(() => Level == value, () => Level = value, "Level");
+            public void Suppress(bool suppress, bool updateOnRelease = true)
+            {
+                if (!suppress && updateOnRelease)
+                    Updates++;
+                IsSuppressed = suppress;
+            }
+            public void OnUnsuppressed() { }
+        }
+
+        [Fact]
+        public void EqualityCheckSkipsOnlyEqualValues()
+        {
+            var model = new Model { Level = 5 };
+            var heard = new List<string>();
+            model.PropertyChanged += (s, e) => heard.Add(e.PropertyName);
+
+            Assert.False(model.SetLevel(5));
+            Assert.True(model.SetLevel(7));
+            Assert.Equal(7, model.Level);
+            Assert.Equal(new[] { "Level" }, heard);
         }
     }
 }

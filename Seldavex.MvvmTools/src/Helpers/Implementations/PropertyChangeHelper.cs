@@ -128,9 +128,9 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
       /// <inheritdoc cref="SetProperty{T}(T,ref T,string)"/>
       protected bool SetProperty<T>(System.Func<bool> equalFunc, System.Action setValueAction, [CallerMemberName] string propName = null)
       {
-         // Unlike the other overloads, the func must return true when a change is needed.
-         // Returning true for equal values would invert the meaning.
-         if (!equalFunc())
+         // As in the other overloads, equal values (equalFunc returns true) set nothing and raise
+         // no event.
+         if (equalFunc())
             return false;
 
          setValueAction();
