@@ -71,5 +71,20 @@ namespace Tests.SeldavexMvvmTools
             Assert.Equal(7, model.Level);
             Assert.Equal(new[] { "Level" }, heard);
         }
+
+        [Fact]
+        public void GuardWithoutSuppressLeavesOuterSuppression()
+        {
+            var model = new Model();
+            using (new Suppressor(model))
+            {
+                using (new Suppressor(false, model))
+                    Assert.True(model.IsSuppressed);
+                Assert.True(model.IsSuppressed);
+                Assert.Equal(0, model.Updates);
+            }
+            Assert.False(model.IsSuppressed);
+            Assert.Equal(1, model.Updates);
+        }
     }
 }

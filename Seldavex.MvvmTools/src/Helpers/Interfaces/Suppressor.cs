@@ -22,14 +22,15 @@ namespace Seldavex.MvvmTools.Helpers.Interfaces
         /// <param name="updateOnUnsuppress">If <c>true</c> the suppressable will be update on release.</param>
         public Suppressor(bool suppress, ISuppressable suppressable, bool updateOnUnsuppress = true)
         {
-            // A null suppressable throws at the Suppress call below, before the guard in Dispose
-            // could apply.
+            // A null suppressable throws at the Suppress call below when suppress is true, before
+            // the guard in Dispose could apply.
             m_suppressable = suppressable;
             m_updateOnUnsuppress = updateOnUnsuppress;
             m_isSuppressed = suppress;
-            // The constructor always passes true as the release flag, even when suppress is false;
-            // only Dispose uses the stored choice.
-            m_suppressable.Suppress(suppress, true);
+            // A guard with suppress false leaves the current state in place; only Dispose uses the
+            // stored release choice.
+            if (suppress)
+                m_suppressable.Suppress(true, true);
         }
 
         /// <summary>
