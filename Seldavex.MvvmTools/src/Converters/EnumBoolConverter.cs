@@ -32,10 +32,11 @@ namespace Seldavex.MvvmTools.Converters
 
 
       /// <summary>
-      /// Writes back the parameter, never Value, and only while m_condition holds.
+      /// Writes back the parameter, never Value, and only while m_condition holds; an unchecked
+      /// option writes nothing.
       /// </summary>
       public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) =>
-         m_condition ? parameter : throw new NotImplementedException();
+         m_condition ? value is true ? parameter : Binding.DoNothing : throw new NotImplementedException();
 
 
       public override object ProvideValue(IServiceProvider serviceProvider) => this;
