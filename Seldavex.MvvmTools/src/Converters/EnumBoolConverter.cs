@@ -32,11 +32,11 @@ namespace Seldavex.MvvmTools.Converters
 
 
       /// <summary>
-      /// Writes back the parameter, never Value, and only while m_condition holds; an unchecked
-      /// option writes nothing.
+      /// Writes back the parameter, or Value when no parameter is given, and only while m_condition
+      /// holds; an unchecked option writes nothing.
       /// </summary>
       public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) =>
-         m_condition ? value is true ? parameter : Binding.DoNothing : throw new NotImplementedException();
+         m_condition ? value is true ? parameter ?? Value : Binding.DoNothing : throw new NotImplementedException();
 
 
       public override object ProvideValue(IServiceProvider serviceProvider) => this;
