@@ -1,5 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Common.Data.Aud.Audiometry;
+using Common.Data.Aud.ToneDecay;
+using Common.Data.Common;
 using Common.Data.Helpers;
 using Common.Data.Helpers.Calc;
 using Common.Data.Hit.Common;
@@ -131,6 +136,38 @@ namespace Tests.CommonData
         public void UriConverterRefusesANumber()
         {
             Assert.Throws<InvalidOperationException>(() => JsonConvert.DeserializeObject<Uri>("12", new UriConverter()));
+        }
+    }
+
+    public class SessionDataTests
+    {
+        [Fact]
+        public void SessionBackupLoadsBackEverySetItWrote()
+        {
+            var session = new SimpleSession(ModuleId.Aud, Earside.Both) { Version = new Version(1, 3, 1, 43) };
+            var curve = new AudiometryCurveData { Earside = Earside.Right, ThresholdType = ThresholdType.Threshold };
+            curve.Add(new AudiometryDataPoint(1000, 35));
+            session.Add(new AudiometryDataSet { curve });
+            var decay = new ToneDecayDataPoint { Frequency = 1000, Level = 40 };
+            decay.Add(new ToneDecayTimePoint { Time = 30 });
+            session.Add(new ToneDecayDataSet { new ToneDecayCurveData { decay } });
+            session.Add(new HitDataSet<IHitCurveData>(TestId.Ospl90) { new HitProbeCurveData(new[] { new ProbePoint(1000, 90, 110) }) });
+            session.Add(new TinnitusDataSet { new TinnitusPoint { Frequency = 4000, PitchNoiseShape = new[] { new ITinnitusSignal.NoiseShape(0.5, 12) } } });
+            var vng = new VngCurveData { Saccades = new SaccadesData(), EyesList = new List<EyesData> { new EyesData { Left = new EyeData(1.5f, -2f) } } };
+            vng.Saccades.RightEyeSaccades.Add(new SaccadeData { SPV = 12.5 });
+            session.Add(new VngDataSet { vng });
+            var stream = new MemoryStream();
+            Assert.True(session.SaveBackup(stream, true));
+            stream.Position = 0;
+
+            var back = new SimpleSession(ModuleId.Aud, Earside.Both);
+            Assert.True(back.LoadBackup(stream));
+
+            Assert.Equal(new Version(1, 3, 1, 43), back.Version);
+            Assert.Equal(session.DataSets.Select(d => d.GetType()), back.DataSets.Select(d => d.GetType()));
+            Assert.Equal(35.0, back.OfType<AudiometryDataSet>().Single().Single().Single().Level);
+            Assert.Equal(30, back.OfType<ToneDecayDataSet>().Single().Single().Single().Single().Time);
+            Assert.Equal(12.5, ((VngCurveData)back.OfType<VngDataSet>().Single().Single()).Saccades.RightEyeSaccades.Single().SPV);
         }
     }
 

@@ -276,6 +276,7 @@ namespace Common.Data.Common
 				{
 					TypeNameHandling = TypeNameHandling.All,
 					TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
+					SerializationBinder = new SessionBackupBinder(),
 					Converters = SessionSerializerHelper.Converters
 				});
 				foreach (var ds in m_dataSets)
