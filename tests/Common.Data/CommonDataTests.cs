@@ -169,6 +169,17 @@ namespace Tests.CommonData
             Assert.Equal(30, back.OfType<ToneDecayDataSet>().Single().Single().Single().Single().Time);
             Assert.Equal(12.5, ((VngCurveData)back.OfType<VngDataSet>().Single().Single()).Saccades.RightEyeSaccades.Single().SPV);
         }
+
+        [Fact]
+        public void ToneDecayCloneKeepsTheCurveSettings()
+        {
+            var curve = new ToneDecayCurveData { Earside = Earside.Left, Signal = SignalType.Warble, AudioMode = AudioMode.SPL, Comment = "left" };
+            curve.Add(new ToneDecayDataPoint { Frequency = 1000, Level = 40 });
+
+            var clone = (ToneDecayCurveData)curve.Clone();
+
+            Assert.Equal((Earside.Left, SignalType.Warble, AudioMode.SPL, "left", 1), (clone.Earside, clone.Signal, clone.AudioMode, clone.Comment, clone.Count));
+        }
     }
 
     public class CalcTests

@@ -59,12 +59,13 @@ namespace Common.Data.Aud.ToneDecay
         }
 
         /// <summary>
-        /// A fresh curve is empty, so points are copied whenever the source has any. Copying goes
-        /// through Add, so the clone's order follows Add's rule.
+        /// A fresh curve is empty, so points are copied after SetClone whenever the source has any.
+        /// Copying goes through Add, so the clone's order follows Add's rule.
         /// </summary>
         public override object Clone()
         {
             var newCurve = new ToneDecayCurveData(this.Dispatcher);
+            SetClone(newCurve);
 
             if(newCurve.Count != this.Count)
                 foreach (var point in this)
