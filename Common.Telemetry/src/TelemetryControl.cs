@@ -150,13 +150,11 @@ namespace Common.Telemetry
                 properties["Caller"] = callerName;
             }
 
-            // The duration is worked out, for example 1234.7 ms becomes 1234, but the measurements
-            // are not handed to Track.
-            Dictionary<string, double> measurements = null;
+            // The duration goes with the properties in whole milliseconds, for example 1234.7 ms
+            // becomes "1234": the telemetry client takes no measurements with an event.
             if (timeSpan.HasValue)
             {
-                measurements = measurements ?? new Dictionary<string, double>();
-                measurements["Duration"] = Math.Floor(timeSpan.Value.TotalMilliseconds);
+                properties["Duration"] = Math.Floor(timeSpan.Value.TotalMilliseconds).ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
 
             m_telemetryBase.Track(tracking, key, properties);

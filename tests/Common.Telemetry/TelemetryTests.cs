@@ -156,6 +156,7 @@ namespace Tests.CommonTelemetry
             Assert.Contains("first", measure);
             Assert.DoesNotContain("second", measure);
             Assert.Contains("42", measure);
+            Assert.Contains("\"Duration\"", measure);
             Assert.DoesNotContain(m_ingestion.Received, b => b.Contains("\"Short\""));
         }
 
