@@ -116,9 +116,9 @@ namespace Common.Config
             {
                 exports = exports.Concat(GetExports(Path.Combine(Configuration.UserSettingsPath, user.Guid.ToString().ToUpperInvariant()), user.DecryptorTransform));
             }
-            var modules = exports.Where(s => (s.Item1 & SettingFlags.Module) != 0).Distinct();
-            // Ids are sorted ascending, and Unknown is excluded.
-            return modules.Select(m => m.Item3["SettingModuleId"]?.ToObject<ModuleId>() ?? 0).Where(m => m != ModuleId.Undefined).Select(m => m).OrderBy(m => m).ToList();
+            var modules = exports.Where(s => (s.Item1 & SettingFlags.Module) != 0);
+            // Each id is listed once, sorted ascending, and Unknown is excluded.
+            return modules.Select(m => m.Item3["SettingModuleId"]?.ToObject<ModuleId>() ?? 0).Where(m => m != ModuleId.Undefined).Distinct().OrderBy(m => m).ToList();
         }
 
         public bool Import(string filePath) => Import(filePath, null);

@@ -48,6 +48,7 @@ namespace Tests.CommonConfig
         {
             var source = (SettingsManager)NewMachine("a").SettingsManager;
             source.GetSetting<MT10Settings>().PortName = "COM7";
+            source.GetSetting<GSI39Settings>().PortName = "COM8";
             source.GetSetting<TelemetrySettings>().ApplicationId = "not exported";
             source.Save();
             var file = Path.Combine(m_root, "imp.settings");
