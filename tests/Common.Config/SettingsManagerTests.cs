@@ -4,6 +4,7 @@ using System.IO;
 using System.Security.Cryptography;
 using Common.Config;
 using Common.Config.Suite;
+using Common.Config.TestSettings.Common;
 using Common.Config.TestSettings.Hit;
 using Common.Config.TestSettings.Vo;
 using Common.Interfaces.Access;
@@ -136,6 +137,20 @@ namespace Tests.CommonConfig
             var next = NewConfiguration().SettingsManager;
             next.Load(bob);
             Assert.False(next.GetSetting<HitSettings>().HitFittingSettings.UseDualPlot);
+        }
+
+        [Fact]
+        public void PresetSavedUnderANewNameLeavesTheOldPresetAsItWas()
+        {
+            NewConfiguration();
+            var manager = new HearingAidManager();
+            var preset = new HearingAidSettings();
+            manager.SavePreset("First", preset);
+
+            manager.SavePreset("Second", preset);
+
+            Assert.Equal("First", new HearingAidSettings("First").Name);
+            Assert.Equal("Second", new HearingAidSettings("Second").Name);
         }
 
         /// <summary>

@@ -397,8 +397,10 @@ namespace Common.Config.TestSettings.Common
 
     public void SaveAs(string name, string path = null)
     {
-      Name = name;
+      // The new path is set first: the name change saves a loaded preset at once, and must not
+      // write over the file it came from.
       FilePath = path ?? Path.Combine(SuiteProps.Configuration.DataPath, FolderName, MakeFileName(name));
+      Name = name;
       Save();
     }
 
