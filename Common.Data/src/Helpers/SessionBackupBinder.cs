@@ -30,7 +30,7 @@ namespace Common.Data.Helpers
             return type;
         }
 
-        private static bool IsPermitted(Type type)
+        internal static bool IsPermitted(Type type)
         {
             // Arrays and closed generics pass when their element type, or their definition and
             // every type argument, pass.

@@ -46,7 +46,9 @@ namespace Common.Data.Helpers
                 return JournalType;
             }
 
-            return Type.GetType(typeName + "," + assemblyName);
+            // Any other name passes only as a type that a session backup may hold.
+            var type = Type.GetType(typeName + "," + assemblyName);
+            return type == null || SessionBackupBinder.IsPermitted(type) ? type : throw new Newtonsoft.Json.JsonSerializationException($"Type '{typeName}' is not allowed in session data.");
         }
 
         public void BindToName(Type serializedType, out string assemblyName, out string typeName)
