@@ -187,8 +187,8 @@ public unsafe partial class TinnitusControl : ITinnitusControl {
             int maxFrequency = m_maxFrequency;
             // Only transducer frequencies from 125 up to MaxFrequency count. Each ear's slot gets
             // the largest target offset found, computed as a sinusoid in playback mode.
-            maxOffset = -1000.0;
             for(int i = 0; i < 2; i++) {
+                maxOffset = -1000.0;
                 for(int j = 0; j < Transducer.Frequencies.Count; j++) {
                     frequency = Transducer.Frequencies[j];
                     if(frequency >= 125 && frequency <= maxFrequency) {
