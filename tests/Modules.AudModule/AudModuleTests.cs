@@ -433,8 +433,13 @@ namespace Tests.AudModule
             var sisi = aud.Select<SisiTestViewModel>();
             At2kHz(sisi);
             sisi.Level = 30;
+            // The tone is 1 dB (SisiLevel) above its base gain of -5 only while an increment is presented.
+            var channel = aud.Aud.Hardware.Device.GetInterface<IAudiometer>().Channels[0];
+            var gains = new List<(bool, double)>();
+            channel.PropertyChanged += (s, e) => { if (e.PropertyName == "InputGain") gains.Add((sisi.SisiIsPresented, channel.InputGain)); };
 
             sisi.StartStopAction(true, null);
+            Assert.Equal(-5, channel.InputGain);
             // The first increment comes 4 s after the start; the patient answers it at once.
             var deadline = DateTime.Now.AddSeconds(8);
             while (sisi.ControlState != SisiControlState.Present && DateTime.Now < deadline)
@@ -444,6 +449,7 @@ namespace Tests.AudModule
 
             var point = sisi.RightDataCurve.Single(p => p.Frequency == 2000);
             Assert.Equal((30, 1, 1), (point.Level, point.PresentationCount, point.DetectionCount));
+            Assert.Equal(new[] { (true, -4.0), (false, -5.0) }, gains.Distinct());
             Assert.Contains(sisi.RightDataCurve, aud.Session.OfType<SisiDataSet>().Single());
         }
 

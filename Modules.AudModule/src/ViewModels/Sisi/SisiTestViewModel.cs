@@ -106,9 +106,8 @@ namespace Modules.AudModule.ViewModels.Sisi
 
       switch (m_controlState)
       {
-        // The Waiting state ends with the increment: gain drops back to the base, the patient has
-        // c_TimerWaitPeriod (300 ms) of raised tone behind it, and the one-second response window
-        // opens at m_presentTime.
+        // The Waiting state ends with the increment: gain rises to base + SisiLevel for
+        // c_TimerWaitPeriod (300 ms), and the one-second response window opens at m_presentTime.
         case SisiControlState.Waiting:
           SisiIsPresented = true;
           ControlState = SisiControlState.Present;
@@ -116,7 +115,7 @@ namespace Modules.AudModule.ViewModels.Sisi
           // PresentationCount is raised before the check in the Present case, so the run stops
           // once exactly c_repeatMax presentations have been counted.
           m_currentSisiDataPoint.PresentationCount++;
-          SignalChannel.InputGain = m_baseInputGain;
+          SignalChannel.InputGain = m_baseInputGain + m_sisiLevel;
           // A period of -1 makes the timer one-shot, so each state re-arms it and the cycle stops
           // as soon as a handler does not call Change.
           m_controlTimer.Change(c_TimerWaitPeriod, -1);
@@ -131,9 +130,9 @@ namespace Modules.AudModule.ViewModels.Sisi
           }
 
           ControlState = SisiControlState.Waiting;
-          // Between presentations the tone is held at base + SisiLevel, so with base -5 and
-          // SisiLevel 1 the gain alternates between -4 and -5.
-          SignalChannel.InputGain = m_baseInputGain + m_sisiLevel;
+          // Between presentations the tone is held at the base, so with base -5 and SisiLevel 1
+          // the gain alternates between -5 and -4.
+          SignalChannel.InputGain = m_baseInputGain;
           // The next presentation comes after a random 4000 to 4999 ms, so the patient cannot
           // predict it from the rhythm.
           m_controlTimer.Change(c_TimerPresentPeriod + m_random.Next(1000), -1);
@@ -359,6 +358,7 @@ namespace Modules.AudModule.ViewModels.Sisi
       IsRunning = false;
       SisiIsPresented = false;
       SignalChannel.IsSignalPresented = false;
+      SignalChannel.InputGain = m_baseInputGain;
       // The timer is not disabled here; the next callback sees m_isRunning false and returns
       // without re-arming.
       m_patientResponse.PropertyChanged -= OnPatientResponsePropertyChanged;
