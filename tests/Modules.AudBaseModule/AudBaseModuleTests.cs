@@ -476,4 +476,25 @@ namespace Tests.AudBaseModule
             Assert.Equal($"The calibration of {output.Transducer.LongLocalName} has expired: it will be denied in 5 days.", shown.Message);
         }
     }
+
+    /// <summary>The masking level of the tone test that the Studio opens on the demo device.</summary>
+    [Collection(Tests.Shims.StudioStart.Collection)]
+    public class ToneMaskingTests
+    {
+        [Fact]
+        public void AMaskingLevelAboveTheTonesMaximumIsKeptWhenTheOutputChanges()
+        {
+            using var aud = new Tests.AudModule.AudStudio();
+            var tone = aud.Select<Modules.AudModule.ViewModels.Tone.AudiometryTestViewModel>();
+            // At 125 Hz the tone goes up to 75 dB; white noise masking goes up to 115 dB.
+            while (tone.Frequency != 125)
+                tone.FrequencyUpCommand.Execute(null);
+            tone.MaskingSignalType = SignalType.WhiteNoise;
+            tone.Level2 = 90;
+
+            tone.OutputsViewModel.SelectedOutputViewModel = tone.OutputsViewModel.AvailableOutputs.Single(o => o.OutputType == OutputType.AC2);
+            Assert.Equal(90, tone.Level2);
+            Assert.Equal(90, tone.Audiometer.Channels[1].Level);
+        }
+    }
 }

@@ -1777,10 +1777,9 @@ namespace Modules.AudBaseModule.ViewModels
 
                 case "OutputChannel":
                     // A new output channel can change the channel limits, so both levels are
-                    // re-rounded and clamped. Level2 uses channel 1's limits only in binaural
-                    // mode.
+                    // re-rounded and clamped, each with its own channel's limits.
                     Level = RoundLevel(Level, 0);
-                    Level2 = RoundLevel(Level2, IsLevelBinaural ? 1 : 0);
+                    Level2 = RoundLevel(Level2, 1);
                     break;
 
                 case "PulseType":
