@@ -775,11 +775,10 @@ namespace NoahData
                 else
                 {
                     // When every DeltaB is zero, only conductance is used. The stored value is
-                    // DeltaG plus G0, so it is absolute and is not measured against the baseline
-                    // magnitude.
+                    // DeltaG itself, a change as in the vector form, and G0 is not added.
                     resultList.Add(new Admittance.ReflexValuePointCalculated_Type()
                     {
-                        NumericDeltaY = dyPnt.DeltaG + G0,
+                        NumericDeltaY = dyPnt.DeltaG,
                         Time = dyPnt.Time
                     });
                 }

@@ -6,6 +6,7 @@ using System.Xml.Linq;
 using Common.Data.Common;
 using Common.Data.Hit.Common;
 using Common.Data.Hit.HarmonicDistortion;
+using Common.Data.Impedance.Reflex;
 using Common.Data.Impedance.Tympanometry;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
@@ -74,6 +75,27 @@ namespace Tests.NoahData
             var back = Assert.Single(Assert.IsType<TympDataSet>(Assert.Single(DataSetConverter.LoadFromXML(stream))));
             Assert.Null(back.EarPressure);
             Assert.Equal(3, back.Count);
+        }
+
+        [Fact]
+        public void DeltaYReflexWithoutSusceptanceIsReadAsTheChangeFromTheBaseline()
+        {
+            // A reflex curve as another program writes it: conductance changes of 0.1 and 0.3
+            // mmho on a baseline G0 of 0.5, all DeltaB zero.
+            var line = new ReflexDataLine { Frequency = 1000 };
+            line.Add(new ReflexCurveData { Level = 90, Status = ReflexStatus.Found });
+            line[0].Add(new ReflexDataPoint(0, 0.1));
+            var session = new SimpleSession(ModuleId.Imp, Earside.Right);
+            session.Add(new ReflexDataSet { line });
+            var xml = DataSetConverter.ConvertToXElement(session, null);
+            var ns = XNamespace.Get(Admittance);
+            xml.Descendants(ns + "NumericDelta").Single().ReplaceWith(new XElement(ns + "DeltaY",
+                new XElement(ns + "B0", 0), new XElement(ns + "G0", 0.5), new XElement(ns + "DeltaYPoints",
+                    new XElement(ns + "Pt", new XElement(ns + "DeltaG", 0.1), new XElement(ns + "DeltaB", 0), new XElement(ns + "Time", 0)),
+                    new XElement(ns + "Pt", new XElement(ns + "DeltaG", 0.3), new XElement(ns + "DeltaB", 0), new XElement(ns + "Time", 0.1)))));
+
+            var back = Assert.Single(Assert.Single(Assert.IsType<ReflexDataSet>(Assert.Single(DataSetConverter.LoadFromXML(xml)))));
+            Assert.Equal(new[] { (0, 0.1), (100, 0.3) }, back.Select(p => (p.Time, p.Impedance)));
         }
 
         [Fact]
