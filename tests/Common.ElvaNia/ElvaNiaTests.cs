@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Common.Data.Aud.Audiometry;
+using Common.Data.Rem.Common;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.ElvaNia.Module.ViewModels.Lsm;
 using Common.ElvaNia.Module.ViewModels.Rem;
@@ -60,6 +61,17 @@ namespace Tests.ElvaNia
 
             processor.CurveType = RemCurveType.Eq;
             Assert.Equal(new double[] { 50, 52, 55, 58 }, processor.Y);
+        }
+
+        [Fact]
+        public void CurveWithoutConditionsIsShownAtTargetLevelZero()
+        {
+            var data = new RemCurveData { Conditions = null };
+            data.SetPoints(s_points);
+
+            var curve = new ReXrCurveViewModel(data, RemCurveType.Output, Earside.Left, TestId.REUR);
+
+            Assert.Equal(0.0, curve.TargetLevel);
         }
 
         [Fact]

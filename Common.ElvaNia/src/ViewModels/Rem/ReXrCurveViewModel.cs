@@ -39,8 +39,8 @@ namespace Common.ElvaNia.Module.ViewModels.Rem
             CurveProcessor.PropertyChanged += OnCurveProcessorPropertyChanged;
 
             CurveType = curveType;
-            // A missing signal level is treated as 0 for the target level.
-            TargetLevel = m_remCurveData.Conditions.SignalLevel ?? 0.0;
+            // Missing conditions or signal level is treated as 0 for the target level.
+            TargetLevel = m_remCurveData.Conditions?.SignalLevel ?? 0.0;
             
             // Subscriptions here are removed in Dispose; the Conditions handler is only attached
             // when Conditions exists at construction.
