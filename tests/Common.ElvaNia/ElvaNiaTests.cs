@@ -7,6 +7,7 @@ using Common.Data.Rem.Common;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.ElvaNia.Module.ViewModels.Lsm;
 using Common.ElvaNia.Module.ViewModels.Rem;
+using Common.ElvaNia.Module.ViewModels.Vng;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.SuiteTools;
@@ -116,6 +117,18 @@ namespace Tests.ElvaNia
                 SuiteProps.Configuration = null;
             }
             Assert.False(File.Exists(file));
+        }
+    }
+
+    public class VngStatGraphTests
+    {
+        [Fact]
+        public void SmallYRangeIsLabelledAtEachGridLine()
+        {
+            // The gaze SPV chart runs from -2 to 2 deg/s.
+            var graph = new GazeGraphViewModel();
+
+            Assert.Equal(new[] { "-1", "0", "1" }, graph.GridLabelsY.Select(l => l.Item2));
         }
     }
 

@@ -125,8 +125,9 @@ namespace Common.ElvaNia.Module.ViewModels.Vng
 
 			var yUnitGrid = yRange < 2 ? 0.1 : yRange <= 20 ? 1 : yRange < 150 ? 10 : 20;
 			// Label steps can be coarser than line steps. A span of 20 gives lines every 1 and
-			// labels every 5, so a range of 0 to 20 labels 5, 10 and 15.
-			var yUnitLabelsGrid = LabelYUnit.GetValueOrDefault( yRange < 2 ? 0.1 : yRange <= 20 ? 5 : yRange < 150 ? 10 : 20 );
+			// labels every 5, so a range of 0 to 20 labels 5, 10 and 15; up to a span of 10 labels
+			// follow the lines, so -2 to 2 labels -1, 0 and 1.
+			var yUnitLabelsGrid = LabelYUnit.GetValueOrDefault( yRange < 2 ? 0.1 : yRange <= 10 ? 1 : yRange <= 20 ? 5 : yRange < 150 ? 10 : 20 );
 			var yMin = Math.Min( MinY, MaxY );
 			var yMax = Math.Max( MinY, MaxY );
 
