@@ -30,10 +30,9 @@ namespace Common.ElvaNia.Module.Views.Vng
         {
             ClearGraph();
 
-            // With no data a fixed sample pattern is drawn instead of an empty graph.
+            // With no data the graph is left empty.
             if (CurveData == null)
             {
-                BuildTest();
                 return;
             }
 
