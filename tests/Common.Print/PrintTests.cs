@@ -138,6 +138,19 @@ namespace Tests.Print
             Assert.Null(left.SpeechData);
             Assert.False(left.IsVisible);
         }
+
+        [Fact]
+        public void BilateralUclWithoutPointsLeavesTheRowEmpty()
+        {
+            var session = new SimpleSession(ModuleId.Aud, Earside.Both);
+            session.Add(new WordRecognitionDataSet { WordCurve(Earside.Both, ThresholdType.UCL) });
+            var row = new SpeechResultLineViewModel(new SrtCalculator(), new WrCalculator(), Earside.Both, false, AudioMode.HL) { AudSession = session };
+
+            row.Update();
+
+            Assert.Null(row.SpeechData);
+            Assert.False(row.IsVisible);
+        }
     }
 
     public class ReflexSummaryTests

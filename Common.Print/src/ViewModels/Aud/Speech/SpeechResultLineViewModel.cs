@@ -221,8 +221,9 @@ namespace Common.Print.ViewModels.Aud.Speech
                 if (ucl != null)
                 {
                     // For an unmasked bilateral UCL the first point holds both ears. Level is
-                    // printed as the left value and MaskingLevel as the right value.
-                    if (ucl.Earside == Earside.Both && ucl.IsMasked == false)
+                    // printed as the left value and MaskingLevel as the right value. A curve with
+                    // no points yet prints nothing.
+                    if (ucl.Earside == Earside.Both && ucl.IsMasked == false && ucl.Any())
                     {
                         EnsureData().Ucl = string.Format("{1}:{0}{4}\u2009{5}\u2009{3}:{2}{4}\u2009{5}",
                             ucl?.First().Level,
