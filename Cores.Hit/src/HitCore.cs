@@ -234,10 +234,9 @@ namespace Cores.Hit
                 earside = Earside.Both;
             }
 
-            // The sweep calibration is reused only when open fit is active, already calibrated and
-            // no recalibration is requested. The SlmOut3 branch below always forces recalibration
-            // instead.
-            bool recalibrate = (OpenFitControl.IsActive && OpenFitControl.IsCalibrated && OpenFitControl.Recalibrate == false);
+            // The sweep skips its calibrating step only when open fit is active, already calibrated
+            // and no recalibration is requested, or on SlmOut3 below.
+            bool precalibrated = (OpenFitControl.IsActive && OpenFitControl.IsCalibrated && OpenFitControl.Recalibrate == false);
             if (HitSignalType == HitSignalType.ToneSweep)
             {
                 if (autoStop)
@@ -249,16 +248,16 @@ namespace Cores.Hit
                     m_sweep.MaxFrequency = MeasurementSettings.MaxFrequency;
                     if (TestSignal.OutputType == OutputType.SlmOut3)
                     {
-                        recalibrate = true;
+                        precalibrated = true;
                         // The stored tone sweep calibration is not applied on SlmOut3, so the
-                        // sweep runs uncalibrated and recalibrates.
+                        // sweep runs uncalibrated and skips the calibrating step.
                         m_sweep.Calibration = null;
                     }
                     else
                     {
                         m_sweep.Calibration = HitCalibration?.ToneSweepCalibration?.ToList();
                     }
-                    m_sweep.Start(recalibrate);
+                    m_sweep.Start(precalibrated);
                 }
                 else
                 {
