@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Common.Data.Aud.Audiometry;
+using Common.Data.Rem.Common;
 using Common.ElvaNia.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.ElvaNia.Module.ViewModels.Lsm;
 using Common.ElvaNia.Module.ViewModels.Rem;
+using Common.ElvaNia.Module.ViewModels.Vng;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.SuiteTools;
@@ -63,6 +65,17 @@ namespace Tests.ElvaNia
         }
 
         [Fact]
+        public void CurveWithoutConditionsIsShownAtTargetLevelZero()
+        {
+            var data = new RemCurveData { Conditions = null };
+            data.SetPoints(s_points);
+
+            var curve = new ReXrCurveViewModel(data, RemCurveType.Output, Earside.Left, TestId.REUR);
+
+            Assert.Equal(0.0, curve.TargetLevel);
+        }
+
+        [Fact]
         public void SplineFillsTheOctavesAndKeepsTheMeasuredLevels()
         {
             var processor = new RemCurveProcessor(InterpolationMethod.Spline, 0, RemCurveType.Output, s_points);
@@ -104,6 +117,18 @@ namespace Tests.ElvaNia
                 SuiteProps.Configuration = null;
             }
             Assert.False(File.Exists(file));
+        }
+    }
+
+    public class VngStatGraphTests
+    {
+        [Fact]
+        public void SmallYRangeIsLabelledAtEachGridLine()
+        {
+            // The gaze SPV chart runs from -2 to 2 deg/s.
+            var graph = new GazeGraphViewModel();
+
+            Assert.Equal(new[] { "-1", "0", "1" }, graph.GridLabelsY.Select(l => l.Item2));
         }
     }
 
