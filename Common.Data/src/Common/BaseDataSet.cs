@@ -249,7 +249,7 @@ namespace Common.Data.Common
 
         public virtual object Clone() => this.CloneDataSet();
 
-        private static void CheckTypeNames(string json)
+        internal static void CheckTypeNames(string json)
         {
             // A scalar root holds no properties, so there is nothing to check.
             var root = JToken.Parse(json) as JContainer;
@@ -287,7 +287,7 @@ namespace Common.Data.Common
                 : TypeBinder.BindToType(name.Substring(split + 1).Trim(), name.Substring(0, split).Trim());
         }
 
-        private static bool IsPermittedType(Type type)
+        internal static bool IsPermittedType(Type type)
         {
             // An array is allowed only when its element type is allowed, checked recursively.
             if (type.IsArray)
@@ -303,10 +303,11 @@ namespace Common.Data.Common
             }
 
             // Types outside the GAC are allowed. GAC types pass only if they are value types,
-            // string or collections from the two listed namespaces.
+            // string, Version (a session's) or collections from the two listed namespaces.
             return !type.Assembly.GlobalAssemblyCache
                 || type.IsValueType
                 || type == typeof(string)
+                || type == typeof(Version)
                 || type.Namespace == "System.Collections.Generic"
                 || type.Namespace == "System.Collections.ObjectModel";
         }

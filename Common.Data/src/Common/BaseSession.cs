@@ -272,11 +272,12 @@ namespace Common.Data.Common
 				m_isLoaded = true;
 				using var s = new StreamReader(stream, Encoding.UTF8);
 				var content = s.ReadToEnd();
+				// Every "$type" passes the data sets' allowlist before any type named in it is created.
+				BaseDataSet.CheckTypeNames(content);
 				JsonConvert.PopulateObject(content, this, new JsonSerializerSettings
 				{
 					TypeNameHandling = TypeNameHandling.All,
 					TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
-					SerializationBinder = new SessionBackupBinder(),
 					Converters = SessionSerializerHelper.Converters
 				});
 				foreach (var ds in m_dataSets)

@@ -1,4 +1,5 @@
 using System;
+using Common.Data.Common;
 using Common.Interfaces.Data;
 using Seldavex.MvvmTools.Services;
 using Newtonsoft.Json.Serialization;
@@ -46,9 +47,9 @@ namespace Common.Data.Helpers
                 return JournalType;
             }
 
-            // Any other name passes only as a type that a session backup may hold.
+            // Any other name passes only as a type that the data sets' allowlist admits.
             var type = Type.GetType(typeName + "," + assemblyName);
-            return type == null || SessionBackupBinder.IsPermitted(type) ? type : throw new Newtonsoft.Json.JsonSerializationException($"Type '{typeName}' is not allowed in session data.");
+            return type == null || BaseDataSet.IsPermittedType(type) ? type : throw new Newtonsoft.Json.JsonSerializationException($"Type '{typeName}' is not allowed in session data.");
         }
 
         public void BindToName(Type serializedType, out string assemblyName, out string typeName)
