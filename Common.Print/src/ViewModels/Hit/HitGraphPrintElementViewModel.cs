@@ -392,9 +392,9 @@ namespace Common.Print.ViewModels.Hit
                     }
                 }
 
-                // Audiogram curves are only added when the test is RealEarAidedResponse. Nothing
-                // else is stored, even though the audiometry values were computed.
-                if (this.m_testId != TestId.REAR || curveData == null)
+                // Audiogram curves are only added when the test is SpecialDistortion, the only
+                // test that UpdateCurves shows them for.
+                if (this.m_testId != TestId.SpecialDistortion || curveData == null)
                 {
                     continue;
                 }
