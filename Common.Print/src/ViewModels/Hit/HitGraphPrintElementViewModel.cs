@@ -336,9 +336,6 @@ namespace Common.Print.ViewModels.Hit
                 return;
             }
 
-            // curveData is declared outside the loop. If a pass produces nothing, the value left
-            // from the previous side can be added again.
-            AudiometryCurveData curveData = null;
             for (var side = 0; side < 2; side++)
             {
                 if (!earside.Includes(side))
@@ -346,11 +343,13 @@ namespace Common.Print.ViewModels.Hit
                     continue;
                 }
 
+                // Each pass starts empty, so a side without data adds nothing.
+                AudiometryCurveData curveData = null;
+
                 if (this.FittingSettings.GetPrescriptionType(TestId.CouplerConfiguration) == FittingPrescriptionType.PureTone)
                 {
-                    // The whole earside value is passed here, not the current side, so with Both
-                    // the same common audiogram is built on each pass.
-                    curveData = audiometryDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.HL);
+                    // Each pass builds the common audiogram of its own side.
+                    curveData = audiometryDataSet?.GetCommonAudiogram(side.ToEarside(), null, thresholdType, AudioMode.HL);
 
                     if (curveData != null)
                     {
@@ -362,14 +361,13 @@ namespace Common.Print.ViewModels.Hit
                     {
                         // When no measured discomfort level exists, a predicted one is derived
                         // from the threshold curve.
-                        curveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.HL));
+                        curveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(side.ToEarside(), null, ThresholdType.Threshold, AudioMode.HL));
                     }
                 }
                 else
                 {
-                    // earside.Index() is used, not the loop's side, so every pass reads the same
-                    // calculator.
-                    var calculator = this.GetTargetCalculator(earside.Index());
+                    // Each pass reads the calculator of its own side.
+                    var calculator = this.GetTargetCalculator(side);
                     var curveType = thresholdType == ThresholdType.Threshold
                                         ? FittingCurveType.AcInSpl
                                         : FittingCurveType.UclInSpl;
@@ -378,7 +376,7 @@ namespace Common.Print.ViewModels.Hit
 
                     if (fittingPoints != null && fittingPoints.Count != 0)
                     {
-                        curveData = new AudiometryCurveData { ThresholdType = thresholdType, Earside = earside };
+                        curveData = new AudiometryCurveData { ThresholdType = thresholdType, Earside = side.ToEarside() };
 
                         foreach (var fittingPoint in fittingPoints)
                         {
