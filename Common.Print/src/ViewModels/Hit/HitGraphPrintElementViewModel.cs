@@ -838,9 +838,10 @@ namespace Common.Print.ViewModels.Hit
         /// <returns></returns>
         public override object Clone()
         {
-            // Sessions is assigned before CurveType and TestId, so their setters rebuild curves
-            // against the copied sessions. The copy shares Content, views and curve objects with
-            // this instance.
+            // Sessions is assigned before TestId and CurveType, so their setters rebuild curves
+            // against the copied sessions. TestId comes before CurveType, as its setter resets the
+            // curve type to the test's default. The copy shares Content, views and curve objects
+            // with this instance.
             var instance = new HitGraphPrintElementViewModel
                                {
                                    Content = this.Content,
@@ -855,8 +856,8 @@ namespace Common.Print.ViewModels.Hit
                                    GroupId = this.GroupId,
                                    Name = this.Name,
                                    Earside = this.m_earside,
-                                   CurveType = this.m_curveType,
-                                   TestId = this.m_testId
+                                   TestId = this.m_testId,
+                                   CurveType = this.m_curveType
                                };
 
             // The constructor already filled these lists, so they are cleared before the source's
