@@ -698,7 +698,9 @@ namespace Common.Print.ViewModels.Hit
         /// <value>
         /// The type of the curve.
         /// </value>
-        [JsonProperty]
+        // Written after TestId, so a template read back sets the test, whose setter resets the
+        // type to the test's default, before the type.
+        [JsonProperty(Order = 1)]
         public HitCurveType CurveType
         {
             get => this.m_curveType;
