@@ -12,13 +12,13 @@ namespace Common.Print.ViewModels.Aud.Tinnitus
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // The value is assumed non-null; GetType is called on it directly.
-            if (value.GetType() == typeof(double) && double.IsNaN((double)value))
+            // A null value (an unset level) passes through unchanged.
+            if (value?.GetType() == typeof(double) && double.IsNaN((double)value))
             {
                 return string.Empty;
             }
 
-            if (value.GetType() == typeof(float) && float.IsNaN((float)value))
+            if (value?.GetType() == typeof(float) && float.IsNaN((float)value))
             {
                 return string.Empty;
             }
