@@ -142,7 +142,7 @@ namespace Common.Print.ViewModels.Aud.Audiometry
                 return;
             }
 
-            TinnitusPoints = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Tinnitus)
+            TinnitusPoints = Sessions?.FirstOrDefault(n => n.ModuleId == ModuleId.Tinnitus)
                 ?.FirstOrDefault(n => n.TestId == TestId.Tinnitus) as TinnitusDataSet;
 
             var audDataSet = m_audSession.FirstOrDefault(n => n.TestId == TestId.ToneAudiometry) as AudiometryDataSet;
