@@ -146,9 +146,12 @@ namespace Common.Print.ViewModels.Aud.Speech
             {
                 if (SetProperty(value, ref m_isVisible[0]))
                 {
-                    // First matches only the unmasked row for this ear. The masked row keeps its
-                    // own visibility.
-                    m_lines.First(x => x.Earside == Earside.Right).IsVisible = value;
+                    // Both rows of this ear, unmasked and masked, follow the toggle; a row without
+                    // results stays hidden.
+                    foreach (var line in m_lines.Where(x => x.Earside == Earside.Right))
+                    {
+                        line.IsVisible = value && line.SpeechData != null;
+                    }
                 }
             }
         }
@@ -161,7 +164,10 @@ namespace Common.Print.ViewModels.Aud.Speech
             {
                 if (SetProperty(value, ref m_isVisible[1]))
                 {
-                    m_lines.First(x => x.Earside == Earside.Left).IsVisible = value;
+                    foreach (var line in m_lines.Where(x => x.Earside == Earside.Left))
+                    {
+                        line.IsVisible = value && line.SpeechData != null;
+                    }
                 }
             }
         }
@@ -174,7 +180,10 @@ namespace Common.Print.ViewModels.Aud.Speech
             {
                 if (SetProperty(value, ref m_isVisible[2]))
                 {
-                    m_lines.First(x => x.Earside == Earside.Both).IsVisible = value;
+                    foreach (var line in m_lines.Where(x => x.Earside == Earside.Both))
+                    {
+                        line.IsVisible = value && line.SpeechData != null;
+                    }
                 }
             }
         }
