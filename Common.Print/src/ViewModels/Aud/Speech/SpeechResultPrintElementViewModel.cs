@@ -216,6 +216,8 @@ namespace Common.Print.ViewModels.Aud.Speech
                 line.ResetData();
                 line.AudioMode = AudioMode;
                 line.Update();
+                // Update shows every row with results; the rows of an ear switched off stay hidden.
+                line.IsVisible &= m_isVisible[line.Earside == Earside.Right ? 0 : line.Earside == Earside.Left ? 1 : 2];
             }
 
             OnPropertyChanged(nameof(HasAidedWr));
