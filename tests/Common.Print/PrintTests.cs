@@ -1,8 +1,12 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using Common.Config.TestSettings.Rem;
+using Common.Config.TestSettings.Rem.Fitting;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.WordRecognition;
 using Common.Data.Aud.Speech;
+using Common.Data.Aud.Common;
 using Common.Data.Common;
 using Common.Data.Helpers.Calc;
 using Common.Data.Impedance.Reflex;
@@ -11,8 +15,11 @@ using Common.Interfaces.Enums;
 using Common.Print.Resources;
 using Common.Print.ViewModels.Aud.Audiometry;
 using Common.Print.ViewModels.Aud.Speech;
+using Common.Print.ViewModels.Aud.Tinnitus;
+using Common.Print.ViewModels.Hit;
 using Common.Print.ViewModels.Impedance;
 using Common.Print.ViewModels.Rem;
+using Common.Print.ViewModels.Standard;
 using Common.SuiteTools;
 using Newtonsoft.Json.Converters;
 using Tests.Shims;
@@ -102,8 +109,10 @@ namespace Tests.Print
         }
     }
 
-    public class SpeechResultTests
+    public class SpeechResultTests : TempFolderTests
     {
+        public SpeechResultTests() : base("SpeechPrint_") => new Tests.CommonConfig.TestConfiguration(m_root);
+
         private static WordRecognitionCurveData WordCurve(Earside earside, ThresholdType type, params (double level, double score)[] points)
         {
             var curve = new WordRecognitionCurveData { Earside = earside, AudioMode = AudioMode.HL, ThresholdType = type };
@@ -139,6 +148,39 @@ namespace Tests.Print
             Assert.False(left.IsVisible);
         }
 
+        /// <summary>An AUD session with a right-ear MCL, once unmasked and once masked from the left.</summary>
+        private static ISession RightMclSession()
+        {
+            var masked = WordCurve(Earside.Right, ThresholdType.MCL);
+            masked.MaskingEarside = Earside.Left;
+            masked.Add(new SpeechDataPoint { Level = 60, MaskingLevel = 40 });
+            var session = new SimpleSession(ModuleId.Aud, Earside.Both);
+            session.Add(new WordRecognitionDataSet { WordCurve(Earside.Right, ThresholdType.MCL, (55, 0)), masked });
+            return session;
+        }
+
+        [Fact]
+        public void SwitchingAnEarOffHidesItsMaskedRowToo()
+        {
+            var element = new SpeechResultPrintElementViewModel { Sessions = new List<ISession> { RightMclSession() } };
+            Assert.Equal(2, element.Lines.Count(l => l.Earside == Earside.Right && l.IsVisible));
+
+            element.RightEarsideChecked = false;
+
+            Assert.DoesNotContain(element.Lines, l => l.Earside == Earside.Right && l.IsVisible);
+        }
+
+        [Fact]
+        public void AnEarSwitchedOffStaysHiddenWhenTheRowsAreFilled()
+        {
+            // As a template read back for print: the toggle first, then the sessions.
+            var element = new SpeechResultPrintElementViewModel { RightEarsideChecked = false };
+
+            element.Sessions = new List<ISession> { RightMclSession() };
+
+            Assert.DoesNotContain(element.Lines, l => l.Earside == Earside.Right && l.IsVisible);
+        }
+
         [Fact]
         public void BilateralUclWithoutPointsLeavesTheRowEmpty()
         {
@@ -150,6 +192,103 @@ namespace Tests.Print
 
             Assert.Null(row.SpeechData);
             Assert.False(row.IsVisible);
+        }
+    }
+
+    public class AudiogramPrintTests : TempFolderTests
+    {
+        public AudiogramPrintTests() : base("AudiogramPrint_") => new Tests.CommonConfig.TestConfiguration(m_root);
+
+        [Fact]
+        public void AudiogramKeepsItsSessionWhenTheSessionsAreCleared()
+        {
+            var session = new SimpleSession(ModuleId.Aud, Earside.Both);
+            var curve = new AudiometryCurveData { Earside = Earside.Right, AudioMode = AudioMode.HL, ThresholdType = ThresholdType.Threshold };
+            curve.Add(new AudiometryDataPoint(1000, 40));
+            session.Add(new AudiometryDataSet { curve });
+            var audiogram = new PrintAudiogramViewModel { Earside = Earside.Right, Sessions = new List<ISession> { session } };
+            audiogram.Load(true);
+
+            audiogram.Sessions = null;
+
+            Assert.Single(audiogram.AudiogramCurveViewModels);
+        }
+    }
+
+    public class TinnitusTableTests
+    {
+        [Fact]
+        public void NaNConverterPassesAnUnsetValueThrough()
+        {
+            var converter = new DoubleNaNConverter();
+
+            Assert.Null(converter.Convert(null, typeof(string), null, CultureInfo.InvariantCulture));
+            Assert.Equal(string.Empty, converter.Convert(double.NaN, typeof(string), null, CultureInfo.InvariantCulture));
+        }
+    }
+
+    public class HitGraphPrintTests : TempFolderTests
+    {
+        public HitGraphPrintTests() : base("HitPrint_") => new Tests.CommonConfig.TestConfiguration(m_root);
+
+        /// <summary>A SpecialDistortion graph of an AUD session with an air-conducted threshold of each ear, thresholds shown.</summary>
+        private static HitGraphPrintElementViewModel SpecialDistortionGraph(Earside earside)
+        {
+            var dataSet = new AudiometryDataSet();
+            foreach (var ear in new[] { Earside.Left, Earside.Right })
+            {
+                var curve = new AudiometryCurveData { Earside = ear, AudioMode = AudioMode.HL, ThresholdType = ThresholdType.Threshold, TransducerData = new TransducerData { Type = TransducerType.AC } };
+                curve.Add(new AudiometryDataPoint(1000, 40));
+                dataSet.Add(curve);
+            }
+            var session = new SimpleSession(ModuleId.Aud, Earside.Both);
+            session.Add(dataSet);
+            PrintElementViewModel.SettingsManager.GetSetting<FittingSettings>().CouplerFittingPrescriptionType = FittingPrescriptionType.Dsl;
+            var rear = PrintElementViewModel.SettingsManager.GetSetting<RemSettings>().RearSettings;
+            (rear.ShowThreshold, rear.ShowUcl) = (true, false);
+            var graph = new HitGraphPrintElementViewModel { Earside = earside, TestId = TestId.SpecialDistortion, Sessions = new List<ISession> { session } };
+            graph.Load(true);
+            return graph;
+        }
+
+        [Fact]
+        public void SpecialDistortionGraphShowsTheThreshold()
+        {
+            var graph = SpecialDistortionGraph(Earside.Right);
+
+            Assert.Equal(Earside.Right, Assert.Single(graph.Audiograms).AudiometryCurveData.Earside);
+        }
+
+        [Fact]
+        public void GraphOfBothEarsShowsEachEarsThreshold()
+        {
+            var graph = SpecialDistortionGraph(Earside.Both);
+
+            Assert.Equal(new List<Earside> { Earside.Left, Earside.Right }, graph.Audiograms.Select(a => a.AudiometryCurveData.Earside).ToList());
+        }
+
+        [Fact]
+        public void CloneKeepsTheChosenCurveType()
+        {
+            var graph = new HitGraphPrintElementViewModel { TestId = TestId.NearEquivalentInputNoise, CurveType = HitCurveType.FrequencyResponse };
+
+            var clone = (HitGraphPrintElementViewModel)graph.Clone();
+
+            Assert.Equal((TestId.NearEquivalentInputNoise, HitCurveType.FrequencyResponse), (clone.TestId, clone.CurveType));
+        }
+
+        [Fact]
+        public void TemplateReadBackKeepsTheChosenCurveType()
+        {
+            var graph = new HitGraphPrintElementViewModel { TestId = TestId.NearEquivalentInputNoise, CurveType = HitCurveType.FrequencyResponse };
+            var path = System.IO.Path.Combine(m_root, "graph.json");
+            System.IO.Directory.CreateDirectory(m_root);
+            Assert.True(JsonTools.Save(graph, path, JsonTools.Flags.Independent | JsonTools.Flags.Indent, new StringEnumConverter()));
+
+            var printed = new HitGraphPrintElementViewModel();
+            Assert.True(JsonTools.Load(printed, path, JsonTools.Flags.ThrowException, new StringEnumConverter()));
+
+            Assert.Equal((TestId.NearEquivalentInputNoise, HitCurveType.FrequencyResponse), (printed.TestId, printed.CurveType));
         }
     }
 
