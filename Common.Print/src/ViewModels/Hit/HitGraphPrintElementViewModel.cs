@@ -336,9 +336,6 @@ namespace Common.Print.ViewModels.Hit
                 return;
             }
 
-            // curveData is declared outside the loop. If a pass produces nothing, the value left
-            // from the previous side can be added again.
-            AudiometryCurveData curveData = null;
             for (var side = 0; side < 2; side++)
             {
                 if (!earside.Includes(side))
@@ -346,11 +343,13 @@ namespace Common.Print.ViewModels.Hit
                     continue;
                 }
 
+                // Each pass starts empty, so a side without data adds nothing.
+                AudiometryCurveData curveData = null;
+
                 if (this.FittingSettings.GetPrescriptionType(TestId.CouplerConfiguration) == FittingPrescriptionType.PureTone)
                 {
-                    // The whole earside value is passed here, not the current side, so with Both
-                    // the same common audiogram is built on each pass.
-                    curveData = audiometryDataSet?.GetCommonAudiogram(earside, null, thresholdType, AudioMode.HL);
+                    // Each pass builds the common audiogram of its own side.
+                    curveData = audiometryDataSet?.GetCommonAudiogram(side.ToEarside(), null, thresholdType, AudioMode.HL);
 
                     if (curveData != null)
                     {
@@ -362,14 +361,13 @@ namespace Common.Print.ViewModels.Hit
                     {
                         // When no measured discomfort level exists, a predicted one is derived
                         // from the threshold curve.
-                        curveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold, AudioMode.HL));
+                        curveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(side.ToEarside(), null, ThresholdType.Threshold, AudioMode.HL));
                     }
                 }
                 else
                 {
-                    // earside.Index() is used, not the loop's side, so every pass reads the same
-                    // calculator.
-                    var calculator = this.GetTargetCalculator(earside.Index());
+                    // Each pass reads the calculator of its own side.
+                    var calculator = this.GetTargetCalculator(side);
                     var curveType = thresholdType == ThresholdType.Threshold
                                         ? FittingCurveType.AcInSpl
                                         : FittingCurveType.UclInSpl;
@@ -378,7 +376,7 @@ namespace Common.Print.ViewModels.Hit
 
                     if (fittingPoints != null && fittingPoints.Count != 0)
                     {
-                        curveData = new AudiometryCurveData { ThresholdType = thresholdType, Earside = earside };
+                        curveData = new AudiometryCurveData { ThresholdType = thresholdType, Earside = side.ToEarside() };
 
                         foreach (var fittingPoint in fittingPoints)
                         {
@@ -392,9 +390,9 @@ namespace Common.Print.ViewModels.Hit
                     }
                 }
 
-                // Audiogram curves are only added when the test is RealEarAidedResponse. Nothing
-                // else is stored, even though the audiometry values were computed.
-                if (this.m_testId != TestId.REAR || curveData == null)
+                // Audiogram curves are only added when the test is SpecialDistortion, the only
+                // test that UpdateCurves shows them for.
+                if (this.m_testId != TestId.SpecialDistortion || curveData == null)
                 {
                     continue;
                 }
@@ -700,7 +698,9 @@ namespace Common.Print.ViewModels.Hit
         /// <value>
         /// The type of the curve.
         /// </value>
-        [JsonProperty]
+        // Written after TestId, so a template read back sets the test, whose setter resets the
+        // type to the test's default, before the type.
+        [JsonProperty(Order = 1)]
         public HitCurveType CurveType
         {
             get => this.m_curveType;
@@ -840,9 +840,10 @@ namespace Common.Print.ViewModels.Hit
         /// <returns></returns>
         public override object Clone()
         {
-            // Sessions is assigned before CurveType and TestId, so their setters rebuild curves
-            // against the copied sessions. The copy shares Content, views and curve objects with
-            // this instance.
+            // Sessions is assigned before TestId and CurveType, so their setters rebuild curves
+            // against the copied sessions. TestId comes before CurveType, as its setter resets the
+            // curve type to the test's default. The copy shares Content, views and curve objects
+            // with this instance.
             var instance = new HitGraphPrintElementViewModel
                                {
                                    Content = this.Content,
@@ -857,8 +858,8 @@ namespace Common.Print.ViewModels.Hit
                                    GroupId = this.GroupId,
                                    Name = this.Name,
                                    Earside = this.m_earside,
-                                   CurveType = this.m_curveType,
-                                   TestId = this.m_testId
+                                   TestId = this.m_testId,
+                                   CurveType = this.m_curveType
                                };
 
             // The constructor already filled these lists, so they are cleared before the source's
