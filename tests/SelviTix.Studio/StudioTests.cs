@@ -88,6 +88,27 @@ namespace Tests.SelviTixStudio
         }
 
         [Fact]
+        public void TheNoahDataFormatsSetInTheSettingsAreTheOnesSavedIn()
+        {
+            // Noah is installed (the stand-in's host folder).
+            Environment.SetEnvironmentVariable("NOAH_HOST", Directory.CreateDirectory(Path.Combine(m_root, "noah")).FullName);
+            NoahControl.Configuration = m_configuration;
+            var settings = new DatabaseSettings { NoahDataFormats = new Dictionary<ModuleId, short> { [ModuleId.Imp] = 500 } };
+            try
+            {
+                NoahControl.ConnectToNoah(settings);
+                Assert.Same(settings.NoahDataFormats, global::NoahData.DataSetConverter.PreferredDataFormats);
+            }
+            finally
+            {
+                global::NoahData.DataSetConverter.PreferredDataFormats = null;
+                NoahControl.DisconnectFromNoah();
+                NoahControl.Configuration = null;
+                Environment.SetEnvironmentVariable("NOAH_HOST", null);
+            }
+        }
+
+        [Fact]
         public void AJournalSnippetIsAddedAndKept()
         {
             var snippets = new JournalSnippetManager();

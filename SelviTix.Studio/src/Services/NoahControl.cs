@@ -170,7 +170,7 @@ public static class NoahControl
         if(m_noahHelper == null) return;
         if (m_databaseSettings != null)
         {
-            if (m_databaseSettings.NoahLegacyFormats != null)
+            if (m_databaseSettings.NoahDataFormats != null)
                 m_noahHelper.PreferredDataFormats = m_databaseSettings.NoahDataFormats;
             else
             {
