@@ -109,6 +109,26 @@ namespace Tests.SelviTixStudio
         }
 
         [Fact]
+        public void NoahIsConnectedAfterTheModulesUnregistration()
+        {
+            Environment.SetEnvironmentVariable("NOAH_HOST", Directory.CreateDirectory(Path.Combine(m_root, "noah")).FullName);
+            NoahControl.Configuration = m_configuration;
+            try
+            {
+                Assert.True(NoahControl.Register(false));
+                // The module is installed again (its installation registers it).
+                Tests.Noah.NoahTests.Install(m_configuration.NoahVendorId, m_configuration.NoahModuleId);
+                Assert.NotNull(NoahControl.ConnectToNoah());
+            }
+            finally
+            {
+                NoahControl.DisconnectFromNoah();
+                NoahControl.Configuration = null;
+                Environment.SetEnvironmentVariable("NOAH_HOST", null);
+            }
+        }
+
+        [Fact]
         public void AJournalSnippetIsAddedAndKept()
         {
             var snippets = new JournalSnippetManager();

@@ -118,9 +118,10 @@ public static class NoahControl
                     Configuration.VersionText, supportedModules, interactive);
             else
                 helper.UnRegisterModule(VendorId, ModuleId);
-            // The helper is disposed even though it is the cached one, so later use must go
-            // through GetHelper again.
+            // The helper is the cached one: it is disposed and the cache cleared, so later use
+            // gets a new one through GetHelper.
             helper.Dispose();
+            m_noahHelper = null;
             return result;
         }
         catch (Exception ex)
@@ -129,6 +130,7 @@ public static class NoahControl
             // the false result.
             if (interactive) SuiteProps.WarningMessageBox(ex.ToString());
             helper?.Dispose();
+            m_noahHelper = null;
             return false;
         }
     }
