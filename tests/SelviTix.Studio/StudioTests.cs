@@ -129,6 +129,18 @@ namespace Tests.SelviTixStudio
         }
 
         [Fact]
+        public void TheTextExportMarksAPointNotTestedDNT()
+        {
+            var curve = new Common.Data.Aud.Audiometry.AudiometryCurveData { Earside = Earside.Right, ThresholdType = ThresholdType.UCL };
+            curve.Add(new Common.Data.Aud.Audiometry.AudiometryDataPoint(1000, 90, AudStatus.NotTested));
+            var session = new SimpleSession(ModuleId.Aud, Earside.Both) { new Common.Data.Aud.Audiometry.AudiometryDataSet { curve } };
+            var file = Path.Combine(m_root, "audiogram.txt");
+
+            Assert.True(new FileExportImport().SaveTextFile(file, new List<ISession> { session }));
+            Assert.Contains("1000,   90,     , DNT", File.ReadAllLines(file));
+        }
+
+        [Fact]
         public void AJournalSnippetIsAddedAndKept()
         {
             var snippets = new JournalSnippetManager();

@@ -242,7 +242,7 @@ namespace SelviTix.Studio.Services
                                     switch (point.Status)
                                     {
                                         case AudStatus.NoResponse: text += "NR"; break;
-                                        case AudStatus.NotTested: text += "NR"; break;
+                                        case AudStatus.NotTested: text += "DNT"; break;
                                         case AudStatus.DidNotTest: text += "DNT"; break;
                                         case AudStatus.CouldNotTest: text += "CNT"; break;
                                         case AudStatus.Valid:
