@@ -324,9 +324,9 @@ namespace Noah
                     {
                         if (IsConnected)
                         {
-                            // With updateCurrent true UpdateClient does nothing, so a patient
-                            // change does not replace the selected client here.
-                            UpdateClient(true);
+                            // The selected client is replaced when the host's patient differs
+                            // from the one shown.
+                            UpdateClient();
                         }
                     }
                     break;

@@ -177,6 +177,26 @@ namespace Tests.Noah
         }
 
         [Fact]
+        public void APatientPickedInTheHostWhileConnectedBecomesTheSelectedClient()
+        {
+            PickPatient("Eva", "Lind");
+            INoahHelper helper = new NoahHelper { VendorId = VendorId, ModuleId = 5, ModuleName = "Suite" };
+            Install(VendorId, 5);
+            var database = helper.CreateDatabase();
+            Assert.Equal(ConnectionResult.Ok, database.Connect());
+            Assert.Equal("Eva", database.SelectedClient.FirstName);
+            // The database alone: the suite's data manager (which takes a client change on the
+            // application's dispatcher) lets it go.
+            DatabaseManager.Database = null;
+
+            PickPatient("Ida", "Holm");
+
+            Assert.Equal("Ida", database.SelectedClient.FirstName);
+            database.Disconnect();
+            helper.Dispose();
+        }
+
+        [Fact]
         public void UnregisteredModuleIsNotConnected()
         {
             INoahHelper helper = new NoahHelper { VendorId = VendorId, ModuleId = 2, ModuleName = "Suite" };
