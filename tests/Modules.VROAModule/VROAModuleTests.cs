@@ -226,6 +226,18 @@ namespace Tests.VROAModule
         }
 
         [Fact]
+        public void AnEarlierTraditionalSessionReloadedKeepsToItsOwnTest()
+        {
+            var session = new Common.Data.Common.SimpleSession(ModuleId.VROA, Earside.Both);
+            session.Add(new VROADataSet(TestId.TraditionalVRA));
+            var shown = new VRASessionViewModel(session, null, TestId.TraditionalVRA, null);
+
+            // the session holds no VROA test's data
+            session.Reload();
+            Assert.Empty(shown.Curves);
+        }
+
+        [Fact]
         public void AnOldNoSoundTrialCountBecomesTheNearestPercentage()
         {
             var settings = new VROASettings();

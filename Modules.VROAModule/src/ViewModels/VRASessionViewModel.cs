@@ -24,6 +24,7 @@ namespace Modules.VROAModule.ViewModels
     {
         private readonly ISession m_session;
         private readonly AudSettings m_audSettings;
+        private readonly TestId m_testId;
         private bool m_isShown;
         private Color? m_overrideColor;
         private bool m_isPreview;
@@ -36,6 +37,7 @@ namespace Modules.VROAModule.ViewModels
         {
             m_session = session;
             m_audSettings = audSettings;
+            m_testId = testId;
             // No data for this test gives no curves rather than failing. The cast assumes the
             // matching entry enumerates AudiometryCurveData.
             var audiogramCurves = (IEnumerable<AudiometryCurveData>)session.FirstOrDefault(n => n.TestId == testId);
@@ -66,10 +68,10 @@ namespace Modules.VROAModule.ViewModels
             if (agrs.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
             {
                 m_curves.Clear();
-                // This uses the VROA test, not the constructor's testId, and First
-                // throws if that test is missing after the reset.
-                var audiogramCurves = (IEnumerable<AudiometryCurveData>)m_session.First(n => n.TestId == TestId.VROA);
-                foreach (var curve in audiogramCurves)
+                // The constructor's test again; with no data for it left after the reset there are
+                // no curves.
+                var audiogramCurves = (IEnumerable<AudiometryCurveData>)m_session.FirstOrDefault(n => n.TestId == m_testId);
+                foreach (var curve in audiogramCurves ?? Enumerable.Empty<AudiometryCurveData>())
                 {
                     // Rebuilt curves are grey again, even when OverrideColor was set before the
                     // reset.
