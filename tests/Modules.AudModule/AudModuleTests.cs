@@ -484,6 +484,22 @@ namespace Tests.AudModule
         }
 
         [Fact]
+        public void StengerShowsNoAudiogramForASessionWithoutOneAfterASessionWithOne()
+        {
+            using var aud = new AudStudio();
+            var stenger = aud.Select<StengerTestViewModel>();
+            var tone = new AudiometryDataSet();
+            tone.Add(tone.CreateCurve());
+            var withAudiogram = new Common.Data.Common.SimpleSession(ModuleId.Aud, Earside.Both);
+            withAudiogram.Add(tone);
+
+            stenger.UpdateDataSet(withAudiogram);
+            Assert.Single(stenger.AudiogramCurveViewModels);
+            stenger.UpdateDataSet(new Common.Data.Common.SimpleSession(ModuleId.Aud, Earside.Both));
+            Assert.Empty(stenger.AudiogramCurveViewModels);
+        }
+
+        [Fact]
         public void ToneDecayAt2kHzRecordsThePatientsHoldAndIsSavedWithTheSession()
         {
             using var aud = new AudStudio();

@@ -365,10 +365,7 @@ namespace Modules.AudModule.ViewModels.Stenger
                 }
 
                 m_audDataSet = value;
-                if (m_audDataSet != null)
-                {
-                    m_audiogramCurveViewModels.BaseCollection = m_audDataSet;
-                }
+                m_audiogramCurveViewModels.BaseCollection = m_audDataSet;
 
                 OnPropertyChanged(nameof(AudDataSet));
             }
