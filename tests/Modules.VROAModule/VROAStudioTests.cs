@@ -91,5 +91,22 @@ namespace Tests.VROAModule
             var saved = main.Sessions.Single(s => s.ModuleId == ModuleId.VROA).OfType<VROADataSet>().Single(d => d.TestId == TestId.VROA);
             Assert.Equal(log, saved.TestLogData);
         }
+
+        [Fact]
+        public void AStimulusOfTheEngineShorterThanASecondKeepsItsLength()
+        {
+            using var studio = new StudioStart();
+            var main = studio.Start("Demo");
+            studio.NewClient();
+            var module = (IModule)typeof(MainViewModel).GetMethod("CreateModule", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { ModuleId.VROA });
+            main.SelectModule(module);
+            var vra = (VROAViewModel)((Modules.BaseModule.Module)module).ViewModel;
+            var vroa = (VROATestViewModel)vra.SelectedTest;
+            Assert.True(vroa.IsVRAStarted);
+
+            var wrapper = (Modules.VROA.VROAWrapper.VROAWrapper)typeof(VROATestViewModel).GetField("m_vroaWrapper", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vroa);
+            wrapper.InternalOnPresentStimulus((int)Modules.VROA.VROAWrapper.VROAStimulusType.Warble, 1, 2, 40, 800);
+            Assert.Equal(0.8, vra.VROASettings.StimulusLength);
+        }
     }
 }

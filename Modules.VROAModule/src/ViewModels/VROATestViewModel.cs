@@ -360,10 +360,9 @@ namespace Modules.VROAModule.ViewModels
                 Level = level;
             }
 
-            // The duration arrives in milliseconds but StimulusLength is in whole seconds, and
-            // integer division truncates: 1500 ms becomes 1 s and 800 ms becomes 0, so the tone
-            // timer fires at once.
-            VROASettings.StimulusLength = msDuration / 1000;
+            // The duration arrives in milliseconds and StimulusLength is in seconds, so 1500 ms
+            // becomes 1.5 s and 800 ms 0.8 s.
+            VROASettings.StimulusLength = msDuration / 1000d;
             Test(true);
         }
         private void OnVROARewardPresentEvent(int rewardId, int msDuration)

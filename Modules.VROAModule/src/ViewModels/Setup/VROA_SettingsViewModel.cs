@@ -31,7 +31,7 @@ public class VROASettings : RootSettings
 {
     #region members
 
-    private int m_stimulusLength = 2;
+    private double m_stimulusLength = 2;
     private int m_responseWindow = 1;
     private int m_rewardLength = 5;
     private int m_rewardResponseTimer = 5;
@@ -56,7 +56,7 @@ public class VROASettings : RootSettings
     [Label("VRASettingsStimulusLength")]
     [View(ViewType.ListBox)]
     [AvailableValuesList(2, 4)]
-    public int StimulusLength
+    public double StimulusLength
     {
         get => m_stimulusLength;
         set => SetProperty(value, ref m_stimulusLength);
