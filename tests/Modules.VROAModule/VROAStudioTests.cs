@@ -108,5 +108,25 @@ namespace Tests.VROAModule
             wrapper.InternalOnPresentStimulus((int)Modules.VROA.VROAWrapper.VROAStimulusType.Warble, 1, 2, 40, 800);
             Assert.Equal(0.8, vra.VROASettings.StimulusLength);
         }
+
+        [Fact]
+        public void TheEnginesResultsReachTheTestAfterCalibratingFromItsScreen()
+        {
+            using var studio = new StudioStart();
+            var main = studio.Start("Demo");
+            studio.NewClient();
+            var module = (IModule)typeof(MainViewModel).GetMethod("CreateModule", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { ModuleId.VROA });
+            main.SelectModule(module);
+            var vra = (VROAViewModel)((Modules.BaseModule.Module)module).ViewModel;
+            var vroa = (VROATestViewModel)vra.SelectedTest;
+            Assert.True(vroa.IsDeviceConnected && vroa.IsVRAStarted);
+
+            // the transducer dialog, closed without a change
+            vra.Calibrate();
+            Assert.True(vroa.IsActive);
+            vroa.StartStopVRACommand.Execute(null);
+            Assert.False(vroa.IsDeviceConnected);
+            Assert.NotEmpty(vroa.DataSet);
+        }
     }
 }

@@ -190,6 +190,12 @@ namespace Modules.VROAModule.ViewModels
                 // Removing before adding keeps a single handler across repeated activations.
                 VRAPlaylistManager.PropertyChanged -= OnVRAPlaylistManagerPropertyChanged;
                 VRAPlaylistManager.PropertyChanged += OnVRAPlaylistManagerPropertyChanged;
+                // A plain deactivate kept the connection open but detached its events, and setup
+                // skips an open connection, so they are attached again here.
+                if (m_vroaWrapper.IsOpen)
+                {
+                    SubscribeVRAEvents(true);
+                }
                 NALVROASetup();
             }
         }
