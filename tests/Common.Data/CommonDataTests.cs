@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.ToneDecay;
 using Common.Data.Common;
@@ -13,6 +14,7 @@ using Common.Data.Vng;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
+using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Newtonsoft.Json;
 using Xunit;
@@ -179,6 +181,45 @@ namespace Tests.CommonData
             var clone = (ToneDecayCurveData)curve.Clone();
 
             Assert.Equal((Earside.Left, SignalType.Warble, AudioMode.SPL, "left", 1), (clone.Earside, clone.Signal, clone.AudioMode, clone.Comment, clone.Count));
+        }
+
+        [Fact]
+        public void LaunchSessionsGroupGivesTheOtherEarOfItsOwnModule()
+        {
+            // A REM launch session, saved together with the other REM ear and, a moment later, a HIT left ear.
+            var database = new Database(true);
+            var client = (IClient)Activator.CreateInstance(typeof(Database).Assembly.GetType("Common.Data.Common.Client"), true);
+            database.AddClient(client);
+            database.SelectClient(client);
+            var group = DateTime.Now;
+            ISession Saved(ModuleId module, Earside ear, int seconds)
+            {
+                var session = database.CreateSession(module, ear);
+                session.Group = group;
+                session.CreationDate = group.AddSeconds(seconds);
+                client.Add(session);
+                return session;
+            }
+            var launch = Saved(ModuleId.Rem, Earside.Right, 0);
+            var remLeft = Saved(ModuleId.Rem, Earside.Left, 0);
+            Saved(ModuleId.Hit, Earside.Left, 1);
+            var launchField = typeof(DatabaseManager).GetField("m_launchSession", BindingFlags.NonPublic | BindingFlags.Static);
+            try
+            {
+                DatabaseManager.Database = database;
+                launchField.SetValue(null, launch);
+                DatabaseManager.ModuleIds = new List<ModuleId> { ModuleId.Rem, ModuleId.Hit };
+                DatabaseManager.LoadSessions();
+
+                Assert.Same(remLeft, DatabaseManager.Sessions.FirstOrDefault(s => s.ModuleId == ModuleId.Rem && s.Earside == Earside.Left));
+            }
+            finally
+            {
+                DatabaseManager.ModuleIds = null;
+                launchField.SetValue(null, null);
+                DatabaseManager.Close();
+                DatabaseManager.Sessions.Clear();
+            }
         }
     }
 

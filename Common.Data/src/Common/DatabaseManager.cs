@@ -641,6 +641,7 @@ namespace Common.Data.Common
                             {
                                 // match by group
                                 session = sessionsDescending?.FirstOrDefault(s => s != m_launchSession &&
+                                                                                  s.ModuleId == moduleId &&
                                                                                   s.Earside == ear &&
                                                                                   s.Group == m_launchSession.Group);
                                 if (session != null)
