@@ -11,6 +11,7 @@ using Common.Data.Helpers.Calc;
 using Common.Data.Hit.Common;
 using Common.Data.Tinnitus;
 using Common.Data.Vng;
+using Common.Data.Vng.Gaze;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
@@ -268,6 +269,17 @@ namespace Tests.CommonData
             Assert.Equal(15, Calc.FindPoint(gains, 1500));
             Assert.Equal(10, Calc.FindPoint(gains, 500));
             Assert.Equal(20, Calc.FindPoint(gains, 4000));
+        }
+
+        [Fact]
+        public void GazeDiffGivesEachSampleWithBothEyesRelativeToTheTarget()
+        {
+            var curve = new GazeCurveData(new EyePoint(10, 5)) { EyesList = new List<EyesData> { new EyesData { Left = new EyeData(12, 6), Right = new EyeData(9, 3) } } };
+
+            var diff = (IList<EyesData>)typeof(GazeCurveData).GetMethod("CalculateDiff", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(curve, null);
+
+            var sample = Assert.Single(diff);
+            Assert.Equal((2f, 1f, -1f, -2f), (sample.Left.X, sample.Left.Y, sample.Right.X, sample.Right.Y));
         }
     }
 }

@@ -33,8 +33,7 @@ namespace Common.Data.Vng.Gaze
         
         /// <summary>
         /// Returns eye positions relative to the target, or null when there are no samples. Each
-        /// sample yields two entries: the first has only the first eye offset, the second only the
-        /// second eye. An input of 3 samples gives 6 entries.
+        /// sample yields one entry with both eyes offset.
         /// </summary>
         private IList<EyesData> CalculateDiff( )
         {
@@ -49,15 +48,15 @@ namespace Common.Data.Vng.Gaze
 
             foreach( EyesData sample in m_eyesList )
             {
+                var offsetSample = new EyesData( sample );
                 for (int i = 0; i < 2; i++) 
                 {
-                    var offsetSample = new EyesData( sample );
                     // A missing eye is copied unchanged. TargetData must be set here, or
                     // dereferencing it throws.
                     if ( sample[i] != null )
                         offsetSample[i] = new EyeData( sample[i].X - TargetData.X, sample[i].Y - TargetData.Y, sample[i].IsBlinking, sample[i].EyeState );
-                    eyesList.Add( offsetSample );
                 }
+                eyesList.Add( offsetSample );
             }
             return eyesList;
         }
