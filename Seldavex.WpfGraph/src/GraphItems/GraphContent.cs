@@ -207,9 +207,9 @@ namespace Seldavex.WpfGraph
             if ((Draggable & DragDirection.X) != 0)
             {
                 // For example, with the element at screen x 100 and a press at 104, m_diffX is -4;
-                // a cursor at 154 then gives 150 plus m_offsetX, converted to graph units and then
-                // clamped to MinX..MaxX.
-                newX = Graph.CalculateGraphX(point.X + m_diffX + m_offsetX);
+                // a cursor at 154 then gives 150, converted to graph units, plus m_offsetX (which
+                // is in graph units) and then clamped to MinX..MaxX.
+                newX = Graph.CalculateGraphX(point.X + m_diffX) + m_offsetX;
                 if (newX < MinX)
                     newX = MinX;
                 if (newX > MaxX)
@@ -218,7 +218,7 @@ namespace Seldavex.WpfGraph
 
             if ((Draggable & DragDirection.Y) != 0)
             {
-                newY = Graph.CalculateGraphY(point.Y + m_diffY + m_offsetY);
+                newY = Graph.CalculateGraphY(point.Y + m_diffY) + m_offsetY;
                 if (newY < MinY)
                     newY = MinY;
                 if (newY > MaxY)
