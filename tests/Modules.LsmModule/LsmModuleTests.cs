@@ -65,6 +65,17 @@ namespace Tests.LsmModule
         }
 
         [Fact]
+        public void OneHundredPercentIsTheHighestReading()
+        {
+            var processor = new PercentileProcessor(new[] { 50, 100 }, Earside.Both, true);
+            Feed(processor, Earside.Left, 50);
+
+            PercentileDataPoint[] points = null;
+            Assert.True(processor.GetPercentiles(Earside.Left, ref points));
+            Assert.Equal(new double[] { 55, 59 }, points[0].OutputPercentiles);
+        }
+
+        [Fact]
         public void NewPercentilesOrAResetStartTheCollectionAnew()
         {
             var processor = new PercentileProcessor(s_percentiles, Earside.Both, true);

@@ -223,9 +223,10 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 var inputNodeIndex = 0;
                 var outputNodeIndex = 0;
                 // Converts each percentage to a rank in the sorted list. For example, 50 percent
-                // of 10 readings gives index 5. The percentages are walked in the order given, so
-                // a single forward pass over each list serves them all.
-                foreach (var index in Percentages.Select(n => (int) (n / 100.0 * m_count)))
+                // of 10 readings gives index 5; 100 percent gives the last one, index 9. The
+                // percentages are walked in the order given, so a single forward pass over each
+                // list serves them all.
+                foreach (var index in Percentages.Select(n => Math.Min(m_count - 1, (int) (n / 100.0 * m_count))))
                 {
                     points[i].InputPercentiles[percentileIndex] = GetValue(ref inputNodesIter, ref inputNodeIndex, index);
                     points[i].OutputPercentiles[percentileIndex] = GetValue(ref outputNodesIter, ref outputNodeIndex, index);
