@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
@@ -62,6 +63,21 @@ namespace Tests.SeldavexMvvmTools
             Assert.Equal("a.dat", cmdHelper["in"]);
             Assert.Equal("b.dat", cmdHelper["out"]);
             Assert.Equal("pw", cmdHelper["password"]);
+        }
+
+        [Fact]
+        public void CommandStringValuesKeepTheirDashesAndSlashes()
+        {
+            var cmdHelper = new CommandLineHelper(new string[0]);
+            var parsed = new List<string>();
+            cmdHelper.Parse("/in=my-file.dat -out:C:/data/b.dat -verbose", (arg, value) => { parsed.Add(arg + "=" + value); return null; });
+            Assert.Equal(new[] { "in=my-file.dat", "out=C:/data/b.dat", "verbose=" }, parsed);
+
+            // The EPROM writer's form: ',' and ';' between pairs.
+            parsed.Clear();
+            cmdHelper.Separators = new[] { ',', ';' };
+            cmdHelper.Parse("Device=DevId, ProductId=12;Serial=AB-1", (arg, value) => { parsed.Add(arg + "=" + value); return null; });
+            Assert.Equal(new[] { "Device=DevId", "ProductId=12", "Serial=AB-1" }, parsed);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 
 namespace Seldavex.MvvmTools.Helpers.Implementations
 {
@@ -130,9 +131,13 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
         /// <returns>If the callback return true it continue parsing otherwise it stop here.</returns>
         public Int32? Parse(string command, Func<string, string, Int32?> onArgument)
         {
-            // Splitting on the separators also splits inside values, so a value holding '/' or '-'
-            // (a path or a negative number) is cut into extra switches.
-            var args = command.Split(Separators, StringSplitOptions.RemoveEmptyEntries);
+            // A separator starts a new piece at the start of the command, after white space, or
+            // where the text up to the next separator names a value ("name=value"); any other
+            // separator belongs to the value before it, so "/a=my-file.dat" keeps its whole value.
+            var separators = string.Concat(Separators.Select(c => $"\\u{(int)c:x4}"));
+            var paramSeparators = string.Concat(ParamSeparators.Select(c => $"\\u{(int)c:x4}"));
+            var args = Regex.Split(command, $"(?<=^|\\s)[{separators}]|[{separators}](?=[^{separators}]*[{paramSeparators}])")
+                .Where(piece => piece.Length > 0).ToArray();
             for (var i = 0; i < args.Length; ++i)
             {
                 // Each piece gets the first separator put back in front, so the array overload
