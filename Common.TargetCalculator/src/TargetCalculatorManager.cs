@@ -51,6 +51,7 @@ namespace Common.TargetCalculator
             Current = this;
             SeldavexServiceProvider.Register<TargetCalculatorManager>(this);
             FittingSettings = SeldavexServiceProvider.Resolve<ISettingsManager>().GetSetting<FittingSettings>();
+            FittingSettings.PropertyChanged += OnFittingSettingsPropertyChanged;
             // Selections are held as display names, not enum values, because plug-in rules have
             // only a name.
             m_reigPrescription = FittingSettings.ReigFittingPrescriptionType.ToLocalString();
@@ -269,23 +270,29 @@ namespace Common.TargetCalculator
         }
 
         /// <summary>
-        /// Copies setting changes back into the selected names. The property setters then save the
-        /// same type again, but SetProperty stops a repeat once the names match.
+        /// Copies setting changes back into the selected names. A change that the selection
+        /// already holds, such as the manager's own save or a plug-in's custom type, leaves the
+        /// selected name as it is.
         /// </summary>
         private void OnFittingSettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            // LSM is not handled here, so an LSM change made directly in the settings is not
-            // picked up.
             switch (args.PropertyName)
             {
                 case nameof(FittingSettings.ReigFittingPrescriptionType):
-                    ReigPrescription = FittingSettings.ReigFittingPrescriptionType.ToLocalString();
+                    if (GetSelectedPrescriptionType(TestId.REIG) != FittingSettings.ReigFittingPrescriptionType)
+                        ReigPrescription = FittingSettings.ReigFittingPrescriptionType.ToLocalString();
                     break;
                 case nameof(FittingSettings.RearFittingPrescriptionType):
-                    RearPrescription = FittingSettings.RearFittingPrescriptionType.ToLocalString();
+                    if (GetSelectedPrescriptionType(TestId.REAR) != FittingSettings.RearFittingPrescriptionType)
+                        RearPrescription = FittingSettings.RearFittingPrescriptionType.ToLocalString();
+                    break;
+                case nameof(FittingSettings.LsmFittingPrescriptionType):
+                    if (GetSelectedPrescriptionType(TestId.LiveSpeechMap) != FittingSettings.LsmFittingPrescriptionType)
+                        LsmPrescription = FittingSettings.LsmFittingPrescriptionType.ToLocalString();
                     break;
                 case nameof(FittingSettings.CouplerFittingPrescriptionType):
-                    CouplerPrescription = FittingSettings.CouplerFittingPrescriptionType.ToLocalString();
+                    if (GetSelectedPrescriptionType(TestId.HitFitting) != FittingSettings.CouplerFittingPrescriptionType)
+                        CouplerPrescription = FittingSettings.CouplerFittingPrescriptionType.ToLocalString();
                     break;
             }
         }

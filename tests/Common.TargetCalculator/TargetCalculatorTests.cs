@@ -253,6 +253,18 @@ namespace Tests.CommonTargetCalculator
         }
 
         [Fact]
+        public void ARuleChangedInTheSettingsBecomesTheSelection()
+        {
+            var manager = new TargetCalculatorManager();
+
+            m_settings.ReigFittingPrescriptionType = FittingPrescriptionType.NalRp;
+            m_settings.LsmFittingPrescriptionType = FittingPrescriptionType.NalR;
+
+            Assert.Equal(FittingPrescriptionType.NalRp, manager.GetSelectedPrescriptionType(TestId.REIG));
+            Assert.Equal(FittingPrescriptionType.NalR, manager.GetSelectedPrescriptionType(TestId.LiveSpeechMap));
+        }
+
+        [Fact]
         public void DslTargetFollowsTheAudiogramOfTheCalculatorsEar()
         {
             var audiogram = TargetCalculatorTests.Curve(Earside.Right, TransducerType.AC, ThresholdType.Threshold, AudioMode.HL,
