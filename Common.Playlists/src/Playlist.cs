@@ -54,9 +54,9 @@ namespace Common.Playlists
                 PlaylistType = playlistType == PlaylistType.Undefined ? PlaylistType : playlistType;
             }
 
-            // Runs after every load and always assigns a type, so the type from the constructor
-            // argument, Identity.ini or JSON is overwritten: names starting ICRA/ISTS give RemSignal,
-            // all others (AUDiTEC/QuickSIN among them) SpeechMaterial.
+            // Runs after every load: names starting ICRA/ISTS give RemSignal and AUDiTEC/QuickSIN
+            // SpeechMaterial, whatever the constructor argument, Identity.ini or JSON gave; any
+            // other name keeps the type it was given, or SpeechMaterial when none was.
             FixKnownTypes();
 
             if (string.IsNullOrEmpty(m_name))
@@ -86,7 +86,8 @@ namespace Common.Playlists
                 return;
             }
 
-            PlaylistType = PlaylistType.SpeechMaterial;
+            if (PlaylistType == PlaylistType.Undefined)
+                PlaylistType = PlaylistType.SpeechMaterial;
         }
 
         /// <summary>

@@ -70,6 +70,19 @@ namespace Tests.CommonPlaylists
         }
 
         [Fact]
+        public void AGivenOrSavedTypeIsKeptForANameWithNoKnownPrefix()
+        {
+            var path = Write("AudioTracks/music.wav", "");
+            var playlist = new Playlist(path, PlaylistType.Media);
+            Assert.Equal(PlaylistType.Media, playlist.PlaylistType);
+            Assert.Equal(PlaylistType.SpeechMaterial, new Playlist(Write("AudioTracks/words.wav", "")).PlaylistType);
+
+            // The type saved in a .pl file is read back.
+            playlist.Save();
+            Assert.Equal(PlaylistType.Media, new Playlist(Path.ChangeExtension(path, ".pl")).PlaylistType);
+        }
+
+        [Fact]
         public void ManagerHidesPlaylistsByModuleSortsByNameAndKeepsHiddenPerModule()
         {
             Write("AudioTracks/ISTS/ISTS English.m3u", "ists.wav\n");
