@@ -76,6 +76,17 @@ namespace Tests.LsmModule
         }
 
         [Fact]
+        public void PercentagesInDescendingOrderGetTheirOwnReadings()
+        {
+            var processor = new PercentileProcessor(new[] { 90, 30 }, Earside.Both, true);
+            Feed(processor, Earside.Left, 50);
+
+            PercentileDataPoint[] points = null;
+            Assert.True(processor.GetPercentiles(Earside.Left, ref points));
+            Assert.Equal(new double[] { 59, 53 }, points[0].OutputPercentiles);
+        }
+
+        [Fact]
         public void NewPercentilesOrAResetStartTheCollectionAnew()
         {
             var processor = new PercentileProcessor(s_percentiles, Earside.Both, true);

@@ -141,11 +141,17 @@ namespace Modules.RemModule.ViewModels.RemCommon
         }
 
         /// <summary>
-        /// Walks forward only, starting from the caller's node and position. Requested indices must
-        /// therefore not decrease between calls.
+        /// Walks forward from the caller's node and position; an index below that position starts
+        /// the walk again from the first node.
         /// </summary>
         private double GetValue(ref LinkedListNode<float> fromNode, ref int fromIndex, int index)
         {
+            if (index < fromIndex)
+            {
+                fromNode = fromNode.List.First;
+                fromIndex = 0;
+            }
+
             while (fromIndex < index)
             {
                 fromNode = fromNode.Next;
@@ -224,8 +230,8 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 var outputNodeIndex = 0;
                 // Converts each percentage to a rank in the sorted list. For example, 50 percent
                 // of 10 readings gives index 5; 100 percent gives the last one, index 9. The
-                // percentages are walked in the order given, so a single forward pass over each
-                // list serves them all.
+                // percentages are walked in the order given, so ascending ones take a single
+                // forward pass over each list.
                 foreach (var index in Percentages.Select(n => Math.Min(m_count - 1, (int) (n / 100.0 * m_count))))
                 {
                     points[i].InputPercentiles[percentileIndex] = GetValue(ref inputNodesIter, ref inputNodeIndex, index);
