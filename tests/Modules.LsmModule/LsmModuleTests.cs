@@ -65,25 +65,15 @@ namespace Tests.LsmModule
         }
 
         [Fact]
-        public void OneHundredPercentIsTheHighestReading()
+        public void PercentagesInAnyOrderUpToOneHundredGetTheirOwnReadings()
         {
-            var processor = new PercentileProcessor(new[] { 50, 100 }, Earside.Both, true);
+            // 100 percent is the highest reading.
+            var processor = new PercentileProcessor(new[] { 90, 30, 100 }, Earside.Both, true);
             Feed(processor, Earside.Left, 50);
 
             PercentileDataPoint[] points = null;
             Assert.True(processor.GetPercentiles(Earside.Left, ref points));
-            Assert.Equal(new double[] { 55, 59 }, points[0].OutputPercentiles);
-        }
-
-        [Fact]
-        public void PercentagesInDescendingOrderGetTheirOwnReadings()
-        {
-            var processor = new PercentileProcessor(new[] { 90, 30 }, Earside.Both, true);
-            Feed(processor, Earside.Left, 50);
-
-            PercentileDataPoint[] points = null;
-            Assert.True(processor.GetPercentiles(Earside.Left, ref points));
-            Assert.Equal(new double[] { 59, 53 }, points[0].OutputPercentiles);
+            Assert.Equal(new double[] { 59, 53, 59 }, points[0].OutputPercentiles);
         }
 
         [Fact]

@@ -93,24 +93,7 @@ namespace Tests.VROAModule
         }
 
         [Fact]
-        public void AStimulusOfTheEngineShorterThanASecondKeepsItsLength()
-        {
-            using var studio = new StudioStart();
-            var main = studio.Start("Demo");
-            studio.NewClient();
-            var module = (IModule)typeof(MainViewModel).GetMethod("CreateModule", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { ModuleId.VROA });
-            main.SelectModule(module);
-            var vra = (VROAViewModel)((Modules.BaseModule.Module)module).ViewModel;
-            var vroa = (VROATestViewModel)vra.SelectedTest;
-            Assert.True(vroa.IsVRAStarted);
-
-            var wrapper = (Modules.VROA.VROAWrapper.VROAWrapper)typeof(VROATestViewModel).GetField("m_vroaWrapper", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vroa);
-            wrapper.InternalOnPresentStimulus((int)Modules.VROA.VROAWrapper.VROAStimulusType.Warble, 1, 2, 40, 800);
-            Assert.Equal(0.8, vra.VROASettings.StimulusLength);
-        }
-
-        [Fact]
-        public void TheEnginesResultsReachTheTestAfterCalibratingFromItsScreen()
+        public void TheEnginesShortStimulusKeepsItsLengthAndItsResultsReachTheTestAfterCalibratingFromItsScreen()
         {
             using var studio = new StudioStart();
             var main = studio.Start("Demo");
@@ -120,6 +103,11 @@ namespace Tests.VROAModule
             var vra = (VROAViewModel)((Modules.BaseModule.Module)module).ViewModel;
             var vroa = (VROATestViewModel)vra.SelectedTest;
             Assert.True(vroa.IsDeviceConnected && vroa.IsVRAStarted);
+
+            // a stimulus of the engine shorter than a second
+            var wrapper = (Modules.VROA.VROAWrapper.VROAWrapper)typeof(VROATestViewModel).GetField("m_vroaWrapper", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vroa);
+            wrapper.InternalOnPresentStimulus((int)Modules.VROA.VROAWrapper.VROAStimulusType.Warble, 1, 2, 40, 800);
+            Assert.Equal(0.8, vra.VROASettings.StimulusLength);
 
             // the transducer dialog, closed without a change
             vra.Calibrate();
