@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.ToneDecay;
 using Common.Data.Common;
@@ -10,9 +11,11 @@ using Common.Data.Helpers.Calc;
 using Common.Data.Hit.Common;
 using Common.Data.Tinnitus;
 using Common.Data.Vng;
+using Common.Data.Vng.Gaze;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
+using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Newtonsoft.Json;
 using Xunit;
@@ -180,6 +183,45 @@ namespace Tests.CommonData
 
             Assert.Equal((Earside.Left, SignalType.Warble, AudioMode.SPL, "left", 1), (clone.Earside, clone.Signal, clone.AudioMode, clone.Comment, clone.Count));
         }
+
+        [Fact]
+        public void LaunchSessionsGroupGivesTheOtherEarOfItsOwnModule()
+        {
+            // A REM launch session, saved together with the other REM ear and, a moment later, a HIT left ear.
+            var database = new Database(true);
+            var client = (IClient)Activator.CreateInstance(typeof(Database).Assembly.GetType("Common.Data.Common.Client"), true);
+            database.AddClient(client);
+            database.SelectClient(client);
+            var group = DateTime.Now;
+            ISession Saved(ModuleId module, Earside ear, int seconds)
+            {
+                var session = database.CreateSession(module, ear);
+                session.Group = group;
+                session.CreationDate = group.AddSeconds(seconds);
+                client.Add(session);
+                return session;
+            }
+            var launch = Saved(ModuleId.Rem, Earside.Right, 0);
+            var remLeft = Saved(ModuleId.Rem, Earside.Left, 0);
+            Saved(ModuleId.Hit, Earside.Left, 1);
+            var launchField = typeof(DatabaseManager).GetField("m_launchSession", BindingFlags.NonPublic | BindingFlags.Static);
+            try
+            {
+                DatabaseManager.Database = database;
+                launchField.SetValue(null, launch);
+                DatabaseManager.ModuleIds = new List<ModuleId> { ModuleId.Rem, ModuleId.Hit };
+                DatabaseManager.LoadSessions();
+
+                Assert.Same(remLeft, DatabaseManager.Sessions.FirstOrDefault(s => s.ModuleId == ModuleId.Rem && s.Earside == Earside.Left));
+            }
+            finally
+            {
+                DatabaseManager.ModuleIds = null;
+                launchField.SetValue(null, null);
+                DatabaseManager.Close();
+                DatabaseManager.Sessions.Clear();
+            }
+        }
     }
 
     public class CalcTests
@@ -227,6 +269,17 @@ namespace Tests.CommonData
             Assert.Equal(15, Calc.FindPoint(gains, 1500));
             Assert.Equal(10, Calc.FindPoint(gains, 500));
             Assert.Equal(20, Calc.FindPoint(gains, 4000));
+        }
+
+        [Fact]
+        public void GazeDiffGivesEachSampleWithBothEyesRelativeToTheTarget()
+        {
+            var curve = new GazeCurveData(new EyePoint(10, 5)) { EyesList = new List<EyesData> { new EyesData { Left = new EyeData(12, 6), Right = new EyeData(9, 3) } } };
+
+            var diff = (IList<EyesData>)typeof(GazeCurveData).GetMethod("CalculateDiff", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(curve, null);
+
+            var sample = Assert.Single(diff);
+            Assert.Equal((2f, 1f, -1f, -2f), (sample.Left.X, sample.Left.Y, sample.Right.X, sample.Right.Y));
         }
     }
 }

@@ -65,6 +65,18 @@ namespace Tests.LsmModule
         }
 
         [Fact]
+        public void PercentagesInAnyOrderUpToOneHundredGetTheirOwnReadings()
+        {
+            // 100 percent is the highest reading.
+            var processor = new PercentileProcessor(new[] { 90, 30, 100 }, Earside.Both, true);
+            Feed(processor, Earside.Left, 50);
+
+            PercentileDataPoint[] points = null;
+            Assert.True(processor.GetPercentiles(Earside.Left, ref points));
+            Assert.Equal(new double[] { 59, 53, 59 }, points[0].OutputPercentiles);
+        }
+
+        [Fact]
         public void NewPercentilesOrAResetStartTheCollectionAnew()
         {
             var processor = new PercentileProcessor(s_percentiles, Earside.Both, true);

@@ -88,6 +88,59 @@ namespace Tests.SelviTixStudio
         }
 
         [Fact]
+        public void TheNoahDataFormatsSetInTheSettingsAreTheOnesSavedIn()
+        {
+            // Noah is installed (the stand-in's host folder).
+            Environment.SetEnvironmentVariable("NOAH_HOST", Directory.CreateDirectory(Path.Combine(m_root, "noah")).FullName);
+            NoahControl.Configuration = m_configuration;
+            var settings = new DatabaseSettings { NoahDataFormats = new Dictionary<ModuleId, short> { [ModuleId.Imp] = 500 } };
+            try
+            {
+                NoahControl.ConnectToNoah(settings);
+                Assert.Same(settings.NoahDataFormats, global::NoahData.DataSetConverter.PreferredDataFormats);
+            }
+            finally
+            {
+                global::NoahData.DataSetConverter.PreferredDataFormats = null;
+                NoahControl.DisconnectFromNoah();
+                NoahControl.Configuration = null;
+                Environment.SetEnvironmentVariable("NOAH_HOST", null);
+            }
+        }
+
+        [Fact]
+        public void NoahIsConnectedAfterTheModulesUnregistration()
+        {
+            Environment.SetEnvironmentVariable("NOAH_HOST", Directory.CreateDirectory(Path.Combine(m_root, "noah")).FullName);
+            NoahControl.Configuration = m_configuration;
+            try
+            {
+                Assert.True(NoahControl.Register(false));
+                // The module is installed again (its installation registers it).
+                Tests.Noah.NoahTests.Install(m_configuration.NoahVendorId, m_configuration.NoahModuleId);
+                Assert.NotNull(NoahControl.ConnectToNoah());
+            }
+            finally
+            {
+                NoahControl.DisconnectFromNoah();
+                NoahControl.Configuration = null;
+                Environment.SetEnvironmentVariable("NOAH_HOST", null);
+            }
+        }
+
+        [Fact]
+        public void TheTextExportMarksAPointNotTestedDNT()
+        {
+            var curve = new Common.Data.Aud.Audiometry.AudiometryCurveData { Earside = Earside.Right, ThresholdType = ThresholdType.UCL };
+            curve.Add(new Common.Data.Aud.Audiometry.AudiometryDataPoint(1000, 90, AudStatus.NotTested));
+            var session = new SimpleSession(ModuleId.Aud, Earside.Both) { new Common.Data.Aud.Audiometry.AudiometryDataSet { curve } };
+            var file = Path.Combine(m_root, "audiogram.txt");
+
+            Assert.True(new FileExportImport().SaveTextFile(file, new List<ISession> { session }));
+            Assert.Contains("1000,   90,     , DNT", File.ReadAllLines(file));
+        }
+
+        [Fact]
         public void AJournalSnippetIsAddedAndKept()
         {
             var snippets = new JournalSnippetManager();
